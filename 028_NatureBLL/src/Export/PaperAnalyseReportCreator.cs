@@ -1,0 +1,15 @@
+using Nature.DAL.Util;
+using Nature.DAL;
+using Nature.Common;
+using Nature.BLL.PaperExt;
+using HtmlAgilityPack;
+
+namespace Nature.BLL.Export
+{
+    /// <summary>
+    /// This class declares no members.
+    /// </summary>
+    class PaperAnalyseReportCreator
+    {
+    }
+}

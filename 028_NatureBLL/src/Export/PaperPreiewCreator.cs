@@ -1,0 +1,13 @@
+using Nature.DAL.Util;
+using Nature.Common;
+using Nature.Common.Export;
+
+namespace Nature.BLL.Export
+{
+    /// <summary>
+    /// This class declares no members.
+    /// </summary>
+    class PaperPreiewCreator
+    {
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Collections;
+
+namespace Nature.BLL.Json
+{
+    /// <summary>
+    /// 问题：1、java版   2、符合规范的JsonArray teststr:=["125585","test"]
+    /// 解决：1、改为C#实现 2、增加Add(object value)方法
+    /// 备注：使用C#的object关键字,该关键字是C#.net 的基本类型 System.object 的别名。object是.NET中所有类的基类，所以它被称为通用类型。只有一个地方把object关键字用作类型——当创建object对象时 
+    /// </summary>
+    [Obsolete]
+    public class JsonArray
+    {
+        private ArrayList array;
+
+        public JsonArray()
+        {
+            array = new ArrayList();
+        }
+        
+        public ArrayList Items
+        {
+            get
+            {
+                return array;
+            }
+        }
+        /** add a String value toallocated JsonArray ,just using type-infer
+	 * @param value
+	 */
+        public void Add(string value)
+        {
+            this.Items.Add(value);
+        }
+
+        /** add a double value toallocated JsonArray ,just using type-infer
+         * @param value
+         */
+        public void Add(double value)
+        {
+            this.Items.Add(value);
+        }
+        /** add a bool value toallocated JsonArray ,just using type-infer
+         * @param value
+         */
+        public void Add(bool value)
+        {
+            this.Items.Add(value);
+        }
+
+        /** add a JsonObject value toallocated JsonArray ,just using type-infer
+         * @param value
+         */
+        public void Add(JsonObject value)
+        {
+            this.Items.Add(value);
+        }
+
+        /** add a JsonArray value toallocated JsonArray ,just using type-infer
+         * @param value
+         */
+        public void Add(JsonArray value)
+        {
+            this.Items.Add(value);
+        }
+
+        /** add an object value toallocated JsonArray ,just using type-infer
+         * @param value
+         */
+        public void Add(object value)
+        {
+            // The switch matches on full type names, so subclasses of JsonObject or JsonArray, as
+            // well as int values, are rejected.
+            switch (value.GetType().ToString())
+            {
+                case "System.String":
+                case "System.Double":
+                case "System.Boolean":
+                case "Nature.BLL.Json.JsonObject[]":
+                case "Nature.BLL.Json.JsonArray":
+                case "Nature.BLL.Json.JsonObject":
+                case "System.Decimal":
+                    this.Items.Add(value);
+                    break;
+                default:
+                    throw new FormatException("JsonArray:Add  illegal type of value! " + value.GetType().ToString());
+            }
+        }
+
+        /** insert a value into allocated JsonArray at the specified index Position,just using type-infer
+         * @param index
+         * @param value
+         */
+        public void Insert(int index, object value)
+        {
+            // Insert and the typed Add overloads skip the type check; at ToString time an unlisted
+            // type falls to the default branch and is written as an escaped string.
+            this.Items.Insert(index, value);
+        }
+
+        /** remove the value from allocated JsonArray
+         * @param value
+         */
+        public void Remove(object value)
+        {
+            this.Items.Remove(value);
+        }
+
+        /** remove the value from allocated JsonArray at the specified index
+         * @param index
+         */
+        public void Remove(int index)
+        {
+            this.Items.RemoveAt(index);
+        }
+
+        /** get a readly-to-use JsonArray string
+         *
+         * @see java.lang.Object#toString()
+         */
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append('[');
+            bool first = true;
+            foreach (object aObj in this.Items)
+            {
+                if (!first)
+                {
+                    sb.Append(",");
+                }
+
+                first = false;
+                // Decimal passes Add but has no case here, so it is serialised as a quoted string,
+                // not a number.
+                switch (aObj.GetType().ToString())
+                {
+                    case "System.Boolean":
+                        {
+                            // Booleans are lowered to match JSON true and false.
+                            sb.Append(aObj.ToString().ToLower());
+                            break;
+                        }
+                    case "System.Double":
+                        {
+                            // Double.ToString follows the current culture, so a comma decimal
+                            // separator would produce invalid JSON.
+                            sb.Append(aObj.ToString());
+                            break;
+                        }
+                    case "Nature.BLL.Json.JsonObject":
+                        {
+                            sb.Append(aObj.ToString());
+                            break;
+                        }
+                    case "Nature.BLL.Json.JsonObject[]":
+                        {
+                            sb.Append(JsonUtil.JsonObjectArrayToString((JsonObject[])aObj));
+                            break;
+                        }
+                    case "Nature.BLL.Json.JsonArray":
+                        {
+                            sb.Append(aObj.ToString());
+                            break;
+                        }
+                    case "System.String":
+                    default:
+                        {
+                            sb.Append( JsonUtil.EscapeString(aObj.ToString()));
+                            break;
+                        }
+                }
+            }
+
+            sb.Append(']');
+            return sb.ToString();
+        }
+
+        public int Count
+        {
+            get
+            {
+                return (this.Items.Count);
+            }
+        }
+    }
+}

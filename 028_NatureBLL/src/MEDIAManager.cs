@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+using System.Web.Mail;
+using System.Web;
+using Nature.DAL;
+using Nature.Model;
+using Nature.Common;
+
+namespace Nature.BLL
+{
+    public class MEDIAManager
+    {
+        /// <summary>
+        /// 获取图片物理路径
+        /// </summary>
+        /// <param name="ImagePath">缓存路径</param>
+        /// <param name="name">文件hash名</param>
+        /// <param name="ftype">文件类型</param>
+        /// <returns>图片文件名，失败时返回空字符串</returns>
+        public static string GetImagePath(string ImagePath, string name, string ftype)
+        {
+
+            #region 获取图片文件类型
+            // When no type is given, it is looked up from the stored media so the cached file name
+            // can carry an extension.
+            if (String.IsNullOrEmpty(ftype))
+            {
+                ftype = MEDIAService.GetMediaType(name);
+            }
+            #endregion
+            // For example, name "ab12" and type "png" give "ab12.png", which is both the cache
+            // file name and the return value.
+            string strImageName = name + "." + ftype;
+            #region 如有缓存文件直接显示
+            string webpath = ImagePath + "\\" + strImageName;
+            #endregion
+            try
+            {
+                #region 没缓存文件信息
+                // A file already in the cache is used as it is; it is not compared with the stored
+                // media again.
+                if (!File.Exists(webpath))
+                {
+                    byte[] deserializedProduct = MEDIAService.ReadMedia(name);
+                    if (deserializedProduct == null)
+                    {
+                        return "";
+                    }
+                    // Null or empty data returns "" so no empty file is left in the cache.
+                    if (deserializedProduct.Length == 0)
+                    {
+                        return "";
+                    }
+                    if (!Directory.Exists(ImagePath))
+                    {
+                        Directory.CreateDirectory(ImagePath);
+                    }
+                    //写文件
+                    FileStream FStream = File.Create(webpath);
+                    FStream.Write(deserializedProduct, 0, deserializedProduct.Length);
+                    FStream.Close();
+                    FStream.Dispose();
+                }
+                #endregion
+                // Only the file name is returned, not the full path; callers join it to their own
+                // base path.
+                return strImageName;
+            }
+            catch (Exception e)
+            {
+                // Any IO or service error is logged and the method returns "", so callers must
+                // check for an empty string.
+                Logger.Log(Logger.LEVEL.ERROR,"GetImagePath",e.Message+e.StackTrace);
+                Console.WriteLine(e.Message);
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// 获取图片的访问路径
+        /// </summary>
+        /// <param name="name">文件hash名</param>
+        /// <param name="filetype">文件类型</param>
+        /// <returns>图片的访问路径，不存在时返回空字符串</returns>
+        public static string GetImageSrcPath(string name, string filetype)
+        {
+            //接收文件名
+            string fileName = name + "." + filetype;
+         
+          
+            // Looks under ServerPath\temp\images, the same folder the fallback call below fills.
+            string webpath = Path.Combine(ConfigManager.GetConfig("ServerPath") + "\\temp\\images",fileName);
+            if (!File.Exists(webpath))
+            {
+               fileName = MEDIAManager.GetImagePath(Path.Combine(ConfigManager.GetConfig("ServerPath"), "temp\\images"), name, filetype);
+               // If GetImagePath failed it returns "", so webpath becomes the folder itself, and
+               // the File.Exists check below returns "".
+               webpath = Path.Combine(Path.Combine(ConfigManager.GetConfig("ServerPath"), "temp\\images"), fileName);
+            }
+
+            if (!File.Exists(webpath))
+            {
+                return "";
+            }
+            
+            // Returns a site-relative URL, assuming the temp folder is served from the web root.
+            return "/temp/images/" + fileName;
+        }
+
+        /// <summary>
+        /// 保存媒体文件
+        /// </summary>
+        /// <param name="hash"></param>
+        /// <param name="filetype"></param>
+        /// <param name="data"></param>
+        /// <returns></returns>
+        public static bool SaveMedia(string hash, string filetype, byte[] data)
+        {
+           return MEDIAService.SaveMedia(hash, filetype, data);
+        }
+
+        public static byte[] LoadFileData(string fileName)
+        {
+            //获取文件路径,这里开启缓存服务，没有缓存先进行缓存
+            return LoadFileData(ConfigManager.GetConfig("ServerPath") + "\\temp\\images", fileName);
+        }
+
+        public static byte[] LoadFileData(string Cache_Path, string strImageName)
+        {
+            if (!Directory.Exists(Cache_Path))
+            {
+                Directory.CreateDirectory(Cache_Path);
+            }
+            string webpath = Cache_Path + "\\" + strImageName; 
+            if (!File.Exists(webpath))
+            {
+                // The hash is the part before the first dot, so a file name like "ab12.png" reads
+                // media "ab12".
+                string[] sArray = strImageName.Split('.');
+                // The file is created before the data is read, so a null result from ReadMedia
+                // throws and leaves an empty file behind; later calls then return that empty file.
+                FileStream fstream = File.Create(webpath);
+                byte[] deserializedProduct = MEDIAService.ReadMedia(sArray[0]);
+                fstream.Write(deserializedProduct, 0, deserializedProduct.Length);
+                fstream.Close();
+                fstream.Dispose();
+                return deserializedProduct;
+            }
+            return FileUtil.ReadFile(webpath);
+        }
+
+        public static byte[] ReadMedia(string hash)
+        {
+           return MEDIAService.ReadMedia(hash);
+        }
+
+        public static byte[] ReadMedia(string hash, out string type)
+        {
+           return MEDIAService.ReadMedia(hash, out type);
+        }
+    }
+}
