@@ -21,7 +21,7 @@ public class CourseService : System.Web.Services.WebService {
     public string CheckUserQuestionEdit(string userName, String passWord)
     {
         int userID = BLL.USERManager.getUserID(userName, passWord);
-        BLL.Json.JsonObject jsonObj = new BLL.Json.JsonObject();
+        Nature.Common.Json.JsonObject jsonObj = new Nature.Common.Json.JsonObject();
         if (userID > 0)
         {
             if (BLL.Right.GetRightItem(userID, BLL.RightItem.Practice_TestItem_Add_Edit))
@@ -93,11 +93,11 @@ public class CourseService : System.Web.Services.WebService {
             }
             dic.Add("KeySubjectID", subjectID.ToString());
             List<Model.COURSE> courseList = BLL.COURSEManager.GetCoursesByUserID(userID, dic);
-            BLL.Json.JsonObject jsonObj = new BLL.Json.JsonObject();
-            List<BLL.Json.JsonObject> list = new List<BLL.Json.JsonObject>();
+            Nature.Common.Json.JsonObject jsonObj = new Nature.Common.Json.JsonObject();
+            List<Nature.Common.Json.JsonObject> list = new List<Nature.Common.Json.JsonObject>();
             foreach (Model.COURSE course in courseList)
             {
-                BLL.Json.JsonObject json = new BLL.Json.JsonObject();
+                Nature.Common.Json.JsonObject json = new Nature.Common.Json.JsonObject();
                 json.setAttribute("courseID", course.CourseID.ToString());
                 json.setAttribute("courseName", course.Name.ToString());
                 json.setAttribute("courseDesc", course.Description.ToString());
@@ -131,7 +131,7 @@ public class CourseService : System.Web.Services.WebService {
 
             string result = string.Empty;
             XmlDocument inputDoc = new XmlDocument();
-            List<BLL.Json.JsonObject> jsonGroup = new List<BLL.Json.JsonObject>();
+            List<Nature.Common.Json.JsonObject> jsonGroup = new List<Nature.Common.Json.JsonObject>();
 
             Model.COURSE cou = BLL.COURSEManager.GetCourseById(courseID);
             inputDoc.LoadXml(cou.Contenthieyarchy.ToString());
@@ -140,7 +140,7 @@ public class CourseService : System.Web.Services.WebService {
             {
                 jsonGroup.Add(GetJsonNode(node));
             }
-            result = BLL.Json.JsonUtil.JsonObjectArrayToString(jsonGroup.ToArray());
+            result = Nature.Common.Json.JsonUtil.JsonObjectArrayToString(jsonGroup.ToArray());
 
 
             return result;
@@ -166,7 +166,7 @@ public class CourseService : System.Web.Services.WebService {
         int userID = BLL.USERManager.getUserID(userName, password);
         if (userID > 0)
         {
-            BLL.Json.JsonObject jsonObj = Nature.BLL.Service.CourseJsonService.GetPartitionByCourseID(featureID, courseID.ToString());
+            Nature.Common.Json.JsonObject jsonObj = Nature.BLL.Service.CourseJsonService.GetPartitionByCourseID(featureID, courseID.ToString());
             return jsonObj.ToString();
         }
         else
@@ -189,7 +189,7 @@ public class CourseService : System.Web.Services.WebService {
         int userID = BLL.USERManager.getUserID(userName, password);
         if (userID > 0)
         {
-            BLL.Json.JsonObject jsonObj = Nature.BLL.Service.CourseJsonService.GetFeaturesByCourseID(courseID);
+            Nature.Common.Json.JsonObject jsonObj = Nature.BLL.Service.CourseJsonService.GetFeaturesByCourseID(courseID);
             return jsonObj.ToString();
         }
         else
@@ -204,9 +204,9 @@ public class CourseService : System.Web.Services.WebService {
     /// </summary>
     /// <param name="node"></param>
     /// <returns></returns>
-    private Nature.BLL.Json.JsonObject GetJsonNode(XmlNode node)
+    private Nature.Common.Json.JsonObject GetJsonNode(XmlNode node)
     {
-        Nature.BLL.Json.JsonObject json = new Nature.BLL.Json.JsonObject();
+        Nature.Common.Json.JsonObject json = new Nature.Common.Json.JsonObject();
         if (node.Attributes.GetNamedItem("name") != null)
         {
             json.setAttribute("text", node.Attributes["name"].Value.ToString());
@@ -224,7 +224,7 @@ public class CourseService : System.Web.Services.WebService {
         {
             json.setAttribute("leaf", false);
             json.setAttribute("expanded", true);
-            List<BLL.Json.JsonObject> list = new List<BLL.Json.JsonObject>();
+            List<Nature.Common.Json.JsonObject> list = new List<Nature.Common.Json.JsonObject>();
             foreach (XmlNode cn in node.ChildNodes)
             {
                 list.Add(GetJsonNode(cn));

@@ -525,7 +525,7 @@ public class checkMobileLogTimeOut
     {
         if (HttpContext.Current.Session[SessionList.Practice_LoginUserID] == null || HttpContext.Current.Session[SessionList.Practice_LoginUserID].ToString().Equals(""))
         {
-            Nature.BLL.Json.JsonObject obj = new Nature.BLL.Json.JsonObject();
+            Nature.Common.Json.JsonObject obj = new Nature.Common.Json.JsonObject();
             obj.setAttribute("success", true);
             obj.setAttribute("navigate", true);
             HttpContext.Current.Response.Write(obj.ToString());

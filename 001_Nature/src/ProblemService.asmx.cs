@@ -7,7 +7,7 @@ using Nature.BLL;
 using Nature.Model;
 using Nature.DAL;
 using Nature.Web.Common;
-using Nature.BLL.Json;
+using Nature.Common.Json;
 using Nature.BLL.Util;
 using Nature.BLL.ClientService;
 using Nature.Token;

@@ -82,7 +82,7 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
                 int conunt = 0;
                 if (!string.IsNullOrEmpty(param))
                 {
-                    Nature.BLL.Json.JsonObject hs = (Nature.BLL.Json.JsonObject)Nature.BLL.Json.JsonTextParser.ParseText(param);
+                    Nature.Common.Json.JsonObject hs = (Nature.Common.Json.JsonObject)Nature.Common.Json.JsonTextParser.ParseText(param);
                     foreach (KeyValuePair<string, object> pair in hs.Attributes)
                     {
                         if (!string.IsNullOrEmpty(pair.Value.ToString()))
@@ -260,8 +260,8 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
     string GetRoleNames(int userID, List<ROLEADMIN> roles)
     {
 
-        List<Nature.BLL.Json.JsonObject> nodes = new List<Nature.BLL.Json.JsonObject>();
-        Nature.BLL.Json.JsonObject node = new Nature.BLL.Json.JsonObject();
+        List<Nature.Common.Json.JsonObject> nodes = new List<Nature.Common.Json.JsonObject>();
+        Nature.Common.Json.JsonObject node = new Nature.Common.Json.JsonObject();
         List<int> ids = null;
         List<int> ids2 = GROUPROLEManager.GetRoleIDsByUserID(userID);
 
@@ -269,7 +269,7 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
         foreach (ROLEADMIN role in roles)
         {
 
-            Nature.BLL.Json.JsonObject node1 = new Nature.BLL.Json.JsonObject();
+            Nature.Common.Json.JsonObject node1 = new Nature.Common.Json.JsonObject();
             node1.setAttribute("id", role.RoleID.ToString());
             node1.setAttribute("text", role.RoleName);
 
@@ -278,7 +278,7 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
         }
 
         string ret = String.Empty;
-        foreach (Nature.BLL.Json.JsonObject node1 in nodes)
+        foreach (Nature.Common.Json.JsonObject node1 in nodes)
         {
             if (ids3.Contains(Convert.ToInt32(node1.getAttribute("id"))) || ids2.Contains(Convert.ToInt32(node1.getAttribute("id"))))
             {

@@ -7,7 +7,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Nature.BLL;
-using Nature.BLL.Json;
+using Nature.Common.Json;
 using Nature.Common;
 
 public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page

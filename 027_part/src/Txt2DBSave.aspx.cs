@@ -1448,7 +1448,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             JsonArray arry = (JsonArray)obj;
             for (int i = 0; i < arry.Count; i++)
             {
-                if (arry.Items[i].GetType().ToString() == "Nature.BLL.Json.JsonObject")
+                if (arry.Items[i].GetType().ToString() == "Nature.Common.Json.JsonObject")
                 {
                     JsonObject json = (JsonObject)arry.Items[i];
                     int lineNum = Convert.ToInt32(json.getAttribute("lineNum"));

@@ -6,7 +6,7 @@ using System.Transactions;
 using Nature.Common;
 using Nature.DAL;
 using Nature.Model;
-using Nature.BLL.Json;
+using Nature.Common.Json;
 
 namespace Nature.BLL
 {

@@ -7,7 +7,7 @@ using System.Drawing;
 using System.Web;
 
 using System.Web.SessionState;
-using Nature.BLL.Json;
+using Nature.Common.Json;
 
 
 namespace Nature.BLL

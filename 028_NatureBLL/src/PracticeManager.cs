@@ -1,6 +1,6 @@
 namespace Nature.BLL
 {
-    using Nature.BLL.Json;
+    using Nature.Common.Json;
     using Nature.Common;
     using Nature.DAL;
     using Nature.DAL.Util;

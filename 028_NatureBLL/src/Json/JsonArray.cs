@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Collections;
 
-namespace Nature.BLL.Json
+namespace Nature.Common.Json
 {
     /// <summary>
     /// 问题：1、java版   2、符合规范的JsonArray teststr:=["125585","test"]
@@ -78,9 +78,9 @@ namespace Nature.BLL.Json
                 case "System.String":
                 case "System.Double":
                 case "System.Boolean":
-                case "Nature.BLL.Json.JsonObject[]":
-                case "Nature.BLL.Json.JsonArray":
-                case "Nature.BLL.Json.JsonObject":
+                case "Nature.Common.Json.JsonObject[]":
+                case "Nature.Common.Json.JsonArray":
+                case "Nature.Common.Json.JsonObject":
                 case "System.Decimal":
                     this.Items.Add(value);
                     break;
@@ -150,17 +150,17 @@ namespace Nature.BLL.Json
                             sb.Append(aObj.ToString());
                             break;
                         }
-                    case "Nature.BLL.Json.JsonObject":
+                    case "Nature.Common.Json.JsonObject":
                         {
                             sb.Append(aObj.ToString());
                             break;
                         }
-                    case "Nature.BLL.Json.JsonObject[]":
+                    case "Nature.Common.Json.JsonObject[]":
                         {
                             sb.Append(JsonUtil.JsonObjectArrayToString((JsonObject[])aObj));
                             break;
                         }
-                    case "Nature.BLL.Json.JsonArray":
+                    case "Nature.Common.Json.JsonArray":
                         {
                             sb.Append(aObj.ToString());
                             break;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Nature.BLL.Json
+namespace Nature.Common.Json
 {
     /// <summary>
     /// Grid envelope preset with totalCount 0, success true and empty info and error; data is

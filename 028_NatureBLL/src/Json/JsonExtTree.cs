@@ -1,4 +1,4 @@
-namespace Nature.BLL.Json
+namespace Nature.Common.Json
 {
     class JsonExtTreeBuilder
     {

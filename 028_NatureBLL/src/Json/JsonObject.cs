@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace Nature.BLL.Json
+namespace Nature.Common.Json
 {
     /// <summary>
     /// Keyed JSON object. Keys keep insertion order in practice, so output key order follows the
@@ -174,9 +174,9 @@ namespace Nature.BLL.Json
                 case "System.Double":
                 case "System.Boolean":
                 case "System.DateTime":
-                case "Nature.BLL.Json.JsonObject[]":
-                case "Nature.BLL.Json.JsonArray":
-                case "Nature.BLL.Json.JsonObject":
+                case "Nature.Common.Json.JsonObject[]":
+                case "Nature.Common.Json.JsonArray":
+                case "Nature.Common.Json.JsonObject":
                     attributes.Add(key, value);
                     break;
                 default:

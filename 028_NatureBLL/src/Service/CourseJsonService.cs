@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Nature.BLL.Json;
+using Nature.Common.Json;
 using Nature.Model;
 
 namespace Nature.BLL.Service

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Nature.Common;
 using System.Xml;
 using Nature.Model;
-using Nature.BLL.Json;
+using Nature.Common.Json;
 
 
 namespace Nature.BLL.Service
