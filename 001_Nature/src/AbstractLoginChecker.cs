@@ -52,11 +52,11 @@ public class DORSATOLogin : AbstractLoginChecker
                 string fromPage = HttpContext.Current.Request["FromPage"];
                 string safeCode = HttpContext.Current.Request["SafeCode"];
                 string userCode = HttpContext.Current.Request["UserCode"];
-                Nature.BLL.Logger.getInstance().WriteLog(Nature.BLL.Logger.LEVEL.DEBUG, "登录接口测试", System.Web.HttpContext.Current.Request.Url.AbsolutePath);
-                Nature.BLL.Logger.getInstance().WriteLog(Nature.BLL.Logger.LEVEL.DEBUG, "登录接口测试", string.Join(",", System.Web.HttpContext.Current.Request.Form.AllKeys));
+                Nature.Common.Logger.getInstance().WriteLog(Nature.Common.Logger.LEVEL.DEBUG, "登录接口测试", System.Web.HttpContext.Current.Request.Url.AbsolutePath);
+                Nature.Common.Logger.getInstance().WriteLog(Nature.Common.Logger.LEVEL.DEBUG, "登录接口测试", string.Join(",", System.Web.HttpContext.Current.Request.Form.AllKeys));
                 if ("dorsato".Equals(fromPage) && "SAFE_CODE_PLACEHOLDER".Equals(safeCode))
                 {
-                    Nature.BLL.Logger.getInstance().WriteLog(Nature.BLL.Logger.LEVEL.DEBUG, "登录接口测试", userCode);
+                    Nature.Common.Logger.getInstance().WriteLog(Nature.Common.Logger.LEVEL.DEBUG, "登录接口测试", userCode);
                     if (!string.IsNullOrEmpty(userCode))
                     {
                         userCode = userCode.Substring(2);//截取前两位。

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using Nature.Common;
-using Nature.Common.Comparer;
 using Nature.BLL;
 using Nature.Model.WebModel;
 using System.Text;

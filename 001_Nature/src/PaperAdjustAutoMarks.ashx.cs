@@ -82,7 +82,7 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
             catch (Exception e)
             {
                 context.Response.AddHeader("Error", "exception");
-                Nature.BLL.Logger.getInstance().WriteLog(Nature.BLL.Logger.LEVEL.ERROR, "PaperAdjustAutoMarks.ashx", e.Message + "\n" + e.StackTrace);
+                Nature.Common.Logger.getInstance().WriteLog(Nature.Common.Logger.LEVEL.ERROR, "PaperAdjustAutoMarks.ashx", e.Message + "\n" + e.StackTrace);
                 context.Response.Write("错误信息：" + e.Message);
             }
         

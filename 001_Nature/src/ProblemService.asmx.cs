@@ -6,7 +6,6 @@ using System.Web.SessionState;
 using Nature.BLL;
 using Nature.Model;
 using Nature.DAL;
-using Nature.Web.Common;
 using Nature.Common.Json;
 using Nature.BLL.Util;
 using Nature.BLL.ClientService;

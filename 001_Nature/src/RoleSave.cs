@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.SessionState;
 using Nature.Common;
-using Nature.Common.Comparer;
 using Nature.BLL;
 using Nature.Model;
 using System.Collections.Generic;

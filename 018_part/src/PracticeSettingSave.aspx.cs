@@ -585,7 +585,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         catch (Exception ex)
         {
             Response.AddHeader("Error", "exception");
-            Nature.BLL.Logger.getInstance().WriteLog(Nature.BLL.Logger.LEVEL.Error, "PracticeSettingSave.aspx", ex.Message + "\n" + ex.StackTrace);
+            Nature.Common.Logger.getInstance().WriteLog(Nature.Common.Logger.LEVEL.Error, "PracticeSettingSave.aspx", ex.Message + "\n" + ex.StackTrace);
             Response.Write("错误信息：" + ex.Message);
         }
     }

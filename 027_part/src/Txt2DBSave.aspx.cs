@@ -3453,7 +3453,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         }
         catch (Exception exp)
         {
-            Nature.BLL.Logger.getInstance().WriteLog(Nature.BLL.Logger.LEVEL.ERROR, this, exp.Message + "\n" + exp.StackTrace);
+            Nature.Common.Logger.getInstance().WriteLog(Nature.Common.Logger.LEVEL.ERROR, this, exp.Message + "\n" + exp.StackTrace);
         }
     }
     private List<int> ImportExcelToDBSaveProblems(ExcelLoad loader, Dictionary<string, byte[]> imageDic, int userID)

@@ -7,7 +7,6 @@ using System.Web;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Nature.Common.Helper;
 using Nature.Common.Json;
 using Nature.Model;
 using Nature.Common;

@@ -7,7 +7,6 @@ using System.IO;
 using System.Web;
 using Nature.DAL.Util;
 using System.Xml;
-using Nature.Common.DocUtil;
 using Nature.Common.Json;
 
 namespace Nature.BLL
@@ -2039,7 +2038,7 @@ namespace Nature.BLL
                     }
                     foreach (DataRow dr in table_Partition.Rows)
                     {
-                        tableSb.AppendLine("<td width=\"" + td_size + "px\" align=\"center\"" + tdStyle + ">" + Nature.Common.Num2Cn.ConvertToZhCN(dr["Index"].ToString()) + "</td>");
+                        tableSb.AppendLine("<td width=\"" + td_size + "px\" align=\"center\"" + tdStyle + ">" + Num2Cn.ConvertToZhCN(dr["Index"].ToString()) + "</td>");
                     }
                     for (int j = 0; j < col_Headers.Count; j++)
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Nature.Model;
 using Nature.DAL;
+using Nature.Common;
 
 namespace Nature.BLL
 {

@@ -5,7 +5,6 @@ using Nature.DAL;
 using Nature.Model;
 using Nature.DAL.Util;
 using Nature.Common;
-using Nature.Core.Cache;
 
 namespace Nature.BLL
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Nature.DAL.Util;
 using System.Data.Common;
 using System.Data;
-using Nature.Common.Cache;
 
 namespace Nature.DAL
 {

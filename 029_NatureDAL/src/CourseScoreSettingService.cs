@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using Nature.DAL.Util;
 using Nature.Model;
-using Nature.Core.Logging;
 
 
 

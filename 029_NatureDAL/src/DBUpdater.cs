@@ -67,7 +67,7 @@ namespace Nature.DAL
         /// </summary>
         public static bool CreateDatabase(IDBHelper db)
         {
-            // The schema and first seed scripts run only when the UserRole table is found.
+            // The schema and first seed scripts run only when the UserRole table is not found.
             // N5Update and N5Data2 below run in both cases.
             bool bTableExisted = false;
             //常规 SQL Server 用户表的 SELECT 权限检查
@@ -79,7 +79,7 @@ namespace Nature.DAL
                 bTableExisted = true;
             }
 
-            if (bTableExisted)
+            if (!bTableExisted)
             {
 
                 String tableSQL = DALResource.N5SQL_small;

@@ -9,7 +9,6 @@ using Nature.Common.Json;
 using Nature.Common;
 using Aspose.Cells;
 using Aspose.Words;
-using Nature.Common.Web;
 using Nature.Model;
 using Nature.BLL;
 using System.Net.Security;

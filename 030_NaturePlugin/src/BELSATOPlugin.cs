@@ -2,8 +2,6 @@ using Aspose.Words;
 using Nature.BLL;
 using Nature.BLL.Util.Global;
 using Nature.Common;
-using Nature.Common.Definition;
-using Nature.Common.Web;
 using Nature.DAL;
 using Nature.DAL.Util;
 using Nature.Model;

@@ -7,11 +7,9 @@ using Nature.Common.Json;
 using Nature.DAL;
 using Nature.BLL.Util.Global;
 using Nature.Model.Enum;
-using Nature.Common.Definition;
 using AppLibrary;
 using Aspose.Words;
 using Nature.Common;
-using Nature.Common.Web;
 using System.Data.SqlClient;
 
 namespace Nature.Plugin

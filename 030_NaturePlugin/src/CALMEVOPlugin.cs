@@ -10,14 +10,12 @@ using Nature.DAL;
 using Nature.Common;
 
 using Aspose.Words;
-using Nature.Common.Web;
 using System.Web;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Data;
 using Nature.BLL.Util.Global;
 using Nature.Model.Enum;
-using Nature.Common.Definition;
 using AppLibrary;
 
 namespace Nature.Plugin

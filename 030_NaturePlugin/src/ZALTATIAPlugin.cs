@@ -6,7 +6,6 @@ using Nature.DAL.Util;
 using System.Data;
 using Nature.Common;
 using Nature.BLL;
-using Nature.AppLibrary;
 using System.Data.Common;
 using System.Web;
 using Nature.DAL;

@@ -8,7 +8,7 @@ namespace Nature.Common.Json
     /// Keyed JSON object. Keys keep insertion order in practice, so output key order follows the
     /// order of setAttribute calls.
     /// </summary>
-    public class JsonObject
+    public partial class JsonObject
     {
         protected Dictionary<string, Object> attributes;
 
@@ -24,11 +24,11 @@ namespace Nature.Common.Json
         }
 
         /// <summary>
-        /// text is ignored and the object starts empty.
+        /// the object starts with the attributes of the JSON object text.
         /// </summary>
         public JsonObject(String text)
         {
-            attributes = new Dictionary<string, Object>();
+            attributes = ((JsonObject)JsonTextParser.ParseText(text)).attributes;
         }
 
         public int Count
@@ -174,6 +174,8 @@ namespace Nature.Common.Json
                 case "System.Double":
                 case "System.Boolean":
                 case "System.DateTime":
+                case "System.Decimal":
+                case "System.Collections.Generic.List`1[Nature.Common.Json.JsonObject]":
                 case "Nature.Common.Json.JsonObject[]":
                 case "Nature.Common.Json.JsonArray":
                 case "Nature.Common.Json.JsonObject":

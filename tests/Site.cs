@@ -1,0 +1,54 @@
+using System.Diagnostics;
+using System.Net;
+using Xunit;
+
+namespace Nature.Tests;
+
+/// <summary>
+/// Starts the program with the README's start command before the tests and stops it after them.
+/// </summary>
+public sealed class Site : IDisposable
+{
+    public static readonly string Root = FindRoot();
+    public string Url { get; }
+
+    public Site()
+    {
+        Run("start.sh");
+        Url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8080") + "/";
+    }
+
+    public void Dispose() => Run("stop.sh");
+
+    /// <summary>A client with a session of its own (its cookies), as one browser.</summary>
+    public HttpClient NewClient() =>
+        new(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
+        { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(5) };
+
+    static void Run(string script)
+    {
+        using var p = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, script)) { WorkingDirectory = Root })!;
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new InvalidOperationException(script + " exited with " + p.ExitCode);
+    }
+
+    static string FindRoot()
+    {
+        var dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "start.sh"))) dir = Path.GetDirectoryName(dir)!;
+        return dir;
+    }
+}
+
+[CollectionDefinition("site")]
+public class SiteCollection : ICollectionFixture<Site> { }
+
+public static class Http
+{
+    /// <summary>Posts form fields (an action and its fields) and returns the answer's text.</summary>
+    public static async Task<string> Post(this HttpClient client, string url, params (string, string)[] fields)
+    {
+        var answer = await client.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))));
+        return await answer.Content.ReadAsStringAsync();
+    }
+}
