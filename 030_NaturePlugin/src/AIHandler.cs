@@ -12,7 +12,6 @@ using Aspose.Words;
 using Nature.Model;
 using Nature.BLL;
 using System.Net.Security;
-using Nature.BLL.Util;
 using Nature.DAL.Util;
 using Nature.DAL;
 

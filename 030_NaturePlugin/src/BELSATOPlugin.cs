@@ -1,6 +1,5 @@
 using Aspose.Words;
 using Nature.BLL;
-using Nature.BLL.Util.Global;
 using Nature.Common;
 using Nature.DAL;
 using Nature.DAL.Util;
@@ -10,8 +9,6 @@ using System.Collections.Generic;
 using System.Web;
 using Nature.Common.Json;
 using System.Data.SqlClient;
-using Nature.BLL.Util;
-using Nature.Model.Enum;
 using AppLibrary;
 
 namespace Nature.Plugin

@@ -1,12 +1,9 @@
 using System;
 using Nature.Model;
 using Nature.BLL;
-using Nature.BLL.Util;
 using Nature.DAL.Util;
 using Nature.Common.Json;
 using Nature.DAL;
-using Nature.BLL.Util.Global;
-using Nature.Model.Enum;
 using AppLibrary;
 using Aspose.Words;
 using Nature.Common;

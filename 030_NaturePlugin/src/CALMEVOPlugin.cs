@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Nature.Model;
 using Nature.BLL;
-using Nature.BLL.Util;
 using Nature.DAL.Util;
 using Nature.Common.Json;
 using Nature.DAL;
@@ -14,8 +13,6 @@ using System.Web;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Data;
-using Nature.BLL.Util.Global;
-using Nature.Model.Enum;
 using AppLibrary;
 
 namespace Nature.Plugin

@@ -125,7 +125,7 @@ namespace Nature.Plugin
                             strQustion += "<br> Instructor:" + userInfo.ChineseName + "[" + userInfo.UserCode + " " + userInfo.Name + "]";
                             //获取头像
                             string fileExt = string.Empty;
-                            byte[] photo = USERManager.GetUserPhoto(userInfo.UserID, ref fileExt);
+                            byte[] photo = USERManager.GetUserPhoto(userInfo.UserID, out fileExt);
                             if (photo != null && photo.Length > 0)
                             {
                                 strQustion += "<BR>";

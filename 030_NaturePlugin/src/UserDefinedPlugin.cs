@@ -10,7 +10,7 @@ using Nature.BLL;
 using Nature.Model;
 using Nature.Common;
 using Nature.DAL.Util;
-using Nature.Common.Json;
+using Json = Nature.Common.Json;
 using Nature.Plugin;
 
 
@@ -424,7 +424,7 @@ namespace Nature.Plugin
         public void GetDesktopJson()
         {
             int LoginUserID = Convert.ToInt32(HttpContext.Current.Session["LoginUserID"]);
-            int[] userRoles = BLL.USERROLEManager.GetRoles(LoginUserID);
+            List<int> userRoles = BLL.USERROLEManager.GetRoles(LoginUserID);
 
             List<Json.JsonObject> functionTreeJsonList = new List<Json.JsonObject>();
             //用户管理功能菜单
