@@ -20,16 +20,12 @@ using Nature.Common;
 using Nature.Common.Json;
 using Nature.Common.Kit;
 using Nature.Model;
-using Nature.Model.School;
 using Nature.Plugin;
-using Nature.Model.Cloud;
-using Nature.Model.SchoolInfo;
 using Nature.Token;
 using Nature.BLL;
 using Nature.BLL.Service;
 using ThoughtWorks.QRCode.Codec;
 using Nature.Model.Test;
-using Nature.Model.Chat;
 
 [WebService(Namespace = "ObraVioExamClient")]
 [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using Nature.Common;
 using Nature.BLL;
-using Nature.Model.WebModel;
 using System.Text;
 using Nature.Common.Json;
 using Nature.Model;

@@ -17,7 +17,6 @@ using System.Security.Cryptography;
 using Nature.BLL.DeliverGlobal;
 using Nature.Common;
 using Nature.DAL.Util;
-using Nature.Model.Modules;
 
 public class TestGenHanlder : IHttpHandler,IRequiresSessionState
 {

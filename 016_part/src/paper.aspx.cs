@@ -201,7 +201,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             filters.Add("AdminUserID", curUserID.ToString());
         }
 
-        dt = TestArrangeManager.GetTestArrangeInfoByAdminID(0, 100, ref totalCount, filters);
+        dt = TestArrangeManager.GetTestArrangeInfoByAdminID(0, 100, out totalCount, filters);
         List<JsonObject> list = new List<JsonObject>();
         foreach (DataRow row in dt.Rows)
         {
@@ -1532,10 +1532,10 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         TestArrange arrange = CacheManager.GetCache_TestArrange(arrangeID);
         if (arrange.TestBeginTime > DateTime.Now)
         {
-            JsonObject resJson = new JsonObject();
-            resJson.setAttribute("success", false);
-            resJson.setAttribute("msg", "考试尚未开始!");
-            this.Response.Write(resJson.ToString());
+            JsonObject resJson1 = new JsonObject();
+            resJson1.setAttribute("success", false);
+            resJson1.setAttribute("msg", "考试尚未开始!");
+            this.Response.Write(resJson1.ToString());
             return;
         }      
         Dictionary<int, AnswerCache> cache_answersheet = CacheManager.GetCache_AnswerSheet(paperID, userID);
@@ -2093,10 +2093,10 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         TestArrange arrange = CacheManager.GetCache_TestArrange(arrangeID);
         if (arrange.TestBeginTime > DateTime.Now) 
         {
-            JsonObject resJson = new JsonObject();
-            resJson.setAttribute("success", false);
-            resJson.setAttribute("msg", "考试尚未开始!");
-            this.Response.Write(resJson.ToString());
+            JsonObject resJson1 = new JsonObject();
+            resJson1.setAttribute("success", false);
+            resJson1.setAttribute("msg", "考试尚未开始!");
+            this.Response.Write(resJson1.ToString());
             return;
         }
        

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Nature.DAL;
-using Nature.DAL.Entity;
 using Nature.DAL.Util;
 using Nature.Model;
 using Nature.Common;

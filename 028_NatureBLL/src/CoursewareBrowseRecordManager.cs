@@ -4,7 +4,6 @@ using Nature.DAL;
 using Nature.Common;
 using Nature.Model;
 using Nature.Core;
-using Nature.Model.APP;
 namespace Nature.BLL
 {
     /// <summary>

@@ -120,7 +120,8 @@ namespace Nature.BLL
         /// <summary>
         /// 20151204 计数
         /// </summary>
-        _Count
+        _Count,
+        Param, UserID, UserCount, GroupID, UserGroupID, UserGroupRole_New, SubjectID, SubjectId, Paper_ID, Paper_Name, Table_Counts, ParamType_ProblemId, PAPERPROBLEM, TESTUSER, N_PROBLEM, P_ARRAY, P_COURSE, P_FILE
     }
 
     /// <summary>

@@ -845,7 +845,7 @@ namespace Nature.BLL
                     //向indexsearch提交检索后，取得匹配的docid，进行以下处理：
                     //从detail中提取题干和选项，用GetProblemHtmlOutLine转换同前提取内容
                     //计算两个样本内容的相似度，将超出阀值的内容报出
-                    int[] sim_ids = ProblemIndexManager.SearchSimilar(IndexPath, outline);
+                    List<int> sim_ids = ProblemIndexManager.SearchSimilar(IndexPath, outline);
                     foreach (int sim_problemID in sim_ids)
                     {
                         PROBLEM inDb_problem = PROBLEMManager.GetProblem(sim_problemID);

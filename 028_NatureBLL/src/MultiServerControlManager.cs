@@ -494,8 +494,8 @@ namespace Nature.BLL
 
             }
 
-            TimeSpan ts1 = (DateTime.Now - dt_begin);
-            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，共下载了" + download_count + "份考试数据。，用时:" + ts1.TotalMilliseconds + "毫秒。");
+            TimeSpan ts0 = (DateTime.Now - dt_begin);
+            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，共下载了" + download_count + "份考试数据。，用时:" + ts0.TotalMilliseconds + "毫秒。");
             JsonObject jo1 = new JsonObject();
             jo1.setAttribute("success", true);
             jo1.setAttribute("download_count", (double)download_count);
@@ -723,8 +723,8 @@ namespace Nature.BLL
 
             }
 
-            TimeSpan ts1 = (DateTime.Now - dt_begin);
-            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，用时:" + ts1.TotalMilliseconds + "毫秒。");
+            TimeSpan ts0 = (DateTime.Now - dt_begin);
+            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，用时:" + ts0.TotalMilliseconds + "毫秒。");
 
             return true;
         }
@@ -763,7 +763,7 @@ namespace Nature.BLL
             // which images must be pushed.
             if (ts.TestMode == 0)
             {
-                Dictionary<int, Common.Json.JsonObject> problems = CacheManager.GetCache_PaperProblems(paperID);
+                Dictionary<int, Model.Test.ProblemCache> problems = CacheManager.GetCache_PaperProblems(paperID);
                 foreach (int problemID in problems.Keys)
                 {
                     if (!problemIDs.Contains(problemID))
@@ -795,7 +795,7 @@ namespace Nature.BLL
                     Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushExamDataTOSubServer", "02.推送关联试卷" + fid + ",result:" + result);
 
 
-                    Dictionary<int, Common.Json.JsonObject> problems =CacheManager.GetCache_PaperProblems(Convert.ToInt32(fid));
+                    Dictionary<int, Model.Test.ProblemCache> problems =CacheManager.GetCache_PaperProblems(Convert.ToInt32(fid));
                     foreach (int problemID in problems.Keys)
                     {
                         if (!problemIDs.Contains(problemID)) {

@@ -143,7 +143,7 @@ namespace Nature.BLL
             featurevalues = featureValues;
             // featureValues must contain key 1. Its value selects the feature partition, and that
             // partition's ID becomes the type partition.
-            FeaturepartitionBE be1 = FEATUREPARTITIONManager.GetFeaturePartitonByValue(1, featureValues[1]);
+            FEATUREPARTITION be1 = FEATUREPARTITIONManager.GetFeaturePartitonByValue(1, featureValues[1]);
             // Assigns the field, not TypePartitionID, so mObjExt is not rebuilt here.
             // BuildProblemXML still needs Ext to have been set beforehand.
             typePartitionID = be1.FeaturepartitionID;
@@ -1211,7 +1211,7 @@ namespace Nature.BLL
         }
         #endregion
 
-        private static string GetHtmlNodeAttributeValue(string htmlTag, string attrName)
+        internal static string GetHtmlNodeAttributeValue(string htmlTag, string attrName)
         {
             int iStart = 0, iEnd = 0;
 
@@ -1223,7 +1223,7 @@ namespace Nature.BLL
         /// and iEnd. A quoted value keeps its inner spaces. An unquoted value ends at whitespace or
         /// '&gt;'.
         /// </summary>
-        private static string GetHtmlNodeAttributeValue(string htmlTag, string attrName, out int iStart, out int iEnd)
+        internal static string GetHtmlNodeAttributeValue(string htmlTag, string attrName, out int iStart, out int iEnd)
         {
             string result = string.Empty;
             iStart = 0;

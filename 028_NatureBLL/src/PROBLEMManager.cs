@@ -4,7 +4,6 @@ namespace Nature.BLL
     using Nature.DAL;
     using Nature.DAL.Util;
     using Nature.Model;
-    using Nature.Model.Util;
     using System;
     using System.Collections.Generic;
     using System.Data;

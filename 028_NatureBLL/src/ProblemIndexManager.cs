@@ -23,7 +23,7 @@ using Lucene.Net.Search;
 
 using Lucene.Net.Analysis.Standard;
 
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 
 namespace Nature.BLL
 {
@@ -109,11 +109,11 @@ namespace Nature.BLL
 
             Logger.Log(Logger.LEVEL.SUPER, "BuildCourseIndexes", "createnew:" + createnew + ",CoursePath:" + CoursePath + ",curProblemID:" + curProblemID);
 
-            StandardAnalyzer analyzer = new StandardAnalyzer();
+            StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
             // Passing createnew as true makes Lucene start an empty index in CoursePath. Passing
             // false appends to the existing one, so only problems changed since lastCreated get
             // added on top of what is already indexed.
-            IndexWriter writer = new IndexWriter(CoursePath, analyzer, createnew, IndexWriter.MaxFieldLength.UNLIMITED);
+            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(CoursePath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (createnew) ? OpenMode.CREATE : OpenMode.APPEND });
 
             IDBHelper dbh = DBUtil.GetInstance();
             int fetchSize = 500;//每次取多少
@@ -216,8 +216,8 @@ namespace Nature.BLL
                 Logger.Log(Logger.LEVEL.NORMAL, "ProblemIndexManager.BuildCoursesIndexes", "创建索引过程中发生异常！" + ex.Message + ex.StackTrace);
             }
 
-            writer.Optimize();
-            writer.Close();
+            writer.ForceMerge(1);
+            writer.Dispose();
             // The shared flag is cleared here even though this method never sets it. A caller that
             // set it before a build sees it cleared when any course build finishes.
             isBuildIndexs = false;
@@ -296,11 +296,11 @@ namespace Nature.BLL
                             createNewForCourse = true;
                         }
                         Logger.Log(Logger.LEVEL.SUPER, "BuildAllINdexes", "hasIndex:" + createnew + ",Path:" + dataPath + ",curProblemID:" + curProblemID);
-                        StandardAnalyzer analyzer = new StandardAnalyzer();
+                        StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
                         // A writer is opened and closed for every row, on that row's course
                         // folder. This is needed because consecutive rows can belong to different
                         // courses. createNewForCourse is true only when the folder was just made.
-                        IndexWriter writer = new IndexWriter(courseIndexPath, analyzer, createNewForCourse, IndexWriter.MaxFieldLength.UNLIMITED);
+                        IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(courseIndexPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (createNewForCourse) ? OpenMode.CREATE : OpenMode.APPEND });
 
                         Document doc = new Document();
                         int problemid = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
@@ -351,8 +351,8 @@ namespace Nature.BLL
                             curProblemID = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
                             Logger.Log(Logger.LEVEL.DEBUG, "创建索引：" + courseid + "|" + problemid + "|", pContent);
 
-                            writer.Optimize();//优化后关掉
-                            writer.Close();
+                            writer.ForceMerge(1);//优化后关掉
+                            writer.Dispose();
 
                         }catch(Exception ex)
                         {
@@ -429,10 +429,10 @@ namespace Nature.BLL
             // This method builds a single combined index directly in dataPath and records that
             // folder as IndexPath for GetIndexesPath.
             ConfigService.SaveConfig("IndexPath", dataPath);
-            StandardAnalyzer analyzer = new StandardAnalyzer();
+            StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
             // A new index is started only when there is no saved checkpoint. Otherwise the writer
             // appends after the saved problem ID.
-            IndexWriter writer = new IndexWriter(dataPath, analyzer, curProblemID == 0, IndexWriter.MaxFieldLength.UNLIMITED);
+            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(dataPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (curProblemID == 0) ? OpenMode.CREATE : OpenMode.APPEND });
 
             IDBHelper dbh = DBUtil.GetInstance();
             object count = dbh.ExecuteScalar("select count(*) FROM problem where problemid>@curProblemID", new DbParameter[] {
@@ -508,8 +508,8 @@ namespace Nature.BLL
             }
 
 
-            writer.Optimize();
-            writer.Close();
+            writer.ForceMerge(1);
+            writer.Dispose();
             isBuildIndexs = false;
 
             Logger.Log(Logger.LEVEL.NORMAL, "ProblemIndexManager.BuildAllIndexes_old", "结束索引创建进程！CurProblemID:" + curProblemID);
@@ -569,8 +569,8 @@ namespace Nature.BLL
             if (!Directory.Exists(PhysicalPath))
                 Directory.CreateDirectory(PhysicalPath);
 
-            StandardAnalyzer analyzer = new StandardAnalyzer();
-            IndexWriter writer = new IndexWriter(PhysicalPath, analyzer,  false, IndexWriter.MaxFieldLength.UNLIMITED);
+            StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
+            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(PhysicalPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (false) ? OpenMode.CREATE : OpenMode.APPEND });
             Document doc = new Document();
             string pContent = PROBLEMLoader.GetProblemHtmlOutLine(problemDetails);
 
@@ -579,8 +579,8 @@ namespace Nature.BLL
             doc.Add(new Field("PROBLEMID", System.Convert.ToString(problemID), Field.Store.YES, Field.Index.NOT_ANALYZED));
             writer.AddDocument(doc);
 
-            writer.Optimize();
-            writer.Close();
+            writer.ForceMerge(1);
+            writer.Dispose();
 
             ConfigService.SaveConfig("Indexes_Finished_ProblemID", Convert.ToString(problemID));
 
@@ -601,8 +601,8 @@ namespace Nature.BLL
                 return;
             }
 
-            StandardAnalyzer analyzer = new StandardAnalyzer();
-            IndexWriter writer = new IndexWriter(PhysicalPath, analyzer, false, IndexWriter.MaxFieldLength.UNLIMITED);
+            StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
+            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(PhysicalPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (false) ? OpenMode.CREATE : OpenMode.APPEND });
 
             Document doc = new Document();
             string pContent = PROBLEMLoader.GetProblemHtmlOutLine(problemDetails);
@@ -616,8 +616,8 @@ namespace Nature.BLL
                 writer.UpdateDocument(new Term("PROBLEMID", System.Convert.ToString(problemID)), doc);
 
 
-            writer.Optimize();
-            writer.Close();
+            writer.ForceMerge(1);
+            writer.Dispose();
         }
 
         /// <summary>
@@ -780,7 +780,7 @@ namespace Nature.BLL
 
                 if (courseID > 0)
                 {
-                    IndexSearcher searcher = new IndexSearcher(Path.Combine(indexPath, "Course_" + courseID));
+                    IndexSearcher searcher = new IndexSearcher(DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(Path.Combine(indexPath, "Course_" + courseID))));
                     for (int i = 0; i < searchWords.Length; i++)
                     {
 
@@ -802,7 +802,7 @@ namespace Nature.BLL
                             phraseQuery.Add(new Term("Details", c.ToString()));
 
                         }
-                        phraseQuery.SetSlop(0);
+                        phraseQuery.Slop = 0;
 
                         if (isEnglish)
                         {
@@ -819,7 +819,7 @@ namespace Nature.BLL
                         {
                             // The index is already per course. The COURSEID filter also limits
                             // hits to documents stored with this course ID.
-                            Filter filter = new QueryFilter(new TermQuery(new Term("COURSEID", courseID.ToString())));
+                            Filter filter = new QueryWrapperFilter(new TermQuery(new Term("COURSEID", courseID.ToString())));
 
                             topDocs = searcher.Search(query, filter, 5000000);
                         }
@@ -827,10 +827,10 @@ namespace Nature.BLL
                         {
                             topDocs = searcher.Search(query, 5000000);
                         }
-                        ScoreDoc[] scoreDocs = topDocs.scoreDocs;
+                        ScoreDoc[] scoreDocs = topDocs.ScoreDocs;
                         for (int cd = 0; cd < scoreDocs.Length; cd++)
                         {
-                            string problemID = searcher.Doc(scoreDocs[cd].doc).Get("PROBLEMID");
+                            string problemID = searcher.Doc(scoreDocs[cd].Doc).Get("PROBLEMID");
 
 
 
@@ -888,14 +888,14 @@ namespace Nature.BLL
         {
             // The query text goes through the same analyzer as the indexed Details, so the tokens
             // compare like the indexed terms.
-            StandardAnalyzer analyzer = new StandardAnalyzer();
+            StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
             System.IO.StringReader reader1 = new System.IO.StringReader(text);
-            TokenStream tokenStream = analyzer.TokenStream("Details", reader1);
-            Lucene.Net.Analysis.Token t = null;
+            TokenStream tokenStream = analyzer.GetTokenStream("Details", reader1);
+            Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute t = tokenStream.AddAttribute<Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute>(); tokenStream.Reset();
             List<string> searchToken = new List<string>();
-            while ((t = tokenStream.Next()) != null)
+            while (tokenStream.IncrementToken())
             {
-                searchToken.Add(t.TermText());
+                searchToken.Add(t.ToString());
             }
 
             List<int> result = new List<int>();
@@ -912,7 +912,7 @@ namespace Nature.BLL
                 tempIndexesPath = Path.Combine(indexPath, "Course_" + courseID);
             }
             // With courseID 0 or below, indexPath itself is opened as the index.
-            IndexSearcher searcher = new IndexSearcher(tempIndexesPath);
+            IndexSearcher searcher = new IndexSearcher(DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(tempIndexesPath)));
 
             DataTable dt = new DataTable();
             dt.Columns.Add("ProblemID");
@@ -924,7 +924,7 @@ namespace Nature.BLL
             if (courseID > 0)
             {
                 Query rq = new TermQuery(new Term("COURSEID", courseID.ToString()));
-                booleanquery.Add(rq, Lucene.Net.Search.BooleanClause.Occur.MUST);
+                booleanquery.Add(rq, Occur.MUST);
             }
 
             foreach (string token in searchToken)
@@ -952,14 +952,14 @@ namespace Nature.BLL
                 if (isEnglish)
                 {
                     query = new TermQuery(new Term("Details", token));
-                    booleanquery.Add(query, BooleanClause.Occur.SHOULD);
+                    booleanquery.Add(query, Occur.SHOULD);
                 }
                 else
                 {
 
                     foreach (char c in str)
                     {
-                        booleanquery.Add(new TermQuery(new Term("Details", c.ToString())), BooleanClause.Occur.SHOULD);
+                        booleanquery.Add(new TermQuery(new Term("Details", c.ToString())), Occur.SHOULD);
                     }
                 }
 
@@ -969,7 +969,7 @@ namespace Nature.BLL
             // The required number of matching SHOULD clauses is 75% of all clauses, rounded up.
             // The count includes the MUST course clause. For example, 4 tokens plus the course
             // clause make 5 clauses, and ceil(3.75) gives 4.
-            booleanquery.SetMinimumNumberShouldMatch(Convert.ToInt32(Math.Ceiling(booleanquery.Clauses().Count * 0.75)));//75%相符合
+            booleanquery.MinimumNumberShouldMatch = Convert.ToInt32(Math.Ceiling(booleanquery.Clauses.Count * 0.75));//75%相符合
 
 
             List<int> problemIDList = new List<int>();
@@ -978,7 +978,7 @@ namespace Nature.BLL
             TopDocs topDocs = null; 
             if (courseID > 0)
             {
-                Filter filter = new QueryFilter(new TermQuery(new Term("COURSEID", courseID.ToString())));
+                Filter filter = new QueryWrapperFilter(new TermQuery(new Term("COURSEID", courseID.ToString())));
 
                 topDocs = searcher.Search(booleanquery, filter, 500000);
             }
@@ -986,11 +986,11 @@ namespace Nature.BLL
             {
                 topDocs = searcher.Search(booleanquery, 500000);
             }
-            ScoreDoc[] queryScoreDoc = topDocs.scoreDocs;
+            ScoreDoc[] queryScoreDoc = topDocs.ScoreDocs;
 
             foreach (ScoreDoc sd in queryScoreDoc)
             {
-                int problemID = Convert.ToInt32(searcher.Doc(sd.doc).Get("PROBLEMID"));
+                int problemID = Convert.ToInt32(searcher.Doc(sd.Doc).Get("PROBLEMID"));
 
                 // A problem indexed under several contents gives several hits, and only its first,
                 // best-scored one is kept.
@@ -1010,14 +1010,14 @@ namespace Nature.BLL
         public static List<int> SearchSimilar(string indexPath, int courseID,int contentID, string text)
         {
 
-            StandardAnalyzer analyzer = new StandardAnalyzer();
+            StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
             System.IO.StringReader reader1 = new System.IO.StringReader(text);
-            TokenStream tokenStream = analyzer.TokenStream("Details", reader1);
-            Lucene.Net.Analysis.Token t = null;
+            TokenStream tokenStream = analyzer.GetTokenStream("Details", reader1);
+            Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute t = tokenStream.AddAttribute<Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute>(); tokenStream.Reset();
             List<string> searchToken = new List<string>();
-            while ((t = tokenStream.Next()) != null)
+            while (tokenStream.IncrementToken())
             {
-                searchToken.Add(t.TermText());
+                searchToken.Add(t.ToString());
             }
 
             List<int> result = new List<int>();
@@ -1032,7 +1032,7 @@ namespace Nature.BLL
             {
                 tempIndexesPath = Path.Combine(indexPath, "Course_" + courseID);
             }
-            IndexSearcher searcher = new IndexSearcher(tempIndexesPath);
+            IndexSearcher searcher = new IndexSearcher(DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(tempIndexesPath)));
 
             DataTable dt = new DataTable();
             dt.Columns.Add("ProblemID");
@@ -1045,7 +1045,7 @@ namespace Nature.BLL
             if (contentID > 0)
             {
                 Query rq = new TermQuery(new Term("CONTENTID", contentID.ToString()));
-                booleanquery.Add(rq, Lucene.Net.Search.BooleanClause.Occur.MUST);
+                booleanquery.Add(rq, Occur.MUST);
             }
 
             foreach (string token in searchToken)
@@ -1073,21 +1073,21 @@ namespace Nature.BLL
                 if (isEnglish)
                 {
                     query = new TermQuery(new Term("Details", token));
-                    booleanquery.Add(query, BooleanClause.Occur.SHOULD);
+                    booleanquery.Add(query, Occur.SHOULD);
                 }
                 else
                 {
                     
                     foreach (char c in str)
                     {
-                        booleanquery.Add(new TermQuery(new Term("Details", c.ToString())), BooleanClause.Occur.SHOULD);
+                        booleanquery.Add(new TermQuery(new Term("Details", c.ToString())), Occur.SHOULD);
                     }
                 }
             }
 
 
             // Same rule with 80%. For example, 9 clauses need ceil(7.2), which is 8 matches.
-            booleanquery.SetMinimumNumberShouldMatch(Convert.ToInt32(Math.Ceiling(booleanquery.Clauses().Count * 0.8)));//80%相符合
+            booleanquery.MinimumNumberShouldMatch = Convert.ToInt32(Math.Ceiling(booleanquery.Clauses.Count * 0.8));//80%相符合
 
             List<int> problemIDList = new List<int>();
 
@@ -1095,7 +1095,7 @@ namespace Nature.BLL
             TopDocs topDocs = null;
             if (contentID > 0)
             {
-                Filter filter = new QueryFilter(new TermQuery(new Term("CONTENTID", contentID.ToString())));
+                Filter filter = new QueryWrapperFilter(new TermQuery(new Term("CONTENTID", contentID.ToString())));
 
                 topDocs = searcher.Search(booleanquery, filter, 500000);
             }
@@ -1103,18 +1103,18 @@ namespace Nature.BLL
             {
                 topDocs = searcher.Search(booleanquery, 5000000);
             }
-            ScoreDoc[] queryScoreDoc = topDocs.scoreDocs;
+            ScoreDoc[] queryScoreDoc = topDocs.ScoreDocs;
 
             foreach (ScoreDoc sd in queryScoreDoc)
             {
-                problemIDList.Add(Convert.ToInt32(searcher.Doc(sd.doc).Get("PROBLEMID")));
+                problemIDList.Add(Convert.ToInt32(searcher.Doc(sd.Doc).Get("PROBLEMID")));
             }
             return problemIDList;
         }
 
         public void QueryParser2()
         {
-            QueryParser q = new QueryParser("糖皮质激素的生理作用", new StandardAnalyzer());
+            QueryParser q = new QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48, "糖皮质激素的生理作用", new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48));
         }
         
 

@@ -1090,7 +1090,7 @@ namespace Nature.BLL
             }
             DataTable dtStuGroups = GROUPUSERService.GetGroupUserByUserIDs(studentIDs);
 
-            Dictionary<int,GROUPINFO> dictGroup = CacheManager.GetCache_Groups();
+            List<GROUPINFO> dictGroup = CacheManager.GetCache_Groups();
             foreach (TestStudent ts in tstudents)
             {
                 // One filter on the prefetched group table per student, so there is a single
@@ -1131,7 +1131,7 @@ namespace Nature.BLL
             }
             DataTable dtStuGroups = GROUPUSERService.GetGroupUserByUserIDs(studentIDs);
 
-            Dictionary<int, GROUPINFO> dictGroup = CacheManager.GetCache_Groups();
+            List<GROUPINFO> dictGroup = CacheManager.GetCache_Groups();
             foreach (TestStudent ts in tstudents)
             {
                 DataRow[] drs = dtStuGroups.Select("UserID=" + ts.StudentUserID);

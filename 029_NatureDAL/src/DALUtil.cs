@@ -63,7 +63,7 @@ namespace Nature.DAL {
 			foreach (string s in ids) {
 				intList.Add(Convert.ToInt32(s));
 			}
-			return Util.Join(intList);
+			return Nature.Common.Util.Join(intList);
 		}
 
 		/// <summary>

@@ -1,7 +1,6 @@
 using Nature.DAL.Util;
 using Nature.DAL;
 using Nature.Common;
-using Nature.BLL.PaperExt;
 using HtmlAgilityPack;
 
 namespace Nature.BLL.Export

@@ -9,7 +9,6 @@ using Nature.Common;
 using Nature.Common.Json;
 using Nature.Model;
 using Nature.Model.Test;
-using Nature.Model.Util;
 using Nature.Model.Problems;
 using System.Web.SessionState;
 using System.Text.RegularExpressions;

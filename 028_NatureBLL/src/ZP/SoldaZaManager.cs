@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using Nature.DAL.ZP;
-using Nature.Model.ZP;
 
 namespace Nature.BLL.ZP
 {

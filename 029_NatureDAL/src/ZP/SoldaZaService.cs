@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using Nature.DAL;
 using Nature.Model;
-using Nature.DAL.Services.Dao;
 
 namespace Nature.DAL.ZP
 {
