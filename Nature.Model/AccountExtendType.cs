@@ -1,0 +1,12 @@
+namespace Nature.Model
+{
+    /// <summary>
+    /// 第三方登录账号的类型，0 为无
+    /// </summary>
+    public enum AccountExtendType
+    {
+        QQ = 1,
+        WeiXin = 2,
+        WXGZH = 3
+    }
+}
