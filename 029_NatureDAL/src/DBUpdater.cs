@@ -1234,7 +1234,7 @@ namespace Nature.DAL
         /// <summary>
         /// 处理题目文本中的媒体标签：填空替换为下划线，公式保留，图片清空src
         /// </summary>
-        private static string ProcessImage(string strText, string Details, Dictionary<string, string> replace_images)
+        internal static string ProcessImage(string strText, string Details, Dictionary<string, string> replace_images)
         {
             Regex mediaRegex = new Regex("<(img|embed|video|audio|bgsound|object)[^<>]*>", RegexOptions.IgnoreCase);
             MatchCollection mediaMatches = mediaRegex.Matches(strText);

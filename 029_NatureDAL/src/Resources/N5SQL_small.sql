@@ -555,7 +555,7 @@ CREATE TABLE [dbo].[PROBLEMGROUP] (
     [ProblemHierarchy] nvarchar(max) NULL,
     [Scripts] nvarchar(max) NULL,
     [Data] image NULL,
-    [Hash] nvarchar(max) NULL,
+    [Hash] varbinary(max) NULL,
     [ProblemHash] nvarchar(max) NULL,
     [SN] uniqueidentifier NULL DEFAULT (newid()),
     [Revision] int NULL DEFAULT (0),
@@ -575,7 +575,7 @@ CREATE TABLE [dbo].[PROBLEM] (
     [ProblemHierarchy] nvarchar(max) NULL,
     [ProblemCode] nvarchar(max) NULL,
     [Data] image NULL,
-    [Hash] nvarchar(max) NULL,
+    [Hash] varbinary(max) NULL,
     [ProblemHash] nvarchar(max) NULL,
     [SN] uniqueidentifier NULL DEFAULT (newid()),
     [Revision] int NULL DEFAULT (0),
@@ -585,6 +585,13 @@ CREATE TABLE [dbo].[PROBLEM] (
     [Created] datetime NULL DEFAULT (getdate()),
     [CreateID] int NULL,
     CONSTRAINT [PK_PROBLEM] PRIMARY KEY ([ProblemID])
+)
+GO
+
+CREATE TABLE [dbo].[ProblemLock] (
+    [ProblemID] int NULL,
+    [SubjectID] int NULL,
+    [LockToDate] datetime NULL
 )
 GO
 
