@@ -66,6 +66,12 @@ IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 201) INSERT INT
 IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 202) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (202, N'课程成绩录入', 1, 200, 0)
 IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 203) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (203, N'课程成绩查询', 1, 200, 0)
 IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 204) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (204, N'课程成绩配置', 1, 200, 0)
+IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 11) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (11, N'指标编辑删除', 1, 10, 0)
+IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 20) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (20, N'学科管理', 0, NULL, 0)
+IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 35) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (35, N'课程导入导出', 1, 30, 0)
+IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 100) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (100, N'试题审核管理', 1, 50, 0)
+IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 160) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (160, N'学生组管理', 1, 10, 0)
+IF NOT EXISTS (SELECT * FROM [dbo].[RightItem] WHERE [RightID] = 170) INSERT INTO [dbo].[RightItem] ([RightID], [Name], [Level], [ParentID], [Type]) VALUES (170, N'链接菜单', 1, 10, 0)
 SET IDENTITY_INSERT [dbo].[RightItem] OFF
 GO
 
