@@ -1,5 +1,3 @@
-using System;
-
 namespace Nature.BLL
 {
     /// <summary>
