@@ -1326,7 +1326,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         }
 
         Response.Flush();
-        Response.End();
+        Context.ApplicationInstance.CompleteRequest();
     }
     #endregion
 

@@ -167,7 +167,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         
         //根据 userId 获取图像路径
         string photoExt = string.Empty;
-        byte[] picBytes = USERManager.GetUserPhoto(userID, ref photoExt);
+        byte[] picBytes = USERManager.GetUserPhoto(userID, out photoExt);
         if (picBytes != null && picBytes.Length > 0)
         {
             string localPath = HttpContext.Current.Server.MapPath("~/");
@@ -213,7 +213,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             if (!File.Exists(photo_name))
             {
                 string photoExt = string.Empty;
-                byte[] picBytes = USERManager.GetUserPhoto(userID, ref photoExt);           
+                byte[] picBytes = USERManager.GetUserPhoto(userID, out photoExt);           
                 //写文件到本地
                 if (picBytes != null && picBytes.Length > 0)
                 {

@@ -298,8 +298,8 @@ public partial class CommonCmp_Data_User : Page
                     }
                     implThread.userID = Convert.ToInt32(Session["LoginUserID"]);
                     implThread.userIP = Request.UserHostAddress;
-                    ThreadStart ts = new ThreadStart(implThread.ExportUsersThread);
-                    Session["thread"] = new Thread(ts);
+                    ThreadStart threadStart = new ThreadStart(implThread.ExportUsersThread);
+                    Session["thread"] = new Thread(threadStart);
                     ((Thread)Session["thread"]).Start();
                     Response.Write("{success:true,start:true }  ");
                 }

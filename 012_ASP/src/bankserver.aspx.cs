@@ -1283,8 +1283,8 @@ namespace ASP
                 Nature.Common.Json.JsonArray jsonarr = obj.getAttribute("data") as Nature.Common.Json.JsonArray;
                 foreach (object object1 in jsonarr.Items)
                 {
-                    Nature.Common.Json.JsonObject obj1 = object1 as Nature.Common.Json.JsonObject;
-                    string commodityName = obj1.getAttribute("COMMODITYNAME").ToString();
+                    Nature.Common.Json.JsonObject commodityObj = object1 as Nature.Common.Json.JsonObject;
+                    string commodityName = commodityObj.getAttribute("COMMODITYNAME").ToString();
 
                     List<Nature.Model.COURSE> courseList = courses.FindAll(c_temp =>
                     {

@@ -27,7 +27,7 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
         {
             try
             {
-                if (!CheckUser.checkUserTimeOut())
+                if (CheckUser.checkUserTimeOut())
                 {
                     _userid = Session["LoginUserID"].ToString();
                     id = Request.Form["courseID"];

@@ -2060,10 +2060,9 @@ GROUP BY pc.[ContentID]
 GO
 
 CREATE VIEW [dbo].[View_CourseStat] AS
-SELECT c.[CourseID], count(p.[ProblemID]) AS [ProblemCount], min(p.[LastUpdated]) AS [MinUpdated], max(p.[LastUpdated]) AS [MaxUpdated]
-FROM [dbo].[COURSE] c
-    LEFT JOIN [dbo].[PROBLEM] p ON p.[CourseID] = c.[CourseID]
-GROUP BY c.[CourseID]
+SELECT p.[CourseID], count(p.[ProblemID]) AS [ProblemCount], min(p.[LastUpdated]) AS [MinUpdated], max(p.[LastUpdated]) AS [MaxUpdated]
+FROM [dbo].[PROBLEM] p
+GROUP BY p.[CourseID]
 GO
 
 CREATE VIEW [dbo].[View_CoursewareTotal] AS

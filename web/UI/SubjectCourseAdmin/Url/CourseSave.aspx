@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="UI_SubjectCourseAdmin_Url_CourseSave" %>
