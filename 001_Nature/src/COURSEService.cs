@@ -24,7 +24,7 @@ public class CourseService : System.Web.Services.WebService {
         Nature.Common.Json.JsonObject jsonObj = new Nature.Common.Json.JsonObject();
         if (userID > 0)
         {
-            if (BLL.Right.GetRightItem(userID, BLL.RightItem.Practice_TestItem_Add_Edit))
+            if (BLL.Right.GetRightItem(userID, Model.RightItem.Practice_TestItem_Add_Edit))
             {
                 jsonObj.setAttribute("success", true);
                 Context.Session["UserID"] = userID;

@@ -46,7 +46,7 @@ public class DateRecover
                 Logger.Log(Logger.LEVEL.DEBUG, "RecoverExamData调试", "IsRecoverDataFormMultiServer=false");
                 return false;
             }
-            List<ServerConfig> serverConfigList = ServerConfigService.GetServerConfig();
+            List<ServerConfig> serverConfigList = ServerConfigManager.GetServerConfig();
 
             Logger.Log(Logger.LEVEL.DEBUG, "RecoverExamData调试", "serverConfigList.Count:" + serverConfigList.Count);
             // 考试数据通讯接口

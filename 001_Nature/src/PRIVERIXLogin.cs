@@ -11,7 +11,6 @@ using System.Data.SqlClient;
 using Nature.Model;
 using System.Data.OleDb;
 using Nature.Common;
-using Nature.BLL.Server;
 using Nature.Common.Json;
 using Nature.Token;
 

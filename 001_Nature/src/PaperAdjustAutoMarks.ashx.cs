@@ -17,7 +17,7 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
       
             try
             {
-                if (Nature.BLL.CheckUser.checkUserTimeOut())
+                if (CheckUser.checkUserTimeOut())
                 {
                     context.Response.ClearContent();
                     context.Response.ContentType = "application/json";

@@ -265,10 +265,10 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
         PAPER paper = PaperManager.GetPaper(paperID);
         if (paper == null)
         {
-            JsonObject js = new JsonObject();
-            js.setAttribute("success", false);
-            js.setAttribute("msg", "找不到试卷！");
-            return js;
+            JsonObject jsErr = new JsonObject();
+            jsErr.setAttribute("success", false);
+            jsErr.setAttribute("msg", "找不到试卷！");
+            return jsErr;
         }
         List<JsonObject> jsArr = new List<JsonObject>();
         Dictionary<int, ProblemCache> paperProblems = CacheManager.GetCache_PaperProblems(paperID);

@@ -423,7 +423,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         try
         {
-            ExportPaperHandler exportHandler = new ExportPaperHandler();
+            Nature.ExportPaperHandler exportHandler = new Nature.ExportPaperHandler();
 
             String exportpath = this.Server.MapPath("~/Export/Paper_" + paperID);
 

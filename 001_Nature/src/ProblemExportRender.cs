@@ -395,7 +395,7 @@ public class ExportProblemRender
                     {
                         builder.Append(tagStr.Substring(0, iStart));
                         builder.Append("src='" + gifFileName + "'");
-                        Image img = Image.FromFile(gifFileName);
+                        System.Drawing.Image img = System.Drawing.Image.FromFile(gifFileName);
                         builder.Append(" width='" + img.Width + "' ");
                         builder.Append(" height='" + img.Height + "'");
                         builder.Append(tagStr.Substring(iEnd + 1));
@@ -433,7 +433,7 @@ public class ExportProblemRender
                         {
                             builder.Append(tagStr.Substring(0, iStart));
                             builder.Append("src='"+tmpPath+"'");
-                            Image img = Image.FromFile(tmpPath);
+                            System.Drawing.Image img = System.Drawing.Image.FromFile(tmpPath);
                             builder.Append(" width='" + img.Width + "' ");
                             builder.Append(" height='" + img.Height + "'");
                             builder.Append(tagStr.Substring(iEnd + 1));

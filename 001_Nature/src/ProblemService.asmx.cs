@@ -7,8 +7,6 @@ using Nature.BLL;
 using Nature.Model;
 using Nature.DAL;
 using Nature.Common.Json;
-using Nature.BLL.Util;
-using Nature.BLL.ClientService;
 using Nature.Token;
 using Nature.Common;
 using Nature.BLL.Service;

@@ -1,6 +1,5 @@
 using System;
 using Nature.BLL;
-using Nature.BLL.Server;
 using Nature.Common;
 using Nature.Common.Json;
 using Nature.Model;

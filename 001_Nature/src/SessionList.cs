@@ -1,5 +1,4 @@
 using Nature.BLL;
-using Nature.BLL.Client;
 using System.Security.Cryptography.X509Certificates;
 using ThoughtWorks.QRCode.Codec;
 

@@ -3,12 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using Nature.BLL;
-using Nature.BLL.Base;
 using Nature.Common;
 using Nature.Common.Json;
 using Nature.DAL.Util;
 using Nature.Model;
 using Nature.Plugin.Login;
+using NQService = Nature.Plugin.NQInfoServiceSendCheckCode;
 using Nature.Token;
 using System.Text.RegularExpressions;
 using System.Globalization;
@@ -842,12 +842,12 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             UI_Copyright = "Copyright 1995-2024&nbsp;<a href='http://www.vendor.example' target='_blank'>示例软件</a>";
         }
 
-        string url = Request.Url.ToString();
+        string reqUrl = Request.Url.ToString();
         string prefix = "";
 
         if (PluginName.Contains("ValleVelPlugin"))
         {
-            Match match = Regex.Match(url, @"(http://|https://)(?<prefix>[^.]+).(vendor|examonline).example", RegexOptions.IgnoreCase);
+            Match match = Regex.Match(reqUrl, @"(http://|https://)(?<prefix>[^.]+).(vendor|examonline).example", RegexOptions.IgnoreCase);
             if (match.Success)
             {
                 prefix = match.Groups[3].ToString().ToLower();
@@ -1338,11 +1338,11 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         DataTable dtArranges = null;
         if (roles.Contains(0))
         {
-            dtArranges = TestArrangeManager.GetTestArrangeInfoByAdminID(0, 6, ref total, dicSearch);
+            dtArranges = TestArrangeManager.GetTestArrangeInfoByAdminID(0, 6, out total, dicSearch);
         }
         else
         {
-            dtArranges = TestArrangeManager.GetTestArrangeInfoByAdminID(userID, 0, 6, ref total, dicSearch);
+            dtArranges = TestArrangeManager.GetTestArrangeInfoByAdminID(userID, 0, 6, out total, dicSearch);
         }
 
 

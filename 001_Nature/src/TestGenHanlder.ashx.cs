@@ -11,10 +11,8 @@ using Nature.Model;
 using Nature.BLL;
 using Nature.Common.Json;
 using Nature.BLL.TestGen;
-using Nature.DAL.BasicService;
 using System.Xml;
 using System.Security.Cryptography;
-using Nature.BLL.DeliverGlobal;
 using Nature.Common;
 using Nature.DAL.Util;
 
@@ -36,7 +34,7 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
         try
         {
             string action = Request["action"];
-            LoginChecker checker = LoginChecker.GetInstance();
+            AbstractLoginChecker checker = LoginChecker.GetInstance();
             if (checker.CheckLoginState())
             {
                 if ("SaveTestGenContents".Equals(action))

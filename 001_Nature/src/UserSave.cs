@@ -874,7 +874,7 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
         for (int i = lowerNumber; i <= highNumber; i++)
         {
             string userName = preName + i.ToString(fieldStr);
-            if (!USERManager.checkUserName(userName))
+            if (!USERManager.checkUserName(userName, "-1"))
             {
                 USERINFO user = new USERINFO();
                 String username = USERManager.AddBranchCodePrefix(userName);

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Web;
 using System.Web.Services;
 using Nature.BLL;
+using BLL = Nature.BLL;
+using Common = Nature.Common;
 using Nature.Model;
 using Nature.Common;
 using System.DirectoryServices;
@@ -241,11 +243,11 @@ public class UserService : WebService
         //增加SecretKey校验，防止一些恶意创建账户
         if (!IsValidToken(token))
         {
-            JsonObject ret = new JsonObject();
-            ret.setAttribute("success", false);
-            ret.setAttribute("msg", "非法请求！无效token");
+            JsonObject retErr = new JsonObject();
+            retErr.setAttribute("success", false);
+            retErr.setAttribute("msg", "非法请求！无效token");
             Logger.Log(Logger.LEVEL.INFO, "UserService.SearchUser", "非法请求！无效token:" + token);
-            return ret.ToString();
+            return retErr.ToString();
 
         }
         int totalCount = 0;
@@ -253,7 +255,7 @@ public class UserService : WebService
         ps.Add("userName",userName);
 
 
-        List<USERINFO> users = BLL.USERManager.SearchUsers("", ps, false, 0, 0, ref totalCount);
+        List<USERINFO> users = BLL.USERManager.SearchUsers("", ps, false, 0, 0, out totalCount);
 
         List<JsonObject> datas = new List<JsonObject>();
         List<ROLEADMIN> roles=BLL.ROLEADMINManger.GetAllRoles();

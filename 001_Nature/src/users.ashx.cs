@@ -423,7 +423,7 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
     {
         try
         {
-            if (Nature.BLL.CheckUser.checkUserTimeOut())
+            if (CheckUser.checkUserTimeOut())
             {
                 bool IsPracticeLogin = false;//标记是否为练习登录
                 int LoginUserID = 0;
@@ -606,7 +606,7 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
             if (!File.Exists(fileName))
             {
                 string extension = string.Empty;
-                byte[] pic = USERManager.GetUserPhoto(userID, ref extension);
+                byte[] pic = USERManager.GetUserPhoto(userID, out extension);
 
                 if (pic != null && pic.Length > 0)
                 {

@@ -2848,7 +2848,7 @@ namespace Nature
                 try
                 {
                     string fileName = string.Empty;
-                    byte[] imgBytes = DAL.MEDIAService.ReadMedia("office_" + name, ref fileName);
+                    byte[] imgBytes = DAL.MEDIAService.ReadMedia("office_" + name, out fileName);
                     if (imgBytes != null)
                     {
                         string xmlStr = System.Text.Encoding.UTF8.GetString(imgBytes);
