@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace Nature.Tests;
+
+[Collection("site")]
+public class SignInTests(Site site)
+{
+    [Fact]
+    public async Task AdministratorSignsInAndIsRecognised()
+    {
+        var browser = site.NewClient();
+        var answer = await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "admin"),
+            ("userName", "vendoradmin"), ("passWord", "admin123"));
+        Assert.Contains("\"success\":true", answer);
+        var me = await browser.Post("CommonCmp/Data/User.aspx", ("action", "getLoginUserInfo"));
+        Assert.Contains("\"userName\":\"vendoradmin\"", me);
+    }
+
+    [Fact]
+    public async Task WrongPasswordIsRefused()
+    {
+        var browser = site.NewClient();
+        var answer = await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "admin"),
+            ("userName", "vendoradmin"), ("passWord", "wrong"));
+        Assert.Contains("\"success\":false,\"errCode\":1", answer);
+        Assert.Equal("", (await browser.Post("CommonCmp/Data/User.aspx", ("action", "getLoginUserInfo"))).Trim());
+    }
+}
