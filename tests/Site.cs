@@ -5,20 +5,37 @@ using Xunit;
 namespace Nature.Tests;
 
 /// <summary>
-/// Starts the program with the README's start command before the tests and stops it after them.
+/// Starts the program with the README's start command before the tests and stops it after them,
+/// unless it is running already.
 /// </summary>
 public sealed class Site : IDisposable
 {
     public static readonly string Root = FindRoot();
-    public string Url { get; }
+    public string Url { get; } = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8080") + "/";
+    readonly bool started;
 
     public Site()
     {
+        if (Running()) return;
         Run("start.sh");
-        Url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8080") + "/";
+        started = true;
     }
 
-    public void Dispose() => Run("stop.sh");
+    public void Dispose()
+    {
+        if (started) Run("stop.sh");
+    }
+
+    bool Running()
+    {
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            client.GetAsync(Url).GetAwaiter().GetResult();
+            return true;
+        }
+        catch (Exception) { return false; }
+    }
 
     /// <summary>A client with a session of its own (its cookies), as one browser.</summary>
     public HttpClient NewClient() =>

@@ -18,7 +18,7 @@ public partial class NatureTest_TestAdmin_MarkPapers_Url_MarkPaperSave : System.
         try
         {
             //判断权限用
-            if (!CheckUser.checkUserTimeOut())
+            if (CheckUser.checkUserTimeOut())
             {
                 //1.得到操作类型
                 string Action = Request.Form["action"];

@@ -17,7 +17,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
     {
         try
         {
-            if (!CheckUser.checkUserTimeOut())//验证用户是否超时
+            if (CheckUser.checkUserTimeOut())//验证用户是否超时
             {
 
 

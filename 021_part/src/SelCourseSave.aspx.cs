@@ -13,7 +13,7 @@ using Nature.BLL;
 public partial class OnlinePractice_SelCourseAdmin_Url_SelCourseSave : System.Web.UI.Page {
     protected void Page_Load(object sender, EventArgs e) {
         try {
-            if (!CheckUser.checkUserTimeOut()) {
+            if (CheckUser.checkUserTimeOut()) {
                 string action = Request.Form["action"];
                 if (action == "saveSelCourse") {
                     int userID = Convert.ToInt32(Session[SessionList.Practice_LoginUserID]);

@@ -28,7 +28,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
     {
         try
         {
-            if (CheckUser.checkUserTimeOut())
+            if (!CheckUser.checkUserTimeOut())
             {
                 return;
             }
@@ -1970,7 +1970,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
         if (start == 0)
         {
             TestController.BuildAnswerSheet(paperID);
-            MultiServerControlManager.RecycleExamData(paperID);
+            MultiServerControlManager.RecycleExamData(paperID, false);
 
             //补充数据
             //最后一场结束时间 大于等于 当前考务管理时间 回收【尚未回收的作答数据】

@@ -159,7 +159,7 @@ public partial class TrainingAdmin_trainingsettings : System.Web.UI.Page
         +" )"
         +"and userid not in (select userid from UserAdminObjects where category=@category and objectid=@objectid) ";
 
-        sqlParam1 += Nature.DAL.USERService.GetSQLSearchUserWhere(searchParams, ref sqlparam2);
+        sqlParam1 += Nature.DAL.USERService.GetSQLSearchUserWhere(searchParams, out sqlparam2);
 
         sql += sqlparam2 + " where 1=1 " + sqlParam1;
         Nature.DAL.Util.IDBHelper help = Nature.DAL.Util.DBUtil.GetInstance();

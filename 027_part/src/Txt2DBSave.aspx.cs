@@ -2354,7 +2354,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         int ContentID = 0;
                         string ContentName = string.Empty;
                         string legacyCourseName = legacyProblem.LegacyFeatures["章节"];
-                        bool hasFind = TextLoader.FindContentFromCourse(curCourseid, legacyCourseName, ref ContentID, ref ContentName, withNewPartition);
+                        bool hasFind = TextLoader.FindContentFromCourse(curCourseid, legacyCourseName, out ContentID, out ContentName, withNewPartition);
                         if (hasFind)
                         {
                             problemModel.ContentID = ContentID;

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="NatureTest_PracticeAdmin_Url_PracticeSettingSave" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="OnlinePractice_SelCourseAdmin_Url_SelCourseSave" %>

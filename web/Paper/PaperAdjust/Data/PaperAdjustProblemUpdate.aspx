@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Paper_PaperAdjust_Data_PaperAdjustProblemUpdate" %>

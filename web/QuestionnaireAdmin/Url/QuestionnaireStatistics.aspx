@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="QuestionnaireAdmin_Url_QuestionnaireStatistics" %>
