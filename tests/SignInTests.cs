@@ -8,10 +8,7 @@ public class SignInTests(Site site)
     [Fact]
     public async Task AdministratorSignsInAndIsRecognised()
     {
-        var browser = site.NewClient();
-        var answer = await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "admin"),
-            ("userName", "vendoradmin"), ("passWord", "admin123"));
-        Assert.Contains("\"success\":true", answer);
+        var browser = await site.Admin();
         var me = await browser.Post("CommonCmp/Data/User.aspx", ("action", "getLoginUserInfo"));
         Assert.Contains("\"userName\":\"vendoradmin\"", me);
     }

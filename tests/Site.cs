@@ -42,6 +42,16 @@ public sealed class Site : IDisposable
         new(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
         { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(5) };
 
+    /// <summary>A client signed in as the README's administrator.</summary>
+    public async Task<HttpClient> Admin()
+    {
+        var client = NewClient();
+        var answer = await client.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "admin"),
+            ("userName", "vendoradmin"), ("passWord", "admin123"));
+        Assert.Contains("\"success\":true", answer);
+        return client;
+    }
+
     static void Run(string script)
     {
         using var p = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, script)) { WorkingDirectory = Root })!;
