@@ -661,9 +661,20 @@ static class TSql
         else if (first == "INSERT" && Find(s, 0, "DEFAULT") is int d && d > 0 && d + 1 < s.Count && s[d + 1].Is("VALUES"))
             s.InsertRange(d, T("() VALUES ()")); // INSERT t DEFAULT VALUES
         if (first == "INSERT" && Find(s, 0, "DEFAULT") is int d2 && d2 > 0 && d2 + 1 < s.Count && s[d2 + 1].Is("VALUES") && s[d2 - 1].Is("VALUES")) s.RemoveRange(d2, 2);
+        if (first == "SELECT") UnionOrderBy(s);
         WrapLimitedIn(s);
         r.Add(Render(s));
         return r;
+    }
+
+    // After a UNION, ORDER BY names the result's columns: T-SQL takes `u.userid` there, MariaDB only `userid`.
+    static void UnionOrderBy(List<Tok> l)
+    {
+        int u = Find(l, 0, "UNION");
+        int o = u < 0 ? -1 : Find(l, u, "ORDER");
+        if (o < 0) return;
+        for (int i = o; i + 2 < l.Count; i++)
+            if (l[i].IsName && l[i + 1].IsOp(".") && l[i + 2].IsName) l.RemoveRange(i, 2);
     }
 
     // Words that MariaDB reserves and T-SQL does not: in T-SQL they can only be names.
