@@ -46,7 +46,7 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
 
 
             }
-            if (userid == 0)
+            else if (userid == 0)
             {
                 JsonObject result = new JsonObject();
                 result.setAttribute("success", false);

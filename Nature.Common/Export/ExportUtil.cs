@@ -57,7 +57,10 @@ namespace Nature.Common.Export
             response.ContentType = "application/octet-stream";
             string name = HttpUtility.UrlEncode(fileName, Encoding.UTF8).Replace("+", "%20");
             response.AddHeader("Content-Disposition", "attachment; filename=\"" + name + "\"; filename*=UTF-8''" + name);
-            response.BinaryWrite(head);
+            if (head.Length > 0)
+            {
+                response.BinaryWrite(head);     //Mono 的 BinaryWrite 不收空数组
+            }
             response.BinaryWrite(data);
             response.Flush();
         }
