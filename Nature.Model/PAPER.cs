@@ -14,9 +14,14 @@ namespace Nature.Model
         public int PaperID { get; set; }
 
         /// <summary>
-        /// 试卷设计ID
+        /// 试卷设计ID（有试卷设计时取其ID）
         /// </summary>
-        public int PaperDesignID { get; set; }
+        public int PaperDesignID
+        {
+            get { return PaperDesign != null ? PaperDesign.PaperDesignID : paperDesignID; }
+            set { paperDesignID = value; }
+        }
+        private int paperDesignID;
 
         /// <summary>
         /// 试卷设计

@@ -24,11 +24,11 @@ namespace Nature.Common.Json
         }
 
         /// <summary>
-        /// the object starts with the attributes of the JSON object text.
+        /// the object starts with the attributes of the JSON object text (empty for no text).
         /// </summary>
         public JsonObject(String text)
         {
-            attributes = ((JsonObject)JsonTextParser.ParseText(text)).attributes;
+            attributes = String.IsNullOrEmpty(text) ? new Dictionary<string, Object>() : ((JsonObject)JsonTextParser.ParseText(text)).attributes;
         }
 
         public int Count
@@ -176,6 +176,7 @@ namespace Nature.Common.Json
                 case "System.DateTime":
                 case "System.Decimal":
                 case "System.Collections.Generic.List`1[Nature.Common.Json.JsonObject]":
+                case "System.Collections.Generic.List`1[System.String]":
                 case "Nature.Common.Json.JsonObject[]":
                 case "Nature.Common.Json.JsonArray":
                 case "Nature.Common.Json.JsonObject":

@@ -455,9 +455,9 @@ CREATE TABLE [dbo].[CoursePracticeSetting] (
     [PracticeOpen] bit NULL DEFAULT (0),
     [Price] float NULL DEFAULT (0),
     [Points] float NULL DEFAULT (0),
-    [Deadline] int NULL DEFAULT (0),
+    [Deadline] datetime NULL,
     [During] int NULL DEFAULT (0),
-    [ConsumeType] int NULL DEFAULT (0),
+    [ConsumeType] nvarchar(50) NULL,
     [OpenReg] bit NULL DEFAULT (0),
     [IsRegCheck] bit NULL DEFAULT (0),
     [PaperID] int NULL
@@ -472,9 +472,9 @@ CREATE TABLE [dbo].[BranchCourseSettings] (
     [PracticeOpen] bit NULL DEFAULT (0),
     [Price] float NULL DEFAULT (0),
     [Points] float NULL DEFAULT (0),
-    [Deadline] int NULL DEFAULT (0),
+    [Deadline] datetime NULL,
     [During] int NULL DEFAULT (0),
-    [ConsumeType] int NULL DEFAULT (0),
+    [ConsumeType] nvarchar(50) NULL,
     [OpenReg] bit NULL DEFAULT (0),
     [IsRegCheck] bit NULL DEFAULT (0),
     [PaperID] int NULL
@@ -703,7 +703,7 @@ CREATE TABLE [dbo].[PAPERDESIGN] (
     [Name] nvarchar(max) NULL,
     [DatePublish] datetime NULL,
     [Description] nvarchar(max) NULL,
-    [Template] nvarchar(max) NULL,
+    [Template] bit NULL,
     [TemplateDescription] nvarchar(max) NULL,
     [BranchGroupID] int NULL,
     [LastUpdated] datetime NULL DEFAULT (getdate()),
@@ -1475,6 +1475,7 @@ CREATE TABLE [dbo].[AttendancePlace] (
     [Latitude] float NULL,
     [CreateID] int NULL,
     [Created] datetime NULL DEFAULT (getdate()),
+    [LastUpdated] datetime NULL DEFAULT (getdate()),
     CONSTRAINT [PK_AttendancePlace] PRIMARY KEY ([PlaceID])
 )
 GO
@@ -1487,7 +1488,7 @@ CREATE TABLE [dbo].[AttendanceRecords] (
     [Longitude] float NULL,
     [Latitude] float NULL,
     [Flag] int NULL DEFAULT (0),
-    [Type] int NULL DEFAULT (0),
+    [Type] nvarchar(50) NULL,
     [Info] nvarchar(max) NULL,
     [Created] datetime NULL DEFAULT (getdate()),
     CONSTRAINT [PK_AttendanceRecords] PRIMARY KEY ([AttendanceRecordID])
@@ -1497,7 +1498,12 @@ GO
 CREATE TABLE [dbo].[AttendanceStat] (
     [UserID] int NULL,
     [AttendanceDate] datetime NULL,
+    [AttendanceType] nvarchar(50) NULL,
+    [StartTime] datetime NULL,
+    [EndTime] datetime NULL,
     [DutyHour] float NULL DEFAULT (0),
+    [TotalLate] int NULL,
+    [TotalDeparture] int NULL,
     [CreateID] int NULL
 )
 GO
@@ -1821,6 +1827,17 @@ CREATE TABLE [dbo].[ProblemUsedTotal_Merge] (
 )
 GO
 
+CREATE TABLE [dbo].[ClassCodeContrast] (
+    [CodeName] nvarchar(50) NULL,
+    [Department] nvarchar(max) NULL,
+    [EnglishDepartment] nvarchar(max) NULL,
+    [Major] nvarchar(max) NULL,
+    [EnglishMajor] nvarchar(max) NULL,
+    [LengthSchooling] nvarchar(50) NULL,
+    [years] nvarchar(50) NULL
+)
+GO
+
 CREATE TABLE [dbo].[bralelor_nq_semester] (
     [SEMESTER_ID] int NULL,
     [SEMESTER_CODE] nvarchar(max) NULL,
@@ -2028,8 +2045,8 @@ CREATE VIEW [dbo].[View_CurrentExamList] AS
 SELECT ta.[TestArrangeID], ta.[PaperID], ta.[TestArrangeName], ta.[TestBeginTime], ta.[TestEndTime], ta.[TimeAllocated],
     ta.[IsFreeTimeStart], ta.[BeginTestFlag], ta.[AlreadyTest], ta.[IsInRandomGroup], ta.[IPLimitType], ta.[IPRange],
     ta.[IPRangeDirection], ta.[AddTime], ta.[MaxStudentCount], ta.[Place], ta.[AdminUserID],
-    p.[Name], p.[PaperDesignID], p.[HideFlag], p.[FixedTime], p.[AutoChange], p.[PWD],
-    pd.[Score], pd.[PassingScore], st.[TestMode], st.[Settings], st.[Category]
+    p.[Name], p.[PaperDesignID], p.[HideFlag], p.[FixedTime], p.[AutoChange], p.[PWD], p.[BranchGroupID],
+    pd.[Score], pd.[PassingScore], st.[TestMode], st.[Settings], st.[Category], st.[OpenReg]
 FROM [dbo].[TESTARRANGE] ta
     INNER JOIN [dbo].[PAPER] p ON ta.[PaperID] = p.[PaperID]
     INNER JOIN [dbo].[PAPERDESIGN] pd ON p.[PaperDesignID] = pd.[PaperDesignID]
@@ -2039,7 +2056,7 @@ GO
 
 CREATE VIEW [dbo].[View_CurrentStudentExamList] AS
 SELECT ts.[TestArrangeID], ts.[StudentUserID], ts.[PaperID], p.[Name] AS [PaperName], ta.[TestArrangeName],
-    ts.[Position], ts.[AddTime], ts.[CommitStatus], ts.[Status]
+    ts.[Position], ts.[AddTime], ts.[CommitStatus], ts.[Status], ts.[ExamTimes], ts.[RegStatus], ts.[TestPassword]
 FROM [dbo].[TESTSTUDENT] ts
     INNER JOIN [dbo].[TESTARRANGE] ta ON ts.[TestArrangeID] = ta.[TestArrangeID]
     INNER JOIN [dbo].[PAPER] p ON ts.[PaperID] = p.[PaperID]

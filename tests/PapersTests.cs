@@ -1,0 +1,391 @@
+using System.Diagnostics;
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Nature.Tests;
+
+/// <summary>
+/// Papers: made from a test-generation template, edited, shared, audited, copied, merged, deleted and
+/// recovered; the template's partition counts; the sub-server and outside paper services; the
+/// student's exam paper.
+/// </summary>
+[Collection("site")]
+public class PapersTests(Site site)
+{
+    const string Papers = "papers.ashx", TestGen = "testgen.ashx", Recovery = "PaperRecovery.ashx";
+
+    static string NewName() => "jp" + Guid.NewGuid().ToString("N")[..10];
+
+    static int Id(string answer, string key) =>
+        int.Parse(Regex.Match(answer, "\"?" + key + "\"?:\"?(\\d+)").Groups[1].Value);
+
+    /// <summary>
+    /// Runs SQL in the stand-in's MariaDB, only for what no page of the program offers: the
+    /// test-generation template (its wizard pages are not in the program), looking up a new paper's ID
+    /// (the paper list's state query is not translated by the stand-in), and an exam arrangement with
+    /// its student (the arrangement pages are not in the program).
+    /// </summary>
+    static string Sql(string sql)
+    {
+        var run = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.Combine(Site.Root, "run");
+        var psi = new ProcessStartInfo("mariadb", ["--no-defaults", "-N", "-S", Path.Combine(run, "mariadb.sock"), "Nature", "-e", sql])
+        { RedirectStandardOutput = true, RedirectStandardError = true };
+        using var p = Process.Start(psi)!;
+        var output = p.StandardOutput.ReadToEnd();
+        var error = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        Assert.True(p.ExitCode == 0, error);
+        return output.Trim();
+    }
+
+    static int PaperId(string name) => int.Parse(Sql($"select ifnull(max(paperid),0) from paper where name='{name}'"));
+
+    record Template(int DesignID, int CourseID, string Problem);
+
+    /// <summary>
+    /// A course with its first chapter and one single-choice problem (the bank's own pages), and a
+    /// template over that chapter, as the test-generation wizard stores one: its design (one
+    /// single-choice problem worth 100) and its hidden paper that names the course.
+    /// </summary>
+    static async Task<Template> NewTemplate(HttpClient admin)
+    {
+        var name = NewName();
+        var course = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
+            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
+        var content = Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
+            ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value;
+        var values = JsonSerializer.Serialize(new Dictionary<string, string>
+        {
+            ["problemID"] = "", ["contentID"] = content, ["courseID"] = course.ToString(), ["feature_1"] = "1", ["subID"] = "1",
+            ["problemMain"] = name + " 1+1=?", ["key"] = "[1]", ["sub_0"] = "1", ["sub_1"] = "2", ["KeyWords"] = ""
+        });
+        Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
+            ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
+        var design = Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
+            + $"values(1,5,100,100,60,60,'<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>',"
+            + $"'[{{\"fpid\":1,\"count\":1,\"mark\":100}}]','{name}',now(),1); select last_insert_id()");
+        Sql("insert into paper(PaperDesignID,Problems,DateUsed,Name,Description,HideFlag,TotalScore,PassingScore,TimeAllocated,CreateID,PaperSN) "
+            + $"values({design},'<PAPER><PROBLEMS /><GROUPS /></PAPER>',now(),'{name}','{course}',2,100,60,60,1,uuid())");
+        return new Template(int.Parse(design), course, name + " 1+1=?");
+    }
+
+    /// <summary>Makes a paper from a template (a new one unless given) and returns its ID.</summary>
+    static async Task<int> NewPaper(HttpClient admin, string name, string password = "", Template template = null)
+    {
+        template ??= await NewTemplate(admin);
+        var data = JsonSerializer.Serialize(new { name, totalscore = 100, passingscore = 60, timeAllocated = 60,
+            publishdate = "2030-01-01 09:00:00", password, repeatRate = 10 });
+        Assert.Equal("{success:true}", await admin.Post(TestGen, ("action", "CreatePaperByTemplate"),
+            ("PaperDesignID", template.DesignID.ToString()), ("data", data)));
+        return PaperId(name);
+    }
+
+    /// <summary>The paper as the sub-server service gives it: its XML, with the problems' XML unescaped.</summary>
+    static async Task<string> PaperInfo(HttpClient client, int paperID) => WebUtility.HtmlDecode(WebUtility.HtmlDecode(
+        await client.Post("ServerConfigService.asmx/GetPaperInfo", ("paperID", paperID.ToString()))));
+
+    /// <summary>The paper's ID in the console's recent papers (the newest papers the user may see), or 0.</summary>
+    static async Task<int> RecentPaperId(HttpClient admin, string name)
+    {
+        var m = Regex.Match(await admin.Post("menu.ashx", ("action", "getconsole")), "\"paperID\":(\\d+),\"name\":\"" + Regex.Escape(name) + "\"");
+        return m.Success ? int.Parse(m.Groups[1].Value) : 0;
+    }
+
+    [Fact]
+    public async Task TemplateMakesAPaperOfItsRules()
+    {
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin);
+        var name = NewName();
+        var paperID = await NewPaper(admin, name, template: template);
+
+        var info = await PaperInfo(admin, paperID);
+        Assert.Contains($"<Name>{name}</Name>", info);
+        Assert.Contains($"<Description>{template.CourseID}</Description>", info);
+        Assert.Matches("<PROBLEM [^>]* MARK=\"100\"[^>]*><TYPE><!\\[CDATA\\[4\\]\\]></TYPE><QUESTION><MAIN><!\\[CDATA\\[" + Regex.Escape(template.Problem), info);
+        Assert.Contains("{\"id\":1,\"name\":\"一、单选题\",\"type\":4,", await admin.Post(Papers, ("action", "LoadTestPaperSettings"),
+            ("paperID", paperID.ToString())));
+    }
+
+    [Fact]
+    public async Task TemplateInformationShowsItsRules()
+    {
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin);
+        var rules = "<tr><td>单选题</td><td>1</td><td>100.00</td></tr>";
+        var information = await admin.Post(TestGen, ("action", "LoadTemplateInformation"), ("paperDesignID", template.DesignID.ToString()));
+        Assert.Contains("\"typeName\":\"题型题量组卷\"", information);
+        Assert.Contains("\"author\":\"厂商管理员(vendoradmin)\"", information);
+        Assert.Contains(rules, information);
+
+        var paperID = await NewPaper(admin, NewName(), template: template);
+        Assert.Contains(rules, await admin.Post(Papers, ("action", "LoadTestGenInformation"),
+            ("data", "{\"testmode\":3,\"relation_paperid\":" + paperID + "}")));
+    }
+
+    [Fact]
+    public async Task ChosenContentsCountTheirProblemsByType()
+    {
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin);
+        var content = Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
+            ("courseID", template.CourseID.ToString())), "content-(\\d+)").Groups[1].Value;
+        Assert.Equal("{success:true}", await admin.Post(TestGen, ("action", "SaveTestGenContents"),
+            ("courseXML", $"<COURSES><COURSE ID=\"{template.CourseID}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>"),
+            ("contentIDs", content), ("weightLevelXML", ""), ("paperType", "5"), ("contentLevel", "0")));
+
+        var list = await admin.Post("Paper/TestGen/Data/TestGenPartitionList.aspx", ("action", "load"));
+        Assert.Contains("\"success\":true,\"totalcount\":1,", list);
+        Assert.Contains("\"partitionID\":1,\"featureID\":1,\"partitionName\":\"单选题\",\"totalCount\":1,\"selCount\":0,", list);
+    }
+
+    [Fact]
+    public async Task AttributesAreEditedAndReadBack()
+    {
+        var admin = await site.Admin();
+        var paperID = (await NewPaper(admin, NewName())).ToString();
+        var name = NewName();
+        Assert.Contains("\"success\":true", await admin.Post(Papers, ("action", "SavePaperAttributes"), ("paperID", paperID),
+            ("data", "{\"name\":\"" + name + "\",\"password\":\"pw1\",\"totalscore\":\"80\",\"passingscore\":\"48\",\"publishdate\":\"2030-02-03 08:30:00\",\"timeAllocated\":\"45\"}")));
+
+        Assert.Contains("\"data\":{\"name\":\"" + name + "\",\"password\":\"pw1\",\"totalscore\":\"80\",\"passingscore\":\"48\",\"publishdate\":\"2030-02-03 08:30:00\",\"timeAllocated\":\"45\"",
+            await admin.Post(Papers, ("action", "LoadPaperAttributes"), ("paperID", paperID)));
+        Assert.Contains($"\"name\":\"{name}\",", await admin.Post(Papers, ("action", "GetPaperinfo"), ("paperid", paperID)));
+        Assert.Contains("<TotalScore>80</TotalScore>", await PaperInfo(admin, int.Parse(paperID)));
+    }
+
+    [Fact]
+    public async Task SharedPaperOpensOnlyWithItsSharePassword()
+    {
+        var admin = await site.Admin();
+        var name = NewName();
+        var paperID = (await NewPaper(admin, name)).ToString();
+        Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "SaveSharePassword"), ("paperid", paperID), ("sharepwd", "s3cret")));
+        Assert.Contains("\"sharepassword\":\"s3cret\"", await admin.Post(Papers, ("action", "GetPaperinfo"), ("paperid", paperID)));
+
+        var code = Regex.Match(await admin.Post(Papers, ("action", "GetSharePaperCode"), ("paperID", paperID)), "\"code\":\"([^\"]+)\"").Groups[1].Value;
+        Assert.NotEmpty(code);
+        var visitor = site.NewClient();
+        Assert.Contains("\"msg\":\"错误的试卷分享密码！\",\"success\":false", await visitor.Post(Papers, ("action", "LoadPaperUrl"),
+            ("code", code), ("paperpwd", "wrong")));
+        Assert.Contains($"\"url\":\"Export/Paper_{paperID}/exportpaper_{paperID}.pdf\",\"name\":\"{name}\"", await visitor.Post(Papers,
+            ("action", "LoadPaperUrl"), ("code", code), ("paperpwd", "s3cret")));
+    }
+
+    [Fact]
+    public async Task ShareCodeOfAPasswordPaperNeedsThePaperPassword()
+    {
+        var admin = await site.Admin();
+        var paperID = (await NewPaper(admin, NewName(), "pp1")).ToString();
+        Assert.Contains("\"success\":false,\"msg\":\"密码错误！\"", await admin.Post(Papers, ("action", "GetSharePaperCode"),
+            ("paperID", paperID), ("paperpass", "wrong")));
+        Assert.Contains("\"success\":true,\"msg\":\"\",\"code\":", await admin.Post(Papers, ("action", "GetSharePaperCode"),
+            ("paperID", paperID), ("paperpass", "pp1")));
+    }
+
+    [Fact]
+    public async Task AuditRecordsItsReasonAndApprovalFormIsKept()
+    {
+        var admin = await site.Admin();
+        var paperID = (await NewPaper(admin, NewName())).ToString();
+        Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "UnCheckTemplate"), ("paperID", paperID), ("reason", "题目太少")));
+        Assert.Contains("\"operator\":\"厂商管理员\",", await admin.Post(Papers, ("action", "GetPaperAuditReason"), ("paperID", paperID)));
+        Assert.Contains("\"reason\":\"题目太少\"", await admin.Post(Papers, ("action", "GetPaperAuditReason"), ("paperID", paperID)));
+        Assert.Contains("\"papercompare_results\":\"无试卷查重记录。", await admin.Post(Papers, ("action", "LoadApprovalForm"), ("paperID", paperID)));
+
+        Assert.Contains("\"success\":true", await admin.Post(Papers, ("action", "SaveApprovalForm"), ("paperID", paperID),
+            ("data", "{\"jiaoyanshi\":\"教研一室\",\"coursename\":\"高数\"}"), ("type", "submit"), ("auditID", "1"), ("reason", "通过")));
+        Assert.Contains("\"data\":{\"jiaoyanshi\":\"教研一室\",\"coursename\":\"高数\",", await admin.Post(Papers,
+            ("action", "LoadApprovalForm"), ("paperID", paperID)));
+        Assert.Contains("\"reason\":\"通过\"", await admin.Post(Papers, ("action", "GetPaperAuditReason"), ("paperID", paperID)));
+    }
+
+    [Fact]
+    public async Task AnswerSheetSettingsAreSaved()
+    {
+        var admin = await site.Admin();
+        var paperID = (await NewPaper(admin, NewName())).ToString();
+        Assert.Contains("\"code_length\":10,", await admin.Post(Papers, ("action", "LoadTestPaperSettings"), ("paperID", paperID)));
+        Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "SaveTestPaperSettings"), ("paperID", paperID),
+            ("data", "{\"code_length\":\"12\",\"option_count_1\":\"5\"}")));
+        var settings = await admin.Post(Papers, ("action", "LoadTestPaperSettings"), ("paperID", paperID));
+        Assert.Contains("\"code_length\":12,", settings);
+        Assert.Contains("\"name\":\"一、单选题\",\"type\":4,\"option_count\":5,", settings);
+    }
+
+    [Fact]
+    public async Task CopiedPaperIsACopy()
+    {
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin);
+        var name = NewName();
+        var paperID = await NewPaper(admin, name, template: template);
+        Assert.Equal("{success:true}", await admin.Post("PaperAdminPaperCopy.ashx", ("paperID", paperID.ToString())));
+        var copyID = PaperId(name + "[副本]");
+        Assert.True(copyID > paperID);
+        Assert.Contains($"<MAIN><![CDATA[{template.Problem}]]>", await PaperInfo(admin, copyID));
+    }
+
+    [Fact]
+    public async Task DeletedPaperIsRecoveredOrDroppedForGood()
+    {
+        var admin = await site.Admin();
+        var name = NewName();
+        var paperID = await NewPaper(admin, name);
+        Assert.Equal(paperID, await RecentPaperId(admin, name));
+        Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "DelPapers"), ("delIDs", paperID.ToString())));
+        Assert.Equal(0, await RecentPaperId(admin, name));
+
+        Assert.Equal("{success:true}", await admin.Post(Recovery, ("action", "RecoveryPaper"), ("pIDs", paperID.ToString())));
+        Assert.Equal(paperID, await RecentPaperId(admin, name));
+
+        Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "DelPapers"), ("delIDs", paperID.ToString())));
+        Assert.Equal("{success:true}", await admin.Post(Recovery, ("action", "DelPapers"), ("delIDs", paperID.ToString())));
+        Assert.Contains("xsi:nil=\"true\"", await PaperInfo(admin, paperID));
+    }
+
+    [Fact]
+    public async Task MergedPaperHoldsBothPapersProblems()
+    {
+        var admin = await site.Admin();
+        string first = NewName(), second = NewName();
+        Template one = await NewTemplate(admin), other = await NewTemplate(admin);
+        var ids = $"{await NewPaper(admin, first, template: one)},{await NewPaper(admin, second, template: other)}";
+        Assert.Equal("{success:true}", await admin.Post(Recovery, ("action", "MergePaper"), ("paperIDs", ids)));
+
+        var merged = await PaperInfo(admin, PaperId($"合并试卷：[{first}][{second}]"));
+        Assert.Contains($"<MAIN><![CDATA[{one.Problem}]]>", merged);
+        Assert.Contains($"<MAIN><![CDATA[{other.Problem}]]>", merged);
+        Assert.Equal(2, Regex.Matches(merged, "<PROBLEM [^>]* MARK=\"50.00\"").Count);
+    }
+
+    [Fact]
+    public async Task UnsignedRequestsChangeNothing()
+    {
+        var admin = await site.Admin();
+        var name = NewName();
+        var paperID = (await NewPaper(admin, name)).ToString();
+        var stranger = site.NewClient();
+        Assert.Equal("", await stranger.Post(Papers, ("action", "DelPapers"), ("delIDs", paperID)));
+        Assert.Equal("", await stranger.Post(Papers, ("action", "GetPaperinfo"), ("paperid", paperID)));
+        Assert.Equal("", await stranger.Post(TestGen, ("action", "CreatePaperByTemplate"), ("PaperDesignID", "1"), ("data", "{}")));
+        Assert.Equal("", await stranger.Post("PaperAdminPaperCopy.ashx", ("paperID", paperID)));
+        Assert.Equal("", await stranger.Post(Recovery, ("action", "DelPapers"), ("delIDs", paperID)));
+        Assert.Equal(int.Parse(paperID), await RecentPaperId(admin, name));
+    }
+
+    [Fact]
+    public async Task StudentMayNeitherListNorOpenPapers()
+    {
+        var admin = await site.Admin();
+        var paperID = (await NewPaper(admin, NewName())).ToString();
+        var (_, browser) = await NewStudent(admin);
+        Assert.Equal("", await browser.Post(Papers, ("action", "GetPaperList")));
+        Assert.Contains("\"success\":false,\"msg\":\"对试卷没有操作权限！\"", await browser.Post(Papers, ("action", "LoadPaperAttributes"),
+            ("paperID", paperID)));
+    }
+
+    /// <summary>A new user (no role) signed in as a student.</summary>
+    async Task<(int, HttpClient)> NewStudent(HttpClient admin)
+    {
+        var name = NewName();
+        var id = Id(await admin.Post("UserSave.ashx", ("action", "userBasicInfoSave"), ("userName", name), ("trueName", name),
+            ("pwd", "Pass1234"), ("confirmPwd", "Pass1234"), ("userCode", name), ("userMobile", ""), ("userMail", ""), ("groupIDs", "")), "userID");
+        var browser = site.NewClient();
+        Assert.Contains("\"success\":true", await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "student"),
+            ("userName", name), ("passWord", "Pass1234")));
+        return (id, browser);
+    }
+
+    /// <summary>
+    /// An exam on the paper from the given begin time, with the student enrolled (SQL); returns its
+    /// arrangement ID. (The enrolment bypasses the program, so its cached list of current exam
+    /// students does not show it: the student opens the exam by its ID, as the exam link does.)
+    /// </summary>
+    static int NewExam(int paperID, string name, int studentID, string begin = "now() - interval 1 hour")
+    {
+        var arrange = Sql($"insert into testsetting(PaperID,Status,TestMode,Settings) values({paperID},0,0,'<TESTSETTING><DelayLimit Used=\"false\">15</DelayLimit>"
+            + "<SubmitLimit Used=\"false\">30</SubmitLimit><ProblemDisplay RandomPartition=\"false\" RandomProblem=\"false\" RandomOption=\"false\" /><PaperDisplay ShowType=\"0\" />"
+            + "<AnswerPublish Type=\"1\" PublishDate=\"2010-11-21\" /><ScorePublish Type=\"1\" PublishDate=\"2010-11-21\" /><FullScreen value=\"false\" /><AllowLoginAgain value=\"true\" /></TESTSETTING>');"
+            + $"insert into testarrange(PaperID,AdminUserID,TestArrangeName,TestBeginTime,TestEndTime,IsFreeTimeStart,TimeAllocated,SN) values({paperID},1,'{name}',{begin},now() + interval 2 day,1,60,uuid());"
+            + "select last_insert_id()");
+        Sql($"insert into teststudent(TestArrangeID,StudentUserID,PaperID,TotalProblems,ServerName) values({arrange},{studentID},{paperID},1,'localhost')");
+        return int.Parse(arrange);
+    }
+
+    static (string, string) ExamUuid(int studentID, int paperID, int arrangeID) => ("exam_uuid", Convert.ToBase64String(Encoding.UTF8.GetBytes(
+        $"{{\"userid\":{studentID},\"paperid\":{paperID},\"arrangeid\":{arrangeID},\"deviceid\":\"\"}}")));
+
+    [Fact]
+    public async Task StudentOpensBeginsAndHandsInTheExamPaper()
+    {
+        const string exam = "Exam/ajax/Paper.aspx";
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin);
+        var name = NewName();
+        var paperID = await NewPaper(admin, name, template: template);
+        var (studentID, student) = await NewStudent(admin);
+        var arrangeID = NewExam(paperID, name, studentID);
+
+        var paper = await student.Post(exam, ("action", "load"), ExamUuid(studentID, paperID, arrangeID));
+        Assert.Contains($"\"success\":true,\"title\":\"{name}\"", paper);
+        Assert.Contains($"\"main\":\"{template.Problem}\",\"mark\":100,", paper);
+        Assert.Contains("\"success\":true", await student.Post(exam, ("action", "BeginExam")));
+        Assert.Contains($"\"paperInfo\":{{\"paperID\":{paperID},\"arrangeID\":{arrangeID},\"paperName\":\"{name}\"", await student.Post(exam, ("action", "LoadExamInfo")));
+
+        var handedIn = await student.Post(exam, ("action", "CommitPaper"), ("submitType", "commit"));
+        Assert.Contains("\"totalScore\":100,\"passingScore\":60,", handedIn);
+        Assert.Contains("\"getScore\":0,\"isPassing\":false", handedIn);
+    }
+
+    [Fact]
+    public async Task ExamPaperStaysClosedBeforeTheExamBegins()
+    {
+        const string exam = "Exam/ajax/Paper.aspx";
+        var admin = await site.Admin();
+        var name = NewName();
+        var paperID = await NewPaper(admin, name);
+        var (studentID, student) = await NewStudent(admin);
+        var arrangeID = NewExam(paperID, name, studentID, "now() + interval 1 day");
+
+        Assert.Contains("\"success\":false,\"msg\":\"考试尚未开始!\"", await student.Post(exam, ("action", "load"), ExamUuid(studentID, paperID, arrangeID)));
+        Assert.Equal("{success:false}", await student.Post(exam, ("action", "BeginExam")));
+        Assert.Equal("", await site.NewClient().Post(exam, ("action", "BeginExam")));
+    }
+
+    [Fact]
+    public async Task SubServerReadsAPaperItsDesignAndItsExam()
+    {
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin);
+        var name = NewName();
+        var paperID = await NewPaper(admin, name, template: template);
+        var (studentID, _) = await NewStudent(admin);
+        var arrangeID = NewExam(paperID, name, studentID);
+
+        var subServer = site.NewClient();
+        Assert.Contains($"&lt;Name&gt;{name}&lt;/Name&gt;", await subServer.Post("CommonService/ServerConfigService.asmx/GetPaperInfo", ("paperID", paperID.ToString())));
+        var design = WebUtility.HtmlDecode(await subServer.Post("ServerConfigService.asmx/GetPaperDesignInfo", ("PaperID", paperID.ToString())));
+        Assert.Contains($"<PaperDesignID>{template.DesignID}</PaperDesignID>", design);
+        Assert.Contains("<RulesUsed>[{\"fpid\":1,\"count\":1,\"mark\":100}]</RulesUsed>", design);
+        Assert.Contains($"<TestArrangeID>{arrangeID}</TestArrangeID>\n  <PaperID>{paperID}</PaperID>\n  <TestArrangeName>{name}</TestArrangeName>",
+            WebUtility.HtmlDecode(await subServer.Post("ServerConfigService.asmx/GetTestArrangeInfo", ("TestArrangeID", arrangeID.ToString()))));
+        Assert.Contains($"<StudentUserID>{studentID}</StudentUserID>", WebUtility.HtmlDecode(await subServer.Post("ServerConfigService.asmx/GetTestStudentInfo",
+            ("arrangeID", arrangeID.ToString()), ("studentUserID", studentID.ToString()))));
+    }
+
+    [Fact]
+    public async Task OutsidePaperServiceRefusesUnknownAppsAndTokens()
+    {
+        var outsider = site.NewClient();
+        Assert.Contains("\"msg\":\"身份验证失败！\"", await outsider.Post("PaperService.ashx", ("action", "verify"), ("id", "app1"),
+            ("s", "wrong"), ("u", "vendoradmin")));
+        Assert.Contains("\"success\":false,\"msg\":\"无效token!\"", await outsider.Post("PaperService.ashx", ("action", "get"),
+            ("token", "not-a-token"), ("id", "1")));
+        Assert.Contains("\"success\":false,\"msg\":\"无效token!\"", await outsider.Post("PaperService.ashx", ("action", "list"),
+            ("token", "not-a-token")));
+    }
+}
