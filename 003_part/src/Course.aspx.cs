@@ -659,13 +659,13 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         {
             subjectID = Convert.ToInt32(para["SubjectID"]);
         }
-        if (para.ContainsKey("SubjectID"))
+        if (para.ContainsKey("BranchGroupID"))
         {
-            subjectID = Convert.ToInt32(para["SubjectID"]);
+            branchID = Convert.ToInt32(para["BranchGroupID"]);
         }
-        if (para.ContainsKey("SubjectID"))
+        if (para.ContainsKey("searchStr"))
         {
-            subjectID = Convert.ToInt32(para["SubjectID"]);
+            filterName = para["searchStr"];
         }
 
         List<COURSE> list = clist.FindAll(delegate (COURSE c)

@@ -80,7 +80,7 @@ namespace Nature.Core
             CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            db.Fill(dt, "select * from problemgroup where courseid=@courseid and problemgroupid>0 order by problemgroupid", db.MakeInParam("courseid", courseID));
+            db.Fill(dt, "select * from problemgroup where (courseid=@courseid or problemgroupid in (select problemgroupid from problem where courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid))) and problemgroupid>0 order by problemgroupid", db.MakeInParam("courseid", courseID));
             List<JsonObject> list = new List<JsonObject>();
             foreach (DataRow row in dt.Rows)
             {
@@ -108,7 +108,7 @@ namespace Nature.Core
             CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            db.Fill(dt, "select top " + (start + limit) + " * from problem where courseid=@courseid order by problemid", db.MakeInParam("courseid", courseID));
+            db.Fill(dt, "select top " + (start + limit) + " * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) order by problemid", db.MakeInParam("courseid", courseID));
             List<DataRow> rows = new List<DataRow>();
             for (int i = start; i < dt.Rows.Count; i++)
             {
@@ -125,7 +125,7 @@ namespace Nature.Core
             CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            db.Fill(dt, "select top " + limit + " * from problem where courseid=@courseid and problemid>@lastid order by problemid",
+            db.Fill(dt, "select top " + limit + " * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) and problemid>@lastid order by problemid",
                 db.MakeInParam("courseid", courseID), db.MakeInParam("lastid", lastID));
             List<DataRow> rows = new List<DataRow>();
             foreach (DataRow row in dt.Rows)

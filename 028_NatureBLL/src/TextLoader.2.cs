@@ -406,6 +406,10 @@ namespace Nature.BLL
             problem.key = answer;
             if (ext == null)
             {
+                if (partition == null)
+                {
+                    AppendErrMessage(line, "试题前没有题型，如：一、单选题");
+                }
                 problem.ExistError = true;
                 problem.Main = ToHtml(main);
                 return problem;

@@ -101,6 +101,10 @@ namespace Nature.Common.Json
             {
                 return JsonObjectArrayToString((IEnumerable<JsonObject>)value);
             }
+            if (value is IEnumerable<string>)
+            {
+                return "[" + string.Join(",", new List<string>((IEnumerable<string>)value).ConvertAll(EscapeString)) + "]";
+            }
             if (value is JsonObject || value is JsonArray)
             {
                 return value.ToString();

@@ -92,3 +92,46 @@ GO
 
 INSERT INTO [dbo].[CoursesUsers] ([UserID], [CourseID], [Role], [AdminFlag], [StudyFlag]) SELECT u.[UserID], -1, 0, 1, 1 FROM [dbo].[USERINFO] u WHERE u.[Name] = N'vendoradmin' AND NOT EXISTS (SELECT * FROM [dbo].[CoursesUsers] cu WHERE cu.[UserID] = u.[UserID] AND cu.[CourseID] = -1)
 GO
+
+SET IDENTITY_INSERT [dbo].[FEATUREFORMAT] ON
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREFORMAT] WHERE [FeatureFormatID] = 1) INSERT INTO [dbo].[FEATUREFORMAT] ([FeatureFormatID], [Format], [Name]) VALUES (1, N'0', N'整数')
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREFORMAT] WHERE [FeatureFormatID] = 2) INSERT INTO [dbo].[FEATUREFORMAT] ([FeatureFormatID], [Format], [Name]) VALUES (2, N'0.00', N'小数')
+SET IDENTITY_INSERT [dbo].[FEATUREFORMAT] OFF
+GO
+
+SET IDENTITY_INSERT [dbo].[FEATURE] ON
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATURE] WHERE [FeatureID] = 1) INSERT INTO [dbo].[FEATURE] ([FeatureID], [FeatureFormatID], [FeatureNumber], [Type], [SubjectSensitive], [UsePartitions], [Minimum], [Maximum], [ValueIncrement], [DefaultValue], [System], [Name]) VALUES (1, 1, 1, 1, 0, 1, 1, 20, 1, 1, 1, N'题型')
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATURE] WHERE [FeatureID] = 2) INSERT INTO [dbo].[FEATURE] ([FeatureID], [FeatureFormatID], [FeatureNumber], [Type], [SubjectSensitive], [UsePartitions], [Minimum], [Maximum], [ValueIncrement], [DefaultValue], [System], [Name]) VALUES (2, 1, 2, 0, 0, 1, 1, 5, 1, 3, 1, N'难度等级')
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATURE] WHERE [FeatureID] = 3) INSERT INTO [dbo].[FEATURE] ([FeatureID], [FeatureFormatID], [FeatureNumber], [Type], [SubjectSensitive], [UsePartitions], [Minimum], [Maximum], [ValueIncrement], [DefaultValue], [System], [Name]) VALUES (3, 2, 3, 0, 0, 1, 0, 1, 1, 0.5, 1, N'难度')
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATURE] WHERE [FeatureID] = 4) INSERT INTO [dbo].[FEATURE] ([FeatureID], [FeatureFormatID], [FeatureNumber], [Type], [SubjectSensitive], [UsePartitions], [Minimum], [Maximum], [ValueIncrement], [DefaultValue], [System], [Name]) VALUES (4, 2, 4, 0, 0, 1, 0, 1, 1, 0.5, 1, N'区分度')
+SET IDENTITY_INSERT [dbo].[FEATURE] OFF
+GO
+
+SET IDENTITY_INSERT [dbo].[FEATUREPARTITION] ON
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 1) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (1, 1, 1, 1, 1, N'<EXT><GROUP TYPE="BOOL">false</GROUP><SERIAL TYPE="BOOL">true</SERIAL><RANDOM TYPE="BOOL">false</RANDOM><SHAREGROUP TYPE="BOOL">false</SHAREGROUP><SEL TYPE="INTEGER">0</SEL><BASICTYPE TYPE="INTEGER">4</BASICTYPE><NUMCHOICES TYPE="INTEGER">0</NUMCHOICES><NUMSEL TYPE="INTEGER">0</NUMSEL><DEFINECHOICES TYPE="STRING"></DEFINECHOICES><LOWDEDUCT TYPE="INTEGER">0</LOWDEDUCT><UPDEDUCT TYPE="INTEGER">0</UPDEDUCT><HELP TYPE="STRING">每题只有一个正确答案</HELP></EXT>', N'单选题', 1)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 2) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (2, 1, 2, 2, 2, N'<EXT><GROUP TYPE="BOOL">false</GROUP><SERIAL TYPE="BOOL">true</SERIAL><RANDOM TYPE="BOOL">false</RANDOM><SHAREGROUP TYPE="BOOL">false</SHAREGROUP><SEL TYPE="INTEGER">0</SEL><BASICTYPE TYPE="INTEGER">5</BASICTYPE><NUMCHOICES TYPE="INTEGER">0</NUMCHOICES><NUMSEL TYPE="INTEGER">0</NUMSEL><DEFINECHOICES TYPE="STRING"></DEFINECHOICES><LOWDEDUCT TYPE="INTEGER">100</LOWDEDUCT><UPDEDUCT TYPE="INTEGER">100</UPDEDUCT><HELP TYPE="STRING">每题可有一项或多项正确,多选或少选均不得分</HELP></EXT>', N'多选题', 2)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 3) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (3, 1, 3, 3, 3, N'<EXT><GROUP TYPE="BOOL">false</GROUP><SERIAL TYPE="BOOL">true</SERIAL><RANDOM TYPE="BOOL">false</RANDOM><SHAREGROUP TYPE="BOOL">false</SHAREGROUP><SEL TYPE="INTEGER">0</SEL><BASICTYPE TYPE="INTEGER">2</BASICTYPE><NUMCHOICES TYPE="INTEGER">0</NUMCHOICES><NUMSEL TYPE="INTEGER">0</NUMSEL><DEFINECHOICES TYPE="STRING"></DEFINECHOICES><LOWDEDUCT TYPE="INTEGER">0</LOWDEDUCT><UPDEDUCT TYPE="INTEGER">0</UPDEDUCT><HELP TYPE="STRING">判断下列说法正确与否</HELP></EXT>', N'判断题', 3)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 4) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (4, 1, 4, 5, 5, N'<EXT><GROUP TYPE="BOOL">false</GROUP><SERIAL TYPE="BOOL">true</SERIAL><RANDOM TYPE="BOOL">false</RANDOM><SHAREGROUP TYPE="BOOL">false</SHAREGROUP><SEL TYPE="INTEGER">0</SEL><BASICTYPE TYPE="INTEGER">3</BASICTYPE><NUMCHOICES TYPE="INTEGER">0</NUMCHOICES><NUMSEL TYPE="INTEGER">0</NUMSEL><DEFINECHOICES TYPE="STRING"></DEFINECHOICES><LOWDEDUCT TYPE="INTEGER">0</LOWDEDUCT><UPDEDUCT TYPE="INTEGER">0</UPDEDUCT><HELP TYPE="STRING">在空白处填上正确的文字、得数、编号或图形</HELP></EXT>', N'填空题', 4)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 5) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (5, 1, 5, 13, 13, N'<EXT><GROUP TYPE="BOOL">false</GROUP><SERIAL TYPE="BOOL">true</SERIAL><RANDOM TYPE="BOOL">false</RANDOM><SHAREGROUP TYPE="BOOL">false</SHAREGROUP><SEL TYPE="INTEGER">0</SEL><BASICTYPE TYPE="INTEGER">1</BASICTYPE><NUMCHOICES TYPE="INTEGER">0</NUMCHOICES><NUMSEL TYPE="INTEGER">0</NUMSEL><DEFINECHOICES TYPE="STRING"></DEFINECHOICES><LOWDEDUCT TYPE="INTEGER">0</LOWDEDUCT><UPDEDUCT TYPE="INTEGER">0</UPDEDUCT><HELP TYPE="STRING">回答下列问题</HELP></EXT>', N'问答题', 5)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 6) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (6, 2, 6, 1, 5, N'', N'一般', 6)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 7) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (7, 3, 7, 0, 0.3, N'', N'易', 7)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 8) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (8, 3, 8, 0.3, 0.7, N'', N'中', 8)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 9) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (9, 3, 9, 0.7, 1, N'', N'难', 9)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 10) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (10, 4, 10, 0, 1, N'', N'一般', 10)
+IF NOT EXISTS (SELECT * FROM [dbo].[FEATUREPARTITION] WHERE [FeaturePartitionID] = 11) INSERT INTO [dbo].[FEATUREPARTITION] ([FeaturePartitionID], [FeatureID], [FeaturePartitionNumber], [Minimum], [Maximum], [ExtProperties], [Name], [Sort]) VALUES (11, 1, 11, 15, 15, N'<EXT><GROUP TYPE="BOOL">true</GROUP><SERIAL TYPE="BOOL">true</SERIAL><RANDOM TYPE="BOOL">false</RANDOM><SHAREGROUP TYPE="BOOL">false</SHAREGROUP><SEL TYPE="INTEGER">0</SEL><BASICTYPE TYPE="INTEGER">4</BASICTYPE><NUMCHOICES TYPE="INTEGER">0</NUMCHOICES><NUMSEL TYPE="INTEGER">0</NUMSEL><DEFINECHOICES TYPE="STRING"></DEFINECHOICES><LOWDEDUCT TYPE="INTEGER">0</LOWDEDUCT><UPDEDUCT TYPE="INTEGER">0</UPDEDUCT><HELP TYPE="STRING">每组题共用题干,每题仅一个最佳答案</HELP></EXT>', N'共用题干单选题', 11)
+SET IDENTITY_INSERT [dbo].[FEATUREPARTITION] OFF
+GO
+SET IDENTITY_INSERT [dbo].[SUBJECT] ON
+IF NOT EXISTS (SELECT * FROM [dbo].[SUBJECT] WHERE [SUBJECTID] = 1) INSERT INTO [dbo].[SUBJECT] ([SUBJECTID], [Name], [SubjectCode], [Description], [CreateID]) VALUES (1, N'默认学科', N'01', N'', 1)
+SET IDENTITY_INSERT [dbo].[SUBJECT] OFF
+GO
+
+SET IDENTITY_INSERT [dbo].[UserDetailFields] ON
+IF NOT EXISTS (SELECT * FROM [dbo].[UserDetailFields] WHERE [FieldID] = 4) INSERT INTO [dbo].[UserDetailFields] ([FieldID], [Name], [Type], [Sort], [Enabled], [IsRequired], [Visible]) VALUES (4, N'教学地点', 0, 4, 1, 0, 1)
+SET IDENTITY_INSERT [dbo].[UserDetailFields] OFF
+GO
+
+SET IDENTITY_INSERT [dbo].[SUBJECT] ON
+IF NOT EXISTS (SELECT * FROM [dbo].[SUBJECT] WHERE [SUBJECTID] = -1) INSERT INTO [dbo].[SUBJECT] ([SUBJECTID], [Name], [SubjectCode], [Description], [CreateID]) VALUES (-1, N'通用', N'00', N'', 0)
+SET IDENTITY_INSERT [dbo].[SUBJECT] OFF
+GO
