@@ -384,7 +384,66 @@ static class TSql
         PlusAssign(l);
         Top(l);
         Concat(l, ctx);
+        OuterInDerived(l);
         return l;
+    }
+
+    /// <summary>
+    /// SELECT … FROM (SELECT a FROM t WHERE c = o.x UNION SELECT …) AS d: T-SQL lets a derived table
+    /// name the outer query's columns, MariaDB doesn't. Such conditions move out of the union's
+    /// branches: each branch also selects c, and the derived table is filtered on d.c = o.x.
+    /// </summary>
+    static void OuterInDerived(List<Tok> l)
+    {
+        if (l.Count < 4 || !l[0].Is("SELECT")) return;
+        int from = Find(l, 0, "FROM");
+        if (from < 0 || from + 2 >= l.Count || l[from + 1].Kind != K.Group) return;
+        var inner = l[from + 1].Kids;
+        if (inner.Count == 0 || !inner[0].Is("SELECT") || Find(inner, 0, "UNION") < 0) return;
+        int a = from + 2 + (l[from + 2].Is("AS") ? 1 : 0);
+        if (a >= l.Count || !l[a].IsName) return;
+        var branches = new List<List<Tok>> { new() };
+        var joins = new List<List<Tok>>();
+        foreach (var t in inner)
+            if (t.Is("UNION")) { joins.Add(new() { t }); branches.Add(new()); }
+            else if (t.Is("ALL") && branches[^1].Count == 0 && joins.Count > 0) joins[^1].Add(t);
+            else branches[^1].Add(t);
+        var outer = new List<List<Tok>>();
+        for (int bi = 0; bi < branches.Count; bi++)
+        {
+            var b = branches[bi];
+            int bf = Find(b, 0, "FROM"), w = Find(b, 0, "WHERE");
+            if (bf < 0 || w < 0) return;
+            var local = new HashSet<string>(b.Skip(bf).Take(w - bf).Where(t => t.IsName).Select(t => t.Text), StringComparer.OrdinalIgnoreCase);
+            var conds = new List<List<Tok>> { new() };
+            foreach (var t in b.Skip(w + 1)) if (t.Is("AND")) conds.Add(new()); else conds[^1].Add(t);
+            var keep = new List<List<Tok>>();
+            var moved = new List<(List<Tok> col, List<Tok> other)>();
+            foreach (var c in conds)
+            {
+                int eq = c.FindIndex(t => t.IsOp("="));
+                bool Outer(List<Tok> side) => side.Count == 3 && side[1].IsOp(".") && side[0].IsName && !local.Contains(side[0].Text);
+                List<Tok> left = eq > 0 ? c.GetRange(0, eq) : null, right = eq > 0 ? c.GetRange(eq + 1, c.Count - eq - 1) : null;
+                if (eq > 0 && Outer(right) && !Outer(left)) moved.Add((left, right));
+                else if (eq > 0 && Outer(left) && !Outer(right)) moved.Add((right, left));
+                else keep.Add(c);
+            }
+            if (moved.Count == 0) return;
+            if (outer.Count == 0) outer.AddRange(moved.Select(m => m.other));
+            var nb = b.GetRange(0, bf);
+            for (int k = 0; k < moved.Count; k++) nb.AddRange(T(", $0 AS outer_" + k, moved[k].col));
+            nb.AddRange(b.GetRange(bf, w - bf));
+            if (keep.Count > 0) { nb.Add(W("WHERE")); nb.AddRange(keep.SelectMany((c, k) => k == 0 ? c : T("AND $0", c))); }
+            branches[bi] = nb;
+        }
+        var ni = new List<Tok>(branches[0]);
+        for (int k = 1; k < branches.Count; k++) { ni.AddRange(joins[k - 1]); ni.AddRange(branches[k]); }
+        l[from + 1] = G(ni);
+        var filter = new List<Tok>();
+        for (int k = 0; k < outer.Count; k++) filter.AddRange(T((k == 0 ? "" : "AND ") + l[a].Text + ".outer_" + k + " = $0", outer[k]));
+        int ow = Find(l, a, "WHERE");
+        if (ow > 0) l.InsertRange(ow + 1, T("$0 AND", filter));
+        else { filter.Insert(0, W("WHERE")); l.InsertRange(a + 1, filter); }
     }
 
     /// <summary>A parameter's value written into the statement (strings escaped by doubling quotes,
