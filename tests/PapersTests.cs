@@ -278,6 +278,17 @@ public class PapersTests(Site site)
     }
 
     [Fact]
+    public async Task PaperListFindsANewPaperByName()
+    {
+        var admin = await site.Admin();
+        var name = NewName();
+        var paperID = await NewPaper(admin, name);
+        var list = await admin.Post(Papers, ("action", "GetPaperList"), ("paperName", name));
+        Assert.Contains(name, list);
+        Assert.Contains(paperID.ToString(), list);
+    }
+
+    [Fact]
     public async Task StudentMayNeitherListNorOpenPapers()
     {
         var admin = await site.Admin();
