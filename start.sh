@@ -5,10 +5,10 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export RUN_DIR=${RUN_DIR:-$PWD/run} PORT=${PORT:-8080} FCGI_PORT=${FCGI_PORT:-9000} MONO_IOMAP=all
-mkdir -p "$RUN_DIR/nginx-tmp"
+mkdir -p "$RUN_DIR/nginx-tmp" "$RUN_DIR/tmp"
 [ -f web/bin/Nature.Web.dll ] || dotnet build Nature.sln -nologo -v q
 stubs/SqlServer/start.sh
-nohup fastcgi-mono-server4 --applications=/:"$PWD/web" --socket=tcp:127.0.0.1:"$FCGI_PORT" \
+TMPDIR="$RUN_DIR/tmp" nohup fastcgi-mono-server4 --applications=/:"$PWD/web" --socket=tcp:127.0.0.1:"$FCGI_PORT" \
   > "$RUN_DIR/fastcgi.log" 2>&1 &
 echo $! > "$RUN_DIR/fastcgi.pid"
 sed -e "s|@RUN@|$RUN_DIR|g" -e "s|@ROOT@|$PWD/web|g" -e "s|@PORT@|$PORT|g" -e "s|@FCGI@|$FCGI_PORT|g" \

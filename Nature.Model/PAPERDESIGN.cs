@@ -24,9 +24,10 @@ namespace Nature.Model
         public string Description { get; set; }
 
         /// <summary>
-        /// 科目ID
+        /// 科目ID（设了 Subject 时即它的ID：出题页只设 Subject，保存时写的是 SubjectID）
         /// </summary>
-        public int SubjectID { get; set; }
+        public int SubjectID { get { return Subject != null ? Subject.SubjectID : subjectID; } set { subjectID = value; } }
+        private int subjectID;
 
         /// <summary>
         /// 科目

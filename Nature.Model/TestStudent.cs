@@ -46,7 +46,7 @@ namespace Nature.Model
         /// <summary>
         /// 所在组
         /// </summary>
-        public string GroupNames { get; set; }
+        public string GroupNames { get; set; } = string.Empty;
 
         /// <summary>
         /// 座位

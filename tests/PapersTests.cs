@@ -22,26 +22,7 @@ public class PapersTests(Site site)
     static int Id(string answer, string key) =>
         int.Parse(Regex.Match(answer, "\"?" + key + "\"?:\"?(\\d+)").Groups[1].Value);
 
-    /// <summary>
-    /// Runs SQL in the stand-in's MariaDB, only for what no page of the program offers: the
-    /// test-generation template (its wizard pages are not in the program), looking up a new paper's ID
-    /// (the paper list's state query is not translated by the stand-in), and an exam arrangement with
-    /// its student (the arrangement pages are not in the program).
-    /// </summary>
-    static string Sql(string sql)
-    {
-        var run = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.Combine(Site.Root, "run");
-        var psi = new ProcessStartInfo("mariadb", ["--no-defaults", "-N", "-S", Path.Combine(run, "mariadb.sock"), "Nature", "-e", sql])
-        { RedirectStandardOutput = true, RedirectStandardError = true };
-        using var p = Process.Start(psi)!;
-        var output = p.StandardOutput.ReadToEnd();
-        var error = p.StandardError.ReadToEnd();
-        p.WaitForExit();
-        Assert.True(p.ExitCode == 0, error);
-        return output.Trim();
-    }
-
-    static int PaperId(string name) => int.Parse(Sql($"select ifnull(max(paperid),0) from paper where name='{name}'"));
+    static int PaperId(string name) => int.Parse(Site.Sql($"select ifnull(max(paperid),0) from paper where name='{name}'"));
 
     record Template(int DesignID, int CourseID, string Problem);
 
@@ -64,10 +45,10 @@ public class PapersTests(Site site)
         });
         Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
             ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
-        var design = Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
+        var design = Site.Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
             + $"values(1,5,100,100,60,60,'<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>',"
             + $"'[{{\"fpid\":1,\"count\":1,\"mark\":100}}]','{name}',now(),1); select last_insert_id()");
-        Sql("insert into paper(PaperDesignID,Problems,DateUsed,Name,Description,HideFlag,TotalScore,PassingScore,TimeAllocated,CreateID,PaperSN) "
+        Site.Sql("insert into paper(PaperDesignID,Problems,DateUsed,Name,Description,HideFlag,TotalScore,PassingScore,TimeAllocated,CreateID,PaperSN) "
             + $"values({design},'<PAPER><PROBLEMS /><GROUPS /></PAPER>',now(),'{name}','{course}',2,100,60,60,1,uuid())");
         return new Template(int.Parse(design), course, name + " 1+1=?");
     }
@@ -318,12 +299,12 @@ public class PapersTests(Site site)
     /// </summary>
     static int NewExam(int paperID, string name, int studentID, string begin = "now() - interval 1 hour")
     {
-        var arrange = Sql($"insert into testsetting(PaperID,Status,TestMode,Settings) values({paperID},0,0,'<TESTSETTING><DelayLimit Used=\"false\">15</DelayLimit>"
+        var arrange = Site.Sql($"insert into testsetting(PaperID,Status,TestMode,Settings) values({paperID},0,0,'<TESTSETTING><DelayLimit Used=\"false\">15</DelayLimit>"
             + "<SubmitLimit Used=\"false\">30</SubmitLimit><ProblemDisplay RandomPartition=\"false\" RandomProblem=\"false\" RandomOption=\"false\" /><PaperDisplay ShowType=\"0\" />"
             + "<AnswerPublish Type=\"1\" PublishDate=\"2010-11-21\" /><ScorePublish Type=\"1\" PublishDate=\"2010-11-21\" /><FullScreen value=\"false\" /><AllowLoginAgain value=\"true\" /></TESTSETTING>');"
             + $"insert into testarrange(PaperID,AdminUserID,TestArrangeName,TestBeginTime,TestEndTime,IsFreeTimeStart,TimeAllocated,SN) values({paperID},1,'{name}',{begin},now() + interval 2 day,1,60,uuid());"
             + "select last_insert_id()");
-        Sql($"insert into teststudent(TestArrangeID,StudentUserID,PaperID,TotalProblems,ServerName) values({arrange},{studentID},{paperID},1,'localhost')");
+        Site.Sql($"insert into teststudent(TestArrangeID,StudentUserID,PaperID,TotalProblems,ServerName) values({arrange},{studentID},{paperID},1,'localhost')");
         return int.Parse(arrange);
     }
 

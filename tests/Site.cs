@@ -52,6 +52,23 @@ public sealed class Site : IDisposable
         return client;
     }
 
+    /// <summary>
+    /// Runs SQL on the stand-in's MariaDB and returns what it prints: for the rows that no page of
+    /// the program makes (paper designs, exam arrangements and their students).
+    /// </summary>
+    public static string Sql(string sql)
+    {
+        var run = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.Combine(Root, "run");
+        var psi = new ProcessStartInfo("mariadb", ["--no-defaults", "-N", "-S", Path.Combine(run, "mariadb.sock"), "Nature", "-e", sql])
+        { RedirectStandardOutput = true, RedirectStandardError = true };
+        using var p = Process.Start(psi)!;
+        var output = p.StandardOutput.ReadToEnd();
+        var error = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        Assert.True(p.ExitCode == 0, error);
+        return output.Trim();
+    }
+
     static void Run(string script)
     {
         using var p = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, script)) { WorkingDirectory = Root })!;

@@ -1526,7 +1526,7 @@ public class ExamClientService : System.Web.Services.WebService {
         USERINFO user = LoginChecker.GetInstance().CheckLogin(userName, Password);
         if (user != null)
         {
-            Practice practice = PracticeManager.GetPracticeByTypeID(user.UserID, 4);
+            Practice practice = PracticeManager.GetPracticeByTypeID(user.UserID, 7);
             if (null != practice && practice.Finished == 0)
             { 
             

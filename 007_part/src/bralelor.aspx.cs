@@ -16,9 +16,9 @@ public class admin_handler_bralelor : System.Web.UI.Page
         int paperid = Convert.ToInt32(Request["paperid"]);
         PAPER paper = CacheManager.GetCache_Paper(paperid);
         string extProperties = paper.ExtProperties;
-        JsonObject convert = new JsonObject();
+        JsonObject convert = string.IsNullOrEmpty(extProperties) ? new JsonObject() : (JsonObject)JsonTextParser.ParseText(extProperties);
         string bralelor_papercode = string.Empty;
-        if (string.IsNullOrEmpty(extProperties))
+        if (!string.IsNullOrEmpty(extProperties))
         {
             bralelor_papercode = Util.GetString(convert.getAttribute("bralelor_papercode"));
         }

@@ -17,9 +17,9 @@ namespace Nature.Model.Test
             /// </summary>
             public const int Judge = 2;
             /// <summary>
-            /// 填空题
+            /// 单选题（阅卷时与判断题一样按第一个标准答案精确比对；填空题是类型 3，另行重批）
             /// </summary>
-            public const int Fillblank = 3;
+            public const int Fillblank = 4;
             /// <summary>
             /// 多选题
             /// </summary>
