@@ -297,8 +297,10 @@ namespace Aspose.Words
                 : ext == ".pdf" ? SaveFormat.Pdf : SaveFormat.Docx);
         }
 
+        /// <summary>保存到文件；所在文件夹不存在时先建</summary>
         public void Save(string fileName, SaveFormat format)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
             switch (format)
             {
                 case SaveFormat.Doc:
