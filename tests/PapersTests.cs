@@ -9,8 +9,8 @@ namespace Nature.Tests;
 
 /// <summary>
 /// Papers: made from a test-generation template, edited, shared, audited, copied, merged, deleted and
-/// recovered; the template's partition counts; the sub-server and outside paper services; the
-/// student's exam paper.
+/// recovered; the template's partition counts and repeat rate; the sub-server and outside paper
+/// services; the student's exam paper; the adjust steps, which lack the wizard's session here.
 /// </summary>
 [Collection("site")]
 public class PapersTests(Site site)
@@ -27,24 +27,27 @@ public class PapersTests(Site site)
     record Template(int DesignID, int CourseID, string Problem);
 
     /// <summary>
-    /// A course with its first chapter and one single-choice problem (the bank's own pages), and a
+    /// A course with its first chapter and its single-choice problems (one unless told; the bank's own pages), and a
     /// template over that chapter, as the test-generation wizard stores one: its design (one
     /// single-choice problem worth 100) and its hidden paper that names the course.
     /// </summary>
-    static async Task<Template> NewTemplate(HttpClient admin)
+    static async Task<Template> NewTemplate(HttpClient admin, int problems = 1)
     {
         var name = NewName();
         var course = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
             ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
         var content = Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
             ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value;
-        var values = JsonSerializer.Serialize(new Dictionary<string, string>
+        for (var i = 1; i <= problems; i++)
         {
-            ["problemID"] = "", ["contentID"] = content, ["courseID"] = course.ToString(), ["feature_1"] = "1", ["subID"] = "1",
-            ["problemMain"] = name + " 1+1=?", ["key"] = "[1]", ["sub_0"] = "1", ["sub_1"] = "2", ["KeyWords"] = ""
-        });
-        Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
-            ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
+            var values = JsonSerializer.Serialize(new Dictionary<string, string>
+            {
+                ["problemID"] = "", ["contentID"] = content, ["courseID"] = course.ToString(), ["feature_1"] = "1", ["subID"] = "1",
+                ["problemMain"] = $"{name} {i}+1=?", ["key"] = "[1]", ["sub_0"] = "1", ["sub_1"] = "2", ["KeyWords"] = ""
+            });
+            Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
+                ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
+        }
         var design = Site.Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
             + $"values(1,5,100,100,60,60,'<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>',"
             + $"'[{{\"fpid\":1,\"count\":1,\"mark\":100}}]','{name}',now(),1); select last_insert_id()");
@@ -54,11 +57,11 @@ public class PapersTests(Site site)
     }
 
     /// <summary>Makes a paper from a template (a new one unless given) and returns its ID.</summary>
-    static async Task<int> NewPaper(HttpClient admin, string name, string password = "", Template template = null)
+    static async Task<int> NewPaper(HttpClient admin, string name, string password = "", Template template = null, int repeatRate = 10)
     {
         template ??= await NewTemplate(admin);
         var data = JsonSerializer.Serialize(new { name, totalscore = 100, passingscore = 60, timeAllocated = 60,
-            publishdate = "2030-01-01 09:00:00", password, repeatRate = 10 });
+            publishdate = "2030-01-01 09:00:00", password, repeatRate });
         Assert.Equal("{success:true}", await admin.Post(TestGen, ("action", "CreatePaperByTemplate"),
             ("PaperDesignID", template.DesignID.ToString()), ("data", data)));
         return PaperId(name);
@@ -379,5 +382,102 @@ public class PapersTests(Site site)
             ("token", "not-a-token"), ("id", "1")));
         Assert.Contains("\"success\":false,\"msg\":\"无效token!\"", await outsider.Post("PaperService.ashx", ("action", "list"),
             ("token", "not-a-token")));
+    }
+
+    static string FirstMain(string paperInfo) => Regex.Match(paperInfo, "<MAIN><!\\[CDATA\\[(.*?)\\]\\]>").Groups[1].Value;
+
+    [Fact]
+    public async Task TemplateAvoidsTheProblemsOfItsEarlierPaper()
+    {
+        var admin = await site.Admin();
+        var template = await NewTemplate(admin, 2);
+        var previous = await NewPaper(admin, NewName(), template: template);
+        // Each round the earlier paper is the template's only other paper, so a repeat rate of 0 must take the other problem.
+        for (var i = 0; i < 4; i++)
+        {
+            var next = await NewPaper(admin, NewName(), template: template, repeatRate: 0);
+            Assert.NotEqual(FirstMain(await PaperInfo(admin, previous)), FirstMain(await PaperInfo(admin, next)));
+            Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "DelPapers"), ("delIDs", previous.ToString())));
+            previous = next;
+        }
+    }
+
+    [Fact]
+    public async Task UnknownTemplateIsRefused()
+    {
+        var admin = await site.Admin();
+        const string refused = "{\"success\":false,\"msg\":\"异常，Object reference not set to an instance of an object\"}";
+        Assert.StartsWith(refused, await admin.Post(TestGen, ("action", "CreatePaperByTemplate"), ("PaperDesignID", "0"),
+            ("data", "{\"name\":\"" + NewName() + "\"}")));
+        Assert.StartsWith(refused, await admin.Post(TestGen, ("action", "LoadTemplateInformation"), ("paperDesignID", "0")));
+    }
+
+    [Fact]
+    public async Task ChapterTypeRulesNeedTheChosenContentsFirst()
+    {
+        var admin = await site.Admin();
+        var rules = Convert.ToBase64String(Encoding.UTF8.GetBytes("[{\"contentID\":1,\"partitions\":[]}]"));
+        Assert.StartsWith("{\"success\":false,\"msg\":\"异常，", await admin.Post(TestGen, ("action", "SavePaperDesignSettings"),
+            ("type", "6"), ("rules", rules)));
+        Assert.StartsWith("{\"success\":true}", await admin.Post(TestGen, ("action", "SavePaperDesignSettings"), ("type", "5"), ("rules", rules)));
+
+        Assert.Equal("{success:true}", await admin.Post(TestGen, ("action", "SaveTestGenContents"), ("courseXML", "<COURSES />"),
+            ("contentIDs", ""), ("weightLevelXML", ""), ("paperType", "6"), ("contentLevel", "99")));
+        Assert.StartsWith("{\"success\":true}", await admin.Post(TestGen, ("action", "SavePaperDesignSettings"), ("type", "6"), ("rules", rules)));
+    }
+
+    /// <summary>
+    /// The adjust steps work on the wizard's session tables (the chosen and the removed problems, the
+    /// design's weight), which only the wizard's own pages filled: no file of the program sets them, so
+    /// each step answers with its own error and the paper stays as it was.
+    /// </summary>
+    [Fact]
+    public async Task AdjustStepsAnswerTheirOwnErrorWithoutTheWizardsSession()
+    {
+        var admin = await site.Admin();
+        var paperID = (await NewPaper(admin, NewName())).ToString();
+        var before = await PaperInfo(admin, int.Parse(paperID));
+        var problem = Regex.Match(before, "<PROBLEM [^>]*?\\bID=\"(\\d+)\"").Groups[1].Value;
+        var item = "{\"ID\":" + problem + ",\"Index\":0,\"Mark\":40}";
+        var name = NewName();
+        Assert.Contains("\"success\":true", await admin.Post(Papers, ("action", "SavePaperAttributes"),
+            ("data", "{\"name\":\"" + name + "\",\"password\":\"\",\"totalscore\":\"40\",\"passingscore\":\"24\",\"publishdate\":\"2030-02-03 08:30:00\",\"timeAllocated\":\"45\"}")));
+
+        const string error = "错误信息：Object reference not set to an instance of an object";
+        foreach (var (url, fields) in new (string, (string, string)[])[]
+        {
+            ("PaperAdjustOparate.ashx", [("paperID", paperID), ("oparate", "del"), ("oparateIDs", $"[{problem}]")]),
+            ("PaperAdjustSave.ashx", [("paperID", paperID), ("paperInfo", item)]),
+            ("TestGenPaperAdjustSave.ashx", [("paperID", paperID), ("paperInfo", item)]),
+            ("PaperAdjustAutoMarks.ashx", [("paperInfo", item), ("totalScore", "40")]),
+            ("Paper/PaperAdjust/Data/PaperAdjustProblemUpdate.aspx", [("action", "showProblemDetails"), ("problemID", problem)]),
+        })
+        {
+            var answer = await admin.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))));
+            Assert.Equal(error, (await answer.Content.ReadAsStringAsync()).Trim());
+            Assert.Equal("exception", answer.Headers.GetValues("Error").Single());
+        }
+        Assert.StartsWith("{\"success\":false,\"msg\":\"异常，", await admin.Post(TestGen, ("action", "SavePaperDesignSettings"),
+            ("mode", "template"), ("type", "5"), ("rules", Convert.ToBase64String(Encoding.UTF8.GetBytes("[]")))));
+        Assert.Equal("0", Site.Sql($"select count(*) from paperdesign where name='{name}'"));
+        Assert.Equal(before, await PaperInfo(admin, int.Parse(paperID)));
+    }
+
+    [Fact]
+    public async Task UnsignedAdjustRequestsAnswerNothing()
+    {
+        var stranger = site.NewClient();
+        Assert.Equal("", await stranger.Post("PaperAdjustOparate.ashx", ("oparate", "del"), ("oparateIDs", "[1]")));
+        Assert.Equal("", await stranger.Post("PaperAdjustSave.ashx", ("paperID", "1"), ("paperInfo", "{\"ID\":1,\"Index\":0,\"Mark\":1}")));
+        Assert.Equal("", await stranger.Post("PaperAdjustAutoMarks.ashx", ("paperInfo", "{\"ID\":1,\"Mark\":1}")));
+        Assert.Equal("", await stranger.Post(TestGen, ("action", "SavePaperDesignSettings"), ("type", "5"), ("rules", "")));
+        Assert.Equal("", await stranger.Post("SubjectsHandler.ashx", ("action", "LoadQDSubjectTree")));
+    }
+
+    [Fact]
+    public async Task SubjectTreeIsBuiltOnlyForItsPlugin()
+    {
+        var admin = await site.Admin();
+        Assert.Equal("[]", (await admin.Post("SubjectsHandler.ashx", ("action", "LoadQDSubjectTree"))).Trim());
     }
 }
