@@ -680,7 +680,7 @@ public class ExamsTests(Site site)
     [Fact]
     public async Task CustomersSyncAndScoreArchiveReportWhatTheyLackHere()
     {
-        // their database (connection string "Plugin") and their score template are not here
+        // their database (connection string "Plugin") and their score table are not here
         var admin = await site.Admin();
         Assert.Equal("{success:true}", await admin.Post("plugin/SyncBralelor.aspx", ("action", "start")));
         var current = "";
@@ -690,6 +690,6 @@ public class ExamsTests(Site site)
             current = await admin.Post("plugin/SyncBralelor.aspx", ("action", "getcurrent"));
         }
         Assert.Contains("The ConnectionString property has not been initialized.", current);
-        Assert.Contains("成绩模板.docx", await Soap(site.NewClient(), "GetScoreData", "", url: "VALLALIXScoreService.asmx", ns: "http://tempuri.org/"));
+        Assert.Contains("courseschoolreport", await Soap(site.NewClient(), "GetScoreData", "", url: "VALLALIXScoreService.asmx", ns: "http://tempuri.org/"));
     }
 }
