@@ -108,7 +108,8 @@ namespace Nature.Core
             CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            db.Fill(dt, "select top " + (start + limit) + " * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) order by problemid", db.MakeInParam("courseid", courseID));
+            db.Fill(dt, "select top (@top) * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) order by problemid",
+                db.MakeInParam("top", start + limit), db.MakeInParam("courseid", courseID));
             List<DataRow> rows = new List<DataRow>();
             for (int i = start; i < dt.Rows.Count; i++)
             {
@@ -125,8 +126,8 @@ namespace Nature.Core
             CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            db.Fill(dt, "select top " + limit + " * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) and problemid>@lastid order by problemid",
-                db.MakeInParam("courseid", courseID), db.MakeInParam("lastid", lastID));
+            db.Fill(dt, "select top (@top) * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) and problemid>@lastid order by problemid",
+                db.MakeInParam("top", limit), db.MakeInParam("courseid", courseID), db.MakeInParam("lastid", lastID));
             List<DataRow> rows = new List<DataRow>();
             foreach (DataRow row in dt.Rows)
             {
