@@ -333,9 +333,9 @@ namespace Nature.DAL
         /// <summary>
         /// 查找条件:contentIDs、partitionIDs 为逗号分隔的ID串(空串不限);filter 为练习安排的XML
         /// (COURSE 下各章节的 ID),或条件JSON {courseID, contentID, features:[{featureid, values 或 min、max}]}。
-        /// values 中的数可以是指标值,也可以是该指标的分区ID(值落在分区内)。
+        /// values 中的数可以是指标值,也可以是该指标的分区ID(值落在分区内)。条件JSON的值作为参数加入 paras。
         /// </summary>
-        private static string GetSearchWhere(string contentIDs, string partitionIDs, string filter)
+        private static string GetSearchWhere(string contentIDs, string partitionIDs, string filter, List<DbParameter> paras)
         {
             StringBuilder sqlWhere = new StringBuilder(" where 1=1");
             if (!string.IsNullOrEmpty(contentIDs))
@@ -374,14 +374,17 @@ namespace Nature.DAL
                 }
                 return sqlWhere.ToString();
             }
+            IDBHelper helper = DBUtil.GetInstance();
             JsonObject json = (JsonObject)JsonTextParser.ParseText(filter);
             if (json.ContainsKey("courseID"))
             {
-                sqlWhere.Append(" and p.PROBLEMID in (select pc.PROBLEMID from PROBLEMSCONTENTS pc inner join CONTENT ct on ct.CONTENTID=pc.CONTENTID where ct.COURSEID=" + Convert.ToInt32(json.getAttribute("courseID")) + ")");
+                sqlWhere.Append(" and p.PROBLEMID in (select pc.PROBLEMID from PROBLEMSCONTENTS pc inner join CONTENT ct on ct.CONTENTID=pc.CONTENTID where ct.COURSEID=@search_courseid)");
+                paras.Add(helper.MakeInParam("search_courseid", Convert.ToInt32(json.getAttribute("courseID"))));
             }
             if (json.ContainsKey("contentID"))
             {
-                sqlWhere.Append(" and p.PROBLEMID in (select PROBLEMID from PROBLEMSCONTENTS where CONTENTID=" + Convert.ToInt32(json.getAttribute("contentID")) + ")");
+                sqlWhere.Append(" and p.PROBLEMID in (select PROBLEMID from PROBLEMSCONTENTS where CONTENTID=@search_contentid)");
+                paras.Add(helper.MakeInParam("search_contentid", Convert.ToInt32(json.getAttribute("contentID"))));
             }
             JsonArray features = json.getAttribute("features") as JsonArray;
             if (features != null)
@@ -389,7 +392,8 @@ namespace Nature.DAL
                 foreach (object item in features.Items)
                 {
                     JsonObject feature = (JsonObject)item;
-                    int featureID = Convert.ToInt32(feature.getAttribute("featureid"));
+                    string n = paras.Count.ToString();
+                    paras.Add(helper.MakeInParam("search_feature" + n, Convert.ToInt32(feature.getAttribute("featureid"))));
                     string condition;
                     if (feature.ContainsKey("values"))
                     {
@@ -414,10 +418,11 @@ namespace Nature.DAL
                     }
                     else
                     {
-                        condition = "pf.VALUE>=" + Convert.ToDouble(feature.getAttribute("min"), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)
-                            + " and pf.VALUE<=" + Convert.ToDouble(feature.getAttribute("max"), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                        condition = "pf.VALUE>=@search_min" + n + " and pf.VALUE<=@search_max" + n;
+                        paras.Add(helper.MakeInParam("search_min" + n, Convert.ToDouble(feature.getAttribute("min"), CultureInfo.InvariantCulture)));
+                        paras.Add(helper.MakeInParam("search_max" + n, Convert.ToDouble(feature.getAttribute("max"), CultureInfo.InvariantCulture)));
                     }
-                    sqlWhere.Append(" and p.PROBLEMID in (select pf.PROBLEMID from PROBLEMSFEATURES pf where pf.FEATUREID=" + featureID + " and " + condition + ")");
+                    sqlWhere.Append(" and p.PROBLEMID in (select pf.PROBLEMID from PROBLEMSFEATURES pf where pf.FEATUREID=@search_feature" + n + " and " + condition + ")");
                 }
             }
             return sqlWhere.ToString();
@@ -430,12 +435,14 @@ namespace Nature.DAL
 
         public static List<int> GetProblemIDsBySearch(string contentIDs, string partitionIDs, string filterSetting)
         {
-            return GetIDs("select p.PROBLEMID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, filterSetting) + " order by p.PROBLEMID");
+            List<DbParameter> paras = new List<DbParameter>();
+            string sqlWhere = GetSearchWhere(contentIDs, partitionIDs, filterSetting, paras);
+            return GetIDs("select p.PROBLEMID from PROBLEM p" + sqlWhere + " order by p.PROBLEMID", paras.ToArray());
         }
 
         public static List<int> GetProblemGroupIDsBySearch(string contentIDs, string partitionIDs)
         {
-            return GetIDs("select distinct p.PROBLEMGROUPID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, "") + " and p.PROBLEMGROUPID>0 order by p.PROBLEMGROUPID");
+            return GetIDs("select distinct p.PROBLEMGROUPID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, "", null) + " and p.PROBLEMGROUPID>0 order by p.PROBLEMGROUPID");
         }
 
         /// <summary>
@@ -445,7 +452,8 @@ namespace Nature.DAL
         /// </summary>
         public static DataTable GetProblemInfoBySearch(string contentIDs, string partitionIDs, string SearchStr, List<int> featureIDs)
         {
-            string sqlWhere = GetSearchWhere(contentIDs, partitionIDs, SearchStr);
+            List<DbParameter> paras = new List<DbParameter>();
+            string sqlWhere = GetSearchWhere(contentIDs, partitionIDs, SearchStr, paras);
             List<int> features = new List<int>() { 1, 2 };
             if (featureIDs != null)
             {
@@ -469,7 +477,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             helper.Fill(dt, "select p.PROBLEMID,p.PROBLEMGROUPID,p.COURSEID,pc.CONTENTID,ct.COURSEID as CONTENTCOURSEID from PROBLEM p left join PROBLEMSCONTENTS pc on pc.PROBLEMID=p.PROBLEMID left join CONTENT ct on ct.CONTENTID=pc.CONTENTID"
-                + sqlWhere + " order by p.PROBLEMID,ct.[LEVEL] desc");
+                + sqlWhere + " order by p.PROBLEMID,ct.[LEVEL] desc", paras.ToArray());
             Dictionary<int, DataRow> rows = new Dictionary<int, DataRow>();
             foreach (DataRow dr in dt.Rows)
             {
@@ -495,7 +503,7 @@ namespace Nature.DAL
 
             DataTable dtValues = new DataTable();
             helper.Fill(dtValues, "select pf.PROBLEMID,pf.FEATUREID,pf.VALUE from PROBLEMSFEATURES pf where pf.FEATUREID in (" + Nature.Common.Util.Join(features)
-                + ") and pf.PROBLEMID in (select p.PROBLEMID from PROBLEM p" + sqlWhere + ") order by pf.SUBJECTID desc");
+                + ") and pf.PROBLEMID in (select p.PROBLEMID from PROBLEM p" + sqlWhere + ") order by pf.SUBJECTID desc", paras.ToArray());
             foreach (DataRow dr in dtValues.Rows)
             {
                 DataRow row;
@@ -532,7 +540,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
             List<DbParameter> paras = new List<DbParameter>();
             bool searchText = !string.IsNullOrEmpty(str);
-            string sql = "select p.PROBLEMID" + (searchText ? ",p.DETAILS,p.DATA" : "") + " from PROBLEM p" + GetSearchWhere(contentIDs, "", "");
+            string sql = "select p.PROBLEMID" + (searchText ? ",p.DETAILS,p.DATA" : "") + " from PROBLEM p" + GetSearchWhere(contentIDs, "", "", null);
             int courseID;
             if (int.TryParse(courseid, out courseID) && courseID > 0)
             {
@@ -617,7 +625,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
             List<DbParameter> paras = new List<DbParameter>();
             paras.Add(helper.MakeInParam("userid", userID));
-            string sql = "select p.PROBLEMID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, "")
+            string sql = "select p.PROBLEMID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, "", null)
                 + " and p.PROBLEMID in (select pr.PROBLEMID from PracticeResult pr inner join Practice pt on pt.PRACTICEID=pr.PRACTICEID where pt.USERID=@userid and pr.[Right]=0";
             DateTime time;
             if (DateTime.TryParse(greaterThan, out time))
@@ -673,7 +681,7 @@ namespace Nature.DAL
         public static List<PROBLEM> GetMarkProblems(int favoriteID, int userID, string partitionIDs, string contentIDs, int limit, int start, Dictionary<int, double> feature1)
         {
             IDBHelper helper = DBUtil.GetInstance();
-            string sql = "select p.PROBLEMID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, "")
+            string sql = "select p.PROBLEMID from PROBLEM p" + GetSearchWhere(contentIDs, partitionIDs, "", null)
                 + " and p.PROBLEMID in (select PROBLEMID from UserProblem where USERID=@userid" + (favoriteID > 0 ? " and FAVORITEID=@favoriteid" : "") + ") order by p.PROBLEMID";
             List<int> ids = favoriteID > 0 ? GetIDs(sql, helper.MakeInParam("userid", userID), helper.MakeInParam("favoriteid", favoriteID)) : GetIDs(sql, helper.MakeInParam("userid", userID));
             List<PROBLEM> problems = GetProblemsByIDs(Page(ids, start, limit), "");
