@@ -290,12 +290,12 @@ namespace Nature.BLL
             }
             #endregion
 
-            // After this loop orgCourseId holds the value of the last entry in CourseMap. This
-            // only stands for "the" course when the map holds exactly one course.
+            // After this loop orgCourseId holds the Access ID (key) of the last entry in CourseMap.
+            // This only stands for "the" course when the map holds exactly one course.
             int orgCourseId = 0;
             foreach (KeyValuePair<int, int> cMap in CourseMap)
             {
-                orgCourseId = cMap.Value;
+                orgCourseId = cMap.Key;
             }
 
             #region 章节同步
@@ -325,8 +325,6 @@ namespace Nature.BLL
             #endregion
 
             #region 更新课程章节树
-            // orgCourseId is a main-database ID from CourseMap's values, but here it is used as a
-            // source course ID in the Access query.
             strSql = "select ContentHierarchy from Course where courseid=" + orgCourseId;
             string strHie = dbSrc.ExecuteScalar(strSql).ToString();
 
@@ -345,8 +343,6 @@ namespace Nature.BLL
             }
 
             IDBHelper helper = DBUtil.GetInstance();
-            // CourseMap is indexed by source ID, so this lookup needs orgCourseId to also be a key
-            // of CourseMap.
             strSql = "update Course set ContentHieyarchy=@value where CourseID = " + CourseMap[orgCourseId].ToString();
             helper.ExecuteNonQuery(strSql, helper.MakeInParam("value", docXml.OuterXml));
             #endregion
@@ -488,13 +484,13 @@ namespace Nature.BLL
         /// </summary>
         public void SyncProblems()
         {
-            // courseId ends as the main-database ID of the last entry in CourseMap. It is used
+            // courseId ends as the Access ID (key) of the last entry in CourseMap. It is used
             // later as a source CourseID.
             int courseId = 0;
 
             foreach (KeyValuePair<int, int> cMap in CourseMap)
             {
-                courseId = cMap.Value;
+                courseId = cMap.Key;
             }
 
 

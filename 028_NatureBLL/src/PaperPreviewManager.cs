@@ -1995,7 +1995,7 @@ namespace Nature.BLL
                 font_family = totalTableSetting["fontFamily"].ToString();
             }
             string font_size = "14";
-            if (totalTableSetting.ContainsKey("fontFamily"))
+            if (totalTableSetting.ContainsKey("fontSize"))
             {
                 font_size = totalTableSetting["fontSize"].ToString();
             }

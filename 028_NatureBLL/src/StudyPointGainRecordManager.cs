@@ -43,15 +43,10 @@ namespace Nature.BLL
         {
             return StudyPointGainRecordService.GetSubtotal(typeName, searchName, start, limit, out count);
         }
-        /// <summary>
-        /// Note the argument order passed on: start comes before branchGroupID in the service call,
-        /// unlike this method's own parameter order, so do not reorder without checking the service
-        /// signature.
-        /// </summary>
         [System.Obsolete]
         public static List<StudyPointGainRecord> GetSubtotal(string typeName, string searchName, int branchGroupID, int start, int limit, out int count)
         {
-            return StudyPointGainRecordService.GetSubtotal(typeName, searchName, start, branchGroupID, limit, out count);
+            return StudyPointGainRecordService.GetSubtotal(typeName, searchName, branchGroupID, start, limit, out count);
         }
 
         public static List<StudyPointGainRecord> GetStudyPointGainRecordList(int studentid, string StudyType, string searchName, int start, int limit, out int count)

@@ -3136,9 +3136,6 @@ Environment.NewLine +
             IDBHelper SQLHelper = DBUtil.GetInstance();
             count = Convert.ToInt32( SQLHelper.ExecuteScalar(scount, SQLHelper.MakeInParam("studentuserid", userID), SQLHelper.MakeInParam("paperName", "%" + paperName + "%")));
             SQLHelper.Fill(dt, sql, SQLHelper.MakeInParam("studentuserid", userID), SQLHelper.MakeInParam("paperName", "%" + paperName + "%"));
-            // count is overwritten with the number of rows on this page, which replaces the total
-            // from the count query above.
-            count = dt.Rows.Count;
             return dt;
         }
 
