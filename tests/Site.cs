@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Nature.Tests;
@@ -54,12 +55,14 @@ public sealed class Site : IDisposable
 
     /// <summary>
     /// Runs SQL on the stand-in's MariaDB and returns what it prints: for the rows that no page of
-    /// the program makes (paper designs, exam arrangements and their students).
+    /// the program makes (paper designs, exam arrangements and their students), in the database that
+    /// web.config's connection string names.
     /// </summary>
     public static string Sql(string sql)
     {
         var run = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.Combine(Root, "run");
-        var psi = new ProcessStartInfo("mariadb", ["--no-defaults", "-N", "-S", Path.Combine(run, "mariadb.sock"), "Nature", "-e", sql])
+        var database = Regex.Match(File.ReadAllText(Path.Combine(Root, "web", "web.config")), @"database=(\w+)").Groups[1].Value;
+        var psi = new ProcessStartInfo("mariadb", ["--no-defaults", "-N", "-S", Path.Combine(run, "mariadb.sock"), database, "-e", sql])
         { RedirectStandardOutput = true, RedirectStandardError = true };
         using var p = Process.Start(psi)!;
         var output = p.StandardOutput.ReadToEnd();
