@@ -62,7 +62,6 @@ namespace Nature.DAL
                 pad.UserName = Convert.ToString(dr["userName"]);
                 pad.ChineseName = Convert.ToString(dr["chineseName"]);
                 pad.ProblemID = Convert.ToInt32(dr["ProblemID"]);
-                // AuditStatus is read as a string even though it may be stored in another type.
                 pad.AuditStatus = Convert.ToString(dr["AuditStatus"]);
                 pad.AuditDateTime = Convert.ToDateTime(dr["AuditDateTime"]);
 

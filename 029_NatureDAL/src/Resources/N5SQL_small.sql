@@ -424,8 +424,12 @@ GO
 CREATE TABLE [dbo].[CoursesGroups] (
     [GroupID] int NULL,
     [CourseID] int NULL,
+    [Role] int NULL DEFAULT (0),
     [AdminFlag] int NULL DEFAULT (0),
-    [StudyFlag] int NULL DEFAULT (0)
+    [StudyFlag] int NULL DEFAULT (0),
+    [Status] int NULL DEFAULT (0),
+    [StartDate] datetime NULL,
+    [EndDate] datetime NULL
 )
 GO
 
@@ -650,7 +654,7 @@ CREATE TABLE [dbo].[ProblemAuditLog] (
     [UserName] nvarchar(max) NULL,
     [ChineseName] nvarchar(max) NULL,
     [ProblemID] int NULL,
-    [AuditStatus] int NULL DEFAULT (0),
+    [AuditStatus] nvarchar(max) NULL,
     [AuditDateTime] datetime NULL DEFAULT (getdate()),
     CONSTRAINT [PK_ProblemAuditLog] PRIMARY KEY ([AuditID])
 )
