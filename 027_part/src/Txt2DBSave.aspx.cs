@@ -42,7 +42,25 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         try
         {
             string action = Request.Form["action"];
-            if (action == "formatSave")//3第一步，保存页面3-格式定制 
+            if (action == "uploadFileSave")//1第一步，上传源文件
+            {
+                HttpPostedFile file = Request.Files[0];
+                if (!UploadUtil.CheckUploadFile(file, "import"))
+                {
+                    Response.Write("{success:false,errMsg:\"上传非法文件格式！\"}");
+                    return;
+                }
+                string dir = Server.MapPath("~/" + ConfigurationManager.AppSettings["TempPath"]);
+                Directory.CreateDirectory(dir);
+                string ext = Path.GetExtension(file.FileName).ToLower();
+                string txtPath = Path.Combine(dir, Guid.NewGuid().ToString("N") + ext);
+                file.SaveAs(txtPath);
+                Session["curTextFile"] = txtPath;
+                Session[SessionList.CurSourceType] = ext.Substring(1);
+                Session["CurImport_OriginName"] = Path.GetFileName(file.FileName);
+                Response.Write("{success:true}");
+            }
+            else if (action == "formatSave")//3第一步，保存页面3-格式定制 
             {
                 FormatSave();
             }
