@@ -48,7 +48,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
             // "getconsole" (lower case) or "GetConfig" (mixed case).
             if ("getconsole".Equals(action))
             {
-                GetConsole();
+                new SettingsHandler().ProcessRequest(context);
             }
             //get the configurement for login users.
             else if ("GetConfig".Equals(action))

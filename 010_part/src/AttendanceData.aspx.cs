@@ -101,22 +101,14 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                 MyJsonObject.setAttribute("success", true);
                 MyJsonObject.setAttribute("code", 0);
                 List<JsonObject> data = new List<JsonObject>();
-
-                JsonObject item = new JsonObject();
-                item.setAttribute("id", "1");
-                item.setAttribute("name", "2023年度");
-                data.Add(item);
-
-                item = new JsonObject();
-                item.setAttribute("id", "2");
-                item.setAttribute("name", "2022年度");
-                data.Add(item);
-
-                item = new JsonObject();
-                item.setAttribute("id", "3");
-                item.setAttribute("name", "2021年度");
-                data.Add(item);
-
+                foreach (GROUPINFO g in CacheManager.GetCache_Groups().FindAll(g1 => "training-year".Equals(g1.Type)))
+                {
+                    JsonObject item = new JsonObject();
+                    item.setAttribute("id", g.GroupID);
+                    item.setAttribute("name", g.Name);
+                    data.Add(item);
+                }
+                data.Sort((j1, j2) => Convert.ToInt32(j2["id"]).CompareTo(Convert.ToInt32(j1["id"])));
                 MyJsonObject.setAttribute("data", data);
                 Response.Write(MyJsonObject.ToString());
                 return;
@@ -127,25 +119,16 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                 MyJsonObject.setAttribute("success", true);
                 MyJsonObject.setAttribute("code", 0);
                 List<JsonObject> data = new List<JsonObject>();
-
-                JsonObject item = new JsonObject();
-                item.setAttribute("id", "1");
-                item.setAttribute("name", "2023年度第一期");
-                item.setAttribute("start", "2023年1月20日");
-                data.Add(item);
-
-                item = new JsonObject();
-                item.setAttribute("id", "2");
-                item.setAttribute("name", "2023年度第二期");
-                item.setAttribute("start", "2023年6月8日");
-                data.Add(item);
-
-                item = new JsonObject();
-                item.setAttribute("id", "3");
-                item.setAttribute("name", "2023年度第三期");
-                item.setAttribute("start", "2023年10月10日");
-                data.Add(item);
-
+                int year = Convert.ToInt32(Request["year"]);
+                foreach (GROUPINFO g in CacheManager.GetCache_Groups().FindAll(g1 => "training-instance".Equals(g1.Type) && (year == 0 || g1.ParentGroupID == year)))
+                {
+                    JsonObject item = new JsonObject();
+                    item.setAttribute("id", g.GroupID);
+                    item.setAttribute("name", g.Name);
+                    item.setAttribute("start", g.Description);
+                    data.Add(item);
+                }
+                data.Sort((j1, j2) => Convert.ToInt32(j2["id"]).CompareTo(Convert.ToInt32(j1["id"])));
                 MyJsonObject.setAttribute("data", data);
                 Response.Write(MyJsonObject.ToString());
                 return;
@@ -156,25 +139,13 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                 MyJsonObject.setAttribute("success", true);
                 MyJsonObject.setAttribute("code", 0);
                 List<JsonObject> data = new List<JsonObject>();
-
-                JsonObject item = new JsonObject();
-                item.setAttribute("id", "1");
-                item.setAttribute("name", "教学点一");
-                item.setAttribute("start", "2023年1月20日");
-                data.Add(item);
-
-                item = new JsonObject();
-                item.setAttribute("id", "2");
-                item.setAttribute("name", "教学点二");
-                item.setAttribute("start", "2023年6月8日");
-                data.Add(item);
-
-                item = new JsonObject();
-                item.setAttribute("id", "3");
-                item.setAttribute("name", "教学点三");
-                item.setAttribute("start", "2023年10月10日");
-                data.Add(item);
-
+                foreach (AttendancePlace place in AttendancePlaceManager.GetAttendancePlaceList())
+                {
+                    JsonObject item = new JsonObject();
+                    item.setAttribute("id", place.PlaceID);
+                    item.setAttribute("name", place.Name);
+                    data.Add(item);
+                }
                 MyJsonObject.setAttribute("data", data);
                 Response.Write(MyJsonObject.ToString());
                 return;
@@ -191,7 +162,7 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                 }
                 else if ("ExportAttendanceToday".Equals(action))
                 {
-
+                    ExportAttendanceToday();
                 }
                 else if ("GetAttendanceStat".Equals(action))
                 {
@@ -809,6 +780,22 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
         GetAttendanceStatByDate(start_day);
     }
 
+    /// <summary>
+    /// 导出指定日期的出勤记录（GetAttendanceToday 的列表，不分页）
+    /// </summary>
+    private void ExportAttendanceToday()
+    {
+        string date = Request["date"];
+        ExcelBuilder EB = new ExcelBuilder();
+        EB.InsertSheet(date + "出勤记录");
+        EB.InsertRow("姓名", "班次", "教学点", "出勤时长", "出勤状态", "上班打卡时间", "下班打卡时间");
+        GetAttendanceStatByDate(Convert.ToDateTime(date + " 00:00:00"), EB);
+
+        string exportPath = Server.MapPath("~/Temp");
+        exportPath = Path.Combine(exportPath, "Export");
+        EB.SaveAs(exportPath, "出勤记录表" + date + ".xlsx", true);
+    }
+
     private void CalcAttendanceStat()
     {
         string month = Request["month"];
@@ -1049,7 +1036,7 @@ else
         DateTime lastDay = firstDay.AddMonths(1).AddMinutes(-1);
         GetAttendanceStat(firstDay, lastDay);
     }
-    private void GetAttendanceStatByDate(DateTime date)
+    private void GetAttendanceStatByDate(DateTime date, ExcelBuilder EB = null)
     {
         int total_student_count = 0;
         int finished_count = 0;
@@ -1141,8 +1128,8 @@ else
 
         total_student_count = userids.Count;
 
-        int page = Convert.ToInt32(Request["page"]);
-        int limit = Convert.ToInt32(Request["limit"]);
+        int page = EB != null ? 1 : Convert.ToInt32(Request["page"]);
+        int limit = EB != null ? userids.Count : Convert.ToInt32(Request["limit"]);
         int start = (page - 1) * limit;
 
         #region 课记录中所有用户ID带分页
@@ -1265,6 +1252,14 @@ else
             {
                 MyJsonObjectList.Add(item);
             }
+        }
+        if (EB != null)
+        {
+            foreach (JsonObject item in MyJsonObjectList)
+            {
+                EB.InsertRow(item["name"], item["instance"], item["place"], item["duty_hour"], item["status"], item["begintime"], item["endtime"]);
+            }
+            return;
         }
         JsonObject MyJsonObject = new JsonObject();
         MyJsonObject.setAttribute("code", 0);

@@ -27,6 +27,8 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
 
                 else if (action == "delAllStudents")
                 {
+                    CoursesUserManager.DelCourseUserBycourseID(Convert.ToInt32(Request.Form["courseID"]));
+                    Response.Write("{success:true}");
                 }
                 else if (action == "answerSettingSave")
                 {
@@ -44,7 +46,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                         }
                         else
                         {
-                            Nature.BLL.PracticeManager.AddCoursePracticeSetting(Convert.ToInt32(courseIDs_value[i]), 1, "NULL");
+                            Nature.BLL.PracticeManager.AddCoursePracticeSetting(Convert.ToInt32(courseIDs_value[i]), isShowAnswer, "NULL");
                         }
                     }
                     Response.Write("{success:true}");
@@ -72,7 +74,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                     USERINFO user = CacheManager.GetCache_UserInfo(loginID);
                     int branchGroupID = user.BranchGroupID;
                     string courseIDs = Request.Form["courseIDs"];
-                    string ownIds = Request.Form["courseIDs"];
+                    string[] ownIds = Request.Form["courseIDs"].Split(',');
                     string[] courseIDs_value = courseIDs.Split(',');//课程ids数组
                     for (int i = 0; i < courseIDs_value.Length; i++)
                     {
@@ -116,7 +118,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                     ConfigManager.SaveConfig("Practice_IsSelectCourse", isShowCourse);
                     ConfigManager.SaveConfig("Practice_IsShowAnswer", isShowAnswer);
                     ConfigManager.SaveConfig("Practice_TotalScore", rdmMarkSum);
-
+                    Response.Write("{success:true}");
 
                 }
                 else if (action == "selCourseSettingSave")

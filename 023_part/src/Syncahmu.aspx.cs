@@ -570,7 +570,6 @@ insert into bralelor_nq_lesson_history(XQ,KCXH,KCDM,KCMC,KKXY,KKJYS,KHFS,JXBDM,J
     private void SyncExamBatch()
     {
         StringBuilder sb = new StringBuilder();
-        IDBHelper db = DBUtil.CreateInstance(ProviderName, ConnectionString);
         int times = 0;
         bool devmode = ConfigManager.GetBoolean("DevMode", false);
         string strcon = @"Driver={MySQL ODBC 8.0 Unicode Driver};Server=10.1.104.75;Database=data_shuwei;User=user_sw;Password=PASSWORD_PLACEHOLDER;Option=3;";

@@ -543,6 +543,10 @@ else
             List<GROUPINFO> groups = CacheManager.GetCache_Groups();
             int yearid = Convert.ToInt32(_yearid);
             GROUPINFO year = groups.Find(g => g.GroupID == yearid);
+            year.Name = name;
+            GROUPINFOManager.ModifyContent(year);
+            CacheManager.Remove_Groups();
+            Response.Write(JsonUtil.JSONTRUE);
         }
     }
     private void SaveInstance()
@@ -568,6 +572,11 @@ else
             List<GROUPINFO> groups = CacheManager.GetCache_Groups();
             int instanceid = Convert.ToInt32(_instanceid);
             GROUPINFO instance = groups.Find(g => g.GroupID == instanceid);
+            instance.Name = name;
+            instance.Description = starttime;
+            GROUPINFOManager.ModifyContent(instance);
+            CacheManager.Remove_Groups();
+            Response.Write(JsonUtil.JSONTRUE);
         }
     }
     private void SavePlace()

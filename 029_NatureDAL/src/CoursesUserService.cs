@@ -433,7 +433,8 @@ namespace Nature.DAL
 
         public static bool DelCourseUserBycourseID(int courseID)
         {
-            string strsql = "delete from CoursesUsers  where CourseID = @courseID";
+            // Only the course's students go: the rows of its administrators (AdminFlag=1) stay.
+            string strsql = "delete from CoursesUsers  where CourseID = @courseID and isnull(AdminFlag,0)=0";
             IDBHelper db = DBUtil.GetInstance();
             if (db.ExecuteNonQuery(strsql, db.MakeParameters("courseID", courseID)) > 0)
             {

@@ -524,11 +524,11 @@ namespace Nature.DAL
         /// <returns>是否成功</returns>
         public static Boolean AddCoursePracticeSetting(int CourseID, Int32 isShowAnswer, String PracticArrange)
         {
-            // isShowAnswer is not used: the insert always stores 1. A second call for the same
-            // course inserts another row, because nothing here checks for an existing one.
-            string csql = "INSERT INTO [CoursePracticeSetting]([COURSEID], [IsShowAnswer], [PracticeArrange], [PracticeOPEN], [PRICE], [Points], [Deadline], [During], [ConsumeType], [OpenReg], [IsRegCheck])\nVALUES(@courseID,1,@practiceArrange,1,0,0,null,0,'Free',0,0)";
+            // A second call for the same course inserts another row, because nothing here checks
+            // for an existing one.
+            string csql = "INSERT INTO [CoursePracticeSetting]([COURSEID], [IsShowAnswer], [PracticeArrange], [PracticeOPEN], [PRICE], [Points], [Deadline], [During], [ConsumeType], [OpenReg], [IsRegCheck])\nVALUES(@courseID,@isShowAnswer,@practiceArrange,1,0,0,null,0,'Free',0,0)";
             IDBHelper dbHelper = DBUtil.GetInstance();
-            if (Convert.ToInt32(dbHelper.ExecuteNonQuery(csql, dbHelper.MakeInParam("courseID", CourseID), dbHelper.MakeInParam("practiceArrange", PracticArrange))) > 0)
+            if (Convert.ToInt32(dbHelper.ExecuteNonQuery(csql, dbHelper.MakeInParam("courseID", CourseID), dbHelper.MakeInParam("isShowAnswer", isShowAnswer), dbHelper.MakeInParam("practiceArrange", PracticArrange))) > 0)
                 return true;
             return false;
         }
