@@ -27,7 +27,9 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
 
                 else if (action == "delAllStudents")
                 {
-                    CoursesUserManager.DelCourseUserBycourseID(Convert.ToInt32(Request.Form["courseID"]));
+                    int courseID = Convert.ToInt32(Request.Form["courseID"]);
+                    foreach (System.Data.DataRow row in CoursesUserManager.GetCourseStudentTable(courseID, new Dictionary<string, string>()).Rows)
+                        CoursesUserManager.DelCourseUser(Convert.ToInt32(row["userid"]), courseID);
                     Response.Write("{success:true}");
                 }
                 else if (action == "answerSettingSave")

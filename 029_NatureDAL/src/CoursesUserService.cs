@@ -433,8 +433,7 @@ namespace Nature.DAL
 
         public static bool DelCourseUserBycourseID(int courseID)
         {
-            // Only the course's students go: the rows of its administrators (AdminFlag=1) stay.
-            string strsql = "delete from CoursesUsers  where CourseID = @courseID and isnull(AdminFlag,0)=0";
+            string strsql = "delete from CoursesUsers  where CourseID = @courseID";
             IDBHelper db = DBUtil.GetInstance();
             if (db.ExecuteNonQuery(strsql, db.MakeParameters("courseID", courseID)) > 0)
             {
