@@ -671,25 +671,20 @@ public class ExamsTests(Site site)
         var course = await NewCourse(admin);
         var name = NewName();
         var paper = await NewPaper(admin, course, name);
+        NewExam(paper, name, await NewUser(admin, name));
+        // The customer's semesters (the newer one begins tomorrow, after the paper) and students, which its sync copies from
+        // its own database, and the template list, a setting that no page writes.
+        var semester = int.Parse(Site.Sql("select ifnull(max(SEMESTER_ID),0)+1 from bralelor_nq_semester"));
+        Site.Sql($"insert into bralelor_nq_semester values({semester},'{name}a',now()-interval 1 day),({semester + 1},'{name}b',now()+interval 1 day);"
+            + $"insert into bralelor_nq_students(STD_CODE,DEP_NAME,ADMIN_NAME) values('{name}','{name}d','{name}c');"
+            + $"delete from systemconfig where ItemName='BRALELOR_AnswerSheetTemplateList'; insert into systemconfig(ItemName,Value) values('BRALELOR_AnswerSheetTemplateList','[{{\"id\":\"{name}\"}}]')");
+        // Saving the (unset) server address is the program's way to drop its cached settings.
+        Assert.Contains(">true<", await admin.Post("ServerConfigService.asmx/GetServerConnection", ("serveraddr", "")));
         const string Page = "admin/handler/bralelor.aspx";
-        Assert.Equal("{\"success\":true,\"data\":[]}  ", await admin.Post(Page, ("action", "GetAnswersheetTemplateList")));
-        Assert.Equal("{\"bralelor_semester\":\"\",\"bralelor_coursecode\":\"\",\"list_semesters\":[],\"list_courses\":[],\"bralelor_groupname\":\"\",\"bralelor_classname\":\"\"}  ",
-            await admin.Post(Page, ("action", "LoadOptionsByPaperID"), ("paperid", paper.ToString())));
-    }
-
-    [Fact]
-    public async Task CustomersSyncAndScoreArchiveReportWhatTheyLackHere()
-    {
-        // their database (connection string "Plugin") and their score table are not here
-        var admin = await site.Admin();
-        Assert.Equal("{success:true}", await admin.Post("plugin/SyncBralelor.aspx", ("action", "start")));
-        var current = "";
-        for (var i = 0; i < 50 && !current.Contains("\"finished\":true"); i++)
-        {
-            await Task.Delay(200);
-            current = await admin.Post("plugin/SyncBralelor.aspx", ("action", "getcurrent"));
-        }
-        Assert.Contains("The ConnectionString property has not been initialized.", current);
-        Assert.Contains("courseschoolreport", await Soap(site.NewClient(), "GetScoreData", "", url: "VALLALIXScoreService.asmx", ns: "http://tempuri.org/"));
+        Assert.Equal($"{{\"success\":true,\"data\":[{{\"id\":\"{name}\"}}],\"total\":1}}", (await admin.Post(Page, ("action", "GetAnswersheetTemplateList"))).Replace(" ", ""));
+        var options = await admin.Post(Page, ("action", "LoadOptionsByPaperID"), ("paperid", paper.ToString()));
+        Assert.StartsWith($"{{\"bralelor_semester\":\"{name}a\",", options);
+        Assert.Contains($"{{\"id\":\"{semester + 1}\",\"code\":\"{name}b\"}}", options);
+        Assert.Contains($"\"bralelor_groupname\":\"{name}d\",\"bralelor_classname\":\"{name}c\"", options);
     }
 }

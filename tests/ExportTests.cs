@@ -187,9 +187,20 @@ public class ExportTests(Site site)
             + "<soap:Header><ServiceSoapHeader xmlns=\"ObraVioExamClient\"><UserName>vendoradmin</UserName><PassWord>admin123</PassWord></ServiceSoapHeader></soap:Header>"
             + "<soap:Body><LoadBook xmlns=\"ObraVioExamClient\" /></soap:Body></soap:Envelope>", Encoding.UTF8, "text/xml");
         content.Headers.Add("SOAPAction", "\"ObraVioExamClient/LoadBook\"");
-        var answer = WebUtility.HtmlDecode(await (await site.NewClient().PostAsync("ExamClientWebservice.asmx", content)).Content.ReadAsStringAsync());
         var web = Path.Combine(Site.Root, "web");
-        Assert.Matches("<LoadBookResult><\\?xml[^>]*\\?><course serverPath=\"" + Regex.Escape(web) + "/?\"", answer);
+        // The program writes its path into the book (a file of the checkout): put the file back as it was.
+        var book = Path.Combine(web, "Customization", "Book.xml");
+        var before = File.ReadAllBytes(book);
+        try
+        {
+            var answer = WebUtility.HtmlDecode(await (await site.NewClient().PostAsync("ExamClientWebservice.asmx", content)).Content.ReadAsStringAsync());
+            Assert.Matches("<LoadBookResult><\\?xml[^>]*\\?><course serverPath=\"" + Regex.Escape(web) + "/?\"", answer);
+            Assert.Contains($"serverPath=\"{web}", File.ReadAllText(book));
+        }
+        finally
+        {
+            File.WriteAllBytes(book, before);
+        }
     }
 
     [Fact]

@@ -478,6 +478,38 @@ public class PapersTests(Site site)
     public async Task SubjectTreeIsBuiltOnlyForItsPlugin()
     {
         var admin = await site.Admin();
-        Assert.Equal("[]", (await admin.Post("SubjectsHandler.ashx", ("action", "LoadQDSubjectTree"))).Trim());
+        // A group stands for the default subject (code 01) when it carries the code and a type, which
+        // customers' syncs set (no page does).
+        var group = Id(await admin.Post("UserGroupSave.ashx", ("action", "basicInfoSave"), ("groupName", NewName()), ("groupDesc", ""),
+            ("parentID", "root")), "groupID");
+        Site.Sql($"update groupinfo set GroupCode='01',Type='subject' where GroupID={group}");
+        async Task Plugin(string name)
+        {
+            Site.Sql("delete from systemconfig where ItemName='PluginName'" + (name == null ? "" : $"; insert into systemconfig(ItemName,Value) values('PluginName','{name}')"));
+            // Saving the (unset) server address is the program's way to drop its cached settings.
+            Assert.Contains(">true<", await admin.Post("ServerConfigService.asmx/GetServerConnection", ("serveraddr", "")));
+        }
+        async Task<int[]> Counts()
+        {
+            // The course list's refresh drops the cached courses and their problem counts.
+            await admin.Post("CommonCmp/Data/Course.aspx", ("action", "getAllCourseBySubID"), ("subID", "1"), ("refresh", "1"));
+            var tree = await admin.Post("SubjectsHandler.ashx", ("action", "LoadQDSubjectTree"));
+            var node = Regex.Match(tree, $"\\{{\"id\":{group},[^{{}}]*\"courseCount\":(\\d+),\"buildCount\":(\\d+),\"problemCount\":(\\d+)");
+            Assert.True(node.Success, tree);
+            return [.. node.Groups.Values.Skip(1).Select(g => int.Parse(g.Value))];
+        }
+        try
+        {
+            Assert.Equal("[]", (await admin.Post("SubjectsHandler.ashx", ("action", "LoadQDSubjectTree"))).Trim());
+            await Plugin("QDQTPlugin");
+            var before = await Counts();
+            await NewTemplate(admin);
+            Assert.Equal(before.Select(n => n + 1), await Counts());
+        }
+        finally
+        {
+            await Plugin(null);
+            await admin.Post("UserGroupSave.ashx", ("action", "userGroupDelete"), ("groupID", group.ToString()), ("checked", "false"));
+        }
     }
 }
