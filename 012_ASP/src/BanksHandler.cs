@@ -77,10 +77,10 @@ namespace Nature.Core
         /// </summary>
         public List<JsonObject> BuildProblemGroupsJson(int courseID, string fieldFilters)
         {
-            CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             db.Fill(dt, "select * from problemgroup where (courseid=@courseid or problemgroupid in (select problemgroupid from problem where courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid))) and problemgroupid>0 order by problemgroupid", db.MakeInParam("courseid", courseID));
+            FilterRows(dt, fieldFilters);
             List<JsonObject> list = new List<JsonObject>();
             foreach (DataRow row in dt.Rows)
             {
@@ -90,7 +90,7 @@ namespace Nature.Core
                 g.setAttribute("problemhierarchy", Text(row["ProblemHierarchy"]));
                 g.setAttribute("scripts", Text(row["Scripts"]));
                 g.setAttribute("data", Data(row["Data"]));
-                g.setAttribute("hash", Text(row["Hash"]));
+                g.setAttribute("hash", Hash(row["Hash"]));
                 g.setAttribute("problemhash", Text(row["ProblemHash"]));
                 g.setAttribute("sn", Text(row["SN"]));
                 g.setAttribute("revision", Convert.ToInt32(DBUtil.DB2Value(row["Revision"], 0)));
@@ -105,11 +105,11 @@ namespace Nature.Core
         /// </summary>
         public List<JsonObject> BuildProblemsJson(int courseID, int start, int limit, string fieldFilters)
         {
-            CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             db.Fill(dt, "select top (@top) * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) order by problemid",
                 db.MakeInParam("top", start + limit), db.MakeInParam("courseid", courseID));
+            FilterRows(dt, fieldFilters);
             List<DataRow> rows = new List<DataRow>();
             for (int i = start; i < dt.Rows.Count; i++)
             {
@@ -123,11 +123,11 @@ namespace Nature.Core
         /// </summary>
         public List<JsonObject> BuildProblemsJson_v2(int courseID, int lastID, int limit, string fieldFilters)
         {
-            CheckFieldFilters(fieldFilters);
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             db.Fill(dt, "select top (@top) * from problem where (courseid=@courseid or problemid in (select pc.problemid from problemscontents pc inner join content ct on ct.contentid=pc.contentid where ct.courseid=@courseid)) and problemid>@lastid order by problemid",
                 db.MakeInParam("top", limit), db.MakeInParam("courseid", courseID), db.MakeInParam("lastid", lastID));
+            FilterRows(dt, fieldFilters);
             List<DataRow> rows = new List<DataRow>();
             foreach (DataRow row in dt.Rows)
             {
@@ -173,7 +173,7 @@ namespace Nature.Core
                 p.setAttribute("problemhierarchy", Text(row["ProblemHierarchy"]));
                 p.setAttribute("problemcode", Text(row["ProblemCode"]));
                 p.setAttribute("data", Data(row["Data"]));
-                p.setAttribute("hash", Text(row["Hash"]));
+                p.setAttribute("hash", Hash(row["Hash"]));
                 p.setAttribute("problemhash", Text(row["ProblemHash"]));
                 p.setAttribute("sn", Text(row["SN"]));
                 p.setAttribute("revision", Convert.ToInt32(DBUtil.DB2Value(row["Revision"], 0)));
@@ -200,13 +200,24 @@ namespace Nature.Core
         }
 
         /// <summary>
-        /// 题库中没有可按字段筛选的题目数据，有筛选条件时不下发
+        /// 按调用方传入的字段条件（如 {customernumber:"…"}）筛选：数据中有该列的，只留该列值相同的行
         /// </summary>
-        private static void CheckFieldFilters(string fieldFilters)
+        private static void FilterRows(DataTable dt, string fieldFilters)
         {
-            if (!string.IsNullOrEmpty(fieldFilters))
+            if (string.IsNullOrEmpty(fieldFilters))
             {
-                throw new NotSupportedException("不支持按字段筛选题目：" + fieldFilters);
+                return;
+            }
+            JsonObject filters = (JsonObject)JsonTextParser.ParseText(fieldFilters);
+            foreach (string field in filters.Keys)
+            {
+                foreach (DataRow row in dt.Select())
+                {
+                    if (dt.Columns.Contains(field) && Text(row[field]) != Convert.ToString(filters.getAttribute(field)))
+                    {
+                        dt.Rows.Remove(row);
+                    }
+                }
             }
         }
 
@@ -218,6 +229,12 @@ namespace Nature.Core
         private static string Time(object value)
         {
             return value == DBNull.Value ? "" : Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
+        private static string Hash(object value)
+        {
+            byte[] bytes = value as byte[];
+            return bytes == null ? "" : Nature.Common.Util.Convert2Hexstring(bytes);
         }
 
         private static string Data(object value)

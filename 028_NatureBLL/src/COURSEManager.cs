@@ -541,6 +541,7 @@ namespace Nature.BLL
         {
             int courseId = COURSEService.AddCourse( course );
             course.CourseID = courseId;
+            course.SN = COURSEService.GetCourseById(courseId).SN;
             if (createContent)
             {
                 CreateDefaultContent(courseId);
