@@ -1065,12 +1065,12 @@ namespace ASP
                 data[i + 10] = t;
                 i++;
             }
-            Nature.Common.FileUtil.SaveFile(System.IO.Path.Combine(Server.MapPath("~/plugin/banks"), "banks.bin"), data);
+            Nature.Common.FileUtil.SaveFile(System.IO.Path.Combine(Server.MapPath("~/plugin/banks"), "banks.bin"), data, true);
         }
 
         private void GetNatureBanksList()
         {
-            string jsonFilename = System.IO.Path.Combine(Server.MapPath("~/plugin/Banks/"), "banks.bin");
+            string jsonFilename = System.IO.Path.Combine(Server.MapPath("~/plugin/banks/"), "banks.bin");
             byte[] content = Nature.Common.FileUtil.ReadFile(jsonFilename);
             Nature.Common.Json.JsonObject result = new Nature.Common.Json.JsonObject();
             result.setAttribute("success", true);
