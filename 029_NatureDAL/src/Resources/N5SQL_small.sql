@@ -433,6 +433,23 @@ CREATE TABLE [dbo].[CoursesGroups] (
 )
 GO
 
+CREATE TABLE [dbo].[course_list] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [coursecode] nvarchar(max) NULL,
+    [name] nvarchar(max) NULL,
+    [description] nvarchar(max) NULL,
+    [sn] nvarchar(100) NULL,
+    [author] nvarchar(max) NULL,
+    [revision] int NULL DEFAULT (0),
+    [lastupdated] datetime NULL DEFAULT (getdate()),
+    [problemcount] int NULL DEFAULT (0),
+    [minUpdated] datetime NULL,
+    [maxUpdated] datetime NULL,
+    [deleteflag] int NULL DEFAULT (0),
+    CONSTRAINT [PK_course_list] PRIMARY KEY ([id])
+)
+GO
+
 CREATE TABLE [dbo].[CoursePermission] (
     [CourseID] int NULL,
     [UserID] int NULL,
