@@ -226,12 +226,12 @@ namespace Nature.DAL
     /// </summary>
     public static int GetTotalAddTimeByStudentID(int arrangeID, int userID)
     {
-      string strSql = "select sum(cast( Message as int) ) from ExamMessage where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='AddStudentExamTime' or Type='AddPaperTime') ";
+      string strSql = "select sum(cast( Message as int) ) from ExamMessage where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='AddStudentExamTime' or Type='AddTime') ";
       IDBHelper dbHelper = DBUtil.GetInstance();
       object addTime = dbHelper.ExecuteScalar(strSql, dbHelper.MakeInParam("testArrangeID", arrangeID), dbHelper.MakeInParam("studentUserID", userID));
       // This update runs after the sum is read. A message added between the two statements is
       // marked received but was not counted.
-      strSql = "update ExamMessage set Response='1' where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='AddStudentExamTime' or Type='AddPaperTime')";
+      strSql = "update ExamMessage set Response='1' where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='AddStudentExamTime' or Type='AddTime')";
       dbHelper.ExecuteNonQuery(strSql, dbHelper.MakeInParam("testArrangeID", arrangeID), dbHelper.MakeInParam("studentUserID", userID));
       return Convert.ToInt32(DBUtil.DB2Value(addTime,0));
     }
@@ -313,7 +313,7 @@ namespace Nature.DAL
     /// <returns></returns>
     public static int UpdateExamMessageRecieved(int arrangeID, int studentUserID)
     {
-      string strSql = "update ExamMessage set Response='1' where TestArrangeID=@arrangeID and Response<>1 and StudentUserID=@studentUserID and Type not in ('AgainLogin','IllegalPosition','GetProccessList')";
+      string strSql = "update ExamMessage set Response='1' where TestArrangeID=@arrangeID and Response<>1 and StudentUserID=@studentUserID and Type not in ('AgainLogin','IllegalPosition','CurProcess')";
 
       IDBHelper dbHelper = DBUtil.GetInstance();
       DbParameter[] DbParameters ={ dbHelper.MakeInParam("arrangeID",arrangeID),
