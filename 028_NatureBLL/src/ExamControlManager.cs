@@ -1004,7 +1004,7 @@ namespace Nature.BLL
         {
             // If a progress request for this student is still unanswered, that request is returned
             // instead of creating a new one, which avoids stacking duplicate requests.
-            ExamMessage em = ExamMessageService.GetFirstExamMessageByStudentID(arrangeID, studentID, ExamLog.EnumType.StudentGetProcess);
+            ExamMessage em = ExamMessageService.GetFirstExamMessageByStudentID(arrangeID, studentID, ExamLog.EnumType.CurProcess);
             if (em != null)
             {
                 if (em.Response == 0)
@@ -1041,7 +1041,7 @@ namespace Nature.BLL
                 TestArrangeID = arrangeID,
                 TeacherUserID = el.TeacherUserID,
                 StudentUserID = Convert.ToInt32(studentID),
-                Type = ExamLog.EnumType.StudentGetProcess.ToString(),
+                Type = ExamLog.EnumType.CurProcess.ToString(),
                 Message = "",
                 Response = 0
             };
