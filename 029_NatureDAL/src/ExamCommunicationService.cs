@@ -532,12 +532,12 @@ namespace Nature.DAL
 
         public static ExamMessage GetExamMessage(int testArrangeID, int userID)
         {
-            // The subquery adds every AddPaperTime message for this arrangement and student, so
+            // The subquery adds every AddTime message for this arrangement and student, so
             // the result is the total extra time, not the latest grant. For example, messages of
             // "10" and "5" give messagetime 15. Each message must be convertible to int, or the
             // cast fails in SQL Server.
-            string sql = "select top 1 *, (select sum(cast(message as int)) from  exammessage where testarrangeid=@testarrangeid and type='AddPaperTime' and studentuserid=@studentuserid) messagetime from exammessage ";
-            sql += "  where testarrangeid=@testarrangeid and type='AddPaperTime' and studentuserid=@studentuserid";
+            string sql = "select top 1 *, (select sum(cast(message as int)) from  exammessage where testarrangeid=@testarrangeid and type='AddTime' and studentuserid=@studentuserid) messagetime from exammessage ";
+            sql += "  where testarrangeid=@testarrangeid and type='AddTime' and studentuserid=@studentuserid";
             //取出事件中所有时间
             IDBHelper db = DBUtil.GetInstance();
             DbParameter[] parameters = new DbParameter[]{
@@ -569,9 +569,9 @@ namespace Nature.DAL
 
         public static int GetExamLogEventID(int testArrangeID)
         {
-            // Returns the first AddPaperTime event for the arrangement, with no defined order, or
+            // Returns the first AddTime event for the arrangement, with no defined order, or
             // 0 when there is none.
-            string sql = "select top 1 eventid from examlog where testarrangeid=@testarrangeid and Eventtype='AddPaperTime' ";
+            string sql = "select top 1 eventid from examlog where testarrangeid=@testarrangeid and Eventtype='AddTime' ";
             IDBHelper db = DBUtil.GetInstance();
             using (IDataReader dr = db.ExecuteReader(sql, new DbParameter[] { db.MakeInParam("testarrangeid", testArrangeID) }))
             {

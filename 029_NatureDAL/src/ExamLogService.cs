@@ -290,14 +290,14 @@ namespace Nature.DAL
       return result;
     }
     /// <summary>
-    /// Adds up EventMessage values as minutes of added time for AddPaperTime events. Any message
+    /// Adds up EventMessage values as minutes of added time for AddTime events. Any message
     /// that does not cast to int makes the whole query fail. With no rows, the SQL sum is NULL and
     /// 0 is returned.
     /// </summary>
     [Obsolete]
     public static int GetTotalAddTimeByArrangeID(int arrangeID)
     {
-      string strSql = "select sum(cast( EventMessage as int) ) from ExamLog where testArrangeID=@testArrangeID  and (EventType='AddPaperTime') ";
+      string strSql = "select sum(cast( EventMessage as int) ) from ExamLog where testArrangeID=@testArrangeID  and (EventType='AddTime') ";
       IDBHelper dbHelper = DBUtil.GetInstance();
       object addTime = dbHelper.ExecuteScalar(strSql, dbHelper.MakeInParam("testArrangeID", arrangeID));
       return Convert.ToInt32(DBUtil.DB2Value(addTime, 0));

@@ -958,9 +958,9 @@ from TestArrange ta
         /// <returns></returns>
         public static int GetAddTimeNumberSum(int arrangeID)
         {
-            // EventMessage of each AddPaperTime log row is cast to int and summed. A non-numeric
+            // EventMessage of each AddTime log row is cast to int and summed. A non-numeric
             // message makes the query fail. No matching rows gives NULL, which is returned as 0.
-            string sql = "select sum(cast( EventMessage as int) ) as addtimeSum from ExamLog where testArrangeID=@testArrangeID and (EventType='AddPaperTime')";
+            string sql = "select sum(cast( EventMessage as int) ) as addtimeSum from ExamLog where testArrangeID=@testArrangeID and (EventType='AddTime')";
             IDBHelper dbHelper = DBUtil.GetInstance();
             using (IDataReader rs = dbHelper.ExecuteReader(sql, new DbParameter[] { dbHelper.MakeInParam("testArrangeID", arrangeID) }))
             {
