@@ -5,8 +5,8 @@ namespace Nature.Model
     /// </summary>
     public enum AccountExtendType
     {
-        QQ = 1,
-        WeiXin = 2,
-        WXGZH = 3
+        QQ = 3,
+        WeiXin = 4,
+        WXGZH = 5
     }
 }
