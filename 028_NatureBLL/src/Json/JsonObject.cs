@@ -174,13 +174,15 @@ namespace Nature.Common.Json
                 case "System.Double":
                 case "System.Boolean":
                 case "System.DateTime":
-                case "System.Decimal":
                 case "System.Collections.Generic.List`1[Nature.Common.Json.JsonObject]":
                 case "System.Collections.Generic.List`1[System.String]":
                 case "Nature.Common.Json.JsonObject[]":
                 case "Nature.Common.Json.JsonArray":
                 case "Nature.Common.Json.JsonObject":
                     attributes.Add(key, value);
+                    break;
+                case "System.Decimal":
+                    attributes[key] = value;
                     break;
                 default:
                     throw new FormatException("JsonObject:setAttribute  illegal type of Attribute! " + value.GetType().ToString());
