@@ -173,7 +173,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             string localPath = HttpContext.Current.Server.MapPath("~/");
             string marked = BLLUtil.GetMD5Hash(picBytes);
             marked = marked + "." + photoExt;
-            string photo_name = Path.Combine(localPath, "temp\\"+marked);
+            string photo_name = Path.Combine(localPath, "Temp\\"+marked);
             try
             {
                 if (!File.Exists(photo_name))
@@ -190,7 +190,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             }
             JsonObject jo = new JsonObject();
             jo.setAttribute("success", true);
-            jo.setAttribute("src", "temp/"+marked);
+            jo.setAttribute("src", "Temp/"+marked);
             Response.Write(jo.ToString());
             return;
         }

@@ -620,6 +620,7 @@ public partial class CommonCmp_Data_User
         string userIDs = Request.Form["userIDs"];
         if (!string.IsNullOrEmpty(userIDs))
         {
+            Session["UA_UserPhotoList"] = new List<string>(userIDs.Split(','));//uploadUserPhotos按此顺序对应上传的照片
             foreach (string id in userIDs.Split(','))
             {
                 int userID = Convert.ToInt32(id);

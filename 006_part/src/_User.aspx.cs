@@ -28,7 +28,11 @@ public partial class CommonCmp_Data_User : Page
             string queryCode = Request.QueryString["code"];
             string action = Request.Form["action"];
 
-            if (action == "getUserListByGroupID")//根据组ID查询所有相同组用户列表
+            if (string.IsNullOrEmpty(action) && !string.IsNullOrEmpty(queryCode))//微信授权回调
+            {
+                WeixinToken();
+            }
+            else if (action == "getUserListByGroupID")//根据组ID查询所有相同组用户列表
             {
                 GetUserListByGroupID();
             }
