@@ -89,6 +89,10 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 {
                     SavePaperAttributes();
                 }
+                else if ("LoadPaperProblems".Equals(action))
+                {
+                    LoadPaperProblems();
+                }
                 else if ("GetPaperList".Equals(action))
                 {
                     String type = Request.Form["type"];
@@ -298,7 +302,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         if (success)
         {
-
+            Session["Check_SharePaper_" + paperID] = true;
 
             string paperPath = "Export/Paper_" + paperID + "/exportpaper_" + paperID + ".pdf";
             re.setAttribute("url", paperPath);
@@ -2226,6 +2230,63 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
     }
 
+    /// <summary>
+    /// 把试卷的试题（无paperID时为按当前出题规则生成、尚未保存的试卷）载入调整试卷各步骤所用的Session表
+    /// </summary>
+    private void LoadPaperProblems()
+    {
+        int paperID = Convert.ToInt32(Request["paperID"]);
+        string paperXml;
+        if (paperID > 0)
+        {
+            PAPER paper = PaperManager.GetPaper(paperID);
+            paperXml = paper.Problems;
+            Session["sumWeight"] = paper.PaperDesign.Weight;
+        }
+        else
+        {
+            PAPERDESIGN paperDesign = new PAPERDESIGN();
+            paperDesign.PaperType = Convert.ToInt32(Session[SessionList.PA_DE_PaperType]);
+            paperDesign.ContentsUsed = Session[SessionList.courseXML].ToString();
+            paperDesign.RulesUsed = Convert.ToString(Session[paperDesign.PaperType == (int)PAPERDESIGN.enumPaperType.章节题型 ? SessionList.PA_DE_ContentTypeSettings : SessionList.PA_DE_TypeSettings]);
+            paperXml = StudentPaperCreator.BuildPaperFromProblemDic(Nature.BLL.TestGen.PAPERCreator.CreatePaperByTemplate(paperDesign));
+        }
+
+        DataTable problems = new DataTable();
+        problems.Columns.Add("Index", typeof(int));
+        problems.Columns.Add("Mark", typeof(double));
+        problems.Columns.Add("ProblemID", typeof(int));
+        problems.Columns.Add("Details", typeof(string));
+        problems.Columns.Add("FeaturePartitionID", typeof(int));
+        problems.Columns.Add("ProblemGroupID", typeof(int));
+        problems.PrimaryKey = new DataColumn[] { problems.Columns["ProblemID"] };
+        DataTable groups = new DataTable();
+        groups.Columns.Add("ProblemGroupID", typeof(int));
+        groups.Columns.Add("Preamble", typeof(string));
+        groups.Columns.Add("problemHierarchy", typeof(string));
+
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(paperXml);
+        foreach (XmlElement problem in doc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM"))
+        {
+            XmlNode featurePartitionID = problem.SelectSingleNode("EXT/@FeaturePartitionID");
+            problems.Rows.Add(Convert.ToInt32(problem.GetAttribute("INDEX")), Convert.ToDouble(problem.GetAttribute("MARK")), Convert.ToInt32(problem.GetAttribute("ID")),
+                problem.OuterXml, featurePartitionID == null ? 0 : Convert.ToInt32(featurePartitionID.Value), Math.Max(0, Convert.ToInt32(problem.GetAttribute("GROUPID"))));
+        }
+        foreach (XmlElement group in doc.DocumentElement.SelectNodes("GROUPS/GROUP"))
+        {
+            XmlElement hierarchy = group["PROBLEMS"];
+            groups.Rows.Add(Convert.ToInt32(group.GetAttribute("ID")), group.FirstChild.OuterXml, hierarchy == null ? "" : hierarchy.OuterXml);
+        }
+
+        Session["SelectedProblems"] = problems;
+        Session["SelectedProblemGroups"] = groups;
+        Session["DelProblems"] = problems.Clone();
+        Session["DelProblemGroups"] = groups.Clone();
+
+        Response.Write(JsonUtil.JSONTRUE);
+    }
+
     private void SavePaperAttributes()
     {
         string curpaperID = Request["paperID"];
@@ -2311,6 +2372,10 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             Session["passingScore"] = passingScore;
             Session["totalScore"] = totalscore;
             Session["paperExtProperties"] = ext;
+            Session["sumWeight"] = GetString(jData["sumWeight"]);
+            Session["lockProblemsToDate"] = GetString(jData["lockProblemsToDate"]);
+            Session["templateDeScription"] = GetString(jData["templateDescription"]);
+            Session["description"] = GetString(jData["description"]);
         }
 
         JsonObject result = new JsonObject();

@@ -601,6 +601,9 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
         Session["weightLevelXML"] = HttpUtility.HtmlDecode(Request.Form["weightLevelXML"]);
         Session[SessionList.PA_DE_PaperType] = Request.Form["paperType"];
         Session[SessionList.PA_DE_ContentLevel] = Request.Form["contentLevel"];
+        Session["courseIDs"] = GetString(Request.Form["courseIDs"]);
+        Session["subID"] = GetString(Request.Form["subID"]);
+        Session["paperDesignID"] = GetString(Request.Form["paperDesignID"]);
         Response.Write("{success:true}");
     }
 
