@@ -63,15 +63,13 @@ public class ExamsTests(Site site)
     }
 
     /// <summary>
-    /// A paper made by the program from a template (the template row itself is written by SQL) whose
+    /// A paper made by the program from a template (made through the test-generation wizard) whose
     /// three problems are worth 10 each (total 30, design weight 100).
     /// </summary>
     static async Task<int> NewPaper(HttpClient admin, Course course, string name)
     {
-        var design = Site.Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
-            + $"values(1,5,100,30,60,10,'<COURSES><COURSE ID=\"{course.ID}\"><CONTENT ID=\"{course.ContentID}\"/></COURSE></COURSES>',"
-            + "'[{\"fpid\":1,\"count\":1,\"mark\":10},{\"fpid\":3,\"count\":1,\"mark\":10},{\"fpid\":5,\"count\":1,\"mark\":10}]',"
-            + $"'{name}',now(),1); select last_insert_id()");
+        var design = (await PaperWizardTests.NewTemplate(admin, course.ID, course.ContentID, name,
+            "[{\"fpid\":1,\"count\":1,\"mark\":10},{\"fpid\":3,\"count\":1,\"mark\":10},{\"fpid\":5,\"count\":1,\"mark\":10}]", 30, 10)).ToString();
         Assert.Equal("{success:true}", await admin.Post("testgen.ashx", ("action", "CreatePaperByTemplate"), ("PaperDesignID", design),
             ("data", $"{{\"name\":\"{name}\",\"totalscore\":\"30\",\"passingscore\":\"10\",\"timeAllocated\":\"60\",\"publishdate\":\"2030-01-01\",\"password\":\"\",\"repeatRate\":\"100\"}}")));
         return int.Parse(Site.Sql($"select max(paperid) from paper where name='{name}'"));

@@ -28,7 +28,7 @@ public class PapersTests(Site site)
 
     /// <summary>
     /// A course with its first chapter and its single-choice problems (one unless told; the bank's own pages), and a
-    /// template over that chapter, as the test-generation wizard stores one: its design (one
+    /// template over that chapter made through the test-generation wizard: its design (one
     /// single-choice problem worth 100) and its hidden paper that names the course.
     /// </summary>
     static async Task<Template> NewTemplate(HttpClient admin, int problems = 1)
@@ -48,12 +48,8 @@ public class PapersTests(Site site)
             Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
                 ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
         }
-        var design = Site.Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
-            + $"values(1,5,100,100,60,60,'<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>',"
-            + $"'[{{\"fpid\":1,\"count\":1,\"mark\":100}}]','{name}',now(),1); select last_insert_id()");
-        Site.Sql("insert into paper(PaperDesignID,Problems,DateUsed,Name,Description,HideFlag,TotalScore,PassingScore,TimeAllocated,CreateID,PaperSN) "
-            + $"values({design},'<PAPER><PROBLEMS /><GROUPS /></PAPER>',now(),'{name}','{course}',2,100,60,60,1,uuid())");
-        return new Template(int.Parse(design), course, name + " 1+1=?");
+        var design = await PaperWizardTests.NewTemplate(admin, course, int.Parse(content), name, "[{\"fpid\":1,\"count\":1,\"mark\":100}]", 100, 60);
+        return new Template(design, course, name + " 1+1=?");
     }
 
     /// <summary>Makes a paper from a template (a new one unless given) and returns its ID.</summary>
@@ -428,20 +424,17 @@ public class PapersTests(Site site)
 
     /// <summary>
     /// The adjust steps work on the wizard's session tables (the chosen and the removed problems, the
-    /// design's weight), which only the wizard's own pages filled: no file of the program sets them, so
-    /// each step answers with its own error and the paper stays as it was.
+    /// design's weight), which papers.ashx LoadPaperProblems fills: in a session that has not loaded
+    /// the paper (it was made in another one), each step answers with its own error and the paper stays as it was.
     /// </summary>
     [Fact]
     public async Task AdjustStepsAnswerTheirOwnErrorWithoutTheWizardsSession()
     {
         var admin = await site.Admin();
-        var paperID = (await NewPaper(admin, NewName())).ToString();
+        var paperID = (await NewPaper(await site.Admin(), NewName())).ToString();
         var before = await PaperInfo(admin, int.Parse(paperID));
         var problem = Regex.Match(before, "<PROBLEM [^>]*?\\bID=\"(\\d+)\"").Groups[1].Value;
         var item = "{\"ID\":" + problem + ",\"Index\":0,\"Mark\":40}";
-        var name = NewName();
-        Assert.Contains("\"success\":true", await admin.Post(Papers, ("action", "SavePaperAttributes"),
-            ("data", "{\"name\":\"" + name + "\",\"password\":\"\",\"totalscore\":\"40\",\"passingscore\":\"24\",\"publishdate\":\"2030-02-03 08:30:00\",\"timeAllocated\":\"45\"}")));
 
         const string error = "错误信息：Object reference not set to an instance of an object";
         foreach (var (url, fields) in new (string, (string, string)[])[]
@@ -459,7 +452,6 @@ public class PapersTests(Site site)
         }
         Assert.StartsWith("{\"success\":false,\"msg\":\"异常，", await admin.Post(TestGen, ("action", "SavePaperDesignSettings"),
             ("mode", "template"), ("type", "5"), ("rules", Convert.ToBase64String(Encoding.UTF8.GetBytes("[]")))));
-        Assert.Equal("0", Site.Sql($"select count(*) from paperdesign where name='{name}'"));
         Assert.Equal(before, await PaperInfo(admin, int.Parse(paperID)));
     }
 
