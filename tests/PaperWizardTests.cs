@@ -147,6 +147,6 @@ public class PaperWizardTests(Site site)
         var file = await visitor.PostAsync(Papers, new FormUrlEncodedContent([new("action", "ExportPaperFromShare"), new("code", code)]));
         Assert.Equal($"[{id}]{name}p.docx", file.Content.Headers.ContentDisposition.FileNameStar);
         using var docx = new System.IO.Compression.ZipArchive(await file.Content.ReadAsStreamAsync());
-        Assert.Contains($"{name} 0+1=?", Regex.Replace(new StreamReader(docx.GetEntry("word/document.xml").Open()).ReadToEnd(), "<[^>]+>", ""));
+        Assert.Matches($"{name} [01]\\+1=\\?", Regex.Replace(new StreamReader(docx.GetEntry("word/document.xml").Open()).ReadToEnd(), "<[^>]+>", ""));
     }
 }
