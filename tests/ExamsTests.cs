@@ -684,5 +684,6 @@ public class ExamsTests(Site site)
         Assert.StartsWith($"{{\"bralelor_semester\":\"{name}a\",", options);
         Assert.Contains($"{{\"id\":\"{semester + 1}\",\"code\":\"{name}b\"}}", options);
         Assert.Contains($"\"bralelor_groupname\":\"{name}d\",\"bralelor_classname\":\"{name}c\"", options);
+        Assert.Contains($"\"bralelor_coursecode\":\"{course.Name}\"", options);
     }
 }

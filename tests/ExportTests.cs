@@ -27,8 +27,7 @@ public class ExportTests(Site site)
 
     /// <summary>
     /// A course with one single-choice problem in its first chapter (the bank's own pages), a
-    /// template over that chapter (stored as the test-generation wizard stores one) and a paper made
-    /// from it.
+    /// template over that chapter (the test-generation wizard's steps) and a paper made from it.
     /// </summary>
     static async Task<Paper> NewPaper(HttpClient admin)
     {
@@ -44,11 +43,7 @@ public class ExportTests(Site site)
         });
         Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
             ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
-        var design = Site.Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
-            + $"values(1,5,100,100,60,60,'<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>',"
-            + $"'[{{\"fpid\":1,\"count\":1,\"mark\":100}}]','{name}',now(),1); select last_insert_id()");
-        Site.Sql("insert into paper(PaperDesignID,Problems,DateUsed,Name,Description,HideFlag,TotalScore,PassingScore,TimeAllocated,CreateID,PaperSN) "
-            + $"values({design},'<PAPER><PROBLEMS /><GROUPS /></PAPER>',now(),'{name}','{course}',2,100,60,60,1,uuid())");
+        var design = (await PaperWizardTests.NewTemplate(admin, course, content, name, "[{\"fpid\":1,\"count\":1,\"mark\":100}]", 100, 60)).ToString();
         var data = JsonSerializer.Serialize(new { name = name + "p", totalscore = 100, passingscore = 60, timeAllocated = 60,
             publishdate = "2030-01-01 09:00:00", password = "", repeatRate = 10 });
         Assert.Equal("{success:true}", await admin.Post("testgen.ashx", ("action", "CreatePaperByTemplate"),

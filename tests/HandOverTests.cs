@@ -157,12 +157,8 @@ public class HandOverTests(Site site)
             Assert.Contains("\"success\":true", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "SaveProblem"),
                 ("subItemsCount", "2"), ("values", Convert.ToBase64String(Encoding.UTF8.GetBytes(values)))));
         }
-        // the template as the test-generation wizard stores one (SQL): two single choices worth 50 each
-        var design = Site.Sql("insert into paperdesign(SubjectID,PaperType,Weight,Score,TimeAllocated,PassingScore,ContentsUsed,RulesUsed,Name,DatePublish,Template) "
-            + $"values(1,5,100,100,60,60,'<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>',"
-            + $"'[{{\"fpid\":1,\"count\":2,\"mark\":50}}]','{name}',now(),1); select last_insert_id()");
-        Site.Sql("insert into paper(PaperDesignID,Problems,DateUsed,Name,Description,HideFlag,TotalScore,PassingScore,TimeAllocated,CreateID,PaperSN) "
-            + $"values({design},'<PAPER><PROBLEMS /><GROUPS /></PAPER>',now(),'{name}','{course}',2,100,60,60,1,uuid())");
+        // the template through the test-generation wizard: two single choices worth 50 each
+        var design = (await PaperWizardTests.NewTemplate(admin, course, int.Parse(content), name, "[{\"fpid\":1,\"count\":2,\"mark\":50}]", 100, 60)).ToString();
         Assert.Equal("{success:true}", await admin.Post("testgen.ashx", ("action", "CreatePaperByTemplate"), ("PaperDesignID", design),
             ("data", JsonSerializer.Serialize(new { name = name + "p", totalscore = 100, passingscore = 60, timeAllocated = 60,
                 publishdate = "2030-01-01 09:00:00", password = "", repeatRate = 10 }))));

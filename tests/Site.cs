@@ -55,8 +55,8 @@ public sealed class Site : IDisposable
 
     /// <summary>
     /// Runs SQL on the stand-in's MariaDB and returns what it prints: for the rows that no page of
-    /// the program makes (paper designs, exam arrangements and their students), in the database that
-    /// web.config's connection string names.
+    /// the program makes (exam arrangements and their students, customers' data, settings that no
+    /// page writes; the README lists them), in the database that web.config's connection string names.
     /// </summary>
     public static string Sql(string sql)
     {
