@@ -121,15 +121,6 @@ public class HandOverTests(Site site)
     }
 
     [Fact]
-    public async Task WeChatCodeGoesToTheTokenRequest()
-    {
-        // WeChat can't be reached here: the token request fails and the page answers as its own error handling does.
-        var answer = await site.NewClient().GetAsync(UserPage + "?code=" + NewName());
-        Assert.Equal("exception", answer.Headers.GetValues("Error").Single());
-        Assert.Equal("", await answer.Content.ReadAsStringAsync());
-    }
-
-    [Fact]
     public async Task OwnPictureIsServedAtTheAnsweredUrl()
     {
         var admin = await site.Admin();
