@@ -593,6 +593,11 @@ public class ExamsTests(Site site)
             ("paperID", selfTest.ToString()), ("selPaperID", paper.ToString()), ("paperName", name)));
         Assert.Equal($"{name}(总分：100 及格分：10 总人数：0 批次数：1)", await Soap(client, "getMarkPaperInfo", $"<paperID>{selfTest}</paperID>",
             url: "MarkPaperService.asmx", ns: "http://tempuri.org/"));
+        // cancelled: the course's setting loses its paper; the log reads the IDs whole
+        Assert.Equal("{success:true}", await admin.Post(PracticePage, ("action", "cancleExamSetting"), ("courseIDs", course.ID.ToString())));
+        Assert.Equal("NULL", Site.Sql($"select ifnull(paperID,'NULL') from BranchCourseSettings where CourseID={course.ID}"));
+        Assert.Equal($"{{courseID:{course.ID},branchGroupID:0,paperID:{course.ID}}}",
+            Site.Sql("select Parameters from UserLog where Action='CancelExamSetting' order by LogID desc limit 1"));
     }
 
     [Fact]

@@ -70,19 +70,6 @@ public class SettingsActionsTests(Site site)
     }
 
     [Fact]
-    public async Task CourseSelfTestSettingIsCancelledAndLoggedWithWholeIDs()
-    {
-        var admin = await site.Admin();
-        var course = await NewCourse(admin);
-        // the row saveExamSetting makes (it needs a whole paper; ExamsTests sets one up through it)
-        Site.Sql($"insert into BranchCourseSettings(CourseID,BranchGroupID,paperID) values({course},0,9)");
-        Assert.Equal("{success:true}", await admin.Post(PracticePage, ("action", "cancleExamSetting"), ("courseIDs", course)));
-        Assert.Equal("NULL", Site.Sql($"select ifnull(paperID,'NULL') from BranchCourseSettings where CourseID={course}"));
-        Assert.Equal($"{{courseID:{course},branchGroupID:0,paperID:{course}}}",
-            Site.Sql("select Parameters from UserLog where Action='CancelExamSetting' order by LogID desc limit 1"));
-    }
-
-    [Fact]
     public async Task TrainingYearsClassesAndPlacesAreRenamedAndListedForAttendance()
     {
         var admin = await site.Admin();
