@@ -132,6 +132,10 @@ public class ExamsTests(Site site)
         var client = site.NewClient();
         Assert.Contains($"\"paperName\":\"{name}--{name}\",\"arrangeID\":{arrange},\"paperID\":{paper}", await Soap(client, "GetPaperLists", login, student, "Pass1234"));
         client = await TakeExam(site, student, paper, arrange, course);
+        // extra time for this student alone reaches the student's client
+        Assert.Contains(">true<", await admin.Post("ServerConfigService.asmx/addTimeForStudents", ("teacherid", "1"), ("position", "pc1"),
+            ("arrangeID", arrange.ToString()), ("userNames", student), ("times", "7")));
+        Assert.Contains("\"totalUsedAddTime\":7", await Soap(client, "EnterTestArrange", login + $"<arrangeID>{arrange}</arrangeID><position>pc1</position><clientVer>2.5</clientVer>", student, "Pass1234"));
         Assert.Contains($"\"problemID\":{course.Essay},\"answer\":\"mass attracts mass\"", await Soap(client, "GetExamAnswersheet",
             login + $"<paperID>{paper}</paperID><arrangeID>{arrange}</arrangeID>", student, "Pass1234"));
         Assert.Contains($"<PROBLEM SID=\"0\" ID=\"{course.Choice}\" MARK=\"10\"", await Soap(client, "GetStudentPaperProblems",

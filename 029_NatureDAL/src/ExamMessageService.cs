@@ -226,12 +226,12 @@ namespace Nature.DAL
     /// </summary>
     public static int GetTotalAddTimeByStudentID(int arrangeID, int userID)
     {
-      string strSql = "select sum(cast( Message as int) ) from ExamMessage where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='AddStudentExamTime' or Type='AddTime') ";
+      string strSql = "select sum(cast( Message as int) ) from ExamMessage where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='StudentAddTime' or Type='AddTime') ";
       IDBHelper dbHelper = DBUtil.GetInstance();
       object addTime = dbHelper.ExecuteScalar(strSql, dbHelper.MakeInParam("testArrangeID", arrangeID), dbHelper.MakeInParam("studentUserID", userID));
       // This update runs after the sum is read. A message added between the two statements is
       // marked received but was not counted.
-      strSql = "update ExamMessage set Response='1' where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='AddStudentExamTime' or Type='AddTime')";
+      strSql = "update ExamMessage set Response='1' where testArrangeID=@testArrangeID and StudentUserID=@studentUserID and (Type='StudentAddTime' or Type='AddTime')";
       dbHelper.ExecuteNonQuery(strSql, dbHelper.MakeInParam("testArrangeID", arrangeID), dbHelper.MakeInParam("studentUserID", userID));
       return Convert.ToInt32(DBUtil.DB2Value(addTime,0));
     }
