@@ -64,6 +64,10 @@ public class HandOverTests(Site site)
         Assert.Contains("SaveCurStudentProcessResponse", await Client(client, "SaveCurStudentProcess", student,
             $"<pArrangeID>{arrange}</pArrangeID><pProcessInfo>[\"notepad.exe\"]</pProcessInfo>"));
         Assert.Equal("[\"notepad.exe\"]", await admin.Post(Monitor, ("action", "getProcessList"), ("arrangeID", arrange), ("userName", student)));
+        // a list read is done with: the next look asks the client again
+        Assert.DoesNotContain("notepad.exe", await admin.Post(Monitor, ("action", "getProcessList"), ("arrangeID", arrange), ("userName", student)));
+        await Client(client, "SaveCurStudentProcess", student, $"<pArrangeID>{arrange}</pArrangeID><pProcessInfo>[\"calc.exe\"]</pProcessInfo>");
+        Assert.Equal("[\"calc.exe\"]", await admin.Post(Monitor, ("action", "getProcessList"), ("arrangeID", arrange), ("userName", student)));
     }
 
     [Fact]

@@ -1341,7 +1341,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
         else
         {
             Response.Write(ResponseExt);
-            ExamControlManager.UpdateExamMessageRecieved(myPro.EventID, unResponsedMessageStartStudentExam, ExamLog.EnumType.AppConnected.ToString());
+            ExamControlManager.UpdateExamMessageRecieved(myPro.EventID, unResponsedMessageStartStudentExam, myPro.Type);
             return;
         }
         TestStudent student = ExamControlManager.GetStudentUserByID(arrangeID, unResponsedMessageStartStudentExam);
