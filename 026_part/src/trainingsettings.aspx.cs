@@ -561,6 +561,7 @@ else
             instance.ParentGroupID = Convert.ToInt32(yearid);
             instance.Name = name;
             instance.Type = "training-instance";
+            instance.Description = starttime;
             instance.CreateID = LoginChecker.GetUserID();
             GROUPINFOManager.AddGroup(instance);
             //清空后刷新缓存
