@@ -22,6 +22,10 @@ class Session
     bool bulkKeepNulls;
     Ctx ctx;
     volatile MySqlCommand current;
+    // an attention cancels the statement of the request it came during (running), never a later one's,
+    // however late its reader sees it; the next statement starts only once that cancel is done
+    readonly object cancelGate = new();
+    int requests, running;
 
     static readonly bool Trace = Environment.GetEnvironmentVariable("TDS_TRACE") == "1";
     static readonly Dictionary<string, Dictionary<string, int>> columnKinds = new(StringComparer.OrdinalIgnoreCase);
@@ -52,7 +56,9 @@ class Session
                 }
                 // while a request runs, the client may only send an attention: it cancels the query
                 next = m.Type == 0x12 ? null : Task.Run(() => TdsMessage.Read(net));
-                next?.ContinueWith(t => { if (t.Result?.Type == 0x06) current?.Cancel(); }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                int request = ++requests;
+                lock (cancelGate) running = request;
+                next?.ContinueWith(t => { if (t.Result?.Type == 0x06) lock (cancelGate) if (running == request) current?.Cancel(); }, TaskContinuationOptions.OnlyOnRanToCompletion);
                 if ((m.Status & 0x18) != 0 && db != null) Reset((m.Status & 0x10) != 0, w);
                 try
                 {
@@ -74,6 +80,7 @@ class Session
                     w.Error(50000, ex.Message);
                     w.Done(TdsWriter.TOKEN_DONE, TdsWriter.DONE_ERROR, 0, 0);
                 }
+                lock (cancelGate) running = 0;
                 if (next != null && next.IsCompleted && next.Result?.Type == 0x06)
                 {
                     next = null;
@@ -416,7 +423,7 @@ class Session
         try
         {
             using var cmd = new MySqlCommand(sql, db);
-            current = cmd;
+            lock (cancelGate) current = cmd;
             using var r = cmd.ExecuteReader();
             do
             {
@@ -451,7 +458,7 @@ class Session
             w.Error(50000, ex.Message);
             w.Done(done, TdsWriter.DONE_ERROR | TdsWriter.DONE_MORE, 0, 0);
         }
-        finally { current = null; }
+        finally { lock (cancelGate) current = null; }
     }
 
     static void Error(MySqlException ex, TdsWriter w, byte done)
