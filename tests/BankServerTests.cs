@@ -19,11 +19,9 @@ public class BankServerTests(Site site)
     static async Task<(string sn, JsonElement problem, int id)> NewCourseWithProblem(HttpClient admin, string main, bool group)
     {
         var name = "bs" + Guid.NewGuid().ToString("N")[..8];
-        var course = Json(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", "d"), ("keySubjectID", "1"), ("sensitiveSubIDs", "1"))).GetProperty("courseID").GetInt32();
-        var chapter = Site.Sql($"select contentid from content where courseid={course}");
+        var (course, chapter) = await admin.NewCourse(name);
         var problem = Json(await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "addOrUpdateProblem"), ("courseID", course.ToString()),
-            ("contentID", chapter), ("feature_1", group ? "15" : "1"), ("subID", "1"), ("proGroupID", ""), ("groupMain", "stem " + name),
+            ("contentID", chapter.ToString()), ("feature_1", group ? "15" : "1"), ("subID", "1"), ("proGroupID", ""), ("groupMain", "stem " + name),
             ("problemMain", main), ("subItemsCount", "2"), ("sub_0", "a"), ("sub_1", "b"), ("key", "0")));
         return (Site.Sql($"select sn from course where courseid={course}"), problem, course);
     }

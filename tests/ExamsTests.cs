@@ -47,10 +47,7 @@ public class ExamsTests(Site site)
     static async Task<Course> NewCourse(HttpClient admin)
     {
         var name = NewName();
-        var id = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
-        var content = int.Parse(Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
-            ("courseID", id.ToString())), "content-(\\d+)").Groups[1].Value);
+        var (id, content) = await admin.NewCourse(name);
         async Task<int> Problem(int type, string main, string key, params string[] subs)
         {
             var values = $"{{\"problemID\":\"\",\"contentID\":\"{content}\",\"courseID\":\"{id}\",\"feature_1\":\"{type}\",\"subID\":\"1\","

@@ -32,10 +32,7 @@ public class ExportTests(Site site)
     static async Task<Paper> NewPaper(HttpClient admin)
     {
         var name = NewName();
-        var course = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
-        var content = int.Parse(Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
-            ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value);
+        var (course, content) = await admin.NewCourse(name);
         var values = JsonSerializer.Serialize(new Dictionary<string, string>
         {
             ["problemID"] = "", ["contentID"] = content.ToString(), ["courseID"] = course.ToString(), ["feature_1"] = "1", ["subID"] = "1",

@@ -139,9 +139,8 @@ public class HandOverTests(Site site)
     {
         var admin = await site.Admin();
         var name = NewName();
-        var course = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
-        var content = Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"), ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value;
+        var (course, chapter) = await admin.NewCourse(name);
+        var content = chapter.ToString();
         for (var i = 1; i <= 2; i++)
         {
             var values = JsonSerializer.Serialize(new Dictionary<string, string>

@@ -45,10 +45,8 @@ public class ImportTests(Site site)
     {
         var admin = await site.Admin();
         var name = "ji" + Guid.NewGuid().ToString("N")[..8];
-        var course = JsonDocument.Parse(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", "d"), ("keySubjectID", "1"), ("sensitiveSubIDs", "1"))).RootElement.GetProperty("courseID").GetInt32().ToString();
-        var tree = JsonDocument.Parse(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"), ("courseID", course))).RootElement;
-        return (admin, course, tree[0].GetProperty("id").GetString()!.Split('-')[1]);
+        var (course, chapter) = await admin.NewCourse(name);
+        return (admin, course.ToString(), chapter.ToString());
     }
 
     [Fact]

@@ -39,10 +39,7 @@ public class PaperWizardTests(Site site)
     /// <summary>A course whose first chapter holds two single-choice problems (the bank's own pages); returns the course, chapter and problem IDs.</summary>
     static async Task<(int, int, int[])> NewCourse(HttpClient admin, string name)
     {
-        var course = int.Parse(Regex.Match(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID\"?:\"?(\\d+)").Groups[1].Value);
-        var content = int.Parse(Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
-            ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value);
+        var (course, content) = await admin.NewCourse(name);
         var problems = new int[2];
         for (var i = 0; i < 2; i++)
         {

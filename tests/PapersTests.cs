@@ -34,10 +34,8 @@ public class PapersTests(Site site)
     static async Task<Template> NewTemplate(HttpClient admin, int problems = 1)
     {
         var name = NewName();
-        var course = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
-        var content = Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
-            ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value;
+        var (course, chapter) = await admin.NewCourse(name);
+        var content = chapter.ToString();
         for (var i = 1; i <= problems; i++)
         {
             var values = JsonSerializer.Serialize(new Dictionary<string, string>

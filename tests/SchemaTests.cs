@@ -17,11 +17,8 @@ public class SchemaTests(Site site)
     static async Task<(int course, int chapter, string name)> NewCourse(HttpClient admin)
     {
         var name = Name("c");
-        var course = Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", "d"), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID");
-        var tree = JsonDocument.Parse(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
-            ("courseID", course.ToString()))).RootElement;
-        return (course, int.Parse(tree[0].GetProperty("id").GetString()!.Split('-')[1]), name);
+        var (course, chapter) = await admin.NewCourse(name);
+        return (course, chapter, name);
     }
 
     [Fact]

@@ -23,9 +23,7 @@ public class SettingsActionsTests(Site site)
 
     static async Task<string> NewCourse(HttpClient admin)
     {
-        var name = NewName();
-        return Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID").ToString();
+        return (await admin.NewCourse(NewName())).Course.ToString();
     }
 
     static async Task<string> NewUser(HttpClient admin, string name) =>

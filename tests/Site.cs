@@ -92,6 +92,16 @@ public class SiteCollection : ICollectionFixture<Site> { }
 
 public static class Http
 {
+    /// <summary>A new course of subject 1 through CourseSave.aspx, and the first chapter that it is made with.</summary>
+    public static async Task<(int Course, int Chapter)> NewCourse(this HttpClient admin, string name)
+    {
+        var course = int.Parse(Regex.Match(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
+            ("courseDesc", ""), ("keySubjectID", "1"), ("sensitiveSubIDs", "1")), "courseID\"?:\"?(\\d+)").Groups[1].Value);
+        var chapter = int.Parse(Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
+            ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value);
+        return (course, chapter);
+    }
+
     /// <summary>Posts form fields (an action and its fields) and returns the answer's text.</summary>
     public static async Task<string> Post(this HttpClient client, string url, params (string, string)[] fields)
     {
