@@ -129,15 +129,17 @@ public class ExamsTests(Site site)
         var client = site.NewClient();
         Assert.Contains($"\"paperName\":\"{name}--{name}\",\"arrangeID\":{arrange},\"paperID\":{paper}", await Soap(client, "GetPaperLists", login, student, "Pass1234"));
         client = await TakeExam(site, student, paper, arrange, course);
-        // extra time for this student alone reaches the student's client
+        // extra time for this student alone reaches the student's running client, and its next entry
         Assert.Contains(">true<", await admin.Post("ServerConfigService.asmx/addTimeForStudents", ("teacherid", "1"), ("position", "pc1"),
             ("arrangeID", arrange.ToString()), ("userNames", student), ("times", "7")));
+        var message = await Soap(client, "GetExamMessage", login + $"<arrangeID>{arrange}</arrangeID><ip>1</ip>", student, "Pass1234");
+        Assert.Contains("\"success\":true,\"appMsg\":0,", message);
+        Assert.Contains("\"lastAddTime\":7", message);
         Assert.Contains("\"totalUsedAddTime\":7", await Soap(client, "EnterTestArrange", login + $"<arrangeID>{arrange}</arrangeID><position>pc1</position><clientVer>2.5</clientVer>", student, "Pass1234"));
         Assert.Contains($"\"problemID\":{course.Essay},\"answer\":\"mass attracts mass\"", await Soap(client, "GetExamAnswersheet",
             login + $"<paperID>{paper}</paperID><arrangeID>{arrange}</arrangeID>", student, "Pass1234"));
         Assert.Contains($"<PROBLEM SID=\"0\" ID=\"{course.Choice}\" MARK=\"10\"", await Soap(client, "GetStudentPaperProblems",
             $"<arrangeID>{arrange}</arrangeID>" + login, student, "Pass1234"));
-        Assert.Contains("\"success\":true,\"appMsg\":0,", await Soap(client, "GetExamMessage", login + $"<arrangeID>{arrange}</arrangeID><ip>1</ip>", student, "Pass1234"));
         Assert.Equal("{success:true}", await Soap(client, "CommitExam", login + $"<paperID>{paper}</paperID><arrangeID>{arrange}</arrangeID><commitType>1</commitType>", student, "Pass1234"));
 
         // committed: no longer offered, and the monitor shows the commit with its score (all three right)

@@ -122,6 +122,9 @@ public class HandOverTests(Site site)
         Assert.Contains($"{{\"userID\":{first},", await admin.Post(UserPage, ("action", "getUserPhotosList"), ("userIDs", $"{first},{second}")));
         var answer = await admin.PostAsync("UploadFile.ashx", Upload("uploadUserPhotos", 2));
         Assert.Equal("{\"success\":true,\"msg\":\"成功上传2张照片！\"}", (await answer.Content.ReadAsStringAsync()).Trim());
+        Assert.Equal("2", Site.Sql($"select count(*) from userinfo where userid in ({first},{second}) and hex(photo)='{Convert.ToHexString(Png)}' and phototype='png'"));
+        var src = Regex.Match(await admin.Post(UserPage, ("action", "getUserPhotosList"), ("userIDs", $"{first},{second}")), $"\"userID\":{first},\"src\":\"([^\"]+)\"").Groups[1].Value;
+        Assert.Equal(Png, await site.NewClient().GetByteArrayAsync(src));
     }
 
     [Fact]

@@ -88,10 +88,12 @@ public class PaperWizardTests(Site site)
         var paperID = await NewPaper(admin, await NewTemplate(admin, course, content, name, "[{\"fpid\":1,\"count\":2,\"mark\":50}]", 100, 60), name + "p");
         var (kept, removed) = (problems[0], problems[1]);
         var id = paperID.ToString();
+        admin = await site.Admin(); // a saved paper is adjusted in a session that has not been through the wizard
         Assert.Contains("\"success\":true", await admin.Post(Papers, ("action", "LoadPaperAttributes"), ("paperID", id)));
         Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "LoadPaperProblems"), ("paperID", id)));
 
         Assert.Equal("{success:true}", await admin.Post("PaperAdjustOparate.ashx", ("paperID", id), ("oparate", "del"), ("oparateIDs", $"[{removed}]")));
+        Assert.Contains($"\"problemID\":{removed},", await admin.Post("Paper/PaperAdjust/Data/PaperAdjustProblemUpdate.aspx", ("action", "getProblemDetailsFromDelByPID"), ("problemID", removed.ToString())));
         Assert.Contains("\"success\":true", await admin.Post("PaperAdjustSave.ashx", ("paperID", id), ("paperInfo", $"{{\"ID\":{kept},\"Index\":1,\"Mark\":100}}")));
         Assert.Equal($"{kept}:100", Problems(paperID));
 

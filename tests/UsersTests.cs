@@ -274,7 +274,9 @@ public class UsersTests(Site site)
         Assert.Contains("\"SystemTitle\":", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetLoginSettings")));
         Assert.Contains("\"user\":{\"userid\":1,\"name\":\"vendoradmin\"", await client.Post("menu.ashx", ("action", "GetConfig")));
         Assert.Contains("\"logs\":[", await client.Post("settings.ashx", ("action", "getconsole")));
-        Assert.Contains("\"version\":", await client.Post("admin/handler/settings.ashx", ("action", "GetAboutInfo")));
+        var about = await client.Post("admin/handler/settings.ashx", ("action", "GetAboutInfo"));
+        Assert.Contains("\"version\":", about);
+        Assert.Contains($"\"releaseDate\":\"{File.GetLastWriteTime(Path.Combine(Site.Root, "web", "bin", "Nature.BLL.dll")):yyyy-MM-dd}\"", about);
         Assert.Contains("{\"success\":true,\"isSingleLogin\":1", await client.Post("settings.ashx", ("action", "KeepLogin"), ("oauth", oauth), ("deviceid", "")));
 
         Assert.Contains("\"title\":\"设置\"", await client.Post("CommonCmp/Data/Navigator.aspx", ("action", "LoadMenu")));

@@ -1288,7 +1288,7 @@ public class ExamClientService : System.Web.Services.WebService {
                     {
                         addTimeSum += Convert.ToInt32(em.Message);
                     }
-                    else if (em.Type.Equals(ExamLog.EnumType.AppendTime.ToString()))
+                    else if (em.Type.Equals(ExamLog.EnumType.StudentAddTime.ToString()))
                     {
                         addTimeSum += Convert.ToInt32(em.Message);
                     }

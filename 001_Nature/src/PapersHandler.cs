@@ -2242,6 +2242,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             PAPER paper = PaperManager.GetPaper(paperID);
             paperXml = paper.Problems;
             Session["sumWeight"] = paper.PaperDesign.Weight;
+            Session["subID"] = paper.PaperDesign.SubjectID.ToString();
         }
         else
         {

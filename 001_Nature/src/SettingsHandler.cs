@@ -1566,7 +1566,7 @@ where [action] not in ('User_Login','User_Logout')
         jsonObject.setAttribute("logo", logo);
         jsonObject.setAttribute("version", ConfigManager.GetConfig(ConfigManager.DBVersion));
         jsonObject.setAttribute("customernumber", ConfigManager.GetConfig("CustomerNumber"));
-       DateTime fileDate= File.GetLastWriteTime(Server.MapPath("../../Bin/Nature.BLL.dll" ));
+       DateTime fileDate= File.GetLastWriteTime(Server.MapPath("../../bin/Nature.BLL.dll" ));
 
         jsonObject.setAttribute("releaseDate", fileDate.ToString("yyyy-MM-dd"));
 

@@ -188,6 +188,7 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
                 byte[] buffer = new byte[file.ContentLength];
                 file.InputStream.Read(buffer, 0, file.ContentLength);
                 photos.Add(userIDs[i], buffer);
+                USERManager.SaveUserPhoto(Convert.ToInt32(userIDs[i]), buffer, Path.GetExtension(file.FileName).Replace(".", ""));
             }
         }
         context.Session["UA_UploadUserPhotos"] = photos;
