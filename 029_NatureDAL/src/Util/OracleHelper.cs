@@ -9,241 +9,35 @@ namespace Nature.DAL.Util
     /// <summary>
     /// 针对Oracle数据库的通用操作类,支持各种数据库操作
     /// </summary>
-    public class OracleHelper : IDBHelper
+    public class OracleHelper : DbHelperBase
     {
-        /// <summary>
-        /// Shared by every call on this helper while isInTransaction is set; it is assigned only by
-        /// BeginTransaction. Every command is enlisted in it while the transaction runs.
-        /// </summary>
-        OracleTransaction transaction;
-        bool isInTransaction;
-        bool IDBHelper.InTransaction
+        public OracleHelper(string connectionString) : base(new OracleConnection(connectionString))
         {
-            get
-            {
-                return isInTransaction;
-            }
-            set
-            {
-                isInTransaction = value;
-            }
-        }
-        /// <summary>
-        /// One connection per helper instance. Each method opens it on demand and closes it again
-        /// unless a transaction is running, so an open transaction (and its #temp tables) keeps it
-        /// open between calls.
-        /// </summary>
-        OracleConnection connection = new OracleConnection();
-
-        public OracleHelper(string connectionString)
-        {
-            connection.ConnectionString = connectionString;
-        }
-
-        public IDbConnection Open()
-        {
-            if (connection.State == ConnectionState.Broken)
-            {
-                connection.Close();
-            }
-            if (connection.State == ConnectionState.Closed)
-            {
-                connection.Open();
-            }
-            return connection;
-        }
-
-        void IDBHelper.Close()
-        {
-            connection.Close();
-        }
-
-        IDbConnection IDBHelper.GetDbConnection()
-        {
-            return connection;
         }
 
         /// <summary>
-        /// Opens the connection and makes a command on it, enlisted in the running transaction.
+        /// The SQL text marks parameters T-SQL style ("@name"); Oracle wants ":name". "@@" is
+        /// left alone.
         /// </summary>
-        OracleCommand CreateCommand(string sqlQuery, CommandType myCommandType, DbParameter[] dbParameters)
+        protected override string CommandText(string sqlQuery, CommandType myCommandType)
         {
-            Open();
-            // The SQL text marks parameters T-SQL style ("@name"); Oracle wants ":name". "@@" is
-            // left alone.
             if (myCommandType == CommandType.Text)
             {
                 sqlQuery = Regex.Replace(sqlQuery, @"(?<!@)@(?=\w)", ":");
             }
-            OracleCommand command = new OracleCommand(sqlQuery, connection);
-            command.CommandType = myCommandType;
-            if (isInTransaction)
-            {
-                command.Transaction = transaction;
-            }
-            if (dbParameters != null)
-            {
-                foreach (DbParameter dbParameter in dbParameters)
-                {
-                    if (dbParameter != null)
-                    {
-                        // A null Value would leave the parameter unset, so it is sent as DBNull.
-                        if (dbParameter.Value == null)
-                        {
-                            dbParameter.Value = DBNull.Value;
-                        }
-                        command.Parameters.Add(dbParameter);
-                    }
-                }
-            }
-            return command;
+            return sqlQuery;
         }
 
-        /// <summary>
-        /// Detaches the caller's parameters (an ADO.NET parameter can belong to one collection
-        /// only, and callers reuse them) and closes the connection unless a transaction runs.
-        /// </summary>
-        void Finish(OracleCommand command)
+        protected override DbDataAdapter CreateAdapter(DbCommand command)
         {
-            command.Parameters.Clear();
-            command.Dispose();
-            if (!isInTransaction)
-            {
-                connection.Close();
-            }
-        }
-
-        int IDBHelper.ExecuteNonQuery(string sqlQuery)
-        {
-            return ((IDBHelper)this).ExecuteNonQuery(sqlQuery, null);
-        }
-
-        int IDBHelper.ExecuteNonQuery(string sqlQuery, params DbParameter[] dbParameters)
-        {
-            OracleCommand command = CreateCommand(sqlQuery, CommandType.Text, dbParameters);
-            try
-            {
-                return command.ExecuteNonQuery();
-            }
-            finally
-            {
-                Finish(command);
-            }
-        }
-
-        int IDBHelper.ExecuteProcedure(string procedureName, params DbParameter[] dbParameters)
-        {
-            OracleCommand command = CreateCommand(procedureName, CommandType.StoredProcedure, dbParameters);
-            try
-            {
-                return command.ExecuteNonQuery();
-            }
-            finally
-            {
-                Finish(command);
-            }
-        }
-
-        object IDBHelper.ExecuteScalar(string sqlQuery)
-        {
-            return ((IDBHelper)this).ExecuteScalar(sqlQuery, null);
-        }
-
-        /// <summary>
-        /// Returns null when there are no rows and DBNull when the first column is NULL.
-        /// </summary>
-        object IDBHelper.ExecuteScalar(string sqlQuery, params DbParameter[] dbParameters)
-        {
-            OracleCommand command = CreateCommand(sqlQuery, CommandType.Text, dbParameters);
-            try
-            {
-                return command.ExecuteScalar();
-            }
-            finally
-            {
-                Finish(command);
-            }
-        }
-
-        IDataReader IDBHelper.ExecuteReader(string sqlQuery)
-        {
-            return ((IDBHelper)this).ExecuteReader(sqlQuery, null);
-        }
-
-        /// <summary>
-        /// Outside a transaction the reader owns the connection: disposing the reader closes it.
-        /// </summary>
-        IDataReader IDBHelper.ExecuteReader(string sqlQuery, params DbParameter[] dbParameters)
-        {
-            OracleCommand command = CreateCommand(sqlQuery, CommandType.Text, dbParameters);
-            try
-            {
-                IDataReader reader = command.ExecuteReader(isInTransaction ? CommandBehavior.Default : CommandBehavior.CloseConnection);
-                command.Parameters.Clear();
-                return reader;
-            }
-            catch
-            {
-                Finish(command);
-                throw;
-            }
-        }
-
-        DataTable IDBHelper.Fill(DataTable dataTable, string sqlQuery)
-        {
-            return ((IDBHelper)this).Fill(dataTable, CommandType.Text, sqlQuery, null);
-        }
-
-        DataTable IDBHelper.Fill(DataTable dataTable, string sqlQuery, params DbParameter[] dbParameters)
-        {
-            return ((IDBHelper)this).Fill(dataTable, CommandType.Text, sqlQuery, dbParameters);
-        }
-
-        /// <summary>
-        /// Fill appends rows to dataTable and does not clear it first.
-        /// </summary>
-        DataTable IDBHelper.Fill(DataTable dataTable, CommandType myCommandType, string sqlQuery, params DbParameter[] dbParameters)
-        {
-            OracleCommand command = CreateCommand(sqlQuery, myCommandType, dbParameters);
-            try
-            {
-                using (OracleDataAdapter dataAdapter = new OracleDataAdapter(command))
-                {
-                    dataAdapter.Fill(dataTable);
-                }
-                return dataTable;
-            }
-            finally
-            {
-                Finish(command);
-            }
-        }
-
-        /// <summary>
-        /// The rows go into the DataSet table named tableName, which is created if it is absent.
-        /// </summary>
-        DataSet IDBHelper.Fill(DataSet dataSet, string sqlQuery, string tableName)
-        {
-            OracleCommand command = CreateCommand(sqlQuery, CommandType.Text, null);
-            try
-            {
-                using (OracleDataAdapter dataAdapter = new OracleDataAdapter(command))
-                {
-                    dataAdapter.Fill(dataSet, tableName);
-                }
-                return dataSet;
-            }
-            finally
-            {
-                Finish(command);
-            }
+            return new OracleDataAdapter((OracleCommand)command);
         }
 
         /// <summary>
         /// The parameter takes the column name; the "@name" markers of the SQL text become
         /// ":name" in CreateCommand. OracleClient takes the type from the value.
         /// </summary>
-        DbParameter IDBHelper.MakeInParam(string targetFiled, object targetValue)
+        public override DbParameter MakeInParam(string targetFiled, object targetValue)
         {
             // Oracle has no bit or uniqueidentifier type: bool goes as 1/0, Guid as its 16 bytes.
             if (targetValue == null || (targetValue is byte[] && (targetValue as byte[]).Length == 0))
@@ -263,61 +57,6 @@ namespace Nature.DAL.Util
                 targetValue = Convert.ToInt64(targetValue);
             }
             return new OracleParameter(targetFiled, targetValue);
-        }
-
-        DbParameter[] IDBHelper.MakeParameters(string targetFiled, object targetValue)
-        {
-            return new DbParameter[] { ((IDBHelper)this).MakeInParam(targetFiled, targetValue) };
-        }
-
-        /// <summary>
-        /// The connection is opened if it was closed, and stays open until the transaction ends.
-        /// </summary>
-        IDbTransaction IDBHelper.BeginTransaction()
-        {
-            if (!isInTransaction)
-            {
-                Open();
-                transaction = connection.BeginTransaction();
-                isInTransaction = true;
-            }
-            return transaction;
-        }
-
-        /// <summary>
-        /// The flag is cleared first, so later calls run outside the finished transaction and
-        /// close the connection again.
-        /// </summary>
-        void IDBHelper.CommitTransaction()
-        {
-            if (isInTransaction)
-            {
-                isInTransaction = false;
-                try
-                {
-                    transaction.Commit();
-                }
-                finally
-                {
-                    connection.Close();
-                }
-            }
-        }
-
-        void IDBHelper.RollbackTransaction()
-        {
-            if (isInTransaction)
-            {
-                isInTransaction = false;
-                try
-                {
-                    transaction.Rollback();
-                }
-                finally
-                {
-                    connection.Close();
-                }
-            }
         }
     }
 }
