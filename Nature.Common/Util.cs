@@ -92,7 +92,7 @@ namespace Nature.Common
         }
 
         /// <summary>
-        /// 加密用户信息（ld1 算法，见 DBUpdater.Encrypt2：Unicode 字节逐个写成 8 位二进制）。
+        /// 加密用户信息（ld1 算法，DBUpdater.Encrypt2 亦用此：Unicode 字节逐个写成 8 位二进制）。
         /// </summary>
         public static string Encrypt(string s)
         {
@@ -106,10 +106,12 @@ namespace Nature.Common
         }
 
         /// <summary>
-        /// 解密 Encrypt 的结果（ld1 算法，见 DBUpdater.Decrypt）。
+        /// 解密 Encrypt 的结果（ld1 算法，DBUpdater.Decrypt 亦用此）。
         /// </summary>
         public static string Decrypt(string s)
         {
+            // Only the first unbroken run of 8-digit groups is read. Any other character ends the
+            // decode there, and input with no such run decodes to an empty string.
             CaptureCollection cs = Regex.Match(s, @"([01]{8})+").Groups[1].Captures;
             byte[] b = new byte[cs.Count];
             for (int i = 0; i < cs.Count; i++)

@@ -1090,21 +1090,31 @@ namespace Nature.DAL
         /// </summary>
         private static string GetProblemJsonData(int problemid, string details)
         {
+            List<string> arrProblemMedia;
+            string json = GetProblemJsonData(details, out arrProblemMedia);
+            PROBLEMService.SaveProblemsMedia(problemid, arrProblemMedia);
+            return json;
+        }
+
+        /// <summary>
+        /// 将旧的题目XML转换为Json，题目中的图片存入媒体池，arrProblemMedia 返回其散列；无法转换时返回空串
+        /// </summary>
+        internal static string GetProblemJsonData(string details, out List<string> arrProblemMedia)
+        {
+            arrProblemMedia = new List<string>();
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(details);
                 XmlNode typeNode = xmlDoc.DocumentElement.SelectSingleNode("//PROBLEM/TYPE");
                 XmlNode mainNode = xmlDoc.DocumentElement.SelectSingleNode("//PROBLEM/QUESTION/MAIN");
-                XmlNode subsNode = xmlDoc.DocumentElement.SelectSingleNode("//PROBLEM/QUESTION/SUBS");
                 XmlNode keyNode = xmlDoc.DocumentElement.SelectSingleNode("//PROBLEM/KEY");
                 XmlNode descNode = xmlDoc.DocumentElement.SelectSingleNode("//PROBLEM/DESCRIPTION");
                 XmlNode pointsNode = xmlDoc.DocumentElement.SelectSingleNode("//PROBLEM/QSCOREPOINTS");
-                XmlNode imagesNode = xmlDoc.DocumentElement.SelectSingleNode("//QIMGS");
                 xmlDoc.DocumentElement.SelectSingleNode("//EQUS");
                 Dictionary<string, string> replaceImages = new Dictionary<string, string>();
-                XmlNodeList imageNodes = imagesNode.SelectNodes("QIMG");
-                List<string> arrProblemMedia = new List<string>();
+                // The first QIMGS and the first SUBS; a problem without them has no images or subs.
+                XmlNodeList imageNodes = xmlDoc.DocumentElement.SelectNodes("(//QIMGS)[1]/QIMG");
                 foreach (XmlNode imageNode in imageNodes)
                 {
                     string imageName = imageNode.Attributes["NAME"].Value;
@@ -1112,17 +1122,15 @@ namespace Nature.DAL
                     byte[] content = Convert.FromBase64String(imageNode.InnerText);
                     string contentHash = Nature.Common.Util.GetMD5Hash(content);
                     // Images whose stored name is not their MD5 hash are renamed through
-                    // replaceImages, so the tags in the text point to the saved media name. Two
-                    // images with the same old name would make Add throw, which ends in the
-                    // empty-string result.
-                    if (imageName != contentHash)
+                    // replaceImages, so the tags in the text point to the saved media name. Of two
+                    // images with the same old name, the first one's hash is used.
+                    if (imageName != contentHash && !replaceImages.ContainsKey(imageName))
                     {
                         replaceImages.Add(imageName, contentHash);
                     }
                     MEDIAService.SaveMedia(contentHash, fileType, content);
                     arrProblemMedia.Add(contentHash);
                 }
-                PROBLEMService.SaveProblemsMedia(problemid, arrProblemMedia);
                 // The result is discarded. The call only makes a non-numeric TYPE throw, which
                 // sends the problem to the empty-string path.
                 Convert.ToInt32(typeNode.InnerText);
@@ -1133,7 +1141,7 @@ namespace Nature.DAL
                 //小题
                 JsonObject subs = new JsonObject();
                 int index = 1;
-                foreach (XmlNode subNode in subsNode.SelectNodes("SUB"))
+                foreach (XmlNode subNode in xmlDoc.DocumentElement.SelectNodes("(//PROBLEM/QUESTION/SUBS)[1]/SUB"))
                 {
                     string strSub = subNode.InnerText;
                     strSub = ProcessImage(strSub, subNode.OuterXml, replaceImages);
@@ -1184,10 +1192,9 @@ namespace Nature.DAL
                         foreach (Match divMatch in divMatches)
                         {
                             string strPoint = strPoints.Substring(position, divMatch.Index - position);
-                            if (strPoint.Contains("</div>"))
+                            if (strPoint.EndsWith("</div>"))
                             {
-                                // 6 is the length of "</div>". The code assumes the closing tag is
-                                // at the end of the piece.
+                                // 6 is the length of "</div>".
                                 strPoint = strPoint.Substring(0, strPoint.Length - 6);
                             }
                             pointList.Add(strPoint);
@@ -1199,7 +1206,7 @@ namespace Nature.DAL
                         {
                             Match lastMatch = divMatches[divMatches.Count - 1];
                             string strLast = strPoints.Substring(lastMatch.Index + lastMatch.Length);
-                            if (strLast.Contains("</div>"))
+                            if (strLast.EndsWith("</div>"))
                             {
                                 strLast = strLast.Substring(0, strLast.Length - 6);
                             }
@@ -1305,13 +1312,7 @@ namespace Nature.DAL
         /// <returns></returns>
         public static string Encrypt2(string s)
         {
-            Byte[] b = Encoding.Unicode.GetBytes(s);
-            StringBuilder sb = new StringBuilder(b.Length * 8);
-            foreach (Byte n in b)
-            {
-                sb.Append(Convert.ToString(n, 2).PadLeft(8, '0'));
-            }
-            return sb.ToString();
+            return Nature.Common.Util.Encrypt(s);
         }
 
         /// <summary>
@@ -1321,15 +1322,7 @@ namespace Nature.DAL
         /// <returns></returns>
         public static string Decrypt(string s)
         {
-            // Only the first unbroken run of 8-digit groups is read. Any other character ends the
-            // decode there, and input with no such run decodes to an empty string.
-            CaptureCollection cs = System.Text.RegularExpressions.Regex.Match(s, @"([01]{8})+").Groups[1].Captures;
-            Byte[] b = new byte[cs.Count];
-            for (int i = 0; i < cs.Count; i++)
-            {
-                b[i] = Convert.ToByte(cs[i].Value, 2);
-            }
-            return Encoding.Unicode.GetString(b, 0, b.Length);
+            return Nature.Common.Util.Decrypt(s);
         }
         #endregion 算法代码
 
