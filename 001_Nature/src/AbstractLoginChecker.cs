@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web;
@@ -189,7 +190,7 @@ public class TORNELIOLogin : AbstractLoginChecker
                     {
                         string strKey = key;
                         string to_verify = MD5Encrypt32(userName, strKey, strSysDatetime, jsName);
-                        if (to_verify.Equals(verify))
+                        if (to_verify.Equals(verify) && (MarkVerifyUsed(verify) || Nature.BLL.USERManager.GetUserID(userName).Equals(System.Web.HttpContext.Current.Session[SessionList.LoginUserID])))
                         {
                             int userID = Nature.BLL.USERManager.GetUserID(userName);
                             if (userID > 0)
@@ -347,6 +348,16 @@ public class TORNELIOLogin : AbstractLoginChecker
             return 3;
         }
         return 1;
+    }
+
+    private static readonly HashSet<string> usedVerifies = new HashSet<string>();
+
+    private static bool MarkVerifyUsed(string verify)
+    {
+        lock (usedVerifies)
+        {
+            return usedVerifies.Add(verify);
+        }
     }
 
     private static string EscapeLdapFilterValue(string value)
