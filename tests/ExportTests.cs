@@ -206,5 +206,8 @@ public class ExportTests(Site site)
         var client = site.NewClient();
         Assert.Contains(">Customization//libraryShow.html<", await client.Post("COURSEService.asmx/getLibraryUrl", ("contentID", paper.ContentID.ToString())));
         Assert.Contains($"<body>\n<p>{paper.Course} 第一章导读</p>\n</body>", (await client.GetStringAsync("Customization/libraryShow.html")).Replace("\r", ""));
+        // A picture whose file is missing stays as it was, and the text after it is kept.
+        Site.Sql($"update library set Content='<p>一<img src=\"none.png\"/>二</p>' where LibraryID={library}");
+        Assert.Contains("<p>一<img src=\"none.png\"/>二</p><", WebUtility.HtmlDecode(await client.Post("COURSEService.asmx/GetLibraryByContentID", ("contentID", paper.ContentID.ToString()))));
     }
 }

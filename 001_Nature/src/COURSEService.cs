@@ -261,6 +261,8 @@ public class CourseService : System.Web.Services.WebService {
     }
 
 
+    private static readonly object libraryFileLock = new object();
+
     [WebMethod(EnableSession =true)]
     public string getLibraryUrl(int contentID)
     {
@@ -272,6 +274,8 @@ public class CourseService : System.Web.Services.WebService {
         {
             photoText = Contentformat(library.Content);
         }
+        lock (libraryFileLock)
+        {
         using (System.IO.StreamWriter aStreamWriter = new System.IO.StreamWriter(bgFilePath, false))
         {
             aStreamWriter.WriteLine("<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">");
@@ -285,6 +289,7 @@ public class CourseService : System.Web.Services.WebService {
             aStreamWriter.WriteLine("</body>");
             aStreamWriter.WriteLine("</html>");
             aStreamWriter.Close();
+        }
         }
         return "Customization//libraryShow.html";
     }
@@ -393,10 +398,11 @@ public class CourseService : System.Web.Services.WebService {
                 }
                 else
                 {
-                    sb.Append(m.Value);
+                    sb.Append(strText.Substring(imgPos, m.Index + m.Length - imgPos));
                     prePos = m.Index + m.Length;
                 }
             }
+            sb.Append(strText.Substring(prePos));
             return sb.ToString();
         }
     }
