@@ -152,7 +152,14 @@ public class DateRecover
                             // 删除子服务器的数据，给子服务器返回一个标识
                             if (stu != null && stu.CommitStatus > 0)
                             {
-                                sv.DelAnswerSheet(sheet.PaperID, sheet.StudentId);
+                                try
+                                {
+                                    sv.DelAnswerSheet(sheet.PaperID, sheet.StudentId);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.Log(Logger.LEVEL.DEBUG, "DateRecover.RecoverExamData", "调用DelAnswerSheet执行失败！paperID:" + sheet.PaperID + ",studentID:" + sheet.StudentId + "错误：" + ex.Message + ex.StackTrace);
+                                }
                                 Logger.Log(Logger.LEVEL.DEBUG, "DateRecover.RecoverExamData", "paperID:" + sheet.PaperID + ",studentID:" + sheet.StudentId + ",score:" + sheet.Score + "学生成绩已回收，删除子服务器数据。");
                             }
 
@@ -273,8 +280,18 @@ public class DateRecover
                     }
 
                     USERINFO user = ExamCommunicationManager.GetUserinfoByName(sheet.StudentId);
+                    if (user == null)
+                    {
+                        Logger.Log(Logger.LEVEL.ERROR, "DateRecover.AnswersheetRecover", "主服务器上找不到用户" + sheet.StudentId);
+                        continue;
+                    }
                     // 检查该学生是否退出考试了
                     TestStudent ts = ExamCommunicationManager.GetTestStudent(paperID, user.UserID);
+                    if (ts == null)
+                    {
+                        Logger.Log(Logger.LEVEL.ERROR, "DateRecover.AnswersheetRecover", "回收试卷：[" + paperID + "]，学员[" + sheet.StudentId + "]在主服务器未安排考试.");
+                        continue;
+                    }
 
                     // 获得正确的试卷安排ID和学员id，并解析成一个学员状态对象
                     string stuXml = sv.GetTestStudentInfo(ts.TestArrangeID, user.UserID);
