@@ -127,6 +127,9 @@ public class ExamsTests(Site site)
         var login = Login(student, "Pass1234");
 
         var client = site.NewClient();
+        // the exam management client prepares the exam; a wrong header is refused
+        Assert.Equal("false", await Soap(client, "InitTest", $"<paperID>{paper}</paperID><testArrangeID>{arrange}</testArrangeID>", "vendoradmin", "wrong"));
+        Assert.Equal("true", await Soap(client, "InitTest", $"<paperID>{paper}</paperID><testArrangeID>{arrange}</testArrangeID>"));
         Assert.Contains($"\"paperName\":\"{name}--{name}\",\"arrangeID\":{arrange},\"paperID\":{paper}", await Soap(client, "GetPaperLists", login, student, "Pass1234"));
         client = await TakeExam(site, student, paper, arrange, course);
         // extra time for this student alone reaches the student's running client, and its next entry
@@ -195,9 +198,12 @@ public class ExamsTests(Site site)
             + $"<answers>{{\"data\":[{{\"problemid\":{course.Choice},\"score\":3,\"scored\":true,\"answer\":\"1\",\"timespend\":5}}],\"during\":30}}</answers>", student, "Pass1234"));
         Assert.Equal("{success:true} ", await Soap(client, "CommitPractice", login + $"<practiceID>{practiceID}</practiceID>"
             + $"<scoreList>{{\"totalGetScore\":5,\"scorelist\":[{{\"pid\":{course.Judge},\"time\":3,\"score\":2}}]}}</scoreList>", student, "Pass1234"));
+        Assert.Equal("{success:true} ", await Soap(client, "CommitPractice", login + $"<practiceID>{practiceID}</practiceID>"
+            + $"<scoreList>{{\"totalGetScore\":5,\"scorelist\":[{{\"pid\":{course.Essay},\"time\":3,\"score\":2.5}}]}}</scoreList>", student, "Pass1234"));
         var answers = await Soap(client, "LoadPraticeProblems", login + $"<practiceID>{practiceID}</practiceID><problemIDs><int>{course.Choice}</int></problemIDs>", student, "Pass1234");
         Assert.Contains($"{{\"problemid\":{course.Choice},\"result\":\"1\",\"fullscore\":", answers);
         Assert.Contains($"{{\"problemid\":{course.Judge},\"result\":\"未上传\",\"fullscore\":", answers);
+        Assert.Matches($"\"problemid\":{course.Essay},[^}}]*\"getscore\":2.5,", answers);
 
         // a mock exam of one single choice, then a random practice: the unfinished random practice is taken up again
         Assert.Contains($"\"practiceTitle\":\"模拟考试\",\"isFinished\":false,\"during\":0,\"problemIDs\":[{course.Choice}]", await Soap(client, "CreateSimulationPractice",

@@ -83,43 +83,47 @@ public class ExamClientService : System.Web.Services.WebService {
                     obj.setAttribute("oauth", token);
                     obj.setAttribute("loginCode", user.UserCode);
 
-                    System.Collections.Hashtable htUserIDs = (System.Collections.Hashtable)Application["Online"];
-                    //如果没有建立哈希表所有用户标识的表 就创建一张存放所有用户标识的哈希表
-                    if (htUserIDs == null)
-                    {
-                        htUserIDs = new Hashtable();
-                        Application.Lock();
-                        Application["Online"] = htUserIDs;
-                        Application.UnLock();
-                    }
-
-                    //token与用户ID绑定
-                    System.Collections.Hashtable htTokens=null;
+                    Application.Lock();
                     try
                     {
-                        htTokens = (System.Collections.Hashtable)Application["tokenOnline"];
-                    }
-                    catch (Exception e)
-                    {
+                        System.Collections.Hashtable htUserIDs = (System.Collections.Hashtable)Application["Online"];
+                        //如果没有建立哈希表所有用户标识的表 就创建一张存放所有用户标识的哈希表
+                        if (htUserIDs == null)
+                        {
+                            htUserIDs = new Hashtable();
+                            Application["Online"] = htUserIDs;
+                        }
+
+                        //token与用户ID绑定
+                        System.Collections.Hashtable htTokens=null;
+                        try
+                        {
+                            htTokens = (System.Collections.Hashtable)Application["tokenOnline"];
+                        }
+                        catch (Exception e)
+                        {
                         
-                    }
+                        }
                     
-                    //如果没有建立哈希表所有用户标识的表 就创建一张存放所有用户标识的哈希表
-                    if (htTokens == null)
-                    {
-                        htTokens = new Hashtable();
-                        Application.Lock();
-                        Application["tokenOnline"] = htTokens;
-                        Application.UnLock();
-                    }
-                    if (htTokens.ContainsKey(user.UserID))
-                    {
-                        htTokens[user.UserID] = token;
-                    }
-                    else
-                    { 
+                        //如果没有建立哈希表所有用户标识的表 就创建一张存放所有用户标识的哈希表
+                        if (htTokens == null)
+                        {
+                            htTokens = new Hashtable();
+                            Application["tokenOnline"] = htTokens;
+                        }
+                        if (htTokens.ContainsKey(user.UserID))
+                        {
+                            htTokens[user.UserID] = token;
+                        }
+                        else
+                        { 
                         
-                        htTokens.Add(user.UserID, token);
+                            htTokens.Add(user.UserID, token);
+                        }
+                    }
+                    finally
+                    {
+                        Application.UnLock();
                     }
                        
                     obj.setAttribute("token", token);
@@ -1144,7 +1148,7 @@ public class ExamClientService : System.Web.Services.WebService {
                     JsonObject jsitem = (JsonObject)item;
                     int pid = Convert.ToInt32(jsitem.getAttribute("pid"));
                     int time = Convert.ToInt32(jsitem.getAttribute("time"));
-                    double score = Convert.ToInt32(jsitem.getAttribute("score"));
+                    double score = Convert.ToDouble(jsitem.getAttribute("score"));
                     string answer = "未上传";
                     PracticeResultManager.UpdatePracticeResult(practiceID, pid, answer, true, score, false, time);
                  }
@@ -1431,6 +1435,11 @@ public class ExamClientService : System.Web.Services.WebService {
         try
         {
              
+            string retMessage;
+            if (!myHeader.IsValid(out retMessage))
+            {
+                return false;
+            }
             //更新状态
             TestController controller = new TestController();
             bool r = TestController.InitTest(paperID, testArrangeID);
