@@ -300,7 +300,15 @@ public class LoginChecker : AbstractLoginChecker
                             JWTToken jwt_Token = new JWTToken();
                             new_oauth = jwt_Token.CreateToken(uId, serverT.getAttribute("name").ToString(), deviceid);//调用静态
 
-                            tokens[uId] = new_oauth;    //更新Token信息
+                            HttpContext.Current.Application.Lock();
+                            try
+                            {
+                                tokens[uId] = new_oauth;    //更新Token信息
+                            }
+                            finally
+                            {
+                                HttpContext.Current.Application.UnLock();
+                            }
 
                             Logger.Log(Logger.LEVEL.DEBUG, "settings.ashx>KeepLogin", "登录时间15-20分钟之间，延续token有效时间。");
 
@@ -380,7 +388,15 @@ public class LoginChecker : AbstractLoginChecker
                         JWTToken jwt_Token = new JWTToken();
                         new_oauth = jwt_Token.CreateToken(uId, serverT.getAttribute("name").ToString(), deviceid);//调用静态
 
-                        tokens[uId] = new_oauth;    //更新Token信息
+                        HttpContext.Current.Application.Lock();
+                        try
+                        {
+                            tokens[uId] = new_oauth;    //更新Token信息
+                        }
+                        finally
+                        {
+                            HttpContext.Current.Application.UnLock();
+                        }
                         //添加newToken ，刷新token.
                         ret.setAttribute("newoauth", new_oauth);
 
@@ -392,17 +408,24 @@ public class LoginChecker : AbstractLoginChecker
             }
             else
             {
-                if (tokens == null)
+                HttpContext.Current.Application.Lock();
+                try
                 {
-                    tokens = new Hashtable();
-                    HttpContext.Current.Application.Lock();
-                    HttpContext.Current.Application["tokenOnline"] = tokens;
+                    tokens = HttpContext.Current.Application["tokenOnline"] as Hashtable;
+                    if (tokens == null)
+                    {
+                        tokens = new Hashtable();
+                        HttpContext.Current.Application["tokenOnline"] = tokens;
+                    }
+                    tokens[uId] = oauth;
+                }
+                finally
+                {
                     HttpContext.Current.Application.UnLock();
                 }
 
                 //恢复登录状态
                 HttpContext.Current.Session[SessionList.LoginUserID] = uId;
-                tokens.Add(uId, oauth);
                 Logger.Log(Logger.LEVEL.DEBUG, "setting.ashx>KeepLogin", "恢复登录状态！添加token列表。");
             }
 
