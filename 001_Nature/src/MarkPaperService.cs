@@ -334,7 +334,7 @@ public class MarkPaperService : System.Web.Services.WebService {
                         strFirstChar = "对";
                     }
                     //第一个字符
-                    strFX = strAnswer.Replace(strAnswer.Trim().Split(',')[0], strFirstChar);
+                    strFX = strAnswer.Substring(0, strAnswer.IndexOf(',')).Replace(strAnswer.Trim().Split(',')[0], strFirstChar) + strAnswer.Substring(strAnswer.IndexOf(','));
                 }
                 else
                 {
@@ -575,7 +575,7 @@ public class MarkPaperService : System.Web.Services.WebService {
                         else
                         {
                             //第一个字符
-                            strFX = strOutText.Replace(strOutText.Trim().Split(',')[0], strFirstChar);
+                            strFX = strOutText.Substring(0, strOutText.IndexOf(',')).Replace(strOutText.Trim().Split(',')[0], strFirstChar) + strOutText.Substring(strOutText.IndexOf(','));
                         }
                     }
                     else
@@ -618,11 +618,12 @@ public class MarkPaperService : System.Web.Services.WebService {
                         {
                             strOutText = strOutText.Split(',')[0];
                             strStandardAnswer = strStandardAnswer.Split(',')[1];
-                            strOutText = strStandardAnswer = "<a href=" + strPath + strStandardAnswer + ">标准答案</a>";
+                            strOutText = "<a href=\"" + HttpUtility.HtmlAttributeEncode(strPath + strOutText) + "\">考生答案</a>";
+                            strStandardAnswer = "<a href=\"" + HttpUtility.HtmlAttributeEncode(strPath + strStandardAnswer) + "\">标准答案</a>";
                         }
                         else
                         {
-                            strOutText = "<a href=" + strPath + strOutText + ">考生答案</a>";
+                            strOutText = "<a href=\"" + HttpUtility.HtmlAttributeEncode(strPath + strOutText) + "\">考生答案</a>";
                             strStandardAnswer = "略";
                         }
                     }
