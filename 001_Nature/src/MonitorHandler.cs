@@ -95,8 +95,9 @@ public class MonitorHandler : IHttpHandler, System.Web.SessionState.IRequiresSes
         if (!string.IsNullOrEmpty(encryptUser))
         {
             string decryptUser = Util.DecodeBase64("utf-8", encryptUser);
-            user = decryptUser.Split(':')[0];
-            密码 = decryptUser.Split(':')[1];
+            string[] parts = decryptUser.Split(new char[] { ':' }, 2);
+            user = parts[0];
+            密码 = parts.Length > 1 ? parts[1] : string.Empty;
         }
         else
         {
