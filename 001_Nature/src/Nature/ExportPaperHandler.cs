@@ -376,8 +376,8 @@ namespace Nature
                         }
                         else
                         {
-                            drawingRoute.ParentNode.RemoveChild(drawingRoute);
                             drawingRoute.ParentNode.InsertBefore(xmlImportNode.Clone(), drawingRoute);
+                            drawingRoute.ParentNode.RemoveChild(drawingRoute);
                         }
                     }
                 }
@@ -768,8 +768,8 @@ namespace Nature
                         }
                         else
                         {
-                            drawingRoute.ParentNode.RemoveChild(drawingRoute);
                             drawingRoute.ParentNode.InsertBefore(xmlImportNode.Clone(), drawingRoute);
+                            drawingRoute.ParentNode.RemoveChild(drawingRoute);
                         }
                     }
                 }
@@ -1355,7 +1355,11 @@ namespace Nature
             }
             bool showLoginRegion = Convert.ToBoolean(loginSetting.getAttribute("isShow"));//是否准考证区
             string template = "A4.doc";//（有无边线，05,08，A4,A3） 
-            string paperSize = "A4";
+            string paperSize = System.Web.HttpContext.Current.Session != null ? Convert.ToString(System.Web.HttpContext.Current.Session["paper_PaperSize"]) : null;
+            if (string.IsNullOrEmpty(paperSize))
+            {
+                paperSize = "A4";
+            }
             //读取HFPY参数设置
             string pluginName = BLL.ConfigManager.GetConfig("PluginName");
             bool belsatoPluginguanzihao = false;
@@ -1364,7 +1368,11 @@ namespace Nature
                 belsatoPluginguanzihao = Convert.ToBoolean(loginSetting.getAttribute("showLineBetween").ToString());
             }
             //*系列表格设置
-            string columns = "1";
+            string columns = System.Web.HttpContext.Current.Session != null ? Convert.ToString(System.Web.HttpContext.Current.Session["paper_Columns"]) : null;
+            if (string.IsNullOrEmpty(columns))
+            {
+                columns = "1";
+            }
             string tempFileName = columns;
             if("A3".Equals(paperSize,StringComparison.CurrentCultureIgnoreCase) && tempFileName.Equals("2"))
             {
@@ -1766,8 +1774,8 @@ namespace Nature
                             }
                             else
                             {
-                                drawingRoute.ParentNode.RemoveChild(drawingRoute);
                                 drawingRoute.ParentNode.InsertBefore(xmlImportNode.Clone(), drawingRoute);
+                                drawingRoute.ParentNode.RemoveChild(drawingRoute);
                             }
                         }
                     }
