@@ -135,9 +135,9 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
         double Deviation = nowSum - DesignScore;
         if (Deviation != 0)
         {
-            //微调试题分数，每次调整一次，循环调整直到总值与需求值相同
+            //微调试题分数，每次调整一次，循环调整直到总值与需求值最接近
             List<int> IDs = new List<int>();
-            while (Math.Abs(Deviation - 0) > 0.001)
+            while (Math.Abs(Deviation - 0) > stepLength / 2 + 0.001)
             {
                 if (Deviation > 0)
                 {//总值比需求值大，需要减少
