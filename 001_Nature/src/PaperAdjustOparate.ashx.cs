@@ -184,7 +184,6 @@ public class PaperAdjustOparate : IHttpHandler, IRequiresSessionState
         if (_problemGroupID > 0)
         {
             DataRow[] drs = del_Problem.Select("ProblemGroupID=" + _problemGroupID);
-            if (drs.Length > 0)
             {
                 for (int i = 0; i < del_ProblemGroup.Rows.Count; i++)
                 {
@@ -192,7 +191,10 @@ public class PaperAdjustOparate : IHttpHandler, IRequiresSessionState
                     {
                         _problemGroupPreamble = del_ProblemGroup.Rows[i]["preamble"].ToString();
                         _problemHierarchy = del_ProblemGroup.Rows[i]["problemHierarchy"].ToString();
-                        del_ProblemGroup.Rows[i].Delete();
+                        if (drs.Length == 0)
+                        {
+                            del_ProblemGroup.Rows[i].Delete();
+                        }
                         break;
                     }
                 }
