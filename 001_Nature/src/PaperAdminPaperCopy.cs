@@ -55,6 +55,7 @@ public class PaperAdminPaperCopy : IHttpHandler, IRequiresSessionState
         if (new_pdInt_s < 0)
         {
             context.Response.Write("{success:false}");
+            return;
         }
 
         #region 复制试卷共有
