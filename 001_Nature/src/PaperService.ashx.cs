@@ -464,6 +464,7 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
         string pluginName = ConfigManager.GetConfig("PluginName");
         string relativeExportPath = "Export/Papers_" + System.DateTime.Now.ToString("yyyyMMddHHmmss");
         string ExportPath = HttpContext.Current.Server.MapPath("~/" + relativeExportPath);
+        Directory.CreateDirectory(ExportPath);
 
         int id = Convert.ToInt32(paperID);
         PAPER paper = PaperManager.GetPaper(id);
