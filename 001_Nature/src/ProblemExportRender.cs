@@ -136,11 +136,11 @@ public class ExportProblemRender
         {
             if (keyNode.InnerText.Split(',')[0] == "0")
             {
-                answer = keyNode.InnerText.Replace(keyNode.InnerText.Split(',')[0], "错误");
+                answer = "错误" + keyNode.InnerText.Substring(keyNode.InnerText.Split(',')[0].Length);
             }
             else
             {
-                answer = keyNode.InnerText.Replace(keyNode.InnerText.Split(',')[0], "正确");
+                answer = "正确" + keyNode.InnerText.Substring(keyNode.InnerText.Split(',')[0].Length);
             }
 
         }
