@@ -254,6 +254,8 @@ public class BankTests(Site site)
         var answer = await site.NewClient().Post("ProblemService.asmx/GetProblemsByContentID", ("userName", "vendoradmin"),
             ("password", "wrong"), ("contentID", "1"));
         Assert.Contains("用户名密码不正确，请重新连接！", answer);
+        Assert.Contains("用户名密码不正确，请重新连接！", await site.NewClient().Post("ProblemService.asmx/GetProblemIDsByCourseID",
+            ("userName", "vendoradmin"), ("password", "wrong"), ("courseID", "1")));
     }
 
     [Fact]

@@ -58,6 +58,11 @@ public class ProblemService : System.Web.Services.WebService {
     [WebMethod(EnableSession = true)]
     public string GetProblemIDsByCourseID(string userName, string password, int courseID)
     {
+        int userID = USERManager.getUserID(userName, password);//根据用户名密码验证获取用户ID  
+        if (userID <= 0)
+        {
+            throw new Exception("用户名密码不正确，请重新连接！");
+        }
         List<int> problemList = PROBLEMManager.GetProblemIDsByCourseID(courseID);
         string strProblemIDs = string.Empty;
         foreach (int problemID in problemList)
