@@ -81,7 +81,7 @@ public class RoleSave : IHttpHandler, IRequiresSessionState
                 if (Convert.ToInt32(roleID).Equals(admin_roleID))
                 {
                     bool flag = COURSEGROUPManager.DelCourseGroupByCourseID(admin_courseID);
-                    string[] groupIDArr = groupIDs.Split(',');
+                    string[] groupIDArr = string.IsNullOrEmpty(groupIDs) ? new string[0] : groupIDs.Split(',');
                     foreach (string groupid in groupIDArr)
                     {
                         result = COURSEGROUPManager.AddCourseGroup_Admin(Convert.ToInt32(groupid), admin_courseID);
