@@ -317,7 +317,7 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
 	    sb.Append("<ss:Row>");    
          foreach(string header in headers)
           {
-              sb.Append(" <ss:Cell ss:StyleID=\"even\"><ss:Data ss:Type=\"String\">" + header + "</ss:Data></ss:Cell> ");
+              sb.Append(" <ss:Cell ss:StyleID=\"even\"><ss:Data ss:Type=\"String\">" + System.Security.SecurityElement.Escape(header) + "</ss:Data></ss:Cell> ");
           }
 	    sb.Append("</ss:Row>");
         foreach (DataRow dr in dt.Rows)
@@ -325,7 +325,7 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
             sb.Append("<ss:Row>");
             for (int j = 0; j < dt.Columns.Count;j++ )
             {
-                string row = Convert.ToString(dr[dt.Columns[j].ColumnName]);
+                string row = System.Security.SecurityElement.Escape(Convert.ToString(dr[dt.Columns[j].ColumnName]));
                  sb.Append("<ss:Cell ss:StyleID=\"headercell\"><ss:Data ss:Type=\"String\">" + row + "</ss:Data></ss:Cell>");   
             }
           
