@@ -274,6 +274,7 @@ public class UsersTests(Site site)
         Assert.Contains("\"SystemTitle\":", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetLoginSettings")));
         Assert.Contains("\"user\":{\"userid\":1,\"name\":\"vendoradmin\"", await client.Post("menu.ashx", ("action", "GetConfig")));
         Assert.Contains("\"logs\":[", await client.Post("settings.ashx", ("action", "getconsole")));
+        Assert.Equal("{success:true}", await client.Post("settings.ashx", ("action", "SelectBranch"), ("branchID", "0")));
         var about = await client.Post("admin/handler/settings.ashx", ("action", "GetAboutInfo"));
         Assert.Contains("\"version\":", about);
         Assert.Contains($"\"releaseDate\":\"{File.GetLastWriteTime(Path.Combine(Site.Root, "web", "bin", "Nature.BLL.dll")):yyyy-MM-dd}\"", about);

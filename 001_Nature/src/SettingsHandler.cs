@@ -116,7 +116,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             Session["BranchGroupID"] = branchGroupID;
 
             ConfigManager.SaveConfig(userID, "Train_View_BranchID", selectedBranchID.ToString());
-            ConfigManager.SaveConfig(userID, "Train_View_PlaceIDs", selectedPlaceIDs.ToString());
+            ConfigManager.SaveConfig(userID, "Train_View_PlaceIDs", selectedPlaceIDs ?? string.Empty);
 
             String subBranches = Request.Form["SubBranchIDs"];
 
@@ -201,7 +201,15 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
                             result.setAttribute("success", true);
                             JWTToken test = new JWTToken();
                             newoauth = test.CreateToken(userID, user.getAttribute("name").ToString(),deviceid);
-                            htToken[userID] = newoauth;
+                            Application.Lock();
+                            try
+                            {
+                                htToken[userID] = newoauth;
+                            }
+                            finally
+                            {
+                                Application.UnLock();
+                            }
 
                             //延续登录时间。
                             Logger.Log(Logger.LEVEL.INFO, "settings.ashx>KeepLogin", "登录时间15-20分钟之间，延续token有效时间。");
@@ -284,7 +292,15 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
                     {
                         JWTToken test = new JWTToken();
                         newoauth = test.CreateToken(userID, user.getAttribute("name").ToString(), deviceid);
-                        htToken[userID] = newoauth;
+                        Application.Lock();
+                        try
+                        {
+                            htToken[userID] = newoauth;
+                        }
+                        finally
+                        {
+                            Application.UnLock();
+                        }
                         result.setAttribute("newoauth", newoauth);
                     }
 
@@ -292,17 +308,23 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             }
             else
             {
-                if (htToken == null)
+                Application.Lock();
+                try
                 {
-                    htToken = new Hashtable();
-                    Application.Lock();
-                    Application["tokenOnline"] = htToken;
+                    htToken = Application["tokenOnline"] as Hashtable;
+                    if (htToken == null)
+                    {
+                        htToken = new Hashtable();
+                        Application["tokenOnline"] = htToken;
+                    }
+                    htToken[userID] = oauth;
+                }
+                finally
+                {
                     Application.UnLock();
                 }
 
                 Session[SessionList.LoginUserID] = userID;
-
-                htToken.Add(userID, oauth);
                 Logger.Log(Logger.LEVEL.INFO, "setting.ashx>KeepLogin", "恢复登录状态！");
             }
 
@@ -1032,6 +1054,10 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         {
             config.setAttribute("AdminPaperIgnorePass", ConfigManager.Convert2Boolean(banTaskAdminPaperIgnorePassword, false));
         }
+        else
+        {
+            config.setAttribute("AdminPaperIgnorePass", AdminPaperIgnorePassword);
+        }
 
         config.setAttribute("IsShowOrder", IsShowOrder);
 
@@ -1430,7 +1456,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         List<COURSE> allCploblemCnt = COURSEManager.GetAllCourses();
 
         List<COURSE> courses = COURSEManager.GetCoursesByUserID(LoginUserID, Key_Value);
-        courses.Sort(delegate (COURSE c1, COURSE c2) { return c1.Lastupdated.CompareTo(c2.Lastupdated); });
+        courses.Sort(delegate (COURSE c1, COURSE c2) { return c2.Lastupdated.CompareTo(c1.Lastupdated); });
         List<JsonObject> result = new List<JsonObject>();
 
 
