@@ -66,7 +66,8 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
         }
         catch (Exception e)
         {
-
+            Logger.Log(Logger.LEVEL.DEBUG, "SubjectsHandler", e.ToString());
+            Response.StatusCode = 500;
         }
     }
 
@@ -242,7 +243,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                             child.setAttribute("qtip", gnode.Description);
                             bool editable_ = false;
 
-                            editable_ = !g.Type.Equals("department");
+                            editable_ = !gnode.Type.Equals("department");
                            
                             
                             child.setAttribute("editable", editable_);
@@ -311,10 +312,10 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
 
                             //是否需要创建子节点的层数信息：如果dicExists中存在，则不需要再次独立出来作为叶子节点存在
                             //叶子节点作为中间节点先前生成的，所以下列命令不执行创建操作                        
-                            if (!dicExists.ContainsKey(NextGroup.GroupID))
+                            if (!dicExists.ContainsKey(gnode.GroupID))
                             {
 
-                                dicExists.Add(NextGroup.GroupID, child);
+                                dicExists.Add(gnode.GroupID, child);
                             }
                         }
                     }
