@@ -361,6 +361,7 @@ public class BankTests(Site site)
         byte[] png = [0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, .. Guid.NewGuid().ToByteArray()];
         var saved = Json(await Upload(admin, "UploadFile.ashx", "uploadSinglePic", png, "a.png"));
         Assert.Equal(png, await admin.GetByteArrayAsync(saved.GetProperty("src").GetString()));
+        Assert.Contains("\"src\":", await Upload(admin, "UploadFile.ashx", "uploadSinglePic", png, "a.jpeg"));
         Assert.Contains("上传图片格式不正确！", await Upload(admin, "Common/UploadFile.ashx", "uploadPicsFromWord", png, "a.txt"));
     }
 

@@ -45,7 +45,7 @@ public class UploadUtil
 
     static UploadUtil()
     {
-        string[] strs = { "jpg", "gif", "bmp", "png", "mp3", "mp4", "wmv", "mov", "mpeg", "avi", "asf", "mkv", "vob", "wav", "aac", "amr", "ogg", "txt", "pdf", "doc", "docx", "xls", "xlsx", "ppt", "pptx", "rar", "zip", "exe", "blob" };
+        string[] strs = { "jpg", "jpeg", "gif", "bmp", "png", "mp3", "mp4", "wmv", "mov", "mpeg", "avi", "asf", "mkv", "vob", "wav", "aac", "amr", "ogg", "txt", "pdf", "doc", "docx", "xls", "xlsx", "ppt", "pptx", "rar", "zip", "exe", "blob" };
         list_all = new List<string>(strs);
         strs = new string[] { "xls", "xlsx" };
         list_xls = new List<string>(strs);
