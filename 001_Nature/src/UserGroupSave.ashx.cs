@@ -317,7 +317,10 @@ public class UserGroupSave : IHttpHandler, System.Web.SessionState.IRequiresSess
 
         if (!"true".Equals(add))     //如果是非添加，则先删除此组对应的权限
         {
-            bool r = COURSEGROUPManager.DelCourseGroupByGroupID(groupID);
+            foreach (int del_group_id in parentIDs)
+            {
+                bool r = COURSEGROUPManager.DelCourseGroupByGroupID(del_group_id);
+            }
         }
         foreach (int current_group_id in parentIDs)
         {
