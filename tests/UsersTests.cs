@@ -310,6 +310,8 @@ public class UsersTests(Site site)
         var other = await NewUser(admin, NewName(), "Pass1234");
         await admin.Post("UserSave.ashx", ("action", "userRoleSave"), ("userID", other.ToString()), ("roleIDs", roleID.ToString()));
         var student = await NewUser(admin, NewName(), "Pass1234");
+        var administrator = await NewUser(admin, NewName(), "Pass1234");
+        await admin.Post("UserSave.ashx", ("action", "userRoleSave"), ("userID", administrator.ToString()), ("roleIDs", "0"));
 
         var user = await SignIn(name, "Pass1234");
         Assert.Equal("", await user.Post("UserExport.ashx", ("action", "exportUsersDialog"), ("userGroupID", "root")));
@@ -317,6 +319,7 @@ public class UsersTests(Site site)
             await user.Post("UserSave.ashx", ("action", "Resetpassword"), ("userIDs", other.ToString())));
         Assert.Contains("只能重置当前账号创建的学生密码！", await user.Post("UserSave.ashx", ("action", "Resetpassword"), ("userIDs", student.ToString())));
         Assert.Contains("\"msg\":\"非法操作！\"", await user.Post("UserSave.ashx", ("action", "userRoleSave"), ("userID", other.ToString()), ("roleIDs", "0")));
+        Assert.Contains("\"msg\":\"非法操作！\"", await user.Post("UserSave.ashx", ("action", "userRoleSave"), ("userID", administrator.ToString()), ("roleIDs", "")));
         Assert.Contains("共锁定1位用户！不能操作自己！", await user.Post("UserSave.ashx", ("action", "updateUsersState"), ("type", "lock"),
             ("userIDs", userID + "," + student)));
         Assert.DoesNotContain("nature:usergroupmanagement", await user.Post("CommonCmp/Data/Navigator.aspx", ("action", "LoadMenu")));

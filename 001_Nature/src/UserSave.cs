@@ -532,7 +532,7 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
             string basePath = Path.GetFullPath(context.Server.MapPath("~"));
             string path = Path.GetFullPath(Path.Combine(basePath, uploadPath.Replace("/", "\\")));
             string extension = Path.GetExtension(path).Replace(".", "");
-            if (IsUnderFolder(path, basePath) && File.Exists(path))
+            if (IsUnderFolder(path, basePath) && IsImageExtension(extension) && File.Exists(path))
             {
                 using (FileStream fs = File.OpenRead(path))
                 {
@@ -592,6 +592,11 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
         jsonObj.setAttribute("OptionsBehavior", jsonBehavior);
         context.Response.Write(jsonObj);
     }
+    private static bool IsImageExtension(string extension)
+    {
+        string[] allowed = { "jpg", "jpeg", "png", "gif", "bmp" };
+        return Array.IndexOf(allowed, extension.ToLowerInvariant()) >= 0;
+    }
     private static bool IsUnderFolder(string path, string folder)
     {
         string prefix = folder.EndsWith(Path.DirectorySeparatorChar.ToString()) ? folder : folder + Path.DirectorySeparatorChar;
@@ -645,6 +650,22 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
             //删除原来的角色
             if (String.IsNullOrEmpty(type) || type.Equals("BatchResetRole"))
             {
+                //若不是平台管理员，不能删除自己不具有的角色
+                if (!LoginRoles.Contains(admin_roleID))
+                {
+                    foreach (int oldRoleID in OldRole1)
+                    {
+                        if (!LoginRoles.Contains(oldRoleID))
+                        {
+                            JsonObject resp = new JsonObject();
+                            resp.setAttribute("success", false);
+                            resp.setAttribute("msg", "非法操作！");
+                            context.Response.Write(resp);
+                            Logger.Log(Logger.LEVEL.ERROR, "UserSave.UserRoleSave", "疑似非法设置其他账号角色，FORM:" + context.Request.Form.ToString());
+                            return;
+                        }
+                    }
+                }
                 bool delRole = USERROLEManager.DelUserRoleByUserID(idUserID);
             }
 
@@ -770,8 +791,11 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
             {
                 rsc = CoursesUserManager.AddCourseUser_Admin(userID, Convert.ToInt32(strCourses[i]));
             }
+        }
 
-            //重新添加原先被清除掉的不是管理员角色的播放课程
+        //重新添加原先被清除掉的不是管理员角色的播放课程
+        if (!"true".Equals(addcourse) || !String.IsNullOrEmpty(authorCourseIDs))
+        {
             foreach (CoursesUsers entity in cus)
             {
                 CoursesUserManager.AddCourseUser_Student(userID, entity.CourseID);
