@@ -52,6 +52,9 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
         foreach (DataRow dr in dt.Rows)
         {
             //专业，班级
+            parentroupid = 0;
+            cName = string.Empty;
+            yName = string.Empty;
             string gids = dr["GroupIDs"].ToString();
             string[] gidArr = gids.Split(',');
             foreach (var item in gidArr)
@@ -334,9 +337,9 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                         addScore = Convert.ToDouble(row["addScore"].ToString());
                     }
                     double num = Convert.ToDouble(firstRepetitionScore);
-                    firstRepetitionScore = (num + addScore).ToString();
+                    firstRepetitionScore = num == 0 ? firstRepetitionScore : (num + addScore).ToString();
                     double num2 = Convert.ToDouble(repetitionScore);
-                    repetitionScore = (num2 + addScore).ToString();
+                    repetitionScore = num2 == 0 ? repetitionScore : (num2 + addScore).ToString();
 
                     if (row["totalScore"].ToString().Trim() == "缓考")
                     {
@@ -344,12 +347,12 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                     }
                     else
                     {
-                        if (num + addScore > 60)
+                        if (num != 0 && num + addScore > 60)
                         {
                             firstRepetitionScore = "60";
                         }
 
-                        if (num2 + addScore > 60)
+                        if (num2 != 0 && num2 + addScore > 60)
                         {
                             repetitionScore = "60";
                         }
