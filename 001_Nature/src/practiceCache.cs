@@ -35,9 +35,15 @@ public class practiceCache
         if (HttpRuntime.Cache.Get("PracticeInit_" + userID) == null)
         {
             Dictionary<int, PracticeInit> allPracticeInit = GetCache_AllPracticeInit();
-            // The user must have an entry in the all-users dictionary; otherwise the indexer
-            // throws KeyNotFoundException instead of returning null.
-            PracticeInit init = allPracticeInit[userID];
+            // A user without an entry in the all-users dictionary gets null.
+            PracticeInit init;
+            lock (objSync)
+            {
+                if (!allPracticeInit.TryGetValue(userID, out init))
+                {
+                    return null;
+                }
+            }
             // DateTime.MaxValue means no fixed expiry. The entry is dropped after 30 minutes
             // without access, while SetCache_PracticeInit stores the same key with 60 minutes.
             HttpRuntime.Cache.Insert("PracticeInit_" + userID, init, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
@@ -152,11 +158,10 @@ public class practiceCache
     public static void SetCache_PracticeInit(Nature.Model.PracticeInit init)
     {
         Logger.Log(Logger.LEVEL.SYS, "学员开始练习", "PracticeID" + init.Current_PracticeID);        
-        // This comes from PracticeInitService directly, not from the "all_PracticeInit" cache
-        // entry.
-        Dictionary<int, PracticeInit> allPracticeInit = PracticeInitService.GetPracticeInit();        
-        // An existing entry for this user is kept and not overwritten here.
-        if (!allPracticeInit.ContainsKey(init.UserID))
+        // This comes from the "all_PracticeInit" cache entry.
+        Dictionary<int, PracticeInit> allPracticeInit = GetCache_AllPracticeInit();        
+        // An existing entry for this user is overwritten here.
+        lock (objSync)
         {
             allPracticeInit[init.UserID] = init;            
         }
