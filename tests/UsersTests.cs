@@ -271,6 +271,18 @@ public class UsersTests(Site site)
 
         Assert.Matches(@"^\d+\.\d+", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetSetting"), ("name", "DBVersion")));
         Assert.Contains("\"user\":{\"userid\":1,\"name\":\"vendoradmin\"", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetConfig")));
+        // the global setting reaches the client when the user has no value of their own
+        Site.Sql("delete from systemconfig where ItemName='AdminPaperIgnorePass'; insert into systemconfig(ItemName,Value) values('AdminPaperIgnorePass','1')");
+        await client.Post("ServerConfigService.asmx/GetServerConnection", ("serveraddr", ""));
+        try
+        {
+            Assert.Contains("\"AdminPaperIgnorePass\":true", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetConfig")));
+        }
+        finally
+        {
+            Site.Sql("delete from systemconfig where ItemName='AdminPaperIgnorePass'");
+            await client.Post("ServerConfigService.asmx/GetServerConnection", ("serveraddr", ""));
+        }
         Assert.Contains("\"SystemTitle\":", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetLoginSettings")));
         Assert.Contains("\"user\":{\"userid\":1,\"name\":\"vendoradmin\"", await client.Post("menu.ashx", ("action", "GetConfig")));
         Assert.Contains("\"logs\":[", await client.Post("settings.ashx", ("action", "getconsole")));
@@ -294,6 +306,7 @@ public class UsersTests(Site site)
         Assert.Matches("^\\{\"auth_url\":\"[^\"]*\",\"success\":false\\}$", (await client.Post("admin/handler/users.ashx", ("action", "CheckLoginState"))).Trim());
         Assert.Contains("\"msg\":\"非法请求！\"", await client.Post("settings.ashx", ("action", "getconsole")));
         Assert.Contains("{\"success\":false,\"url\":\"Login.html\"}", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetConfig")));
+        Assert.Equal("", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetSetting"), ("name", "DBVersion")));
         Assert.Contains("{\"success\":false,\"url\":\"Login.html\"}", await client.Post("menu.ashx", ("action", "GetConfig")));
         Assert.Equal("", await client.Post("UserSave.ashx", ("action", "userBasicInfoSave"), ("userName", NewName())));
         Assert.Equal("0", await client.Post(UserPage, ("action", "regUserSave"), ("userName", NewName()), ("passWord", "x")));

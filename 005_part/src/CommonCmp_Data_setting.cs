@@ -35,7 +35,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             if ("GetSetting".Equals(action))
             {
                 string name = Request.Form["name"];
-                string value = ConfigManager.GetConfig(name);
+                string value = Session[SessionList.LoginUserID] == null ? "" : ConfigManager.GetConfig(name);
                 if (string.IsNullOrEmpty(value))
                     value = "";
                 Response.Write(value);
@@ -78,7 +78,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
         //20210512 0 为总号
         //20210512 支持多备案
         string url_prefix = "";
-        if (pluginName.Contains("ValleVelPlugin"))
+        if (!string.IsNullOrEmpty(pluginName) && pluginName.Contains("ValleVelPlugin"))
         {
 
             //1.0.3 支持多租户
@@ -287,8 +287,18 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             }
 
             string serverMaintain = "";
-            if (Application["ServerMaintain"] != null)
-                serverMaintain = Convert.ToString(Application["ServerMaintain"]);
+            Application.Lock();
+            try
+            {
+                if (Application["ServerMaintain"] != null)
+                    serverMaintain = Convert.ToString(Application["ServerMaintain"]);
+                if (serverMaintain != "1")
+                    Application["ServerMaintain"] = 1;
+            }
+            finally
+            {
+                Application.UnLock();
+            }
             if (serverMaintain == "1")
             {
                 Logger.Log(Nature.Common.Logger.LEVEL.INFO, "GetLoginSettings", "Application:ServerMaintain=1");
@@ -783,6 +793,10 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             if (!string.IsNullOrEmpty(UserPaperIgnorePass))
             {
                 json.setAttribute("AdminPaperIgnorePass", ConfigManager.Convert2Boolean(UserPaperIgnorePass, false));
+            }
+            else
+            {
+                json.setAttribute("AdminPaperIgnorePass", AdminPaperIgnorePass);
             }
             json.setAttribute("IsShowOrder", IsShowOrder);
             json.setAttribute("success", true);
