@@ -175,7 +175,7 @@ public class ExamsTests(Site site)
         Assert.Contains("\"isValid\":false", await Soap(client, "EditStudentPwd", $"<userName>{student}</userName><userOldPwd>bad</userOldPwd><pUserNewPwd>New12345</pUserNewPwd>"));
         Assert.Equal("{\"isValid\":true,\"msg\":\"密码修改成功！\"}", await Soap(client, "EditStudentPwd",
             $"<userName>{student}</userName><userOldPwd>Pass1234</userOldPwd><pUserNewPwd>New12345</pUserNewPwd>"));
-        Assert.Contains("\"success\":true", await client.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "student"),
+        Assert.Contains("\"success\":true", await client.CheckLogin(("type", "student"),
             ("userName", student), ("passWord", "New12345")));
     }
 
@@ -566,7 +566,7 @@ public class ExamsTests(Site site)
         var student = NewName();
         var studentID = (await NewUser(admin, student)).ToString();
         var browser = site.NewClient();
-        Assert.Contains("\"success\":true", await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "student"),
+        Assert.Contains("\"success\":true", await browser.CheckLogin(("type", "student"),
             ("userName", student), ("passWord", "Pass1234")));
         Assert.DoesNotContain(course.Name, await browser.Post("CommonCmp/Data/Course.aspx", ("action", "GetStudentCourse")));
         Assert.Equal("{success:true}", await browser.Post("OnlinePractice/SelCourseAdmin/Url/SelCourseSave.aspx", ("action", "saveSelCourse"),
@@ -619,7 +619,7 @@ public class ExamsTests(Site site)
         await admin.Post("UserSave.ashx", ("action", "userBasicInfoSave"), ("userName", student), ("trueName", student), ("pwd", "Pass1234"),
             ("confirmPwd", "Pass1234"), ("userCode", student), ("groupIDs", group));
         var browser = site.NewClient();
-        await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "student"), ("userName", student), ("passWord", "Pass1234"));
+        await browser.CheckLogin(("type", "student"), ("userName", student), ("passWord", "Pass1234"));
         var id = course.ID.ToString();
 
         Assert.Equal("{success:true}", await admin.Post(PracticePage, ("action", "addGroup"), ("groupIDs", group), ("courseID", id)));

@@ -284,7 +284,7 @@ public class PapersTests(Site site)
         var id = Id(await admin.Post("UserSave.ashx", ("action", "userBasicInfoSave"), ("userName", name), ("trueName", name),
             ("pwd", "Pass1234"), ("confirmPwd", "Pass1234"), ("userCode", name), ("userMobile", ""), ("userMail", ""), ("groupIDs", "")), "userID");
         var browser = site.NewClient();
-        Assert.Contains("\"success\":true", await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "student"),
+        Assert.Contains("\"success\":true", await browser.CheckLogin(("type", "student"),
             ("userName", name), ("passWord", "Pass1234")));
         return (id, browser);
     }

@@ -36,7 +36,7 @@ public class SchemaTests(Site site)
             ("action", "addGroup"), ("groupIDs", group.ToString()), ("courseID", course.ToString())));
 
         var user = site.NewClient();
-        Assert.Contains("\"success\":true", await user.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "practice"),
+        Assert.Contains("\"success\":true", await user.CheckLogin(("type", "practice"),
             ("userName", name), ("passWord", "Pass1234")));
         Assert.Contains($"\"id\":\"course-{course}\",\"text\":\"{courseName}\"", await user.Post("CommonCmp/Data/Content.aspx",
             ("action", "getUnCheckedContentsByCourseIDs"), ("type", "practice"), ("courseIDs", course.ToString())));

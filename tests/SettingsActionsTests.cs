@@ -38,7 +38,7 @@ public class SettingsActionsTests(Site site)
         var student = NewName();
         await NewUser(admin, student);
         var browser = site.NewClient();
-        await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "student"), ("userName", student), ("passWord", "Pass1234"));
+        await browser.CheckLogin(("type", "student"), ("userName", student), ("passWord", "Pass1234"));
         await browser.Post("OnlinePractice/SelCourseAdmin/Url/SelCourseSave.aspx", ("action", "saveSelCourse"), ("selCourseIDs", course));
         Assert.Equal("1,1", Site.Sql($"select concat(sum(AdminFlag=1),',',sum(AdminFlag=0)) from CoursesUsers where CourseID={course}"));
 

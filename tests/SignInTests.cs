@@ -17,9 +17,12 @@ public class SignInTests(Site site)
     public async Task WrongPasswordIsRefused()
     {
         var browser = site.NewClient();
-        var answer = await browser.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "admin"),
+        var answer = await browser.CheckLogin(("type", "admin"),
             ("userName", "vendoradmin"), ("passWord", "wrong"));
         Assert.Contains("\"success\":false,\"errCode\":1", answer);
         Assert.Equal("", (await browser.Post("CommonCmp/Data/User.aspx", ("action", "getLoginUserInfo"))).Trim());
+        // The right password without the session's check code is refused too.
+        Assert.Contains("\"success\":false,\"errCode\":1", await site.NewClient().Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"),
+            ("type", "admin"), ("userName", "vendoradmin"), ("passWord", "admin123")));
     }
 }

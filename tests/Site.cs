@@ -47,7 +47,7 @@ public sealed class Site : IDisposable
     public async Task<HttpClient> Admin()
     {
         var client = NewClient();
-        var answer = await client.Post("CommonCmp/Data/User.aspx", ("action", "CheckLogin"), ("type", "admin"),
+        var answer = await client.CheckLogin(("type", "admin"),
             ("userName", "vendoradmin"), ("passWord", "admin123"));
         Assert.Contains("\"success\":true", answer);
         return client;
@@ -100,6 +100,17 @@ public static class Http
         var chapter = int.Parse(Regex.Match(await admin.Post("CommonCmp/Data/Content.aspx", ("action", "getContentByCourseID"),
             ("courseID", course.ToString())), "content-(\\d+)").Groups[1].Value);
         return (course, chapter);
+    }
+
+    /// <summary>
+    /// Signs in as the login page does: the login settings are asked for with a device ID, which the
+    /// session then holds as the check code that CheckLogin's fields carry back.
+    /// </summary>
+    public static async Task<string> CheckLogin(this HttpClient client, params (string, string)[] fields)
+    {
+        var device = Guid.NewGuid().ToString("N");
+        await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetLoginSettings"), ("deviceid", device));
+        return await client.Post("CommonCmp/Data/User.aspx", [("action", "CheckLogin"), ("deviceid", device), ("code", device), .. fields]);
     }
 
     /// <summary>Posts form fields (an action and its fields) and returns the answer's text.</summary>

@@ -19,7 +19,7 @@ public class UsersTests(Site site)
     async Task<HttpClient> SignIn(string name, string password, string type = "admin")
     {
         var client = site.NewClient();
-        Assert.Contains("\"success\":true", await client.Post(UserPage, ("action", "CheckLogin"), ("type", type),
+        Assert.Contains("\"success\":true", await client.CheckLogin(("type", type),
             ("userName", name), ("passWord", password)));
         return client;
     }
@@ -145,7 +145,7 @@ public class UsersTests(Site site)
         var name = NewName();
         var userID = (await NewUser(admin, name, "Pass1234")).ToString();
         Assert.Contains("共锁定1位用户！", await admin.Post("UserSave.ashx", ("action", "updateUsersState"), ("type", "lock"), ("userIDs", userID)));
-        Assert.Contains("\"success\":false,\"errCode\":1", await site.NewClient().Post(UserPage, ("action", "CheckLogin"),
+        Assert.Contains("\"success\":false,\"errCode\":1", await site.NewClient().CheckLogin(
             ("type", "practice"), ("userName", name), ("passWord", "Pass1234")));
         Assert.Contains("共解锁1位用户！", await admin.Post("UserSave.ashx", ("action", "updateUsersState"), ("type", "unLock"), ("userIDs", userID)));
         await SignIn(name, "Pass1234", "practice");
@@ -256,7 +256,7 @@ public class UsersTests(Site site)
             await Call("SearchUser", ("userName", name), ("token", token)));
         await SignIn(name, "p1", "practice");
         Assert.Contains(">true<", await Call("DisabledUser", ("userName", name), ("token", token)));
-        Assert.Contains("\"errCode\":1", await site.NewClient().Post(UserPage, ("action", "CheckLogin"), ("type", "practice"),
+        Assert.Contains("\"errCode\":1", await site.NewClient().CheckLogin(("type", "practice"),
             ("userName", name), ("passWord", "p1")));
         Assert.Contains(">true<", await Call("DeleteUser", ("userName", name), ("token", token)));
         Assert.Contains("\"totalCount\":0", await Call("SearchUser", ("userName", name), ("token", token)));
@@ -266,7 +266,7 @@ public class UsersTests(Site site)
     public async Task SettingsAndMenusAnswerTheSignedInUser()
     {
         var client = site.NewClient();
-        var signIn = await client.Post(UserPage, ("action", "CheckLogin"), ("type", "admin"), ("userName", "vendoradmin"), ("passWord", "admin123"));
+        var signIn = await client.CheckLogin(("type", "admin"), ("userName", "vendoradmin"), ("passWord", "admin123"));
         var oauth = Regex.Match(signIn, "\"oauth\":\"([^\"]+)\"").Groups[1].Value;
 
         Assert.Matches(@"^\d+\.\d+", await client.Post("CommonCmp/Data/setting.aspx", ("action", "GetSetting"), ("name", "DBVersion")));

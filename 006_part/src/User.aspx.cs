@@ -455,7 +455,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
                 
                 if (!string.IsNullOrEmpty(urlWhitePattarns))
                 {
-                    if (!Request.Url.ToString().Contains(urlWhitePattarns))
+                    if (!Request.Url.GetLeftPart(UriPartial.Path).Contains(urlWhitePattarns))
                     {
                         JsonObject jo = new JsonObject();
                         jo.setAttribute("success", false);
@@ -597,7 +597,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
                 }
                 
                 bool readFromAsyncTask = ConfigManager.GetBoolean("Login_CheckFromAsyncTask", false);
-                user = LoginChecker.GetInstance().CheckLogin(userName, password);
+                user = state != 0 ? LoginChecker.GetInstance().CheckLogin(userName, password) : null;
                 if (readFromAsyncTask && null==user)
                 {
                     if (null == user)
