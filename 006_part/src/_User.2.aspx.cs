@@ -64,22 +64,28 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             jObj.setAttribute("Weixin", loginUser.WEIXIN);
             jObj.setAttribute("QQ", loginUser.QQ);
             //在线信息
-            Hashtable htOnline = (Hashtable)Application["Online"];
-            if (htOnline == null)
+            Application.Lock();
+            try
             {
-                htOnline = new Hashtable();
-                Application.Lock();
-                Application["Online"] = htOnline;
-                Application.UnLock();
+                Hashtable htOnline = (Hashtable)Application["Online"];
+                if (htOnline == null)
+                {
+                    htOnline = new Hashtable();
+                    Application["Online"] = htOnline;
 
+                }
+                if (htOnline.ContainsKey(user_id))
+                {
+                    htOnline[user_id] = Session.SessionID;
+                }
+                else
+                {
+                    htOnline.Add(user_id, Session.SessionID);
+                }
             }
-            if (htOnline.ContainsKey(user_id))
+            finally
             {
-                htOnline[user_id] = Session.SessionID;
-            }
-            else
-            {
-                htOnline.Add(user_id, Session.SessionID);
+                Application.UnLock();
             }
 
 
@@ -87,31 +93,37 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             System.Threading.Thread.Sleep(50);
 
 
-            Hashtable htToken = null;
+            Application.Lock();
             try
             {
-                htToken = (Hashtable)Application["tokenOnline"];
+                Hashtable htToken = null;
+                try
+                {
+                    htToken = (Hashtable)Application["tokenOnline"];
 
-            }
-            catch (Exception)
-            {
+                }
+                catch (Exception)
+                {
 
+                }
+                if (htToken == null)
+                {
+                    htToken = new Hashtable();
+                    Application["tokenOnline"] = htToken;
+
+                }
+                if (htToken.ContainsKey(loginUser.UserID))
+                {
+                    htToken[loginUser.UserID] = oauth;
+                }
+                else
+                {
+                    htToken.Add(loginUser.UserID, oauth);
+                }
             }
-            if (htToken == null)
+            finally
             {
-                htToken = new Hashtable();
-                Application.Lock();
-                Application["tokenOnline"] = htToken;
                 Application.UnLock();
-
-            }
-            if (htToken.ContainsKey(loginUser.UserID))
-            {
-                htToken[loginUser.UserID] = oauth;
-            }
-            else
-            {
-                htToken.Add(loginUser.UserID, oauth);
             }
 
             //Cookies
@@ -228,22 +240,28 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Session[SessionList.LoginUserID] = user_id;
             Session[SessionList.Practice_LoginUserID] = user_id;
             //在线信息
-            Hashtable htOnline = (Hashtable)Application["Online"];
-            if (htOnline == null)
+            Application.Lock();
+            try
             {
-                htOnline = new Hashtable();
-                Application.Lock();
-                Application["Online"] = htOnline;
-                Application.UnLock();
+                Hashtable htOnline = (Hashtable)Application["Online"];
+                if (htOnline == null)
+                {
+                    htOnline = new Hashtable();
+                    Application["Online"] = htOnline;
 
+                }
+                if (htOnline.ContainsKey(user_id))
+                {
+                    htOnline[user_id] = Session.SessionID;
+                }
+                else
+                {
+                    htOnline.Add(user_id, Session.SessionID);
+                }
             }
-            if (htOnline.ContainsKey(user_id))
+            finally
             {
-                htOnline[user_id] = Session.SessionID;
-            }
-            else
-            {
-                htOnline.Add(user_id, Session.SessionID);
+                Application.UnLock();
             }
 
 
@@ -252,22 +270,28 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
 
 
-            Hashtable htToken = (Hashtable)Application["tokenOnline"];
-            if (htToken == null)
+            Application.Lock();
+            try
             {
-                htToken = new Hashtable();
-                Application.Lock();
-                Application["tokenOnline"] = htToken;
-                Application.UnLock();
+                Hashtable htToken = (Hashtable)Application["tokenOnline"];
+                if (htToken == null)
+                {
+                    htToken = new Hashtable();
+                    Application["tokenOnline"] = htToken;
 
+                }
+                if (htToken.ContainsKey(loginUser.UserID))
+                {
+                    htToken[loginUser.UserID] = oauth;
+                }
+                else
+                {
+                    htToken.Add(loginUser.UserID, oauth);
+                }
             }
-            if (htToken.ContainsKey(loginUser.UserID))
+            finally
             {
-                htToken[loginUser.UserID] = oauth;
-            }
-            else
-            {
-                htToken.Add(loginUser.UserID, oauth);
+                Application.UnLock();
             }
 
             //Cookies
@@ -557,22 +581,28 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Session[SessionList.LoginUserID] = user_id;
             Session[SessionList.Practice_LoginUserID] = user_id;
             //在线信息
-            Hashtable htOnline = (Hashtable)Application["Online"];
-            if (htOnline == null)
+            Application.Lock();
+            try
             {
-                htOnline = new Hashtable();
-                Application.Lock();
-                Application["Online"] = htOnline;
-                Application.UnLock();
+                Hashtable htOnline = (Hashtable)Application["Online"];
+                if (htOnline == null)
+                {
+                    htOnline = new Hashtable();
+                    Application["Online"] = htOnline;
 
+                }
+                if (htOnline.ContainsKey(user_id))
+                {
+                    htOnline[user_id] = Session.SessionID;
+                }
+                else
+                {
+                    htOnline.Add(user_id, Session.SessionID);
+                }
             }
-            if (htOnline.ContainsKey(user_id))
+            finally
             {
-                htOnline[user_id] = Session.SessionID;
-            }
-            else
-            {
-                htOnline.Add(user_id, Session.SessionID);
+                Application.UnLock();
             }
 
 
@@ -581,22 +611,28 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
 
 
-            Hashtable htToken = (Hashtable)Application["tokenOnline"];
-            if (htToken == null)
+            Application.Lock();
+            try
             {
-                htToken = new Hashtable();
-                Application.Lock();
-                Application["tokenOnline"] = htToken;
-                Application.UnLock();
+                Hashtable htToken = (Hashtable)Application["tokenOnline"];
+                if (htToken == null)
+                {
+                    htToken = new Hashtable();
+                    Application["tokenOnline"] = htToken;
 
+                }
+                if (htToken.ContainsKey(loginUser.UserID))
+                {
+                    htToken[loginUser.UserID] = newToken;
+                }
+                else
+                {
+                    htToken.Add(loginUser.UserID, newToken);
+                }
             }
-            if (htToken.ContainsKey(loginUser.UserID))
+            finally
             {
-                htToken[loginUser.UserID] = newToken;
-            }
-            else
-            {
-                htToken.Add(loginUser.UserID, newToken);
+                Application.UnLock();
             }
 
             //Cookies
@@ -910,23 +946,29 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Session[SessionList.LoginUserID] = user_id;
             Session[SessionList.Practice_LoginUserID] = user_id;
 
-            Hashtable htOnline = (Hashtable)Application["Online"];
-
-            if (htOnline == null)
+            Application.Lock();
+            try
             {
-                htOnline = new Hashtable();
-                Application.Lock();
-                Application["Online"] = htOnline;
+                Hashtable htOnline = (Hashtable)Application["Online"];
+
+                if (htOnline == null)
+                {
+                    htOnline = new Hashtable();
+                    Application["Online"] = htOnline;
+                }
+
+                if (htOnline.ContainsKey(user_id))
+                {
+                    htOnline[user_id] = Session.SessionID;
+                }
+                else
+                {
+                    htOnline.Add(user_id, Session.SessionID);
+                }
+            }
+            finally
+            {
                 Application.UnLock();
-            }
-
-            if (htOnline.ContainsKey(user_id))
-            {
-                htOnline[user_id] = Session.SessionID;
-            }
-            else
-            {
-                htOnline.Add(user_id, Session.SessionID);
             }
 
             FormsAuthenticationTicket tk = new FormsAuthenticationTicket(1, unionName,
@@ -1085,7 +1127,16 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         //手机 验证码
 
         string name = Request["name"].ToString();
-        string mobile = Nature.BLL.USERManager.GetUserByName(name).Mobile;
+        USERINFO phoneUser = Nature.BLL.USERManager.GetUserByName(name);
+        if (phoneUser == null)
+        {
+            JsonObject jerr = new JsonObject();
+            jerr.setAttribute("success", false);
+            jerr.setAttribute("checkCode", "");
+            Response.Write(jerr.ToString());
+            return;
+        }
+        string mobile = phoneUser.Mobile;
         string checkCode = RandomNumber().ToString();
         Session["CheckCode"] = checkCode;
         CacheHelper.SetCache(name + "_CheckCode", checkCode);
@@ -1097,7 +1148,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         if (sendOK)
         {
             jobj.setAttribute("success", true);
-            jobj.setAttribute("checkCode", checkCode);
+            jobj.setAttribute("checkCode", "......");
         }
         else
         {
