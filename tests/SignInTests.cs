@@ -11,6 +11,8 @@ public class SignInTests(Site site)
         var browser = await site.Admin();
         var me = await browser.Post("CommonCmp/Data/User.aspx", ("action", "getLoginUserInfo"));
         Assert.Contains("\"userName\":\"vendoradmin\"", me);
+        Assert.Contains("\"success\":true", await site.NewClient().CheckLogin(("type", "mobile"),
+            ("userName", "vendoradmin"), ("passWord", "admin123")));
     }
 
     [Fact]

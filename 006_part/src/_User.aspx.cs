@@ -497,8 +497,6 @@ public partial class CommonCmp_Data_User : Page
             if ("mobile".Equals(loginType))
             {
                 action = "移动端登录";
-                IssueFormsAuthCookie(user);
-                return;
             }
             else if ("app".Equals(loginType))
             {
@@ -643,24 +641,32 @@ public partial class CommonCmp_Data_User : Page
             loginCode = BLLUtil.GetMD5Hash(user.Name + ",logintime:" + System.DateTime.Now.ToString("yyyy-MM-dd"));
             int userID = LoginChecker.GetUserID();
             USERManager.ModifyLastContacted(userID); //最后登录时间
-            if (htTable == null)
+            Application.Lock();
+            try
             {
-                htTable = new System.Collections.Hashtable();
-                Application.Lock();
-                Application["Online"] = htTable;
+                htTable = (System.Collections.Hashtable)Application["Online"];
+                if (htTable == null)
+                {
+                    htTable = new System.Collections.Hashtable();
+                    Application["Online"] = htTable;
+                }
+                //添加到Application集合中，此即添加到应用服务器中
+                if (htTable.ContainsKey(user.UserID))
+                {
+                    htTable[user.UserID] = Session.SessionID;
+                }
+                else
+                {
+                    htTable.Add(user.UserID, Session.SessionID);
+                }
+            }
+            finally
+            {
                 Application.UnLock();
-            }
-            //添加到Application集合中，此即添加到应用服务器中
-            if (htTable.ContainsKey(user.UserID))
-            {
-                htTable[user.UserID] = Session.SessionID;
-            }
-            else
-            {
-                htTable.Add(user.UserID, Session.SessionID);
             }
 
             Thread.Sleep(50);
+            Application.Lock();
             try
             {
 
@@ -668,9 +674,7 @@ public partial class CommonCmp_Data_User : Page
                 if (tokenTable == null)
                 {
                     tokenTable = new System.Collections.Hashtable();
-                    Application.Lock();
                     Application["tokenOnline"] = tokenTable;
-                    Application.UnLock();
                 }
                 //添加到Application集合中，此即添加到应用服务器中
                 if (tokenTable.ContainsKey(user.UserID))
@@ -682,21 +686,13 @@ public partial class CommonCmp_Data_User : Page
                     tokenTable.Add(user.UserID, token);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Hashtable tokenTable = new Hashtable();
-                Application.Lock();
-                Application["tokenOnline"] = tokenTable;
+                Logger.Log(Logger.LEVEL.ERROR, "CheckLogin", ex.Message + "\n" + ex.StackTrace);
+            }
+            finally
+            {
                 Application.UnLock();
-                //添加到Application集合中，此即添加到应用服务器中
-                if (tokenTable.ContainsKey(user.UserID))
-                {
-                    tokenTable[user.UserID] = token;
-                }
-                else
-                {
-                    tokenTable.Add(user.UserID, token);
-                }
             }
 
             returnCode = CheckWeakPasswordStatus(loginType, user, password);//检查弱密码状态。
