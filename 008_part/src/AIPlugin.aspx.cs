@@ -785,8 +785,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         string rlt = string.Empty;
 
         // "deepseek" is tried first, "doubao" only on an empty reply, and "qwen" only when an
-        // exception escapes. For most failures CallAIModel returns error text instead of throwing,
-        // and that text is passed on as the reply.
+        // exception escapes. CallAIModel logs and rethrows request failures, so they reach the
+        // fallback.
         try
         {
             var js_Model = models["deepseek"];
@@ -805,7 +805,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         }
 
         // The reply must be chat-completion JSON with choices[0].message.content. Anything else,
-        // including error text from CallAIModel, throws here and reaches Page_Load's catch.
+        // throws here and reaches Page_Load's catch.
         JsonObject jsResult = new JsonObject(rlt);
 
         JsonArray jsChoices = (JsonArray)jsResult.getAttribute("choices");
@@ -957,8 +957,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
 
     /// <summary>
     /// Sends the whole prompt as one system message with streaming off, so the reply arrives as one
-    /// body. It returns either that body or error text, and callers cannot tell the two apart by
-    /// type.
+    /// body. It returns that body; request failures are logged and rethrown to the caller.
     /// </summary>
     private string CallAIModel(string prompt, Nature.Common.Json.JsonObject jsModel)
     {
@@ -1016,13 +1015,13 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
             {
                 string errorResponseBody = errorReader.ReadToEnd();
                 Logger.Log(Logger.LEVEL.ERROR, "CallDeepSeekAI", ex.Status + "-" + ex.Message + ex.StackTrace);
-                return ex.Status + "" + ex.Message + "" + ex.StackTrace;
+                throw;
             }
         }
         catch (Exception ex)
         {
             Logger.Log(Logger.LEVEL.ERROR, "CallDeepSeekAI", ex.Message + ex.StackTrace);
-            return ex.Message + ex.StackTrace;
+            throw;
         }
     }
 
