@@ -2439,6 +2439,10 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                     {
                         totalLowScore += getScores;
                     }
+                    else
+                    {
+                        totalMiddleScore += getScores;
+                    }
 
                 }
 
@@ -2463,7 +2467,7 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
 
                 double resultTop = Convert.ToDouble(totalHighScore) / (floatNum * Convert.ToDouble(drItem["满分"]));
                 double resultLow = Convert.ToDouble(totalLowScore) / (floatNum * Convert.ToDouble(drItem["满分"]));
-                double resultMiddle= Convert.ToDouble(totalMiddleScore) / (floatNum * Convert.ToDouble(drItem["满分"]));
+                double resultMiddle= Convert.ToDouble(totalMiddleScore) / ((studentCount - floatNum * 2) * Convert.ToDouble(drItem["满分"]));
                 double newdivision = resultTop - resultLow;
                 
                 if(newdivision<0)
@@ -2484,7 +2488,7 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
             {
                 double resultTop = Convert.ToDouble(totalHighScore) / (floatNum * Convert.ToDouble(drItem["满分"]));
                 double resultLow = Convert.ToDouble(totalLowScore) / (floatNum * Convert.ToDouble(drItem["满分"]));
-                double resultMiddle = Convert.ToDouble(totalMiddleScore) / (floatNum * Convert.ToDouble(drItem["满分"]));
+                double resultMiddle = Convert.ToDouble(totalMiddleScore) / ((studentCount - floatNum * 2) * Convert.ToDouble(drItem["满分"]));
                 double newdivision = resultTop - resultLow;
                 if(newdivision<0)
                     newdivision=0;
