@@ -677,6 +677,17 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
         {
             dicWhere = Session["AttendanceQuery_DicWhere"] as Dictionary<string, string>;
         }
+        else
+        {
+            if (!string.IsNullOrEmpty(Filter_AdminGroupIDs))
+            {
+                dicWhere.Add("AdminGroupIDs", Filter_AdminGroupIDs);
+            }
+            if (!string.IsNullOrEmpty(Filter_Places))
+            {
+                dicWhere.Add("multifield_4", Filter_Places);
+            }
+        }
 
         List<AttendanceRecords> attendacneRecordList = AttendanceRecordsManager.GetAttendanceRecordList(0, 0, dicWhere);
 
@@ -874,7 +885,7 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                                8));
         #endregion
 
-        List<AttendanceRecords> list_att_stu = records.FindAll(r => r.UserID == userID && r.Created >= duty_date && r.Created < duty_date.AddDays(1));
+        List<AttendanceRecords> list_att_stu = records.FindAll(r => r.UserID == userID && r.Flag == 1 && r.Created >= duty_date && r.Created < duty_date.AddDays(1));
         if (list_att_stu.Count > 1)
         {
             DateTime? onDutyTime = null;
@@ -928,13 +939,13 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                         }
                         if (k < list_att_stu.Count - 1)
                         {
-                            if (noon_begin == null)
+                            if (record.Created >= afternoon_begin && (noon_begin == null || record.Created < noon_begin))
                             {
                                 noon_begin = record.Created;
                             }
                         }
                     }
-                    if (noon_begin.Value == offDutyTime.Value)
+                    if (noon_begin != null && noon_begin.Value == offDutyTime.Value)
                     {
                         noon_begin = null;
                     }
