@@ -320,6 +320,9 @@ public class ExamsTests(Site site)
             ("scores", $"[{{\"problemID\":{exam.Course.Choice},\"getScore\":\"0\"}}]"));
         Assert.Contains("\"getScore\":20,\"arrangeID\"", await Scores(admin, exam));
 
+        // the other student commits without a sheet of answers: the marking still finishes
+        Assert.Equal("{success:true}", await Soap(await TakeExam(site, exam.Waiting, exam.PaperID, exam.ArrangeID, exam.Course), "CommitExam", Login(exam.Waiting, "Pass1234")
+            + $"<paperID>{paper}</paperID><arrangeID>{exam.ArrangeID}</arrangeID><commitType>1</commitType>", exam.Waiting, "Pass1234"));
         const string AutoMark = "NatureTest/TestAdmin/MarkPapers/Url/AutoMarkObjectiveProblems.aspx";
         Assert.Equal("{success:true,start:true}", await admin.Post(AutoMark, ("startThread", "true"), ("paperID", paper)));
         var progress = "";

@@ -91,7 +91,21 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                         Session["markpaper_messages"] = null;
                         aiMark = true;
                     }
-                    ThreadStart ts = new ThreadStart(() => MarkProblems(paperID, remarkSubjectiveProblem, aiMark));
+                    ThreadStart ts = new ThreadStart(() =>
+                    {
+                        try
+                        {
+                            MarkProblems(paperID, remarkSubjectiveProblem, aiMark);
+                        }
+                        catch (ThreadAbortException)
+                        {
+                        }
+                        catch (Exception tex)
+                        {
+                            Logger.Log(Logger.LEVEL.ERROR, "AutoMarkObjectiveProblems.aspx", tex.Message + "\n" + tex.StackTrace);
+                            Session["curUserIndex"] = Session["totalUserIndex"];
+                        }
+                    });
                     Session["markProblemsThread"] = new System.Threading.Thread(ts);
                     ((Thread)Session["markProblemsThread"]).Start();
 
@@ -175,12 +189,14 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
             if (String.IsNullOrEmpty(xmlAns))
             {
                 userIndex++;
+                Session["curUserIndex"] = userIndex;
                 continue;//空卷
             }
             USERINFO user = USERManager.GetUserByName(studentName);
             if (user == null)
             {
                 userIndex++;//没检索到人
+                Session["curUserIndex"] = userIndex;
                 continue;
             }
 
@@ -273,7 +289,8 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                     if (isRemarkSubjectiveProblem)
                     {
                         List<string> stuAnswereds = new List<string>();//存放学生每项判断填空答案
-                        string strAnsXml = curpr.SelectSingleNode("ANSWER/SUBS").OuterXml;
+                        XmlNode subsNode = curpr.SelectSingleNode("ANSWER/SUBS");
+                        string strAnsXml = subsNode == null ? string.Empty : subsNode.OuterXml;
                         if (!string.IsNullOrEmpty(strAnsXml))
                         {
                             if (strAnsXml.StartsWith("<SUBS>"))
@@ -352,6 +369,7 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                     #region 重批简答题
                     if (isRemarkSubjectiveProblem)
                     {
+                        bool aiFailed = false;
                         if (String.IsNullOrEmpty(problemStudentAnswer))
                         {
                             mark = 0;
@@ -390,6 +408,16 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                                 catch (Exception e)
                                 {
                                     Logger.Log(Logger.LEVEL.ERROR, "MarkProblems.AIMark", "AI阅卷失败！" + e.Message + e.StackTrace);
+                                    aiFailed = true;
+                                    remarkUser = false;
+                                    mark = 0;
+                                    string oldScore = point.GetAttribute("SCORE");
+                                    if (!String.IsNullOrEmpty(oldScore))
+                                    {
+                                        mark = Convert.ToDouble(oldScore);
+                                    }
+                                    msg.AppendLine(user.Name + "(" + user.ChineseName + ")第" + curproblem.Index + "题，AI评分失败，未评分。<br>");
+                                    Session["markpaper_messages"] = msg.ToString();
                                 }
                             }
                             //存在评分点的情况下
@@ -456,8 +484,11 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                             }
 
                         }
-                        point.SetAttribute("SCORE", mark.ToString("#0.00"));
-                        point.SetAttribute("SCORED", "1");
+                        if (!aiFailed)
+                        {
+                            point.SetAttribute("SCORE", mark.ToString("#0.00"));
+                            point.SetAttribute("SCORED", "1");
+                        }
                         totalScore += mark;
                     }
                     else
@@ -604,7 +635,7 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                     {
                         tempValue = "对";
                     }
-                    pbyid = problemByID.Replace(problemByID.Trim().Split(',')[0], tempValue);
+                    pbyid = problemByID.Substring(0, problemByID.IndexOf(',')).Replace(problemByID.Trim().Split(',')[0], tempValue) + problemByID.Substring(problemByID.IndexOf(','));
                 }
                 else
                 {
