@@ -71,6 +71,8 @@ public class BankTests(Site site)
         var tree = Json(await admin.Post(Content, ("action", "LoadContentsTree"), ("courseID", course.ToString()), ("subID", "1")));
         Assert.Equal("第一章", tree.GetProperty("data")[0].GetProperty("text").GetString());
         Assert.Contains("{success:true}", await admin.Post(Course, ("action", "isValidStructCourse"), ("courseID", course.ToString())));
+        // a course without related subjects
+        Assert.Contains("\"success\":true", await admin.Post(CourseSave, ("courseName", Name("c")), ("keySubjectID", "1"), ("sensitiveSubIDs", "")));
     }
 
     [Fact]

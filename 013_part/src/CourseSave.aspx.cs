@@ -96,7 +96,7 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
             //调用
             int ret = COURSEManager.AddCourse(InsertModel);
             //添加课程与学科对应
-            string[] subjectarr = relSub.Split(',');
+            string[] subjectarr = relSub.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < subjectarr.Length; i++)
             {
                 bool subret = Cour_SubManager.AddCourseSubjects(ret, Convert.ToInt32(subjectarr[i]));
@@ -183,6 +183,7 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
         else
         {
             string[] idarr = ids.Split(',');
+            bool allok = true;
             //修改之前，拿到此课程是否为学科敏感课程
             for (int i = 0; i < idarr.Length; i++)
             {
@@ -213,19 +214,20 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
                 model.Locked = Convert.ToInt32(Request.Form["course_locked"]);
                 //拿到当前要修改的关联学科集合
                 List<int> idlist = new List<int>();
-                string[] relsubs = relSub.Split(',');
+                string[] relsubs = relSub.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string _ids in relsubs)
                 {
                     idlist.Add(Convert.ToInt32(_ids));
                 }
                 Logger.Log(Logger.LEVEL.PERFORMANCE, "CourseSave.UpCourse", "调试：Sensitive,Old:" + oldsensitive + "New:" + newsensitive);
                 isok = isok && COURSEManager.AdjustCourseRelationSubjects(model.CourseID, oldsensitive, newsensitive, _oldkeysubid, idlist);
+                allok = allok && isok;
                 //记录操作日志
                 ActionParams _paramlist = new ActionParams(ActionSource.AdminCenter_CourseInfo);
                 _paramlist.AddParam(new ActionParam(ParamType.SubjectId, model.CourseID, model.Name));
                 USERLOGManager.InsertUserLog(Convert.ToInt32(Session[SessionList.LoginUserID]), DateTime.Now, Request.UserHostAddress, UserLogAction.Course_Update, _paramlist);
             }
-            Response.Write("{success:true}");
+            Response.Write(allok ? "{success:true}" : "{success:false}");
         }
     }
 }
