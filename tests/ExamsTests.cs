@@ -298,6 +298,9 @@ public class ExamsTests(Site site)
         Assert.Contains("\"success\":true,\"getScore\":\"26\",\"isScored\":true", marked);
         Assert.Contains("厂商管理员[vendoradmin]给此小题打了6分。", marked);
         Assert.Contains("\"comments\":\"good\"", await admin.Post(StudentsPage, ("action", "LoadStudentPaper"), ("paperID", paper), ("userID", student)));
+        // a negative score leaves the essay unmarked, counting nothing
+        Assert.Contains("\"success\":true,\"getScore\":\"20\",\"isScored\":false", await admin.Post(MarkPage, ("action", "SaveProblemScore"),
+            ("userID", student), ("paperID", paper), ("problemID", essay), ("score", "-1"), ("comments", "")));
 
         Assert.Equal("{success:true}", await admin.Post(MarkPage, ("action", "saveEditProblemMarkByProblem"), ("paperID", paper), ("problemID", essay),
             ("scores", $"[{{\"userID\":{student},\"getScore\":\"7\"}}]")));

@@ -196,6 +196,7 @@ public partial class NatureTest_TestAdmin_MarkPapers_Url_MarkPaperSave : System.
         {
             //未评分标识
             strScored = "-1";
+            score = 0;
         }
         //获得作答信息
         string strUserName = Nature.BLL.USERManager.GetUserById(pUserID).Name;
@@ -216,7 +217,7 @@ public partial class NatureTest_TestAdmin_MarkPapers_Url_MarkPaperSave : System.
         //保存评分数据
         StringBuilder sbMarkRecords = new StringBuilder();
 
-        if (isSimpProblem)
+        if (isSimpProblem && strScored == "1")
         {
             //保存评分和评论
             XmlNode nodeMultiScores = xmlProblem.SelectSingleNode("multiscores");
