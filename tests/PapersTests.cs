@@ -319,6 +319,7 @@ public class PapersTests(Site site)
         var (studentID, student) = await NewStudent(admin);
         var arrangeID = NewExam(paperID, name, studentID);
 
+        Assert.DoesNotContain("\"success\":true", await site.NewClient().Post(exam, ("action", "load"), ExamUuid(studentID, paperID, arrangeID)));
         var paper = await student.Post(exam, ("action", "load"), ExamUuid(studentID, paperID, arrangeID));
         Assert.Contains($"\"success\":true,\"title\":\"{name}\"", paper);
         Assert.Contains($"\"main\":\"{template.Problem}\",\"mark\":100,", paper);

@@ -118,7 +118,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                         String userName = string.Empty;
                         if (!string.IsNullOrEmpty(Request.Form["userName"]))
                         {
-                            userName = Request.Form["userName"].ToString();
+                            userName = Session["Test_StudentUserName"].ToString();
                         }
                         else
                         {
@@ -276,6 +276,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         {
             paperID = Convert.ToInt32(Session["Exam_paperID"]);
             arrangeID = Convert.ToInt32(Session["Exam_arrangeID"]);
+            curUserID = Convert.ToInt32(Session[SessionList.LoginUserID]);
         }
         
         USERINFO userInfo = CacheManager.GetCache_UserInfo(curUserID);
@@ -416,6 +417,11 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         int userID = Convert.ToInt32(Request.Form["userID"]);
         int arrangeID = Convert.ToInt32(Request.Form["TestArrangeID"]);
         int paperID = Convert.ToInt32(Request.Form["PaperID"]);
+        if (Session[SessionList.LoginUserID] == null || Convert.ToInt32(Session[SessionList.LoginUserID]) != userID)
+        {
+            Response.Write("{success:false}");
+            return;
+        }
         
         Session["Test_LoginTime"] = DateTime.Now;            //登录时间，用于检测中途何时进入考试，已经开始使用剩余时间的计时器，否则不检查。
 
@@ -659,8 +665,15 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         {                      
             if (!String.IsNullOrEmpty(Request.Form["exam_token"]))
             {
-                String exam_uuid = Util.DecodeBase64("utf-8", Request.Form["exam_uuid"]);
-                JsonObject json = new JsonObject(exam_uuid);
+                String exam_token = Request.Form["exam_token"];
+                JWTToken jwt = new JWTToken();
+                if (!jwt.TokenValidVerify(exam_token))
+                {
+                    Response.Write("{success:false;msg:\"当前状态过期，请重新登陆考试系统！\"}");
+                    Response.End();
+                    return;
+                }
+                JsonObject json = jwt.PayloadByToken(exam_token);
                 userID = Convert.ToInt32(json.getAttribute("userid"));
                 paperID = Convert.ToInt32(json.getAttribute("paperid"));
                 arrangeID = Convert.ToInt32(json.getAttribute("arrangeid"));
@@ -675,6 +688,12 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 paperID = Convert.ToInt32(json.getAttribute("paperid"));
                 arrangeID = Convert.ToInt32(json.getAttribute("arrangeid"));
                 deviceid = ((String)json.getAttribute("deviceid"));
+                if (Convert.ToInt32(Session[SessionList.LoginUserID]) != userID)
+                {
+                    Response.Write("{success:false;msg:\"当前状态过期，请重新登陆考试系统！\"}");
+                    Response.End();
+                    return;
+                }
                 Logger.Log(Logger.LEVEL.INFO, "从exam_uuid恢复考试状态", "userID:" + userID + ",paperID:" + paperID);
             }
             else if (!String.IsNullOrEmpty(Request.Form["arrangeID"]))
@@ -682,6 +701,12 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 userID = Convert.ToInt32(Request.Form["userID"]);
                 arrangeID = Convert.ToInt32(Request.Form["arrangeID"]);
                 paperID = Convert.ToInt32(Request.Form["paperID"]);
+                if (Convert.ToInt32(Session[SessionList.LoginUserID]) != userID)
+                {
+                    Response.Write("{success:false;msg:\"当前状态过期，请重新登陆考试系统！\"}");
+                    Response.End();
+                    return;
+                }
             }
             else
             {
@@ -1185,7 +1210,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                                 {
                                     clinetIP = System.Web.HttpContext.Current.Request.UserHostAddress;
                                 }
-                                ExamControlManager.UpdateStudentCommitInfo_Recyle(ts.TestArrangeID, ts.StudentUserID, clinetIP, 3, Convert.ToDouble(score), "考试已超时，系统自动回收试卷！");
+                                ExamControlManager.UpdateStudentCommitInfo_Recyle(ts.TestArrangeID, ts.StudentUserID, clinetIP, 3, Convert.ToDouble(score < 0 ? 0 : score), "考试已超时，系统自动回收试卷！");
                             }
                         }                        
                     }
@@ -2052,11 +2077,11 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                     {
                         if (Convert.ToInt32(answer.ValueText.Split(',')[0]) > 0)
                         {
-                            userAnswer =  answer.ValueText.Replace(answer.ValueText.Split(',')[0], "正确");
+                            userAnswer =  "正确" + answer.ValueText.Substring(answer.ValueText.Split(',')[0].Length);
                         }
                         else
                         {
-                            userAnswer = answer.ValueText.Replace(answer.ValueText.Split(',')[0], "错误");
+                            userAnswer = "错误" + answer.ValueText.Substring(answer.ValueText.Split(',')[0].Length);
                         }
 
                     }
@@ -2522,6 +2547,10 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             {
                 json.setAttribute("isFraud", ts.CommitStatus == 2);
                 dic_scoretable = (Dictionary<string, string>)System.Web.HttpContext.Current.Session["Test_ScoreTable"];
+                if (dic_scoretable == null)
+                {
+                    dic_scoretable = new Dictionary<string, string>();
+                }
             }
             else
             {
