@@ -647,7 +647,8 @@ public class ExamsTests(Site site)
         var (name, template) = (NewName(), NewName());
         var paper = await NewPaper(admin, course, name);
         Assert.Equal("{success:true}", await admin.Post(PracticePage, ("action", "StudyTemplateSave"), ("paperID", paper.ToString()), ("editPaperID", "0"),
-            ("paperName", template), ("passingScore", "10"), ("totalScore", "30"), ("sumWeight", "30"), ("timeAllocated", "45"), ("courseID", course.ID.ToString())));
+            ("paperName", template), ("passingScore", "10"), ("totalScore", "30"), ("sumWeight", "30"), ("timeAllocated", "45"), ("courseID", course.ID.ToString()),
+            ("repeatCount", "3")));
         var client = site.NewClient();
         var list = await Soap(client, "getMarkPaperList", $"<paperName>{template}</paperName><markStatu></markStatu><teachID>1</teachID>",
             url: "MarkPaperService.asmx", ns: "http://tempuri.org/");
@@ -657,6 +658,7 @@ public class ExamsTests(Site site)
         var info = await Soap(client, "getMarkPaperInfo", $"<paperID>{selfTest}</paperID>", url: "MarkPaperService.asmx", ns: "http://tempuri.org/");
         Assert.StartsWith($"{template}(总分：30 ", info);
         Assert.EndsWith(" 批次数：1)", info);
+        Assert.Contains("<RepeatCount>3</RepeatCount>", Site.Sql($"select settings from testsetting where paperid={selfTest}"));
     }
 
     // ---------------------------------------------------------------- questionnaires (QuestionnaireAdmin/Url/QuestionnaireStatistics.aspx)

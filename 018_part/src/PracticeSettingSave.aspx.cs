@@ -240,12 +240,24 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                     string groupIDs = Request.Form["groupIDs"];
                     string Courseids = Request.Form["courseID"];
                     string[] strCouid = Courseids.Split(',');
+                    int delLoginID = Convert.ToInt32(Session[SessionList.LoginUserID]);
+                    foreach (string str in strCouid)
+                    {
+                        if (!AccessController.CheckAccess(delLoginID, "courseadmin", Convert.ToInt32(str)))
+                        {
+                            Response.Write("{success:false}");
+                            return;
+                        }
+                    }
                     if (groupIDs != null)
                     {
                         string[] strAry = groupIDs.Split(',');
-                        for (int i = 0; i < strAry.Length; i++)
+                        for (int j = 0; j < strCouid.Length; j++)
                         {
-                            bool bl = COURSEGROUPManager.ModifyCourseGroupByCourseID(Convert.ToInt32(Courseids), Convert.ToInt32(strAry[i]), 0);
+                            for (int i = 0; i < strAry.Length; i++)
+                            {
+                                bool bl = COURSEGROUPManager.ModifyCourseGroupByCourseID(Convert.ToInt32(strCouid[j]), Convert.ToInt32(strAry[i]), 0);
+                            }
                         }
 
                     }
@@ -289,7 +301,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                
 
                     //保存自测、考试的一些设置
-                    savePaperSetting();
+                    savePaperSetting(paperDesignID);
                     Response.Write("{success:true}");
                 }
                 else if (action == "saveExamSetting")
@@ -594,7 +606,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         }
     }
 
-    private void savePaperSetting()
+    private void savePaperSetting(int paperID)
     {
         //重复次数
         string repeatCount = Request.Form["repeatCount"];
@@ -605,7 +617,6 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         //时间间隔
         string RepetitiveInterval = Request.Form["RepetitiveInterval"];
 
-        int paperID = Convert.ToInt32(Request.Form["editPaperID"]);
 
         TestSetting test = TestSettingManager.GetTestSetting(paperID);
 
@@ -660,6 +671,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
 
 
             string strXml = xml.OuterXml;
+            TestSettingManager.InsertTestSetting(paperID, 0, 30, strXml, Request.Form["PaperID"]);
 
         }
         else//已经存在
@@ -712,6 +724,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
 
 
             string strXml = xml.OuterXml;
+            TestSettingManager.UpdateTestSetting(paperID, 0, 30, strXml, Request.Form["PaperID"]);
 
             System.Web.HttpRuntime.Cache.Remove("TestSetting_" + paperID);
         }
