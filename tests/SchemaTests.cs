@@ -57,6 +57,13 @@ public class SchemaTests(Site site)
             + "insert into FEATUREPARTITION (FEATUREID,FEATUREPARTITIONNUMBER,MINIMUM,MAXIMUM,NAME) values (-1,97,97,97,'js终审')");
         try
         {
+            var name = Name("u");
+            await admin.Post("UserSave.ashx", ("action", "userBasicInfoSave"), ("userName", name), ("trueName", name), ("pwd", "Pass1234"),
+                ("confirmPwd", "Pass1234"), ("userCode", name), ("userMobile", ""), ("userMail", ""), ("groupIDs", ""));
+            var user = site.NewClient();
+            await user.CheckLogin(("type", "practice"), ("userName", name), ("passWord", "Pass1234"));
+            Assert.Equal("错误信息：没有该审核权限", await user.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "CheckProblems"),
+                ("problemIDs", problem.ToString()), ("auditID", "97")));
             Assert.Equal("{success: true }", await admin.Post("ProblemAdmin/Url/ProblemSave.aspx", ("action", "CheckProblems"),
                 ("problemIDs", problem.ToString()), ("auditID", "97")));
         }

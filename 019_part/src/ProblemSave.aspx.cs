@@ -878,9 +878,9 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
 
         if (string.IsNullOrEmpty(strHtml)) return string.Empty;
 
-        strHtml = Regex.Replace(strHtml, @"(?is)(<script).*(</script>)", "", RegexOptions.IgnoreCase);
-        strHtml = Regex.Replace(strHtml, @"(?is)(<style).*(</style>)", "", RegexOptions.IgnoreCase);
-        strHtml = Regex.Replace(strHtml, @"(?is)(<!--).*(-->)", "", RegexOptions.IgnoreCase);
+        strHtml = Regex.Replace(strHtml, @"(?is)(<script).*?(</script>)", "", RegexOptions.IgnoreCase);
+        strHtml = Regex.Replace(strHtml, @"(?is)(<style).*?(</style>)", "", RegexOptions.IgnoreCase);
+        strHtml = Regex.Replace(strHtml, @"(?is)(<!--).*?(-->)", "", RegexOptions.IgnoreCase);
         return strHtml;
     }
 
@@ -901,6 +901,10 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
         int userID = Convert.ToInt32(Session["LoginUserID"]);
         String problemIDs = Request.Form["problemIDs"];
         int auditID = Convert.ToInt32(Request.Form["auditID"]);
+        if (auditID > 0 && !Nature.BLL.Right.GetRightItem(userID, auditID + 100) && !Nature.BLL.USERROLEManager.GetRoles(userID).Contains(0))
+        {
+            throw new Exception("没有该审核权限");
+        }
         Nature.Model.USERINFO user = Nature.BLL.USERManager.GetUserById(userID);
         string AuditName = string.Empty;
         List<Nature.Model.FEATUREPARTITION> fpList = Nature.BLL.FEATUREPARTITIONManager.GetFeaturePartitionsByFeatureID(-1);
