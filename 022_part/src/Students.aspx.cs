@@ -330,7 +330,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                     }
                     else
                     {
-                        strKeyString = strKey.Replace(strKey.Trim().Split(',')[0], standardValue);
+                        strKeyString = strKey.Substring(0, strKey.IndexOf(',')).Replace(strKey.Trim().Split(',')[0], standardValue) + strKey.Substring(strKey.IndexOf(','));
                     }
 
                 }
@@ -491,7 +491,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                                 standardValue = "对";
                             }
 
-                            strKeyString = strAnswerValue.Replace(strAnswerValue.Trim().Split(',')[0], standardValue);
+                            strKeyString = strAnswerValue.Substring(0, strAnswerValue.IndexOf(',')).Replace(strAnswerValue.Trim().Split(',')[0], standardValue) + strAnswerValue.Substring(strAnswerValue.IndexOf(','));
 
                         }
                         else
@@ -557,7 +557,8 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
 
                     string strcautions = problemNode["EXT"].SelectSingleNode("HELP").InnerText;  //注意事项
 
-                    featurepartitionid1 = Convert.ToInt32(problemNode["EXT"].GetAttribute("FeaturePartitionID"));  //特征分区
+                    string strFeaturePartitionID1 = problemNode["EXT"].GetAttribute("FeaturePartitionID");
+                    featurepartitionid1 = string.IsNullOrEmpty(strFeaturePartitionID1) ? Nature.BLL.FEATUREPARTITIONManager.GetFeaturepartitionByProID(problemID).FeaturepartitionID : Convert.ToInt32(strFeaturePartitionID1);  //特征分区
 
 
                     if (dictProblemPartitions[featurepartitionid1] != partitionName)
@@ -863,7 +864,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                         standardValue = "对";
                     }
 
-                    strKeyString = strKey.Replace(strKey.Trim().Split(',')[0], standardValue);
+                    strKeyString = strKey.Substring(0, strKey.IndexOf(',')).Replace(strKey.Trim().Split(',')[0], standardValue) + strKey.Substring(strKey.IndexOf(','));
                 }
                 else
                 {
@@ -1105,7 +1106,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                         standardValue = "对";
                     }
 
-                    strKeyString = strKey.Replace(strKey.Trim().Split(',')[0], standardValue);
+                    strKeyString = strKey.Substring(0, strKey.IndexOf(',')).Replace(strKey.Trim().Split(',')[0], standardValue) + strKey.Substring(strKey.IndexOf(','));
 
                 }
                 else
@@ -1371,7 +1372,10 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                             List<int> strIDLlist = new List<int>();
                             foreach (string stra in strKeys)
                             {
-                                strIDLlist.Add(Convert.ToInt32(stra));
+                                if (!string.IsNullOrEmpty(stra))
+                                {
+                                    strIDLlist.Add(Convert.ToInt32(stra));
+                                }
                             }
                             strIDLlist.Sort();
 
@@ -1443,7 +1447,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                             }
                             else
                             {
-                                strKeyString = strAnswerValue.Replace(strAnswerValue.Trim().Split(',')[0], standardValue);
+                                strKeyString = strAnswerValue.Substring(0, strAnswerValue.IndexOf(',')).Replace(strAnswerValue.Trim().Split(',')[0], standardValue) + strAnswerValue.Substring(strAnswerValue.IndexOf(','));
                             }
 
                         }
@@ -1490,11 +1494,12 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                             {
                                 strAnswerValue = strAnswerValue.Split(',')[0];
                                 strStandardKey = strStandardKey.Split(',')[1];
-                                strAnswerValue = strStandardKey = "<a href=" + appPath + strStandardKey + ">标准答案</a>";
+                                strAnswerValue = "<a href=\"" + appPath + HttpUtility.HtmlAttributeEncode(strAnswerValue) + "\">考生答案</a>";
+                                strStandardKey = "<a href=\"" + appPath + HttpUtility.HtmlAttributeEncode(strStandardKey) + "\">标准答案</a>";
                             }
                             else
                             {
-                                strAnswerValue = "<a href=" + appPath + strAnswerValue + ">考生答案</a>";
+                                strAnswerValue = "<a href=\"" + appPath + HttpUtility.HtmlAttributeEncode(strAnswerValue) + "\">考生答案</a>";
                                 strStandardKey = "略";
                             }
 
@@ -1709,6 +1714,10 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                         jsonProblem.setAttribute("getScore", score2.Equals("1") ? studenScore : "");
                     }
 
+                    if (!keys.ContainsKey(problemID0))
+                    {
+                        keys.Add(problemID0, StrReplaceTable(strProblemKey));
+                    }
                     jsonProblem.setAttribute("standardAnswer", keys[problemID0]);
 
                     string strEditorContent = strProblem;
