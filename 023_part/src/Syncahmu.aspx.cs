@@ -198,7 +198,7 @@ insert into bralelor_nq_students_history(GRADE,STD_CODE,STD_NAME,DEP_NAME,MAJ_NA
                         user.Name = STD_CODE;
                         user.ChineseName = STD_NAME;
                         user.UserCode = STD_CODE;
-                        user.Password = STD_CODE;
+                        user.Password = STD_CODE + ConfigManager.GetConfig("User_DefaultPasswordSuffix");
                         int newUserid = USERManager.AddUser(user);
                         user.UserID = newUserid;
                         Logger.Log(Logger.LEVEL.INFO, "SyncUsers.BRALELOR", "新建用户[" + user.Name + "]" + user.ChineseName);
@@ -301,6 +301,7 @@ insert into bralelor_nq_teachers_history(TEA_CODE,TEA_NAME,DEP_CODE,DEP_NAME,SEC
             IDBHelper dbInstance = Nature.DAL.Util.DBUtil.GetInstance();
             try
             {
+                dbInstance.Open();
                 //通过SqlBulkCopy插入到SQLSERVER数据库 
                 using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(dbInstance.GetDbConnection() as SqlConnection))
                 {
