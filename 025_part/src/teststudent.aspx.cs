@@ -709,12 +709,12 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                             }
                             else
                             {
-                                PositionInfo = PositionInfo + "<span style='color:red'>" + student_multi.CurPosition + "</span>|" + PositionInfo;
+                                PositionInfo = PositionInfo + "<span style='color:red'>" + HttpUtility.HtmlEncode(student_multi.CurPosition) + "</span>|" + PositionInfo;
                             }
                         }
                         else
                         {
-                            PositionInfo = PositionInfo + student_multi.CurPosition;
+                            PositionInfo = PositionInfo + HttpUtility.HtmlEncode(student_multi.CurPosition);
                         }
 
                         string curServerUrl = student_multi.ServerName;
@@ -878,12 +878,12 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                             }
                             else
                             {
-                                PositionInfo = PositionInfo + "<span style='color:red'>" + student_local.CurPosition + "</span>|" + PositionInfo;
+                                PositionInfo = PositionInfo + "<span style='color:red'>" + HttpUtility.HtmlEncode(student_local.CurPosition) + "</span>|" + PositionInfo;
                             }
                         }
                         else
                         {
-                            PositionInfo = PositionInfo + student_local.CurPosition;
+                            PositionInfo = PositionInfo + HttpUtility.HtmlEncode(student_local.CurPosition);
                         }
 
                         if (!string.IsNullOrEmpty(student_local.CurPosition))
@@ -1319,7 +1319,8 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
         string hostAddress = Request.UserHostAddress;
         int unResponsedMessageStartStudentExam = USERManager.GetUserID(userName);
         ExamMessage myPro = ExamControlManager.GetStudentProccessList(loginID, hostAddress, arrangeID, unResponsedMessageStartStudentExam, userName);
-        Logger.Log(Logger.LEVEL.DEBUG, this, DateTime.Now.ToString() + "，EventID: " + myPro.EventID + ",Message:" + myPro.ResponseExt + ",Response:" + myPro.Response);
+        if (myPro != null)
+            Logger.Log(Logger.LEVEL.DEBUG, this, DateTime.Now.ToString() + "，EventID: " + myPro.EventID + ",Message:" + myPro.ResponseExt + ",Response:" + myPro.Response);
 
         string ResponseExt = string.Empty;
         if (myPro != null)
@@ -1783,12 +1784,12 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                             }
                             else
                             {
-                                PositionInfo = PositionInfo + "<span style='color:red'>" + student_multi.CurPosition + "</span>|" + PositionInfo;
+                                PositionInfo = PositionInfo + "<span style='color:red'>" + HttpUtility.HtmlEncode(student_multi.CurPosition) + "</span>|" + PositionInfo;
                             }
                         }
                         else
                         {
-                            PositionInfo = PositionInfo + student_multi.CurPosition;
+                            PositionInfo = PositionInfo + HttpUtility.HtmlEncode(student_multi.CurPosition);
                         }
 
                         string curServerUrl = student_multi.ServerName;
@@ -1801,8 +1802,8 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                             }
                         }
                     }
-                    json.Append(",PositionInfo:\"" + PositionInfo + "\"");
-                    json.Append(",curPosition:\"" + student_multi.CurPosition + "\"");
+                    json.Append(",\"PositionInfo\":\"" + PositionInfo.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+                    json.Append(",\"curPosition\":\"" + student_multi.CurPosition.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                     json.Append(",\"loginTimes\":\"" + student_multi.LoginTimes + "\"");
                     json.Append(",\"addTime\":\"" + student_multi.AddTime + "\"");
                     json.Append(",\"snapcount\":" + student_multi.SnapCount + "");
@@ -1945,12 +1946,12 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                             }
                             else
                             {
-                                PositionInfo = PositionInfo + "<span style='color:red'>" + student_local.CurPosition + "</span>|" + PositionInfo;
+                                PositionInfo = PositionInfo + "<span style='color:red'>" + HttpUtility.HtmlEncode(student_local.CurPosition) + "</span>|" + PositionInfo;
                             }
                         }
                         else
                         {
-                            PositionInfo = PositionInfo + student_local.CurPosition;
+                            PositionInfo = PositionInfo + HttpUtility.HtmlEncode(student_local.CurPosition);
                         }
 
                         if (!string.IsNullOrEmpty(student_local.CurPosition))
