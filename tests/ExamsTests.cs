@@ -503,6 +503,10 @@ public class ExamsTests(Site site)
         Assert.Contains($"\"count\":1,\"data\":[{{\"id\":{teacherID},\"name\":\"{teacher}\",\"chinesename\":\"{teacher}T\"}}",
             await admin.Post(TrainingPage, ("action", "GetAdminUsers"), ("objectid", yearID), ("category", "year")));
         Assert.Contains($"\"name\":\"{year}\",\"admin\":\"{teacher}T,\"", await admin.Post(TrainingPage, ("action", "GetYear"), ("category", category)));
+        await admin.Post(TrainingPage, ("action", "SaveInstance"), ("name", teacher), ("yearid", yearID));
+        var browser = site.NewClient();
+        await browser.CheckLogin(("type", "practice"), ("userName", teacher), ("passWord", "Pass1234"));
+        Assert.Contains($"\"name\":\"{teacher}\"", await browser.Post(TrainingPage, ("action", "GetInstance")));
         Assert.Equal("{success:true}", await admin.Post(TrainingPage, ("action", "DelAdminUser"), ("objectid", yearID), ("category", "year"), ("userids", teacherID)));
         Assert.Contains("\"count\":0,", await admin.Post(TrainingPage, ("action", "GetAdminUsers"), ("objectid", yearID), ("category", "year")));
     }

@@ -427,7 +427,7 @@ else
         catch (Exception ex)
         {
             JsonObject json = new JsonObject();
-            json.setAttribute("success", true);
+            json.setAttribute("success", false);
             json.setAttribute("msg", "删除失败！" + ex.Message);
             Response.Write(json.ToString());
             Logger.Log(Logger.LEVEL.ERR, "this", ex.Message + ex.StackTrace);
@@ -477,7 +477,7 @@ else
                 js.setAttribute("admin", adminnames);
                 if (objectids.Count + objectids2.Count > 0)
                 {
-                    if (!objectids.Contains(year) && !objectids2.Contains(g.GroupID))
+                    if (!objectids.Contains(g.ParentGroupID) && !objectids2.Contains(g.GroupID))
                         continue;                    
                 }
                 jsArray.Add(js);
@@ -515,7 +515,7 @@ else
         catch (Exception ex)
         {
             JsonObject json = new JsonObject();
-            json.setAttribute("success", true);
+            json.setAttribute("success", false);
             json.setAttribute("msg", "删除失败！" + ex.Message);
             Response.Write(json.ToString());
             Logger.Log(Logger.LEVEL.ERR, "this", ex.Message + ex.StackTrace);
