@@ -247,7 +247,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     foreach (var loaderObjs in loader.LegacyObjects)
                     {
                         if (loaderObjs.Value.GetType() == typeof(LegacyProblem))
-                            loaderTemp = loaderObjs.Value as Dictionary<int, object>;
+                            loaderTemp = loader.LegacyObjects;
                     }
                  
                     for (int i = 0; i < delProAry.Length; i++)
@@ -589,10 +589,11 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             if (kvp.Value.GetType() == typeof(ProblemModel))
                             {
                                 ProblemModel problem = (ProblemModel)kvp.Value;
+                                if (problem.problemID <= 0) continue;
                                 double score = problem.featureValues[2];
                                 totalscore += (float)score;
 
-                                int pid = problemids[offset];//分值
+                                int pid = problem.problemID;//分值
                                 if (!pd_queistionscore.ContainsKey(pid))
                                 {
                                     pd_queistionscore.Add(pid, float.Parse(score.ToString("0.0")));
@@ -611,6 +612,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             if (kvp.Value is ProblemModel)
                             {
                                 ProblemModel Modelproblem = (ProblemModel)kvp.Value;
+                                if (Modelproblem.problemID <= 0) continue;
 
                                 PROBLEM dbproblem = PROBLEMManager.GetProblem(Modelproblem.problemID);
                                 DataRow row = probelmtable.NewRow();
@@ -3274,7 +3276,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         catch (Exception exp)
         {
             Logger.Log(Logger.LEVEL.ERROR, this, exp.Message + "\n" + exp.StackTrace);
-            return null;
+            return ids;
         }
         return ids;
     }
