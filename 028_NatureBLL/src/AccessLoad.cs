@@ -120,15 +120,23 @@ namespace Nature.BLL
         {
             OleDbConnection con = new OleDbConnection();
             con.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + database_path + ";";
-            con.Open();
-            DataSet myDs = new DataSet();
-            varTableName = "[" + (varTableName ?? string.Empty).Replace("]", "]]") + "]";
-            // The adapter uses the connection opened above, and nothing here closes it.
-            OleDbDataAdapter myCommand = new OleDbDataAdapter(new OleDbCommand("select * From " + varTableName, con));
-            myCommand.Fill(myDs, varTableName); //填充数据集                     
-            // The table is stored and looked up under the bracketed name, so both calls must use
-            // the same string.
-            return myDs.Tables[varTableName];
+            try
+            {
+                con.Open();
+                DataSet myDs = new DataSet();
+                varTableName = "[" + (varTableName ?? string.Empty).Replace("]", "]]") + "]";
+                // The adapter uses the connection opened above, which is closed in finally.
+                OleDbDataAdapter myCommand = new OleDbDataAdapter(new OleDbCommand("select * From " + varTableName, con));
+                myCommand.Fill(myDs, varTableName); //填充数据集                     
+                // The table is stored and looked up under the bracketed name, so both calls must use
+                // the same string.
+                return myDs.Tables[varTableName];
+            }
+            finally
+            {
+                con.Close();
+                con.Dispose();
+            }
         }
 
     }
