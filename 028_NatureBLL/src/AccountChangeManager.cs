@@ -452,18 +452,27 @@ namespace Nature.BLL
             else
             {
                 json.setAttribute("success", true);
-                json.setAttribute("startTime",(DateTime) ac.Starttime);
-                // The cast throws when Endtime is null, as for a time-slot course without a
-                // Deadline.
-                json.setAttribute("endTime", (DateTime)ac.Endtime);
+                if (ac.Starttime != null)
+                {
+                    json.setAttribute("startTime",(DateTime) ac.Starttime);
+                }
+                // Endtime is null for a time-slot course without a Deadline, so endTime is then
+                // left out.
+                if (ac.Endtime != null)
+                {
+                    json.setAttribute("endTime", (DateTime)ac.Endtime);
+                }
                 status.Status = (int)CourseAuthStatus.课程有效;
-                status.StartTime = (DateTime)ac.Starttime;
+                if (ac.Starttime != null)
+                {
+                    status.StartTime = (DateTime)ac.Starttime;
+                }
                 status.Msg = ac.Description;
                 if (ac.Endtime != null)
                 {
                     status.EndTime = (DateTime)ac.Endtime;
+                    status.LastConsumeTime = (DateTime)ac.Endtime;
                 }
-                status.LastConsumeTime = (DateTime)ac.Endtime;
                 // Saved to the store only on success; a failed payment changes only the session
                 // copy.
                 AccountChangeService.SaveCourseConsumeStatus(status);
