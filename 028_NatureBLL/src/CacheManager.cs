@@ -923,6 +923,8 @@ namespace Nature.BLL
 
         public static List<String> GetCache_CommitQueue()
         {
+            lock (objSync)
+            {
             if (HttpRuntime.Cache.Get("CommitQueue") == null)
             {
                 /* key:queueKey=userID_arrangeID value:queueValue=answers */
@@ -935,6 +937,7 @@ namespace Nature.BLL
                 HttpRuntime.Cache.Insert("CommitUserAlive", CommitUserAlive, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
             }
             return HttpRuntime.Cache.Get("CommitQueue") as List<String>;
+            }
         }
 
         public static List<ExamMessage> GetCache_ExamMessage(int arrangeID)
@@ -1113,9 +1116,9 @@ namespace Nature.BLL
             // A missing setting makes the TestMode read below fail; these methods assume the paper
             // has a setting.
             Nature.Model.TestSetting testSetting = GetCache_TestSetting(paperID);
-            // Modes 0, -1, -2 and -3 all share the plain paper cache, so every candidate in these
+            // Modes 0, -1, -2, -3 and -100 all share the plain paper cache, so every candidate in these
             // modes gets the same problem dictionary object.
-            if (testSetting.TestMode == 0 || testSetting.TestMode==-1|| testSetting.TestMode == -2 || testSetting.TestMode == -3)
+            if (testSetting.TestMode == 0 || testSetting.TestMode==-1|| testSetting.TestMode == -2 || testSetting.TestMode == -3 || testSetting.TestMode == -100)
             {
                 return GetCache_PaperProblems(paperID);
             }
@@ -1333,7 +1336,7 @@ namespace Nature.BLL
             Nature.Model.TestSetting testSetting = GetCache_TestSetting(paperID);
             // Same mode split as GetCache_StudentPaperProblems, but returning raw XML strings. In
             // mode 1 an empty result also counts as a miss.
-            if (testSetting.TestMode == 0 || testSetting.TestMode==-1 || testSetting.TestMode == -2 || testSetting.TestMode == -3)
+            if (testSetting.TestMode == 0 || testSetting.TestMode==-1 || testSetting.TestMode == -2 || testSetting.TestMode == -3 || testSetting.TestMode == -100)
             {
                 return GetCache_PaperProblemsXML(paperID);
             }
@@ -1660,7 +1663,7 @@ namespace Nature.BLL
         /// </summary>
         public static void SetCache_AddSignCode(SignCode signCode)
         {
-            // The list is changed in place with no lock. A null list only happens if the entry
+            // The list is changed in place under objSync. A null list only happens if the entry
             // expired between insert and read, and then the new code goes into a list that is not
             // cached.
             List<SignCode> signList = GetCache_ExamSignCodeList();
@@ -1670,12 +1673,15 @@ namespace Nature.BLL
             }
             //移除不在使用的机器码
 
+            lock (objSync)
+            {
             List<SignCode> expiredList = signList.FindAll(delegate(SignCode code) { return (DateTime.Now - code.CreateTime).TotalSeconds > 65; });
             for (int i = 0; i < expiredList.Count; i++)
             {
                 signList.Remove(expiredList[i]);
             }
             signList.Add(signCode);
+            }
         }
 
 
