@@ -256,7 +256,7 @@ namespace Nature.BLL
         {
             // Deletion runs before re-adding, so the user's course list is replaced rather than
             // merged. The delete's result is ignored; only the add's result is returned.
-            CoursesUserService.DelCourseUser(userID, flag);
+            CoursesUserService.DelCourseUserByuserID(userID);
             return CoursesUserService.AddUserCourseList(userID, courseIDs, flag);
         }
     }
