@@ -699,6 +699,7 @@ namespace Nature.BLL
                 ta.TestBeginTime = startTime;
             }
             TestArrangeService.UpdateArrange(arrangeID, ta.TestArrangeName, ta.TestBeginTime, ta.TestEndTime, ta.IsFreeTimeStart, ta.AdminUserID, ta.PaperID);
+            CacheManager.Remove_TestArrange(arrangeID);//修改数据库后删除值
            
             paperID = ta.PaperID;
             //创建考试日志
@@ -1083,9 +1084,8 @@ namespace Nature.BLL
             el.TeacherUserID = teacherUserID;
             el.StudentUserIDs = BLLUtil.ListToString(sIDs);
             el.TestArrangeID = arrangeID;
-            // At least one name must match a cached student. If none does, sIDs is empty and
-            // indexing it throws ArgumentOutOfRangeException before anything is logged.
-            int  paperID = allStudent[sIDs[0]].PaperID;
+            // If no name matches a cached student, sIDs is empty and paper ID 0 is used.
+            int  paperID = sIDs.Count > 0 ? allStudent[sIDs[0]].PaperID : 0;
 
             el.PaperID = paperID;
             el.EventMessage = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -2060,17 +2060,18 @@ namespace Nature.BLL
         {
             Dictionary<int, int> dict = CacheManager.GetCache_ArrangeSwitchTimes(arrangeid);
             
-            // On a cache miss, 0 is stored in the cache and the database value is returned. Later
-            // calls read the cached 0 until SaveStudentExamSwitch or UpdateStudentSwitchTimes sets
-            // the entry.
+            // On a cache miss, the database value is stored in the cache and returned. Later
+            // calls read the cached value until SaveStudentExamSwitch or UpdateStudentSwitchTimes
+            // sets the entry.
             if (dict.ContainsKey(userid))
             {
                 return dict[userid];
             }
             else
             {
-                dict.Add(userid,0);
-                return ExamControlService.GetStudentSwitchTimes(arrangeid, userid);
+                int times = ExamControlService.GetStudentSwitchTimes(arrangeid, userid);
+                dict.Add(userid, times);
+                return times;
             }
         }
 
