@@ -73,6 +73,19 @@ public class ImportTests(Site site)
     }
 
     [Fact]
+    public async Task ExcelRowOfAnUnmappedTypeIsReported()
+    {
+        var (admin, course, chapter) = await NewCourse();
+        Assert.Equal("{success:true}", await Upload(admin, UsersTests.Xlsx(["题型", "题干", "答案", "选项A", "选项B"],
+            ["单选题", "一周有几天？", "B", "五", "七"], ["未知题", "水在几度结冰？", "A", "0度", "50度"]), "q.xlsx"));
+        Assert.Contains("txtFormat:true", await admin.Post(Wizard, ("action", "courseSave"), ("courseID", course), ("contentID", chapter), ("type", "problems")));
+        await admin.Post(Wizard, ("action", "selectTableSave"), ("tableName", "Sheet1"));
+        Assert.Contains("format:true", await admin.Post(Wizard, ("action", "checkColumnNames")));
+        Assert.Contains("\"txtFormat\":false", await admin.Post(Wizard, ("action", "partitionMappingSave"),
+            ("mapping", "[{\"sourceName\":\"单选题\",\"partitionID\":\"1\",\"problemScore\":\"2\"}]")));
+    }
+
+    [Fact]
     public async Task FileOfARefusedTypeIsNotTaken()
     {
         var (admin, course, chapter) = await NewCourse();

@@ -199,7 +199,7 @@ public class UsersTests(Site site)
     }
 
     /// <summary>A workbook with one sheet whose rows hold the given strings.</summary>
-    static byte[] Xlsx(params string[][] rows)
+    internal static byte[] Xlsx(params string[][] rows)
     {
         var sheet = new StringBuilder("<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>");
         foreach (var row in rows)

@@ -107,7 +107,14 @@ namespace Nature.BLL
                     continue;
                 }
                 //属性组
-                int featurePartitionID = this.TypeMapping[type];
+                int featurePartitionID;
+                if (!this.TypeMapping.TryGetValue(type, out featurePartitionID))
+                {
+                    group.ExistError = true;
+                    AppendErrMessage(currentProblem, "题型不存在");
+                    this.ModelObjects.Add(currentProblem, problem);
+                    continue;
+                }
                 if (!featureparitions.ContainsKey(featurePartitionID))
                 {
                     FEATUREPARTITION featurepartition =  FEATUREPARTITIONManager.GetFeaturePartitons(featurePartitionID);
@@ -126,7 +133,7 @@ namespace Nature.BLL
                 {
                     group.ExistError = true;
                     string point = problemRow["分值单位"].ToString().Trim();
-                    string regex = "^([0-9]*)(.[0-9]*)$";
+                    string regex = "^([0-9]*)([.0-9][0-9]*)$";
                     if (!Regex.IsMatch(point, regex))
                     {
                         group.ExistError = true;
@@ -370,7 +377,7 @@ namespace Nature.BLL
                                         else
                                         {
                                             quit = true;
-                                            string s1 = unformat.Substring(0, m.Index);
+                                            string s1 = unformat;
                                             sub.Add(Txt2HtmlFormat(s1));
                                             unformat = unformat.Substring(m.Index + m.Length);
                                             errMessage = "没有找到备选项" + Convert.ToString(Convert.ToChar(currentOption));
@@ -429,7 +436,7 @@ namespace Nature.BLL
                             }
                             if (isSame)
                             {
-                                lastStartLine = group.StartLine;
+                                lastStartLine = model.StartLine;
                             }
                         }
                     }
@@ -573,7 +580,7 @@ namespace Nature.BLL
                                     else
                                     {
                                         isnoSecond = true;
-                                        string s1 = unformat.Substring(0, m.Index);
+                                        string s1 = unformat;
                                         sub.Add(Txt2HtmlFormat(s1));
                                         unformat = unformat.Substring(m.Index + m.Length);
                                         errMessage = "没有找到备选项" + Convert.ToString(Convert.ToChar(currentOption));
