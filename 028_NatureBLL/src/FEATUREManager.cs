@@ -5,7 +5,7 @@ using Nature.DAL;
 namespace Nature.BLL
 {
     /// <summary>
-    /// Static wrappers over FEATUREService; only AddFeature touches the cache.
+    /// Static wrappers over FEATUREService; add, delete and modify clear the cache.
     /// </summary>
     public class FEATUREManager
     {
@@ -142,8 +142,7 @@ namespace Nature.BLL
             int result= FEATUREService.AddFeature(feature);
             feature.FeatureID = result;
 
-            // Clears this cache entry so later reads rebuild it. Delete and modify do not clear it
-            // here, so the cached list can stay stale after those.
+            // Clears this cache entry so later reads rebuild it. Delete and modify clear it too.
             System.Web.HttpRuntime.Cache.Remove("all_feature_list");
 
             return result;
@@ -161,7 +160,9 @@ namespace Nature.BLL
         /// <returns>是否删除成功</returns>
         public static bool DelFeature(int featureID)
         {
-            return FEATUREService.DelFeature(featureID);
+            bool result = FEATUREService.DelFeature(featureID);
+            System.Web.HttpRuntime.Cache.Remove("all_feature_list");
+            return result;
         }
 
         /// <summary>
@@ -171,7 +172,9 @@ namespace Nature.BLL
         /// <returns>是否修改成功</returns>
         public static bool ModifyFeature(FEATURE feature)
         {
-            return FEATUREService.ModifyFeature(feature);
+            bool result = FEATUREService.ModifyFeature(feature);
+            System.Web.HttpRuntime.Cache.Remove("all_feature_list");
+            return result;
         }
 
         /// <summary>
