@@ -133,10 +133,14 @@ namespace Nature.Common.Json
                 }
 
                 first = false;
-                // Decimal passes Add but has no case here, so it is serialised as a quoted string,
-                // not a number.
+                // Decimal is written as a JSON number using the invariant culture.
                 switch (aObj.GetType().ToString())
                 {
+                    case "System.Decimal":
+                        {
+                            sb.Append(((decimal)aObj).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            break;
+                        }
                     case "System.Boolean":
                         {
                             // Booleans are lowered to match JSON true and false.
