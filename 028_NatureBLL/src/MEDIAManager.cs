@@ -137,11 +137,12 @@ namespace Nature.BLL
                 // The hash is the part before the first dot, so a file name like "ab12.png" reads
                 // media "ab12".
                 string[] sArray = strImageName.Split('.');
-                // The file is created before the data is read, so a null result from ReadMedia
-                // throws and leaves an empty file behind; later calls then return that empty file.
-                FileStream fstream = File.Create(webpath);
+                // The data is read and checked before the file is created, so a null result from
+                // ReadMedia throws without leaving an empty file behind.
                 byte[] deserializedProduct = MEDIAService.ReadMedia(sArray[0]);
-                fstream.Write(deserializedProduct, 0, deserializedProduct.Length);
+                int dataLength = deserializedProduct.Length;
+                FileStream fstream = File.Create(webpath);
+                fstream.Write(deserializedProduct, 0, dataLength);
                 fstream.Close();
                 fstream.Dispose();
                 return deserializedProduct;
