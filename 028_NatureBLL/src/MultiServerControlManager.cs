@@ -320,7 +320,7 @@ namespace Nature.BLL
                                             ts1.TestArrangeID = arrangeID;
                                             ts1.StudentUserID = studentUserID;
                                             ts1.ServerName = site;
-                                            ts.CommitStatus += 1000;
+                                            ts1.CommitStatus += 1000;
 
                                             // The branch copy replaces the master row only when it
                                             // has finished problems, the master row has an empty
