@@ -80,7 +80,13 @@ namespace Nature.BLL
                 case 0://将输入按‘万’分离
                     if (input.Length > 4)
                     {
-                        return (Translate(input.Remove(input.Length - 4), layer + 1) + "万" + TranslateUnit(input.Substring(input.Length - 4)));
+                        string high = Translate(input.Remove(input.Length - 4), layer + 1);
+                        string low = TranslateUnit(input.Substring(input.Length - 4));
+                        if (input.Length > 8 && input.Substring(input.Length - 8, 4) == "0000")
+                        {
+                            return (low.Length == 0 && high.EndsWith("零") ? high.Remove(high.Length - 1) : high) + low;
+                        }
+                        return (high + "万" + low);
                     }
                     return TranslateUnit(input);
                 case 1://将输入按‘亿’分离
@@ -94,9 +100,9 @@ namespace Nature.BLL
                     // 10^8 and 万 is 10^4.
                     if (input.Length > 8)
                     {
-                        return (Translate(input.Remove(input.Length - 8), layer + 1) + "兆" + Translate(input.Substring(input.Length - 8), layer - 1));
+                        return (Translate(input.Remove(input.Length - 8), 0) + "兆" + Translate(input.Substring(input.Length - 8), 0));
                     }
-                    return Translate(input, layer - 1);
+                    return Translate(input, 0);
                 default:
                     // Unreachable for validated input, since 18 digits never go past level 2.
                     return "";
