@@ -783,7 +783,7 @@ namespace Nature.BLL
                     string key = problem.Keys[0];
 
                     sb.Append(" <div class=\"_answerRegion\">");
-                    int lines = key.Length / 40;
+                    int lines = key.Length / 40 + 1;
 
                     if (rightAnswerBlanks != "" && rightAnswerBlanks != "0")
                     {
@@ -1196,7 +1196,7 @@ namespace Nature.BLL
                 //空行数根据答题区域行数参数增加
                 if (rightAnswerBlanks != "" && rightAnswerBlanks != "0")
                 {
-                    var lineH = Convert.ToInt32(rightAnswerBlanks) * lines;
+                    var lineH = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(rightAnswerBlanks) * lines));
                     lineH++; //可实行合理正确的排版留下空间
                     for (int i = 0; i < lineH; i++)
                     {
@@ -2422,7 +2422,6 @@ namespace Nature.BLL
                     sb.Append(tag.Substring(0, iStart));
                     sb.Append("src='" + src_new + "'");
                     sb.Append(tag.Substring(iEnd + 1));
-                    sb.Append(tag);
                 }
             }
             if (colleciton_match.Count > 0)
