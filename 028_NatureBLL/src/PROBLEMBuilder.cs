@@ -1127,18 +1127,20 @@ namespace Nature.BLL
                         // only a lowercase "name=" is replaced. Any other casing falls through to
                         // the insert branch.
                         Regex reg = new Regex(@"\bname[\s\t\r\n]*=[\s\t\r\n]*[""']?[\s\t\r\n]*(?<sName>[^\s\t\r\n""'<>]*)");
-                        if (reg.Match(temp).ToString() != "")
+                        if (reg.Match(temp).ToString() != "" && !isEquation)
                         {
                             temp = reg.Replace(temp, "Name=\"" + md5 + "\"", 1);
                         }
                         else
                         {
+                            bool hasName = reg.Match(temp).ToString() != "";
+                            if (hasName) temp = reg.Replace(temp, "Name=\"" + md5 + "\"", 1);
                             Regex endReg = new Regex(@"/?[\s\t\r\n]*>");
                             Match endMath = endReg.Match(temp);
                             // The tag's closing "/>" or ">" is cut off here and appended again
                             // after the extra attributes, so the new Name (and any OFFICE
                             // attributes) always land inside the tag.
-                            temp = temp.Substring(0, endMath.Index) + " Name=\"" + md5 + "\" ";
+                            temp = temp.Substring(0, endMath.Index) + (hasName ? " " : " Name=\"" + md5 + "\" ");
                             if (isEquation)
                             {
                                 temp += " type=\"OFFICE\" alt=\"OFFICE_" + md5 + "\" ";
