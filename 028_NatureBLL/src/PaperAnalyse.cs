@@ -262,7 +262,7 @@ namespace Nature.BLL
 
                 string myScore = string.Empty;
 
-                if (!string.IsNullOrEmpty(_Result))
+                if (!string.IsNullOrEmpty(_Result) && _ResultDocument.DocumentElement.SelectSingleNode("/PRESULT/PR[@PID=" + _ProblemID + "]") != null)
                 {
                     // The answer is matched to the problem by the PID attribute under /PRESULT/PR.
                     XmlElement mPrEle = (XmlElement)_ResultDocument.DocumentElement.SelectSingleNode("/PRESULT/PR[@PID=" + _ProblemID + "]");
@@ -400,7 +400,7 @@ namespace Nature.BLL
                             {
                                 result4 = "对";
                             }
-                            _result3 = _Result3.Replace(_Result3.Trim().Split(',')[0], result4);
+                            _result3 = _Result3.Substring(0, _Result3.IndexOf(',')).Replace(_Result3.Trim().Split(',')[0], result4) + _Result3.Substring(_Result3.IndexOf(','));
                         }
                         else if (isInt(_Result3))
                         {
@@ -620,9 +620,8 @@ namespace Nature.BLL
                         preGroupId = _GroupID;
                     }
                     // For ordering-type problems, a key whose first field is "0" shows as 错误 and
-                    // any other value as 正确. String.Replace changes every occurrence of that
-                    // field's text, not just the first.
-                    _Result2 = ele_key.InnerText.Split(',')[0] == "0" ? ele_key.InnerText.Replace(ele_key.InnerText.Split(',')[0], "错误") :ele_key.InnerText.Replace(ele_key.InnerText.Split(',')[0],"正确")+ "<br/>";
+                    // any other value as 正确.
+                    _Result2 = ele_key.InnerText.Split(',')[0] == "0" ? "错误" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) :"正确" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length)+ "<br/>";
                     _ProblemContent =  _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/>";
                     _ProblemContent += "<div style='font-weight:500;color:#1F3A87; margin-bottom:14px; font-size:13px;border:1px dashed #5E96C4;background-color:#F9F9F8;'>";
@@ -857,7 +856,7 @@ namespace Nature.BLL
                     {
                         _Answer_Type = "1";
                     }
-                    _Result3 = WebUtility.HtmlEncode(mPrEle["ANSWER"]["MAIN"].InnerText);
+                    _Result3 = mPrEle == null ? "" : WebUtility.HtmlEncode(mPrEle["ANSWER"]["MAIN"].InnerText);
                     if (_Answer_Type == "2")
                     {
                         if (!string.IsNullOrEmpty(_Result3))
@@ -976,7 +975,7 @@ namespace Nature.BLL
                             {
                                 result4 = "对";
                             }
-                            _result3 = _Result3.Replace(_Result3.Trim().Split(',')[0], result4);
+                            _result3 = _Result3.Substring(0, _Result3.IndexOf(',')).Replace(_Result3.Trim().Split(',')[0], result4) + _Result3.Substring(_Result3.IndexOf(','));
                         }
                         else if (isInt(_Result3))
                         {
@@ -999,7 +998,7 @@ namespace Nature.BLL
                     {
                         _Result3 = WebUtility.HtmlEncode(mPrEle.SelectSingleNode("ANSWER/MAIN").InnerText);
                     }
-                    if (((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORED").ToString().Trim() == "1")
+                    if (mPrEle != null && ((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORED").ToString().Trim() == "1")
                     {
                         myScore = ((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORE").ToString();
                         Logger.Log(Logger.LEVEL.ERROR, "调试小题得分", "小题号：" + _ProblemID + ",标答:" + ele_key.InnerText + "学生：" + _Result3 + ",得分：" + myScore);
@@ -1162,7 +1161,7 @@ namespace Nature.BLL
                         }
                         preGroupId = _GroupID;
                     }
-                    _Result2 = ele_key.InnerText.Split(',')[0] == "0" ? ele_key.InnerText.Replace(ele_key.InnerText.Split(',')[0], "错误") : ele_key.InnerText.Replace(ele_key.InnerText.Split(',')[0], "正确") + "<br/>";
+                    _Result2 = ele_key.InnerText.Split(',')[0] == "0" ? "错误" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) : "正确" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) + "<br/>";
                     
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/>";
@@ -1255,6 +1254,10 @@ namespace Nature.BLL
                     // A score that will not convert is logged and the loop goes on. The problem
                     // stays in data.
                     Logger.Log(Logger.LEVEL.ERROR, "exam-after.answerPreview", "GetScore:" + getScore);
+                    if (!paperScore.ContainsKey(_FeaturePartitionName))
+                    {
+                        paperScore.Add(_FeaturePartitionName, 0);
+                    }
                 }
             }
 
