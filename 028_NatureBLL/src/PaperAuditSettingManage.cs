@@ -29,12 +29,16 @@ namespace Nature.BLL
 
         public static bool ModifyPaperAuditSetting(int auditID, string name)
         {
-            return Nature.DAL.PaperAuditSettingService.ModifyPaperAuditSetting(auditID, name);
+            var r=Nature.DAL.PaperAuditSettingService.ModifyPaperAuditSetting(auditID, name);
+            CacheManager.Remove("list_PaperAuditSetting");
+            return r;
         }
 
         public static bool DeletePaperAuditSetting()
         {
-            return Nature.DAL.PaperAuditSettingService.DeletePaperAuditSetting();
+            var r=Nature.DAL.PaperAuditSettingService.DeletePaperAuditSetting();
+            CacheManager.Remove("list_PaperAuditSetting");
+            return r;
         }
 
         public static bool InsertpaperAuditRecord(int paperID, int AuditUserID, int beforeauditid, int auditID, string reason)
