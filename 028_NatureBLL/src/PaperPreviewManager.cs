@@ -908,7 +908,7 @@ namespace Nature.BLL
                     sb.Append("<div style=\"" + styles + "\"><span>" + problemNo + "</span><span>" + numSuffix + "</span></div>");
                     string key = problem.Keys[0];
                     sb.Append(" <div class=\"_answerRegion\">");
-                    int breakIntervals = key.Length / 40;
+                    int breakIntervals = key.Length / 40 + 1;
                     if (answerBlanks != "" && answerBlanks != "0")
                     {
                         int breakLines = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(answerBlanks) * Convert.ToDouble(breakIntervals)));
@@ -1073,7 +1073,7 @@ namespace Nature.BLL
                     sb.Append("<div style=\"" + styles + "\"><span>" + problemNo + "</span><span>" + numSuffix + "</span></div>");
                     string key = problem.Keys[0];
                     sb.Append(" <div class=\"_answerRegion\">");
-                    int breakIntervals = key.Length / 40;
+                    int breakIntervals = key.Length / 40 + 1;
                     if (answerBlanks != "" && answerBlanks != "0")
                     {
                         int breakLines = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(answerBlanks) * Convert.ToDouble(breakIntervals)));
@@ -2450,7 +2450,7 @@ namespace Nature.BLL
                 Nature.Model.ProblemComment pop = comments.Find(c => c.ProblemID == problem.ProblemID);
                 if (pop != null)
                 {
-                    sb.AppendLine(string.Format("<span style='color:red'>考生反馈：</span><span>{0}</span><br>", pop.Comments));
+                    sb.AppendLine(string.Format("<span style='color:red'>考生反馈：</span><span>{0}</span><br>", HttpUtility.HtmlEncode(pop.Comments)));
                 }
                 if (!string.IsNullOrEmpty(teacherComments))
                 {
@@ -2463,7 +2463,7 @@ namespace Nature.BLL
 
             if (sheet != null && !string.IsNullOrEmpty(sheet.StudentComments))
             {
-                sb.AppendLine("<br><div style='background-color:'><span style='color:red'>考生对试卷的反馈：</span><br>" + sheet.StudentComments + "<br></div>");
+                sb.AppendLine("<br><div style='background-color:'><span style='color:red'>考生对试卷的反馈：</span><br>" + HttpUtility.HtmlEncode(sheet.StudentComments) + "<br></div>");
             }
             return sb.ToString();
 
@@ -2844,16 +2844,19 @@ namespace Nature.BLL
                         {
                             Logger.Log(Logger.LEVEL.NORMAL, "CreatePaperPreview", "找不到小题答案:"+problem.ProblemID+"试卷:,\n答案results:"+doc.OuterXml);
                         }
-                            Nature.Model.Test.AnswerCache ac = Nature.BLL.PaperPreviewManager.GetAnswerCacheFromXmlNode(studentuserid, problemNode);
-                        answerVal = ac.Value;
-                        score = ac.Score;
-                        teacherComments = ac.Comments;
-                        System.Xml.XmlNode resultNode = problemNode.SelectSingleNode("RESULT");
-                        if(resultNode != null)
+                        else
                         {
-                            if (resultNode.Attributes["SCORED"].Value =="1")
+                            Nature.Model.Test.AnswerCache ac = Nature.BLL.PaperPreviewManager.GetAnswerCacheFromXmlNode(studentuserid, problemNode);
+                            answerVal = ac.Value;
+                            score = ac.Score;
+                            teacherComments = ac.Comments;
+                            System.Xml.XmlNode resultNode = problemNode.SelectSingleNode("RESULT");
+                            if(resultNode != null)
                             {
-                                scored = true;
+                                if (resultNode.Attributes["SCORED"].Value =="1")
+                                {
+                                    scored = true;
+                                }
                             }
                         }
                         if (score > 0)
@@ -2904,7 +2907,7 @@ namespace Nature.BLL
                     Nature.Model.ProblemComment pop = comments.Find(c => c.ProblemID == problem.ProblemID);
                     if (pop != null)
                     {
-                        sb.AppendLine(string.Format("<span style='color:red'>考生反馈：</span><span>{0}</span><br>", pop.Comments));
+                        sb.AppendLine(string.Format("<span style='color:red'>考生反馈：</span><span>{0}</span><br>", HttpUtility.HtmlEncode(pop.Comments)));
                     }
                     if (!string.IsNullOrEmpty(teacherComments))
                     {
@@ -2993,7 +2996,7 @@ namespace Nature.BLL
             {
                 if (sheet != null && !string.IsNullOrEmpty(sheet.StudentComments))
                 {
-                    sb.AppendLine("<br><div ><span style='color:red'>考生对试卷的反馈：</span><br>" + sheet.StudentComments + "<br></div>");
+                    sb.AppendLine("<br><div ><span style='color:red'>考生对试卷的反馈：</span><br>" + HttpUtility.HtmlEncode(sheet.StudentComments) + "<br></div>");
                 }
                 string tdStyle = " style=\"font-family:微软雅黑;border:solid windowtext 1.0pt;mso-border-alt:solid windowtext .5pt;padding:0cm 5.4pt 0cm 5.4pt;height:17.0pt\"";
                 string titleStr = "<tr><td " + tdStyle + ">题型</td>";
@@ -3698,7 +3701,6 @@ namespace Nature.BLL
                     sb.Append(strValue.Substring(0, iStart));
                     sb.Append("src='" + dstSRC + "'");
                     sb.Append(strValue.Substring(iEnd + 1));
-                    sb.Append(strValue);
                 }
 
             }
@@ -4139,7 +4141,7 @@ namespace Nature.BLL
                         string key = problem.Keys[0];
                         //根据字数长度每40个字符一行。
 
-                        int breakIntervals = key.Length / 40;//正常试题为key.Length/17
+                        int breakIntervals = key.Length / 40 + 1;//正常试题为key.Length/17
                         int breakLines = breakIntervals;
                         if (answerBlanks != "" && answerBlanks != "0")
                         {
