@@ -28,7 +28,7 @@ namespace Nature.BLL
             // The layout has three regions (title, partition, problem) plus two top-level keys.
             // Each region holds named settings objects that share fontFamily, fontSize and,
             // mostly, isShow.
-            sbSetting.Append("\"loginSetting\":{\"strHtml\":\"班级：_______________姓名：_______________学号：_______________\",PottedLine:\"verticalPottedLine\",\"fontFamily\":\"宋体\",\"fontSize\":\"14\",\"isShow\":true},");
+            sbSetting.Append("\"loginSetting\":{\"strHtml\":\"班级：_______________姓名：_______________学号：_______________\",\"PottedLine\":\"verticalPottedLine\",\"fontFamily\":\"宋体\",\"fontSize\":\"14\",\"isShow\":true},");
             sbSetting.Append("\"mainTitleSetting\":{\"strHtml\":\"$试卷名称$\",\"fontFamily\":\"宋体\",\"fontSize\":\"16\",\"isShow\":true},");
             sbSetting.Append("\"subTitleSetting\":{\"strHtml\":\"考试总时间：$考试总时间$分钟 \",\"fontFamily\":\"宋体\",\"fontSize\":\"13\",\"isShow\":true},");
             sbSetting.Append("\"totalTableSetting\":{\"fontFamily\":\"黑体\",\"fontSize\":\"14\",\"isShow\":true},");
