@@ -497,8 +497,9 @@ namespace Nature.BLL
            
                     // This branch runs only when more rows exist than are requested, so length is
                     // at least 1 for random.Next. Drawing repeats until selCount distinct problems
-                    // are collected. Picks already in the dictionary add nothing and the loop
-                    // keeps going.
+                    // are collected or 3 seconds pass. Picks already in the dictionary add nothing
+                    // and the loop keeps going.
+                    DateTime now = DateTime.Now;
                     while (num7 < result)
                     {
                         // random.Next(length) returns an index from 0 to length - 1 into this
@@ -540,6 +541,11 @@ namespace Nature.BLL
                                 dictionary.Add(problemID, num6);
                                 num7++;
                             }
+                        }
+                        if ((DateTime.Now - now).TotalMilliseconds > 3000.0)
+                        {
+                            Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.ERROR, "CreatePaperByPartitionCount", "请求时间超过3秒，终止请求！");
+                            break;
                         }
                     }
                 }
