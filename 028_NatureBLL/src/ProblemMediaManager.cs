@@ -17,12 +17,12 @@ namespace Nature.BLL
 
        public static void InsertProblemMediaUsed(int problemid, List<string> imageList)
        {
-           InsertProblemMediaUsed(problemid, imageList);
+           PROBLEMService.SaveProblemsMedia(problemid, imageList);
        }
 
        public static void InsertPaperMediaUsed(int paperID, List<string> imageList)
        {
-           InsertProblemMediaUsed(paperID, imageList);
+           PAPERService.SavePaperMediaUsed(paperID, imageList);
        }
     }
 }
