@@ -26,6 +26,7 @@ namespace Nature.BLL.Problems
         public string ColumnNames = "";
 
         private Dictionary<string, Object> Config = new Dictionary<string, object>();
+        private List<string> HeadList = null;
 
         public VoteProblemsExcelParser(string fileName)
             : base()
@@ -89,6 +90,7 @@ namespace Nature.BLL.Problems
             }
 
             List<string> headList = new List<string>();
+            HeadList = headList;
             for (int j = 0; j <= sheet.Cells.MaxDataColumn; j++)
             {
                 if (sheet.Cells[0, j].Value != null)
@@ -135,6 +137,12 @@ namespace Nature.BLL.Problems
         public override bool Parse()
         {
             this.Errors.Clear();
+            if (HeadList != null)
+            {
+                if (!HeadList.Contains("题号")) { AppendError(0, "缺少【题号】列!"); }
+                if (!HeadList.Contains("题型")) { AppendError(0, "缺少【题型】列!"); }
+                if (!HeadList.Contains("题目")) { AppendError(0, "缺少【题目】列!"); }
+            }
             this.Problems.Clear();
             int CourseID = Convert.ToInt32(HttpContext.Current.Session["CurCourseID"]);
 
@@ -147,7 +155,7 @@ namespace Nature.BLL.Problems
 
                 if (!string.IsNullOrEmpty(DBUtil.DB2Value(rawRow["题号"], "").ToString()))
                 {
-                    if (curProblem != null)
+                    if (curProblem != null && curProblem.PartitionExt != null)
                     {
                         if (curProblem.PartitionExt == null) { continue; }
                         this.Problems.Add(curProblem);
@@ -330,6 +338,11 @@ namespace Nature.BLL.Problems
                         foreach (string valueItem in values)
                         {
                             DataRow[] problemRows = this.RawTable.Select("题号='" + valueItem.Replace("'", "''") + "'");
+                            if (problemRows.Length == 0)
+                            {
+                                AppendError(problem.RawID, "题目关联的题号不存在：" + valueItem);
+                                continue;
+                            }
                             int probIndex = this.RawTable.Rows.IndexOf(problemRows[0]) + 1;
                             indexList.Add(probIndex);
                         }
@@ -409,6 +422,7 @@ namespace Nature.BLL.Problems
                 });
                 if (problem != null && problem.RawJumps.Count > 0)
                 {
+                    jumps.Clear();
                     foreach (KeyValuePair<int, string> pair in problem.RawJumps)
                     {
                         int optionIndex = pair.Key;
