@@ -60,7 +60,7 @@ namespace Nature.BLL
 				userID = System.Convert.ToInt32(System.Web.HttpContext.Current.Session["LoginUserID"]);
 			}
 			//--记录上传资源日志
-			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current.Request.UserHostAddress, new Action("Upload_Resource", "上传资源", 0), "上传资源[" + record.Filename + "],id:" + outFileid + "。");
+			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current != null ? System.Web.HttpContext.Current.Request.UserHostAddress : string.Empty, new Action("Upload_Resource", "上传资源", 0), "上传资源[" + record.Filename + "],id:" + outFileid + "。");
 
 			return ret;
 		}
@@ -373,7 +373,7 @@ namespace Nature.BLL
 			// The log is written before the delete runs, so it is recorded even if the delete then
 			// fails. The message says several resources, although this overload takes a single
 			// fileID.
-			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current.Request.UserHostAddress, new Action("Delete_Resource", "删除资源", 0), "删除多个资源,id:" + fileID + "。");
+			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current != null ? System.Web.HttpContext.Current.Request.UserHostAddress : string.Empty, new Action("Delete_Resource", "删除资源", 0), "删除多个资源,id:" + fileID + "。");
 			return ResourcesRecordService.DelResourcesRecord(contentid, fileID);
 		}
 		/// <summary>
@@ -395,7 +395,7 @@ namespace Nature.BLL
 			}
 			// fileIDs goes into the log message unchanged, so the log shows the same ID list that
 			// is passed to the delete.
-			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current.Request.UserHostAddress, new Action("Delete_Resource", "删除资源", 0), "删除多个资源,id:" + fileIDs + "。");
+			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current != null ? System.Web.HttpContext.Current.Request.UserHostAddress : string.Empty, new Action("Delete_Resource", "删除资源", 0), "删除多个资源,id:" + fileIDs + "。");
 			return ResourcesRecordService.DelResourcesRecord(fileIDs);
 		}
 
@@ -482,7 +482,7 @@ namespace Nature.BLL
 			{
 				userID = System.Convert.ToInt32(System.Web.HttpContext.Current.Session["LoginUserID"]);
 			}
-			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current.Request.UserHostAddress, new Action("Move_Resource", "移动资源", 0), string.Format("把资源文件id:{0},从章节{1}移动到章节{2}", fileid, old_contentID, new_contentID));
+			USERLOGManager.InsertUserLog(userID, DateTime.Now, System.Web.HttpContext.Current != null ? System.Web.HttpContext.Current.Request.UserHostAddress : string.Empty, new Action("Move_Resource", "移动资源", 0), string.Format("把资源文件id:{0},从章节{1}移动到章节{2}", fileid, old_contentID, new_contentID));
 			return ResourcesRecordService.MoveResource(fileid, old_contentID, new_contentID);
 		}
 
