@@ -20,11 +20,12 @@ namespace Nature.BLL
         }
         public static int AddSubject(SUBJECT sub)
         {
+            List<SUBJECT> cached = CacheManager.GetCache_AllSubjects();
             int n = SUBJECTService.AddSubject(sub);
             // The new ID is written back before the object is added to the cached list, so the
             // cached entry carries its real key.
             sub.SubjectID = n;
-            CacheManager.GetCache_AllSubjects().Add(sub);
+            cached.Add(sub);
             return n;
         }
         public static bool DelSubject(int id)
