@@ -248,6 +248,13 @@ public class BankTests(Site site)
         Assert.Contains("\"ProblemID\":" + id + ",", await ChapterProblems(admin, chapter));
         Assert.Contains("success:true", await Service(admin, "ProblemService.asmx/DeleteProblem", [.. login, ("problemID", id)]));
         Assert.DoesNotContain("\"ProblemID\":" + id + ",", await ChapterProblems(admin, chapter));
+
+        // a problem saved with a new group's stem is answered with that group's id
+        var grouped = Json(await Service(admin, "ProblemService.asmx/SaveProblem", [.. login, ("problemID", "0"),
+            ("details", "{\"type\":1,\"main\":\"jb which?\",\"subs\":[],\"keys\":[\"x\"],\"desc\":\"\",\"scorepoints\":\"\"}"),
+            ("groupdetails", "{\"type\":1,\"main\":\"jb stem\",\"subs\":[],\"keys\":[],\"desc\":\"\",\"scorepoints\":\"\"}"), ("features", features)]));
+        Assert.Equal(Site.Sql("select problemgroupid from problem where problemid=" + grouped.GetProperty("problemID")),
+            grouped.GetProperty("problemGroupID").ToString());
     }
 
     [Fact]

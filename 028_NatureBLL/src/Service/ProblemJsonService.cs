@@ -159,6 +159,7 @@ namespace Nature.BLL.Service
                         PROBLEM _pro = PROBLEMManager.GetProblem(problemID);
                         _pro.Problemgroupid = _problemgroupid1;
                         PROBLEMManager.ModifyProblem(_pro);
+                        _problemgroupid = _problemgroupid1;
                     }
                     else//旧大题
                     {
