@@ -266,9 +266,9 @@ namespace Nature.BLL
                 foreach (XmlNode node in xmlNode2.SelectNodes("PROBLEM/QUESTION/SUBS/SUB"))
                 {
                     string text13 = node.InnerText;
-                    // Sub-questions of a group look up QIMGS and EQUS on the GROUP node itself,
-                    // while the main text uses those of the group's PROBLEM.
-                    text13 = PROBLEMLoader.ProcessImageURL(node.InnerText, xmlNode2["QIMGS"], xmlNode2["EQUS"]);
+                    // Sub-questions of a group look up QIMGS and EQUS on the group's PROBLEM,
+                    // as the main text does.
+                    text13 = PROBLEMLoader.ProcessImageURL(node.InnerText, xmlNode2["PROBLEM"]["QIMGS"], xmlNode2["PROBLEM"]["EQUS"]);
                     var xmlElementSub = (XmlElement)node;
 
                     xmlElementSub.RemoveAll();
@@ -416,7 +416,7 @@ namespace Nature.BLL
 					}));
                     // Group drawing counts problems, not groups. A whole group is added each time,
                     // so the count can pass the target, and the block below corrects the marks.
-                    while (num8 < num5)
+                    while (num8 < num5 && num9 < count)
                     {
                         // A new Random per iteration is seeded from the clock, so draws within one
                         // tick may repeat the same index. Swapping the last unused slot into the
@@ -464,12 +464,12 @@ namespace Nature.BLL
                         }
                         foreach (XmlNode xmlNode7 in xmlNodeList4)
                         {
-                            (xmlNode7 as XmlElement).SetAttribute("MARK", Convert.ToString(num15 + 0.5));
-                            num16--;
                             if (num16 <= 0)
                             {
                                 break;
                             }
+                            (xmlNode7 as XmlElement).SetAttribute("MARK", Convert.ToString(num15 + 0.5));
+                            num16--;
                         }
                     }
                 }
