@@ -1473,9 +1473,8 @@ namespace Nature.BLL
 
             Dictionary<int, ProblemCache> problems = null;
             PaperObject paperObj = null;
-            // Mode -100 is missing from this list, unlike GetRandomProblemOrder, so it goes to the
-            // student-paper branch.
-            if (ts.TestMode == 0 || ts.TestMode == -1 || ts.TestMode == -2 || ts.TestMode == -3)
+            // Modes 0, -1, -2, -3 and -100 use the shared paper, as in GetRandomProblemOrder.
+            if (ts.TestMode == 0 || ts.TestMode == -1 || ts.TestMode == -2 || ts.TestMode == -3 || ts.TestMode == -100)
             {
                 problems = CacheManager.GetCache_PaperProblems(paperID);
                 paperObj = CacheManager.GetCache_PaperStructure(paperID);
@@ -2230,7 +2229,7 @@ namespace Nature.BLL
                 {
                     ip = HttpContext.Current.Request.UserHostAddress;
                 }
-                ExamControlManager.UpdateStudentCommitInfo_Recyle(stu.TestArrangeID, stu.StudentUserID, ip, 3, Convert.ToDouble(score), "考试已超时，系统自动回收试卷！");
+                ExamControlManager.UpdateStudentCommitInfo_Recyle(stu.TestArrangeID, stu.StudentUserID, ip, 3, Convert.ToDouble(score < 0 ? 0 : score), "考试已超时，系统自动回收试卷！");
             }
         }
         #endregion
@@ -3672,14 +3671,14 @@ namespace Nature.BLL
                 // other text is split on commas, one SUB per piece.
                 if (problem.Type == 3)
                 {
-                    // For fill-in problems ValueText must not be null here, or StartsWith throws.
-                    if (ac.ValueText.StartsWith("<SUBS>"))
+                    // For fill-in problems a null ValueText leaves SUBS empty.
+                    if (ac.ValueText != null && ac.ValueText.StartsWith("<SUBS>"))
                     {
                         XmlDocument docsubs = new XmlDocument();
                         docsubs.LoadXml(Common.Util.TrimChar(ac.ValueText));
                         eleSubs = (XmlElement) doc.ImportNode(docsubs.DocumentElement, true);
                     }
-                    else
+                    else if (ac.ValueText != null)
                     {
                         foreach (string s in ac.ValueText.Split(new char[] { ',' }))
                         {
