@@ -246,7 +246,7 @@ namespace Nature.BLL.TestGen
                     int tryCount111 = 0;
                     // Draws at random until this partition's weight is reached. Only draws that
                     // hit an already chosen problem count toward the 500-attempt cap.
-                    while (weight > current)
+                    while (weight > current && drps.Length > 0)
                     {
                         if (tryCount111 > 500)
                         {
@@ -282,7 +282,7 @@ namespace Nature.BLL.TestGen
                                     double PartitionMark = totalScore * mark / totalWeight;
                                     if (!problemMarks.ContainsKey(problemID))
                                     {
-                                        current += PartitionMark;
+                                        current += mark;
                                         problemMarks.Add(problemID, PartitionMark);
 
                                     }
@@ -963,6 +963,8 @@ namespace Nature.BLL.TestGen
                         FEATUREPARTITION fp = list_fps.Find(delegate(FEATUREPARTITION fp_temp) { if (fp_temp.FeaturepartitionID == partitionID) { return true; } else { return false; } });
 
                         DataRow[] drProblems = temp_table_problems.Select("featurevalue3 >=" + fp.Minimum + " and featurevalue3<" + Math.Round(fp.Maximum, 2));
+                        if (drProblems.Length == 0)
+                            break;
                         Random random = new Random();
                         int index = random.Next(0, drProblems.Length);
                         DataRow drp = drProblems[index];
@@ -1296,6 +1298,8 @@ namespace Nature.BLL.TestGen
                             // after pCount new problems are chosen.
                             while (tryCount < pCount)
                             {
+                                if (Array.TrueForAll(drs, d => problemMarks.ContainsKey(Convert.ToInt32(d["problemID"]))))
+                                    break;
                                 int ran = R.Next(count);
                                 int problemID = Convert.ToInt32(drs[ran]["problemID"]);
 
