@@ -139,7 +139,8 @@ namespace Nature.BLL
         public static bool UpdateTestSetting(int paperid, bool isInRandomGroup, string settings)
         {
             // Passing -1 as the status leaves the status unchanged in the service call, and this
-            // overload does not remove the cached setting.
+            // overload removes the cached setting first.
+            CacheManager.Remove_TestSetting(paperid);
             return TestSettingService.UpdateTestSetting(paperid, -1, isInRandomGroup, settings);
         }
 
