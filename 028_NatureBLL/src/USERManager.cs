@@ -218,7 +218,7 @@ namespace Nature.BLL
                     if (rows1.Length > 0)
                     {
                         string db_password = DBUtil.DB2Value(rows1[0]["password"], "").ToString();
-                        if (CheckDbPassword(uMobile.Name, password, db_password))
+                        if (CheckDbPassword(RemoveBranchCodePrefix(uMobile.Name), password, db_password))
                         {
                             if (!uMobile.Locked)
                                 return uMobile;
@@ -232,7 +232,7 @@ namespace Nature.BLL
                     if (rows1.Length > 0)
                     {
                         string db_password = DBUtil.DB2Value(rows1[0]["password"], "").ToString();
-                        if (CheckDbPassword(uCode.Name, password, db_password))
+                        if (CheckDbPassword(RemoveBranchCodePrefix(uCode.Name), password, db_password))
                         {
                             if (!uCode.Locked)
                                 return uCode;
@@ -264,10 +264,10 @@ namespace Nature.BLL
                 pos = defaultChars.IndexOf("{right(name,");
                 if (pos >= 0)
                 {
-                    if (pos > 0) password = defaultChars.Substring(0, pos);
+                    password = defaultChars.Substring(0, pos);
 
                     int posEnd = defaultChars.IndexOf("}", pos);
-                    int countChar = Convert.ToInt32(defaultChars.Substring(pos + 11, posEnd - pos - 11));
+                    int countChar = Convert.ToInt32(defaultChars.Substring(pos + 12, posEnd - pos - 13));
                     password += Util.Right(name, countChar);
 
                     if (posEnd + 1 < defaultChars.Length)
