@@ -151,6 +151,7 @@ public class UsersTests(Site site)
         await SignIn(name, "Pass1234", "practice");
 
         Assert.Contains("成功重置1个用户的密码！", await admin.Post("UserSave.ashx", ("action", "Resetpassword"), ("userIDs", userID)));
+        Assert.Equal("User_UpdatePwd", Site.Sql($"select Action from UserLog where Parameters='{userID}' order by LogID desc limit 1"));
         await SignIn(name, name, "practice");
     }
 

@@ -294,7 +294,7 @@ namespace Nature.BLL
         /// 参数1：用户名
         /// 模式1
         /// </summary>
-        public static Action User_UpdatePwd = new Action("User_Insert", "修改用户密码{0}改为{1}", 2);
+        public static Action User_UpdatePwd = new Action("User_UpdatePwd", "修改用户密码{0}改为{1}", 2);
 
         /// <summary>
         /// 快速导入用户
