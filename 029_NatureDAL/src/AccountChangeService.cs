@@ -568,7 +568,7 @@ namespace Nature.DAL
                                                                 helper.MakeInParam("starttime", DBUtil.Null2DB(accChange.Starttime)),
                                                                 helper.MakeInParam("endtime", DBUtil.Null2DB( accChange.Endtime)),
                                                                 helper.MakeInParam("during", DBUtil.Zero2DB(accChange.During)),
-                                                                helper.MakeInParam("changepoints", (accChange.Category == 0 ? 1 : -1) * accChange.Points) };
+                                                                helper.MakeInParam("changepoints", accChange.Category == 1 ? -Math.Abs(accChange.Points) : (accChange.Category == 0 ? 1 : -1) * accChange.Points) };
 
             //修改积分账户余额
             var sql2 = " \n update Account set lastpoints=points,points=points+@changepoints" ;
