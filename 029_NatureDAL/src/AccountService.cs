@@ -127,11 +127,7 @@ namespace Nature.DAL
             db.MakeInParam("cardid",ac.Cardid)
             };
 
-            db.ExecuteNonQuery(strSql, new DbParameter[]{
-             db.MakeInParam("userid",ac.Userid),
-             db.MakeInParam("points",ac.Points)});
-
-            if (db.ExecuteNonQuery(sqlac, dbps) > 0)
+            if (db.ExecuteNonQuery(" set xact_abort on; begin tran; " + strSql + sqlac + " commit tran;", dbps) > 0)
             {
                 return true;
             }
