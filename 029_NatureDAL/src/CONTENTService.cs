@@ -548,12 +548,12 @@ namespace Nature.DAL
         /// <returns></returns>
         public static int GetMaxLevelByCourseID(int courseID)
         {
-            // Returns 0 for a course with no points, because MAX gives NULL and Convert.ToInt32
+            // Returns 0 for a course with no points, because MAX gives NULL and DB2Value
             // turns DBNull into 0.
             string strSql = "select MAX( LEVEL) Level from CONTENT where CourseID=@courseid";
             IDBHelper helper = DBUtil.GetInstance();
-            return Convert.ToInt32(helper.ExecuteScalar(strSql,
-                new DbParameter[] { helper.MakeInParam("CourseID",courseID) }));
+            return Convert.ToInt32(DBUtil.DB2Value(helper.ExecuteScalar(strSql,
+                new DbParameter[] { helper.MakeInParam("CourseID",courseID) }), 0));
         }
     }
 }
