@@ -65,11 +65,11 @@ public class UsersTests(Site site)
     public async Task CoursesAreAuthorisedToAUserAndToAGroup()
     {
         var admin = await site.Admin();
-        async Task<(int, string)> NewCourse()
+        async Task<(int, string)> NewCourse(string subject = "0")
         {
             var name = NewName();
             return (Id(await admin.Post("UI/SubjectCourseAdmin/Url/CourseSave.aspx", ("courseName", name), ("courseCode", name),
-                ("courseDesc", ""), ("keySubjectID", "0"), ("sensitiveSubIDs", "0"), ("isSensitive", "true")), "courseID"), name);
+                ("courseDesc", ""), ("keySubjectID", subject), ("sensitiveSubIDs", "0"), ("isSensitive", "true")), "courseID"), name);
         }
         var (course1, courseName1) = await NewCourse();
         var (course2, courseName2) = await NewCourse();
@@ -85,6 +85,12 @@ public class UsersTests(Site site)
         var courses = await user.Post(UserPage, ("action", "loadLoginUserInfo"));
         Assert.Contains(courseName1, courses);
         Assert.Contains(courseName2, courses);
+
+        // the subject's courses still to offer leave out those already chosen
+        var ((chosen, chosenName), (_, otherName)) = (await NewCourse("1"), await NewCourse("1"));
+        var offered = await admin.Post("CommonCmp/Data/Course.aspx", ("action", "getUnAuthorAllCourseByGroupID"), ("subID", "1"), ("authorCourseIDs", chosen.ToString()));
+        Assert.Contains(otherName, offered);
+        Assert.DoesNotContain(chosenName, offered);
     }
 
     [Fact]

@@ -766,7 +766,7 @@ namespace Nature.DAL
             {
                 // DESCRIPTION is converted to nvarchar(300) so the UNION can compare rows. Longer
                 // descriptions come back cut to 300 characters.
-                sql += " select COURSEID,CourseCode, KEYSUBJECTID, SUBJECTSENSITIVE,NAME,CreateID,convert(nvarchar(300),DESCRIPTION) DESCRIPTION from COURSE where KEYSUBJECTID = @subid ";
+                sql += " select COURSEID,CourseCode, KEYSUBJECTID, SUBJECTSENSITIVE,NAME,CreateID,convert(nvarchar(300),DESCRIPTION) DESCRIPTION from COURSE where KEYSUBJECTID = @subid " + (string.IsNullOrEmpty(courseIDs) ? "" : " and CourseID not in (" + DALUtil.CheckIntArray(courseIDs) + ")");
                 sql += " union select COURSEID,CourseCode, KEYSUBJECTID, SUBJECTSENSITIVE,NAME,CreateID,convert(nvarchar(300),DESCRIPTION) DESCRIPTION from COURSE where COURSEID in (select COURSEID from COURSESSUBJECTS where SUBJECTID = @subid)";
                 if (!string.IsNullOrEmpty(courseIDs))
                 {
@@ -1607,7 +1607,7 @@ and cs.courseid=co.courseid and co.courseid=@courseid";
             try
             {
                 // Values of system features (system=1) are never deleted here.
-                string sql = @"delete from problemsfeatures from problemsfeatures pf,problemscontents pc,content c , feature f
+                string sql = @"delete from pf from problemsfeatures pf,problemscontents pc,content c , feature f
  where pf.problemid=pc.problemid and pc.contentid=c.contentid and c.courseid=@courseid and f.featureid=pf.featureid and f.system<>1 and pf.featureid=@featureid";
 
                 IDBHelper dbHelper = DBUtil.GetInstance();
