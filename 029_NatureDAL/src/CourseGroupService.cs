@@ -92,7 +92,7 @@ namespace Nature.DAL
                 strSql = strSql + " inner join coursesgroups cg" + ss[i].Trim() + " on gi.groupid=cg" + ss[i].Trim() + ".groupid ";
             }
             // The where clause is built from per-course fragments. For ids "3,5" and flag 1 it
-            // becomes roughly "cg3.courseID=3 and and cg3.AdminFlag = 1 cg5.courseID=5 and
+            // becomes roughly "cg3.courseID=3 and cg3.AdminFlag = 1 and cg5.courseID=5 and
             // cg5.AdminFlag = 1".
             strSql = strSql + "where ";
             for (int i = 0; i < ss.Length; i++)
@@ -112,12 +112,12 @@ namespace Nature.DAL
                 }
                 else if (i == (ss.Length - 1))
                 {
-                    strSql = strSql + " cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim();
+                    strSql = strSql + " and cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim();
                     strAnd = "";
                 }
                 else
                 {
-                    strSql = strSql + " cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim() + " and ";
+                    strSql = strSql + " and cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim() + " and ";
                     strAnd = " and";
                 }
 
