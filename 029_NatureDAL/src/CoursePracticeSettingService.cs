@@ -92,8 +92,8 @@ namespace Nature.DAL
                     }
                 }
                 // When PracticeArrange is set, only the arranged contents count. If COURSE is
-                // missing or empty the list is empty, giving "in ()", and the query fails.
-                sqlText = sqlText + " and ct.contentid in (" + Nature.Common.Util.Join(",", contentIDs) + ")";
+                // missing or empty no content is arranged, and the count is zero.
+                sqlText = sqlText + (contentIDs.Count > 0 ? " and ct.contentid in (" + Nature.Common.Util.Join(",", contentIDs) + ")" : " and 1=0");
             }
             return Convert.ToInt32(DBUtil.DB2Value(dbHelper.ExecuteScalar(sqlText, new DbParameter[] { dbHelper.MakeInParam("courseID", courseID) }),0));
         }
@@ -134,7 +134,7 @@ namespace Nature.DAL
                             contentIDs.Add(contentID);
                         }
                     }
-                    sqlText = sqlText + " and ct.contentid in (" + Nature.Common.Util.Join(",", contentIDs) + ")";
+                    sqlText = sqlText + (contentIDs.Count > 0 ? " and ct.contentid in (" + Nature.Common.Util.Join(",", contentIDs) + ")" : " and 1=0");
                 }
                 int courseID = Convert.ToInt32(dr["courseID"].ToString());
                 int problemCount = Convert.ToInt32(DBUtil.DB2Value(dbHelper.ExecuteScalar(sqlText, new DbParameter[] { dbHelper.MakeInParam("courseID", courseID) }), 0)) ;
@@ -177,6 +177,7 @@ namespace Nature.DAL
                     view.Deadline = DBUtil.DBDateTime2Null(dataReader["Deadline"]);
                     view.During = Convert.ToInt32(DBUtil.DB2Value(dataReader["During"], 0));
                     view.ConsumeType = DBUtil.DB2Value(dataReader["ConsumeType"], "").ToString();
+                    view.PracticeOpen = Convert.ToBoolean(DBUtil.DB2Value(dataReader["PracticeOPEN"], false));
                     if (loadPracticeArrange)
                     {
                         view.PracticeArrange = DBUtil.DB2Value(dataReader["PracticeArrange"], "").ToString();
