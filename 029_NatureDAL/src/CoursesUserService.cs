@@ -244,20 +244,20 @@ namespace Nature.DAL
 
             if (branchGroupID > 0)
             {
-                strsql += " and u.BranchGroupID= " + branchGroupID + "\n";
+                sqlCondition += " and u.BranchGroupID= " + branchGroupID + "\n";
             }
             strsql += sqlCondition;
 
             if (start > 0)
             {
                 // Paging skips the first `start` rows by userid: with start=20 and limit=10 this
-                // returns rows 21 to 30 in userid order. The skip subquery omits the branch
-                // filter, so when branchGroupID > 0 the skipped ids are counted over all branches.
+                // returns rows 21 to 30 in userid order. The skip subquery carries the branch
+                // filter, so when branchGroupID > 0 the skipped ids come from the same branch.
                 strsql += " and u.userid not in (select top " + start + " u.userid from coursesusers cs inner join userinfo u on cs.userid=u.userid where 1=1 " + sqlCondition + " order by u.userid) ";
             }
             strsql += " order by u.userid";
-            // The count also ignores branchGroupID, so it totals pending rows across every branch
-            // while the page may be filtered.
+            // The count also applies branchGroupID, so it totals pending rows over the same set
+            // as the page.
             string strsqlCount = " select count(*) from coursesusers cs inner join userinfo u on cs.userid=u.userid where 1=1 " + sqlCondition;
             IDBHelper db = DBUtil.GetInstance();
             DataTable dt = new DataTable();
