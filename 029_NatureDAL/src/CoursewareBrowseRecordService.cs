@@ -82,15 +82,15 @@ namespace Nature.DAL
                 // Paging skips the first "start" rows of the same filtered, sorted query by
                 // excluding their keys. Each row is keyed as "UserID_FILEID", falling back to
                 // UserID when the concatenation is null. For example, start=20 and limit=10
-                // returns rows 21 to 30. The key casts to varchar(4), so the inner query must keep
+                // returns rows 21 to 30. The key casts to varchar(11), so the inner query must keep
                 // the same joins, filter and sort as the outer one for the skipped set to line up.
-                selectfordata += " and isnull(cast(u.UserID as varchar(4))+'_'+cast(rr.FILEID  as varchar(4)) ,u.USERID) not in( ";//跳过多少
+                selectfordata += " and isnull(cast(u.UserID as varchar(11))+'_'+cast(rr.FILEID  as varchar(11)) ,u.USERID) not in( ";//跳过多少
                 // The subquery has to select the exact key expression used on the left of "not
                 // in". If either side changes alone, rows are skipped wrongly.
-                selectfordata += " select top " + start + " isnull(cast(u.UserID as varchar(4))+'_'+cast(rr.FILEID as varchar(4)),u.USERID) from USERINFO u ";
-                // The inner query reuses linkforall but not joinfortable. The user filter in
-                // "where" must therefore only refer to tables reachable through these joins, or
-                // this subquery fails.
+                selectfordata += " select top " + start + " isnull(cast(u.UserID as varchar(11))+'_'+cast(rr.FILEID as varchar(11)),u.USERID) from USERINFO u ";
+                // The inner query reuses joinfortable and linkforall, so the user filter in
+                // "where" can refer to the same tables as in the outer query.
+                selectfordata += joinfortable;
                 selectfordata += linkforall;
                 selectfordata += " where 1=1 " + where;
                 selectfordata += sort;
