@@ -112,10 +112,10 @@ namespace Nature.DAL {
 						mtemp.Close();
 						//确保从 Encoding.Unicode.GetBytes(obj) 后的步骤不会超出范围。 
 						int outlength = outarr.Length;
-						// Rounds the length up to a multiple of 4, padding with zero bytes. For
-						// example, 10 decoded bytes become a 12-byte buffer. Any padding turns
-						// into trailing NUL characters in the returned string.
-						byte[] b = new byte[((outarr.Length % 4) == 0) ? outlength : outarr.Length + 4 - (outarr.Length % 4)];
+						// Rounds the length up to a multiple of 2, padding with a zero byte. For
+						// example, 11 decoded bytes become a 12-byte buffer. Any padding becomes
+						// part of the last character in the returned string.
+						byte[] b = new byte[((outarr.Length % 2) == 0) ? outlength : outarr.Length + 2 - (outarr.Length % 2)];
 						outarr.CopyTo(b, 0);
 						outarr = null;
 						str = Encoding.Unicode.GetString(b);
