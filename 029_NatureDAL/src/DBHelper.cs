@@ -8,12 +8,12 @@ using Nature.Common;
 
 namespace Nature.DAL {
 	public class DBHelper {
-		static string connstring;
+		static string connstring = ConfigurationManager.ConnectionStrings["Nature"].ConnectionString;
 		public static SqlException error;
 
 		public DBHelper() {
-			// connstring is static but only set in this constructor. The static methods see null
-			// until a DBHelper has been constructed once.
+			// connstring is static and is set when the type is initialized, so the static
+			// methods can use it before any DBHelper has been constructed.
 			connstring = ConfigurationManager.ConnectionStrings["Nature"].ConnectionString;
 		}
 
@@ -136,9 +136,10 @@ namespace Nature.DAL {
 							cmd.Parameters.Add(p);
 						}
 					}
-					// A NULL result or a non-numeric text value throws here, and only SqlException
-					// is caught.
-					double ret = double.Parse(cmd.ExecuteScalar().ToString());
+					// A NULL or empty result returns 0. A non-numeric text value throws here, and
+					// only SqlException is caught.
+					object o = cmd.ExecuteScalar();
+					double ret = (o == null || o == DBNull.Value) ? 0 : double.Parse(o.ToString());
 					cmd.Parameters.Clear();
 					cmd.Dispose();
 					conn.Close();
