@@ -100,9 +100,7 @@ namespace Nature.DAL
 
         public static void AddTestStudent(TestStudent stu)
         {
-            // The column list has hasprivatepaper and privatepaperproblems, but no parameters are
-            // built for them below. Those two placeholders must be bound before this insert can
-            // run.
+            // hasprivatepaper and privatepaperproblems are bound from the student's own fields.
             string sql = "insert into teststudent(testArrangeid,studentuserid,paperid,position,curposition,logintimes,finishedproblems,commitstatus,committime,logintime,begintime,status,hasprivatepaper,privatepaperproblems,lastupdated,useclient) ";
             sql += " values(@testArrangeid,@studentuserid,@paperid,@position,@curposition,@logintimes,@finishedproblems,@commitstatus,@committime,@logintime,@begintime,@status,@hasprivatepaper,@privatepaperproblems,@lastupdated,@useclient)";
             IDBHelper db = DBUtil.GetInstance();
@@ -141,6 +139,8 @@ namespace Nature.DAL
                 db.MakeInParam ("logintime",DBUtil.GetNull(stu.LoginTime)),
 				db.MakeInParam ("begintime",DBUtil.GetNull(stu.BeginTime)),
                 db.MakeInParam ("status",DBUtil.GetNull(stu.Status)),
+                db.MakeInParam ("hasprivatepaper",stu.HasPrivatePaper),
+                db.MakeInParam ("privatepaperproblems",DBUtil.GetNull(stu.PrivatePaperProblems)),
                 db.MakeInParam ("lastupdated",DBUtil.GetNull(stu.LastUpdated)),
                 db.MakeInParam ("useclient",DBUtil.GetNull(stu.UseClient))
 			};
