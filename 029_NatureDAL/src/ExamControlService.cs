@@ -234,7 +234,7 @@ namespace Nature.DAL
                     teacherMode.TestArrangeID = int.Parse(reader["TestArrangeID"].ToString());
                     teacherMode.StudentUserID = int.Parse(reader["studentuserID"].ToString());
                     teacherMode.PaperID = int.Parse(reader["PaperID"].ToString());
-                    teacherMode.Position = reader["CurPosition"].ToString();
+                    teacherMode.Position = reader["Position"].ToString();
                     teacherMode.LoginTimes = Convert.ToInt32(DBUtil.DB2Value(reader["loginTimes"], 0));
                     teacherMode.FinishedProblems = Convert.ToInt32(DBUtil.DB2Value(reader["finishedProblems"], 0));
                     teacherMode.Status = DBUtil.DB2Value(reader["status"], "未登录").ToString();
@@ -700,7 +700,7 @@ namespace Nature.DAL
                     gridID = Convert.ToInt32(param.Key.Substring("field_".Length));
                     gridColumnField.Add(gridID);
                     joinSQL += " inner join userDetails ud" + gridID + " on u.userid=ud" + gridID + ".userid and ud" + gridID + ".FieldID=" + gridID + " ";
-                    searchWhereSQL += " and ud" + gridID + ".value='" + param.Value + "' ";
+                    searchWhereSQL += " and ud" + gridID + ".value='" + param.Value.Replace("'", "''") + "' ";
                 }
                 else if (param.Key.Length >= "beginfield_".Length && param.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
@@ -710,7 +710,7 @@ namespace Nature.DAL
                         gridColumnField.Add(gridID);
                         joinSQL += " inner join userDetails ud" + gridID + " on u.userid=ud" + gridID + ".userid and ud" + gridID + ".FieldID=" + gridID + " ";
                     }
-                    searchWhereSQL += " and ud" + gridID + ".value>='" + param.Value + "' ";
+                    searchWhereSQL += " and ud" + gridID + ".value>='" + param.Value.Replace("'", "''") + "' ";
                 }
                 else if (param.Key.Length >= "endfield_".Length && param.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
@@ -720,7 +720,7 @@ namespace Nature.DAL
                         gridColumnField.Add(gridID);
                         joinSQL += " inner join userDetails ud" + gridID + " on u.userid=ud" + gridID + ".userid and ud" + gridID + ".FieldID=" + gridID + " ";
                     }
-                    searchWhereSQL += " and ud" + gridID + ".value<='" + param.Value + "' ";
+                    searchWhereSQL += " and ud" + gridID + ".value<='" + param.Value.Replace("'", "''") + "' ";
                 }
             }
             string sql = "select u.chinesename,u.name,u.userCode,teststudent.studentuserid,teststudent.FinishedProblems,teststudent.Position,teststudent.CurPosition,teststudent.loginTimes,teststudent.LoginTime";
@@ -732,6 +732,7 @@ namespace Nature.DAL
             sql += " where teststudent.paperid=@paperid ";
             sql += " " + searchJoinSql + " ";
             sql += " " + searchSql + " ";
+            sql += " " + searchWhereSQL + " ";
             
             DataTable dt = new DataTable();
             IDBHelper helper = DBUtil.GetInstance();
@@ -882,7 +883,7 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
                     eM.TeacherUserID = Convert.ToInt32(reader["teacherUserID"]);
                     eM.Type = Convert.ToString(reader["Type"]);
                     eM.Message = Convert.ToString(reader["Message"]);
-                    eM.Response = Convert.ToInt32(reader["Response"]);
+                    eM.Response = Convert.ToInt32(DBUtil.DB2Value(reader["Response"], 0));
                     eM.ResponseExt = Convert.ToString(reader["ResponseExt"]);
                     reader.Close();
                     reader.Dispose();
