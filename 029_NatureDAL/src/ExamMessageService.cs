@@ -356,15 +356,16 @@ namespace Nature.DAL
     }
 
     /// <summary>
-    /// studentUserID is accepted but not used in the SQL. Only rows still at '0' are changed, so a
+    /// Only the given student's rows are changed. Only rows still at '0' are changed, so a
     /// second call with a new responseExt does not overwrite the first answer.
     /// </summary>
     public static int UpdateStudentExamMessageResponseExt(int arrangeID, int studentUserID, string eventType, string responseExt)
     {
-      string sql = "update ExamMessage set Response='1',ResponseExt=@responseExt where  Type=@eventType and TestArrangeID=@arrangeID and Response='0'";
+      string sql = "update ExamMessage set Response='1',ResponseExt=@responseExt where  Type=@eventType and TestArrangeID=@arrangeID and StudentUserID=@studentUserID and Response='0'";
       IDBHelper dbHelper = DBUtil.GetInstance();
       DbParameter[] dbParams = new DbParameter[]{
         dbHelper.MakeInParam("arrangeID", arrangeID),
+        dbHelper.MakeInParam("studentUserID", studentUserID),
         dbHelper.MakeInParam("eventType", eventType),
         dbHelper.MakeInParam("responseExt",responseExt)
       };
