@@ -132,7 +132,7 @@ namespace Nature.DAL
             // A feature-1 partition is matched by its MINIMUM equalling the value an item stores
             // in problemsfeatures. This assumes each such partition covers one exact value.
             // contentIDs goes through CheckIntArray before it is placed into the SQL text.
-            string sqlCode = "select FEATUREPARTITIONID,FEATUREPARTITIONNUMBER,MINIMUM ,MAXIMUM" + (bExtProperties ? ",EXTPROPERTIES" : "") + ",NAME,DESCRIPTION,LASTUPDATED,FEATUREID,Sort from FEATUREPARTITION  fp  where featureid=1 and MINIMUM in (select value from problemsfeatures  pf inner join problemscontents pc on pf.problemid=pc.problemid where pc.contentid in (" + DALUtil.CheckIntArray(contentIDs) + ") ))";
+            string sqlCode = "select FEATUREPARTITIONID,FEATUREPARTITIONNUMBER,MINIMUM ,MAXIMUM" + (bExtProperties ? ",EXTPROPERTIES" : "") + ",NAME,DESCRIPTION,LASTUPDATED,FEATUREID,Sort from FEATUREPARTITION  fp  where featureid=1 and MINIMUM in (select value from problemsfeatures  pf inner join problemscontents pc on pf.problemid=pc.problemid where pc.contentid in (" + DALUtil.CheckIntArray(contentIDs) + ") )";
 
             #endregion
 
