@@ -428,11 +428,11 @@ namespace Nature.DAL
                 feature.FeatureNumber = Convert.ToInt32(dr[1]);
                 feature.Type = Convert.ToInt32(dr[2]);
                 feature.SubjectSensitive = Convert.ToInt32(dr[3]);
-                // Minimum and Maximum are converted with ToInt32 here, so fractional values are
-                // rounded, where other methods keep them as doubles. SIGNIFICANCE and LASTUPDATED
+                // Minimum and Maximum are converted with ToDouble here, so fractional values are
+                // kept, as in the other methods. SIGNIFICANCE and LASTUPDATED
                 // must be non-null.
-                feature.Minimum = Convert.ToInt32(dr[4]);
-                feature.Maximum = Convert.ToInt32(dr[5]);
+                feature.Minimum = Convert.ToDouble(dr[4]);
+                feature.Maximum = Convert.ToDouble(dr[5]);
                 feature.ValueIncrement = double.Parse(dr[6].ToString());
                 feature.DefaultValue = double.Parse(dr[7].ToString());
                 feature.System = Convert.ToInt32(dr[8]);
