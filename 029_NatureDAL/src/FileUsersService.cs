@@ -115,12 +115,13 @@ namespace Nature.DAL
                 userSql +=sqlWhere;
 
                 //获取排除已存在列表的用户ID
-                userSql += "and u.userid not in (select top " + start + " u.userid from UserInfo u " + joinSql + " where u.UserID in (select UserID from FileUsers where FileID in (" + Nature.Common.Util.Join(fileIDs) + ") or FileID =-1) " + sqlWhere + sqlDetailsWhere + " )";
+                userSql += "and u.userid not in (select top " + start + " u.userid from UserInfo u " + joinSql + " where " + sqlFileWhere + " " + sqlWhere + sqlDetailsWhere + " order by u.userid )";
 
                 /**
                  * 检索字段过滤
                  */
                 userSql += sqlDetailsWhere;
+                userSql += " order by u.userid";
 
                 countSql = "select count(*) number from UserInfo u " + joinSql + " where " + sqlFileWhere + " ";
                 countSql += sqlWhere;
