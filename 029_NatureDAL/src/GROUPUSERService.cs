@@ -122,11 +122,15 @@ namespace Nature.DAL
             IDBHelper accessor = DBUtil.GetInstance();
             List<int> userids = new List<int>();
             DataTable dt = new DataTable();
-            // GroupID 0 means all memberships. It replaces the SQL, dropping the locked filter,
-            // and a user in several groups appears more than once.
+            // GroupID 0 means all memberships. It replaces the SQL, keeping the locked filter,
+            // and a user in several groups appears once.
             if(GroupID == 0)
             {
-                strSQL = @"select UserID from GROUPUSER ";
+                strSQL = @"select distinct UserID from GROUPUSER ";
+                if (locked >= 0)
+                {
+                    strSQL += " where userID in (select UserID from userinfo where locked=" + locked + ")";
+                }
                 accessor.Fill(dt, strSQL);
             }
             else
