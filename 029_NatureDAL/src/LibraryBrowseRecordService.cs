@@ -30,11 +30,11 @@ namespace Nature.DAL
             sql += sqlFrom;
             sql += " where 1=1 " + strWhere;
 
-            string sqlOrderBy = " order by cast(lbr.UserID as varchar(4))+'_'+cast(l.LibraryID  as varchar(4)) desc ";
+            string sqlOrderBy = " order by lbr.UserID desc, l.LibraryID desc ";
             if (start > 0)
             {
-                sql += " and cast(lbr.UserID as varchar(4))+'_'+cast(l.LibraryID  as varchar(4)) not in( ";
-                sql += " select top " + start + " cast(lbr.UserID as varchar(4))+'_'+cast(l.LibraryID  as varchar(4)) from LibraryBrowseRecord lbr ";
+                sql += " and cast(lbr.UserID as varchar(11))+'_'+cast(l.LibraryID  as varchar(11)) not in( ";
+                sql += " select top " + start + " cast(lbr.UserID as varchar(11))+'_'+cast(l.LibraryID  as varchar(11)) from LibraryBrowseRecord lbr ";
                 sql += sqlFrom;
                 sql += " where 1=1 " + strWhere;
                 sql += sqlOrderBy;
@@ -77,11 +77,11 @@ namespace Nature.DAL
             sql += sqlFrom;
             sql += " where 1=1 " + strWhere;
 
-            string sqlOrderBy = " order by cast(lbr.UserID as varchar(4))+'_'+cast(l.LibraryID  as varchar(4)) desc ";
+            string sqlOrderBy = " order by lbr.UserID desc, l.LibraryID desc ";
             if (start > 0)
             {
-                sql += " and cast(lbr.UserID as varchar(4))+'_'+cast(l.LibraryID  as varchar(4)) not in( ";
-                sql += " select top " + start + " cast(lbr.UserID as varchar(4))+'_'+cast(l.LibraryID  as varchar(4)) from LibraryBrowseRecord lbr ";
+                sql += " and cast(lbr.UserID as varchar(11))+'_'+cast(l.LibraryID  as varchar(11)) not in( ";
+                sql += " select top " + start + " cast(lbr.UserID as varchar(11))+'_'+cast(l.LibraryID  as varchar(11)) from LibraryBrowseRecord lbr ";
                 sql += sqlFrom;
                 sql += " where 1=1 " + strWhere;
                 sql += sqlOrderBy;
