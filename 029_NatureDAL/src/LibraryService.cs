@@ -183,7 +183,7 @@ namespace Nature.DAL
                     library.Author = dr["AUTHOR"].ToString();
                     library.Attachment = dr["Attachment"].ToString();
                     library.Content = dr["Content"].ToString();
-                    library.LastDateTime = Convert.ToDateTime(dr["LastDatetime"]);
+                    library.LastDateTime = Convert.ToDateTime(DBUtil.DB2Value(dr["LastDatetime"], DateTime.Now));
                     library.Reads = int.Parse(dr["Reads"].ToString());
                     dr.Close();
                     dr.Dispose();
