@@ -156,7 +156,7 @@ namespace Nature.DAL
 
         public static DataTable BackDetail(string userID, string messageID)
         {
-            string sql = @"select top 1 u1.NAME as fromname,u2.name as toname, m.Title,m.Message,m.SendTime,m.MessageID from Message m inner join USERINFO u1 on m.FromUserID =u1.USERID inner join USERINFO u2 on m.ToUserID =u2.USERID where u2.USERID =@userID and m.MessageID<@messageID ";
+            string sql = @"select top 1 u1.NAME as fromname,u2.name as toname, m.Title,m.Message,m.SendTime,m.MessageID from Message m inner join USERINFO u1 on m.FromUserID =u1.USERID inner join USERINFO u2 on m.ToUserID =u2.USERID where u2.USERID =@userID and m.MessageID<@messageID order by m.MessageID desc ";
             IDBHelper helper = DBUtil.GetInstance();
             DbParameter[] parms = new DbParameter[] { helper.MakeInParam("userID", userID), helper.MakeInParam("messageID", messageID) };
             DataTable table = new DataTable();
