@@ -84,6 +84,7 @@ namespace Nature.DAL
                     paraCommand += " and BranchGroupID=" + Convert.ToInt32(paraItem.Value);
                 }
             }
+            CommandText += paraCommand;
 
             int subjectid = 0;
             //通过调用DBUtil的工厂类得到一个实例供程序调用
@@ -544,10 +545,10 @@ set identity_insert PAPERDESIGN off
                     {
                         PaperDesignID = Convert.ToInt32(reader["PAPERDESIGNID"]),
                         PaperType = Convert.ToInt32(DBUtil.DB2Value(reader["PAPERTYPE"], 0)),
-                        Weight = Convert.ToSingle(DBUtil.DB2Value(reader["WEIGHT"].ToString(), 100)),
-                        Score = Convert.ToSingle(DBUtil.DB2Value(reader["SCORE"].ToString(), 100)),
+                        Weight = Convert.ToSingle(DBUtil.DB2Value(reader["WEIGHT"], 100)),
+                        Score = Convert.ToSingle(DBUtil.DB2Value(reader["SCORE"], 100)),
                         TimeAllocated = Convert.ToInt32(DBUtil.DB2Value(reader["TIMEALLOCATED"], 0)),
-                        PassingScore = Convert.ToSingle(DBUtil.DB2Value(reader["PASSINGSCORE"].ToString(), 0)),
+                        PassingScore = Convert.ToSingle(DBUtil.DB2Value(reader["PASSINGSCORE"], 0)),
                         ContentsUsed = reader["CONTENTSUSED"].ToString(),
                         RulesUsed = reader["RULESUSED"].ToString(),
                         Name = reader["NAME"].ToString(),
