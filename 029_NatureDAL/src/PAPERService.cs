@@ -1805,7 +1805,7 @@ set identity_insert PAPER off";
             // subjectID defaults to "0", which means no subject filter.
             if (subjectID != "0" && !string.IsNullOrEmpty(subjectID))
             {
-                strWhere += " AND SUBJECTID=@subjectid ";
+                strWhere += " AND D.SUBJECTID=@subjectid ";
                 // The parameter is named "subjectID" while the SQL uses @subjectid. This relies on
                 // the server's parameter-name matching being case-insensitive.
                 insertParms.Add(SQLHelper.MakeInParam("subjectID", subjectID));
@@ -1846,14 +1846,14 @@ Environment.NewLine +
 Environment.NewLine +
                           "and gu.GroupID in (select GroupID from GroupUser where UserID = " + teacherUserID + "))";
                 }
-                // courses come from the teacher's own course assignments. An empty list gives an
-                // empty IN list, which the server rejects as a syntax error.
+                // courses come from the teacher's own course assignments. An empty list matches
+                // no paper.
                 if(rights.Contains(70))
                 {
                     List<int> courses = CoursesUserService.GetCoursesByuserID(teacherUserID);
                     // The course list is joined without CheckIntArray. It holds C# ints, so only
                     // digits reach the SQL.
-                    strcourseIDWhere = " p.paperid in (select paperid from PaperCourse where courseID in (" + Nature.Common.Util.Join(courses) + "))";
+                    strcourseIDWhere = courses.Count > 0 ? " p.paperid in (select paperid from PaperCourse where courseID in (" + Nature.Common.Util.Join(courses) + "))" : " 1=0 ";
                     if (string.IsNullOrEmpty(sqlTeacherWhere))
                     {
                         sqlTeacherWhere += (strcourseIDWhere);
@@ -2168,7 +2168,7 @@ Environment.NewLine +
                         strWhere += " and auditstate in(" + Convert.ToInt32(AuditState) + ") and auditstate<" + lastAuditID + "";
                     }
                     else
-                    strWhere += " and auditstate =-1 or ( auditstate>0 and  auditstate<" + lastAuditID + ") ";
+                    strWhere += " and (auditstate =-1 or ( auditstate>0 and  auditstate<" + lastAuditID + ")) ";
                 }
                 }
                 else if (state.StartsWith("WaitingCheck"))
@@ -2712,14 +2712,17 @@ Environment.NewLine +
 				paper.PaperDesign = ht[Convert.ToInt32(dr["PaperDesignID"])];
 				paper.AuditState = Convert.ToInt32(DBUtil.DB2Value(dr["AuditState"], 0));
 
-                paper.ArrangeName = DBUtil.DB2Value(dr["testarrangename"], "").ToString();
                 // The arrangement columns exist only in the filtered query. The else branch does
-                // not select them, so these reads throw there.
+                // not select them, so these reads are skipped there.
+                if (dt.Columns.Contains("testarrangename"))
+                {
+                paper.ArrangeName = DBUtil.DB2Value(dr["testarrangename"], "").ToString();
                 paper.ArrangeBeginTime = Convert.ToDateTime(dr["testbegintime"]);
                 paper.ArrangeEndTime = Convert.ToDateTime(dr["testendtime"]);
                 // points comes from the optional StudyPointSettings row for type 'Questionnaire'.
                 // It is 0 when no such row exists.
                 paper.Points = Convert.ToInt32(DBUtil.DB2Value(dr["points"], 0));
+                }
 
 				lstPaper.Add(paper);
 			}
