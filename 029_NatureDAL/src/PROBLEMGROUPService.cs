@@ -190,9 +190,9 @@ namespace Nature.DAL
                 bin.CopyTo(hf, head.Length);
                 data.CopyTo(hf, head.Length + bin.Length);
 
-                // This branch writes to the PROBLEM table, not PROBLEMGROUP, so the returned
-                // identity is a PROBLEM row ID.
-                insertSql = "insert into PROBLEM (DATA,HASH,SCRIPTS) values (@DATA,@HASH,@SCRIPTS)";
+                // This branch writes to the PROBLEMGROUP table, so the returned identity is a
+                // PROBLEMGROUP row ID.
+                insertSql = "insert into PROBLEMGROUP (DATA,HASH,SCRIPTS) values (@DATA,@HASH,@SCRIPTS)";
 
                 DbParameter[] para = 
                 {
@@ -285,9 +285,8 @@ namespace Nature.DAL
                 head.CopyTo(hf, 0);
                 bin.CopyTo(hf, head.Length);
                 data.CopyTo(hf, head.Length + bin.Length);
-                // This updates every PROBLEM row in the group, so all of them receive the same
-                // blob and hash.
-                string updSql = "update PROBLEM set Data=@data,hash=@hash,LASTUPDATED=getdate() where PROBLEMGROUPID = @problemgroupid";
+                // This updates the group's own row with the new blob and hash.
+                string updSql = "update PROBLEMGROUP set Data=@data,hash=@hash,LASTUPDATED=getdate() where PROBLEMGROUPID = @problemgroupid";
                 IDBHelper helper = DBUtil.GetInstance();
                 DbParameter[] paras = 
 			     {
