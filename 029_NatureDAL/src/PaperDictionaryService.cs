@@ -76,7 +76,7 @@ namespace Nature.DAL
                                          helper.MakeInParam("class", paperDic.Class),helper.MakeInParam("credit", paperDic.Credit),helper.MakeInParam("status", paperDic.Status)
                                      };
             helper.ExecuteNonQuery(sql, param);
-            return false;
+            return true;
         }
         //无文件上传试卷原始格式下的试卷内容
         public static bool SaveOriginText(Guid sn, string strText)
