@@ -163,9 +163,9 @@ namespace Nature.DAL
         public static PaperDictionary GetPaperDictionaryByPaperID(int paperID)
         {
             // Follows PAPER, then testarrange, then PaperUsed, then PaperDictionary. Each step
-            // uses "=" with a subquery, so SQL Server raises an error if any step matches more
-            // than one row.
-            string sql = "select [SN],[Name],[Type],[CourseIDs],[TotalProblems],[Problems],[SCORE],[PassingScore],[Class],[Credit],[Status],[CreateUserID],[CreatedDate],[UpdateDate] FROM [dbo].[PaperDictionary] where sn=(select PaperSN from PaperUsed where TestarrangeID=(select TestArrangeID from testarrange where paperid=@paperID))";
+            // uses "in" with a subquery, so a step may match more than one row and only the
+            // first row read is returned.
+            string sql = "select [SN],[Name],[Type],[CourseIDs],[TotalProblems],[Problems],[SCORE],[PassingScore],[Class],[Credit],[Status],[CreateUserID],[CreatedDate],[UpdateDate] FROM [dbo].[PaperDictionary] where sn in (select PaperSN from PaperUsed where TestarrangeID in (select TestArrangeID from testarrange where paperid=@paperID))";
             IDBHelper dbHelper = DBUtil.GetInstance();
             using (var reader = dbHelper.ExecuteReader(sql, new DbParameter[]{dbHelper.MakeInParam("paperID",paperID)}))
             {
