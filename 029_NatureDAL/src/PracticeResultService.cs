@@ -861,7 +861,7 @@ namespace Nature.DAL
                 // for the practice's user. Any other value also filters on FavoriteID.
                 if (markID == 0)
                 {
-                    query = "select pr.PracticeID,pr.ProblemID,Result,Scored,Score,[Right],TimeSpend,FullScore,PartitionID,pr.LastUpdated"+
+                    query = "select "+(limit>0?(" top  " + limit):"")+" pr.PracticeID,pr.ProblemID,Result,Scored,Score,[Right],TimeSpend,FullScore,PartitionID,pr.LastUpdated"+
                         " from PracticeResult pr " +
                         " inner join problemsfeatures pf on pr.problemid=pf.problemid and pf.featureid=1" +
                         " inner join Practice p on p.PracticeID=pr.PracticeID " +
@@ -886,7 +886,7 @@ namespace Nature.DAL
                 }
                 else
                 {
-                    query = "select pr.PracticeID,pr.ProblemID,Result,Scored,Score,[Right],TimeSpend,FullScore,PartitionID,pr.LastUpdated"+
+                    query = "select "+(limit>0?(" top  " + limit):"")+" pr.PracticeID,pr.ProblemID,Result,Scored,Score,[Right],TimeSpend,FullScore,PartitionID,pr.LastUpdated"+
                             " from PracticeResult pr  inner join problemsfeatures pf on pr.problemid=pf.problemid and pf.featureid=1  inner join Practice p on p.PracticeID=pr.PracticeID"+
                             "  inner join UserProblem up on up.UserID=p.UserID and pr.ProblemID=up.ProblemID"+
                             "  where pr.practiceID=@PracticeID and FavoriteID=@FavoriteID";
@@ -1567,8 +1567,8 @@ namespace Nature.DAL
                 DataRow[] dr3 = dt.Select("FeaturePartitionID=" + dr["FeaturepartitionID"].ToString() + " and ContentID =" + dr["ContentID"].ToString());
                 if (dr3.Length > 0)
                 {
-                    dr3[0]["rightpracticecount"] = Convert.ToInt32(dr[1]);
-                    dr3[0]["rightproblemcount"] = Convert.ToInt32(dr[2]);
+                    dr3[0]["rightpracticecount"] = Convert.ToInt32(dr["totalpracticecount"]);
+                    dr3[0]["rightproblemcount"] = Convert.ToInt32(dr["totalproblemcount"]);
                 }
             }
             return dt;
