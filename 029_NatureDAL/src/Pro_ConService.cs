@@ -127,7 +127,9 @@ namespace Nature.DAL
                 // A #temp table lives only on the session that created it, so the create, bulk
                 // copy, query and drop must all share this connection and transaction.
                 IDbTransaction tran = db.BeginTransaction();
-
+                SqlBulkCopy sbc = null;
+                try
+                {
                 db.ExecuteNonQuery("create table #CourseIDs(CourseID int not null)");
 
                 #region Copy IDs To Temp Table
@@ -139,18 +141,31 @@ namespace Nature.DAL
                 foreach (string s in ss)
                 {
                     // Convert.ToInt32 throws on a blank or non-numeric entry, for example "3,,5".
-                    // This happens before the try block.
+                    // This happens before the try block around the count query.
                     dt.Rows.Add(new Object[] { Convert.ToInt32(s) });
                 }
                 // The transaction has to be passed in, because SqlBulkCopy on a connection with an
                 // open transaction fails without it.
-                SqlBulkCopy sbc = new SqlBulkCopy(conn as SqlConnection, SqlBulkCopyOptions.Default, tran as SqlTransaction);
+                sbc = new SqlBulkCopy(conn as SqlConnection, SqlBulkCopyOptions.Default, tran as SqlTransaction);
                 sbc.DestinationTableName = "#CourseIDs";
                 sbc.BatchSize = 100;
                 SqlBulkCopyColumnMapping sbcm = new SqlBulkCopyColumnMapping("CourseID", "CourseID");
                 sbc.ColumnMappings.Add(sbcm);
                 sbc.WriteToServer(dt);
                 #endregion
+                }
+                catch
+                {
+                    db.RollbackTransaction();
+                    throw;
+                }
+                finally
+                {
+                    if (sbc != null)
+                    {
+                        sbc.Close();
+                    }
+                }
 
                 string selectCourseSql = "select courseID from #courseIDs";
                 string strSql = @" select count(distinct problemid) from problemscontents where contentid in (select contentid from content where courseid  in ( " + selectCourseSql + " ))";
@@ -165,6 +180,7 @@ namespace Nature.DAL
                 catch
                 {
                     // A failure returns 0, the same as a course set with no problems.
+                    db.RollbackTransaction();
                     return 0;
                 }
             }
