@@ -62,14 +62,14 @@ namespace Nature.DAL
             // for this subject are read.
             sqlstr =
                 "select featureid,value  from PROBLEMSFEATURES where PROBLEMID=@problemid and (subjectid=-1 or subjectid=@subjectid)";
-            sqlstr += " order by featureid";
+            sqlstr += " order by featureid, subjectid";
             DataTable dt = new DataTable();
             helper.Fill(dt, sqlstr, helper.MakeInParam("problemid", problemID), helper.MakeInParam("subjectid", subid));
             Dictionary<int, double> pro_fea = new Dictionary<int, double>();
             foreach (DataRow dr in dt.Rows)
             {
-                //使用通用的Add方法
-                pro_fea.Add(Convert.ToInt32(dr["featureid"]), Convert.ToDouble(dr["value"]));
+                //按索引赋值，学科专属值覆盖通用值
+                pro_fea[Convert.ToInt32(dr["featureid"])] = Convert.ToDouble(dr["value"]);
             }
             return pro_fea;
         }
@@ -666,7 +666,7 @@ namespace Nature.DAL
             string sqlstr = "if (select type from feature where featureid =@feaID)=0 ";
             sqlstr += " Select fp.FeaturePartitionID,p.ProblemID from FeaturePartition fp, PROBLEMSFEATURES p";
             sqlstr += " where (p.SubjectID= @subID OR p.SUBJECTID=-1) and";
-            sqlstr += " (p.value = fp.MINIMUM AND p.value = fp.MAXIMUM) and";
+            sqlstr += " (p.value = fp.MINIMUM AND p.value = fp.MAXIMUM) and fp.FeatureID = p.FeatureID and";
             sqlstr += " p.FeatureID in (Select FeatureID From Feature Where FeatureID=@feaID) and";
             sqlstr += " p.PROBLEMID IN (" + DALUtil.CheckIntArray(problemIDs) + ")";
             sqlstr += " else";
