@@ -178,10 +178,10 @@ namespace Nature.DAL
         /// <returns></returns>
         public static DataTable GetProblemAppraise(string problemIDs)
         {
-            // Matches rows by date alone, so any comment, even on another problem, whose date
-            // equals one of the latest dates is returned too, and ties return several rows.
-            string sql = "select * from problemcomments where commentdate in ( ";
-            sql += "select max(commentdate) d from problemcomments where problemid in(" + DALUtil.CheckIntArray(problemIDs) + ") group by problemid) ";
+            // Returns one latest comment per requested problem; on equal dates the higher comment id
+            // is taken.
+            string sql = "select * from problemcomments p where p.problemid in(" + DALUtil.CheckIntArray(problemIDs) + ") and p.commentid = ( ";
+            sql += "select top 1 commentid from problemcomments where problemid=p.problemid order by commentdate desc, commentid desc) ";
 
             IDBHelper impl = DBUtil.GetInstance();
 
