@@ -79,9 +79,8 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                // Convert.ToInt32 on a DBNull parentid throws. Only the fields wrapped in DB2Value
-                // below tolerate NULL.
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                // A NULL parentid reads as 0. Only the fields wrapped in DB2Value tolerate NULL.
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -161,7 +160,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -231,7 +230,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -281,7 +280,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -312,7 +311,7 @@ namespace Nature.DAL
             string sql = "select MAX(sortIndex) as MaxSort from ResourcesRecord where  categoryid=@categoryid ";
 
             IDBHelper helper = DBUtil.GetInstance();
-            return Convert.ToInt32( helper.ExecuteScalar(sql, helper.MakeInParam("categoryid", contentID)));
+            return Convert.ToInt32(DBUtil.DB2Value(helper.ExecuteScalar(sql, helper.MakeInParam("categoryid", contentID)), 0));
         }
         /// <summary>
         /// 更改课程目录文件排序
@@ -474,7 +473,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -587,7 +586,7 @@ namespace Nature.DAL
                     ResourcesRecord record = new ResourcesRecord();
                     record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                     record.Fileid = Convert.ToInt32(dr["fileid"]);
-                    record.Parentid = Convert.ToInt32(dr["parentid"]);
+                    record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                     record.Filename = Convert.ToString(dr["filename"]);
                     record.Downloads = Convert.ToInt32(dr["downloads"]);
                     record.Author = Convert.ToString(dr["author"]);
@@ -636,7 +635,7 @@ namespace Nature.DAL
                     ResourcesRecord record = new ResourcesRecord();
                     record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                     record.Fileid = Convert.ToInt32(dr["fileid"]);
-                    record.Parentid = Convert.ToInt32(dr["parentid"]);
+                    record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                     record.Filename = Convert.ToString(dr["filename"]);
                     record.Downloads = Convert.ToInt32(dr["downloads"]);
                     record.Author = Convert.ToString(dr["author"]);
@@ -687,12 +686,12 @@ namespace Nature.DAL
             // subquery.
             if (start > 0)
             {
-                sql += " and fileid not in(select top " + start + " fileid from resourcesrecord where categoryid=@categoryid and parentid=@parentid order by fileid desc )";
+                sql += " and fileid not in(select top " + start + " fileid from resourcesrecord where DeleteFlag=0 and categoryid=@categoryid and parentid=@parentid order by fileid desc )";
             }
             sql += " order by fileid desc";
             // The total ignores limit and start, so the caller can compute the page count. For
             // example, 45 rows with limit 10 give 5 pages.
-            string sqlCount = " select count(*) from resourcesrecord rr where categoryid=@categoryid and parentid=@parentid";
+            string sqlCount = " select count(*) from resourcesrecord rr where rr.DeleteFlag=0 and categoryid=@categoryid and parentid=@parentid";
             IDBHelper helper = DBUtil.GetInstance();
             List<ResourcesRecord> list = new List<ResourcesRecord>();
             DataTable dt = new DataTable();
@@ -765,7 +764,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -857,7 +856,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
@@ -928,7 +927,7 @@ namespace Nature.DAL
                 ResourcesRecord record = new ResourcesRecord();
                 record.Categoryid = Convert.ToInt32(dr["categoryid"]);
                 record.Fileid = Convert.ToInt32(dr["fileid"]);
-                record.Parentid = Convert.ToInt32(dr["parentid"]);
+                record.Parentid = Convert.ToInt32(DBUtil.DB2Value(dr["parentid"], 0));
                 record.Filename = Convert.ToString(dr["filename"]);
                 record.Downloads = Convert.ToInt32(dr["downloads"]);
                 record.Author = Convert.ToString(dr["author"]);
