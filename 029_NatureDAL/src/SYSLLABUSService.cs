@@ -138,9 +138,9 @@ namespace Nature.DAL
         /// <returns></returns>
         public static string GetTime(int subid, int conid)
         {
-            // With no ORDER BY, when both a subject row and a -1 row exist, either one may be read
-            // first. The weight is returned as text, or null when there is no row.
-            string sql = "select DEFAULTWEIGHT from SYLLABUS where CONTENTID=@CONTENTID and (SUBJECTID=@SUBJECTID or SUBJECTID=-1)";
+            // Sorting SUBJECTID descending reads the subject row before the -1 row when both
+            // exist. The weight is returned as text, or null when there is no row.
+            string sql = "select DEFAULTWEIGHT from SYLLABUS where CONTENTID=@CONTENTID and (SUBJECTID=@SUBJECTID or SUBJECTID=-1) order by SUBJECTID DESC";
             IDBHelper db = DBUtil.GetInstance();
             DbParameter[] dbps = { db.MakeInParam("CONTENTID", conid), db.MakeInParam("SUBJECTID", subid) };
             using (IDataReader dr = db.ExecuteReader(sql, dbps))
