@@ -448,8 +448,8 @@ namespace Nature.DAL
 
             if (searchParams.ContainsKey("position_begin") || searchParams.ContainsKey("position_end"))
             {
-                string posBegin = searchParams["position_begin"];
-                string posEnd = searchParams["position_end"];
+                string posBegin = searchParams.ContainsKey("position_begin") ? searchParams["position_begin"] : string.Empty;
+                string posEnd = searchParams.ContainsKey("position_end") ? searchParams["position_end"] : string.Empty;
                 DataTable dtResult = dt.Clone();
 
                 foreach (DataRow drResult in dt.Rows)
@@ -687,8 +687,8 @@ namespace Nature.DAL
 
             if (searchParams.ContainsKey("position_begin") || searchParams.ContainsKey("position_end"))
             {
-                string posBegin = searchParams["position_begin"];
-                string posEnd = searchParams["position_end"];
+                string posBegin = searchParams.ContainsKey("position_begin") ? searchParams["position_begin"] : string.Empty;
+                string posEnd = searchParams.ContainsKey("position_end") ? searchParams["position_end"] : string.Empty;
                 DataTable dtResult = dt.Clone();
 
                 foreach (DataRow drResult in dt.Rows)
@@ -744,6 +744,7 @@ namespace Nature.DAL
             string strJoinTable = string.Empty;
             string condition = string.Empty;
             bool searchUntested = false;
+            dir = (dir != null && "desc".Equals(dir.Trim(), StringComparison.OrdinalIgnoreCase)) ? "desc" : "asc";
             if (!string.IsNullOrEmpty(sort))
             {
                 if (sort.Trim() == "userCode")
@@ -821,6 +822,7 @@ namespace Nature.DAL
             tempStr += " inner join userinfo u on teststudent.studentuserid=u.userid ";
             tempStr += " inner join TestArrange ta on teststudent.TestArrangeID=ta.TestArrangeID ";
             tempStr += " left join answersheet on u.name=answersheet.studentid and answersheet.paperid=teststudent.paperid ";
+            tempStr += " left join View_answersheet_Score as viewScore on u.name=viewScore.studentid and viewScore.paperid=teststudent.paperid ";
             tempStr += strJoinDetail;
             tempStr += " where teststudent.paperid =@paperid ";
             if (searchUntested)
@@ -1113,8 +1115,8 @@ namespace Nature.DAL
 
             if (searchParams.ContainsKey("position_begin") || searchParams.ContainsKey("position_end"))
             {
-                string posBegin = searchParams["position_begin"];
-                string posEnd = searchParams["position_end"];
+                string posBegin = searchParams.ContainsKey("position_begin") ? searchParams["position_begin"] : string.Empty;
+                string posEnd = searchParams.ContainsKey("position_end") ? searchParams["position_end"] : string.Empty;
                 DataTable dtResult = dt.Clone();
 
                 foreach (DataRow drResult in dt.Rows)
@@ -1164,6 +1166,7 @@ namespace Nature.DAL
             string strJoinDetail = string.Empty;
             string strJoinTable = string.Empty;
             bool searchUntested = false;
+            dir = (dir != null && "desc".Equals(dir.Trim(), StringComparison.OrdinalIgnoreCase)) ? "desc" : "asc";
             if (!string.IsNullOrEmpty(sort))
             {
                 if (sort.Trim() == "userCode")
@@ -1707,11 +1710,16 @@ namespace Nature.DAL
             string strSql2 = "select count(*) as number from teststudent as ts ";
             strSql2 += " inner join userinfo on ts.studentuserid=userinfo.userid";
             strSql2 += " left join answersheet ash on ash.paperid=ts.paperid and userinfo.name=ash.studentid";
+            strSql2 += " left join View_Answersheet_score as viewScore on userinfo.name=viewScore.studentid and viewScore.paperid=ts.paperid ";
             strSql2 += " inner join testarrange tt on ts.testarrangeid=tt.testarrangeid";
             strSql2 += " inner join paper p on tt.paperid=p.paperid";
             if (type == "task")
             {
                 strSql2 += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode=-1 ";
+            }
+            else
+            {
+                strSql2 += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode between 0 and 10 ";
             }
             strSql2 += " inner join paperdesign pd on pd.paperdesignid=p.paperdesignid";
             strSql2 += " where ts.studentuserid=@studentid  and p.DeleteFlag=0 ";
@@ -1922,7 +1930,7 @@ namespace Nature.DAL
                 {
                     if (kvp.Value == "-1")
                     {
-                        condition += " and u.NAME not in(select STUDENTID from ANSWERSHEET where PaperID = teststudent.paperid) and  v.maxScore is null ";
+                        condition += " and u.NAME not in(select STUDENTID from ANSWERSHEET where PaperID = ts.paperid) and  a.maxScore is null ";
                     }
                     else if (kvp.Value == "3")
                     {
@@ -1930,15 +1938,15 @@ namespace Nature.DAL
                     }
                     else if (kvp.Value == "4")
                     {
-                        condition += " and CAST(v.maxScore as decimal(9,1))>=pd.passingscore  ";
+                        condition += " and CAST(a.maxScore as decimal(9,1))>=pd.passingscore  ";
                     }
                     else if (kvp.Value == "5")
                     {
-                        condition += " and CAST(v.maxScore as decimal(9,1))<pd.passingscore  ";
+                        condition += " and CAST(a.maxScore as decimal(9,1))<pd.passingscore  ";
                     }
                     else
                     {
-                        condition += " and teststudent.CommitStatus=" + Convert.ToInt32(kvp.Value) + " ";
+                        condition += " and ts.CommitStatus=" + Convert.ToInt32(kvp.Value) + " ";
                     }
                 }
                 else if (kvp.Key == "BranchGroupID")
@@ -2005,7 +2013,7 @@ namespace Nature.DAL
 
             if (historyScore)
             {
-                strSql += " inner join TESTSTUDENT_HISTORY th on th.paperid = teststudent.paperid and teststudent.studentuserid=th.studentuserid";
+                strSql += " inner join TESTSTUDENT_HISTORY th on th.paperid = ts.paperid and ts.studentuserid=th.studentuserid";
             }
 
             strSql += strJoinTable;
@@ -2023,7 +2031,7 @@ namespace Nature.DAL
             strSql += strJoinDetail2;
 
             strSql2 += strSql;
-            strSql2 += " and userid not in (select top " + start + " u.userid from answersheet a " + strSql + "group by u.userid,u.name,u.chinesename order by u.userid  )";
+            strSql2 += " and userid not in (select top " + start + " u.userid from View_answersheet_score a " + strSql + "group by u.userid,u.name,u.chinesename order by u.userid  )";
             strSql2 += " group by u.userid,u.name,u.chinesename,u.usercode ";
             strSql2 += " order by u.userid ";
 
@@ -2038,7 +2046,7 @@ namespace Nature.DAL
 
             if (historyScore)
             {
-                strSql3 += " inner join TESTSTUDENT_HISTORY th on th.paperid = teststudent.paperid and teststudent.studentuserid=th.studentuserid";
+                strSql3 += " inner join TESTSTUDENT_HISTORY th on th.paperid = ts.paperid and ts.studentuserid=th.studentuserid";
             }
 
             strSql3 += strJoinTable;
@@ -2130,7 +2138,7 @@ namespace Nature.DAL
                     int userGroupID = 0;
                     if (int.TryParse(kvp.Value, out userGroupID))
                     {
-                        strJoinDetail = " and teststudent.studentuserid in (select userid from groupuser where groupid in(" + userGroupID + ")) ";
+                        strJoinDetail = " and ts.studentuserid in (select userid from groupuser where groupid in(" + userGroupID + ")) ";
                     }
                 }
                 else if (kvp.Key.Length >= "field_".Length && kvp.Key.Substring(0, "field_".Length).Equals("field_"))
@@ -2268,6 +2276,8 @@ namespace Nature.DAL
             strSql += strJoinTable;
             strSql += " inner join testsetting setting on setting.paperid=pa.paperid and setting.category=11";
             strSql += " inner join paperdesign pd on pd.paperdesignid=pa.paperdesignid ";
+            strSql += " left join teststudent on teststudent.paperid=pa.paperid and teststudent.studentuserid=u.userid ";
+            strSql += " left join view_answersheet_score v on u.name=v.studentid and v.paperid=pa.paperid ";
             if (historyScore)
             {
                 strSql += " inner join TESTSTUDENT_HISTORY th on th.paperid = teststudent.paperid and teststudent.studentuserid=th.studentuserid";
@@ -2275,6 +2285,7 @@ namespace Nature.DAL
             strSql += " where 1=1 ";
             strSql2 += strSql;
             strSql2 += strWhere;
+            strSql2 += condition;
             strSql2 += " order by pa.paperid, u.userid ";
 
             IDBHelper myDB = DBUtil.GetInstance();
