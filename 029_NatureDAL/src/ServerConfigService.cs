@@ -52,8 +52,7 @@ namespace Nature.DAL
             IDBHelper instance = DBUtil.GetInstance();
             DbParameter[] parameteres = new DbParameter[] { instance.MakeInParam("name", id), instance.MakeInParam("status", status) };
             DataTable dt = new DataTable();
-            instance.Fill(dt, cmdText, parameteres);
-            if (dt.Rows.Count > 0)
+            if (instance.ExecuteNonQuery(cmdText, parameteres) > 0)
             {
                 return true;
             }
