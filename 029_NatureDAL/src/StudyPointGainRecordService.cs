@@ -41,9 +41,8 @@ namespace Nature.DAL
         }
 
         /// <summary>
-        /// Pages by skipping the first start studentids of the same filtered, newest-first order,
-        /// then taking limit rows. Example: start 20, limit 10 gives rows 21 to 30 when each
-        /// student has one record.
+        /// Pages by skipping the first start records of the same filtered, newest-first order,
+        /// then taking limit rows. Example: start 20, limit 10 gives rows 21 to 30.
         /// </summary>
         public static List<StudyPointGainRecord> GetStudyPointGainRecordList(int studentid, string StudyType, string searchName, int start, int limit, out int count)
         {
@@ -73,7 +72,7 @@ namespace Nature.DAL
             }
             // The skip list repeats the where filter so that the skipped rows come from the same
             // filtered set. Its parameters are bound once and shared by both uses.
-            sqlStr = sqlStr + " and studentid not in(select top " + start + " studentid from StudyPointGainRecord spgr inner join userinfo u on spgr.studentid=u.userid where 1=1 " + where + " order by modifydatetime desc ) ";
+            sqlStr = sqlStr + " and not exists(select 1 from (select top " + start + " spgr.studentid, spgr.studyPointType, spgr.ID from StudyPointGainRecord spgr inner join userinfo u on spgr.studentid=u.userid where 1=1 " + where + " order by modifydatetime desc ) skipped where skipped.studentid=spgr.studentid and skipped.studyPointType=spgr.studyPointType and skipped.ID=spgr.ID) ";
             sqlStr += where;
             sqlStr += " order by modifydatetime desc ";
             sqlCount += where;
