@@ -743,7 +743,7 @@ set identity_insert TESTARRANGE off";
             #endregion
             //获取记录SQL
             string sql = "";
-            string view = @"inner join Paper p on ta.PaperID=p.Paperid 
+            string view = @"inner join Paper p on p.DeleteFlag=0 and ta.PaperID=p.Paperid 
  inner join PaperDesign pd on p.PaperDesignID=pd.PaperDesignID";
             // Paging uses TOP with NOT IN. The outer query takes `limit` rows and skips the IDs
             // returned by an inner TOP `start` query that has the same conditions and order. For
@@ -769,7 +769,7 @@ from TestArrange ta
 
             //获取数量SQL
             string sqlCount = @"select count(*) number from TestArrange ta 
- inner join Paper p on ta.PaperID=p.Paperid 
+ inner join Paper p on p.DeleteFlag=0 and ta.PaperID=p.Paperid 
  inner join PaperDesign pd on p.PaperDesignID=pd.PaperDesignID 
  where 1=1 ";
             sqlCount += condition;
@@ -1112,9 +1112,9 @@ from TestArrange ta
             // Status mapping as coded:
             if (status == 0)
             {
-                sql += " and RegStatus>=@status";
-                sql2 += " and RegStatus>=@status";
-                sqlcount += " and RegStatus>=@status";
+                sql += " and RegStatus<=@status";
+                sql2 += " and RegStatus<=@status";
+                sqlcount += " and RegStatus<=@status";
                 paras.Add(dbHelper.MakeInParam("status", status));
             }
             else if (status < 3)
