@@ -614,7 +614,7 @@ namespace Nature.DAL
 
             if (searchParams.ContainsKey("roleID"))
             {
-                sqlWhere = sqlWhere + " and u.userid in (select userid from userrole where roleid=" + DALUtil.CheckIntArray(searchParams["roleID"]) + ") ";
+                sqlWhere = sqlWhere + " and (u.userid in (select userid from userrole where roleid=" + DALUtil.CheckIntArray(searchParams["roleID"]) + ") or u.userid in (select userid from groupuser gu1 inner join grouprole gr1 on gu1.groupid=gr1.groupid where gr1.roleid=" + DALUtil.CheckIntArray(searchParams["roleID"]) + ")) ";
             }
 
             from = " from userinfo u" + includeGroups;
@@ -678,7 +678,7 @@ namespace Nature.DAL
 
             if (searchParams.ContainsKey("roleID"))
             {
-                sqlWhere = sqlWhere + " and u.userid in (select userid from userrole where roleid=" + DALUtil.CheckIntArray(searchParams["roleID"]) + ") ";
+                sqlWhere = sqlWhere + " and (u.userid in (select userid from userrole where roleid=" + DALUtil.CheckIntArray(searchParams["roleID"]) + ") or u.userid in (select userid from groupuser gu1 inner join grouprole gr1 on gu1.groupid=gr1.groupid where gr1.roleid=" + DALUtil.CheckIntArray(searchParams["roleID"]) + ")) ";
             }
             from += sqlCondition;
             string sql = "select u.userid \n" + from + "\n" + sqlWhere;
@@ -818,13 +818,12 @@ union
  where rr2.rightid=71 
 ) as Users 
 where userid not in(select studentuserid from teststudent where paperid=@paperid
-)
+)"+(string.IsNullOrEmpty(groupids) ? "" : " and userid in (select userid from groupuser where groupid in(" + DALUtil.CheckIntArray(groupids) + ")) ")+@"
 order by userid
 ) as preUsers
 ) ,0)";
-                             // The group filter is applied to the outer page but not to the inner
-                             // query that finds the key, and not to ids already counted for
-                             // earlier pages.
+                             // The group filter is applied to the outer page as well as to the
+                             // inner query that finds the key.
                              if (!string.IsNullOrEmpty(groupids))
 				 {
 				sql=sql+" and userid in (select userid from groupuser where groupid in("+DALUtil.CheckIntArray(groupids)+")) ";
@@ -1386,7 +1385,7 @@ order by userid
               string  sql = " select top 1 TestArrangeID from TESTARRANGE ta where (TestBeginTime between (select TestBeginTime from TESTARRANGE where TestArrangeID=@TestArrangeID) ";
               sql += " and (select TestEndTime from TESTARRANGE where TestArrangeID=@TestArrangeID)  ";
               sql += "  or TestEndTime between (select TestBeginTime from TESTARRANGE where TestArrangeID=@TestArrangeID) ";
-              sql += "  and (select TestEndTime from TESTARRANGE where TestArrangeID=@TestArrangeID)) and ta.TestArrangeID<>@TestArrangeID   ";
+              sql += "  and (select TestEndTime from TESTARRANGE where TestArrangeID=@TestArrangeID) or (TestBeginTime <= (select TestBeginTime from TESTARRANGE where TestArrangeID=@TestArrangeID) and TestEndTime >= (select TestEndTime from TESTARRANGE where TestArrangeID=@TestArrangeID))) and ta.TestArrangeID<>@TestArrangeID   ";
               // userID is an int, so putting it directly into the SQL can only add digits.
               sql = sql + "  and ta.TestArrangeID in(select  TestArrangeID from TESTSTUDENT where StudentUserID=" + userID + ") and IsFreeTimeStart=0 ";
               sql += " and ta.PaperID = (select PaperID from PAPER where PAPERID=ta.PaperID and DeleteFlag=0)";
