@@ -286,9 +286,10 @@ where ta.PaperID =@paperID ";
             string strSql = @"select " + grd + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType ,ts.PaperID,ts.TestArrangeID,ts.Position,ts.TotalProblems 
  from TestStudent ts inner join UserInfo u on u.UserID=ts.StudentUserID where ts.PaperID=@paperID and u.userid in (select UserID from GroupUser where GroupID in (" + groupIDs + "))";
 
-            // The inner TOP has no ORDER BY, so which rows count as "the first start" is up to the
-            // server and pages may overlap or skip rows.
-            strSql += " and u.UserID not in (select top " + start.ToString() + " StudentUserID from TestStudent where PaperID=@paperID and StudentUserID in (select UserID from GroupUser where GroupID in (" + groupIDs + ")) )";
+            // The inner TOP and the outer query share one ORDER BY on the student id, so the
+            // "first start" rows and the page follow the same order.
+            strSql += " and u.UserID not in (select top " + start.ToString() + " StudentUserID from TestStudent where PaperID=@paperID and StudentUserID in (select UserID from GroupUser where GroupID in (" + groupIDs + ")) order by StudentUserID asc )";
+            strSql += " order by ts.StudentUserID asc ";
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
@@ -332,7 +333,8 @@ where ta.PaperID =@paperID ";
             string strSql = @"select  " + grd + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType,ts.PaperID,ts.TestArrangeID,ts.Position,ts.TotalProblems  
  from TestStudent ts inner join UserInfo u on u.UserID=ts.StudentUserID where ts.TestArrangeID in (" + arrangeIDs + ")";
 
-            strSql += " and u.UserID not in (select top " + start.ToString() + " StudentUserID from TestStudent where TestArrangeID in (" + arrangeIDs + ")  ) ";
+            strSql += " and u.UserID not in (select top " + start.ToString() + " StudentUserID from TestStudent where TestArrangeID in (" + arrangeIDs + ") order by StudentUserID asc ) ";
+            strSql += " order by ts.StudentUserID asc ";
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
