@@ -69,7 +69,7 @@ namespace Nature.DAL
             string str="";
             if (rand > 0)
             {
-                str = "update usertextsettings set Settings=@Settings where userid=@userid";
+                str = "update usertextsettings set Settings=@Settings where userid=@userid and [name]=''";
                 IDBHelper dbHelper1 = DBUtil.GetInstance();
                 DbParameter[] parm = new DbParameter[] 
             {
