@@ -30,10 +30,9 @@ namespace Nature.DAL
                 userAnswer.UserID = Convert.ToInt32(row[0]);
                 userAnswer.ProblemID = Convert.ToInt32(row[1]);
                 userAnswer.Result = DBUtil.DB2Value(row[2], "").ToString();
-                // Unlike GetAnswerByID, FavoriteID and Score have no DBNull fallback here, so a
-                // row with either NULL makes this throw.
-                userAnswer.FavoriteID = Convert.ToInt32(row[3]);
-                userAnswer.Score = double.Parse(row[4].ToString());
+                // As in GetAnswerByID, FavoriteID and Score fall back to 0 when the column is NULL.
+                userAnswer.FavoriteID = Convert.ToInt32(Util.DBUtil.DB2Value(row[3], 0));
+                userAnswer.Score = Convert.ToDouble(Util.DBUtil.DB2Value(row[4], 0));
                 userAnswer.Description = Util.DBUtil.DB2Value(row[5], "").ToString();
                 userAnswer.LastUpdated = Convert.ToDateTime(row[6]);
                 list.Add(userAnswer);
