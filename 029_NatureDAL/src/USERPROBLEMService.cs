@@ -60,8 +60,8 @@ namespace Nature.DAL
                 USERPROBLEM model = new USERPROBLEM();
                 model.UserID = Convert.ToInt32(theRow["UserID"]);
                 model.ProblemID = Convert.ToInt32(theRow["ProblemID"]);
-                // FavoriteID is not read here, so every model in this list keeps its default
-                // FavoriteID.
+                // A null FavoriteID or Point becomes -1, so -1 marks "not set".
+                model.FavoriteID = Convert.ToInt32(DBUtil.DB2Value(theRow["FavoriteID"], -1));
                 model.Point = Convert.ToInt32(DBUtil.DB2Value(theRow["Point"], -1));
                 model.Description = DBUtil.DB2Value(theRow["Description"], "").ToString();
                 model.LastUpdated = Convert.ToDateTime(theRow["LastUpdated"]);
