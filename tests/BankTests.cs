@@ -115,6 +115,14 @@ public class BankTests(Site site)
         var fields = new[] { ("courseIDs", course.ToString()), ("type", "courseSetting"), ("start", "0"), ("limit", "50") };
         Assert.Contains("\"success\":true", await admin.Post(Course, [("action", "coursePermissionsSave"), ("userIDs", userID), .. fields]));
         Assert.Contains("\"userName\":\"" + user + "\"", await admin.Post(Course, [("action", "getPermissionsUserList"), .. fields]));
+        var (_, other, _, _) = await NewCourse();
+        var both = new List<string>();
+        for (int i = 0; i < 2; i++)
+            both.Add(Json(await admin.Post("UserSave.ashx", ("action", "userBasicInfoSave"), ("userName", Name("u")), ("trueName", "t"), ("userCode", Name("c")),
+                ("pwd", "Abc12345"), ("confirmPwd", "Abc12345"), ("groupIDs", ""))).GetProperty("userID").GetInt32().ToString());
+        (string, string)[] two = [("courseIDs", course + "," + other), ("type", "courseSetting"), ("start", "2"), ("limit", "1")];
+        await admin.Post(Course, [("action", "coursePermissionsSave"), ("userIDs", string.Join(",", both)), .. two]);
+        Assert.Contains("\"userID\":" + both[1] + ",", await admin.Post(Course, [("action", "getPermissionsUserList"), .. two]));
         await admin.Post(Course, [("action", "delAutherUsers"), ("userIDs", userID), .. fields]);
         Assert.DoesNotContain(user, await admin.Post(Course, [("action", "getPermissionsUserList"), .. fields]));
     }

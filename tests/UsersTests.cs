@@ -33,9 +33,9 @@ public class UsersTests(Site site)
             ("pwd", password), ("confirmPwd", password), ("userCode", name), ("userMobile", ""), ("userMail", ""),
             ("groupIDs", groupIDs)), "userID");
 
-    static async Task<int> NewRole(HttpClient admin, string name, string permissions) =>
+    static async Task<int> NewRole(HttpClient admin, string name, string permissions, string groupIDs = "") =>
         Id(await admin.Post("RoleSave.ashx", ("roleName", name), ("description", ""), ("permissions", permissions),
-            ("groupIDs", "")), "roleID");
+            ("groupIDs", groupIDs)), "roleID");
 
     static Task<string> Users(HttpClient admin, int groupID) =>
         admin.Post(UserPage, ("action", "getUserListByGroupID"), ("groupID", groupID.ToString()));
@@ -127,7 +127,11 @@ public class UsersTests(Site site)
     {
         var admin = await site.Admin();
         var roleName = NewName();
-        var roleID = await NewRole(admin, roleName, "2");
+        var group = await NewGroup(admin, NewName());
+        var member = await NewUser(admin, NewName(), "Pass1234", group.ToString());
+        var roleID = await NewRole(admin, roleName, "2", group.ToString());
+        Assert.Contains($"\"userID\":{member},", await admin.Post(UserPage, ("action", "getUserListByGroupID"),
+            ("param", $"{{\"roleID\":\"{roleID}\"}}"), ("start", "0"), ("limit", "20")));
         Assert.Contains($"{{\"roleid\":{roleID},\"name\":\"{roleName}\"}}", await admin.Post("users.ashx", ("action", "GetRoleList")));
         var name = NewName();
         var userID = await NewUser(admin, name, "Pass1234");

@@ -955,7 +955,8 @@ namespace Nature.DAL {
 			//增加roleid参数
 			if ( searchParams.ContainsKey("roleID"))
 			{
-				sqlWhere += " and u.userid in (select userid from userrole where roleid=" + Convert.ToInt32(searchParams["roleID"]) + ") \n";
+				int roleID = Convert.ToInt32(searchParams["roleID"]);
+				sqlWhere += " and (u.userid in (select userid from userrole where roleid=" + roleID + ") or u.userid in (select userid from groupuser gu1 inner join grouprole gr1 on gu1.groupid=gr1.groupid where gr1.roleid=" + roleID + ")) \n";
 			}
 			if (searchParams.ContainsKey("IsTeacherRole"))
 			{
@@ -996,8 +997,8 @@ namespace Nature.DAL {
 				u.Lastupdated = Convert.ToDateTime(dr["LastUpdated"]);
 				u.LastContacted = DBUtil.DBDateTime2Null(dr["LastContacted"]);
 				u.CreateID = Convert.ToInt32(DBUtil.DB2Value(dr["CreateID"], 0));
-				u.Mobile = DBUtil.DB2Value(dr["Mobile"], "").ToString();
-				u.Mail = DBUtil.DB2Value(dr["Mail"], "").ToString();
+				u.Mobile = DecryptUser(DBUtil.DB2Value(dr["Mobile"], "").ToString());
+				u.Mail = DecryptUser(DBUtil.DB2Value(dr["Mail"], "").ToString());
 				u.Locked = Convert.ToBoolean(DBUtil.DB2Value(dr["Locked"], false));
 				users.Add(u);
 			}
@@ -1339,7 +1340,7 @@ namespace Nature.DAL {
 		{
 			userNames = userNames.TrimEnd(',');
 			IDBHelper db = DBUtil.GetInstance();
-			string strQuery = "update UserInfo set Locked = @Locked,lastupdated=getdate() where Name not in(" + userNames + ") ";
+			string strQuery = "update UserInfo set Locked = @Locked,lastupdated=getdate() where Name not in(" + ToSqlStringList(userNames) + ") ";
 			//增加过滤考试管理员账号
 			strQuery += "and USERID not in (select USERID from UserRole where RoleID = 0 union select USERID from GroupUser gu inner join GroupRole gr on gu.GroupID = gr.GroupID  where gr.RoleID = 0)";
 			db.ExecuteNonQuery(strQuery,
@@ -1723,9 +1724,10 @@ namespace Nature.DAL {
 	
 				sqlPaging = "select top "+limit+" u.userid,u.[name],u.usercode,u.chinesename from UserInfo u "
 					+sqlMain+" where "+courseIDStr +" ";
-				sqlPaging +=" and u.userid not in (select top "+start+" u.userid from UserInfo u "+sqlMain+" where u.UserID in (select UserID from CoursesUsers where CourseID in (" + courseIDs + ") or CourseID =-1 " + whereStr3 + ") "+sqlWhere+" )";
+				sqlPaging +=" and u.userid not in (select top "+start+" u.userid from UserInfo u "+sqlMain+" where "+courseIDStr+" "+sqlWhere+" order by u.userid )";
 		
 				sqlPaging += sqlWhere;
+				sqlPaging += " order by u.userid";
 				
 				//获取总数
 				sqlCount = " select count(*) number from UserInfo u " + sqlMain + " where " + courseIDStr + " ";
@@ -1804,7 +1806,7 @@ namespace Nature.DAL {
 	
 			if ( dicParam.ContainsKey("roleID"))
 			{
-				sqlWhere = sqlWhere + " and u.userid in (select userid from userrole where roleid=" + Convert.ToInt32(dicParam["roleID"]) + ") ";
+				sqlWhere = sqlWhere + " and (u.userid in (select userid from userrole where roleid=" + Convert.ToInt32(dicParam["roleID"]) + ") or u.userid in (select userid from groupuser gu1 inner join grouprole gr1 on gu1.groupid=gr1.groupid where gr1.roleid=" + Convert.ToInt32(dicParam["roleID"]) + ")) ";
 			}
 			
 			if (!string.IsNullOrEmpty(groupID) && !"root".Equals(groupID))
