@@ -69,8 +69,8 @@ namespace Nature.DAL.Util
         }
 
         /// <summary>
-        /// The connection is opened if closed but never closed here, and the command gets no
-        /// transaction.
+        /// The connection is opened if closed but never closed here, and the command joins the
+        /// running transaction, if any.
         /// </summary>
         int IDBHelper.ExecuteNonQuery(string sqlQuery)
         {
@@ -81,7 +81,10 @@ namespace Nature.DAL.Util
 
             using (OdbcCommand command = new OdbcCommand(sqlQuery, connection))
             {
-
+                if (isInTransaction)
+                {
+                    command.Transaction = transaction;
+                }
                 return command.ExecuteNonQuery();
             }
 
@@ -100,6 +103,10 @@ namespace Nature.DAL.Util
             }
             using (OdbcCommand command = new OdbcCommand(sqlQuery, connection))
             {
+                if (isInTransaction)
+                {
+                    command.Transaction = transaction;
+                }
                 if (dbParameters != null)
                 {
                     command.Parameters.Clear();
