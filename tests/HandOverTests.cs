@@ -86,6 +86,24 @@ public class HandOverTests(Site site)
     }
 
     [Fact]
+    public async Task EarlyStartReachesTheStudentsLogin()
+    {
+        var admin = await site.Admin();
+        var student = NewName();
+        var arrange = NewExam(student, await NewUser(admin, student));
+        Site.Sql("insert into testsetting(PaperID,Status,TestMode,Settings) select PaperID,0,0,'<TESTSETTING><DelayLimit Used=\"true\">15</DelayLimit><SubmitLimit Used=\"false\">30</SubmitLimit>"
+            + "<ProblemDisplay RandomPartition=\"false\" RandomProblem=\"false\" RandomOption=\"false\" /><AnswerPublish Type=\"1\" PublishDate=\"2010-11-21\" />"
+            + $"<ScorePublish Type=\"1\" PublishDate=\"2010-11-21\" /></TESTSETTING>' from testarrange where testarrangeid={arrange}");
+        // the arrangement is read before the proctor starts it now, an hour after its set beginning: the student is not late
+        Assert.Contains("\"isValid\":true", await Client(site.NewClient(), "ValidateAdminTeacherPwd", student,
+            $"<arrangeID>{arrange}</arrangeID><pAdminUserName>vendoradmin</pAdminUserName><pAdminPwd>admin123</pAdminPwd>"));
+        await site.NewClient().Post("ServerConfigService.asmx/updateArrangeExamBeginTime", ("teacherid", "1"), ("arrangeID", arrange.ToString()),
+            ("position", "pc1"), ("now", DateTime.Now.ToString("s")));
+        await Client(site.NewClient(), "EnterTestArrange", student, $"<arrangeID>{arrange}</arrangeID><position>pc1</position><clientVer>2.5</clientVer>");
+        Assert.Equal("StudentLogin", Site.Sql($"select eventtype from examlog where testarrangeid={arrange} and eventtype like 'StudentLogin%'"));
+    }
+
+    [Fact]
     public async Task BoundQQAndWeChatLeaveTheMobileAlone()
     {
         var student = NewName();

@@ -213,6 +213,7 @@ namespace Nature.BLL
             // Writes back the whole arrangement with only TestBeginTime changed; every other field
             // is saved exactly as it was read.
             TestArrangeService.UpdateArrange(arrangeID, ta.TestArrangeName, ta.TestBeginTime, ta.TestEndTime, ta.IsFreeTimeStart, ta.AdminUserID, ta.PaperID);
+            CacheManager.Remove_TestArrange(arrangeID);//修改数据库后删除值
 
 
             #region 增加日志
