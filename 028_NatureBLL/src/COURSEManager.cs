@@ -539,6 +539,7 @@ namespace Nature.BLL
 
         public static int AddCourse(COURSE course, bool createContent)
         {
+            List<COURSE> cached = CacheManager.GetCache_Courses();
             int courseId = COURSEService.AddCourse( course );
             course.CourseID = courseId;
             course.SN = COURSEService.GetCourseById(courseId).SN;
@@ -561,7 +562,7 @@ namespace Nature.BLL
                     Course_FeaManager.AddCourseFeaturePartitions(courseId, fp.FeaturepartitionID, 0);
                 }
             }
-            CacheManager.GetCache_Courses().Add(course);
+            cached.Add(course);
             return courseId;
         }
 
