@@ -64,67 +64,14 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             jObj.setAttribute("Weixin", loginUser.WEIXIN);
             jObj.setAttribute("QQ", loginUser.QQ);
             //在线信息
-            Application.Lock();
-            try
-            {
-                Hashtable htOnline = (Hashtable)Application["Online"];
-                if (htOnline == null)
-                {
-                    htOnline = new Hashtable();
-                    Application["Online"] = htOnline;
-
-                }
-                if (htOnline.ContainsKey(user_id))
-                {
-                    htOnline[user_id] = Session.SessionID;
-                }
-                else
-                {
-                    htOnline.Add(user_id, Session.SessionID);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("Online", user_id, Session.SessionID);
 
 
             //在线用户通过Token太快，Application["Online"]的Safe模式有问题，需要同步等一下的解决方案
             System.Threading.Thread.Sleep(50);
 
 
-            Application.Lock();
-            try
-            {
-                Hashtable htToken = null;
-                try
-                {
-                    htToken = (Hashtable)Application["tokenOnline"];
-
-                }
-                catch (Exception)
-                {
-
-                }
-                if (htToken == null)
-                {
-                    htToken = new Hashtable();
-                    Application["tokenOnline"] = htToken;
-
-                }
-                if (htToken.ContainsKey(loginUser.UserID))
-                {
-                    htToken[loginUser.UserID] = oauth;
-                }
-                else
-                {
-                    htToken.Add(loginUser.UserID, oauth);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("tokenOnline", loginUser.UserID, oauth);
 
             //Cookies
             FormsAuthenticationTicket tk = new FormsAuthenticationTicket(1, loginUser.Name,DateTime.Now, DateTime.Now.AddMinutes(60), false, user_id.ToString());
@@ -240,29 +187,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Session[SessionList.LoginUserID] = user_id;
             Session[SessionList.Practice_LoginUserID] = user_id;
             //在线信息
-            Application.Lock();
-            try
-            {
-                Hashtable htOnline = (Hashtable)Application["Online"];
-                if (htOnline == null)
-                {
-                    htOnline = new Hashtable();
-                    Application["Online"] = htOnline;
-
-                }
-                if (htOnline.ContainsKey(user_id))
-                {
-                    htOnline[user_id] = Session.SessionID;
-                }
-                else
-                {
-                    htOnline.Add(user_id, Session.SessionID);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("Online", user_id, Session.SessionID);
 
 
             //在线用户通过Token太快，Application["Online"]的Safe模式有问题，需要同步等一下的解决方案
@@ -270,29 +195,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
 
 
-            Application.Lock();
-            try
-            {
-                Hashtable htToken = (Hashtable)Application["tokenOnline"];
-                if (htToken == null)
-                {
-                    htToken = new Hashtable();
-                    Application["tokenOnline"] = htToken;
-
-                }
-                if (htToken.ContainsKey(loginUser.UserID))
-                {
-                    htToken[loginUser.UserID] = oauth;
-                }
-                else
-                {
-                    htToken.Add(loginUser.UserID, oauth);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("tokenOnline", loginUser.UserID, oauth);
 
             //Cookies
             FormsAuthenticationTicket tk = new FormsAuthenticationTicket(1, loginUser.Name, DateTime.Now, DateTime.Now.AddMinutes(60), false, user_id.ToString());
@@ -581,29 +484,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Session[SessionList.LoginUserID] = user_id;
             Session[SessionList.Practice_LoginUserID] = user_id;
             //在线信息
-            Application.Lock();
-            try
-            {
-                Hashtable htOnline = (Hashtable)Application["Online"];
-                if (htOnline == null)
-                {
-                    htOnline = new Hashtable();
-                    Application["Online"] = htOnline;
-
-                }
-                if (htOnline.ContainsKey(user_id))
-                {
-                    htOnline[user_id] = Session.SessionID;
-                }
-                else
-                {
-                    htOnline.Add(user_id, Session.SessionID);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("Online", user_id, Session.SessionID);
 
 
             //在线用户通过Token太快，Application["Online"]的Safe模式有问题，需要同步等一下的解决方案
@@ -611,29 +492,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
 
 
-            Application.Lock();
-            try
-            {
-                Hashtable htToken = (Hashtable)Application["tokenOnline"];
-                if (htToken == null)
-                {
-                    htToken = new Hashtable();
-                    Application["tokenOnline"] = htToken;
-
-                }
-                if (htToken.ContainsKey(loginUser.UserID))
-                {
-                    htToken[loginUser.UserID] = newToken;
-                }
-                else
-                {
-                    htToken.Add(loginUser.UserID, newToken);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("tokenOnline", loginUser.UserID, newToken);
 
             //Cookies
             FormsAuthenticationTicket tk = new FormsAuthenticationTicket(1, loginUser.Name, DateTime.Now, DateTime.Now.AddMinutes(60), false, user_id.ToString());
@@ -946,30 +805,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Session[SessionList.LoginUserID] = user_id;
             Session[SessionList.Practice_LoginUserID] = user_id;
 
-            Application.Lock();
-            try
-            {
-                Hashtable htOnline = (Hashtable)Application["Online"];
-
-                if (htOnline == null)
-                {
-                    htOnline = new Hashtable();
-                    Application["Online"] = htOnline;
-                }
-
-                if (htOnline.ContainsKey(user_id))
-                {
-                    htOnline[user_id] = Session.SessionID;
-                }
-                else
-                {
-                    htOnline.Add(user_id, Session.SessionID);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("Online", user_id, Session.SessionID);
 
             FormsAuthenticationTicket tk = new FormsAuthenticationTicket(1, unionName,
       DateTime.Now, DateTime.Now.AddMinutes(60), false, user_id.ToString());

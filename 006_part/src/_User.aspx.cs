@@ -634,66 +634,16 @@ public partial class CommonCmp_Data_User : Page
         }
         string dtString = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         string loginCode = "";
-        System.Collections.Hashtable htTable = (System.Collections.Hashtable)Application["Online"];
         if (returnCode == BusinessErrorCode.LOGIN_SUCESS)
         {
             //直接计算出用来显示的用户码
             loginCode = BLLUtil.GetMD5Hash(user.Name + ",logintime:" + System.DateTime.Now.ToString("yyyy-MM-dd"));
             int userID = LoginChecker.GetUserID();
             USERManager.ModifyLastContacted(userID); //最后登录时间
-            Application.Lock();
-            try
-            {
-                htTable = (System.Collections.Hashtable)Application["Online"];
-                if (htTable == null)
-                {
-                    htTable = new System.Collections.Hashtable();
-                    Application["Online"] = htTable;
-                }
-                //添加到Application集合中，此即添加到应用服务器中
-                if (htTable.ContainsKey(user.UserID))
-                {
-                    htTable[user.UserID] = Session.SessionID;
-                }
-                else
-                {
-                    htTable.Add(user.UserID, Session.SessionID);
-                }
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("Online", user.UserID, Session.SessionID);
 
             Thread.Sleep(50);
-            Application.Lock();
-            try
-            {
-
-                Hashtable tokenTable = (System.Collections.Hashtable)Application["tokenOnline"];
-                if (tokenTable == null)
-                {
-                    tokenTable = new System.Collections.Hashtable();
-                    Application["tokenOnline"] = tokenTable;
-                }
-                //添加到Application集合中，此即添加到应用服务器中
-                if (tokenTable.ContainsKey(user.UserID))
-                {
-                    tokenTable[user.UserID] = token;
-                }
-                else
-                {
-                    tokenTable.Add(user.UserID, token);
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.Log(Logger.LEVEL.ERROR, "CheckLogin", ex.Message + "\n" + ex.StackTrace);
-            }
-            finally
-            {
-                Application.UnLock();
-            }
+            SetOnlineTable("tokenOnline", user.UserID, token);
 
             returnCode = CheckWeakPasswordStatus(loginType, user, password);//检查弱密码状态。
             if (returnCode == BusinessErrorCode.Login_Password_WeakPassword)
@@ -882,6 +832,28 @@ public partial class CommonCmp_Data_User : Page
         Logger.Log(Logger.LEVEL.WARN, "checkLogin"+Session.SessionID, "errCode:" + returnCode);
 
 
+    }
+
+    /// <summary>
+    /// 添加到Application集合(Online、tokenOnline)中，此即添加到应用服务器中；各登录请求同时写入，须加锁
+    /// </summary>
+    private void SetOnlineTable(string name, object key, object value)
+    {
+        Application.Lock();
+        try
+        {
+            Hashtable table = Application[name] as Hashtable;
+            if (table == null)
+            {
+                table = new Hashtable();
+                Application[name] = table;
+            }
+            table[key] = value;
+        }
+        finally
+        {
+            Application.UnLock();
+        }
     }
 
     private void IssueFormsAuthCookie(USERINFO user)
