@@ -106,11 +106,12 @@ namespace Nature.DAL.Util
                 result += " FROM DUAL ";
             }
 
+            bool wasOpen = dbConnection.State != ConnectionState.Closed;
             this.Open();
             string time = this.ExecuteScalar(CommandType.Text, result, null).ToString();
             // The connection stays open while a transaction is running so that the transaction
-            // survives.
-            if (!inTransaction)
+            // survives, and also when the caller had already opened it.
+            if (!inTransaction && !wasOpen)
             {
                 dbConnection.Close();
             }
@@ -172,6 +173,11 @@ namespace Nature.DAL.Util
             else if (dbConnection.State == ConnectionState.Closed)
             {
                 dbConnection.Open();
+                command.Connection = dbConnection;
+                if (dataAdapter.SelectCommand == null)
+                {
+                    dataAdapter.SelectCommand = new OleDbCommand(string.Empty, dbConnection);
+                }
             }
             return dbConnection;
         }
@@ -217,6 +223,8 @@ namespace Nature.DAL.Util
             OleDbParameter param = null;
             if (targetValue == null)
             {
+                param = new OleDbParameter(targetFiled, OleDbType.VarChar);
+                param.Value = DBNull.Value;
                 return param;
             }
 
