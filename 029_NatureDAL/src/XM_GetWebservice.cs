@@ -150,10 +150,12 @@ namespace Nature.DAL
                     dbHelper.MakeInParam("StaffPosition",allactivestaff.StaffPosition),
                     dbHelper.MakeInParam("Trade",allactivestaff.Trade)
                 };
+            dbHelper.ExecuteNonQuery(sql, parameters);
+
             sql = "if exists (select userID from Userinfo where userCode=@StaffNo)" + Environment.NewLine;
-            sql += "   update Course Set ChineseName=@StaffName where userCode=@StaffNo" + Environment.NewLine;
+            sql += "   update Userinfo Set ChineseName=@StaffName where userCode=@StaffNo" + Environment.NewLine;
             sql += "else" + Environment.NewLine;
-            sql += " insert into User(Name,UserCode,ChineseName) values(@StaffNo,@StaffNo,@StaffName)";
+            sql += " insert into Userinfo(Name,UserCode,ChineseName) values(@StaffNo,@StaffNo,@StaffName)";
             parameters = new DbParameter[]
                 {
                     dbHelper.MakeInParam("StaffNo",allactivestaff.StaffNo),
