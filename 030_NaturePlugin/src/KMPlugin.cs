@@ -131,7 +131,7 @@ namespace Nature.Plugin
                         string productID = "";
                         string productName = "数学期末考试补考费";
                         double fee = 0;
-                        fee = Convert.ToDouble(DAL.TestSettingService.GetTestSetting(delegateID).RegFee);
+                        fee = Convert.ToDouble(DAL.TestSettingService.GetTestSetting(delegateID).RegFee) * 100;
                         productName = PaperManager.GetPaper(delegateID, false).Name + "考试费";
                         productID = GetProductID(delegateID);
 
@@ -303,7 +303,10 @@ namespace Nature.Plugin
                     else//需要进行考试付款处理
                     {
                         sqlShare = "SELECT [PaperID] FROM [KM_Paper_ProductID] where ProductID=@productID";
-                        int paperID = Convert.ToInt32(helperCloud.ExecuteScalar(sqlShare, helperShare.MakeInParam("productID", bill.ProductID)));
+                        object paperObj = helperCloud.ExecuteScalar(sqlShare, helperShare.MakeInParam("productID", bill.ProductID));
+                        if (paperObj == null || DBNull.Value.Equals(paperObj))
+                            throw new Exception("产品[" + bill.ProductID + "]没有对应的考试");
+                        int paperID = Convert.ToInt32(paperObj);
                         sqlShare = "update TestStudent set RegStatus=1,RegCheckTime=getdate() where PaperID=@paperid and StudentUserID=@studentUserID";
                         helperCloud.ExecuteNonQuery(sqlShare, helperCloud.MakeInParam("paperid", paperID), helperCloud.MakeInParam("studentUserID", bill.UserID));
                     }
