@@ -81,6 +81,17 @@ namespace Nature.Plugin.Login
                 string key = "{random:" + random + ",timestamp:'" + curTimstamp + "',username:'" + userName + "' }";
                 string userToken = Nature.Common.Util.GetMD5Hash(key);
 
+                GetTokens()[userToken] = new LoginInfo
+                {
+                    UserID = result.UserID,
+                    Name = result.Name,
+                    Token = userToken,
+                    LoginTime = DateTime.Now,
+                    IP = HttpContext.Current.Request.UserHostAddress,
+                    UserAgent = HttpContext.Current.Request.UserAgent,
+                    Type = result.Type
+                };
+
                 Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
                 o.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
                 o.Add(new Newtonsoft.Json.Linq.JProperty("token", userToken));
@@ -92,7 +103,7 @@ namespace Nature.Plugin.Login
                 var user = Nature.BLL.USERManager.GetUserById(System.Convert.ToInt32(name));
                 if (user != null)
                 {
-                    var key = "{random:" + random + ",timestamp:'" + timestamp + "',username:'" + userName + "' }";
+                    var key = "{random:" + random + ",timestamp:'" + timestamp + "',username:'" + user.Name + "' }";
                     if (Util.GetMD5Hash(key).Equals(token))
                     {
                         USERManager.ModifyLastContacted(user.UserID);
@@ -107,14 +118,14 @@ namespace Nature.Plugin.Login
                         {
                             UserID = user.UserID,
                             Name = user.Name,
-                            Token = token,
+                            Token = userToken,
                             LoginTime = dtNow,
                             IP = HttpContext.Current.Request.UserHostAddress,
                             UserAgent = HttpContext.Current.Request.UserAgent,
                             Type = GetLoginType()
                         };
 
-                        GetTokens().Add(token, login);
+                        GetTokens().Add(userToken, login);
 
                         Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
                         o.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
