@@ -29,6 +29,10 @@ namespace Nature.Plugin
                     ids.Add(value.ToString());
                 }
             }
+            if (ids.Count == 0)
+            {
+                return dataTable;
+            }
             // Counts only similar problems whose feature -1 value is 0; problems with no such
             // similar entries are absent from the result.
             string sql = @"select sp2.problemid,COUNT(*) as SimCount from SimilarProblem sp2 inner join PROBLEMSFEATURES pf on pf.PROBLEMID =sp2.SimPROBLEMID and pf.FEATUREID =-1 and pf.VALUE =0 where sp2.problemid in ("+string.Join(",", ids)+") group by sp2.PROBLEMID";
