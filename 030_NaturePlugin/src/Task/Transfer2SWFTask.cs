@@ -60,15 +60,18 @@ namespace Nature.Plugin.Task
                 {
                     actureFile = Path.Combine(Path.GetDirectoryName(fileName), _fileID + ".pdf");
                     //自动流程生成进入这里
-                    if (!File.Exists(actureFile))
+                    if (string.IsNullOrEmpty(noti) && !File.Exists(actureFile))
                     {
                         ConvertToPDF(fileName, actureFile);
                     }
                     //如果是上传进入这里
-                    actureFile = Path.Combine(Path.GetDirectoryName(fileName), noti + ".pdf");
-                    if (!File.Exists(actureFile))
+                    if (!string.IsNullOrEmpty(noti))
                     {
-                        ConvertToPDF(fileName, actureFile);
+                        actureFile = Path.Combine(Path.GetDirectoryName(fileName), noti + ".pdf");
+                        if (!File.Exists(actureFile))
+                        {
+                            ConvertToPDF(fileName, actureFile);
+                        }
                     }
                 }
                 else
