@@ -215,7 +215,7 @@ namespace Nature.Plugin
                         }
                         else 
                         {
-                            int myTotalProblem = paperDic_.Totalproblems;
+                            int myTotalProblem = paperDic_ != null ? paperDic_.Totalproblems : totalNum;
                             perTitle = string.Empty;
                             for (int tProblemC_=1;tProblemC_<=myTotalProblem;tProblemC_++){
                             perTitle = perTitle + tProblemC_ + ",";
