@@ -576,11 +576,11 @@ namespace Nature.Plugin
             IDBHelper instance = DBUtil.GetInstance();
             string arg = " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
             string sql = "select Convert(decimal(18,2),avg(CAST(stuavgscore as float)) ) as avgscore from ( ";
-            sql = sql + "  SELECT  MAX(max_score) as stuavgscore FROM (SELECT ID, TotalScore as max_score FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(TotalScore)=1 and sps.publishType=1 " + arg;
+            sql = sql + "  SELECT  MAX(max_score) as stuavgscore FROM (SELECT ID, CAST(TotalScore as float) as max_score FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(TotalScore)=1 and sps.publishType=1 " + arg;
             // UNION removes duplicate (ID, score) pairs, and GROUP BY ID keeps the maximum per
-            // record. MAX over this column compares the values as stored.
-            sql = sql + "  UNION SELECT ID, FirstRepetitionScore  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1 and sps.publishType=1 " + arg;
-            sql = sql + "  UNION SELECT ID, RepetitionScore  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(RepetitionScore)=1 and sps.publishType=1 " + arg + ") MaxData GROUP BY id";
+            // record. MAX over this column compares the values as numbers.
+            sql = sql + "  UNION SELECT ID, CAST(FirstRepetitionScore as float)  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1 and sps.publishType=1 " + arg;
+            sql = sql + "  UNION SELECT ID, CAST(RepetitionScore as float)  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(RepetitionScore)=1 and sps.publishType=1 " + arg + ") MaxData GROUP BY id";
             sql += "  ) as stuavg  where stuavgscore<=100";
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, sql, instance.MakeInParam("UserID", userID));
@@ -1608,7 +1608,7 @@ namespace Nature.Plugin
                 {
                     if (searchParam.Value == "其他")
                     {
-                        text = text + " and  CheckType=2  and csr." + text2 + " not in('优','良','中','及格','不及格') ";
+                        text = text + " and  CheckType=2  and csr." + (string.IsNullOrEmpty(text2) ? "TotalScore" : text2) + " not in('优','良','中','及格','不及格') ";
                         continue;
                     }
                     if (string.IsNullOrEmpty(text2))
@@ -2137,7 +2137,7 @@ namespace Nature.Plugin
         /// <summary>
         /// Clears one retake level for a whole semester and then recomputes credits. scoreType 2
         /// clears FirstRepetitionScore and returns rows to ScoreType 1. Any other value clears
-        /// RepetitionScore and returns rows to ScoreType 2.
+        /// RepetitionScore and returns re-study rows to ScoreType 2.
         /// </summary>
         public static bool DelRetakeSemesterScore(int semesterID, int scoreType)
         {
@@ -2155,7 +2155,7 @@ namespace Nature.Plugin
             else
             {
                 list = getCourseIDsBySemesterID(semesterID, 2);
-                sql = "update CourseSchoolReport set RepetitionScore='',ScoreType=2,CreditUpdate = 1 where SemesterID=@SemesterID";
+                sql = "update CourseSchoolReport set RepetitionScore='',ScoreType=CASE WHEN ScoreType=3 THEN 2 ELSE ScoreType END,CreditUpdate = CASE WHEN CreditUpdate=2 THEN 1 ELSE CreditUpdate END where SemesterID=@SemesterID";
             }
             IDBHelper instance = DBUtil.GetInstance();
             if (instance.ExecuteNonQuery(sql, instance.MakeInParam("SemesterID", semesterID)) > 0)
@@ -2231,8 +2231,8 @@ namespace Nature.Plugin
                     string text2 = "未发布";
                     string text3 = "未发布";
                     string text4 = "未发布";
-                    // publishType 1 shows all three scores. publishType 2 shows the scores only
-                    // while publishDate is later than now, and otherwise shows the publish date in
+                    // publishType 1 shows all three scores. publishType 2 shows the scores once
+                    // publishDate is no later than now, and before that shows the publish date in
                     // every score column. With no ScorePublishSet row, or any other type, every
                     // column reads 未发布.
                     if (array.Length >= 1 && array[0]["publishType"].ToString() == "1")
@@ -2243,7 +2243,7 @@ namespace Nature.Plugin
                     }
                     else if (array.Length >= 1 && array[0]["publishType"].ToString() == "2")
                     {
-                        if (DateTime.Compare(Convert.ToDateTime(array[0]["publishDate"].ToString()), DateTime.Now) > 0)
+                        if (DateTime.Compare(Convert.ToDateTime(array[0]["publishDate"].ToString()), DateTime.Now) <= 0)
                         {
                             text2 = text;
                             text3 = row["firstRepetitionScore"].ToString();
