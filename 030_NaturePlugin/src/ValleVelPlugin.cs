@@ -140,9 +140,19 @@ namespace Nature.Plugin
                 }
 
 
-                // Needs an HTTP context with session even for type 1; the unmatched names for all
-                // users are stored together.
-                System.Web.HttpContext.Current.Session["COMMODITYNAME"] = pNames;
+                // The unmatched names for all users are stored together in the session when an
+                // HTTP context exists; otherwise they are written to the console.
+                if (System.Web.HttpContext.Current != null && System.Web.HttpContext.Current.Session != null)
+                {
+                    System.Web.HttpContext.Current.Session["COMMODITYNAME"] = pNames;
+                }
+                else
+                {
+                    foreach (string pName in pNames)
+                    {
+                        Console.WriteLine("没有找到" + pName + "课程，无法授权!");
+                    }
+                }
             }
             catch (Exception ex)
             {
