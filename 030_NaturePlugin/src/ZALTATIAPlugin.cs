@@ -38,7 +38,7 @@ namespace Nature.Plugin
 
         bool SyncUserAndCourse(params object[] args)
         {
-            Logger.Log(Logger.LEVEL.ERROR, "DEBUG", ProviderName + "|" + ConnectionString);
+            Logger.Log(Logger.LEVEL.ERROR, "DEBUG", ProviderName);
             IDBHelper helper = DBUtil.CreateInstance(ProviderName, ConnectionString);
             string sql = "select xh,xm,xb,dqszj,zymc,xy,xzb from myxuser.KS_STUDENTS where xh is not null";
             DataTable dtStudens = new DataTable();
