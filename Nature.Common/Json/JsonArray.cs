@@ -6,9 +6,7 @@ using System.Collections;
 namespace Nature.Common.Json
 {
     /// <summary>
-    /// 问题：1、java版   2、符合规范的JsonArray teststr:=["125585","test"]
-    /// 解决：1、改为C#实现 2、增加Add(object value)方法
-    /// 备注：使用C#的object关键字,该关键字是C#.net 的基本类型 System.object 的别名。object是.NET中所有类的基类，所以它被称为通用类型。只有一个地方把object关键字用作类型——当创建object对象时 
+    /// JSON 数组，写成如 ["125585","test"] 的文本；Add(object value) 只收 string、double、bool、decimal、JsonObject、JsonObject[] 与 JsonArray。
     /// </summary>
     [Obsolete]
     public class JsonArray
@@ -125,7 +123,7 @@ namespace Nature.Common.Json
             StringBuilder sb = new StringBuilder();
             sb.Append('[');
             bool first = true;
-            foreach (object aObj in this.Items)
+            foreach (object item in this.Items)
             {
                 if (!first)
                 {
@@ -134,45 +132,45 @@ namespace Nature.Common.Json
 
                 first = false;
                 // Decimal is written as a JSON number using the invariant culture.
-                switch (aObj.GetType().ToString())
+                switch (item.GetType().ToString())
                 {
                     case "System.Decimal":
                         {
-                            sb.Append(((decimal)aObj).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            sb.Append(((decimal)item).ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         }
                     case "System.Boolean":
                         {
                             // Booleans are lowered to match JSON true and false.
-                            sb.Append(aObj.ToString().ToLower());
+                            sb.Append(item.ToString().ToLower());
                             break;
                         }
                     case "System.Double":
                         {
                             // Double.ToString follows the current culture, so a comma decimal
                             // separator would produce invalid JSON.
-                            sb.Append(aObj.ToString());
+                            sb.Append(item.ToString());
                             break;
                         }
                     case "Nature.Common.Json.JsonObject":
                         {
-                            sb.Append(aObj.ToString());
+                            sb.Append(item.ToString());
                             break;
                         }
                     case "Nature.Common.Json.JsonObject[]":
                         {
-                            sb.Append(JsonUtil.JsonObjectArrayToString((JsonObject[])aObj));
+                            sb.Append(JsonUtil.JsonObjectArrayToString((JsonObject[])item));
                             break;
                         }
                     case "Nature.Common.Json.JsonArray":
                         {
-                            sb.Append(aObj.ToString());
+                            sb.Append(item.ToString());
                             break;
                         }
                     case "System.String":
                     default:
                         {
-                            sb.Append( JsonUtil.EscapeString(aObj.ToString()));
+                            sb.Append( JsonUtil.EscapeString(item.ToString()));
                             break;
                         }
                 }
