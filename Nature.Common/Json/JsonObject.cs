@@ -220,12 +220,12 @@ namespace Nature.Common.Json
                 return ("null");
             sbJson.Append("{");
             int number = 0;
-            foreach (object aObj in attributes.Keys)
+            foreach (object key in attributes.Keys)
             {
                 if (number > 0)
                     sbJson.Append(",");
 
-                sbJson.Append(JsonUtil.attributeToString(aObj.ToString(), attributes[aObj.ToString()]));
+                sbJson.Append(JsonUtil.attributeToString(key.ToString(), attributes[key.ToString()]));
                 number++;
             }
             // The closing brace is followed by two spaces, which JSON parsers ignore as
