@@ -20,18 +20,18 @@ namespace Nature.Common.Export
         /// <param name="everyPage">每页都加（放在页眉中），否则只加在第一页</param>
         public static void WriteSealLine(Document doc, string text, string fontName, string fontWeight, double fontSize, string lineStyle, bool doublePage, bool everyPage)
         {
-            string loginText = HttpUtility.HtmlDecode(Regex.Replace(text ?? string.Empty, "<[^>]+>", string.Empty));
+            string infoText = HttpUtility.HtmlDecode(Regex.Replace(text ?? string.Empty, "<[^>]+>", string.Empty));
             string dash = "1".Equals(lineStyle) ? "-" : "—";
             PageSetup ps = doc.FirstSection.PageSetup;
             if (!everyPage)
             {
-                AddSealLine(doc.FirstSection.Body.FirstParagraph, loginText, fontName, fontWeight, fontSize, dash, 15, 35, ps.PageHeight - 72);
+                AddSealLine(doc.FirstSection.Body.FirstParagraph, infoText, fontName, fontWeight, fontSize, dash, 15, 35, ps.PageHeight - 72);
                 return;
             }
-            AddSealLine(GetHeaderParagraph(doc, HeaderFooterType.HeaderPrimary), loginText, fontName, fontWeight, fontSize, dash, 15, 35, ps.PageHeight - 72);
+            AddSealLine(GetHeaderParagraph(doc, HeaderFooterType.HeaderPrimary), infoText, fontName, fontWeight, fontSize, dash, 15, 35, ps.PageHeight - 72);
             if (doublePage)
             {
-                AddSealLine(GetHeaderParagraph(doc, HeaderFooterType.HeaderEven), loginText, fontName, fontWeight, fontSize, dash, ps.PageWidth - 45, ps.PageWidth - 60, ps.PageHeight - 72);
+                AddSealLine(GetHeaderParagraph(doc, HeaderFooterType.HeaderEven), infoText, fontName, fontWeight, fontSize, dash, ps.PageWidth - 45, ps.PageWidth - 60, ps.PageHeight - 72);
             }
         }
 
@@ -74,21 +74,21 @@ namespace Nature.Common.Export
         {
             Document doc = anchor.Document;
             //考生信息
-            Paragraph par = new Paragraph(doc);
-            par.ParagraphFormat.Alignment = ParagraphAlignment.Center;
-            par.AppendChild(NewRun(doc, text, fontName, fontWeight, fontSize));
-            anchor.AppendChild(NewTextBox(doc, par, LayoutFlow.BottomToTop, textLeft, 30, height));
+            Paragraph infoParagraph = new Paragraph(doc);
+            infoParagraph.ParagraphFormat.Alignment = ParagraphAlignment.Center;
+            infoParagraph.AppendChild(NewRun(doc, text, fontName, fontWeight, fontSize));
+            anchor.AppendChild(NewTextBox(doc, infoParagraph, LayoutFlow.BottomToTop, textLeft, 30, height));
 
             //密封线
-            Paragraph par2 = new Paragraph(doc);
-            par2.ParagraphFormat.Alignment = ParagraphAlignment.Center;
+            Paragraph lineParagraph = new Paragraph(doc);
+            lineParagraph.ParagraphFormat.Alignment = ParagraphAlignment.Center;
             string longDash = new string(dash[0], 48);
             string shortDash = new string(dash[0], 22);
             foreach (string s in new string[] { longDash, "密", shortDash, "封", shortDash, "线", longDash })
             {
-                par2.AppendChild(NewRun(doc, s, fontName, string.Empty, fontSize));
+                lineParagraph.AppendChild(NewRun(doc, s, fontName, string.Empty, fontSize));
             }
-            anchor.AppendChild(NewTextBox(doc, par2, LayoutFlow.TopToBottomIdeographic, lineLeft, 25, height));
+            anchor.AppendChild(NewTextBox(doc, lineParagraph, LayoutFlow.TopToBottomIdeographic, lineLeft, 25, height));
         }
 
         private static Run NewRun(Document doc, string text, string fontName, string fontWeight, double fontSize)
