@@ -171,9 +171,9 @@ namespace Nature.Common
             {
                 return false;
             }
-            long b = IPToLong(begin);
-            long e = IPToLong(end);
-            return (b < 0 || value >= b) && (e < 0 || value <= e);
+            long beginValue = IPToLong(begin);
+            long endValue = IPToLong(end);
+            return (beginValue < 0 || value >= beginValue) && (endValue < 0 || value <= endValue);
         }
 
         private static long IPToLong(string ip)

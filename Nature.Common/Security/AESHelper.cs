@@ -13,38 +13,38 @@ namespace Nature.Common.Security
         public static string AESEncrypt(string plainText, string key, string iv)
         {
             using (Aes aes = Create(key, iv))
-            using (ICryptoTransform t = aes.CreateEncryptor())
+            using (ICryptoTransform transform = aes.CreateEncryptor())
             {
                 byte[] data = Encoding.UTF8.GetBytes(plainText);
-                return Convert.ToBase64String(t.TransformFinalBlock(data, 0, data.Length));
+                return Convert.ToBase64String(transform.TransformFinalBlock(data, 0, data.Length));
             }
         }
 
         public static string AESDecrypt(string cipherText, string key, string iv)
         {
             using (Aes aes = Create(key, iv))
-            using (ICryptoTransform t = aes.CreateDecryptor())
+            using (ICryptoTransform transform = aes.CreateDecryptor())
             {
                 byte[] data = Convert.FromBase64String(cipherText);
-                return Encoding.UTF8.GetString(t.TransformFinalBlock(data, 0, data.Length));
+                return Encoding.UTF8.GetString(transform.TransformFinalBlock(data, 0, data.Length));
             }
         }
 
         private static Aes Create(string key, string iv)
         {
-            byte[] k = Encoding.UTF8.GetBytes(key);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(key);
             Aes aes = Aes.Create();
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
-            aes.Key = Fit(k, k.Length <= 16 ? 16 : k.Length <= 24 ? 24 : 32);
+            aes.Key = Fit(keyBytes, keyBytes.Length <= 16 ? 16 : keyBytes.Length <= 24 ? 24 : 32);
             aes.IV = Fit(Encoding.UTF8.GetBytes(iv), 16);
             return aes;
         }
 
-        private static byte[] Fit(byte[] b, int length)
+        private static byte[] Fit(byte[] bytes, int length)
         {
             byte[] result = new byte[length];
-            Array.Copy(b, result, Math.Min(b.Length, length));
+            Array.Copy(bytes, result, Math.Min(bytes.Length, length));
             return result;
         }
     }
