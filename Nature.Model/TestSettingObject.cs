@@ -67,15 +67,15 @@ namespace Nature.Model
             OpenRevise = ToBool(Value(root, "OpenRevise"), false);
             cheatAfterVerdict = ToBool(Value(root, "CheatAfterVerdict"), false);
             DisbledRepeatAnswer = ToBool(Value(root, "DisbledRepeatAnswer"), false);
-            XmlNode text = root.SelectSingleNode("RepeatCount");
-            if (text != null)
+            XmlNode textNode = root.SelectSingleNode("RepeatCount");
+            if (textNode != null)
             {
-                RepeatCount = ToInt(text.InnerText, 0);
+                RepeatCount = ToInt(textNode.InnerText, 0);
             }
-            text = root.SelectSingleNode("ExamNotice");
-            if (text != null)
+            textNode = root.SelectSingleNode("ExamNotice");
+            if (textNode != null)
             {
-                ExamNotice = text.InnerText;
+                ExamNotice = textNode.InnerText;
             }
         }
 
