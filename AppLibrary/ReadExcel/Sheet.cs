@@ -23,16 +23,16 @@ namespace AppLibrary.ReadExcel
         /// </summary>
         public Cell[] getRow(int row)
         {
-            IRow r = _sheet.GetRow(row);
-            if (r == null || r.LastCellNum <= 0)
+            IRow sheetRow = _sheet.GetRow(row);
+            if (sheetRow == null || sheetRow.LastCellNum <= 0)
             {
                 return new Cell[0];
             }
-            Cell[] cells = new Cell[r.LastCellNum];
+            Cell[] cells = new Cell[sheetRow.LastCellNum];
             for (int i = 0; i < cells.Length; i++)
             {
-                ICell c = r.GetCell(i);
-                cells[i] = new Cell(c == null ? string.Empty : _formatter.FormatCellValue(c, _evaluator));
+                ICell sheetCell = sheetRow.GetCell(i);
+                cells[i] = new Cell(sheetCell == null ? string.Empty : _formatter.FormatCellValue(sheetCell, _evaluator));
             }
             return cells;
         }
