@@ -541,9 +541,9 @@ class Session
     /// <summary>Answers SqlBulkCopy's first query: @@trancount, the table's columns, their collations.</summary>
     void BulkMetadata(string table, TdsWriter w)
     {
-        var one = new List<Column> { new Column { Name = "", Code = TdsType.INTN, Length = 4 } };
-        w.ColMetadata(one);
-        w.Row(one, new object[] { inTran ? 1 : 0 });
+        var trancountColumns = new List<Column> { new Column { Name = "", Code = TdsType.INTN, Length = 4 } };
+        w.ColMetadata(trancountColumns);
+        w.Row(trancountColumns, new object[] { inTran ? 1 : 0 });
         w.Done(TdsWriter.TOKEN_DONE, TdsWriter.DONE_MORE | TdsWriter.DONE_COUNT, 0xC1, 1);
         string name = TSql.Render(TSql.Expr(TSql.Parse(table), ctx));
         List<Column> cols;
@@ -560,15 +560,15 @@ class Session
         }
         w.ColMetadata(cols);
         w.Done(TdsWriter.TOKEN_DONE, TdsWriter.DONE_MORE | TdsWriter.DONE_COUNT, 0xC1, 0);
-        var coll = new List<Column>
+        var collationColumns = new List<Column>
         {
             new Column { Name = "colid", Code = TdsType.INTN, Length = 4 },
             new Column { Name = "name", Code = TdsType.NVARCHAR, Length = 256 },
             new Column { Name = "tds_collation", Code = TdsType.BIGVARBIN, Length = 5 },
             new Column { Name = "collation_name", Code = TdsType.NVARCHAR, Length = 256 },
         };
-        w.ColMetadata(coll);
-        for (int i = 0; i < cols.Count; i++) w.Row(coll, new object[] { i + 1, cols[i].Name, DBNull.Value, DBNull.Value });
+        w.ColMetadata(collationColumns);
+        for (int i = 0; i < cols.Count; i++) w.Row(collationColumns, new object[] { i + 1, cols[i].Name, DBNull.Value, DBNull.Value });
         w.Done(TdsWriter.TOKEN_DONE, TdsWriter.DONE_MORE | TdsWriter.DONE_COUNT, 0xC1, cols.Count);
     }
 

@@ -400,8 +400,8 @@ static class TSql
         if (from < 0 || from + 2 >= l.Count || l[from + 1].Kind != K.Group) return;
         var inner = l[from + 1].Kids;
         if (inner.Count == 0 || !inner[0].Is("SELECT") || Find(inner, 0, "UNION") < 0) return;
-        int a = from + 2 + (l[from + 2].Is("AS") ? 1 : 0);
-        if (a >= l.Count || !l[a].IsName) return;
+        int aliasAt = from + 2 + (l[from + 2].Is("AS") ? 1 : 0);
+        if (aliasAt >= l.Count || !l[aliasAt].IsName) return;
         var branches = new List<List<Tok>> { new() };
         var joins = new List<List<Tok>>();
         foreach (var t in inner)
@@ -409,14 +409,14 @@ static class TSql
             else if (t.Is("ALL") && branches[^1].Count == 0 && joins.Count > 0) joins[^1].Add(t);
             else branches[^1].Add(t);
         var outer = new List<List<Tok>>();
-        for (int bi = 0; bi < branches.Count; bi++)
+        for (int branchIndex = 0; branchIndex < branches.Count; branchIndex++)
         {
-            var b = branches[bi];
-            int bf = Find(b, 0, "FROM"), w = Find(b, 0, "WHERE");
-            if (bf < 0 || w < 0) return;
-            var local = new HashSet<string>(b.Skip(bf).Take(w - bf).Where(t => t.IsName).Select(t => t.Text), StringComparer.OrdinalIgnoreCase);
+            var branch = branches[branchIndex];
+            int branchFrom = Find(branch, 0, "FROM"), branchWhere = Find(branch, 0, "WHERE");
+            if (branchFrom < 0 || branchWhere < 0) return;
+            var local = new HashSet<string>(branch.Skip(branchFrom).Take(branchWhere - branchFrom).Where(t => t.IsName).Select(t => t.Text), StringComparer.OrdinalIgnoreCase);
             var conds = new List<List<Tok>> { new() };
-            foreach (var t in b.Skip(w + 1)) if (t.Is("AND")) conds.Add(new()); else conds[^1].Add(t);
+            foreach (var t in branch.Skip(branchWhere + 1)) if (t.Is("AND")) conds.Add(new()); else conds[^1].Add(t);
             var keep = new List<List<Tok>>();
             var moved = new List<(List<Tok> col, List<Tok> other)>();
             foreach (var c in conds)
@@ -430,20 +430,20 @@ static class TSql
             }
             if (moved.Count == 0) return;
             if (outer.Count == 0) outer.AddRange(moved.Select(m => m.other));
-            var nb = b.GetRange(0, bf);
-            for (int k = 0; k < moved.Count; k++) nb.AddRange(T(", $0 AS outer_" + k, moved[k].col));
-            nb.AddRange(b.GetRange(bf, w - bf));
-            if (keep.Count > 0) { nb.Add(W("WHERE")); nb.AddRange(keep.SelectMany((c, k) => k == 0 ? c : T("AND $0", c))); }
-            branches[bi] = nb;
+            var newBranch = branch.GetRange(0, branchFrom);
+            for (int k = 0; k < moved.Count; k++) newBranch.AddRange(T(", $0 AS outer_" + k, moved[k].col));
+            newBranch.AddRange(branch.GetRange(branchFrom, branchWhere - branchFrom));
+            if (keep.Count > 0) { newBranch.Add(W("WHERE")); newBranch.AddRange(keep.SelectMany((c, k) => k == 0 ? c : T("AND $0", c))); }
+            branches[branchIndex] = newBranch;
         }
-        var ni = new List<Tok>(branches[0]);
-        for (int k = 1; k < branches.Count; k++) { ni.AddRange(joins[k - 1]); ni.AddRange(branches[k]); }
-        l[from + 1] = G(ni);
+        var newInner = new List<Tok>(branches[0]);
+        for (int k = 1; k < branches.Count; k++) { newInner.AddRange(joins[k - 1]); newInner.AddRange(branches[k]); }
+        l[from + 1] = G(newInner);
         var filter = new List<Tok>();
-        for (int k = 0; k < outer.Count; k++) filter.AddRange(T((k == 0 ? "" : "AND ") + l[a].Text + ".outer_" + k + " = $0", outer[k]));
-        int ow = Find(l, a, "WHERE");
-        if (ow > 0) l.InsertRange(ow + 1, T("$0 AND", filter));
-        else { filter.Insert(0, W("WHERE")); l.InsertRange(a + 1, filter); }
+        for (int k = 0; k < outer.Count; k++) filter.AddRange(T((k == 0 ? "" : "AND ") + l[aliasAt].Text + ".outer_" + k + " = $0", outer[k]));
+        int outerWhere = Find(l, aliasAt, "WHERE");
+        if (outerWhere > 0) l.InsertRange(outerWhere + 1, T("$0 AND", filter));
+        else { filter.Insert(0, W("WHERE")); l.InsertRange(aliasAt + 1, filter); }
     }
 
     /// <summary>A parameter's value written into the statement (strings escaped by doubling quotes,
@@ -729,10 +729,10 @@ static class TSql
     // After a UNION, ORDER BY names the result's columns: T-SQL takes `u.userid` there, MariaDB only `userid`.
     static void UnionOrderBy(List<Tok> l)
     {
-        int u = Find(l, 0, "UNION");
-        int o = u < 0 ? -1 : Find(l, u, "ORDER");
-        if (o < 0) return;
-        for (int i = o; i + 2 < l.Count; i++)
+        int union = Find(l, 0, "UNION");
+        int orderBy = union < 0 ? -1 : Find(l, union, "ORDER");
+        if (orderBy < 0) return;
+        for (int i = orderBy; i + 2 < l.Count; i++)
             if (l[i].IsName && l[i + 1].IsOp(".") && l[i + 2].IsName) l.RemoveRange(i, 2);
     }
 
@@ -779,8 +779,8 @@ static class TSql
         for (int i = 0; i < src.Count; i++)
         {
             if (!src[i].IsName || !string.Equals(src[i].Text, tname, StringComparison.OrdinalIgnoreCase)) continue;
-            int a = i + 1 < src.Count && src[i + 1].Is("AS") ? i + 2 : i + 1;
-            alias = a < src.Count && src[a].IsName && !Keywords.Contains(src[a].Text) && !src[a].IsAny("LEFT", "RIGHT", "FULL") ? src[a].Text : tname;
+            int aliasAt = i + 1 < src.Count && src[i + 1].Is("AS") ? i + 2 : i + 1;
+            alias = aliasAt < src.Count && src[aliasAt].IsName && !Keywords.Contains(src[aliasAt].Text) && !src[aliasAt].IsAny("LEFT", "RIGHT", "FULL") ? src[aliasAt].Text : tname;
             break;
         }
         var r = new List<Tok> { W("UPDATE") };
@@ -852,10 +852,10 @@ static class TSql
     static List<Tok> ColumnDef(List<Tok> d, out bool autoInc, out bool primary)
     {
         autoInc = primary = false;
-        int tl = d.Count > 2 && d[2].Kind == K.Group ? 2 : 1;
+        int typeLength = d.Count > 2 && d[2].Kind == K.Group ? 2 : 1;
         var r = new List<Tok> { d[0] };
-        r.AddRange(Parse(ColumnType(d.GetRange(1, tl))));
-        for (int i = 1 + tl; i < d.Count; i++)
+        r.AddRange(Parse(ColumnType(d.GetRange(1, typeLength))));
+        for (int i = 1 + typeLength; i < d.Count; i++)
         {
             var t = d[i];
             if (t.Is("IDENTITY")) { autoInc = true; r.Add(W("AUTO_INCREMENT")); if (i + 1 < d.Count && d[i + 1].Kind == K.Group) i++; }
@@ -885,14 +885,14 @@ static class TSql
 
     static List<Tok> CreateTable(List<Tok> s)
     {
-        int g = s.FindIndex(t => t.Kind == K.Group);
-        if (g < 0) return s;
-        var head = s.GetRange(0, g);
+        int columnsAt = s.FindIndex(t => t.Kind == K.Group);
+        if (columnsAt < 0) return s;
+        var head = s.GetRange(0, columnsAt);
         if (head.Any(t => t.Kind == K.Ident && t.Text.StartsWith('#'))) head.Insert(1, W("TEMPORARY"));
         var defs = new List<List<Tok>>();
         var keyed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         string autoCol = null;
-        foreach (var d in SplitComma(s[g].Kids))
+        foreach (var d in SplitComma(s[columnsAt].Kids))
         {
             if (d.Count == 0) continue;
             if (d[0].IsAny("CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "INDEX"))
