@@ -648,8 +648,8 @@ namespace Aspose.Words
                     sb.Append("<w:r><w:rPr>");
                     if (r.Font.name != null || r.Font.nameFarEast != null)
                     {
-                        string an = HtmlWriter.Escape(r.Font.name ?? r.Font.NameFarEast), ea = HtmlWriter.Escape(r.Font.NameFarEast);
-                        sb.Append("<w:rFonts w:ascii=\"").Append(an).Append("\" w:hAnsi=\"").Append(an).Append("\" w:eastAsia=\"").Append(ea).Append("\"/>");
+                        string asciiFont = HtmlWriter.Escape(r.Font.name ?? r.Font.NameFarEast), eastAsiaFont = HtmlWriter.Escape(r.Font.NameFarEast);
+                        sb.Append("<w:rFonts w:ascii=\"").Append(asciiFont).Append("\" w:hAnsi=\"").Append(asciiFont).Append("\" w:eastAsia=\"").Append(eastAsiaFont).Append("\"/>");
                     }
                     if (r.Font.Bold) { sb.Append("<w:b/>"); }
                     if (r.Font.size.HasValue) { sb.Append("<w:sz w:val=\"").Append((int)Math.Round(r.Font.Size * 2)).Append("\"/>"); }

@@ -67,31 +67,31 @@ namespace Aspose.Words
             if (p != null)
             {
                 if (p.ParagraphFormat.PageBreakBefore && (st.y > 0 || st.col > 0)) { st.NewPage(); start = st.page; }
-                double lh = LineHeight(p);
+                double lineHeight = LineHeight(p);
                 st.y += p.ParagraphFormat.SpaceBefore;
-                st.Advance(lh);
+                st.Advance(lineHeight);
                 double x = 0;
                 foreach (Node c in p.kids.ToArray())
                 {
-                    int cs = st.page;
+                    int childStart = st.page;
                     Run r = c as Run;
                     Shape sh = c as Shape;
                     if (r != null)
                     {
                         foreach (char ch in r.Text ?? "")
                         {
-                            if (ch == '\n' || ch == '\v') { x = 0; st.Advance(lh); continue; }
+                            if (ch == '\n' || ch == '\v') { x = 0; st.Advance(lineHeight); continue; }
                             x += ch >= 0x2E80 ? r.Font.Size : r.Font.Size * 0.5;
-                            if (x > width) { x -= width; st.Advance(lh); }
+                            if (x > width) { x -= width; st.Advance(lineHeight); }
                         }
                     }
                     else if (sh != null && sh.WrapType == WrapType.Inline)
                     {
                         x += sh.Width;
-                        if (x > width) { x = sh.Width; st.Advance(lh); }
-                        if (sh.Height > lh) { st.Advance(sh.Height - lh); }
+                        if (x > width) { x = sh.Width; st.Advance(lineHeight); }
+                        if (sh.Height > lineHeight) { st.Advance(sh.Height - lineHeight); }
                     }
-                    Mark(c, cs, st.page, map);
+                    Mark(c, childStart, st.page, map);
                 }
                 st.y += p.ParagraphFormat.SpaceAfter;
                 map[p] = new int[] { start, st.page };
@@ -102,24 +102,24 @@ namespace Aspose.Words
             {
                 foreach (Row row in t.Rows)
                 {
-                    int rs = st.page;
-                    double rh = 0;
+                    int rowStart = st.page;
+                    double rowHeight = 0;
                     int cells = Math.Max(1, row.Cells.Count);
                     foreach (Cell cell in row.Cells)
                     {
-                        double h = 0;
-                        foreach (Node cp in cell.Descendants())
+                        double cellHeight = 0;
+                        foreach (Node descendant in cell.Descendants())
                         {
-                            Paragraph para = cp as Paragraph;
+                            Paragraph para = descendant as Paragraph;
                             if (para == null) { continue; }
                             double chars = 0;
                             foreach (Run r in para.Runs) { chars += Width(r.Text, r.Font.Size); }
-                            h += LineHeight(para) * Math.Max(1, Math.Ceiling(chars / (width / cells)));
+                            cellHeight += LineHeight(para) * Math.Max(1, Math.Ceiling(chars / (width / cells)));
                         }
-                        rh = Math.Max(rh, h);
+                        rowHeight = Math.Max(rowHeight, cellHeight);
                     }
-                    st.Advance(rh);
-                    Mark(row, rs, st.page, map);
+                    st.Advance(rowHeight);
+                    Mark(row, rowStart, st.page, map);
                 }
             }
             Mark(n, start, st.page, map);
