@@ -6,7 +6,7 @@ using Xunit;
 namespace Nature.Tests;
 
 /// <summary>
-/// The settings actions that once answered without doing their work: the practice settings of
+/// The settings actions do their work before they answer: the practice settings of
 /// courses, the training years and classes, the attendance lists and the day's export, the console's
 /// counts and the exam batches' sync.
 /// </summary>
