@@ -22,34 +22,34 @@ namespace Nature.Plugin
         /// </summary>
         public static bool AddCourseSchoolReport(int SemesterID, int CourseID, int UserID, string Credit, int Postpone, int CheckType, int ScoreType, string Score1, string Score2, string Score3, string Score4, string Score5, string Score6, string UsualScore, string PaperScore, string RatioScore, string TotalScore, string FirstRepetitionScore, string RepetitionScore)
         {
-            string text = string.Empty;
-            string text2 = string.Empty;
-            string text3 = string.Empty;
+            string updateScoreSet = string.Empty;
+            string insertScoreColumn = string.Empty;
+            string insertScoreValue = string.Empty;
             if (ScoreType == 1)
             {
-                text = " , TotalScore=@TotalScore ";
-                text2 = ",TotalScore ";
-                text3 = " ,@TotalScore";
+                updateScoreSet = " , TotalScore=@TotalScore ";
+                insertScoreColumn = ",TotalScore ";
+                insertScoreValue = " ,@TotalScore";
             }
             else if (ScoreType == 2)
             {
-                text = " , FirstRepetitionScore=@FirstRepetitionScore ";
-                text2 = ",FirstRepetitionScore ";
-                text3 = " ,@FirstRepetitionScore";
+                updateScoreSet = " , FirstRepetitionScore=@FirstRepetitionScore ";
+                insertScoreColumn = ",FirstRepetitionScore ";
+                insertScoreValue = " ,@FirstRepetitionScore";
             }
             else if (ScoreType == 3)
             {
-                text = " , RepetitionScore=@RepetitionScore ";
-                text2 = ",RepetitionScore ";
-                text3 = " ,@RepetitionScore";
+                updateScoreSet = " , RepetitionScore=@RepetitionScore ";
+                insertScoreColumn = ",RepetitionScore ";
+                insertScoreValue = " ,@RepetitionScore";
             }
             // The existence check and the write run in one batch keyed on course, semester and
             // user. A repeated call therefore updates the row instead of adding another, and each
             // update sets UpdateDate.
             string sql = "if not exists (select courseID from CourseSchoolReport where courseID=@courseID and SemesterID=@SemesterID and UserID=@UserID) ";
-            sql = sql + " insert into CourseSchoolReport(SemesterID,CourseID,UserID,Credit,Postpone,CheckType,ScoreType,Score1,Score2,Score3,Score4,Score5,Score6,UsualScore,PaperScore,RatioScore " + text2 + ") ";
-            sql = sql + " values(@SemesterID,@CourseID,@UserID,@Credit,@Postpone,@CheckType,@ScoreType,@Score1,@Score2,@Score3,@Score4,@Score5,@Score6,@UsualScore,@PaperScore,@RatioScore " + text3 + ")";
-            sql = sql + " else update CourseSchoolReport set Credit=@Credit,Postpone=@Postpone,CheckType=@CheckType,ScoreType=@ScoreType,Score1=@Score1,Score2=@Score2,Score3=@Score3,Score4=@Score4,Score5=@Score5,Score6=@Score6,UsualScore=@UsualScore,PaperScore=@PaperScore,RatioScore=@RatioScore,UpdateDate=getdate() " + text;
+            sql = sql + " insert into CourseSchoolReport(SemesterID,CourseID,UserID,Credit,Postpone,CheckType,ScoreType,Score1,Score2,Score3,Score4,Score5,Score6,UsualScore,PaperScore,RatioScore " + insertScoreColumn + ") ";
+            sql = sql + " values(@SemesterID,@CourseID,@UserID,@Credit,@Postpone,@CheckType,@ScoreType,@Score1,@Score2,@Score3,@Score4,@Score5,@Score6,@UsualScore,@PaperScore,@RatioScore " + insertScoreValue + ")";
+            sql = sql + " else update CourseSchoolReport set Credit=@Credit,Postpone=@Postpone,CheckType=@CheckType,ScoreType=@ScoreType,Score1=@Score1,Score2=@Score2,Score3=@Score3,Score4=@Score4,Score5=@Score5,Score6=@Score6,UsualScore=@UsualScore,PaperScore=@PaperScore,RatioScore=@RatioScore,UpdateDate=getdate() " + updateScoreSet;
             sql += " where courseID=@courseID and SemesterID=@SemesterID and UserID=@UserID ";
             IDBHelper instance = DBUtil.GetInstance();
             // All three score parameters are always supplied, and only the one named in the SQL is
@@ -91,18 +91,18 @@ namespace Nature.Plugin
         public static bool SaveFileDocument(DataTable dt)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            int num = 0;
+            int graduationMonth = 0;
             if (dt.Rows.Count > 0)
             {
-                num = Convert.ToInt32(dt.Rows[0]["byny"]);
+                graduationMonth = Convert.ToInt32(dt.Rows[0]["byny"]);
             }
             // The delete runs on its own before the copy and is not rolled back when the copy
             // fails.
             string sqlText = "delete from fileDocument where byny=@byny";
-            int num2 = instance.ExecuteNonQuery(sqlText, instance.MakeInParam("byny", num));
-            if (num2 > 0)
+            int deletedCount = instance.ExecuteNonQuery(sqlText, instance.MakeInParam("byny", graduationMonth));
+            if (deletedCount > 0)
             {
-                Logger.Log(Logger.LEVEL.INFO, "fileDocument 删除！", "删除毕业年月" + num + "的数据" + num2 + "条");
+                Logger.Log(Logger.LEVEL.INFO, "fileDocument 删除！", "删除毕业年月" + graduationMonth + "的数据" + deletedCount + "条");
             }
             try
             {
@@ -131,12 +131,12 @@ namespace Nature.Plugin
             string selectText = "select byny from fileDocument group by byny order by byny desc";
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, selectText);
-            List<string> list = new List<string>();
+            List<string> graduationMonths = new List<string>();
             foreach (DataRow row in dataTable.Rows)
             {
-                list.Add(row["byny"].ToString());
+                graduationMonths.Add(row["byny"].ToString());
             }
-            return list;
+            return graduationMonths;
         }
 
         public static DataTable getFileDocument(string byny)
@@ -193,62 +193,62 @@ namespace Nature.Plugin
         /// <summary>
         /// Lists courses with their per-semester student counts and publish settings. When userID
         /// is positive, the list is restricted to courses the user, or the users of groupids, can
-        /// reach either directly or through a group. flag &gt; 0 restricts this to rows with
+        /// reach either directly or through a group. adminFlag &gt; 0 restricts this to rows with
         /// AdminFlag = 1.
         /// </summary>
-        public static DataTable GetCourseSchoolReport(int subjectID, int userID, int flag, string groupids)
+        public static DataTable GetCourseSchoolReport(int subjectID, int userID, int adminFlag, string groupids)
         {
-            string text = string.Empty;
-            text = "where 1=1 ";
-            string text2 = string.Empty;
-            string text3 = string.Empty;
+            string whereClause = string.Empty;
+            whereClause = "where 1=1 ";
+            string userAdminFilter = string.Empty;
+            string groupAdminFilter = string.Empty;
             if (subjectID != 0)
             {
-                text = text + " and c.courseid IN (Select CourseID From CoursesSubjects where SubjectID =" + subjectID + " ) ";
+                whereClause = whereClause + " and c.courseid IN (Select CourseID From CoursesSubjects where SubjectID =" + subjectID + " ) ";
             }
-            if (flag > 0)
+            if (adminFlag > 0)
             {
-                text2 = " and cu.AdminFlag=1 ";
-                text3 = " and cg.AdminFlag=1 ";
+                userAdminFilter = " and cu.AdminFlag=1 ";
+                groupAdminFilter = " and cg.AdminFlag=1 ";
             }
-            string text4 = "";
+            string courseIdsTempSql = "";
             if (userID > 0)
             {
                 // The temp table is dropped first so that a second call on the same session does
                 // not fail on SELECT INTO.
-                text4 = "if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#vallalix_temp_courseids')) ";
-                text4 += "drop table #vallalix_temp_courseids;";
+                courseIdsTempSql = "if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#vallalix_temp_courseids')) ";
+                courseIdsTempSql += "drop table #vallalix_temp_courseids;";
                 // A CoursesUsers or CoursesGroups row with courseid -1 matches every course.
-                text4 = text4 + " select * into #vallalix_temp_courseids from (Select distinct c.COURSEID from Course c,CoursesUsers cu where ((c.Courseid = cu.Courseid or cu.courseid = -1) " + text2 + ") ";
+                courseIdsTempSql = courseIdsTempSql + " select * into #vallalix_temp_courseids from (Select distinct c.COURSEID from Course c,CoursesUsers cu where ((c.Courseid = cu.Courseid or cu.courseid = -1) " + userAdminFilter + ") ";
                 if (String.IsNullOrEmpty(groupids))
                 {
-                    text4 += " and cu.UserID = @userID ";
+                    courseIdsTempSql += " and cu.UserID = @userID ";
                 }
                 else
                 {
                     // Group IDs are cut down to digits, commas and spaces before being placed in
                     // the IN list.
-                    text4 = text4 + "  and cu.UserID in(select UserID from GroupUser where GroupID in(" + SanitizeIdList(groupids) + ")) ";
+                    courseIdsTempSql = courseIdsTempSql + "  and cu.UserID in(select UserID from GroupUser where GroupID in(" + SanitizeIdList(groupids) + ")) ";
                 }
-                text4 += " union ";
-                text4 += " Select distinct c.COURSEID from Course c,GroupUser gu,CoursesGroups cg where ";
-                text4 = text4 + " (((c.Courseid = cg.Courseid or cg.courseid = -1)) and (gu.Groupid =cg.Groupid " + text3 + ")  ";
+                courseIdsTempSql += " union ";
+                courseIdsTempSql += " Select distinct c.COURSEID from Course c,GroupUser gu,CoursesGroups cg where ";
+                courseIdsTempSql = courseIdsTempSql + " (((c.Courseid = cg.Courseid or cg.courseid = -1)) and (gu.Groupid =cg.Groupid " + groupAdminFilter + ")  ";
                 if (String.IsNullOrEmpty(groupids))
                 {
-                    text4 += " and (gu.Userid = @userID) ";
+                    courseIdsTempSql += " and (gu.Userid = @userID) ";
                 }
                 else
                 {
-                    text4 = text4 + "  and gu.Userid in(select UserID from GroupUser where GroupID in(" + SanitizeIdList(groupids) + "))   ";
+                    courseIdsTempSql = courseIdsTempSql + "  and gu.Userid in(select UserID from GroupUser where GroupID in(" + SanitizeIdList(groupids) + "))   ";
                 }
-                text4 += " )) as tab ";
+                courseIdsTempSql += " )) as tab ";
                 // Fill is called without parameters, so @userID is replaced with the integer text
                 // directly.
-                text4 = text4.Replace("@userID", userID.ToString());
-                text += " and c.courseid in (select CourseID from #vallalix_temp_courseids)";
+                courseIdsTempSql = courseIdsTempSql.Replace("@userID", userID.ToString());
+                whereClause += " and c.courseid in (select CourseID from #vallalix_temp_courseids)";
             }
             // The + binds before ??, so the whole string is never null and the ?? has no effect.
-            string selectText = text4 + "select c.courseid,c.name,c.EnglishName,c.courseCode,css.SemesterID,css.Name as semesterName,css.studentCount,css.dueDate,sps.publishType,sps.publishDate, cp.price,cp.paperID,cp.deadline,c.description,c.coursecode,cp.isShowAnswer,cp.PracticeArrange,cp.ConsumeType,cp.Points,cp.During,cp.Deadline cpDeadline,s.name as keySubjectName\r\n                        \r\n                        from course c left join coursepracticesetting cp on cp.courseid=c.courseid\r\n                        left join subject s on c.keysubjectid=s.subjectid\r\n                        left join (select CourseSemester.*,s.Name,s.DueDate from (\r\n                        select CourseID,SemesterID,COUNT(*) as studentCount from CourseSchoolReport\r\n                        group by CourseID,SemesterID ) as CourseSemester\r\n                        inner join Semester s on s.SemesterID=CourseSemester.SemesterID) as css on css.CourseID=c.COURSEID\r\n                        left join ScorePublishSet sps on sps.courseID=c.COURSEID and sps.SemesterID=css.SemesterID\r\n                           " + text ?? "";
+            string selectText = courseIdsTempSql + "select c.courseid,c.name,c.EnglishName,c.courseCode,css.SemesterID,css.Name as semesterName,css.studentCount,css.dueDate,sps.publishType,sps.publishDate, cp.price,cp.paperID,cp.deadline,c.description,c.coursecode,cp.isShowAnswer,cp.PracticeArrange,cp.ConsumeType,cp.Points,cp.During,cp.Deadline cpDeadline,s.name as keySubjectName\r\n                        \r\n                        from course c left join coursepracticesetting cp on cp.courseid=c.courseid\r\n                        left join subject s on c.keysubjectid=s.subjectid\r\n                        left join (select CourseSemester.*,s.Name,s.DueDate from (\r\n                        select CourseID,SemesterID,COUNT(*) as studentCount from CourseSchoolReport\r\n                        group by CourseID,SemesterID ) as CourseSemester\r\n                        inner join Semester s on s.SemesterID=CourseSemester.SemesterID) as css on css.CourseID=c.COURSEID\r\n                        left join ScorePublishSet sps on sps.courseID=c.COURSEID and sps.SemesterID=css.SemesterID\r\n                           " + whereClause ?? "";
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, selectText);
@@ -288,16 +288,16 @@ namespace Nature.Plugin
             IDBHelper instance = DBUtil.GetInstance();
             // A numeric pass here is anything above 59 after addScore. For example, 59.5 passes in
             // this count, while the credit rules require 60.
-            string text = "select *,(select COUNT(1) from CourseSchoolReport csr where csr.SemesterID=cstemp.SemesterID and csr.CourseID=cstemp.CourseID and CheckType=1 and ISNUMERIC(TotalScore)=1 and (CAST(TotalScore as float)+ISNULL(addScore,0))>59 ) as passCount  ";
-            text += " from (select SemesterID,CourseID,COUNT(1) as total from CourseSchoolReport group by SemesterID,CourseID) as cstemp";
-            text += " union all ";
-            text += " select *,(select COUNT(1) from CourseSchoolReport csr where csr.SemesterID=cstemp.SemesterID and csr.CourseID=cstemp.CourseID and CheckType=1 and TotalScore ='免试' ) as passCount  ";
-            text += " from (select SemesterID,CourseID,COUNT(1) as total from CourseSchoolReport group by SemesterID,CourseID) as cstemp";
-            text += " union all ";
-            text += " select *,(select COUNT(1) from CourseSchoolReport csr where csr.SemesterID=cstemp.SemesterID and csr.CourseID=cstemp.CourseID and CheckType=2 and TotalScore in('优','良','中','及格','免试'))  as passCount";
-            text += " from (select SemesterID,CourseID,COUNT(1) as total from CourseSchoolReport group by SemesterID,CourseID) as cstemp";
+            string sql = "select *,(select COUNT(1) from CourseSchoolReport csr where csr.SemesterID=cstemp.SemesterID and csr.CourseID=cstemp.CourseID and CheckType=1 and ISNUMERIC(TotalScore)=1 and (CAST(TotalScore as float)+ISNULL(addScore,0))>59 ) as passCount  ";
+            sql += " from (select SemesterID,CourseID,COUNT(1) as total from CourseSchoolReport group by SemesterID,CourseID) as cstemp";
+            sql += " union all ";
+            sql += " select *,(select COUNT(1) from CourseSchoolReport csr where csr.SemesterID=cstemp.SemesterID and csr.CourseID=cstemp.CourseID and CheckType=1 and TotalScore ='免试' ) as passCount  ";
+            sql += " from (select SemesterID,CourseID,COUNT(1) as total from CourseSchoolReport group by SemesterID,CourseID) as cstemp";
+            sql += " union all ";
+            sql += " select *,(select COUNT(1) from CourseSchoolReport csr where csr.SemesterID=cstemp.SemesterID and csr.CourseID=cstemp.CourseID and CheckType=2 and TotalScore in('优','良','中','及格','免试'))  as passCount";
+            sql += " from (select SemesterID,CourseID,COUNT(1) as total from CourseSchoolReport group by SemesterID,CourseID) as cstemp";
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
+            instance.Fill(dataTable, sql);
             return dataTable;
         }
 
@@ -336,19 +336,19 @@ namespace Nature.Plugin
         public static DataTable QueryCourseSchoolReport(int courseID, int semesterID, Dictionary<string, string> parmsDic, int start, int limit, out int count)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            List<DbParameter> list = new List<DbParameter>();
-            string text = string.Empty;
+            List<DbParameter> parameters = new List<DbParameter>();
+            string filterSql = string.Empty;
             foreach (KeyValuePair<string, string> parm in parmsDic)
             {
                 if (parm.Key.Equals("Name"))
                 {
-                    text += " AND u.NAME like @NAME ";
-                    list.Add(instance.MakeInParam("NAME", "%" + parm.Value + "%"));
+                    filterSql += " AND u.NAME like @NAME ";
+                    parameters.Add(instance.MakeInParam("NAME", "%" + parm.Value + "%"));
                 }
                 else if (parm.Key.Equals("chineseName"))
                 {
-                    text += " AND u.chineseName like @chineseName ";
-                    list.Add(instance.MakeInParam("chineseName", "%" + parm.Value + "%"));
+                    filterSql += " AND u.chineseName like @chineseName ";
+                    parameters.Add(instance.MakeInParam("chineseName", "%" + parm.Value + "%"));
                 }
                 else if (parm.Key == "beginScore")
                 {
@@ -357,62 +357,62 @@ namespace Nature.Plugin
                         // A numeric beginScore is written into the SQL as a number. Any other text
                         // becomes an exact-match filter on TotalScore.
                         Convert.ToDouble(parm.Value);
-                        text = text + " and  CheckType=1 and ISNUMERIC(csr.TotalScore)=1 and CAST(csr.TotalScore as float) >=" + Convert.ToDouble(parm.Value) + " ";
+                        filterSql = filterSql + " and  CheckType=1 and ISNUMERIC(csr.TotalScore)=1 and CAST(csr.TotalScore as float) >=" + Convert.ToDouble(parm.Value) + " ";
                     }
                     catch (Exception)
                     {
-                        text += " and  CheckType=1 and csr.TotalScore=@beginScore ";
-                        list.Add(instance.MakeInParam("beginScore", parm.Value ?? string.Empty));
+                        filterSql += " and  CheckType=1 and csr.TotalScore=@beginScore ";
+                        parameters.Add(instance.MakeInParam("beginScore", parm.Value ?? string.Empty));
                     }
                 }
                 else if (parm.Key == "endScore")
                 {
-                    text = text + " and  CheckType=1 and ISNUMERIC(csr.TotalScore)=1 and CAST(csr.TotalScore as float) <" + Convert.ToDouble(parm.Value) + " ";
+                    filterSql = filterSql + " and  CheckType=1 and ISNUMERIC(csr.TotalScore)=1 and CAST(csr.TotalScore as float) <" + Convert.ToDouble(parm.Value) + " ";
                 }
                 else if (parm.Key == "InvestigateScore")
                 {
-                    text += " and  CheckType=2 and csr.TotalScore=@InvestigateScore ";
-                    list.Add(instance.MakeInParam("InvestigateScore", parm.Value ?? string.Empty));
+                    filterSql += " and  CheckType=2 and csr.TotalScore=@InvestigateScore ";
+                    parameters.Add(instance.MakeInParam("InvestigateScore", parm.Value ?? string.Empty));
                 }
             }
-            list.Add(instance.MakeInParam("CourseID", courseID));
-            list.Add(instance.MakeInParam("SemesterID", semesterID));
-            string text2 = "select top " + limit + " csr.*,u.NAME,u.CHINESENAME from CourseSchoolReport csr ";
+            parameters.Add(instance.MakeInParam("CourseID", courseID));
+            parameters.Add(instance.MakeInParam("SemesterID", semesterID));
+            string selectSql = "select top " + limit + " csr.*,u.NAME,u.CHINESENAME from CourseSchoolReport csr ";
             if (limit == 0)
             {
-                text2 = "select csr.*,u.NAME,u.CHINESENAME from CourseSchoolReport csr ";
+                selectSql = "select csr.*,u.NAME,u.CHINESENAME from CourseSchoolReport csr ";
             }
-            text2 += " inner join USERINFO u on csr.UserID=u.USERID ";
-            text2 = text2 + " where csr.CourseID=@CourseID and SemesterID=@SemesterID " + text;
+            selectSql += " inner join USERINFO u on csr.UserID=u.USERID ";
+            selectSql = selectSql + " where csr.CourseID=@CourseID and SemesterID=@SemesterID " + filterSql;
             if (start > 0)
             {
-                text2 += " and u.USERID not in( ";
-                text2 = text2 + " select top " + start + " u.USERID from CourseSchoolReport csr inner join USERINFO u on csr.UserID=u.USERID where csr.CourseID=@CourseID and SemesterID=@SemesterID " + text + " order by u.name) ";
+                selectSql += " and u.USERID not in( ";
+                selectSql = selectSql + " select top " + start + " u.USERID from CourseSchoolReport csr inner join USERINFO u on csr.UserID=u.USERID where csr.CourseID=@CourseID and SemesterID=@SemesterID " + filterSql + " order by u.name) ";
             }
-            text2 += " order by u.name ";
+            selectSql += " order by u.name ";
             count = 0;
             if (limit > 0)
             {
                 string sql = "select count(1)  from CourseSchoolReport csr";
                 sql += " inner join USERINFO u on csr.UserID=u.USERID ";
-                sql = sql + " where csr.CourseID=@CourseID and SemesterID=@SemesterID " + text;
+                sql = sql + " where csr.CourseID=@CourseID and SemesterID=@SemesterID " + filterSql;
                 // The count uses the same filters without paging, so it is the total across all
                 // pages.
-                count = Convert.ToInt32(instance.ExecuteScalar(sql, list.ToArray()));
+                count = Convert.ToInt32(instance.ExecuteScalar(sql, parameters.ToArray()));
             }
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text2, list.ToArray());
+            instance.Fill(dataTable, selectSql, parameters.ToArray());
             return dataTable;
         }
 
         public static DataTable getCourseSchoolReportByUserID(int userID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = "select csr.*,s.*,c.CourseCode,c.NAME as courseName ,c.EnglishName,sar.UserID as applyStatus,sar.Status from CourseSchoolReport csr inner join Semester s on s.SemesterID=csr.SemesterID ";
-            text += " inner join COURSE c on c.COURSEID=csr.CourseID left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID  and sar.UserID=csr.UserID ";
-            text += " where csr.UserID = @UserID order by EndDate,c.CourseCode";
+            string sql = "select csr.*,s.*,c.CourseCode,c.NAME as courseName ,c.EnglishName,sar.UserID as applyStatus,sar.Status from CourseSchoolReport csr inner join Semester s on s.SemesterID=csr.SemesterID ";
+            sql += " inner join COURSE c on c.COURSEID=csr.CourseID left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID  and sar.UserID=csr.UserID ";
+            sql += " where csr.UserID = @UserID order by EndDate,c.CourseCode";
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text, instance.MakeInParam("UserID", userID));
+            instance.Fill(dataTable, sql, instance.MakeInParam("UserID", userID));
             return dataTable;
         }
 
@@ -422,15 +422,15 @@ namespace Nature.Plugin
         public static Dictionary<int, int> getSemesterPersonCount()
         {
             IDBHelper instance = DBUtil.GetInstance();
-            Dictionary<int, int> dictionary = new Dictionary<int, int>();
+            Dictionary<int, int> personCountBySemester = new Dictionary<int, int>();
             string selectText = "select SemesterID, COUNT(1) personCount from CourseSchoolReport group by SemesterID ";
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, selectText);
             foreach (DataRow row in dataTable.Rows)
             {
-                dictionary.Add(Convert.ToInt32(row["SemesterID"]), Convert.ToInt32(row["personCount"].ToString()));
+                personCountBySemester.Add(Convert.ToInt32(row["SemesterID"]), Convert.ToInt32(row["personCount"].ToString()));
             }
-            return dictionary;
+            return personCountBySemester;
         }
 
         public static DataTable getScorePublishSet()
@@ -454,15 +454,15 @@ namespace Nature.Plugin
         public static List<int> getGroupIDsByUserID(int userID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            List<int> list = new List<int>();
+            List<int> groupIDs = new List<int>();
             string sql = "select GroupID,UserID from GroupUser gu where gu.GroupID in(select GroupID from GroupInfo where ParentGroupID=1095) and gu.UserID=@userID ";
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, sql, instance.MakeInParam("userID", userID));
             foreach (DataRow row in dataTable.Rows)
             {
-                list.Add(Convert.ToInt32(row["GroupID"].ToString()));
+                groupIDs.Add(Convert.ToInt32(row["GroupID"].ToString()));
             }
-            return list;
+            return groupIDs;
         }
 
         public static DataTable getCourseSemesterUploader()
@@ -499,19 +499,19 @@ namespace Nature.Plugin
             instance.MakeInParam("UserID", userID)
             };
             instance.Fill(dataTable, sql, commandParameters);
-            string text = "-1";
+            string scoreText = "-1";
             if (dataTable.Rows.Count > 0)
             {
                 try
                 {
                     Convert.ToDouble(dataTable.Rows[0]["TotalScore"]);
-                    text = dataTable.Rows[0]["TotalScore"].ToString();
+                    scoreText = dataTable.Rows[0]["TotalScore"].ToString();
                 }
                 catch (Exception)
                 {
                 }
             }
-            return Convert.ToDouble(text);
+            return Convert.ToDouble(scoreText);
         }
 
         /// <summary>
@@ -574,13 +574,13 @@ namespace Nature.Plugin
         public static double getStuAvgScore(int userID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string arg = " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
+            string excludedCourses = " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
             string sql = "select Convert(decimal(18,2),avg(CAST(stuavgscore as float)) ) as avgscore from ( ";
-            sql = sql + "  SELECT  MAX(max_score) as stuavgscore FROM (SELECT ID, CAST(TotalScore as float) as max_score FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(TotalScore)=1 and sps.publishType=1 " + arg;
+            sql = sql + "  SELECT  MAX(max_score) as stuavgscore FROM (SELECT ID, CAST(TotalScore as float) as max_score FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(TotalScore)=1 and sps.publishType=1 " + excludedCourses;
             // UNION removes duplicate (ID, score) pairs, and GROUP BY ID keeps the maximum per
             // record. MAX over this column compares the values as numbers.
-            sql = sql + "  UNION SELECT ID, CAST(FirstRepetitionScore as float)  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1 and sps.publishType=1 " + arg;
-            sql = sql + "  UNION SELECT ID, CAST(RepetitionScore as float)  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(RepetitionScore)=1 and sps.publishType=1 " + arg + ") MaxData GROUP BY id";
+            sql = sql + "  UNION SELECT ID, CAST(FirstRepetitionScore as float)  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1 and sps.publishType=1 " + excludedCourses;
+            sql = sql + "  UNION SELECT ID, CAST(RepetitionScore as float)  FROM CourseSchoolReport  csr inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and csr.CourseID=sps.CourseID where UserID=@UserID and CheckType=1 and ISNUMERIC(RepetitionScore)=1 and sps.publishType=1 " + excludedCourses + ") MaxData GROUP BY id";
             sql += "  ) as stuavg  where stuavgscore<=100";
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, sql, instance.MakeInParam("UserID", userID));
@@ -636,9 +636,9 @@ namespace Nature.Plugin
         public static bool AddScorePublishSet(int semesterID, int courseID, int publishType, DateTime publishDate)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = " if not exists (select courseID from ScorePublishSet where SemesterID=@SemesterID and courseID=@courseID)  ";
-            text += " insert into ScorePublishSet(SemesterID,courseID,publishType,publishDate) values(@SemesterID,@courseID,@publishType,@publishDate)";
-            text += " else update ScorePublishSet set publishType=@publishType,publishDate=@publishDate where SemesterID=@SemesterID and courseID=@courseID ";
+            string sql = " if not exists (select courseID from ScorePublishSet where SemesterID=@SemesterID and courseID=@courseID)  ";
+            sql += " insert into ScorePublishSet(SemesterID,courseID,publishType,publishDate) values(@SemesterID,@courseID,@publishType,@publishDate)";
+            sql += " else update ScorePublishSet set publishType=@publishType,publishDate=@publishDate where SemesterID=@SemesterID and courseID=@courseID ";
             DbParameter[] commandParameters = new DbParameter[4]
             {
             instance.MakeInParam("SemesterID", semesterID),
@@ -646,7 +646,7 @@ namespace Nature.Plugin
             instance.MakeInParam("publishType", publishType),
             instance.MakeInParam("publishDate", publishDate)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -659,16 +659,16 @@ namespace Nature.Plugin
         public static bool AddCourseSemesterUploader(int courseID, int semesterID, int userID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = " if not exists (select courseID from CourseSemesterUploader where SemesterID=@SemesterID and CourseID=@CourseID and userID=@userID)   ";
-            text += " insert into CourseSemesterUploader(CourseID,SemesterID,UserID) values(@CourseID,@SemesterID,@UserID)";
-            text += " else update CourseSemesterUploader set LastUpdate=GETDATE() where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
+            string sql = " if not exists (select courseID from CourseSemesterUploader where SemesterID=@SemesterID and CourseID=@CourseID and userID=@userID)   ";
+            sql += " insert into CourseSemesterUploader(CourseID,SemesterID,UserID) values(@CourseID,@SemesterID,@UserID)";
+            sql += " else update CourseSemesterUploader set LastUpdate=GETDATE() where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
             DbParameter[] commandParameters = new DbParameter[3]
             {
             instance.MakeInParam("CourseID", courseID),
             instance.MakeInParam("SemesterID", semesterID),
             instance.MakeInParam("UserID", userID)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -678,14 +678,14 @@ namespace Nature.Plugin
         public static bool AddCourseUnit(string CourseCode, string CourseUnit)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = " if not exists (select CourseCode from CourseUnit where CourseCode=@CourseCode and CourseUnitName=@CourseUnitName) ";
-            text += "  insert into CourseUnit(CourseCode,CourseUnitName) values(@CourseCode,@CourseUnitName)";
+            string sql = " if not exists (select CourseCode from CourseUnit where CourseCode=@CourseCode and CourseUnitName=@CourseUnitName) ";
+            sql += "  insert into CourseUnit(CourseCode,CourseUnitName) values(@CourseCode,@CourseUnitName)";
             DbParameter[] commandParameters = new DbParameter[2]
             {
             instance.MakeInParam("CourseCode", CourseCode),
             instance.MakeInParam("CourseUnitName", CourseUnit)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -715,15 +715,15 @@ namespace Nature.Plugin
         public static bool AddStudentApplyRecord(int courseID, int semesterID, int userID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = " if not exists (select courseID from StudentApplyRecord where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID)   ";
-            text += " insert into StudentApplyRecord(CourseID,SemesterID,UserID) values(@CourseID,@SemesterID,@UserID)";
+            string sql = " if not exists (select courseID from StudentApplyRecord where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID)   ";
+            sql += " insert into StudentApplyRecord(CourseID,SemesterID,UserID) values(@CourseID,@SemesterID,@UserID)";
             DbParameter[] commandParameters = new DbParameter[3]
             {
             instance.MakeInParam("CourseID", courseID),
             instance.MakeInParam("SemesterID", semesterID),
             instance.MakeInParam("UserID", userID)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -733,14 +733,14 @@ namespace Nature.Plugin
         public static bool CancelStudentApplyRecord(int courseID, int semesterID, int userID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = " delete StudentApplyRecord where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
+            string sql = " delete StudentApplyRecord where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
             DbParameter[] commandParameters = new DbParameter[3]
             {
             instance.MakeInParam("CourseID", courseID),
             instance.MakeInParam("SemesterID", semesterID),
             instance.MakeInParam("UserID", userID)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -755,21 +755,21 @@ namespace Nature.Plugin
         public static bool ModifyExamScore(int courseID, int semesterID, int userID, string score, int type)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = string.Empty;
+            string sql = string.Empty;
             if (type == 1)
             {
-                text = " update CourseSchoolReport set TotalScore=@Score where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
+                sql = " update CourseSchoolReport set TotalScore=@Score where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
             }
             else if (type == 2)
             {
-                text = " update CourseSchoolReport set FirstRepetitionScore=@Score where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
+                sql = " update CourseSchoolReport set FirstRepetitionScore=@Score where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
             }
             else if (type == 3)
             {
-                text = " update CourseSchoolReport set RepetitionScore=@Score where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
+                sql = " update CourseSchoolReport set RepetitionScore=@Score where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
             }
-            text += " if exists (select courseID from StudentApplyRecord where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID)   ";
-            text += " update CourseSchoolReport set scoreStatus=1 where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
+            sql += " if exists (select courseID from StudentApplyRecord where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID)   ";
+            sql += " update CourseSchoolReport set scoreStatus=1 where SemesterID=@SemesterID and CourseID=@CourseID and UserID=@UserID";
             DbParameter[] commandParameters = new DbParameter[4]
             {
             instance.MakeInParam("CourseID", courseID),
@@ -777,7 +777,7 @@ namespace Nature.Plugin
             instance.MakeInParam("UserID", userID),
             instance.MakeInParam("Score", score)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -828,23 +828,23 @@ namespace Nature.Plugin
         public static bool ModifyStudentCourseCredit(int courseID, int semesterID, int studentID, string credit, int scoretype)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string arg = " ";
+            string saveOldCreditSql = " ";
             if (scoretype == 3)
             {
-                arg = " update CourseSchoolReport set OldCredit=credit,CreditUpdate=2 where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
+                saveOldCreditSql = " update CourseSchoolReport set OldCredit=credit,CreditUpdate=2 where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
             }
             else if (scoretype == 2)
             {
-                arg = " update CourseSchoolReport set OldCredit=credit,CreditUpdate=1 where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
+                saveOldCreditSql = " update CourseSchoolReport set OldCredit=credit,CreditUpdate=1 where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
             }
-            string text = arg + " update CourseSchoolReport set credit=@credit where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
+            string sql = saveOldCreditSql + " update CourseSchoolReport set credit=@credit where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
             // An empty credit copies the largest credit recorded for the course in that semester
             // instead of using a given value.
             if (string.IsNullOrEmpty(credit))
             {
-                text = arg;
-                text += " update CourseSchoolReport set credit=(select max(credit) from CourseSchoolReport where SemesterID=@SemesterID and CourseID=@CourseID) ";
-                text += " where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
+                sql = saveOldCreditSql;
+                sql += " update CourseSchoolReport set credit=(select max(credit) from CourseSchoolReport where SemesterID=@SemesterID and CourseID=@CourseID) ";
+                sql += " where SemesterID=@SemesterID and CourseID=@CourseID  and UserID=@UserID";
             }
             DbParameter[] commandParameters = new DbParameter[4]
             {
@@ -853,7 +853,7 @@ namespace Nature.Plugin
             instance.MakeInParam("UserID", studentID),
             instance.MakeInParam("credit", credit)
             };
-            if (instance.ExecuteNonQuery(text, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -903,46 +903,46 @@ namespace Nature.Plugin
         public static bool AutoUpdateCredit(int courseID, int semesterID)
         {
             IDBHelper instance = DBUtil.GetInstance();
-            string text = " and CourseID=@CourseID ";
+            string courseFilter = " and CourseID=@CourseID ";
             // The first four statements award the course credit (the largest Credit among
             // CheckType 1 rows) when any attempt plus addScore reaches 60, or when the course is
             // exempt. The MAX is evaluated again in each statement against the current table.
-            string text2 = " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + text + " and CheckType=1) where SemesterID=@SemesterID" + text;
-            text2 += "  and  CheckType=1 and ISNUMERIC(TotalScore)=1 and ((CAST(TotalScore as float)+ISNULL(addScore,0)) >=60";
+            string sql = " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + courseFilter + " and CheckType=1) where SemesterID=@SemesterID" + courseFilter;
+            sql += "  and  CheckType=1 and ISNUMERIC(TotalScore)=1 and ((CAST(TotalScore as float)+ISNULL(addScore,0)) >=60";
             // A blank retake score cast to float gives 0 in SQL Server, so an empty
             // FirstRepetitionScore or RepetitionScore never counts as a pass by itself.
-            text2 += " or (CAST(ISNULL(FirstRepetitionScore,0) as float)+ISNULL(addScore,0)) >=60";
-            text2 += " or (CAST(ISNULL(RepetitionScore,0) as float)+ISNULL(addScore,0)) >=60)";
-            text2 = text2 + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + text + " and CheckType=1) where SemesterID=@SemesterID" + text;
-            text2 += " and  CheckType=1 and TotalScore='免试'";
-            text2 = text2 + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + text + " and CheckType=1) where SemesterID=@SemesterID" + text;
-            text2 += " and  CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1 and (CAST(ISNULL(FirstRepetitionScore,0) as float)+ISNULL(addScore,0))>=60";
-            text2 = text2 + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + text + " and CheckType=1) where SemesterID=@SemesterID" + text;
-            text2 += " and  CheckType=1 and ISNUMERIC(RepetitionScore)=1 and (CAST(ISNULL(RepetitionScore,0) as float)+ISNULL(addScore,0))>=60";
+            sql += " or (CAST(ISNULL(FirstRepetitionScore,0) as float)+ISNULL(addScore,0)) >=60";
+            sql += " or (CAST(ISNULL(RepetitionScore,0) as float)+ISNULL(addScore,0)) >=60)";
+            sql = sql + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + courseFilter + " and CheckType=1) where SemesterID=@SemesterID" + courseFilter;
+            sql += " and  CheckType=1 and TotalScore='免试'";
+            sql = sql + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + courseFilter + " and CheckType=1) where SemesterID=@SemesterID" + courseFilter;
+            sql += " and  CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1 and (CAST(ISNULL(FirstRepetitionScore,0) as float)+ISNULL(addScore,0))>=60";
+            sql = sql + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + courseFilter + " and CheckType=1) where SemesterID=@SemesterID" + courseFilter;
+            sql += " and  CheckType=1 and ISNUMERIC(RepetitionScore)=1 and (CAST(ISNULL(RepetitionScore,0) as float)+ISNULL(addScore,0))>=60";
             // Zeroes the credit only when all three attempts stay below 60 after addScore. For
             // example, 50, 58 and blank with addScore 1 gives 0.
-            text2 = text2 + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + text;
-            text2 += " and  CheckType=1 and ISNUMERIC(TotalScore)=1 and (CAST(TotalScore as float)+ISNULL(addScore,0))<60";
-            text2 += " and (CAST(ISNULL(FirstRepetitionScore,0) as float)+ISNULL(addScore,0))<60";
-            text2 += " and (CAST(ISNULL(RepetitionScore,0) as float)+ISNULL(addScore,0))<60";
+            sql = sql + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + courseFilter;
+            sql += " and  CheckType=1 and ISNUMERIC(TotalScore)=1 and (CAST(TotalScore as float)+ISNULL(addScore,0))<60";
+            sql += " and (CAST(ISNULL(FirstRepetitionScore,0) as float)+ISNULL(addScore,0))<60";
+            sql += " and (CAST(ISNULL(RepetitionScore,0) as float)+ISNULL(addScore,0))<60";
             // For graded courses, credit is awarded when any attempt is 优, 良, 中, 及格 or 免试.
-            text2 = text2 + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + text + " and CheckType=2) where SemesterID=@SemesterID " + text;
-            text2 += " and  CheckType=2 and (TotalScore in('优','良','中','及格','免试')";
-            text2 += " or FirstRepetitionScore in('优','良','中','及格','免试')";
-            text2 += " or RepetitionScore in('优','良','中','及格','免试'))";
+            sql = sql + " update CourseSchoolReport  set Credit=(select MAX(Credit) from CourseSchoolReport where SemesterID=@SemesterID " + courseFilter + " and CheckType=2) where SemesterID=@SemesterID " + courseFilter;
+            sql += " and  CheckType=2 and (TotalScore in('优','良','中','及格','免试')";
+            sql += " or FirstRepetitionScore in('优','良','中','及格','免试')";
+            sql += " or RepetitionScore in('优','良','中','及格','免试'))";
             // The three zeroing statements for graded courses cover, in turn: no retakes yet; a
             // failed first retake with no re-study; and all three attempts failing.
-            text2 = text2 + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + text;
-            text2 += " and  CheckType=2 and TotalScore not in('优','良','中','及格','免试')";
-            text2 += "  and FirstRepetitionScore is null and RepetitionScore is null  ";
-            text2 = text2 + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + text;
-            text2 += " and  CheckType=2 and TotalScore not in('优','良','中','及格','免试')";
-            text2 += " and FirstRepetitionScore not in('优','良','中','及格','免试') ";
-            text2 += " and RepetitionScore is null  ";
-            text2 = text2 + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + text;
-            text2 += " and  CheckType=2 and TotalScore not in('优','良','中','及格','免试')";
-            text2 += " and FirstRepetitionScore not in('优','良','中','及格','免试')";
-            text2 += " and RepetitionScore not in('优','良','中','及格','免试')";
+            sql = sql + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + courseFilter;
+            sql += " and  CheckType=2 and TotalScore not in('优','良','中','及格','免试')";
+            sql += "  and FirstRepetitionScore is null and RepetitionScore is null  ";
+            sql = sql + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + courseFilter;
+            sql += " and  CheckType=2 and TotalScore not in('优','良','中','及格','免试')";
+            sql += " and FirstRepetitionScore not in('优','良','中','及格','免试') ";
+            sql += " and RepetitionScore is null  ";
+            sql = sql + " update CourseSchoolReport  set Credit=0 where SemesterID=@SemesterID " + courseFilter;
+            sql += " and  CheckType=2 and TotalScore not in('优','良','中','及格','免试')";
+            sql += " and FirstRepetitionScore not in('优','良','中','及格','免试')";
+            sql += " and RepetitionScore not in('优','良','中','及格','免试')";
             DbParameter[] commandParameters = new DbParameter[2]
             {
             instance.MakeInParam("CourseID", courseID),
@@ -950,7 +950,7 @@ namespace Nature.Plugin
             };
             // The affected count is summed over every statement in the batch. It is positive as
             // soon as any row was touched, even if the final credit did not change.
-            if (instance.ExecuteNonQuery(text2, commandParameters) > 0)
+            if (instance.ExecuteNonQuery(sql, commandParameters) > 0)
             {
                 return true;
             }
@@ -1044,51 +1044,51 @@ namespace Nature.Plugin
         /// </summary>
         public static double getMaxScore(string score, string score2, string score3)
         {
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double scoreValue = 0.0;
+            double scoreValue2 = 0.0;
+            double scoreValue3 = 0.0;
             try
             {
-                num = Convert.ToDouble(score);
+                scoreValue = Convert.ToDouble(score);
             }
             catch (Exception)
             {
             }
             try
             {
-                num2 = Convert.ToDouble(score2);
+                scoreValue2 = Convert.ToDouble(score2);
             }
             catch (Exception)
             {
             }
             try
             {
-                num3 = Convert.ToDouble(score3);
+                scoreValue3 = Convert.ToDouble(score3);
             }
             catch (Exception)
             {
             }
             // Three compare-and-swap steps sort the values ascending, which leaves the maximum in
-            // num3. For example, (70, 55, 80) ends with num3 = 80.
-            if (num > num2)
+            // scoreValue3. For example, (70, 55, 80) ends with scoreValue3 = 80.
+            if (scoreValue > scoreValue2)
             {
-                double num4 = num;
-                num = num2;
-                num2 = num4;
+                double swap = scoreValue;
+                scoreValue = scoreValue2;
+                scoreValue2 = swap;
             }
-            if (num > num3)
+            if (scoreValue > scoreValue3)
             {
-                double num5 = num3;
-                num3 = num;
-                num = num5;
+                double swap = scoreValue3;
+                scoreValue3 = scoreValue;
+                scoreValue = swap;
             }
-            if (num2 > num3)
+            if (scoreValue2 > scoreValue3)
             {
-                double num6 = num2;
-                num2 = num3;
-                num3 = num6;
+                double swap = scoreValue2;
+                scoreValue2 = scoreValue3;
+                scoreValue3 = swap;
             }
-            return num3;
+            return scoreValue3;
         }
 
         /// <summary>
@@ -1097,74 +1097,74 @@ namespace Nature.Plugin
         /// </summary>
         public static string getMaxScore2(string score, string score2, string score3)
         {
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double points = 0.0;
+            double points2 = 0.0;
+            double points3 = 0.0;
             // ConvertGP(string) does not throw, so these catch blocks never run. Unknown strings
             // simply become 0.0.
             try
             {
-                num = ConvertGP(score);
+                points = ConvertGP(score);
             }
             catch (Exception)
             {
             }
             try
             {
-                num2 = ConvertGP(score2);
+                points2 = ConvertGP(score2);
             }
             catch (Exception)
             {
             }
             try
             {
-                num3 = ConvertGP(score3);
+                points3 = ConvertGP(score3);
             }
             catch (Exception)
             {
             }
-            if (num > num2)
+            if (points > points2)
             {
-                double num4 = num;
-                num = num2;
-                num2 = num4;
+                double swap = points;
+                points = points2;
+                points2 = swap;
             }
-            if (num > num3)
+            if (points > points3)
             {
-                double num5 = num3;
-                num3 = num;
-                num = num5;
+                double swap = points3;
+                points3 = points;
+                points = swap;
             }
-            if (num2 > num3)
+            if (points2 > points3)
             {
-                double num6 = num2;
-                num2 = num3;
-                num3 = num6;
+                double swap = points2;
+                points2 = points3;
+                points3 = swap;
             }
-            string text = string.Empty;
+            string level = string.Empty;
             // Exact comparison works because every value comes from the literals in ConvertGP. A
             // 0.0 result, including three blanks, is reported as 不及格.
-            if (num3 == 4.5)
+            if (points3 == 4.5)
             {
-                text = "优";
+                level = "优";
             }
-            else if (num3 == 3.5)
+            else if (points3 == 3.5)
             {
-                text = "良";
+                level = "良";
             }
-            else if (num3 == 2.5)
+            else if (points3 == 2.5)
             {
-                text = "中";
+                level = "中";
             }
-            else if (num3 == 1.5)
+            else if (points3 == 1.5)
             {
-                text = "及格";
+                level = "及格";
             }
-            else if (num3 == 0.0)
+            else if (points3 == 0.0)
             {
-                text = "不及格";
+                level = "不及格";
             }
-            return text;
+            return level;
         }
 
         /// <summary>
@@ -1179,26 +1179,26 @@ namespace Nature.Plugin
             sql += " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, sql, instance.MakeInParam("UserID", userID));
-            double num = 0.0;
-            double num2 = 0.0;
+            double weightedPointsSum = 0.0;
+            double creditSum = 0.0;
             foreach (DataRow row in dataTable.Rows)
             {
-                int num3 = Convert.ToInt32(row["CheckType"].ToString());
-                double num4 = Convert.ToDouble(row["Credit"].ToString());
-                double num5 = 0.0;
+                int checkType = Convert.ToInt32(row["CheckType"].ToString());
+                double credit = Convert.ToDouble(row["Credit"].ToString());
+                double addScore = 0.0;
                 if (!DBNull.Value.Equals(row["addScore"]))
                 {
-                    num5 = Convert.ToDouble(row["addScore"].ToString());
+                    addScore = Convert.ToDouble(row["addScore"].ToString());
                 }
-                double num6 = 0.0;
-                if (num3 == 1)
+                double weightedPoints = 0.0;
+                if (checkType == 1)
                 {
-                    double num7 = 0.0;
+                    double score = 0.0;
                     // An exempt (免试) marked course counts as exactly 60, giving GP 1.0. addScore
                     // is not added in this case.
                     if (row["TotalScore"].ToString().Trim() == "免试")
                     {
-                        num7 = 60.0;
+                        score = 60.0;
                     }
                     else
                     {
@@ -1207,18 +1207,18 @@ namespace Nature.Plugin
                             // The best of the first, retake and re-study scores is used, and
                             // addScore is added after choosing it. For example, attempts 55, 68
                             // and blank with addScore 2 give 70, which is GP 2.0.
-                            num7 = getMaxScore(row["TotalScore"].ToString(), row["FirstRepetitionScore"].ToString(), row["RepetitionScore"].ToString());
-                            num7 += num5;
+                            score = getMaxScore(row["TotalScore"].ToString(), row["FirstRepetitionScore"].ToString(), row["RepetitionScore"].ToString());
+                            score += addScore;
                         }
                         catch (Exception)
                         {
                         }
                     }
-                    // A CheckType other than 1 or 2 leaves num6 at 0, yet its credit still enters
-                    // the denominator.
-                    num6 = num4 * ConvertGP(num7);
+                    // A CheckType other than 1 or 2 leaves weightedPoints at 0, yet its credit still
+                    // enters the denominator.
+                    weightedPoints = credit * ConvertGP(score);
                 }
-                else if (num3 == 2)
+                else if (checkType == 2)
                 {
                     // Graded courses (CheckType 2) use the best of the three level strings. An
                     // exempt course counts as 及格, which is GP 1.5.
@@ -1231,14 +1231,14 @@ namespace Nature.Plugin
                     {
                         level = getMaxScore2(row["TotalScore"].ToString(), row["FirstRepetitionScore"].ToString(), row["RepetitionScore"].ToString());
                     }
-                    num6 = num4 * ConvertGP(level);
+                    weightedPoints = credit * ConvertGP(level);
                 }
-                num2 += num4;
-                num += num6;
+                creditSum += credit;
+                weightedPointsSum += weightedPoints;
             }
             // With no rows, both sums are zero and the double division returns NaN rather than
             // throwing. When every row has credit 0, the result is also NaN.
-            return num / num2;
+            return weightedPointsSum / creditSum;
         }
 
         public static bool DelCourseSchoolReport(int SemesterID)
@@ -1338,69 +1338,69 @@ namespace Nature.Plugin
         /// </summary>
         public static DataTable UserScoreQuery(string groupID, Dictionary<string, string> dicParam, int checkType, bool onlyStudent, bool SecondAdmin, int start, int limit, out int totalCount)
         {
-            string text = string.Empty;
+            string whereClause = string.Empty;
             string sqlMain = string.Empty;
-            text = GetSQLUserQueryWhere(dicParam, out sqlMain);
+            whereClause = GetSQLUserQueryWhere(dicParam, out sqlMain);
             // The admin-group restriction applies only when the query is not limited to students.
             if (dicParam.ContainsKey("AdminGroupIDs") && !onlyStudent && !string.IsNullOrEmpty(dicParam["AdminGroupIDs"]))
             {
-                text = text + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(dicParam["AdminGroupIDs"]) + ")) ";
+                whereClause = whereClause + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(dicParam["AdminGroupIDs"]) + ")) ";
             }
             if (dicParam.ContainsKey("SearchUser"))
             {
                 // Single quotes are doubled because the search text is placed inside a SQL string
                 // literal.
                 string searchUser = EscapeSqlLiteral(dicParam["SearchUser"]);
-                text = text + " and (u.Name like '%" + searchUser + "%' or u.ChineseName like '%" + searchUser + "%' or u.UserCode like '%" + searchUser + "%' ) ";
+                whereClause = whereClause + " and (u.Name like '%" + searchUser + "%' or u.ChineseName like '%" + searchUser + "%' or u.UserCode like '%" + searchUser + "%' ) ";
             }
             if (!string.IsNullOrEmpty(groupID) && !"root".Equals(groupID))
             {
-                text = text + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(groupID) + ")) ";
+                whereClause = whereClause + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(groupID) + ")) ";
             }
             if (onlyStudent)
             {
-                text += " and \n( exists ( select userid from userrole ur inner join rolesrights rr1 on ur.roleid=rr1.roleid where rr1.rightid=71 and ur.userid=u.userid)\n or \n exists (select userid from groupuser gu inner join grouprole gr on gr.groupid=gu.groupid inner join rolesrights rr2 on gr.roleid=rr2.roleid where rr2.rightid=71 and gu.userid=u.userid)\n)\n";
+                whereClause += " and \n( exists ( select userid from userrole ur inner join rolesrights rr1 on ur.roleid=rr1.roleid where rr1.rightid=71 and ur.userid=u.userid)\n or \n exists (select userid from groupuser gu inner join grouprole gr on gr.groupid=gu.groupid inner join rolesrights rr2 on gr.roleid=rr2.roleid where rr2.rightid=71 and gu.userid=u.userid)\n)\n";
             }
-            string text2 = " ";
+            string semesterFilter = " ";
             foreach (KeyValuePair<string, string> item in dicParam)
             {
                 if (item.Key == "semesterName")
                 {
-                    text2 = " and s.SemesterID = " + Convert.ToDouble(item.Value);
+                    semesterFilter = " and s.SemesterID = " + Convert.ToDouble(item.Value);
                 }
             }
-            string text3 = "Select  ";
+            string sql = "Select  ";
             if (limit > 0)
             {
-                text3 = text3 + " Top " + limit;
+                sql = sql + " Top " + limit;
             }
-            text3 += " csr.SemesterID,c.CourseID,s.Name as semesterName,s.dueDate, c.NAME as courseName,c.EnglishName, c.CourseCode,csr.TotalScore as Score,csr.addScore,csr.FirstRepetitionScore,csr.RepetitionScore,csr.CheckType,csr.ScoreType ,csr.Credit,csr.scoreStatus,u.UserID,u.UserCode,u.Name,u.ChineseName,sar.UserID as applyStatus,sar.Status,sar.ApplyDateTime,sar.AuditDateTime from UserInfo u ";
-            string text4 = " inner join CourseSchoolReport csr on u.USERID=csr.UserID ";
-            text4 += " inner join COURSE c on c.COURSEID=csr.CourseID ";
-            text4 = text4 + " inner join Semester s on s.SemesterID=csr.SemesterID " + text2;
+            sql += " csr.SemesterID,c.CourseID,s.Name as semesterName,s.dueDate, c.NAME as courseName,c.EnglishName, c.CourseCode,csr.TotalScore as Score,csr.addScore,csr.FirstRepetitionScore,csr.RepetitionScore,csr.CheckType,csr.ScoreType ,csr.Credit,csr.scoreStatus,u.UserID,u.UserCode,u.Name,u.ChineseName,sar.UserID as applyStatus,sar.Status,sar.ApplyDateTime,sar.AuditDateTime from UserInfo u ";
+            string joinSql = " inner join CourseSchoolReport csr on u.USERID=csr.UserID ";
+            joinSql += " inner join COURSE c on c.COURSEID=csr.CourseID ";
+            joinSql = joinSql + " inner join Semester s on s.SemesterID=csr.SemesterID " + semesterFilter;
             if (SecondAdmin)
             {
                 // Second-level admins see only published scores, because the inner join drops
                 // unpublished courses.
-                text4 += " inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and sps.CourseID = csr.CourseID and sps.publishType=1 ";
+                joinSql += " inner join ScorePublishSet sps on sps.SemesterID=csr.SemesterID and sps.CourseID = csr.CourseID and sps.publishType=1 ";
             }
-            text4 += " left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID and sar.UserID=csr.UserID ";
-            text3 += text4;
-            text3 = text3 + sqlMain + " where 1=1 ";
-            text3 += text;
+            joinSql += " left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID and sar.UserID=csr.UserID ";
+            sql += joinSql;
+            sql = sql + sqlMain + " where 1=1 ";
+            sql += whereClause;
             if (start > 0)
             {
                 // Paging excludes the first start records, chosen with the same joins, filters and
                 // order as the main query.
-                text3 = text3 + " and csr.ID not in( select top " + start.ToString() + " csr.ID from UserInfo u " + text4 + sqlMain + " where 1=1 " + text + " order by csr.SemesterID desc,csr.CourseID desc,u.USERID  )";
+                sql = sql + " and csr.ID not in( select top " + start.ToString() + " csr.ID from UserInfo u " + joinSql + sqlMain + " where 1=1 " + whereClause + " order by csr.SemesterID desc,csr.CourseID desc,u.USERID  )";
             }
-            text3 += " order by csr.SemesterID desc,csr.CourseID desc,u.USERID  ";
-            string sqlText = "Select count(1) number from UserInfo u " + text4 + sqlMain + " where 1=1 ";
-            sqlText += text;
+            sql += " order by csr.SemesterID desc,csr.CourseID desc,u.USERID  ";
+            string countSql = "Select count(1) number from UserInfo u " + joinSql + sqlMain + " where 1=1 ";
+            countSql += whereClause;
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text3);
-            totalCount = Convert.ToInt32(instance.ExecuteScalar(sqlText));
+            instance.Fill(dataTable, sql);
+            totalCount = Convert.ToInt32(instance.ExecuteScalar(countSql));
             return dataTable;
         }
 
@@ -1411,31 +1411,31 @@ namespace Nature.Plugin
         /// </summary>
         public static DataTable getBelowMarkStudent(string groupID, Dictionary<string, string> dicParam, int semesterID)
         {
-            string text = string.Empty;
-            string text2 = string.Empty;
+            string whereClause = string.Empty;
+            string extraJoin = string.Empty;
             if (!string.IsNullOrEmpty(groupID) && !"root".Equals(groupID))
             {
-                text = text + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(groupID) + ")) ";
+                whereClause = whereClause + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(groupID) + ")) ";
             }
-            int num = 3;
+            int repeatNoPassCourses = 3;
             foreach (KeyValuePair<string, string> item in dicParam)
             {
                 if (!(item.Key == "semesterName") && !(item.Key == "semesterName2") && item.Key == "repeatNoPassCourses")
                 {
-                    num = Convert.ToInt32(item.Value);
+                    repeatNoPassCourses = Convert.ToInt32(item.Value);
                 }
             }
             if (semesterID > 0)
             {
-                text = text + " and SemesterID=" + semesterID;
+                whereClause = whereClause + " and SemesterID=" + semesterID;
             }
-            string text3 = "select vnp2.*,u.NAME,u.CHINESENAME from ( select SemesterID,USERID,count(1) courseCount from view_nopass2_ScoreInfo group by SemesterID ,USERID having COUNT(1)>" + num + ") vnp2 ";
-            text3 = text3 + " inner join USERINFO u on vnp2.UserID=u.USERID " + text2 + " ";
-            text3 = text3 + " where vnp2.USERID not in(select userID from view_passcourse_stuInfo where SemesterID=vnp2.SemesterID) " + text;
-            text3 += " order by SemesterID ";
+            string sql = "select vnp2.*,u.NAME,u.CHINESENAME from ( select SemesterID,USERID,count(1) courseCount from view_nopass2_ScoreInfo group by SemesterID ,USERID having COUNT(1)>" + repeatNoPassCourses + ") vnp2 ";
+            sql = sql + " inner join USERINFO u on vnp2.UserID=u.USERID " + extraJoin + " ";
+            sql = sql + " where vnp2.USERID not in(select userID from view_passcourse_stuInfo where SemesterID=vnp2.SemesterID) " + whereClause;
+            sql += " order by SemesterID ";
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text3);
+            instance.Fill(dataTable, sql);
             return dataTable;
         }
 
@@ -1447,39 +1447,39 @@ namespace Nature.Plugin
         /// </summary>
         public static DataTable getBelowMarkStudent(string groupID, Dictionary<string, string> dicParam, bool onlyStudent, int semesterID, int semesterID2)
         {
-            string text = string.Empty;
-            string text2 = string.Empty;
-            int num = 4;
+            string whereClause = string.Empty;
+            string extraJoin = string.Empty;
+            int repeatNoPassCourses = 4;
             if (!string.IsNullOrEmpty(groupID) && !"root".Equals(groupID))
             {
-                text = text + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(groupID) + ")) ";
+                whereClause = whereClause + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(groupID) + ")) ";
             }
             foreach (KeyValuePair<string, string> item in dicParam)
             {
                 if (item.Key == "repeatNoPassCourses")
                 {
-                    num = Convert.ToInt32(item.Value);
+                    repeatNoPassCourses = Convert.ToInt32(item.Value);
                 }
             }
-            string text3 = "Select csr.UserID from view_nopass_ScoreInfo csr  ";
-            text3 += " inner join userInfo u on u.USERID=csr.UserID  inner join COURSE c on c.COURSEID=csr.CourseID";
-            text3 = text3 + " inner join Semester s on s.SemesterID=csr.SemesterID and s.SemesterID in (" + semesterID + "," + semesterID2 + ")";
-            text3 = text3 + " where ScoreType=1 and CheckType=1 and ISNUMERIC(TotalScore)=1 and csr.SemesterID in(" + semesterID + "," + semesterID2 + ")  and (CAST(TotalScore as float)+ISNULL(addScore,0))<60  ";
-            text3 += " group by csr.USERID having COUNT(1)>7";
-            string text4 = " Select csr.UserID from view_nopass_ScoreInfo csr  ";
-            text4 += " inner join userInfo u on u.USERID=csr.UserID  inner join COURSE c on c.COURSEID=csr.CourseID";
-            text4 = text4 + " inner join Semester s on s.SemesterID=csr.SemesterID and s.SemesterID  in(" + semesterID + "," + semesterID2 + ")";
-            text4 = text4 + " where ScoreType=1 and CheckType=2 and TotalScore ='不及格' and csr.SemesterID  in(" + semesterID + "," + semesterID2 + ")";
-            text4 += " group by csr.USERID having COUNT(1)>7 ";
-            string text5 = "select vnp1.*,u.NAME,u.CHINESENAME from (select USERID,count(1) courseCount from view_nopass1_ScoreInfo where SemesterID in(" + semesterID + "," + semesterID2 + ") group by USERID having COUNT(1)>7) vnp1";
-            text5 = text5 + " inner join USERINFO u on vnp1.UserID=u.USERID " + text2;
-            text5 = text5 + " where 1=1 " + text;
-            text5 = text5 + " union all select vnp2.*,u.NAME,u.CHINESENAME from (select USERID,count(1) courseCount from view_nopass2_ScoreInfo  where SemesterID in(" + semesterID + "," + semesterID2 + ") group by USERID having COUNT(1)>" + num + ") vnp2";
-            text5 = text5 + " inner join USERINFO u on vnp2.UserID=u.USERID " + text2;
-            text5 = text5 + " where 1=1 " + text;
+            string markedFailSql = "Select csr.UserID from view_nopass_ScoreInfo csr  ";
+            markedFailSql += " inner join userInfo u on u.USERID=csr.UserID  inner join COURSE c on c.COURSEID=csr.CourseID";
+            markedFailSql = markedFailSql + " inner join Semester s on s.SemesterID=csr.SemesterID and s.SemesterID in (" + semesterID + "," + semesterID2 + ")";
+            markedFailSql = markedFailSql + " where ScoreType=1 and CheckType=1 and ISNUMERIC(TotalScore)=1 and csr.SemesterID in(" + semesterID + "," + semesterID2 + ")  and (CAST(TotalScore as float)+ISNULL(addScore,0))<60  ";
+            markedFailSql += " group by csr.USERID having COUNT(1)>7";
+            string gradedFailSql = " Select csr.UserID from view_nopass_ScoreInfo csr  ";
+            gradedFailSql += " inner join userInfo u on u.USERID=csr.UserID  inner join COURSE c on c.COURSEID=csr.CourseID";
+            gradedFailSql = gradedFailSql + " inner join Semester s on s.SemesterID=csr.SemesterID and s.SemesterID  in(" + semesterID + "," + semesterID2 + ")";
+            gradedFailSql = gradedFailSql + " where ScoreType=1 and CheckType=2 and TotalScore ='不及格' and csr.SemesterID  in(" + semesterID + "," + semesterID2 + ")";
+            gradedFailSql += " group by csr.USERID having COUNT(1)>7 ";
+            string sql = "select vnp1.*,u.NAME,u.CHINESENAME from (select USERID,count(1) courseCount from view_nopass1_ScoreInfo where SemesterID in(" + semesterID + "," + semesterID2 + ") group by USERID having COUNT(1)>7) vnp1";
+            sql = sql + " inner join USERINFO u on vnp1.UserID=u.USERID " + extraJoin;
+            sql = sql + " where 1=1 " + whereClause;
+            sql = sql + " union all select vnp2.*,u.NAME,u.CHINESENAME from (select USERID,count(1) courseCount from view_nopass2_ScoreInfo  where SemesterID in(" + semesterID + "," + semesterID2 + ") group by USERID having COUNT(1)>" + repeatNoPassCourses + ") vnp2";
+            sql = sql + " inner join USERINFO u on vnp2.UserID=u.USERID " + extraJoin;
+            sql = sql + " where 1=1 " + whereClause;
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text5);
+            instance.Fill(dataTable, sql);
             return dataTable;
         }
 
@@ -1491,30 +1491,30 @@ namespace Nature.Plugin
         /// </summary>
         public static string GetSQLUserQueryWhere(Dictionary<string, string> searchParams, out string sqlMain)
         {
-            string text = string.Empty;
+            string whereClause = string.Empty;
             sqlMain = string.Empty;
-            string text2 = "";
-            List<int> list = new List<int>();
-            int num = 0;
+            string scoreColumn = "";
+            List<int> joinedFieldIDs = new List<int>();
+            int fieldID = 0;
             foreach (KeyValuePair<string, string> searchParam in searchParams)
             {
                 if (searchParam.Key == "userName")
                 {
-                    text = text + " and u.name like '%" + EscapeSqlLiteral(searchParam.Value) + "%' ";
+                    whereClause = whereClause + " and u.name like '%" + EscapeSqlLiteral(searchParam.Value) + "%' ";
                 }
                 else if (searchParam.Key == "trueName")
                 {
-                    text = text + " and u.chinesename like '%" + EscapeSqlLiteral(searchParam.Value) + "%' ";
+                    whereClause = whereClause + " and u.chinesename like '%" + EscapeSqlLiteral(searchParam.Value) + "%' ";
                 }
                 else if (searchParam.Key == "userCode")
                 {
-                    text = text + " and u.usercode like '%" + EscapeSqlLiteral(searchParam.Value) + "%' ";
+                    whereClause = whereClause + " and u.usercode like '%" + EscapeSqlLiteral(searchParam.Value) + "%' ";
                 }
                 else if (searchParam.Key == "userGroupID")
                 {
                     if (!"root".Equals(searchParam.Value))
                     {
-                        text = text + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(searchParam.Value) + ")) ";
+                        whereClause = whereClause + " and u.userid in (select userid from groupuser where groupid in(" + SanitizeIdList(searchParam.Value) + ")) ";
                     }
                 }
                 else if (searchParam.Key == "isConvention")
@@ -1523,45 +1523,45 @@ namespace Nature.Plugin
                     {
                         if (searchParams["ScoreTypeStatus"] == "初考成绩")
                         {
-                            text += " and  ISNUMERIC(csr.TotalScore)=0 and csr.TotalScore not in('优','良','中','及格','不及格')";
+                            whereClause += " and  ISNUMERIC(csr.TotalScore)=0 and csr.TotalScore not in('优','良','中','及格','不及格')";
                         }
                         else if (searchParams["ScoreTypeStatus"] == "重考成绩")
                         {
-                            text += " and  ISNUMERIC(csr.FirstRepetitionScore)=0 and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL  and csr.FirstRepetitionScore not in('优','良','中','及格','不及格')";
+                            whereClause += " and  ISNUMERIC(csr.FirstRepetitionScore)=0 and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL  and csr.FirstRepetitionScore not in('优','良','中','及格','不及格')";
                         }
                         else if (searchParams["ScoreTypeStatus"] == "重修成绩")
                         {
-                            text += " and  ISNUMERIC(csr.RepetitionScore)=0 and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL  and csr.RepetitionScore not in('优','良','中','及格','不及格')";
+                            whereClause += " and  ISNUMERIC(csr.RepetitionScore)=0 and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL  and csr.RepetitionScore not in('优','良','中','及格','不及格')";
                         }
                     }
                     else
                     {
-                        text += " and  (ISNUMERIC(csr.TotalScore)=0 and csr.TotalScore not in('优','良','中','及格','不及格')";
-                        text += " or  ISNUMERIC(csr.FirstRepetitionScore)=0 and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL  and csr.FirstRepetitionScore not in('优','良','中','及格','不及格')";
-                        text += " or  ISNUMERIC(csr.RepetitionScore)=0 and csr.RepetitionScore<>'' and csr.RepetitionScore IS NOT NULL  and csr.RepetitionScore not in('优','良','中','及格','不及格')) ";
+                        whereClause += " and  (ISNUMERIC(csr.TotalScore)=0 and csr.TotalScore not in('优','良','中','及格','不及格')";
+                        whereClause += " or  ISNUMERIC(csr.FirstRepetitionScore)=0 and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL  and csr.FirstRepetitionScore not in('优','良','中','及格','不及格')";
+                        whereClause += " or  ISNUMERIC(csr.RepetitionScore)=0 and csr.RepetitionScore<>'' and csr.RepetitionScore IS NOT NULL  and csr.RepetitionScore not in('优','良','中','及格','不及格')) ";
                     }
                 }
                 else if (searchParam.Key == "isAuditScore")
                 {
-                    text += " and  csr.scoreStatus=1 ";
+                    whereClause += " and  csr.scoreStatus=1 ";
                 }
                 else if (searchParam.Key == "ScoreTypeStatus")
                 {
-                    // text2 holds the score column chosen by ScoreTypeStatus, and later score
+                    // scoreColumn holds the score column chosen by ScoreTypeStatus, and later score
                     // filters use it.
                     if (searchParam.Value == "初考成绩")
                     {
-                        text2 = "TotalScore";
+                        scoreColumn = "TotalScore";
                     }
                     else if (searchParam.Value == "重考成绩")
                     {
-                        text2 = "FirstRepetitionScore";
-                        text += " and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL ";
+                        scoreColumn = "FirstRepetitionScore";
+                        whereClause += " and csr.FirstRepetitionScore<>'' and csr.FirstRepetitionScore IS NOT NULL ";
                     }
                     else if (searchParam.Value == "重修成绩")
                     {
-                        text2 = "RepetitionScore";
-                        text += " and csr.RepetitionScore<>'' and csr.RepetitionScore IS NOT NULL ";
+                        scoreColumn = "RepetitionScore";
+                        whereClause += " and csr.RepetitionScore<>'' and csr.RepetitionScore IS NOT NULL ";
                     }
                 }
                 else if (searchParam.Key == "beginScore")
@@ -1569,17 +1569,17 @@ namespace Nature.Plugin
                     try
                     {
                         Convert.ToDouble(searchParam.Value);
-                        text += " and  CheckType=1 ";
-                        if (!string.IsNullOrEmpty(text2))
+                        whereClause += " and  CheckType=1 ";
+                        if (!string.IsNullOrEmpty(scoreColumn))
                         {
-                            text = text + " and  ISNUMERIC(csr." + text2 + ")=1 and (CAST(ISNULL(csr." + text2 + ",0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ";
+                            whereClause = whereClause + " and  ISNUMERIC(csr." + scoreColumn + ")=1 and (CAST(ISNULL(csr." + scoreColumn + ",0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ";
                             continue;
                         }
                         // With no column chosen, a row matches when any numeric attempt meets the
                         // bound.
-                        text = text + " and  (ISNUMERIC(csr.TotalScore)=1 and (CAST(ISNULL(csr.TotalScore,0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ";
-                        text = text + " or ISNUMERIC(csr.FirstRepetitionScore)=1 and (CAST(ISNULL(csr.FirstRepetitionScore,0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ";
-                        text = text + " or ISNUMERIC(csr.RepetitionScore)=1 and (CAST(ISNULL(csr.RepetitionScore,0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ) ";
+                        whereClause = whereClause + " and  (ISNUMERIC(csr.TotalScore)=1 and (CAST(ISNULL(csr.TotalScore,0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ";
+                        whereClause = whereClause + " or ISNUMERIC(csr.FirstRepetitionScore)=1 and (CAST(ISNULL(csr.FirstRepetitionScore,0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ";
+                        whereClause = whereClause + " or ISNUMERIC(csr.RepetitionScore)=1 and (CAST(ISNULL(csr.RepetitionScore,0) as float)) >=" + Convert.ToDouble(searchParam.Value) + " ) ";
                     }
                     catch (Exception)
                     {
@@ -1590,15 +1590,15 @@ namespace Nature.Plugin
                     try
                     {
                         Convert.ToDouble(searchParam.Value);
-                        text += " and  CheckType=1 ";
-                        if (!string.IsNullOrEmpty(text2))
+                        whereClause += " and  CheckType=1 ";
+                        if (!string.IsNullOrEmpty(scoreColumn))
                         {
-                            text = text + " and  ISNUMERIC(csr." + text2 + ")=1 and (CAST(ISNULL(csr." + text2 + ",0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ";
+                            whereClause = whereClause + " and  ISNUMERIC(csr." + scoreColumn + ")=1 and (CAST(ISNULL(csr." + scoreColumn + ",0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ";
                             continue;
                         }
-                        text = text + " and  (ISNUMERIC(csr.TotalScore)=1 and (CAST(ISNULL(csr.TotalScore,0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ";
-                        text = text + " or ISNUMERIC(csr.FirstRepetitionScore)=1 and (CAST(ISNULL(csr.FirstRepetitionScore,0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ";
-                        text = text + " or ISNUMERIC(csr.RepetitionScore)=1 and (CAST(ISNULL(csr.RepetitionScore,0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ) ";
+                        whereClause = whereClause + " and  (ISNUMERIC(csr.TotalScore)=1 and (CAST(ISNULL(csr.TotalScore,0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ";
+                        whereClause = whereClause + " or ISNUMERIC(csr.FirstRepetitionScore)=1 and (CAST(ISNULL(csr.FirstRepetitionScore,0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ";
+                        whereClause = whereClause + " or ISNUMERIC(csr.RepetitionScore)=1 and (CAST(ISNULL(csr.RepetitionScore,0) as float)) <" + Convert.ToDouble(searchParam.Value) + " ) ";
                     }
                     catch (Exception)
                     {
@@ -1608,14 +1608,14 @@ namespace Nature.Plugin
                 {
                     if (searchParam.Value == "其他")
                     {
-                        text = text + " and  CheckType=2  and csr." + (string.IsNullOrEmpty(text2) ? "TotalScore" : text2) + " not in('优','良','中','及格','不及格') ";
+                        whereClause = whereClause + " and  CheckType=2  and csr." + (string.IsNullOrEmpty(scoreColumn) ? "TotalScore" : scoreColumn) + " not in('优','良','中','及格','不及格') ";
                         continue;
                     }
-                    if (string.IsNullOrEmpty(text2))
+                    if (string.IsNullOrEmpty(scoreColumn))
                     {
-                        text2 = "TotalScore";
+                        scoreColumn = "TotalScore";
                     }
-                    text = text + " and  CheckType=2  and csr." + text2 + "='" + EscapeSqlLiteral(searchParam.Value) + "' ";
+                    whereClause = whereClause + " and  CheckType=2  and csr." + scoreColumn + "='" + EscapeSqlLiteral(searchParam.Value) + "' ";
                 }
                 else if (searchParam.Key == "ReviewApplyStatus")
                 {
@@ -1623,46 +1623,46 @@ namespace Nature.Plugin
                     // 1. Any other value means no application.
                     if (searchParam.Value == "已申请")
                     {
-                        text += " and ISNULL(sar.CourseID,'')<>'' and ISNULL(sar.Status,0)=0";
+                        whereClause += " and ISNULL(sar.CourseID,'')<>'' and ISNULL(sar.Status,0)=0";
                     }
                     else if (searchParam.Value == "已复查")
                     {
-                        text += " and ISNULL(sar.Status,0)=1";
+                        whereClause += " and ISNULL(sar.Status,0)=1";
                     }
                     else
                     {
-                        text += " and   ISNULL(sar.CourseID,'')=''";
+                        whereClause += " and   ISNULL(sar.CourseID,'')=''";
                     }
                 }
                 else if (searchParam.Key == "semesterName")
                 {
-                    text = text + " and csr.SemesterID = " + Convert.ToDouble(searchParam.Value) + "";
+                    whereClause = whereClause + " and csr.SemesterID = " + Convert.ToDouble(searchParam.Value) + "";
                 }
                 else if (searchParam.Key == "subIDOfCourse")
                 {
-                    int num2 = Convert.ToInt32(searchParam.Value);
-                    if (num2 > 0)
+                    int subjectID = Convert.ToInt32(searchParam.Value);
+                    if (subjectID > 0)
                     {
-                        text = text + " and csr.courseID in(select COURSEID from COURSE where KEYSUBJECTID = " + num2 + " union ";
-                        text = text + " select COURSEID from COURSE where COURSEID in (select COURSEID from COURSESSUBJECTS where SUBJECTID=" + num2 + ")) ";
+                        whereClause = whereClause + " and csr.courseID in(select COURSEID from COURSE where KEYSUBJECTID = " + subjectID + " union ";
+                        whereClause = whereClause + " select COURSEID from COURSE where COURSEID in (select COURSEID from COURSESSUBJECTS where SUBJECTID=" + subjectID + ")) ";
                     }
                 }
                 else if (searchParam.Key.Length >= "field_".Length && searchParam.Key.Substring(0, "field_".Length).Equals("field_"))
                 {
-                    num = Convert.ToInt32(searchParam.Key.Substring("field_".Length));
-                    list.Add(num);
-                    sqlMain = sqlMain + " inner join userDetails ud" + num + " on u.userid=ud" + num + ".userid and ud" + num + ".FieldID=" + num + " ";
-                    text = text + " and ud" + num + ".value='" + EscapeSqlLiteral(searchParam.Value) + "' ";
+                    fieldID = Convert.ToInt32(searchParam.Key.Substring("field_".Length));
+                    joinedFieldIDs.Add(fieldID);
+                    sqlMain = sqlMain + " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
+                    whereClause = whereClause + " and ud" + fieldID + ".value='" + EscapeSqlLiteral(searchParam.Value) + "' ";
                 }
                 else if (searchParam.Key.Length >= "beginfield_".Length && searchParam.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
-                    num = Convert.ToInt32(searchParam.Key.Substring("beginfield_".Length));
-                    if (!list.Contains(num))
+                    fieldID = Convert.ToInt32(searchParam.Key.Substring("beginfield_".Length));
+                    if (!joinedFieldIDs.Contains(fieldID))
                     {
-                        list.Add(num);
-                        sqlMain = sqlMain + " inner join userDetails ud" + num + " on u.userid=ud" + num + ".userid and ud" + num + ".FieldID=" + num + " ";
+                        joinedFieldIDs.Add(fieldID);
+                        sqlMain = sqlMain + " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    text = text + " and ud" + num + ".value>='" + EscapeSqlLiteral(searchParam.Value) + "' ";
+                    whereClause = whereClause + " and ud" + fieldID + ".value>='" + EscapeSqlLiteral(searchParam.Value) + "' ";
                 }
                 else
                 {
@@ -1670,16 +1670,16 @@ namespace Nature.Plugin
                     {
                         continue;
                     }
-                    num = Convert.ToInt32(searchParam.Key.Substring("endfield_".Length));
-                    if (!list.Contains(num))
+                    fieldID = Convert.ToInt32(searchParam.Key.Substring("endfield_".Length));
+                    if (!joinedFieldIDs.Contains(fieldID))
                     {
-                        list.Add(num);
-                        sqlMain = sqlMain + " inner join userDetails ud" + num + " on u.userid=ud" + num + ".userid and ud" + num + ".FieldID=" + num + " ";
+                        joinedFieldIDs.Add(fieldID);
+                        sqlMain = sqlMain + " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    text = text + " and ud" + num + ".value<='" + EscapeSqlLiteral(searchParam.Value) + "' ";
+                    whereClause = whereClause + " and ud" + fieldID + ".value<='" + EscapeSqlLiteral(searchParam.Value) + "' ";
                 }
             }
-            return text;
+            return whereClause;
         }
 
         public static DataTable getSemesterSort()
@@ -1703,59 +1703,59 @@ namespace Nature.Plugin
         /// </summary>
         public static DataTable GetScoreArchivedData(int year)
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME,ud0.Value as EnglishName,ud3.Value as buildDate,ud4.Value as graduateDate from USERINFO u ";
-            text += " left join USERDETAILS ud0 on u.USERID=ud0.USERID and ud0.FieldID=5";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " left join USERDETAILS ud3 on u.USERID=ud3.USERID and ud3.FieldID=8 ";
-            text += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME,ud0.Value as EnglishName,ud3.Value as buildDate,ud4.Value as graduateDate from USERINFO u ";
+            sql += " left join USERDETAILS ud0 on u.USERID=ud0.USERID and ud0.FieldID=5";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " left join USERDETAILS ud3 on u.USERID=ud3.USERID and ud3.FieldID=8 ";
+            sql += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
             if (year > 0)
             {
-                text = text + " where CHARINDEX('" + year + "',ud4.Value)>0";
+                sql = sql + " where CHARINDEX('" + year + "',ud4.Value)>0";
             }
             else
             {
-                text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+                sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
             }
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
+            instance.Fill(dataTable, sql);
             // The IDs are bulk-copied into a session temp table so that later queries can filter
             // with a subquery instead of a long literal list. The copy runs inside the transaction
             // so it uses the same session in which the table was created.
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
+            sqlBulkCopy.WriteToServer(userIDTable);
             dataTable.Columns.Add("GroupIDs");
             dataTable.Columns.Add("GroupNames");
-            text = "select GroupID,UserID from GroupUser where UserID in (select userID from #ArchivedUserIDs)";
-            DataTable dataTable3 = new DataTable();
-            instance.Fill(dataTable3, text);
-            foreach (DataRow row2 in dataTable.Rows)
+            sql = "select GroupID,UserID from GroupUser where UserID in (select userID from #ArchivedUserIDs)";
+            DataTable groupUserTable = new DataTable();
+            instance.Fill(groupUserTable, sql);
+            foreach (DataRow userRow in dataTable.Rows)
             {
-                string text2 = string.Empty;
+                string groupIDs = string.Empty;
                 // The UserID comes from an integer column, so the DataTable filter needs no
                 // quoting.
-                foreach (DataRow item in dataTable3.Select("UserID=" + row2["UserID"].ToString()))
+                foreach (DataRow groupUserRow in groupUserTable.Select("UserID=" + userRow["UserID"].ToString()))
                 {
-                    text2 = text2 + item["GroupID"].ToString() + ",";
+                    groupIDs = groupIDs + groupUserRow["GroupID"].ToString() + ",";
                 }
-                if (text2.EndsWith(","))
+                if (groupIDs.EndsWith(","))
                 {
-                    text2 = text2.TrimEnd(',');
+                    groupIDs = groupIDs.TrimEnd(',');
                 }
-                row2["GroupIDs"] = text2;
+                userRow["GroupIDs"] = groupIDs;
             }
             // The temp table is dropped before commit so the session does not carry it into the
             // next use.
@@ -1770,32 +1770,32 @@ namespace Nature.Plugin
         /// </summary>
         public static bool UpdateArchivedStatus()
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            text = " update USERDETAILS set Value='是' where UserID in (select userID from #ArchivedUserIDs) and FieldID=7 ";
-            int num = instance.ExecuteNonQuery(text);
+            sqlBulkCopy.WriteToServer(userIDTable);
+            sql = " update USERDETAILS set Value='是' where UserID in (select userID from #ArchivedUserIDs) and FieldID=7 ";
+            int updatedCount = instance.ExecuteNonQuery(sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
-            if (num > 0)
+            if (updatedCount > 0)
             {
                 return true;
             }
@@ -1804,152 +1804,152 @@ namespace Nature.Plugin
 
         public static DataTable GetALLArchiveScore()
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            text = "select csr.*,s.*,c.CourseCode,c.NAME as courseName ,c.EnglishName,sar.UserID as applyStatus,sar.Status from CourseSchoolReport csr inner join Semester s on s.SemesterID=csr.SemesterID ";
-            text += " inner join COURSE c on c.COURSEID=csr.CourseID left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID  and sar.UserID=csr.UserID ";
-            text += " where csr.UserID in (select userID from #ArchivedUserIDs) order by EndDate,c.CourseCode";
-            DataTable dataTable3 = new DataTable();
-            instance.Fill(dataTable3, text);
+            sqlBulkCopy.WriteToServer(userIDTable);
+            sql = "select csr.*,s.*,c.CourseCode,c.NAME as courseName ,c.EnglishName,sar.UserID as applyStatus,sar.Status from CourseSchoolReport csr inner join Semester s on s.SemesterID=csr.SemesterID ";
+            sql += " inner join COURSE c on c.COURSEID=csr.CourseID left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID  and sar.UserID=csr.UserID ";
+            sql += " where csr.UserID in (select userID from #ArchivedUserIDs) order by EndDate,c.CourseCode";
+            DataTable scoreTable = new DataTable();
+            instance.Fill(scoreTable, sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
-            return dataTable3;
+            return scoreTable;
         }
 
         public static DataTable GetArchiveScoreByYear(int year)
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
             if (year > 0)
             {
-                text = text + " where CHARINDEX('" + year + "',ud4.Value)>0";
+                sql = sql + " where CHARINDEX('" + year + "',ud4.Value)>0";
             }
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            text = "select csr.*,s.*,c.CourseCode,c.NAME as courseName ,c.EnglishName,sar.UserID as applyStatus,sar.Status from CourseSchoolReport csr inner join Semester s on s.SemesterID=csr.SemesterID ";
-            text += " inner join COURSE c on c.COURSEID=csr.CourseID left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID  and sar.UserID=csr.UserID ";
-            text += " where csr.UserID in (select userID from #ArchivedUserIDs) order by EndDate,c.CourseCode";
-            DataTable dataTable3 = new DataTable();
-            instance.Fill(dataTable3, text);
+            sqlBulkCopy.WriteToServer(userIDTable);
+            sql = "select csr.*,s.*,c.CourseCode,c.NAME as courseName ,c.EnglishName,sar.UserID as applyStatus,sar.Status from CourseSchoolReport csr inner join Semester s on s.SemesterID=csr.SemesterID ";
+            sql += " inner join COURSE c on c.COURSEID=csr.CourseID left join StudentApplyRecord sar on sar.SemesterID =csr.SemesterID and sar.CourseID=csr.CourseID  and sar.UserID=csr.UserID ";
+            sql += " where csr.UserID in (select userID from #ArchivedUserIDs) order by EndDate,c.CourseCode";
+            DataTable scoreTable = new DataTable();
+            instance.Fill(scoreTable, sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
-            return dataTable3;
+            return scoreTable;
         }
 
         public static DataTable GetStuTotalCredit(int year)
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
             if (year > 0)
             {
-                text = text + " where CHARINDEX('" + year + "',ud4.Value)>0";
+                sql = sql + " where CHARINDEX('" + year + "',ud4.Value)>0";
             }
             else
             {
-                text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+                sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
             }
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            text = " select UserID,SUM(CAST(Credit as float)) as totalCredit from CourseSchoolReport csr inner join COURSE c on c.COURSEID=csr.CourseID  ";
-            text += " where UserID in (select userID from #ArchivedUserIDs) group by UserID ";
-            DataTable dataTable3 = new DataTable();
-            instance.Fill(dataTable3, text);
+            sqlBulkCopy.WriteToServer(userIDTable);
+            sql = " select UserID,SUM(CAST(Credit as float)) as totalCredit from CourseSchoolReport csr inner join COURSE c on c.COURSEID=csr.CourseID  ";
+            sql += " where UserID in (select userID from #ArchivedUserIDs) group by UserID ";
+            DataTable creditTable = new DataTable();
+            instance.Fill(creditTable, sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
-            return dataTable3;
+            return creditTable;
         }
 
         public static DataTable GetStudentGPA(int year)
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
             if (year > 0)
             {
-                text = text + " where CHARINDEX('" + year + "',ud4.Value)>0";
+                sql = sql + " where CHARINDEX('" + year + "',ud4.Value)>0";
             }
             else
             {
-                text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+                sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
             }
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            text = "select UserID,TotalScore,FirstRepetitionScore,RepetitionScore,Credit,CheckType,addScore from CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) ";
-            text += " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
-            DataTable dataTable3 = new DataTable();
-            instance.Fill(dataTable3, text);
+            sqlBulkCopy.WriteToServer(userIDTable);
+            sql = "select UserID,TotalScore,FirstRepetitionScore,RepetitionScore,Credit,CheckType,addScore from CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) ";
+            sql += " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
+            DataTable scoreTable = new DataTable();
+            instance.Fill(scoreTable, sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
-            return dataTable3;
+            return scoreTable;
         }
 
         /// <summary>
@@ -1958,45 +1958,45 @@ namespace Nature.Plugin
         /// </summary>
         public static DataTable GetStuAvgScore(int year)
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
             if (year > 0)
             {
-                text = text + " where CHARINDEX('" + year + "',ud4.Value)>0";
+                sql = sql + " where CHARINDEX('" + year + "',ud4.Value)>0";
             }
             else
             {
-                text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+                sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
             }
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            string arg = " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
-            text = "select UserID, Convert(decimal(18,2),avg(CAST(stuavgscore as float)) ) as avgscore from (";
-            text += " select UserID,stuavgscore FROM CourseSchoolReport csr inner join (";
-            text = text + "  SELECT ID, MAX(max_score) as stuavgscore FROM (SELECT ID, TotalScore as max_score FROM CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) and CheckType=1 and ISNUMERIC(TotalScore)=1 " + arg;
-            text = text + "  UNION SELECT ID, FirstRepetitionScore  FROM CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) and CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1  " + arg;
-            text = text + "  UNION SELECT ID, RepetitionScore  FROM CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) and CheckType=1 and ISNUMERIC(RepetitionScore)=1 " + arg + ") MaxData GROUP BY ID";
-            text += "  ) as avgScoreTable on csr.ID =avgScoreTable.ID  ";
-            text += " ) as stuavg  where  stuavgscore<=100  group by UserID";
+            sqlBulkCopy.WriteToServer(userIDTable);
+            string excludedCourses = " and csr.CourseID not in(select CourseID from COURSE where CourseCode='AGL13001' or CourseCode='AGL13002' or CourseCode='AGL13003' or CourseCode='AGL13004') ";
+            sql = "select UserID, Convert(decimal(18,2),avg(CAST(stuavgscore as float)) ) as avgscore from (";
+            sql += " select UserID,stuavgscore FROM CourseSchoolReport csr inner join (";
+            sql = sql + "  SELECT ID, MAX(max_score) as stuavgscore FROM (SELECT ID, TotalScore as max_score FROM CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) and CheckType=1 and ISNUMERIC(TotalScore)=1 " + excludedCourses;
+            sql = sql + "  UNION SELECT ID, FirstRepetitionScore  FROM CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) and CheckType=1 and ISNUMERIC(FirstRepetitionScore)=1  " + excludedCourses;
+            sql = sql + "  UNION SELECT ID, RepetitionScore  FROM CourseSchoolReport csr where UserID in (select userID from #ArchivedUserIDs) and CheckType=1 and ISNUMERIC(RepetitionScore)=1 " + excludedCourses + ") MaxData GROUP BY ID";
+            sql += "  ) as avgScoreTable on csr.ID =avgScoreTable.ID  ";
+            sql += " ) as stuavg  where  stuavgscore<=100  group by UserID";
             dataTable = new DataTable();
-            instance.Fill(dataTable, text);
+            instance.Fill(dataTable, sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
             return dataTable;
@@ -2008,41 +2008,41 @@ namespace Nature.Plugin
         /// </summary>
         public static bool UpdateBuildDate(int year)
         {
-            string text = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
-            text += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
-            text += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
-            text += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
+            string sql = "select u.userID,u.NAME,u.CHINESENAME from USERINFO u ";
+            sql += " inner join USERDETAILS ud on u.USERID=ud.USERID and ud.FieldID=6 and ud.Value='是' ";
+            sql += " inner join USERDETAILS ud2 on u.USERID=ud2.USERID and ud2.FieldID=7 and ud2.Value='否' ";
+            sql += " left join USERDETAILS ud4 on u.USERID=ud4.USERID and ud4.FieldID=9 ";
             if (year > 0)
             {
-                text = text + " where CHARINDEX('" + year + "',ud4.Value)>0";
+                sql = sql + " where CHARINDEX('" + year + "',ud4.Value)>0";
             }
             IDBHelper instance = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
-            instance.Fill(dataTable, text);
-            IDbTransaction iDbTransaction = instance.BeginTransaction();
+            instance.Fill(dataTable, sql);
+            IDbTransaction transaction = instance.BeginTransaction();
             instance.ExecuteNonQuery("create table #ArchivedUserIDs(UserID int not null)");
-            IDbConnection dbConnection = instance.GetDbConnection();
-            DataTable dataTable2 = new DataTable();
-            dataTable2.Columns.Add("UserID", typeof(int));
+            IDbConnection connection = instance.GetDbConnection();
+            DataTable userIDTable = new DataTable();
+            userIDTable.Columns.Add("UserID", typeof(int));
             foreach (DataRow row in dataTable.Rows)
             {
-                dataTable2.Rows.Add(Convert.ToInt32(row["userID"]));
+                userIDTable.Rows.Add(Convert.ToInt32(row["userID"]));
             }
-            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(dbConnection as SqlConnection, SqlBulkCopyOptions.Default, iDbTransaction as SqlTransaction);
+            SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection as SqlConnection, SqlBulkCopyOptions.Default, transaction as SqlTransaction);
             sqlBulkCopy.DestinationTableName = "#ArchivedUserIDs";
             sqlBulkCopy.BatchSize = 100;
             SqlBulkCopyColumnMapping mapping = new SqlBulkCopyColumnMapping("UserID", "UserID");
             sqlBulkCopy.ColumnMappings.Add(mapping);
-            sqlBulkCopy.WriteToServer(dataTable2);
-            text = "delete USERDETAILS  where USERID  in (select userID from #ArchivedUserIDs) and FieldID=8  ";
-            instance.ExecuteNonQuery(text);
+            sqlBulkCopy.WriteToServer(userIDTable);
+            sql = "delete USERDETAILS  where USERID  in (select userID from #ArchivedUserIDs) and FieldID=8  ";
+            instance.ExecuteNonQuery(sql);
             // CONVERT style 120 truncated to varchar(11) keeps the yyyy-mm-dd date part followed
             // by one space.
-            text = "INSERT INTO USERDETAILS (USERID, FieldID, Value)  SELECT USERID,8,CONVERT(varchar(11),GETDATE(),120) FROM  #ArchivedUserIDs  ";
-            int num = instance.ExecuteNonQuery(text);
+            sql = "INSERT INTO USERDETAILS (USERID, FieldID, Value)  SELECT USERID,8,CONVERT(varchar(11),GETDATE(),120) FROM  #ArchivedUserIDs  ";
+            int insertedCount = instance.ExecuteNonQuery(sql);
             instance.ExecuteNonQuery("drop table #ArchivedUserIDs");
             instance.CommitTransaction();
-            if (num > 0)
+            if (insertedCount > 0)
             {
                 return true;
             }
@@ -2056,25 +2056,25 @@ namespace Nature.Plugin
         /// </summary>
         public static bool ModifyScore(int semesterID, int courseID, int userID, string score, string field)
         {
-            string arg = string.Empty;
-            string arg2 = "0";
+            string scoreAssignment = string.Empty;
+            string creditExpression = "0";
             if (field == "totalScore")
             {
-                arg = "TotalScore=@TotalScore";
+                scoreAssignment = "TotalScore=@TotalScore";
             }
             else if (field == "firstRepetitionScore")
             {
-                arg = "FirstRepetitionScore=@FirstRepetitionScore";
+                scoreAssignment = "FirstRepetitionScore=@FirstRepetitionScore";
             }
             else if (field == "repetitionScore")
             {
-                arg = "RepetitionScore=@RepetitionScore";
+                scoreAssignment = "RepetitionScore=@RepetitionScore";
             }
             try
             {
                 if (Convert.ToDouble(score) + (double)getStuAddScore(courseID, semesterID, userID) >= 60.0)
                 {
-                    arg2 = " (select MAX(Credit) from CourseSchoolReport where SemesterID=@semesterID and CourseID=@courseID and CheckType=1)";
+                    creditExpression = " (select MAX(Credit) from CourseSchoolReport where SemesterID=@semesterID and CourseID=@courseID and CheckType=1)";
                 }
             }
             catch (Exception)
@@ -2084,17 +2084,17 @@ namespace Nature.Plugin
                 // leaves the credit at "0".
                 if (score == "优" || score == "良" || score == "中" || score == "及格")
                 {
-                    arg2 = " (select MAX(Credit) from CourseSchoolReport where SemesterID=@semesterID and CourseID=@courseID and CheckType=2)";
+                    creditExpression = " (select MAX(Credit) from CourseSchoolReport where SemesterID=@semesterID and CourseID=@courseID and CheckType=2)";
                 }
                 else if (score == "免试")
                 {
-                    arg2 = " (select MAX(Credit) from CourseSchoolReport where SemesterID=@semesterID and CourseID=@courseID)";
+                    creditExpression = " (select MAX(Credit) from CourseSchoolReport where SemesterID=@semesterID and CourseID=@courseID)";
                 }
             }
-            string sqlText = "update CourseSchoolReport set " + arg + " ,credit=" + arg2 + " where semesterID=@semesterID and courseID=@courseID and userID=@userID";
+            string sqlText = "update CourseSchoolReport set " + scoreAssignment + " ,credit=" + creditExpression + " where semesterID=@semesterID and courseID=@courseID and userID=@userID";
             IDBHelper instance = DBUtil.GetInstance();
-            // All three score parameters carry the same value, so whichever column arg names finds
-            // its parameter.
+            // All three score parameters carry the same value, so whichever column
+            // scoreAssignment names finds its parameter.
             DbParameter[] commandParameters = new DbParameter[6]
             {
             instance.MakeInParam("semesterID", semesterID),
@@ -2141,7 +2141,7 @@ namespace Nature.Plugin
         /// </summary>
         public static bool DelRetakeSemesterScore(int semesterID, int scoreType)
         {
-            List<int> list = new List<int>();
+            List<int> courseIDs = new List<int>();
             string sql = string.Empty;
             if (scoreType == 2)
             {
@@ -2149,12 +2149,12 @@ namespace Nature.Plugin
                 // CreditUpdate, and the lookup filters on it. Reading afterwards would find no
                 // courses. For example, courses with CreditUpdate 1 are collected, then reset to
                 // 0.
-                list = getCourseIDsBySemesterID(semesterID, 1);
+                courseIDs = getCourseIDsBySemesterID(semesterID, 1);
                 sql = "update CourseSchoolReport set FirstRepetitionScore='',ScoreType=1,CreditUpdate = 0 where SemesterID=@SemesterID";
             }
             else
             {
-                list = getCourseIDsBySemesterID(semesterID, 2);
+                courseIDs = getCourseIDsBySemesterID(semesterID, 2);
                 sql = "update CourseSchoolReport set RepetitionScore='',ScoreType=CASE WHEN ScoreType=3 THEN 2 ELSE ScoreType END,CreditUpdate = CASE WHEN CreditUpdate=2 THEN 1 ELSE CreditUpdate END where SemesterID=@SemesterID";
             }
             IDBHelper instance = DBUtil.GetInstance();
@@ -2162,9 +2162,9 @@ namespace Nature.Plugin
             {
                 // Credits are recomputed only for courses whose credit had been changed by the
                 // cleared retake level.
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < courseIDs.Count; i++)
                 {
-                    AutoUpdateCredit(list[i], semesterID);
+                    AutoUpdateCredit(courseIDs[i], semesterID);
                 }
                 return true;
             }
@@ -2181,12 +2181,12 @@ namespace Nature.Plugin
             string sql = "select distinct CourseID from CourseSchoolReport where SemesterID = @SemesterID and [CreditUpdate] = " + CreditUpdate;
             DataTable dataTable = new DataTable();
             instance.Fill(dataTable, sql, instance.MakeInParam("SemesterID", semesterID));
-            List<int> list = new List<int>();
+            List<int> courseIDs = new List<int>();
             foreach (DataRow row in dataTable.Rows)
             {
-                list.Add(Convert.ToInt32(row["CourseID"]));
+                courseIDs.Add(Convert.ToInt32(row["CourseID"]));
             }
-            return list;
+            return courseIDs;
         }
 
         /// <summary>
@@ -2201,14 +2201,14 @@ namespace Nature.Plugin
             DataTable scorePublishSet = getScorePublishSet();
             for (int i = 0; i < userIDList.Count; i++)
             {
-                int num = userIDList[i];
-                DataTable courseSchoolReportByUserID = getCourseSchoolReportByUserID(num);
-                Dictionary<string, DataTable> dictionary = new Dictionary<string, DataTable>();
+                int userID = userIDList[i];
+                DataTable courseSchoolReportByUserID = getCourseSchoolReportByUserID(userID);
+                Dictionary<string, DataTable> semesterTables = new Dictionary<string, DataTable>();
                 // Rows arrive ordered by semester EndDate, then course code. Grouping by semester
                 // name keeps that order within each semester's table.
                 foreach (DataRow row in courseSchoolReportByUserID.Rows)
                 {
-                    string text = row["totalScore"].ToString();
+                    string displayScore = row["totalScore"].ToString();
                     // For marked courses (CheckType 1) the displayed score includes addScore, so
                     // 58 plus 3 shows as 61. When either value is not numeric, or addScore is
                     // DBNull, the conversion throws and the raw text is kept.
@@ -2216,10 +2216,9 @@ namespace Nature.Plugin
                     {
                         try
                         {
-                            double num2 = Convert.ToDouble(text);
-                            double num3 = Convert.ToDouble(row["addScore"]);
-                            double num4 = num2 + num3;
-                            text = num4.ToString();
+                            double totalScore = Convert.ToDouble(displayScore);
+                            double addScore = Convert.ToDouble(row["addScore"]);
+                            displayScore = (totalScore + addScore).ToString();
                         }
                         catch (Exception)
                         {
@@ -2227,65 +2226,65 @@ namespace Nature.Plugin
                     }
                     // The filter is built from the row's integer IDs, so no quoting is needed in
                     // the DataTable expression.
-                    DataRow[] array = scorePublishSet.Select("SemesterID=" + row["SemesterID"].ToString() + " and CourseID=" + row["CourseID"].ToString());
-                    string text2 = "未发布";
-                    string text3 = "未发布";
-                    string text4 = "未发布";
+                    DataRow[] publishRows = scorePublishSet.Select("SemesterID=" + row["SemesterID"].ToString() + " and CourseID=" + row["CourseID"].ToString());
+                    string scoreCell = "未发布";
+                    string retakeCell = "未发布";
+                    string restudyCell = "未发布";
                     // publishType 1 shows all three scores. publishType 2 shows the scores once
                     // publishDate is no later than now, and before that shows the publish date in
                     // every score column. With no ScorePublishSet row, or any other type, every
                     // column reads 未发布.
-                    if (array.Length >= 1 && array[0]["publishType"].ToString() == "1")
+                    if (publishRows.Length >= 1 && publishRows[0]["publishType"].ToString() == "1")
                     {
-                        text2 = text;
-                        text3 = row["firstRepetitionScore"].ToString();
-                        text4 = row["repetitionScore"].ToString();
+                        scoreCell = displayScore;
+                        retakeCell = row["firstRepetitionScore"].ToString();
+                        restudyCell = row["repetitionScore"].ToString();
                     }
-                    else if (array.Length >= 1 && array[0]["publishType"].ToString() == "2")
+                    else if (publishRows.Length >= 1 && publishRows[0]["publishType"].ToString() == "2")
                     {
-                        if (DateTime.Compare(Convert.ToDateTime(array[0]["publishDate"].ToString()), DateTime.Now) <= 0)
+                        if (DateTime.Compare(Convert.ToDateTime(publishRows[0]["publishDate"].ToString()), DateTime.Now) <= 0)
                         {
-                            text2 = text;
-                            text3 = row["firstRepetitionScore"].ToString();
-                            text4 = row["repetitionScore"].ToString();
+                            scoreCell = displayScore;
+                            retakeCell = row["firstRepetitionScore"].ToString();
+                            restudyCell = row["repetitionScore"].ToString();
                         }
                         else
                         {
-                            text2 = array[0]["publishDate"].ToString();
-                            text3 = array[0]["publishDate"].ToString();
-                            text4 = array[0]["publishDate"].ToString();
+                            scoreCell = publishRows[0]["publishDate"].ToString();
+                            retakeCell = publishRows[0]["publishDate"].ToString();
+                            restudyCell = publishRows[0]["publishDate"].ToString();
                         }
                     }
-                    if (!dictionary.ContainsKey(row["Name"].ToString()))
+                    if (!semesterTables.ContainsKey(row["Name"].ToString()))
                     {
-                        DataTable dataTable = new DataTable();
-                        dataTable.Columns.Add("课程名称");
-                        dataTable.Columns.Add("获得\n学分");
-                        dataTable.Columns.Add("成绩");
-                        dataTable.Columns.Add("重考\n成绩");
-                        dataTable.Columns.Add("重修\n成绩");
-                        DataRow dataRow = dataTable.NewRow();
-                        dataRow["课程名称"] = row["courseName"].ToString();
-                        dataRow["获得\n学分"] = row["Credit"].ToString();
-                        dataRow["成绩"] = text2;
-                        dataRow["重考\n成绩"] = text3;
-                        dataRow["重修\n成绩"] = text4;
-                        dataTable.Rows.Add(dataRow);
-                        dictionary.Add(row["Name"].ToString(), dataTable);
+                        DataTable semesterTable = new DataTable();
+                        semesterTable.Columns.Add("课程名称");
+                        semesterTable.Columns.Add("获得\n学分");
+                        semesterTable.Columns.Add("成绩");
+                        semesterTable.Columns.Add("重考\n成绩");
+                        semesterTable.Columns.Add("重修\n成绩");
+                        DataRow courseRow = semesterTable.NewRow();
+                        courseRow["课程名称"] = row["courseName"].ToString();
+                        courseRow["获得\n学分"] = row["Credit"].ToString();
+                        courseRow["成绩"] = scoreCell;
+                        courseRow["重考\n成绩"] = retakeCell;
+                        courseRow["重修\n成绩"] = restudyCell;
+                        semesterTable.Rows.Add(courseRow);
+                        semesterTables.Add(row["Name"].ToString(), semesterTable);
                     }
                     else
                     {
-                        DataTable dataTable2 = dictionary[row["Name"].ToString()];
-                        DataRow dataRow2 = dataTable2.NewRow();
-                        dataRow2["课程名称"] = row["courseName"].ToString();
-                        dataRow2["获得\n学分"] = row["Credit"].ToString();
-                        dataRow2["成绩"] = text2;
-                        dataRow2["重考\n成绩"] = text3;
-                        dataRow2["重修\n成绩"] = text4;
-                        dataTable2.Rows.Add(dataRow2);
+                        DataTable semesterTable = semesterTables[row["Name"].ToString()];
+                        DataRow courseRow = semesterTable.NewRow();
+                        courseRow["课程名称"] = row["courseName"].ToString();
+                        courseRow["获得\n学分"] = row["Credit"].ToString();
+                        courseRow["成绩"] = scoreCell;
+                        courseRow["重考\n成绩"] = retakeCell;
+                        courseRow["重修\n成绩"] = restudyCell;
+                        semesterTable.Rows.Add(courseRow);
                     }
                 }
-                USERINFO userInfo = USERManager.GetUserById(num);
+                USERINFO userInfo = USERManager.GetUserById(userID);
                 // The index prefix keeps sheet names distinct when two students share the same
                 // name text.
                 excelBuilder.InsertSheet(i + "-" + userInfo.Name + "(" + userInfo.ChineseName + ")成绩单");
@@ -2308,218 +2307,218 @@ namespace Nature.Plugin
                 excelBuilder.Merge(1, 0, 1, 10);
                 excelBuilder.Merge(2, 0, 1, 5);
                 excelBuilder.Merge(2, 5, 1, 5);
-                Style style = new Style();
-                style.HorizontalAlignment = TextAlignmentType.Center;
-                style.Font.IsBold = true;
-                style.Font.Name = "宋体";
-                style.Font.Size = 18;
-                excelBuilder.SetStyle(0, 0, style);
-                Style style2 = new Style();
-                style2.IsTextWrapped = true;
-                style2.VerticalAlignment = TextAlignmentType.Center;
-                excelBuilder.SetStyle(1, 0, style2);
-                Style style3 = new Style();
-                style3.IsTextWrapped = true;
-                style3.HorizontalAlignment = TextAlignmentType.Center;
-                style3.VerticalAlignment = TextAlignmentType.Center;
-                style3.Borders[BorderType.TopBorder].LineStyle = CellBorderType.Thin;
-                style3.Borders[BorderType.TopBorder].Color = Color.Black;
-                style3.Borders[BorderType.BottomBorder].LineStyle = CellBorderType.Thin;
-                style3.Borders[BorderType.BottomBorder].Color = Color.Black;
-                style3.Borders[BorderType.LeftBorder].LineStyle = CellBorderType.Thin;
-                style3.Borders[BorderType.LeftBorder].Color = Color.Black;
-                style3.Borders[BorderType.RightBorder].LineStyle = CellBorderType.Thin;
-                style3.Borders[BorderType.RightBorder].Color = Color.Black;
+                Style titleStyle = new Style();
+                titleStyle.HorizontalAlignment = TextAlignmentType.Center;
+                titleStyle.Font.IsBold = true;
+                titleStyle.Font.Name = "宋体";
+                titleStyle.Font.Size = 18;
+                excelBuilder.SetStyle(0, 0, titleStyle);
+                Style infoStyle = new Style();
+                infoStyle.IsTextWrapped = true;
+                infoStyle.VerticalAlignment = TextAlignmentType.Center;
+                excelBuilder.SetStyle(1, 0, infoStyle);
+                Style cellStyle = new Style();
+                cellStyle.IsTextWrapped = true;
+                cellStyle.HorizontalAlignment = TextAlignmentType.Center;
+                cellStyle.VerticalAlignment = TextAlignmentType.Center;
+                cellStyle.Borders[BorderType.TopBorder].LineStyle = CellBorderType.Thin;
+                cellStyle.Borders[BorderType.TopBorder].Color = Color.Black;
+                cellStyle.Borders[BorderType.BottomBorder].LineStyle = CellBorderType.Thin;
+                cellStyle.Borders[BorderType.BottomBorder].Color = Color.Black;
+                cellStyle.Borders[BorderType.LeftBorder].LineStyle = CellBorderType.Thin;
+                cellStyle.Borders[BorderType.LeftBorder].Color = Color.Black;
+                cellStyle.Borders[BorderType.RightBorder].LineStyle = CellBorderType.Thin;
+                cellStyle.Borders[BorderType.RightBorder].Color = Color.Black;
                 excelBuilder.SetRowHeight(3, 25);
                 DataTable classCodeContrast = getClassCodeContrast();
-                DataTable groupUserByUserIDs = USERManager.GetGroupUserByUserIDs(num.ToString());
-                string text5 = string.Empty;
-                string text6 = "class_code";
+                DataTable userGroups = USERManager.GetGroupUserByUserIDs(userID.ToString());
+                string className = string.Empty;
+                string classCode = "class_code";
                 // When the user belongs to several groups, the last row returned wins.
-                foreach (DataRow item in groupUserByUserIDs.Select("UserID=" + num))
+                foreach (DataRow groupRow in userGroups.Select("UserID=" + userID))
                 {
-                    text5 = item["GroupName"].ToString();
+                    className = groupRow["GroupName"].ToString();
                 }
                 // The class-code prefix is the first 2, 3 or 4 characters of a group name that is
                 // 6, 7 or 8 characters long. For any other length the placeholder "class_code" is
                 // looked up, and Department, Major and LengthSchooling then stay empty unless a
                 // row with that CodeName exists.
-                if (text5.Length == 6)
+                if (className.Length == 6)
                 {
-                    text6 = text5.Substring(0, 2);
+                    classCode = className.Substring(0, 2);
                 }
-                else if (text5.Length == 7)
+                else if (className.Length == 7)
                 {
-                    text6 = text5.Substring(0, 3);
+                    classCode = className.Substring(0, 3);
                 }
-                else if (text5.Length == 8)
+                else if (className.Length == 8)
                 {
-                    text6 = text5.Substring(0, 4);
+                    classCode = className.Substring(0, 4);
                 }
-                string text7 = string.Empty;
-                string text8 = string.Empty;
-                string s = string.Empty;
-                DataRow[] array2 = classCodeContrast.Select("CodeName='" + text6 + "'");
-                if (array2.Length >= 1)
+                string department = string.Empty;
+                string major = string.Empty;
+                string lengthSchooling = string.Empty;
+                DataRow[] classCodeRows = classCodeContrast.Select("CodeName='" + classCode + "'");
+                if (classCodeRows.Length >= 1)
                 {
-                    text7 = array2[0]["Department"].ToString();
-                    text8 = array2[0]["Major"].ToString();
-                    s = array2[0]["LengthSchooling"].ToString();
+                    department = classCodeRows[0]["Department"].ToString();
+                    major = classCodeRows[0]["Major"].ToString();
+                    lengthSchooling = classCodeRows[0]["LengthSchooling"].ToString();
                 }
-                string text9 = "学院、系（部）： " + text7 + "         专业： " + text8 + "           学制： " + s + " ";
+                string studentInfo = "学院、系（部）： " + department + "         专业： " + major + "           学制： " + lengthSchooling + " ";
                 // Name.Substring(0, 4) throws when the login name is shorter than four characters.
                 // The enrolment date is built from the first four characters of the name.
-                text9 = text9 + "\n入学日期： " + userInfo.Name.Substring(0, 4) + "年9月1号      班级：  " + text5 + "        学号： " + userInfo.Name + "      姓名： " + userInfo.ChineseName + "  ";
-                string[] array3 = new string[1]
+                studentInfo = studentInfo + "\n入学日期： " + userInfo.Name.Substring(0, 4) + "年9月1号      班级：  " + className + "        学号： " + userInfo.Name + "      姓名： " + userInfo.ChineseName + "  ";
+                string[] titleRow = new string[1]
                 {
                  "示例学院学生成绩单"
                 };
-                excelBuilder.InsertRowAt(0, array3);
-                string[] array4 = new string[1]
+                excelBuilder.InsertRowAt(0, titleRow);
+                string[] studentInfoRow = new string[1]
                 {
-                 text9
+                 studentInfo
                 };
-                excelBuilder.InsertRowAt(1, array4);
-                int num5 = 0;
-                int num6 = 2;
-                int num7 = 0;
-                int num8 = 0;
-                int num9 = 0;
-                foreach (KeyValuePair<string, DataTable> item2 in dictionary)
+                excelBuilder.InsertRowAt(1, studentInfoRow);
+                int slot = 0;
+                int bandRow = 2;
+                int column = 0;
+                int bandHeight = 0;
+                int blockCount = 0;
+                foreach (KeyValuePair<string, DataTable> semesterEntry in semesterTables)
                 {
-                    num9++;
-                    string key = item2.Key;
-                    DataTable value = item2.Value;
-                    // num5 is the slot within the current band: 0 is the left grid at column 0 and
-                    // 1 is the right grid at column 5. num8 tracks the taller of the two grids so
-                    // the next band starts below both.
-                    if (num5 == 0)
+                    blockCount++;
+                    string semesterName = semesterEntry.Key;
+                    DataTable semesterGrid = semesterEntry.Value;
+                    // slot is the position within the current band: 0 is the left grid at column 0
+                    // and 1 is the right grid at column 5. bandHeight tracks the taller of the two
+                    // grids so the next band starts below both.
+                    if (slot == 0)
                     {
-                        num7 = 0;
-                        num8 = ((value.Rows.Count > num8) ? value.Rows.Count : num8);
+                        column = 0;
+                        bandHeight = ((semesterGrid.Rows.Count > bandHeight) ? semesterGrid.Rows.Count : bandHeight);
                     }
-                    else if (num5 == 1)
+                    else if (slot == 1)
                     {
-                        num7 = 5;
-                        num8 = ((value.Rows.Count > num8) ? value.Rows.Count : num8);
+                        column = 5;
+                        bandHeight = ((semesterGrid.Rows.Count > bandHeight) ? semesterGrid.Rows.Count : bandHeight);
                     }
-                    excelBuilder.InsertCell(num6, num7, key);
-                    excelBuilder.SetStyle(num6, num7, style3);
-                    excelBuilder.SetStyle(num6, num7 + 1, style3);
-                    excelBuilder.SetStyle(num6, num7 + 2, style3);
-                    excelBuilder.SetStyle(num6, num7 + 3, style3);
-                    excelBuilder.SetStyle(num6, num7 + 4, style3);
-                    excelBuilder.Merge(num6, num7, 1, 5);
-                    // InsertGrid writes the header at num6 + 1 and the data rows below it. The
+                    excelBuilder.InsertCell(bandRow, column, semesterName);
+                    excelBuilder.SetStyle(bandRow, column, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 1, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 2, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 3, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 4, cellStyle);
+                    excelBuilder.Merge(bandRow, column, 1, 5);
+                    // InsertGrid writes the header at bandRow + 1 and the data rows below it. The
                     // loops that follow put the border style on the caption row, the header row
                     // and each data row across the five columns of the block.
-                    excelBuilder.InsertGrid(value, num6 + 1, num7, true);
-                    excelBuilder.SetStyle(num6 + 1, num7, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 1, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 2, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 3, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 4, style3);
-                    int num10 = num6 + 1;
-                    foreach (DataRow row2 in value.Rows)
+                    excelBuilder.InsertGrid(semesterGrid, bandRow + 1, column, true);
+                    excelBuilder.SetStyle(bandRow + 1, column, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 1, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 2, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 3, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 4, cellStyle);
+                    int gridRow = bandRow + 1;
+                    foreach (DataRow gridDataRow in semesterGrid.Rows)
                     {
-                        num10++;
-                        excelBuilder.SetStyle(num10, num7, style3);
-                        excelBuilder.SetStyle(num10, num7 + 1, style3);
-                        excelBuilder.SetStyle(num10, num7 + 2, style3);
-                        excelBuilder.SetStyle(num10, num7 + 3, style3);
-                        excelBuilder.SetStyle(num10, num7 + 4, style3);
+                        gridRow++;
+                        excelBuilder.SetStyle(gridRow, column, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 1, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 2, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 3, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 4, cellStyle);
                     }
-                    num5++;
-                    // After the right slot the band closes. The next band starts num8 + 2 rows
-                    // lower, which leaves room for the caption row and the header row. For
+                    slot++;
+                    // After the right slot the band closes. The next band starts bandHeight + 2
+                    // rows lower, which leaves room for the caption row and the header row. For
                     // example, grids of 3 and 5 rows move the next band 7 rows down.
-                    if (num5 > 1)
+                    if (slot > 1)
                     {
-                        num6 = num6 + num8 + 2;
-                        num8 = 0;
-                        num5 = 0;
+                        bandRow = bandRow + bandHeight + 2;
+                        bandHeight = 0;
+                        slot = 0;
                     }
                 }
                 // Pads the sheet with empty semester grids so it always shows at least 10 blocks.
                 // When 10 or more real blocks exist, the target becomes 16. With 16 or more real
-                // blocks the loop adds nothing, because num11 - num9 is zero or negative. For
-                // example, 4 real blocks add 6 blanks, and 12 real blocks add 4 blanks.
-                int num11 = 10;
-                if (10 - num9 <= 0)
+                // blocks the loop adds nothing, because targetBlockCount - blockCount is zero or
+                // negative. For example, 4 real blocks add 6 blanks, and 12 real blocks add 4
+                // blanks.
+                int targetBlockCount = 10;
+                if (10 - blockCount <= 0)
                 {
-                    num11 = 16;
+                    targetBlockCount = 16;
                 }
-                for (int j = 0; j < num11 - num9; j++)
+                for (int j = 0; j < targetBlockCount - blockCount; j++)
                 {
-                    string text10 = "20xx学年-20xx学年第x学期";
-                    DataTable dataTable3 = new DataTable();
-                    dataTable3.Columns.Add("课程名称");
-                    dataTable3.Columns.Add("获得\n学分");
-                    dataTable3.Columns.Add("成绩");
-                    dataTable3.Columns.Add("重考\n成绩");
-                    dataTable3.Columns.Add("重修\n成绩");
-                    DataRow dataRow3 = dataTable3.NewRow();
-                    dataRow3["课程名称"] = "";
-                    dataRow3["获得\n学分"] = "";
-                    dataRow3["成绩"] = "";
-                    dataRow3["重考\n成绩"] = "";
-                    dataRow3["重修\n成绩"] = "";
-                    dataTable3.Rows.Add(dataRow3);
-                    if (num5 == 0)
+                    string placeholderTitle = "20xx学年-20xx学年第x学期";
+                    DataTable blankGrid = new DataTable();
+                    blankGrid.Columns.Add("课程名称");
+                    blankGrid.Columns.Add("获得\n学分");
+                    blankGrid.Columns.Add("成绩");
+                    blankGrid.Columns.Add("重考\n成绩");
+                    blankGrid.Columns.Add("重修\n成绩");
+                    DataRow blankRow = blankGrid.NewRow();
+                    blankRow["课程名称"] = "";
+                    blankRow["获得\n学分"] = "";
+                    blankRow["成绩"] = "";
+                    blankRow["重考\n成绩"] = "";
+                    blankRow["重修\n成绩"] = "";
+                    blankGrid.Rows.Add(blankRow);
+                    if (slot == 0)
                     {
-                        num7 = 0;
-                        num8 = ((dataTable3.Rows.Count > num8) ? dataTable3.Rows.Count : num8);
+                        column = 0;
+                        bandHeight = ((blankGrid.Rows.Count > bandHeight) ? blankGrid.Rows.Count : bandHeight);
                     }
-                    else if (num5 == 1)
+                    else if (slot == 1)
                     {
-                        num7 = 5;
-                        num8 = ((dataTable3.Rows.Count > num8) ? dataTable3.Rows.Count : num8);
+                        column = 5;
+                        bandHeight = ((blankGrid.Rows.Count > bandHeight) ? blankGrid.Rows.Count : bandHeight);
                     }
-                    excelBuilder.InsertCell(num6, num7, text10);
-                    excelBuilder.SetStyle(num6, num7, style3);
-                    excelBuilder.SetStyle(num6, num7 + 1, style3);
-                    excelBuilder.SetStyle(num6, num7 + 2, style3);
-                    excelBuilder.SetStyle(num6, num7 + 3, style3);
-                    excelBuilder.SetStyle(num6, num7 + 4, style3);
-                    excelBuilder.Merge(num6, num7, 1, 5);
-                    excelBuilder.InsertGrid(dataTable3, num6 + 1, num7, true);
-                    excelBuilder.SetStyle(num6 + 1, num7, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 1, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 2, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 3, style3);
-                    excelBuilder.SetStyle(num6 + 1, num7 + 4, style3);
-                    int num12 = num6 + 1;
-                    foreach (DataRow row3 in dataTable3.Rows)
+                    excelBuilder.InsertCell(bandRow, column, placeholderTitle);
+                    excelBuilder.SetStyle(bandRow, column, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 1, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 2, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 3, cellStyle);
+                    excelBuilder.SetStyle(bandRow, column + 4, cellStyle);
+                    excelBuilder.Merge(bandRow, column, 1, 5);
+                    excelBuilder.InsertGrid(blankGrid, bandRow + 1, column, true);
+                    excelBuilder.SetStyle(bandRow + 1, column, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 1, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 2, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 3, cellStyle);
+                    excelBuilder.SetStyle(bandRow + 1, column + 4, cellStyle);
+                    int gridRow = bandRow + 1;
+                    foreach (DataRow gridDataRow in blankGrid.Rows)
                     {
-                        num12++;
-                        excelBuilder.SetStyle(num12, num7, style3);
-                        excelBuilder.SetStyle(num12, num7 + 1, style3);
-                        excelBuilder.SetStyle(num12, num7 + 2, style3);
-                        excelBuilder.SetStyle(num12, num7 + 3, style3);
-                        excelBuilder.SetStyle(num12, num7 + 4, style3);
+                        gridRow++;
+                        excelBuilder.SetStyle(gridRow, column, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 1, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 2, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 3, cellStyle);
+                        excelBuilder.SetStyle(gridRow, column + 4, cellStyle);
                     }
-                    num5++;
-                    if (num5 > 1)
+                    slot++;
+                    if (slot > 1)
                     {
-                        num6 = num6 + num8 + 2;
-                        num8 = 0;
-                        num5 = 0;
+                        bandRow = bandRow + bandHeight + 2;
+                        bandHeight = 0;
+                        slot = 0;
                     }
                 }
-                double stuTotalCredit = getStuTotalCredit(num);
+                double stuTotalCredit = getStuTotalCredit(userID);
                 // A student with no qualifying rows gives NaN from getGPA, and "0.00"-formatting
                 // prints it as NaN.
-                double gpa = getGPA(num);
-                string[] array5 = new string[1]
+                double gpa = getGPA(userID);
+                string[] footerRow = new string[1]
                 {
                  "               课程总学分： " + stuTotalCredit + "                                                      平均学分绩点： " + gpa.ToString("0.00") + "     "
                 };
-                array5[0] += "\n\n               教务处盖章：";
-                string[] array6 = array5;
-                excelBuilder.InsertRowAt(num6, array6);
-                excelBuilder.SetRowHeight(num6, 43);
-                excelBuilder.Merge(num6, 0, 1, 10);
-                excelBuilder.SetStyle(num6, 0, style2);
+                footerRow[0] += "\n\n               教务处盖章：";
+                excelBuilder.InsertRowAt(bandRow, footerRow);
+                excelBuilder.SetRowHeight(bandRow, 43);
+                excelBuilder.Merge(bandRow, 0, 1, 10);
+                excelBuilder.SetStyle(bandRow, 0, infoStyle);
             }
             excelBuilder.SaveAs(path, "学生成绩单.xlsx", true);
         }
