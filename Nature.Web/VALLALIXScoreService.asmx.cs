@@ -32,14 +32,14 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
     [WebMethod]
     public string GetScoreData()
     {
-        StringBuilder sidAll = new StringBuilder();
+        StringBuilder archivedUserIDs = new StringBuilder();
         //获取成绩
         DataTable dt = VALLALIXPlugin.GetScoreArchivedData(2022);
         //班级专业表
-        DataTable deplogyTable = VALLALIXPlugin.getClassCodeContrast();
-        int parentroupid = 0;
-        string cName = string.Empty;
-        string yName = string.Empty;
+        DataTable classCodeTable = VALLALIXPlugin.getClassCodeContrast();
+        int parentGroupID = 0;
+        string className = string.Empty;
+        string classCode = string.Empty;
         List<GROUPINFO> groupInfoList = CacheManager.GetCache_Groups();
         //最终返回json
         JsonObject result = new JsonObject();
@@ -47,72 +47,72 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
         result.setAttribute("totalCount", dt.Rows.Count);
         BuildScorePDF();
         //学院，专业，班级，学号，姓名，学历层次类别，入学时间，毕业时间，归档时间，档案年度，网页链接
-        List<JsonObject> lists = new List<JsonObject>();
+        List<JsonObject> students = new List<JsonObject>();
 
         foreach (DataRow dr in dt.Rows)
         {
             //专业，班级
-            parentroupid = 0;
-            cName = string.Empty;
-            yName = string.Empty;
-            string gids = dr["GroupIDs"].ToString();
-            string[] gidArr = gids.Split(',');
-            foreach (var item in gidArr)
+            parentGroupID = 0;
+            className = string.Empty;
+            classCode = string.Empty;
+            string groupIDs = dr["GroupIDs"].ToString();
+            string[] groupIDArray = groupIDs.Split(',');
+            foreach (var item in groupIDArray)
             {
-                GROUPINFO groupName = groupInfoList.Find(g_temp => g_temp.GroupID == Convert.ToInt32(item));
-                if (groupName != null)
+                GROUPINFO groupInfo = groupInfoList.Find(g_temp => g_temp.GroupID == Convert.ToInt32(item));
+                if (groupInfo != null)
                 {
-                    cName = groupName.Name;
-                    if (groupName.ParentGroupID > 0)
+                    className = groupInfo.Name;
+                    if (groupInfo.ParentGroupID > 0)
                     {
-                        parentroupid = groupName.ParentGroupID;
+                        parentGroupID = groupInfo.ParentGroupID;
                     }
                 }
             }
-            string yuanxiName = string.Empty;
-            if (parentroupid > 0)
+            string parentGroupName = string.Empty;
+            if (parentGroupID > 0)
             {
-                GROUPINFO parent = groupInfoList.Find(g_temp => g_temp.GroupID == parentroupid);
-                yuanxiName = parent.Name;
+                GROUPINFO parent = groupInfoList.Find(g_temp => g_temp.GroupID == parentGroupID);
+                parentGroupName = parent.Name;
             }
-            if (cName.Length == 6)
+            if (className.Length == 6)
             {
-                yName = cName.Substring(0, 2);//年级
+                classCode = className.Substring(0, 2);//年级
             }
-            else if (cName.Length == 7)
+            else if (className.Length == 7)
             {
-                yName = cName.Substring(0, 3);
+                classCode = className.Substring(0, 3);
             }
-            else if (cName.Length == 8)
+            else if (className.Length == 8)
             {
-                yName = cName.Substring(0, 4);
+                classCode = className.Substring(0, 4);
             }
             string collegeName = string.Empty;
-            DataRow[] codeRows = deplogyTable.Select("CodeName='" + yName.Replace("'", "''") + "'");
+            DataRow[] codeRows = classCodeTable.Select("CodeName='" + classCode.Replace("'", "''") + "'");
             if (codeRows.Length > 0)
             {
                 collegeName = codeRows[0]["Department"].ToString();
             }
-            JsonObject returnValues = new JsonObject();
-            returnValues.setAttribute("Faculty", collegeName);
-            returnValues.setAttribute("Major", yuanxiName);
-            returnValues.setAttribute("Class", cName);
-            returnValues.setAttribute("StudentCode", dr["NAME"].ToString());
-            returnValues.setAttribute("Name", dr["CHINESENAME"].ToString());
-            returnValues.setAttribute("DegreeType", "本科");
-            returnValues.setAttribute("EnrollmentDate", dr["NAME"].ToString().Substring(0, 4) + "0901");
-            returnValues.setAttribute("GraduationDate", "0210602");
-            returnValues.setAttribute("BuildDate", DateTime.Now.ToString("yyyyMMdd"));
-            returnValues.setAttribute("ArchivesYear", DateTime.Now.Year.ToString());
-            returnValues.setAttribute("SchoolReportLink", "http:203.0.113.2/n5/temp/score.pdf");
-            lists.Add(returnValues);
+            JsonObject student = new JsonObject();
+            student.setAttribute("Faculty", collegeName);
+            student.setAttribute("Major", parentGroupName);
+            student.setAttribute("Class", className);
+            student.setAttribute("StudentCode", dr["NAME"].ToString());
+            student.setAttribute("Name", dr["CHINESENAME"].ToString());
+            student.setAttribute("DegreeType", "本科");
+            student.setAttribute("EnrollmentDate", dr["NAME"].ToString().Substring(0, 4) + "0901");
+            student.setAttribute("GraduationDate", "0210602");
+            student.setAttribute("BuildDate", DateTime.Now.ToString("yyyyMMdd"));
+            student.setAttribute("ArchivesYear", DateTime.Now.Year.ToString());
+            student.setAttribute("SchoolReportLink", "http:203.0.113.2/n5/temp/score.pdf");
+            students.Add(student);
 
-            sidAll.Append(dr["userID"].ToString() + ",");
+            archivedUserIDs.Append(dr["userID"].ToString() + ",");
         }
 
-        result.setAttribute("data", lists.ToArray());
+        result.setAttribute("data", students.ToArray());
         VALLALIXPlugin.UpdateArchivedStatus();
-        Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.ERROR, "成绩归档", "本次成绩归档考生有：" + sidAll.ToString());
+        Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.ERROR, "成绩归档", "本次成绩归档考生有：" + archivedUserIDs.ToString());
         return result.ToString();
     }
 
@@ -134,9 +134,9 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
           
 
             string filePath = @"D:\WORK\code\git\EXAM6\Nature.UI\Export\test";
-            string htmFileName = Nature.Common.Export.ExportUtil.FilterFileName("试卷220");
+            string pdfFileName = Nature.Common.Export.ExportUtil.FilterFileName("试卷220");
 
-            string saveFileName = Path.Combine(filePath, htmFileName + ".pdf");
+            string saveFileName = Path.Combine(filePath, pdfFileName + ".pdf");
             doc.Save(saveFileName);
         }
         catch (Exception ex)
@@ -152,39 +152,39 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
     /// <returns></returns>
     public string GetScoreContent()
     {
-        List<JsonObject> data = GetSemesterScoreList();
+        List<JsonObject> semesters = GetSemesterScoreList();
 
         int cellCount = 2;//一行放两个表格
-        int rowCount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(data.Count) / Convert.ToDouble(cellCount)));
-        int whileCount = 0;
+        int rowCount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(semesters.Count) / Convert.ToDouble(cellCount)));
+        int semesterIndex = 0;
         StringBuilder rowString = new StringBuilder();
         rowString.AppendLine("<table>");
         for (int i = 0; i < rowCount; i++)
         {
-            int max = 0;
+            int maxCourseCount = 0;
 
             StringBuilder trBuilder = new StringBuilder();
             trBuilder.Append("<tr  witdh=700>");
 
             for (int j = 0; j < cellCount; j++) {
 
-                if (whileCount >= data.Count)
+                if (semesterIndex >= semesters.Count)
                 {
                     break;
                 }
-                JsonObject obj = data[whileCount];
-                string semesterName = Convert.ToString(obj.getAttribute("semesterName"));
-                List<JsonObject> cellCourse = (List<JsonObject>)obj.getAttribute("children") ;
+                JsonObject semester = semesters[semesterIndex];
+                string semesterName = Convert.ToString(semester.getAttribute("semesterName"));
+                List<JsonObject> courses = (List<JsonObject>)semester.getAttribute("children") ;
 
-                if (whileCount % 2 == 0 && whileCount + 1 < data.Count)
+                if (semesterIndex % 2 == 0 && semesterIndex + 1 < semesters.Count)
                 {
-                    JsonObject obj2 = data[whileCount + 1];
-                    List<JsonObject> cellCourse2 = (List<JsonObject>)obj2.getAttribute("children");
+                    JsonObject nextSemester = semesters[semesterIndex + 1];
+                    List<JsonObject> nextCourses = (List<JsonObject>)nextSemester.getAttribute("children");
 
-                    max = cellCourse.Count > cellCourse2.Count ? cellCourse.Count : cellCourse2.Count;
+                    maxCourseCount = courses.Count > nextCourses.Count ? courses.Count : nextCourses.Count;
                 }
                
-                whileCount = whileCount + 1;
+                semesterIndex = semesterIndex + 1;
 
 
                 trBuilder.Append("<td width=350>");//总宽度700
@@ -204,9 +204,9 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                 tableBuilder.Append(semesterTr);
 
                 //课程信息Header
-                StringBuilder courseHeaderB = new StringBuilder();
-                courseHeaderB.Append("<td  valign=top align=center style=\"width:200px;height:6px;border:1px solid gray;padding:0px\" > ");
-                courseHeaderB.Append("<span style=\"font-size:7.0000pt;  \">课程名称</span> </td> ");
+                StringBuilder courseHeaderCell = new StringBuilder();
+                courseHeaderCell.Append("<td  valign=top align=center style=\"width:200px;height:6px;border:1px solid gray;padding:0px\" > ");
+                courseHeaderCell.Append("<span style=\"font-size:7.0000pt;  \">课程名称</span> </td> ");
                 List<string> headerNames = new List<string>();
                 headerNames.Add("学分");
                 headerNames.Add("成绩");
@@ -215,20 +215,20 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                 //第二行
                 StringBuilder courseTitle = new StringBuilder();
                 courseTitle.Append("<tr>");
-                courseTitle.Append(courseHeaderB);
+                courseTitle.Append(courseHeaderCell);
                 foreach (string header in headerNames)
                 {
-                    StringBuilder htmlS = new StringBuilder();
-                    htmlS.Append("<td valign=top align=center style=\"width:17.0000pt;height:6px; border:1px solid gray;padding:0px\" > ");
-                    htmlS.Append("<span style = \"font-size:7.0000pt;  \">" + header + "</span> </td>");
-                    courseTitle.Append(htmlS);
+                    StringBuilder headerCell = new StringBuilder();
+                    headerCell.Append("<td valign=top align=center style=\"width:17.0000pt;height:6px; border:1px solid gray;padding:0px\" > ");
+                    headerCell.Append("<span style = \"font-size:7.0000pt;  \">" + header + "</span> </td>");
+                    courseTitle.Append(headerCell);
                 }
                 courseTitle.Append("</tr>");
                 tableBuilder.Append(courseTitle);
 
 
                 #region 课程数据
-                foreach (JsonObject course in cellCourse)
+                foreach (JsonObject course in courses)
                 {
                     StringBuilder trData = new StringBuilder();
                     trData.Append("<tr>");
@@ -255,10 +255,10 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                     tableBuilder.Append(trData);
                 }
 
-                if (cellCourse.Count < max) {
+                if (courses.Count < maxCourseCount) {
            
-                    int rowMax = max - cellCourse.Count;
-                    for (int y = 0; y < rowMax; y++)
+                    int paddingRowCount = maxCourseCount - courses.Count;
+                    for (int y = 0; y < paddingRowCount; y++)
                     {
                         tableBuilder.Append("<tr><td colspan=5><rd></tr>");
                     }
@@ -289,10 +289,10 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
         int userID = 17960;
         DataTable dtScore = VALLALIXPlugin.getCourseSchoolReportByUserID(userID);
 
-        List<JsonObject> list = new List<JsonObject>();
-        JsonObject jsonObj = new JsonObject();
+        List<JsonObject> semesters = new List<JsonObject>();
+        JsonObject semesterObj = new JsonObject();
         List<JsonObject> semesterCourse = new List<JsonObject>();
-        JsonObject obj = new JsonObject();
+        JsonObject courseObj = new JsonObject();
 
         //学年成绩字典
         Dictionary<string, List<JsonObject>> semesterDic = new Dictionary<string, List<JsonObject>>();
@@ -320,9 +320,9 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
             {
                 try
                 {
-                    double temp = Convert.ToDouble(score);
+                    double totalScore = Convert.ToDouble(score);
                     double addScore = Convert.ToDouble(row["addScore"]);
-                    score = (temp + addScore).ToString();
+                    score = (totalScore + addScore).ToString();
                 }
                 catch (Exception ex)
                 {
@@ -336,10 +336,10 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                     {
                         addScore = Convert.ToDouble(row["addScore"].ToString());
                     }
-                    double num = Convert.ToDouble(firstRepetitionScore);
-                    firstRepetitionScore = num == 0 ? firstRepetitionScore : (num + addScore).ToString();
-                    double num2 = Convert.ToDouble(repetitionScore);
-                    repetitionScore = num2 == 0 ? repetitionScore : (num2 + addScore).ToString();
+                    double firstRepetitionValue = Convert.ToDouble(firstRepetitionScore);
+                    firstRepetitionScore = firstRepetitionValue == 0 ? firstRepetitionScore : (firstRepetitionValue + addScore).ToString();
+                    double repetitionValue = Convert.ToDouble(repetitionScore);
+                    repetitionScore = repetitionValue == 0 ? repetitionScore : (repetitionValue + addScore).ToString();
 
                     if (row["totalScore"].ToString().Trim() == "缓考")
                     {
@@ -347,12 +347,12 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
                     }
                     else
                     {
-                        if (num != 0 && num + addScore > 60)
+                        if (firstRepetitionValue != 0 && firstRepetitionValue + addScore > 60)
                         {
                             firstRepetitionScore = "60";
                         }
 
-                        if (num2 != 0 && num2 + addScore > 60)
+                        if (repetitionValue != 0 && repetitionValue + addScore > 60)
                         {
                             repetitionScore = "60";
                         }
@@ -378,40 +378,40 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
             {
 
                 semesterCourse = new List<JsonObject>();
-                obj = new JsonObject();
-                obj.setAttribute("courseName", row["courseName"].ToString());
-                obj.setAttribute("EnglishName", row["EnglishName"].ToString());
-                obj.setAttribute("Credit", row["credit"].ToString());
-                obj.setAttribute("totalScore", score);
-                obj.setAttribute("firstRepetitionScore", firstRepetitionScore);
-                obj.setAttribute("repetitionScore", repetitionScore);
-                semesterCourse.Add(obj);
+                courseObj = new JsonObject();
+                courseObj.setAttribute("courseName", row["courseName"].ToString());
+                courseObj.setAttribute("EnglishName", row["EnglishName"].ToString());
+                courseObj.setAttribute("Credit", row["credit"].ToString());
+                courseObj.setAttribute("totalScore", score);
+                courseObj.setAttribute("firstRepetitionScore", firstRepetitionScore);
+                courseObj.setAttribute("repetitionScore", repetitionScore);
+                semesterCourse.Add(courseObj);
                 semesterDic.Add(row["Name"].ToString(), semesterCourse);
             }
             else
             {
                 semesterCourse = semesterDic[row["Name"].ToString()];
-                obj = new JsonObject();
-                obj.setAttribute("courseName", row["courseName"].ToString());
-                obj.setAttribute("EnglishName", row["EnglishName"].ToString());
-                obj.setAttribute("Credit", row["credit"].ToString());
-                obj.setAttribute("totalScore", score);
-                obj.setAttribute("firstRepetitionScore", firstRepetitionScore);
-                obj.setAttribute("repetitionScore", repetitionScore);
-                semesterCourse.Add(obj);
+                courseObj = new JsonObject();
+                courseObj.setAttribute("courseName", row["courseName"].ToString());
+                courseObj.setAttribute("EnglishName", row["EnglishName"].ToString());
+                courseObj.setAttribute("Credit", row["credit"].ToString());
+                courseObj.setAttribute("totalScore", score);
+                courseObj.setAttribute("firstRepetitionScore", firstRepetitionScore);
+                courseObj.setAttribute("repetitionScore", repetitionScore);
+                semesterCourse.Add(courseObj);
             }
 
         }
 
         foreach (var item in semesterDic)
         {
-            jsonObj = new JsonObject();
-            jsonObj.setAttribute("semesterName", item.Key);
-            jsonObj.setAttribute("children", new JsonDataResult(item.Value).data);
-            list.Add(jsonObj);
+            semesterObj = new JsonObject();
+            semesterObj.setAttribute("semesterName", item.Key);
+            semesterObj.setAttribute("children", new JsonDataResult(item.Value).data);
+            semesters.Add(semesterObj);
         }
 
-        return list;
+        return semesters;
     }
 
     public string GetHeadData() {
