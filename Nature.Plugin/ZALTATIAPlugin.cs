@@ -41,37 +41,37 @@ namespace Nature.Plugin
             Logger.Log(Logger.LEVEL.ERROR, "DEBUG", ProviderName);
             IDBHelper helper = DBUtil.CreateInstance(ProviderName, ConnectionString);
             string sql = "select xh,xm,xb,dqszj,zymc,xy,xzb from myxuser.KS_STUDENTS where xh is not null";
-            DataTable dtStudens = new DataTable();
-            helper.Fill(dtStudens, sql);
+            DataTable dtStudents = new DataTable();
+            helper.Fill(dtStudents, sql);
             int totalStudent = 0;
             int newUserCount = 0;
-            foreach (DataRow row in dtStudens.Rows)
+            foreach (DataRow row in dtStudents.Rows)
             {
                 string userCode = row["xh"].ToString();
-                USERINFO u = USERManager.GetUserByUserCode(userCode);
+                USERINFO user = USERManager.GetUserByUserCode(userCode);
 
                 //不存在则创建账户
-                if (u==null)
+                if (user==null)
                 {
-                    u = new USERINFO();
-                    u.Name = userCode;
-                    u.ChineseName = row["xm"].ToString();
-                    u.UserCode = userCode;
-                    u.Password = userCode;
-                    u.UserID = USERManager.AddUser(u);
+                    user = new USERINFO();
+                    user.Name = userCode;
+                    user.ChineseName = row["xm"].ToString();
+                    user.UserCode = userCode;
+                    user.Password = userCode;
+                    user.UserID = USERManager.AddUser(user);
                     newUserCount++;
                 }
                 else
                 {
-                    u.ChineseName = row["xm"].ToString();
-                    USERManager.ModifyUser(u);
+                    user.ChineseName = row["xm"].ToString();
+                    USERManager.ModifyUser(user);
                 }
 
                 //将账户放入相应学校班级组中
-                int gradeGID = GROUPINFOManager.FindAndCreateGroup("学生\\"+row["xy"].ToString()+"\\"+row["zymc"].ToString()+"\\"+row["xzb"].ToString());
-                GROUPUSERManager.DelGroupUserByUserID(u.UserID);
-                GROUPUSERManager.AddGroupUser(gradeGID, u.UserID);
-                USERROLEManager.AddUserRole(u.UserID, -1);
+                int classGroupID = GROUPINFOManager.FindAndCreateGroup("学生\\"+row["xy"].ToString()+"\\"+row["zymc"].ToString()+"\\"+row["xzb"].ToString());
+                GROUPUSERManager.DelGroupUserByUserID(user.UserID);
+                GROUPUSERManager.AddGroupUser(classGroupID, user.UserID);
+                USERROLEManager.AddUserRole(user.UserID, -1);
                 totalStudent++;
             }
             HttpContext.Current.Response.Write("共" + totalStudent + "学生，新建了" + newUserCount + "个学生账号。<br><br>");
@@ -86,20 +86,20 @@ namespace Nature.Plugin
             foreach (DataRow row in dtTeachers.Rows)
             {
                 string userCode = row["gzh"].ToString();
-                USERINFO u = USERManager.GetUserByUserCode(userCode);
-                if (u == null)
+                USERINFO user = USERManager.GetUserByUserCode(userCode);
+                if (user == null)
                 {
-                    u = new USERINFO();
-                    u.Name = userCode;
-                    u.ChineseName = row["xm"].ToString();
-                    u.UserCode = row["gzh"].ToString();
-                    u.Password = row["gzh"].ToString();
-                    u.UserID = USERManager.AddUser(u);
+                    user = new USERINFO();
+                    user.Name = userCode;
+                    user.ChineseName = row["xm"].ToString();
+                    user.UserCode = row["gzh"].ToString();
+                    user.Password = row["gzh"].ToString();
+                    user.UserID = USERManager.AddUser(user);
                     newUserCount++;
                 }
                 int teacherGID = GROUPINFOManager.FindAndCreateGroup("教师\\" + row["bm"].ToString());
-                GROUPUSERManager.AddGroupUser(teacherGID, u.UserID);
-                USERROLEManager.AddUserRole(u.UserID, 1);
+                GROUPUSERManager.AddGroupUser(teacherGID, user.UserID);
+                USERROLEManager.AddUserRole(user.UserID, 1);
                 totalTeacherCount++;
             }
             HttpContext.Current.Response.Write("共" + totalTeacherCount + "教师，新建了" + newUserCount + "个教师账号。");
@@ -117,12 +117,12 @@ namespace Nature.Plugin
                 string courseName = row["kcmc"].ToString();
                 string subjectCode = row["zydm"].ToString();
                 string subjectName = row["zymc"].ToString();
-                SUBJECT s = CreateSUBJECT(subjectName, subjectCode, subjects);
-                COURSE c = CreateCOURSE(courseCode, courseName,s,courses);
+                SUBJECT subject = CreateSUBJECT(subjectName, subjectCode, subjects);
+                COURSE course = CreateCOURSE(courseCode, courseName,subject,courses);
                 int teacherID = USERManager.GetUserID(row["jszgh"].ToString());
                 if (teacherID > 0)
                 {
-                    CoursesUserManager.AddCourseUser_Admin(teacherID, c.CourseID);
+                    CoursesUserManager.AddCourseUser_Admin(teacherID, course.CourseID);
                 }
             }
             HttpContext.Current.Response.Write("新建了" + CourseCount + "个课程。");
@@ -130,7 +130,7 @@ namespace Nature.Plugin
             return true;
         }
 
-        public COURSE CreateCOURSE(string courseCode,string courseName,SUBJECT s,List<COURSE> courses)
+        public COURSE CreateCOURSE(string courseCode,string courseName,SUBJECT subject,List<COURSE> courses)
         {
 
             foreach (COURSE c in courses)
@@ -140,17 +140,16 @@ namespace Nature.Plugin
                     return c;
                 }
             }
-            COURSE COURSE = new COURSE();
-            COURSE.CourseCode = courseCode;
-            COURSE.Name = courseName;
-            COURSE.KeySubjectID = s.SubjectID;
-            COURSE.Subjectsensitive = 0;
-            COURSE.Multisubject = 0;
-            int courseID = COURSEManager.AddCourse(COURSE);
-            COURSE.CourseID = courseID;
+            COURSE course = new COURSE();
+            course.CourseCode = courseCode;
+            course.Name = courseName;
+            course.KeySubjectID = subject.SubjectID;
+            course.Subjectsensitive = 0;
+            course.Multisubject = 0;
+            course.CourseID = COURSEManager.AddCourse(course);
             CourseCount++;
-            courses.Add(COURSE);
-            return COURSE;
+            courses.Add(course);
+            return course;
         }
 
         public SUBJECT CreateSUBJECT(string subjectName,string subjectCode,List<SUBJECT> subjects)
@@ -165,8 +164,7 @@ namespace Nature.Plugin
             var subject = new SUBJECT();
             subject.Name = subjectName;
             subject.Description = subjectCode;//暂时使用查询编码来表示专业代码.
-            var subjectID = SUBJECTManager.AddSubject(subject);
-            subject.SubjectID = subjectID;
+            subject.SubjectID = SUBJECTManager.AddSubject(subject);
             subjects.Add(subject);
             return subject;
         }
