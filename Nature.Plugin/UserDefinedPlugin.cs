@@ -41,80 +41,80 @@ namespace Nature.Plugin
 
             if (typeof(HttpRequest).FullName.Equals(arg.GetType().FullName))
             {
-                HttpRequest Request = arg as HttpRequest;
-                String fromPaperDic = Request.Form["fromPaperDic"];
-                String paperID = Request.Form["paperID"];
-                String hasContentName = Request.Form["hasContentName"];
-                int totalNum = Convert.ToInt32(Request.Form["totalNum"]);
+                HttpRequest request = arg as HttpRequest;
+                String fromPaperDic = request.Form["fromPaperDic"];
+                String paperID = request.Form["paperID"];
+                String hasContentName = request.Form["hasContentName"];
+                int totalNum = Convert.ToInt32(request.Form["totalNum"]);
                 HttpContext.Current.Session["totaNum"] = totalNum;
 
                 if (!String.IsNullOrEmpty(paperID))
                 {
                     string perTitle = string.Empty;
-                    PaperDictionary paperDic_ = Nature.BLL.PaperUsedManager.GetPaperDictionaryByPaperID(Convert.ToInt32(paperID));
+                    PaperDictionary paperDictionary = Nature.BLL.PaperUsedManager.GetPaperDictionaryByPaperID(Convert.ToInt32(paperID));
                     string problemXml = string.Empty;
-                    List<Json.JsonObject> list_json_pageSize = new List<Json.JsonObject>();
-                    if (paperDic_ != null)
+                    List<Json.JsonObject> rows = new List<Json.JsonObject>();
+                    if (paperDictionary != null)
                     {
-                        problemXml = paperDic_.Problems;
+                        problemXml = paperDictionary.Problems;
                     }
                     if (!string.IsNullOrEmpty(problemXml))
                     {
-                        Json.JsonObject json_dataObj1 = new Json.JsonObject();
-                        json_dataObj1.setAttribute("guidWord", "所属章节");
-                        json_dataObj1.setAttribute("userID", "");
-                        json_dataObj1.setAttribute("userName", "");
-                        json_dataObj1.setAttribute("isLeaf", false);//叶子节点 
-                        json_dataObj1.setAttribute("isContent", true);//知识点
+                        Json.JsonObject contentHeader = new Json.JsonObject();
+                        contentHeader.setAttribute("guidWord", "所属章节");
+                        contentHeader.setAttribute("userID", "");
+                        contentHeader.setAttribute("userName", "");
+                        contentHeader.setAttribute("isLeaf", false);//叶子节点 
+                        contentHeader.setAttribute("isContent", true);//知识点
 
 
 
-                        Json.JsonObject json_dataObj2 = new Json.JsonObject();
-                        json_dataObj2.setAttribute("guidWord", "题型");
-                        json_dataObj2.setAttribute("userID", "");
-                        json_dataObj2.setAttribute("userName", "");
-                        json_dataObj2.setAttribute("isLeaf", false);//叶子节点 
-                        json_dataObj2.setAttribute("isType", true);//题型
+                        Json.JsonObject typeHeader = new Json.JsonObject();
+                        typeHeader.setAttribute("guidWord", "题型");
+                        typeHeader.setAttribute("userID", "");
+                        typeHeader.setAttribute("userName", "");
+                        typeHeader.setAttribute("isLeaf", false);//叶子节点 
+                        typeHeader.setAttribute("isType", true);//题型
 
-                        Json.JsonObject json_dataObj3 = new Json.JsonObject();
-                        json_dataObj3.setAttribute("guidWord", "正确答案");
-                        json_dataObj3.setAttribute("userID", "");
-                        json_dataObj3.setAttribute("userName", "");
-                        json_dataObj3.setAttribute("isLeaf", false);//叶子节点 
-                        json_dataObj3.setAttribute("isAnswer", true); //答案
+                        Json.JsonObject answerHeader = new Json.JsonObject();
+                        answerHeader.setAttribute("guidWord", "正确答案");
+                        answerHeader.setAttribute("userID", "");
+                        answerHeader.setAttribute("userName", "");
+                        answerHeader.setAttribute("isLeaf", false);//叶子节点 
+                        answerHeader.setAttribute("isAnswer", true); //答案
 
-                        Json.JsonObject json_dataObj4 = new Json.JsonObject();
-                        json_dataObj4.setAttribute("guidWord", "满分");
-                        json_dataObj4.setAttribute("userID", "");
-                        json_dataObj4.setAttribute("userName", "");
-                        json_dataObj4.setAttribute("isLeaf", false); //叶子节点 
-                        json_dataObj4.setAttribute("isFullScore", true); //满分值
+                        Json.JsonObject fullScoreHeader = new Json.JsonObject();
+                        fullScoreHeader.setAttribute("guidWord", "满分");
+                        fullScoreHeader.setAttribute("userID", "");
+                        fullScoreHeader.setAttribute("userName", "");
+                        fullScoreHeader.setAttribute("isLeaf", false); //叶子节点 
+                        fullScoreHeader.setAttribute("isFullScore", true); //满分值
 
                         Json.JsonObject json_data3 = new Json.JsonObject();
 
                         XmlDocument xmlDoc = new XmlDocument();
-                        xmlDoc.LoadXml(paperDic_.Problems);
+                        xmlDoc.LoadXml(paperDictionary.Problems);
                         DataTable dt = Nature.BLL.CONTENTManager.GetAllContent();
-                        XmlNodeList nodes = xmlDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
-                        int forNum_ = 0;
-                        foreach (XmlElement subNode in nodes)
+                        XmlNodeList problemNodes = xmlDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
+                        int problemIndex = 0;
+                        foreach (XmlElement subNode in problemNodes)
                         {
                             string key = subNode.SelectSingleNode("./KEY").InnerText;
                             string mark = subNode.GetAttribute("MARK");
                             string contentIds = subNode.GetAttribute("CONTENTIDS");
                             string problemType = subNode.SelectSingleNode("./TYPE").InnerText;
-                            FEATUREPARTITION gs = Nature.BLL.FEATUREPARTITIONManager.GetFeaturePartitons(Convert.ToInt32(subNode.GetAttribute("FEATUREPARTITIONID")));
+                            FEATUREPARTITION featurePartition = Nature.BLL.FEATUREPARTITIONManager.GetFeaturePartitons(Convert.ToInt32(subNode.GetAttribute("FEATUREPARTITIONID")));
                             string contentNames = string.Empty;
-                            DataRow[] dr_ = dt.Select("ContentID in(" + contentIds + ")");
-                            Json.JsonObject lbj_item_ = new Json.JsonObject();
-                            lbj_item_.setAttribute("QuestionNo", forNum_.ToString());
-                            lbj_item_.setAttribute("QuestionType", gs.Name);
-                            foreach (DataRow dr in dr_)
+                            DataRow[] contentRows = dt.Select("ContentID in(" + contentIds + ")");
+                            Json.JsonObject questionItem = new Json.JsonObject();
+                            questionItem.setAttribute("QuestionNo", problemIndex.ToString());
+                            questionItem.setAttribute("QuestionType", featurePartition.Name);
+                            foreach (DataRow dr in contentRows)
                             {
                                 contentNames = contentNames + dr["Name"].ToString() + ",";
                             }
-                            json_dataObj1.setAttribute("problemNum_" + Convert.ToString(forNum_ + 1), contentNames);
-                            json_dataObj2.setAttribute("problemNum_" + Convert.ToString(forNum_ + 1), gs.Name);
+                            contentHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), contentNames);
+                            typeHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), featurePartition.Name);
                             #region 设置正常答案
                             string keyTemp = "";
                             if (problemType == "2")
@@ -136,202 +136,202 @@ namespace Nature.Plugin
                                 }
                                 else if (problemType.Trim() == "5")
                                 {
-                                    string s = string.Empty;
+                                    string keyLetters = string.Empty;
                                     string[] keys = key.Trim().Split(',');
                                     for (int i = 0; i < keys.Length; i++)
                                     {
                                         if (!string.IsNullOrEmpty(keys[i]))
                                         {
-                                            s += Convert.ToString(Convert.ToChar(65 + int.Parse(keys[i])));
+                                            keyLetters += Convert.ToString(Convert.ToChar(65 + int.Parse(keys[i])));
                                         }
                                     }
-                                    keyTemp = s;
+                                    keyTemp = keyLetters;
                                 }
                             }
 
-                            json_dataObj3.setAttribute("problemNum_" + Convert.ToString(forNum_ + 1), keyTemp);
+                            answerHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), keyTemp);
                             #endregion
-                            json_dataObj4.setAttribute("problemNum_" + Convert.ToString(forNum_ + 1), Convert.ToDouble(mark));
-                            forNum_++;
+                            fullScoreHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), Convert.ToDouble(mark));
+                            problemIndex++;
                         }
 
-                        list_json_pageSize.Add(json_dataObj1);
-                        list_json_pageSize.Add(json_dataObj2);
-                        list_json_pageSize.Add(json_dataObj3);
-                        list_json_pageSize.Add(json_dataObj4);
+                        rows.Add(contentHeader);
+                        rows.Add(typeHeader);
+                        rows.Add(answerHeader);
+                        rows.Add(fullScoreHeader);
                     }
                     else
                     {
-                        string problemXml1 = Nature.BLL.PaperManager.GetPaper(Convert.ToInt32(paperID)).Problems;
-                        if (!string.IsNullOrEmpty(problemXml1))
+                        string paperProblems = Nature.BLL.PaperManager.GetPaper(Convert.ToInt32(paperID)).Problems;
+                        if (!string.IsNullOrEmpty(paperProblems))
                         {
-                            Json.JsonObject json_dataObj1 = new Json.JsonObject();
-                            json_dataObj1.setAttribute("guidWord", "所属章节");
-                            json_dataObj1.setAttribute("userID", "");
-                            json_dataObj1.setAttribute("userName", "");
-                            json_dataObj1.setAttribute("isLeaf", false);//叶子节点 
-                            json_dataObj1.setAttribute("isContent", true);//知识点
+                            Json.JsonObject contentHeader = new Json.JsonObject();
+                            contentHeader.setAttribute("guidWord", "所属章节");
+                            contentHeader.setAttribute("userID", "");
+                            contentHeader.setAttribute("userName", "");
+                            contentHeader.setAttribute("isLeaf", false);//叶子节点 
+                            contentHeader.setAttribute("isContent", true);//知识点
 
-                            Json.JsonObject json_dataObj2 = new Json.JsonObject();
-                            json_dataObj2.setAttribute("guidWord", "题型");
-                            json_dataObj2.setAttribute("userID", "");
-                            json_dataObj2.setAttribute("userName", "");
-                            json_dataObj2.setAttribute("isLeaf", false);//叶子节点 
-                            json_dataObj2.setAttribute("isType", true);//题型
+                            Json.JsonObject typeHeader = new Json.JsonObject();
+                            typeHeader.setAttribute("guidWord", "题型");
+                            typeHeader.setAttribute("userID", "");
+                            typeHeader.setAttribute("userName", "");
+                            typeHeader.setAttribute("isLeaf", false);//叶子节点 
+                            typeHeader.setAttribute("isType", true);//题型
 
-                            Json.JsonObject json_dataObj3 = new Json.JsonObject();
-                            json_dataObj3.setAttribute("guidWord", "正确答案");
-                            json_dataObj3.setAttribute("userID", "");
-                            json_dataObj3.setAttribute("userName", "");
-                            json_dataObj3.setAttribute("isLeaf", false);//叶子节点 
-                            json_dataObj3.setAttribute("isAnswer", true); //答案
+                            Json.JsonObject answerHeader = new Json.JsonObject();
+                            answerHeader.setAttribute("guidWord", "正确答案");
+                            answerHeader.setAttribute("userID", "");
+                            answerHeader.setAttribute("userName", "");
+                            answerHeader.setAttribute("isLeaf", false);//叶子节点 
+                            answerHeader.setAttribute("isAnswer", true); //答案
 
-                            Json.JsonObject json_dataObj4 = new Json.JsonObject();
-                            json_dataObj4.setAttribute("guidWord", "满分");
-                            json_dataObj4.setAttribute("userID", "");
-                            json_dataObj4.setAttribute("userName", "");
-                            json_dataObj4.setAttribute("isLeaf", false); //叶子节点 
-                            json_dataObj4.setAttribute("isFullScore", true); //满分值
+                            Json.JsonObject fullScoreHeader = new Json.JsonObject();
+                            fullScoreHeader.setAttribute("guidWord", "满分");
+                            fullScoreHeader.setAttribute("userID", "");
+                            fullScoreHeader.setAttribute("userName", "");
+                            fullScoreHeader.setAttribute("isLeaf", false); //叶子节点 
+                            fullScoreHeader.setAttribute("isFullScore", true); //满分值
                             XmlDocument xmlDoc = new XmlDocument();
-                            xmlDoc.LoadXml(problemXml1);
-                            XmlNodeList nodes1 = xmlDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
-                            int forNum__ = 0;
-                            foreach (XmlNode subNode in nodes1)
+                            xmlDoc.LoadXml(paperProblems);
+                            XmlNodeList problemNodes = xmlDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
+                            int problemIndex = 0;
+                            foreach (XmlNode subNode in problemNodes)
                             {
                                 string contentNames = subNode.Attributes.GetNamedItem("ContentName").Value;
                                 string featurePartitionName = subNode.Attributes.GetNamedItem("FeaturePartitionName").Value;
                                 string fullScore = subNode.Attributes.GetNamedItem("MARK").Value;
                                 string answer = subNode.SelectSingleNode("KEY").InnerText;
-                                json_dataObj1.setAttribute("problemNum_" + Convert.ToString(forNum__ + 1), contentNames);
-                                json_dataObj2.setAttribute("problemNum_" + Convert.ToString(forNum__ + 1), featurePartitionName);
-                                json_dataObj3.setAttribute("problemNum_" + Convert.ToString(forNum__ + 1), answer);
-                                json_dataObj4.setAttribute("problemNum_" + Convert.ToString(forNum__ + 1), fullScore);
-                                forNum__++;
+                                contentHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), contentNames);
+                                typeHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), featurePartitionName);
+                                answerHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), answer);
+                                fullScoreHeader.setAttribute("problemNum_" + Convert.ToString(problemIndex + 1), fullScore);
+                                problemIndex++;
                             }
-                            list_json_pageSize.Add(json_dataObj1);
-                            list_json_pageSize.Add(json_dataObj2);
-                            list_json_pageSize.Add(json_dataObj3);
-                            list_json_pageSize.Add(json_dataObj4);
+                            rows.Add(contentHeader);
+                            rows.Add(typeHeader);
+                            rows.Add(answerHeader);
+                            rows.Add(fullScoreHeader);
                         }
                         else 
                         {
-                            int myTotalProblem = paperDic_ != null ? paperDic_.Totalproblems : totalNum;
+                            int totalProblems = paperDictionary != null ? paperDictionary.Totalproblems : totalNum;
                             perTitle = string.Empty;
-                            for (int tProblemC_=1;tProblemC_<=myTotalProblem;tProblemC_++){
-                            perTitle = perTitle + tProblemC_ + ",";
+                            for (int problemNo=1;problemNo<=totalProblems;problemNo++){
+                            perTitle = perTitle + problemNo + ",";
                             }
                             HttpContext.Current.Session["TableHandTitle"]=perTitle.Substring(0, perTitle.Length - 1);
                             if (hasContentName.Trim() == "true")
                             {//做为列显示
-                                Json.JsonObject json_dataObj1 = new Json.JsonObject();
-                                json_dataObj1.setAttribute("guidWord", "所属章节");
-                                json_dataObj1.setAttribute("userID", "");
-                                json_dataObj1.setAttribute("userName", "");
-                                json_dataObj1.setAttribute("isLeaf", false);//叶子节点 
-                                json_dataObj1.setAttribute("isType", false);
+                                Json.JsonObject contentHeader = new Json.JsonObject();
+                                contentHeader.setAttribute("guidWord", "所属章节");
+                                contentHeader.setAttribute("userID", "");
+                                contentHeader.setAttribute("userName", "");
+                                contentHeader.setAttribute("isLeaf", false);//叶子节点 
+                                contentHeader.setAttribute("isType", false);
                                 for (int i = 1; i <= totalNum; i++)
                                 {
-                                    json_dataObj1.setAttribute("problemNum_" + i, "");
+                                    contentHeader.setAttribute("problemNum_" + i, "");
                                 }
-                                list_json_pageSize.Add(json_dataObj1);
+                                rows.Add(contentHeader);
                             }
-                            Json.JsonObject json_dataObj2 = new Json.JsonObject();
-                            json_dataObj2.setAttribute("guidWord", "题型");
-                            json_dataObj2.setAttribute("userID", "");
-                            json_dataObj2.setAttribute("userName", "");
-                            json_dataObj2.setAttribute("isLeaf", false);//叶子节点 
-                            json_dataObj2.setAttribute("isType", true);//题型
+                            Json.JsonObject typeHeader = new Json.JsonObject();
+                            typeHeader.setAttribute("guidWord", "题型");
+                            typeHeader.setAttribute("userID", "");
+                            typeHeader.setAttribute("userName", "");
+                            typeHeader.setAttribute("isLeaf", false);//叶子节点 
+                            typeHeader.setAttribute("isType", true);//题型
                             for (int i = 1; i <= totalNum; i++)
                             {
-                                json_dataObj2.setAttribute("problemNum_" + i, "");
+                                typeHeader.setAttribute("problemNum_" + i, "");
                             }
 
-                            Json.JsonObject json_dataObj3 = new Json.JsonObject();
-                            json_dataObj3.setAttribute("guidWord", "正确答案");
-                            json_dataObj3.setAttribute("userID", "");
-                            json_dataObj3.setAttribute("userName", "");
-                            json_dataObj3.setAttribute("isLeaf", false);//叶子节点 
-                            json_dataObj3.setAttribute("isAnswer", true); //答案
+                            Json.JsonObject answerHeader = new Json.JsonObject();
+                            answerHeader.setAttribute("guidWord", "正确答案");
+                            answerHeader.setAttribute("userID", "");
+                            answerHeader.setAttribute("userName", "");
+                            answerHeader.setAttribute("isLeaf", false);//叶子节点 
+                            answerHeader.setAttribute("isAnswer", true); //答案
                             for (int i = 1; i <= totalNum; i++)
                             {
-                                json_dataObj3.setAttribute("problemNum_" + i, "");
+                                answerHeader.setAttribute("problemNum_" + i, "");
                             }
 
-                            Json.JsonObject json_dataObj4 = new Json.JsonObject();
-                            json_dataObj4.setAttribute("guidWord", "满分");
-                            json_dataObj4.setAttribute("userID", "");
-                            json_dataObj4.setAttribute("userName", "");
-                            json_dataObj4.setAttribute("isLeaf", false); //叶子节点 
-                            json_dataObj4.setAttribute("isFullScore", true); //满分值
+                            Json.JsonObject fullScoreHeader = new Json.JsonObject();
+                            fullScoreHeader.setAttribute("guidWord", "满分");
+                            fullScoreHeader.setAttribute("userID", "");
+                            fullScoreHeader.setAttribute("userName", "");
+                            fullScoreHeader.setAttribute("isLeaf", false); //叶子节点 
+                            fullScoreHeader.setAttribute("isFullScore", true); //满分值
                             for (int i = 1; i <= totalNum; i++)
                             {
-                                json_dataObj4.setAttribute("problemNum_" + i, "");
+                                fullScoreHeader.setAttribute("problemNum_" + i, "");
                             }
-                            list_json_pageSize.Add(json_dataObj2);
-                            list_json_pageSize.Add(json_dataObj3);
-                            list_json_pageSize.Add(json_dataObj4);
+                            rows.Add(typeHeader);
+                            rows.Add(answerHeader);
+                            rows.Add(fullScoreHeader);
                         }
                     }
                     List<Nature.Model.Answersheet> answersheet = Nature.BLL.PaperAnalyseManager.GetAnswerSheets(Convert.ToInt32(paperID));
                     if (answersheet.Count > 0)
                     {
-                        int num = 1;
+                        int studentNo = 1;
                         foreach (Nature.Model.Answersheet sheet in answersheet)
                         {
                             if (!string.IsNullOrEmpty(sheet.Results) && sheet.Results.StartsWith("["))
                             {
-                                Json.JsonObject json_dataObj = new Json.JsonObject();
-                                json_dataObj.setAttribute("guidWord", num.ToString());
-                                num++;
-                                json_dataObj.setAttribute("userID", sheet.StudentId);
-                                json_dataObj.setAttribute("userName", sheet.StudentName);
-                                json_dataObj.setAttribute("isLeaf", true);
+                                Json.JsonObject studentRow = new Json.JsonObject();
+                                studentRow.setAttribute("guidWord", studentNo.ToString());
+                                studentNo++;
+                                studentRow.setAttribute("userID", sheet.StudentId);
+                                studentRow.setAttribute("userName", sheet.StudentName);
+                                studentRow.setAttribute("isLeaf", true);
 
-                                Json.JsonArray jsonArr = Json.JsonTextParser.ParseText(sheet.Results) as Json.JsonArray;
-                                int forNum = 0;
-                                foreach (object item in jsonArr.Items)
+                                Json.JsonArray results = Json.JsonTextParser.ParseText(sheet.Results) as Json.JsonArray;
+                                int answerIndex = 0;
+                                foreach (object item in results.Items)
                                 {
-                                    forNum++;
+                                    answerIndex++;
                                     string answer = string.Empty;
                                     Json.JsonObject subItem = item as Json.JsonObject;
-                                    object ans = subItem.getAttribute("answer");
-                                    if (ans != null)
+                                    object answerValue = subItem.getAttribute("answer");
+                                    if (answerValue != null)
                                     {
-                                        Json.JsonArray jsonAns = ans as Json.JsonArray;
-                                        if (jsonAns.Count > 0)
+                                        Json.JsonArray answerArray = answerValue as Json.JsonArray;
+                                        if (answerArray.Count > 0)
                                         {
-                                            answer = jsonAns.Items[0].ToString().Trim();
+                                            answer = answerArray.Items[0].ToString().Trim();
                                         }
                                     }
                                     if (string.IsNullOrEmpty(answer))
                                     {
-                                        Json.JsonObject jResult = subItem.getAttribute("result") as Json.JsonObject;
-                                        answer = jResult.getAttribute("score").ToString();
+                                        Json.JsonObject resultObj = subItem.getAttribute("result") as Json.JsonObject;
+                                        answer = resultObj.getAttribute("score").ToString();
                                     }
 
-                                    json_dataObj.setAttribute("problemNum_" + forNum, answer);
+                                    studentRow.setAttribute("problemNum_" + answerIndex, answer);
                                 }
-                                list_json_pageSize.Add(json_dataObj);
+                                rows.Add(studentRow);
                             }
                         }
                     }
                     else
                     {
-                        Json.JsonObject json_dataObj = new Json.JsonObject();
-                        json_dataObj.setAttribute("guidWord", "1");
-                        json_dataObj.setAttribute("userID", "");
-                        json_dataObj.setAttribute("userName", "");
-                        json_dataObj.setAttribute("isLeaf", true);
+                        Json.JsonObject studentRow = new Json.JsonObject();
+                        studentRow.setAttribute("guidWord", "1");
+                        studentRow.setAttribute("userID", "");
+                        studentRow.setAttribute("userName", "");
+                        studentRow.setAttribute("isLeaf", true);
                         for (int j = 1; j <= totalNum; j++)
                         {
-                            json_dataObj.setAttribute("problemNum_" + j, "");
+                            studentRow.setAttribute("problemNum_" + j, "");
                         }
-                        list_json_pageSize.Add(json_dataObj);
+                        rows.Add(studentRow);
                     }
-                    Json.JsonObject json_data2 = new Json.JsonObject();
-                    json_data2.setAttribute("totalCount", list_json_pageSize.Count);
-                    json_data2.setAttribute("data", list_json_pageSize.ToArray());
-                    HttpContext.Current.Response.Write(json_data2);
+                    Json.JsonObject response = new Json.JsonObject();
+                    response.setAttribute("totalCount", rows.Count);
+                    response.setAttribute("data", rows.ToArray());
+                    HttpContext.Current.Response.Write(response);
                 }
             }
         }
@@ -343,27 +343,27 @@ namespace Nature.Plugin
         /// <param name="key"></param>
         /// <param name="type"></param>
         /// <returns></returns>
-        private string AnswerValiDate(XmlElement AsubNode, string key, string type)
+        private string AnswerValiDate(XmlElement problemNode, string key, string type)
         {
-            int UNICODE = 65;
-            string key_string_ = string.Empty;
+            int letterACode = 65;
+            string answerText = string.Empty;
             string perAnswer = string.Empty;
             if (type.Equals("4"))//选择题
             {
                 if (key.Trim() == "")
                 {
-                    key_string_ = "";
+                    answerText = "";
                 }
                 else
                 {
-                    key_string_ = Convert.ToString(Convert.ToChar(UNICODE + int.Parse(key)));
+                    answerText = Convert.ToString(Convert.ToChar(letterACode + int.Parse(key)));
                 }
             }
             else if (type.Equals("5"))//多选
             {
                 if (string.IsNullOrEmpty(key))
                 {
-                    key_string_ = "";
+                    answerText = "";
                 }
                 else
                 {
@@ -372,7 +372,7 @@ namespace Nature.Plugin
                     {
                         if (!string.IsNullOrEmpty(keys[i]))
                         {
-                            key_string_ += Convert.ToString(Convert.ToChar(UNICODE + int.Parse(keys[i])));
+                            answerText += Convert.ToString(Convert.ToChar(letterACode + int.Parse(keys[i])));
                         }
                     }
                 }
@@ -386,36 +386,36 @@ namespace Nature.Plugin
                     {
                         if (!string.IsNullOrEmpty(keys[i]))
                         {
-                            key_string_ += Convert.ToString(Convert.ToChar(UNICODE + int.Parse(keys[i])));
+                            answerText += Convert.ToString(Convert.ToChar(letterACode + int.Parse(keys[i])));
                         }
                     }
                 }
                 else if (key.Trim() == "")
                 {
-                    key_string_ = "";
+                    answerText = "";
                 }//预防空值
                 else
                 {//单值情况
-                    key_string_ = Convert.ToString(Convert.ToChar(UNICODE + int.Parse(key)));
+                    answerText = Convert.ToString(Convert.ToChar(letterACode + int.Parse(key)));
                 }
             }
             else if (type.Trim() == "8" || type.Trim() == "9")
             {
-                XmlNode result = AsubNode.SelectSingleNode("./RESULT");
+                XmlNode result = problemNode.SelectSingleNode("./RESULT");
                 if (result != null)
                 {
-                    key_string_ = result.Attributes["SCORE"].Value;
+                    answerText = result.Attributes["SCORE"].Value;
                 }
             }
             else
             {
-                XmlNode result = AsubNode.SelectSingleNode("./RESULT");
+                XmlNode result = problemNode.SelectSingleNode("./RESULT");
                 if (result != null)
                 {
-                    key_string_ = result.Attributes["SCORE"].Value;
+                    answerText = result.Attributes["SCORE"].Value;
                 }
             }
-            return key_string_;
+            return answerText;
         }
 
         /// <summary>
@@ -423,8 +423,8 @@ namespace Nature.Plugin
         /// </summary>
         public void GetDesktopJson()
         {
-            int LoginUserID = Convert.ToInt32(HttpContext.Current.Session["LoginUserID"]);
-            List<int> userRoles = BLL.USERROLEManager.GetRoles(LoginUserID);
+            int loginUserID = Convert.ToInt32(HttpContext.Current.Session["LoginUserID"]);
+            List<int> userRoles = BLL.USERROLEManager.GetRoles(loginUserID);
 
             List<Json.JsonObject> functionTreeJsonList = new List<Json.JsonObject>();
             //用户管理功能菜单
@@ -432,7 +432,7 @@ namespace Nature.Plugin
             Json.JsonObject functionTreeJson = new Json.JsonObject();
             Json.JsonObject functionTreeActionJson = new Json.JsonObject();
 
-            if (Right.GetRightItem(LoginUserID, 4))
+            if (Right.GetRightItem(loginUserID, 4))
             {
                 functionTreeActionJson = new Json.JsonObject();
                 functionTreeActionJson.setAttribute("id", "21");
@@ -441,7 +441,7 @@ namespace Nature.Plugin
                 functionTreeActionJson.setAttribute("imgUrl", "OnlineTest.gif");
                 functionTreeJsonSubList.Add(functionTreeActionJson);
             }
-            if (Right.GetRightItem(LoginUserID, 1))
+            if (Right.GetRightItem(loginUserID, 1))
             {
                 functionTreeActionJson = new Json.JsonObject();
                 functionTreeActionJson.setAttribute("id", "22");
@@ -450,7 +450,7 @@ namespace Nature.Plugin
                 functionTreeActionJson.setAttribute("imgUrl", "OnlineTest.gif");
                 functionTreeJsonSubList.Add(functionTreeActionJson);
             }
-            if (Right.GetRightItem(LoginUserID, 2) || Right.GetRightItem(LoginUserID, 3))
+            if (Right.GetRightItem(loginUserID, 2) || Right.GetRightItem(loginUserID, 3))
             {
                 functionTreeActionJson = new Json.JsonObject();
                 functionTreeActionJson.setAttribute("id", "23");
@@ -491,12 +491,12 @@ namespace Nature.Plugin
         //获取班级数据
         public static List<GROUPINFO> GetAllGroupByAdminUser()
         {
-            string SQL = "select * from groupinfo where exists (select groupid from coursesgroups where groupid = groupinfo.groupid)";
+            string sql = "select * from groupinfo where exists (select groupid from coursesgroups where groupid = groupinfo.groupid)";
             IDBHelper dbHelper = DBUtil.GetInstance();
 
             List<GROUPINFO> list = new List<GROUPINFO>();
             DataTable dtable = new DataTable();
-            dbHelper.Fill(dtable, SQL);
+            dbHelper.Fill(dtable, sql);
             foreach (DataRow dr in dtable.Rows)
             {
                 GROUPINFO group = new GROUPINFO();
