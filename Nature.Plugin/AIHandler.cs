@@ -35,66 +35,66 @@ namespace Nature.Plugin
         /// </summary>
         public static String Call(string prompt,string model)
         {
-            var dict = new Dictionary<string, JsonObject>();
-            var jo= new JsonObject();
+            var modelConfigs = new Dictionary<string, JsonObject>();
+            var modelConfig= new JsonObject();
 
-            jo["url"] = "https://dashscope.aliyuncs.com/compatible-mode/v1/chat/completions";
-            jo["key"] = "YOUR_DASHSCOPE_API_KEY";
-            jo["model"] = "deepseek-v3";
+            modelConfig["url"] = "https://dashscope.aliyuncs.com/compatible-mode/v1/chat/completions";
+            modelConfig["key"] = "YOUR_DASHSCOPE_API_KEY";
+            modelConfig["model"] = "deepseek-v3";
 
-            dict.Add("deepseek", jo);
+            modelConfigs.Add("deepseek", modelConfig);
 
-            jo = new JsonObject();
-            jo["url"] = "https://dashscope.aliyuncs.com/compatible-mode/v1/chat/completions";
-            jo["key"] ="YOUR_DASHSCOPE_API_KEY";
-            jo["model"] = "qwen-plus";          
+            modelConfig = new JsonObject();
+            modelConfig["url"] = "https://dashscope.aliyuncs.com/compatible-mode/v1/chat/completions";
+            modelConfig["key"] ="YOUR_DASHSCOPE_API_KEY";
+            modelConfig["model"] = "qwen-plus";          
 
-            dict.Add("qwen", jo);
-
-
-            jo = new JsonObject();
-            jo["url"] = "https://ark.cn-beijing.volces.com/api/v3/chat/completions";
-            jo["key"] = "YOUR_VOLCENGINE_API_KEY";
-            jo["model"] = "doubao-1-5-pro-32k-250115";
-            dict.Add("doubao", jo);
+            modelConfigs.Add("qwen", modelConfig);
 
 
+            modelConfig = new JsonObject();
+            modelConfig["url"] = "https://ark.cn-beijing.volces.com/api/v3/chat/completions";
+            modelConfig["key"] = "YOUR_VOLCENGINE_API_KEY";
+            modelConfig["model"] = "doubao-1-5-pro-32k-250115";
+            modelConfigs.Add("doubao", modelConfig);
 
-            if (!string.IsNullOrEmpty(model) && dict.ContainsKey(model))
+
+
+            if (!string.IsNullOrEmpty(model) && modelConfigs.ContainsKey(model))
             {
-                jo = dict[model];
+                modelConfig = modelConfigs[model];
             }
             else
             {
                 model = "deepseek";
-                jo = dict[model]; 
+                modelConfig = modelConfigs[model]; 
             }
 
-            String url = jo.getAttribute("url").ToString();  
-            String ApiKey = jo.getAttribute("key").ToString();
-            String strmodel = jo.getAttribute("model").ToString();
+            String url = modelConfig.getAttribute("url").ToString();  
+            String apiKey = modelConfig.getAttribute("key").ToString();
+            String modelName = modelConfig.getAttribute("model").ToString();
 
-            var data = new JsonObject();
+            var requestBody = new JsonObject();
             
-            data.setAttribute("model", strmodel);
-            JsonArray arrMessage= new JsonArray();
-            var jo1 = new JsonObject();
-            jo1.setAttribute("role", "system");
-            jo1.setAttribute("content", prompt);
-            arrMessage.Add(jo1);
+            requestBody.setAttribute("model", modelName);
+            JsonArray messages= new JsonArray();
+            var systemMessage = new JsonObject();
+            systemMessage.setAttribute("role", "system");
+            systemMessage.setAttribute("content", prompt);
+            messages.Add(systemMessage);
 
             // The prompt goes out as a single system message with streaming off, so the whole
             // completion arrives in one response body.
-            data.setAttribute("messages", arrMessage);
-            data.setAttribute("stream", false);
-            string jsonData = data.ToString();
+            requestBody.setAttribute("messages", messages);
+            requestBody.setAttribute("stream", false);
+            string jsonData = requestBody.ToString();
 
             try
             {
                 var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/json";
-                httpWebRequest.Headers.Add("Authorization", "Bearer " + ApiKey??"");
+                httpWebRequest.Headers.Add("Authorization", "Bearer " + apiKey??"");
 
 
                 System.Net.ServicePointManager.SecurityProtocol = (System.Net.SecurityProtocolType)(0xc0 | 0x300 | 0xc00);

@@ -29,80 +29,80 @@ namespace Nature.Plugin
         public static void WriteSealLine(Document doc,string textLogin)
         {
 
-            Aspose.Words.Drawing.Shape shape1 = new Aspose.Words.Drawing.Shape(doc, Aspose.Words.Drawing.ShapeType.TextBox);
-            shape1.Width = 30;
-            shape1.Height =  770;
-            shape1.RelativeHorizontalPosition = Aspose.Words.Drawing.RelativeHorizontalPosition.Page;
-            shape1.RelativeVerticalPosition = Aspose.Words.Drawing.RelativeVerticalPosition.Page;
+            Aspose.Words.Drawing.Shape loginTextBox = new Aspose.Words.Drawing.Shape(doc, Aspose.Words.Drawing.ShapeType.TextBox);
+            loginTextBox.Width = 30;
+            loginTextBox.Height =  770;
+            loginTextBox.RelativeHorizontalPosition = Aspose.Words.Drawing.RelativeHorizontalPosition.Page;
+            loginTextBox.RelativeVerticalPosition = Aspose.Words.Drawing.RelativeVerticalPosition.Page;
             // BottomToTop rotates the text so it reads upward along the margin.
-            shape1.TextBox.LayoutFlow = Aspose.Words.Drawing.LayoutFlow.BottomToTop;
-            Aspose.Words.Paragraph par = new Aspose.Words.Paragraph(doc);
+            loginTextBox.TextBox.LayoutFlow = Aspose.Words.Drawing.LayoutFlow.BottomToTop;
+            Aspose.Words.Paragraph loginParagraph = new Aspose.Words.Paragraph(doc);
 
-            shape1.FlipOrientation = Aspose.Words.Drawing.FlipOrientation.Horizontal;
-            par.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
-            par.ParagraphFormat.Borders.LineStyle = Aspose.Words.LineStyle.None;
-            par.ParagraphFormat.Borders.LineWidth = 0;
+            loginTextBox.FlipOrientation = Aspose.Words.Drawing.FlipOrientation.Horizontal;
+            loginParagraph.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
+            loginParagraph.ParagraphFormat.Borders.LineStyle = Aspose.Words.LineStyle.None;
+            loginParagraph.ParagraphFormat.Borders.LineWidth = 0;
 
-            par.AppendChild(new Run(doc, textLogin));
+            loginParagraph.AppendChild(new Run(doc, textLogin));
 
 
-            shape1.AppendChild(par);
-            shape1.Top = 10;
-            shape1.Left = 15;
-            shape1.Stroke.On=false ;
+            loginTextBox.AppendChild(loginParagraph);
+            loginTextBox.Top = 10;
+            loginTextBox.Left = 15;
+            loginTextBox.Stroke.On=false ;
             // No stroke and a transparent fill leave only the text visible.
-            shape1.Fill.Opacity = 0;
+            loginTextBox.Fill.Opacity = 0;
             // Zero inner margins let the text use the box's full width.
-            shape1.TextBox.InternalMarginBottom = 0;
-            shape1.TextBox.InternalMarginLeft = 0;
-            shape1.TextBox.InternalMarginTop = 0;
-            shape1.TextBox.InternalMarginRight = 0;
+            loginTextBox.TextBox.InternalMarginBottom = 0;
+            loginTextBox.TextBox.InternalMarginLeft = 0;
+            loginTextBox.TextBox.InternalMarginTop = 0;
+            loginTextBox.TextBox.InternalMarginRight = 0;
 
             // The first section's body must contain a paragraph. Because the box is anchored
             // there, it appears on that paragraph's page only, at the page coordinates set above.
-            doc.FirstSection.Body.FirstParagraph.AppendChild(shape1);
+            doc.FirstSection.Body.FirstParagraph.AppendChild(loginTextBox);
 
-            Aspose.Words.Drawing.Shape shape2 = new Aspose.Words.Drawing.Shape(doc, Aspose.Words.Drawing.ShapeType.TextBox);
-            shape2.Width = 25;
-            shape2.Height = 770;
-            shape2.RelativeHorizontalPosition = Aspose.Words.Drawing.RelativeHorizontalPosition.Page;
-            shape2.RelativeVerticalPosition = Aspose.Words.Drawing.RelativeVerticalPosition.Page;
-            shape2.FlipOrientation = Aspose.Words.Drawing.FlipOrientation.Horizontal;
+            Aspose.Words.Drawing.Shape sealLineBox = new Aspose.Words.Drawing.Shape(doc, Aspose.Words.Drawing.ShapeType.TextBox);
+            sealLineBox.Width = 25;
+            sealLineBox.Height = 770;
+            sealLineBox.RelativeHorizontalPosition = Aspose.Words.Drawing.RelativeHorizontalPosition.Page;
+            sealLineBox.RelativeVerticalPosition = Aspose.Words.Drawing.RelativeVerticalPosition.Page;
+            sealLineBox.FlipOrientation = Aspose.Words.Drawing.FlipOrientation.Horizontal;
             // TopToBottomIdeographic runs the text down the page with the CJK characters upright.
-            shape2.TextBox.LayoutFlow = Aspose.Words.Drawing.LayoutFlow.TopToBottomIdeographic;
-            Aspose.Words.Paragraph par2 = new Aspose.Words.Paragraph(doc);
-            par2.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
+            sealLineBox.TextBox.LayoutFlow = Aspose.Words.Drawing.LayoutFlow.TopToBottomIdeographic;
+            Aspose.Words.Paragraph sealLineParagraph = new Aspose.Words.Paragraph(doc);
+            sealLineParagraph.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
 
             // Longer outer dash runs and shorter inner ones set where the three characters fall
             // along the line.
             Aspose.Words.Run run = new Aspose.Words.Run(doc, "------------------------------------------------");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
             run = new Aspose.Words.Run(doc, "密");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
             run = new Aspose.Words.Run(doc, "----------------------");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
             run = new Aspose.Words.Run(doc, "封");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
             run = new Aspose.Words.Run(doc, "----------------------");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
             run = new Aspose.Words.Run(doc, "线");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
             run = new Aspose.Words.Run(doc, "------------------------------------------------");
-            par2.AppendChild(run);
+            sealLineParagraph.AppendChild(run);
 
-            shape2.AppendChild(par2);
+            sealLineBox.AppendChild(sealLineParagraph);
          
-            shape2.Top = 10;
-            shape2.Left = 35;
+            sealLineBox.Top = 10;
+            sealLineBox.Left = 35;
             
-            shape2.Stroke.On = false;
-            shape2.Fill.Opacity = 0;
-            shape2.TextBox.InternalMarginBottom = 0;
-            shape2.TextBox.InternalMarginLeft = 0;
-            shape2.TextBox.InternalMarginTop = 0;
-            shape2.TextBox.InternalMarginRight = 0;
+            sealLineBox.Stroke.On = false;
+            sealLineBox.Fill.Opacity = 0;
+            sealLineBox.TextBox.InternalMarginBottom = 0;
+            sealLineBox.TextBox.InternalMarginLeft = 0;
+            sealLineBox.TextBox.InternalMarginTop = 0;
+            sealLineBox.TextBox.InternalMarginRight = 0;
 
-            doc.FirstSection.Body.FirstParagraph.AppendChild(shape2);
+            doc.FirstSection.Body.FirstParagraph.AppendChild(sealLineBox);
           
         }
 

@@ -119,24 +119,24 @@ namespace Nature.Plugin
                     problemDocument.LoadXml("<PROBLEM SID='0'><TYPE/><QUESTION><MAIN/><SUBS/></QUESTION><KEY/><DESCRIPTION/><QIMGS/><EQUS/></PROBLEM>");
                     XmlElement groupProblemElement = (XmlElement)xmlDoc.ImportNode(problemDocument.DocumentElement, true);
 
-                    string strQustion = "Evaluation of the instructor 对上课教员的评价";
+                    string questionText = "Evaluation of the instructor 对上课教员的评价";
                     if (!string.IsNullOrEmpty(userID))
                     {
                         // Looked up by name; when no user matches, the raw ID is shown instead.
                         USERINFO userInfo = USERManager.GetUserByName(userID);
                         if (userInfo != null)
                         {
-                            strQustion += "<br> Instructor:" + userInfo.ChineseName + "[" + userInfo.UserCode + " " + userInfo.Name + "]";
+                            questionText += "<br> Instructor:" + userInfo.ChineseName + "[" + userInfo.UserCode + " " + userInfo.Name + "]";
                             //获取头像
                             string fileExt = string.Empty;
                             byte[] photo = USERManager.GetUserPhoto(userInfo.UserID, out fileExt);
                             if (photo != null && photo.Length > 0)
                             {
-                                strQustion += "<BR>";
+                                questionText += "<BR>";
                                 string md5Hash = BLLUtil.GetMD5Hash(photo);
                                 // The img name and the QIMG NAME share the photo's MD5, linking
                                 // the inline reference to the embedded Base64 data.
-                                strQustion += "<img src='temp/" + md5Hash + "." + fileExt + "' name=\"" + md5Hash + "\">";
+                                questionText += "<img src='temp/" + md5Hash + "." + fileExt + "' name=\"" + md5Hash + "\">";
 
                                 XmlElement qimgsElement = groupProblemElement["QIMGS"];
                                 // Only one image is kept per group problem.
@@ -154,10 +154,10 @@ namespace Nature.Plugin
                         }
                         else
                         {
-                            strQustion += "<br> Instructor Staff ID:" + userID;
+                            questionText += "<br> Instructor Staff ID:" + userID;
                         }
                     }
-                    groupProblemElement["QUESTION"]["MAIN"].AppendChild(xmlDoc.CreateCDataSection(strQustion));
+                    groupProblemElement["QUESTION"]["MAIN"].AppendChild(xmlDoc.CreateCDataSection(questionText));
 
                     elementGroup.SetAttribute("ID", groupID.ToString());
                     // Keeps the raw input ID for each group, whether or not a user was found.

@@ -19,11 +19,11 @@ namespace Nature.Plugin
         /// </summary>
         public bool DoJob(string jobName, params object[] args)
         {
-            var item = System.Configuration.ConfigurationManager.ConnectionStrings["Plugin"];
-            if (item != null)
+            var pluginConnection = System.Configuration.ConfigurationManager.ConnectionStrings["Plugin"];
+            if (pluginConnection != null)
             {
-                ConnectionString = item.ConnectionString;
-                ProviderName = item.ProviderName;
+                ConnectionString = pluginConnection.ConnectionString;
+                ProviderName = pluginConnection.ProviderName;
             }
             // Only "SyncCourseFromOrder" is dispatched; any other job name returns false without
             // doing work.
@@ -72,38 +72,38 @@ namespace Nature.Plugin
                 {
                     curTypedDB.Fill(dt, queryUserOrderSql);
                 }
-                List<COURSE> AllCourses = Nature.BLL.COURSEManager.GetAllCourses();
-                List<string> pNames = new List<string>();
+                List<COURSE> allCourses = Nature.BLL.COURSEManager.GetAllCourses();
+                List<string> missingNames = new List<string>();
 
                 foreach (DataRow dr in dt.Rows)
                 {
                     string connectionString = "";
                     // Read per user, this also overwrites the static ProviderName with the "Sale"
                     // provider, which later DoJob calls replace again only if "Plugin" exists.
-                    var item = System.Configuration.ConfigurationManager.ConnectionStrings["Sale"];
-                    if (item != null)
+                    var saleConnection = System.Configuration.ConfigurationManager.ConnectionStrings["Sale"];
+                    if (saleConnection != null)
                     {
-                        connectionString = item.ConnectionString;
-                        ProviderName = item.ProviderName;
+                        connectionString = saleConnection.ConnectionString;
+                        ProviderName = saleConnection.ProviderName;
                     }
 
                     IDBHelper saleTypedDB = DBUtil.CreateInstance(ProviderName, connectionString);
                     // Only orders with status 1 or higher and active commodities whose name starts
                     // with one letter or digit and three digits are considered.
                     string sql = "select c.CUSTOMERNUMBER,cm.COMMODITYNAME from customer c inner join [ORDER] o on c.CUSTOMERID =o.CUSTOMERID inner join ORDERDETAIL od on o.ORDERID=od.ORDERID inner join COMMODITY cm on cm.COMMODITYID =od.COMMODITYID where 1=1 and o.status>=1 and c.CUSTOMERNUMBER=@customernumber and cm.status=1 and substring(cm.COMMODITYNAME,1,4) like '[0-9A-Z][0-9][0-9][0-9]'";
-                    DataTable dt2 = new DataTable();
-                    saleTypedDB.Fill(dt2, sql, saleTypedDB.MakeInParam("customernumber", dr["usercode"].ToString()));
-                    foreach (DataRow drChild in dt2.Rows)
+                    DataTable orderTable = new DataTable();
+                    saleTypedDB.Fill(orderTable, sql, saleTypedDB.MakeInParam("customernumber", dr["usercode"].ToString()));
+                    foreach (DataRow orderRow in orderTable.Rows)
                     {
-                        bool have = false;
-                        foreach (COURSE c in AllCourses)
+                        bool matched = false;
+                        foreach (COURSE c in allCourses)
                         {
                             // A commodity matches every course whose first four code characters
                             // equal the first four of its name and whose CreateID is 0; several
                             // courses can match one commodity.
-                            if (c.CourseCode.Length >= 4 && c.CourseCode.Substring(0, 4) == drChild["COMMODITYNAME"].ToString().Substring(0, 4) && c.CreateID == 0)
+                            if (c.CourseCode.Length >= 4 && c.CourseCode.Substring(0, 4) == orderRow["COMMODITYNAME"].ToString().Substring(0, 4) && c.CreateID == 0)
                             {
-                                have = true;
+                                matched = true;
                                 CoursesUserManager.AddCourseUser_Admin(Convert.ToInt32(dr["userid"]), c.CourseID);
                                 Logger.Log(Logger.LEVEL.Debug, "SyncCourseFromOrder", ("为" + dr["usercode"].ToString() + "授权课程" + c.CourseCode + ",courseID:" + c.CourseID));
                             }
@@ -111,15 +111,15 @@ namespace Nature.Plugin
 
                         // Type 0 reports to the HTTP response, type 1 collects names for the
                         // console; other types drop the miss silently.
-                        if (!have)
+                        if (!matched)
                         {
                             if (type == 0)
                             {
-                                System.Web.HttpContext.Current.Response.Write("没有找到" + drChild["COMMODITYNAME"] + "课程，无法授权!</br>");
+                                System.Web.HttpContext.Current.Response.Write("没有找到" + orderRow["COMMODITYNAME"] + "课程，无法授权!</br>");
                             }
                             else if (type == 1)//console
                             {
-                                pNames.Add(drChild["COMMODITYNAME"].ToString());
+                                missingNames.Add(orderRow["COMMODITYNAME"].ToString());
                             }
                         }
 
@@ -127,7 +127,7 @@ namespace Nature.Plugin
 
                     // Every synced user also gets all courses with codes starting "0000" and
                     // CreateID 0, whether or not an order exists.
-                    foreach (COURSE c in AllCourses)
+                    foreach (COURSE c in allCourses)
                     {
 
                         if (c.CourseCode.StartsWith("0000") && c.CreateID == 0)
@@ -144,13 +144,13 @@ namespace Nature.Plugin
                 // HTTP context exists; otherwise they are written to the console.
                 if (System.Web.HttpContext.Current != null && System.Web.HttpContext.Current.Session != null)
                 {
-                    System.Web.HttpContext.Current.Session["COMMODITYNAME"] = pNames;
+                    System.Web.HttpContext.Current.Session["COMMODITYNAME"] = missingNames;
                 }
                 else
                 {
-                    foreach (string pName in pNames)
+                    foreach (string missingName in missingNames)
                     {
-                        Console.WriteLine("没有找到" + pName + "课程，无法授权!");
+                        Console.WriteLine("没有找到" + missingName + "课程，无法授权!");
                     }
                 }
             }
