@@ -17,16 +17,16 @@ namespace Nature.Plugin.Login
     {
         private Hashtable GetTokens()
         {
-            Hashtable hash = (Hashtable)HttpContext.Current.Application["HashTable_Login_Tokens"];
+            Hashtable tokens = (Hashtable)HttpContext.Current.Application["HashTable_Login_Tokens"];
 
-            if (hash == null)
+            if (tokens == null)
             {
-                hash = new Hashtable();
+                tokens = new Hashtable();
                 HttpContext.Current.Application.Lock();
-                HttpContext.Current.Application["HashTable_Login_Tokens"] = hash;
+                HttpContext.Current.Application["HashTable_Login_Tokens"] = tokens;
                 HttpContext.Current.Application.UnLock();
             }
-            return hash;
+            return tokens;
         }
 
         /// <summary>
@@ -37,10 +37,10 @@ namespace Nature.Plugin.Login
         {
             try
             {
-                Hashtable hash = GetTokens();
-                if (hash.ContainsKey(token))
+                Hashtable tokens = GetTokens();
+                if (tokens.ContainsKey(token))
                 {
-                    LoginInfo loginInfo = hash[token] as LoginInfo;
+                    LoginInfo loginInfo = tokens[token] as LoginInfo;
                     if (HttpContext.Current.Session["LoginUserID"] == null)
                     {
                         HttpContext.Current.Session["LoginUserID"] = loginInfo.UserID;
@@ -76,9 +76,9 @@ namespace Nature.Plugin.Login
             if (result != null)
             {
                 userName = result.Name;
-                string curTimstamp = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string currentTimestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
 
-                string key = "{random:" + random + ",timestamp:'" + curTimstamp + "',username:'" + userName + "' }";
+                string key = "{random:" + random + ",timestamp:'" + currentTimestamp + "',username:'" + userName + "' }";
                 string userToken = Nature.Common.Util.GetMD5Hash(key);
 
                 GetTokens()[userToken] = new LoginInfo
@@ -92,11 +92,11 @@ namespace Nature.Plugin.Login
                     Type = result.Type
                 };
 
-                Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
-                o.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("token", userToken));
+                Newtonsoft.Json.Linq.JObject response = new Newtonsoft.Json.Linq.JObject();
+                response.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("token", userToken));
 
-                return o.ToString();
+                return response.ToString();
             }
             else
             {
@@ -109,9 +109,9 @@ namespace Nature.Plugin.Login
                         USERManager.ModifyLastContacted(user.UserID);
 
                         var dtNow = DateTime.Now;
-                        string curTimstamp = dtNow.ToString("yyyyMMddHHmmss");
+                        string currentTimestamp = dtNow.ToString("yyyyMMddHHmmss");
 
-                        string originalKey = "{random:" + random + ",timestamp:'" + curTimstamp + "',username:'" + user.Name + "' }";
+                        string originalKey = "{random:" + random + ",timestamp:'" + currentTimestamp + "',username:'" + user.Name + "' }";
                         string userToken = Nature.Common.Util.GetMD5Hash(originalKey);
 
                         LoginInfo login = new LoginInfo
@@ -127,25 +127,25 @@ namespace Nature.Plugin.Login
 
                         GetTokens().Add(userToken, login);
 
-                        Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
-                        o.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
-                        o.Add(new Newtonsoft.Json.Linq.JProperty("token", userToken));
-                        return o.ToString();
+                        Newtonsoft.Json.Linq.JObject response = new Newtonsoft.Json.Linq.JObject();
+                        response.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
+                        response.Add(new Newtonsoft.Json.Linq.JProperty("token", userToken));
+                        return response.ToString();
                     }
                     else
                     {
-                        Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
-                        o.Add(new Newtonsoft.Json.Linq.JProperty("success", false));
-                        o.Add(new Newtonsoft.Json.Linq.JProperty("code", "WrongToken"));
-                        return o.ToString();
+                        Newtonsoft.Json.Linq.JObject response = new Newtonsoft.Json.Linq.JObject();
+                        response.Add(new Newtonsoft.Json.Linq.JProperty("success", false));
+                        response.Add(new Newtonsoft.Json.Linq.JProperty("code", "WrongToken"));
+                        return response.ToString();
                     }
                 }
                 else
                 {
-                    Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
-                    o.Add(new Newtonsoft.Json.Linq.JProperty("success", false));
-                    o.Add(new Newtonsoft.Json.Linq.JProperty("code", "NoUser"));
-                    return o.ToString();
+                    Newtonsoft.Json.Linq.JObject response = new Newtonsoft.Json.Linq.JObject();
+                    response.Add(new Newtonsoft.Json.Linq.JProperty("success", false));
+                    response.Add(new Newtonsoft.Json.Linq.JProperty("code", "NoUser"));
+                    return response.ToString();
                 }
             }
         }
@@ -203,27 +203,27 @@ namespace Nature.Plugin.Login
                     Type = GetLoginType()
                 };
 
-                Hashtable hash = GetTokens();
-                hash.Add(token, login);
+                Hashtable tokens = GetTokens();
+                tokens.Add(token, login);
 
                 string type = "浏览器";
 
                 USERLOGManager.InsertUserLog(user.UserID, DateTime.Now, HttpContext.Current.Request.UserHostAddress, UserLogAction.User_Login, string.Format("用户{0}{1}登录！", userName, type));
-                Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
-                o.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("userid", user.UserID));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("username", user.Name));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("chinesename", user.ChineseName));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("timestamp", timestamp));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("token", token));
-                return o.ToString();
+                Newtonsoft.Json.Linq.JObject response = new Newtonsoft.Json.Linq.JObject();
+                response.Add(new Newtonsoft.Json.Linq.JProperty("success", true));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("userid", user.UserID));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("username", user.Name));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("chinesename", user.ChineseName));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("timestamp", timestamp));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("token", token));
+                return response.ToString();
             }
             else
             {
-                Newtonsoft.Json.Linq.JObject o = new Newtonsoft.Json.Linq.JObject();
-                o.Add(new Newtonsoft.Json.Linq.JProperty("success", false));
-                o.Add(new Newtonsoft.Json.Linq.JProperty("code", resultCode));
-                return o.ToString();
+                Newtonsoft.Json.Linq.JObject response = new Newtonsoft.Json.Linq.JObject();
+                response.Add(new Newtonsoft.Json.Linq.JProperty("success", false));
+                response.Add(new Newtonsoft.Json.Linq.JProperty("code", resultCode));
+                return response.ToString();
             }
         }
         private string GetLoginType()
@@ -257,13 +257,13 @@ namespace Nature.Plugin.Login
         {
             int userID = 0;
             string userName = "";
-            Hashtable hash = GetTokens();
-            if (hash.ContainsKey(token))
+            Hashtable tokens = GetTokens();
+            if (tokens.ContainsKey(token))
             {
-                LoginInfo login = hash[token] as LoginInfo;
+                LoginInfo login = tokens[token] as LoginInfo;
                 userID = login.UserID;
                 userName = login.Name;
-                hash.Remove(token);
+                tokens.Remove(token);
             }
 
             HttpContext.Current.Session["LoginUserID"] = null;

@@ -24,7 +24,7 @@ namespace Nature.Plugin.Task
         {
             try
             {
-                string noti = string.Empty;
+                string uploadPdfName = string.Empty;
 
                 Logger.Log(Logger.LEVEL.INFO, "Transfer2SWFTask", "args.Length:" + args.Length);
 
@@ -35,13 +35,13 @@ namespace Nature.Plugin.Task
                 {
                     _fileID = System.Convert.ToInt32(args[1]);
 
-                    noti = (args.Length > 2) ? args[2] : string.Empty;
+                    uploadPdfName = (args.Length > 2) ? args[2] : string.Empty;
                 }
 
 
                 Logger.Log(Logger.LEVEL.INFO, "Transfer2SWFTask", "FileName:" + fileName + ",FileID:" + _fileID);
 
-                string actureFile = "";
+                string pdfFile = "";
                 var ext = Path.GetExtension(fileName);
                 List<string> exts = new List<string> { ".doc", ".docx", ".xls", ".xlsx", ".ppt", ".pptx", ".pdf" };
                 if (!exts.Contains(ext.ToLower()))
@@ -58,32 +58,32 @@ namespace Nature.Plugin.Task
                 //如果是PDF就直接运用PDF进行转换
                 if (!".pdf".Equals(ext.ToLower()))
                 {
-                    actureFile = Path.Combine(Path.GetDirectoryName(fileName), _fileID + ".pdf");
+                    pdfFile = Path.Combine(Path.GetDirectoryName(fileName), _fileID + ".pdf");
                     //自动流程生成进入这里
-                    if (string.IsNullOrEmpty(noti) && !File.Exists(actureFile))
+                    if (string.IsNullOrEmpty(uploadPdfName) && !File.Exists(pdfFile))
                     {
-                        ConvertToPDF(fileName, actureFile);
+                        ConvertToPDF(fileName, pdfFile);
                     }
                     //如果是上传进入这里
-                    if (!string.IsNullOrEmpty(noti))
+                    if (!string.IsNullOrEmpty(uploadPdfName))
                     {
-                        actureFile = Path.Combine(Path.GetDirectoryName(fileName), noti + ".pdf");
-                        if (!File.Exists(actureFile))
+                        pdfFile = Path.Combine(Path.GetDirectoryName(fileName), uploadPdfName + ".pdf");
+                        if (!File.Exists(pdfFile))
                         {
-                            ConvertToPDF(fileName, actureFile);
+                            ConvertToPDF(fileName, pdfFile);
                         }
                     }
                 }
                 else
                 {
-                    actureFile = fileName;
+                    pdfFile = fileName;
                 }
 
                 //确定PDF文件存在后，使用pdf产生相应的SWF文件
                 string destFile = Path.Combine(Path.GetDirectoryName(fileName), _fileID + ".swf");
                 if (!File.Exists(destFile))
                 {
-                    ConvertToSWF(actureFile, destFile);
+                    ConvertToSWF(pdfFile, destFile);
 
                     Logger.Log(Logger.LEVEL.INFO, "Transfer2SWFTask", "成功转换文件:" + destFile);
                 }
@@ -118,27 +118,27 @@ namespace Nature.Plugin.Task
                     if (!File.Exists(desPath))
                     {
                         // 打开工作簿文件  
-                        Workbook wk = new Workbook(sourcePath);
+                        Workbook workbook = new Workbook(sourcePath);
                         //隐藏图表中所有表单
-                        for (int i = 1; i < wk.Worksheets.Count; i++)
+                        for (int i = 1; i < workbook.Worksheets.Count; i++)
                         {
-                            wk.Worksheets[i].SetVisible(false, true);
+                            workbook.Worksheets[i].SetVisible(false, true);
                         }
-                        Workbook newWk = new Workbook();
-                        Worksheet ws = newWk.Worksheets[0];
+                        Workbook mergedWorkbook = new Workbook();
+                        Worksheet mergedSheet = mergedWorkbook.Worksheets[0];
                         int moveRow = 0;
-                        for (int i = 0; i < wk.Worksheets.Count; i++)
+                        for (int i = 0; i < workbook.Worksheets.Count; i++)
                         {
-                            Worksheet sheet = wk.Worksheets[i];
+                            Worksheet sheet = workbook.Worksheets[i];
                             sheet.Cells.InsertRow(0);
                             sheet.Cells[0, 0].Value = "第" + (i + 1) + "页-" + sheet.Name;
                             Aspose.Cells.Range range = sheet.Cells.MaxDisplayRange;
-                            ws.Cells.CreateRange(range.FirstRow + moveRow, range.FirstColumn, range.RowCount, range.ColumnCount).Copy(range);
+                            mergedSheet.Cells.CreateRange(range.FirstRow + moveRow, range.FirstColumn, range.RowCount, range.ColumnCount).Copy(range);
                             moveRow = range.RowCount + moveRow + 2;
 
                         }
-                        ws.AutoFitColumns();
-                        newWk.Save(desPath, Aspose.Cells.SaveFormat.Pdf);
+                        mergedSheet.AutoFitColumns();
+                        mergedWorkbook.Save(desPath, Aspose.Cells.SaveFormat.Pdf);
                     }
 
                 }
@@ -165,11 +165,11 @@ namespace Nature.Plugin.Task
             var pdfDoc = new Aspose.Pdf.Document(sourcePath);
             var pageCount = pdfDoc.Pages.Count;
             ResourcesRecordManager.ModifyResourceLength(_fileID, pageCount);
-            string swftoolsUrl = Nature.BLL.ConfigManager.GetConfig("Path_SWFTools");
+            string swftoolsPath = Nature.BLL.ConfigManager.GetConfig("Path_SWFTools");
             //仅在未配置的情况下才使用本地SWFTools
-            if (string.IsNullOrEmpty(swftoolsUrl))
+            if (string.IsNullOrEmpty(swftoolsPath))
             {
-                swftoolsUrl = @"C:\Program Files (x86)\SWFTools\pdf2swf.exe";
+                swftoolsPath = @"C:\Program Files (x86)\SWFTools\pdf2swf.exe";
             }
 
             FileInfo f = new FileInfo(sourcePath);
@@ -183,36 +183,36 @@ namespace Nature.Plugin.Task
                 File.Create(batFileName).Close();
             }
 
-            StreamWriter sw = File.CreateText(batFileName);
+            StreamWriter batWriter = File.CreateText(batFileName);
 
             for (var i = 1; i <= pageCount; i += 200)
             {
                 var startIndex = i;
                 var endIndex = Math.Min(i + 199, pageCount);
                 var pageParam = string.Format(" -p \"{0}-{1}\" ", startIndex, endIndex);
-                string fName = desPath;
+                string outputFile = desPath;
                 if (i > 1)
                 {
-                    fName = desPath + "." + i + ".swf";
+                    outputFile = desPath + "." + i + ".swf";
                 }
-                sw.WriteLine("\"" + swftoolsUrl + "\" " + "\"" + sourcePath + "\" " + pageParam + " -o \"" + fName + "\" -f -T 9");
+                batWriter.WriteLine("\"" + swftoolsPath + "\" " + "\"" + sourcePath + "\" " + pageParam + " -o \"" + outputFile + "\" -f -T 9");
             }
 
-            sw.Close();
+            batWriter.Close();
 
-            Process p = new Process();
+            Process process = new Process();
             ProcessStartInfo info = new ProcessStartInfo(batFileName);
             info.WorkingDirectory = Path.GetDirectoryName(batFileName);
             info.CreateNoWindow = true;
             try
             {
-                p.StartInfo = info;
-                p.Start();
-                p.PriorityClass = ProcessPriorityClass.AboveNormal;
+                process.StartInfo = info;
+                process.Start();
+                process.PriorityClass = ProcessPriorityClass.AboveNormal;
 
-                p.MaxWorkingSet = new IntPtr(536870912);
+                process.MaxWorkingSet = new IntPtr(536870912);
 
-                p.WaitForExit();
+                process.WaitForExit();
             }
 
             catch (Exception ex)
@@ -223,7 +223,7 @@ namespace Nature.Plugin.Task
             }
             finally
             {
-                p.Close();
+                process.Close();
             }
 
             return File.Exists(desPath);
