@@ -64,10 +64,10 @@ namespace Nature.BLL
             // Lateness is measured from the student's first recorded login, not from the current
             // one. A repeat login therefore keeps its original lateness. When there is no record
             // yet, the current time is used.
-            DateTime? dt= ExamControlService.GetStudentFirstLoginTime(arrangeID,studentUserID);
-            if (dt == null)
+            DateTime? firstLoginTime= ExamControlService.GetStudentFirstLoginTime(arrangeID,studentUserID);
+            if (firstLoginTime == null)
             {
-                dt =  DateTime.Now;
+                firstLoginTime =  DateTime.Now;
             }
             // The paper settings XML must have a DelayLimit element directly under the root. If it
             // is absent, xe is null and reading its attribute throws. The "Used" attribute must
@@ -77,11 +77,11 @@ namespace Nature.BLL
             {
                 DelayMinute =System.Convert.ToInt32(xe.InnerText);                
             }
-            // If the login happens before TestBeginTime, tt is negative and can never exceed the
+            // If the login happens before TestBeginTime, lateness is negative and can never exceed the
             // limit. For example, with the begin time at 9:00, a first login at 9:20 and a limit
-            // of 15, tt is 20 minutes, so the login is late.
-            TimeSpan tt = ((DateTime)dt-ta.TestBeginTime);
-            if (DelayMinute > 0 && tt.TotalMinutes>=DelayMinute)
+            // of 15, lateness is 20 minutes, so the login is late.
+            TimeSpan lateness = ((DateTime)firstLoginTime-ta.TestBeginTime);
+            if (DelayMinute > 0 && lateness.TotalMinutes>=DelayMinute)
             {
                 isLater = true;
             }
@@ -110,43 +110,43 @@ namespace Nature.BLL
             // The user must be in the cache. The display name becomes "ChineseName(Name)" when a
             // Chinese name exists, and is left empty otherwise.
             USERINFO ui = CacheManager.GetCache_UserInfo(studentUserID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + ui.Name  + ")";   
+                displayName = displayName + "(" + ui.Name  + ")";   
             }
 
             #region 校验座位IP或计算机名称是否被修改过
-            bool isArrPC = false;
-            string sudPosition =  TestPaperStudentsService.GetSudentPosition(arrangeID, studentUserID);
-            string reLogIP = string.Empty;
+            bool isWrongSeat = false;
+            string assignedPosition =  TestPaperStudentsService.GetSudentPosition(arrangeID, studentUserID);
+            string loginPosition = string.Empty;
 
             if (ta.IPLimitType == 0)//按照座位限制：IPv4
             {
-                // An empty assigned position means no seat rule applies, so isArrPC stays false.
-                if (!string.IsNullOrEmpty(sudPosition))//没有指定座位限制
+                // An empty assigned position means no seat rule applies, so isWrongSeat stays false.
+                if (!string.IsNullOrEmpty(assignedPosition))//没有指定座位限制
                 {
                     // Splits on the ASCII dot and the full-width dot, so a seat written with
                     // either style of dot counts as an IP. Exactly four parts is taken to mean an
                     // IP address. Anything else is compared against the machine name.
-                    string[] strLenIP = sudPosition.Split(new char[] { '.', '。', '.' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] positionParts = assignedPosition.Split(new char[] { '.', '。', '.' }, StringSplitOptions.RemoveEmptyEntries);
                     //判断以配置座位限制是IP还是机器名
-                    if (strLenIP.Length == 4)
+                    if (positionParts.Length == 4)
                     {
-                        reLogIP = ip;
+                        loginPosition = ip;
                         // The loopback address is accepted as matching any assigned seat IP.
-                        if (ip != sudPosition && ip != "127.0.0.1")
+                        if (ip != assignedPosition && ip != "127.0.0.1")
                         {
-                            isArrPC = true;
+                            isWrongSeat = true;
                         }
                     }
                     else
                     {
-                        reLogIP = machineName;
-                        if (machineName != sudPosition)
+                        loginPosition = machineName;
+                        if (machineName != assignedPosition)
                         {
-                            isArrPC = true;
+                            isWrongSeat = true;
                         }
                     }
                 }
@@ -154,35 +154,35 @@ namespace Nature.BLL
             else//按照IP范围限制：IPv4(数字大小)
             {
                 int direction = ta.IPRangeDirection;
-                reLogIP = ip;
+                loginPosition = ip;
                 // In range mode there is no single assigned seat, so the log text shows an empty
                 // required seat.
-                sudPosition = "";
+                assignedPosition = "";
                 //如：192.168.1.123
                 //根据换行/回车，分割IP段
-                foreach (string sip in ta.IPRange.Split(new char[] { '\n','\r'}, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string rangeLine in ta.IPRange.Split(new char[] { '\n','\r'}, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    // Each line must contain a '-' so that temp[1] exists. Without it the index
+                    // Each line must contain a '-' so that rangeBounds[1] exists. Without it the index
                     // throws and the login call fails.
-                    string[] temp = sip.Split(new char[] { '-' });
-                    string startRang = FormatIPTo3Length(temp[0]);
-                    string endRang = FormatIPTo3Length(temp[1]);
-                    string allIP = FormatIPTo3Length(reLogIP);
+                    string[] rangeBounds = rangeLine.Split(new char[] { '-' });
+                    string rangeStart = FormatIPTo3Length(rangeBounds[0]);
+                    string rangeEnd = FormatIPTo3Length(rangeBounds[1]);
+                    string paddedIP = FormatIPTo3Length(loginPosition);
 
                     // Both sides went through FormatIPTo3Length, so an ordinal-style string
                     // comparison acts as a numeric range test. For example, "192168001050" lies
                     // between "192168001001" and "192168001100".
-                    if (string.Compare(allIP, startRang) >= 0 && string.Compare(allIP, endRang) <= 0)
+                    if (string.Compare(paddedIP, rangeStart) >= 0 && string.Compare(paddedIP, rangeEnd) <= 0)
                     {
                         //需要截取单号机房、包含IP的逻辑，此处返回ture或false
                         if (direction == 0)//包含 直到返回 ture
                         {
-                            isArrPC = false;
+                            isWrongSeat = false;
                             break;
                         }
                         else if (direction == 1)//包含取反 直到返回 false
                         {
-                            isArrPC = true;
+                            isWrongSeat = true;
                             break;
                         }
                            
@@ -196,11 +196,11 @@ namespace Nature.BLL
                     // loop.
                     if (direction == 0)//包含 直到返回 false
                     {
-                        isArrPC = true;
+                        isWrongSeat = true;
                     }
                     if (direction == 1)//包含取反 直到返回 ture
                     {
-                        isArrPC = false;
+                        isWrongSeat = false;
 
                     }
                 } 
@@ -208,24 +208,24 @@ namespace Nature.BLL
             #endregion
 
             //获取消息ID
-            int msgid = 0;
+            int eventID = 0;
             // A repeat login is logged as StudentLoginAgain. Seat and lateness problems are
             // appended to that single entry instead of producing separate entries.
             if (count > 1)
             {
                 //登录多次
                 el.EventType = ExamLog.EnumType.StudentLoginAgain.ToString();
-                string arr = "考生"+strName + "第" + count + "次登录考试";
+                string eventInfo = "考生"+displayName + "第" + count + "次登录考试";
 
-                if (isArrPC)
+                if (isWrongSeat)
                 {
-                    arr += "，当前登录座位" + reLogIP + "与限定的座位" + sudPosition + "不符";
+                    eventInfo += "，当前登录座位" + loginPosition + "与限定的座位" + assignedPosition + "不符";
                 }
                 if (isLater)
                 {
-                    arr += "，迟到" + (int)tt.TotalMinutes + "分钟登陆，超过了" + DelayMinute +"分钟的限制";
+                    eventInfo += "，迟到" + (int)lateness.TotalMinutes + "分钟登陆，超过了" + DelayMinute +"分钟的限制";
                 }
-                el.EventInfo = arr;                
+                el.EventInfo = eventInfo;                
             }
             else
             {
@@ -234,35 +234,33 @@ namespace Nature.BLL
                 if (isLater)
                 {
                     el.EventType = ExamLog.EnumType.StudentLoginLater.ToString();
-                    string arr = "考生" + strName + "登录考试，迟到" + (int)tt.TotalMinutes + "分钟登陆，超过了" + DelayMinute + "分钟的限制";
-                    el.EventInfo = arr;    
+                    el.EventInfo = "考生" + displayName + "登录考试，迟到" + (int)lateness.TotalMinutes + "分钟登陆，超过了" + DelayMinute + "分钟的限制";
                 }
-                else if (isArrPC)
+                else if (isWrongSeat)
                 {
                     // A seat mismatch on a first login uses the StudentLoginLater event type, the
                     // same as lateness. Only the text tells the two apart.
                     el.EventType = ExamLog.EnumType.StudentLoginLater.ToString();
-                    string arr = "考生" + strName + "登录考试，当前登录座位" + reLogIP + "与要求的座位" + sudPosition + "不符";     
-                    el.EventInfo = arr;
+                    el.EventInfo = "考生" + displayName + "登录考试，当前登录座位" + loginPosition + "与要求的座位" + assignedPosition + "不符";
                 }
                 else 
                 {
                     el.EventType = ExamLog.EnumType.StudentLogin.ToString();
-                    el.EventInfo = "考生" + strName + "登录考试";
+                    el.EventInfo = "考生" + displayName + "登录考试";
                 }
             }
-            msgid = ExamLogService.AddExamLog(el);
+            eventID = ExamLogService.AddExamLog(el);
             
             //登录迟到，重复登录，计算机名修改需要记录
             if (!el.EventType.Equals(ExamLog.EnumType.StudentLogin.ToString()))
             {
-               int res=0;
+               int response=0;
                // Response 0 leaves the message pending, so the student waits for a proctor.
                // Response 1 lets the student in without a proctor reply. A seat or lateness
                // problem always stays pending.
-               if (isArrPC || isLater)
+               if (isWrongSeat || isLater)
                {
-                   res=0;//待处理,有弹出框，后续可进入
+                   response=0;//待处理,有弹出框，后续可进入
                }
                else 
                {
@@ -270,16 +268,16 @@ namespace Nature.BLL
                    if (ta.TestBeginTime > System.DateTime.Now)
                    {//考点已经开启，考试时间未开放
                        //考试切屏允许登录，否则禁止
-                       res = 1;//自动处理
+                       response = 1;//自动处理
 
                    }else if (allowMoreThanOne)
                    {
                        //允许重复登录
-                       res = 1;//自动回复
+                       response = 1;//自动回复
                    }else 
                    {
                        //禁止登录--等教师回复
-                       res = 0;//待处理,有弹出框，后续可进入
+                       response = 0;//待处理,有弹出框，后续可进入
                    }
                }              
                 // Earlier login confirmations for this student are cleared first, so that only the
@@ -289,14 +287,14 @@ namespace Nature.BLL
                 ExamMessage em = new ExamMessage();
                 // Links the message to the log entry just written. This is why AddExamLog must run
                 // before the message is built.
-                em.EventID =  msgid;
+                em.EventID =  eventID;
                 em.PaperID = el.PaperID;
                 em.TestArrangeID = arrangeID;
                 em.TeacherUserID = el.TeacherUserID;
                 em.StudentUserID = studentUserID;
                 em.Type = el.EventType;
                 em.Message = el.EventInfo;
-                em.Response = res;
+                em.Response = response;
                 ExamMessageService.AddExamMessage(em);
             }
             // Returns the login count. The seat and lateness results are reported only through the
@@ -321,23 +319,23 @@ namespace Nature.BLL
         /// <returns></returns>
         public static string FormatIPTo3Length(string pIp)
         {
-            string[] ips = pIp.Split(new char[] { '.' });
-            string res = "";
-            foreach (string ip in ips)
+            string[] parts = pIp.Split(new char[] { '.' });
+            string padded = "";
+            foreach (string part in parts)
             {
                 // A part of four or more characters is kept as it is. Only parts of up to three
                 // characters line up, so the text order matches number order only for normal IPv4
                 // parts.
-                if (ip.Length < 4)
+                if (part.Length < 4)
                 {
-                    res += ip.PadLeft(3, '0');
+                    padded += part.PadLeft(3, '0');
                 }
                 else
                 {
-                    res += ip;
+                    padded += part;
                 }
             }
-            return res;
+            return padded;
         }
 
         /// <summary>
@@ -391,19 +389,19 @@ namespace Nature.BLL
             el.EventMessage = "";
             el.EventTime = DateTime.Now;
             USERINFO ui = USERManager.GetUserById(studentUserID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + ui.Name + ")";
+                displayName = displayName + "(" + ui.Name + ")";
             }
-            string SCstrInfo = string.Empty;
-            SCstrInfo = string.Format("考试已超时，系统自动回收试卷！",strName);
+            string eventInfo = string.Empty;
+            eventInfo = string.Format("考试已超时，系统自动回收试卷！",displayName);
             if (userGetScore >= 0)
             {
-                    SCstrInfo = SCstrInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
+                    eventInfo = eventInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
             }
-            el.EventInfo = SCstrInfo;
+            el.EventInfo = eventInfo;
             ExamLogService.AddExamLog(el);
             #endregion
             #region 内存学生成绩结算
@@ -457,14 +455,14 @@ namespace Nature.BLL
             el.EventMessage = "";
             el.EventTime = DateTime.Now;
             USERINFO ui = CacheManager.GetCache_UserInfo(studentUserID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + ui.Name + ")";
+                displayName = displayName + "(" + ui.Name + ")";
             }
-            string SCstrInfo = string.Empty;
-            string tag = string.Empty;
+            string eventInfo = string.Empty;
+            string serverName = string.Empty;
             // Looks up the display name of the sub-server by its exact URL. An unknown or empty
             // URL is labelled as the main line.
             ServerConfig sc = CacheManager.GetCache_ServerList().Find(delegate(ServerConfig sConfig) {
@@ -472,15 +470,15 @@ namespace Nature.BLL
             });
             if (sc != null)
             {
-                tag = sc.Name;
+                serverName = sc.Name;
             }
-            else { tag = "主线"; }
-            SCstrInfo = string.Format("考生{0}在【{1}】提交了试卷", strName,tag);
+            else { serverName = "主线"; }
+            eventInfo = string.Format("考生{0}在【{1}】提交了试卷", displayName,serverName);
             if (userGetScore >= 0)
             {
-                SCstrInfo = SCstrInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
+                eventInfo = eventInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
             }
-            el.EventInfo = SCstrInfo;
+            el.EventInfo = eventInfo;
             ExamLogService.AddExamLog(el);
             #endregion
             #region 内存学生成绩结算
@@ -526,19 +524,19 @@ namespace Nature.BLL
             el.EventMessage = "";
             el.EventTime = DateTime.Now;
             USERINFO ui = CacheManager.GetCache_UserInfo(studentUserID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + ui.Name + ")";
+                displayName = displayName + "(" + ui.Name + ")";
             }
-            string SCstrInfo = string.Empty;
-            SCstrInfo = string.Format("考生{0}提交了试卷",strName);
+            string eventInfo = string.Empty;
+            eventInfo = string.Format("考生{0}提交了试卷",displayName);
             if (userGetScore >= 0)
             {
-                SCstrInfo = SCstrInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
+                eventInfo = eventInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
             }
-            el.EventInfo = SCstrInfo;
+            el.EventInfo = eventInfo;
             ExamLogService.AddExamLog(el);
             #endregion
             #region 内存学生成绩结算
@@ -599,19 +597,19 @@ namespace Nature.BLL
             el.EventMessage = "";
             el.EventTime = DateTime.Now;
             USERINFO ui = USERManager.GetUserById(studentUserID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + ui.Name + ")";
+                displayName = displayName + "(" + ui.Name + ")";
             }
-            string SCstrInfo = string.Empty;
-            SCstrInfo = string.Format("学生{0}订正了错题，提交修改！",strName);
+            string eventInfo = string.Empty;
+            eventInfo = string.Format("学生{0}订正了错题，提交修改！",displayName);
             if (userGetScore >= 0)
             {
-                SCstrInfo = SCstrInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
+                eventInfo = eventInfo + string.Format("，客观题得分：{0}。", userGetScore.ToString());
             }
-            el.EventInfo = SCstrInfo;
+            el.EventInfo = eventInfo;
             ExamLogService.AddExamLog(el);
             #endregion
             #region 内存学生成绩结算
@@ -692,8 +690,7 @@ namespace Nature.BLL
             if (ta.IsFreeTimeStart==0)
             {
                 ta.TestBeginTime = startTime;
-                int allocTime = ta.TimeAllocated;
-                ta.TestEndTime = ta.TestBeginTime.AddMinutes(allocTime);
+                ta.TestEndTime = ta.TestBeginTime.AddMinutes(ta.TimeAllocated);
             }
             else {
                 ta.TestBeginTime = startTime;
@@ -963,9 +960,9 @@ namespace Nature.BLL
             el.TeacherUserID = teacherUserID;
             el.StudentUserIDs = BLLUtil.ListToString(sIDs);
             el.TestArrangeID = arrangeID;
-            List<TestStudent> lts = ExamControlManager.GetTestStudentList(arrangeID);
+            List<TestStudent> students = ExamControlManager.GetTestStudentList(arrangeID);
             int paperID = 0;
-            foreach (TestStudent ts in lts)
+            foreach (TestStudent ts in students)
             {
                 paperID=ts.PaperID;
                 break;
@@ -1021,9 +1018,9 @@ namespace Nature.BLL
             el.TeacherUserID = teacherUserID;
             el.StudentUserIDs = studentID.ToString();
             el.TestArrangeID = arrangeID;
-            List<TestStudent> lts = ExamControlManager.GetTestStudentList(arrangeID);
+            List<TestStudent> students = ExamControlManager.GetTestStudentList(arrangeID);
             int paperID = 0;
-            foreach (TestStudent ts in lts)
+            foreach (TestStudent ts in students)
             {
                 paperID = ts.PaperID;
                 break;
@@ -1041,7 +1038,7 @@ namespace Nature.BLL
                 PaperID = paperID,
                 TestArrangeID = arrangeID,
                 TeacherUserID = el.TeacherUserID,
-                StudentUserID = Convert.ToInt32(studentID),
+                StudentUserID = studentID,
                 Type = ExamLog.EnumType.CurProcess.ToString(),
                 Message = "",
                 Response = 0
@@ -1197,9 +1194,9 @@ namespace Nature.BLL
             // The pause length arrives in seconds. The end time is moved by the exact number of
             // seconds, but AddTime and the messages store whole minutes. Convert.ToInt32 rounds
             // halves to the even number, so 90 s gives 2 minutes and 150 s also gives 2.
-            TimeSpan ts2 = new TimeSpan(0, 0, seconds);
+            TimeSpan pauseLength = new TimeSpan(0, 0, seconds);
             // The rounded minute value is what UpdateArrangeAddTime adds to the stored total.
-            int minute = Convert.ToInt32(ts2.TotalMinutes);
+            int minute = Convert.ToInt32(pauseLength.TotalMinutes);
 
             //更新考试安排
             TestArrange arrange = CacheManager.GetCache_TestArrange(arrangeID);
@@ -1266,13 +1263,13 @@ namespace Nature.BLL
         public static Boolean studentExamCheat(int teacherUserID,int studentID, String position, int arrangeID)
         {
             USERINFO ui = CacheManager.GetCache_UserInfo(studentID) ;
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
                 // The branch prefix is removed from the login name before it is shown in the
                 // warning.
-                strName = strName + "(" + USERManager.RemoveBranchCodePrefix(ui.Name) + ")";
+                displayName = displayName + "(" + USERManager.RemoveBranchCodePrefix(ui.Name) + ")";
             }
 
             ExamLog el = new ExamLog();
@@ -1287,19 +1284,19 @@ namespace Nature.BLL
             el.EventMessage = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             el.EventTime = System.DateTime.Now;
 
-            string strInfo = string.Empty;
+            string eventInfo = string.Empty;
             // cheatAfterVerdict changes only the wording. When it is true the text asks for
             // attention; otherwise the text says the screen was locked.
             if (ts.SettingObject.cheatAfterVerdict)
             {
-                strInfo = strName + "疑似多次切屏作弊，请注意考生行为！";
+                eventInfo = displayName + "疑似多次切屏作弊，请注意考生行为！";
             }
             else
             {
-                strInfo = strName + "疑似多次切屏作弊，已对其进行锁屏处理！";
+                eventInfo = displayName + "疑似多次切屏作弊，已对其进行锁屏处理！";
             }
 
-            el.EventInfo = strInfo;
+            el.EventInfo = eventInfo;
             int eventID = ExamLogService.AddExamLog(el);
             List<ExamMessage> messages = CacheManager.GetCache_ExamMessage(arrangeID);
             ExamMessage em = new ExamMessage();
@@ -1331,11 +1328,11 @@ namespace Nature.BLL
         public static bool createTopWinLogAndMessage(int teacherUserID, int studentID, String position, int arrangeID)
         {
             USERINFO ui = CacheManager.GetCache_UserInfo(studentID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + USERManager.RemoveBranchCodePrefix(ui.Name) + ")";
+                displayName = displayName + "(" + USERManager.RemoveBranchCodePrefix(ui.Name) + ")";
             }
 
             ExamLog el = new ExamLog();
@@ -1351,19 +1348,19 @@ namespace Nature.BLL
             el.EventMessage = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             el.EventTime = System.DateTime.Now;
 
-            string strInfo = string.Empty;
+            string eventInfo = string.Empty;
             // Same rule as for screen switching: the setting chooses between the "check the
             // snapshot" wording and the "locked" wording.
             if (ts.SettingObject.cheatAfterVerdict)
             {
-                strInfo = strName + "疑似开启浮窗作弊，请查看快照确认！";
+                eventInfo = displayName + "疑似开启浮窗作弊，请查看快照确认！";
             }
             else
             {
-                strInfo = strName + "疑似开启浮窗作弊，已对其进行锁屏处理！";
+                eventInfo = displayName + "疑似开启浮窗作弊，已对其进行锁屏处理！";
             }
 
-            el.EventInfo = strInfo;
+            el.EventInfo = eventInfo;
 
            
             int eventID = ExamLogService.AddExamLog(el);
@@ -1396,11 +1393,11 @@ namespace Nature.BLL
         public static Boolean addFaceVerifyMessage(int teacherUserID, int studentID, String position, int arrangeID)
         {
             USERINFO ui = CacheManager.GetCache_UserInfo(studentID);
-            string strName = "";
-            strName = ui.ChineseName;
-            if (!string.IsNullOrEmpty(strName))
+            string displayName = "";
+            displayName = ui.ChineseName;
+            if (!string.IsNullOrEmpty(displayName))
             {
-                strName = strName + "(" + ui.Name + ")";
+                displayName = displayName + "(" + ui.Name + ")";
             }
 
             ExamLog el = new ExamLog();
@@ -1412,8 +1409,7 @@ namespace Nature.BLL
             el.PaperID = TestArrangeManager.GetPaperIDByTestArrangeID(arrangeID);
             el.EventMessage = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             el.EventTime = System.DateTime.Now;
-            string strInfo = strName + "人脸身份验证没有被通过";
-            el.EventInfo = strInfo;
+            el.EventInfo = displayName + "人脸身份验证没有被通过";
             int eventID = ExamLogService.AddExamLog(el);
             List<ExamMessage> messages = CacheManager.GetCache_ExamMessage(arrangeID);
             ExamMessage em = new ExamMessage();
@@ -1902,8 +1898,7 @@ namespace Nature.BLL
         /// <returns></returns>
         public static int UpdateExamMessageRecieved(int arrangeID, int studentUserID)
         {
-           int importete= ExamMessageService.UpdateExamMessageRecieved(arrangeID, studentUserID);//进库
-           return importete;
+           return ExamMessageService.UpdateExamMessageRecieved(arrangeID, studentUserID);//进库
         }
         /// <summary>
         /// 考生受到的监考消息
