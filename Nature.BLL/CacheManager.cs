@@ -66,8 +66,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     /*从数据库中获取考生信息，以考生机位号为keyvalue对存储*/
                     TestController.LoadTestStudent(arrangeID);
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:TestStudent_" + arrangeID + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:TestStudent_" + arrangeID + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             // Read outside the lock, so the entry can already have expired, and then null is
@@ -106,10 +106,10 @@ namespace Nature.BLL
                 {
                     DateTime dtStart = DateTime.Now;
                     /*从数据库中获取考生信息*/
-                    List<TestStudent> arr = TestPaperStudentsService.LoadTestStudentsByPaperID(paperID);
-                    HttpRuntime.Cache.Insert(cacheKey, arr, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    List<TestStudent> students = TestPaperStudentsService.LoadTestStudentsByPaperID(paperID);
+                    HttpRuntime.Cache.Insert(cacheKey, students, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<TestStudent>;
@@ -128,8 +128,8 @@ namespace Nature.BLL
                     /*从数据库中获取切屏信息*/
                     Dictionary<int, int> arrangeSwitchTimes = ExamControlService.GetArrangeSwitchTimes(arrangeID);
                     HttpRuntime.Cache.Insert(cacheKey, arrangeSwitchTimes, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as Dictionary<int, int>;
@@ -148,10 +148,10 @@ namespace Nature.BLL
                     bool MultiServer = false;
                     string moduleFunction = ConfigManager.GetConfig("Modules");
                     if(!string.IsNullOrEmpty(moduleFunction)){
-                        JsonObject modles =  JsonTextParser.ParseText(moduleFunction) as JsonObject;
-                        if (modles.ContainsKey("MultiServer"))
+                        JsonObject modules =  JsonTextParser.ParseText(moduleFunction) as JsonObject;
+                        if (modules.ContainsKey("MultiServer"))
                         {
-                            MultiServer = Convert.ToBoolean(modles.getAttribute("MultiServer"));
+                            MultiServer = Convert.ToBoolean(modules.getAttribute("MultiServer"));
                         }
                     }
                     List<ServerConfig> servers = new List<ServerConfig>();
@@ -189,8 +189,8 @@ namespace Nature.BLL
                     /*从数据库中获取考试信息*/
                     DataTable arrangeList = PAPERService.GetAllCurrentExamList();
                     HttpRuntime.Cache.Insert(cacheKey, arrangeList, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -208,10 +208,10 @@ namespace Nature.BLL
                 {
                     DateTime dtStart = DateTime.Now;
                     /*从数据库中获取考生信息*/
-                    DataTable arrangeList = PAPERService.GetAllCurrentExamStudentList();
-                    HttpRuntime.Cache.Insert(cacheKey, arrangeList, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    DataTable examStudents = PAPERService.GetAllCurrentExamStudentList();
+                    HttpRuntime.Cache.Insert(cacheKey, examStudents, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable; }
@@ -572,8 +572,8 @@ namespace Nature.BLL
                         }
                     }
                     HttpRuntime.Cache.Insert(cacheKey, courses, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<COURSE>;
@@ -592,8 +592,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     List<SUBJECT> subjects = SUBJECTService.GetAllSubjects();
                     HttpRuntime.Cache.Insert(cacheKey, subjects, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<SUBJECT>;
@@ -612,8 +612,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = COURSEService.GetALLCoursesStat();
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -632,8 +632,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = PROBLEMService.GetProblemUseCount(courseID);
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -652,8 +652,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = PROBLEMService.GetProblemUseCount();
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -672,8 +672,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = PROBLEMService.GetCloudProblemStat();
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -710,8 +710,8 @@ namespace Nature.BLL
                     Dictionary<int, int> problemTotal = PracticeResultService.GetCourseProblemTotal();
                     // Fifty minutes sliding, longer than the usual thirty.
                     HttpRuntime.Cache.Insert(cacheKey, problemTotal, null, DateTime.MaxValue, TimeSpan.FromMinutes(50));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as Dictionary<int, int>;
@@ -779,8 +779,8 @@ namespace Nature.BLL
 
                     DataTable dt = PracticeResultService.getAllCoursesUsersStat();
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get("Courses_Users_Stat") as DataTable;
@@ -863,9 +863,9 @@ namespace Nature.BLL
                 {
                     DateTime dtStart = DateTime.Now;
                     /*从数据库中获取考生信息*/
-                    DataTable arrangeList = GetCache_AllCurrentExamStudentList();
+                    DataTable examStudents = GetCache_AllCurrentExamStudentList();
                     List<int> userIDsForPaper = new List<int>();
-                    foreach (DataRow dr in arrangeList.Rows)
+                    foreach (DataRow dr in examStudents.Rows)
                     {
                         userIDsForPaper.Add(Convert.ToInt32(dr["StudentUserID"]));
                     }
@@ -873,8 +873,8 @@ namespace Nature.BLL
                     // The student list and this table expire on their own clocks, so they can
                     // drift apart until both are rebuilt.
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -894,8 +894,8 @@ namespace Nature.BLL
                     /*从数据库中获取未读消息*/
                     DataTable unreadMessages = MessageSend.GetAllUnReadMessages();
                     HttpRuntime.Cache.Insert(cacheKey, unreadMessages, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -912,10 +912,10 @@ namespace Nature.BLL
                 {
                     DateTime dtStart = DateTime.Now;
                     /*从数据库中获取资源信息*/
-                    List<ResourcesRecord> arrangeList = ResourcesRecordService.GetResourcesByCourseID(courseID);
-                    HttpRuntime.Cache.Insert(cacheKey, arrangeList, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    List<ResourcesRecord> resources = ResourcesRecordService.GetResourcesByCourseID(courseID);
+                    HttpRuntime.Cache.Insert(cacheKey, resources, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<ResourcesRecord>;
@@ -950,8 +950,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     /*从数据库中获取考试消息*/
                      TestController.LoadExamMessage(arrangeID);
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<ExamMessage>;
@@ -970,9 +970,9 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = COURSEManager.GetAuthorCourses(0);
                     HttpRuntime.Cache.Insert("Student_AuthorCourses", dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
+                    TimeSpan elapsed = DateTime.Now - dtStart;
                     // Logged at ERROR level, where the twin method logs the same message at INFO.
-                    Logger.Log(Logger.LEVEL.ERROR, "CacheManager", "构造Cache:key:Student_AuthorCourses,用时:" + ts.TotalMilliseconds + "毫秒。");
+                    Logger.Log(Logger.LEVEL.ERROR, "CacheManager", "构造Cache:key:Student_AuthorCourses,用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get("Student_AuthorCourses") as DataTable;
@@ -993,8 +993,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = COURSEManager.GetAuthorCourses(0);
                     HttpRuntime.Cache.Insert("Student_AuthorCourses", dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:Student_AuthorCourses,用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:Student_AuthorCourses,用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get("Student_AuthorCourses") as DataTable;
@@ -1011,8 +1011,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = ResourcesRecordService.GetALLFinishedCoursewareTotal();
                     HttpRuntime.Cache.Insert("FinishedCoursewareTotal", dt, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:FinishedCoursewareTotal,用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:FinishedCoursewareTotal,用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get("FinishedCoursewareTotal") as DataTable;
@@ -1034,8 +1034,8 @@ namespace Nature.BLL
                     // An absolute thirty-minute expiry, unlike the sliding ones elsewhere, so this
                     // table is rebuilt on a fixed clock however often it is read.
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.Now.AddMinutes(30), System.Web.Caching.Cache.NoSlidingExpiration);
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -1056,8 +1056,8 @@ namespace Nature.BLL
                     DataTable dt = CourseGroupService.GetAllCoursesGroups();
                   
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.Now.AddMinutes(30), System.Web.Caching.Cache.NoSlidingExpiration);
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -1077,8 +1077,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = GROUPUSERService.GetAllGroupsUsers();
                     HttpRuntime.Cache.Insert(cacheKey, dt, null, DateTime.Now.AddMinutes(30), System.Web.Caching.Cache.NoSlidingExpiration);
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as DataTable;
@@ -1097,8 +1097,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     DataTable dt = COURSEManager.GetAuthorCourses(1);
                     HttpRuntime.Cache.Insert("Teacher_AuthorCourses", dt, null, DateTime.Now.AddMinutes(30), System.Web.Caching.Cache.NoSlidingExpiration);
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:Teacher_AuthorCourses,用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:Teacher_AuthorCourses,用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get("Teacher_AuthorCourses") as DataTable;
@@ -1118,7 +1118,7 @@ namespace Nature.BLL
             Nature.Model.TestSetting testSetting = GetCache_TestSetting(paperID);
             // Modes 0, -1, -2, -3 and -100 all share the plain paper cache, so every candidate in these
             // modes gets the same problem dictionary object.
-            if (testSetting.TestMode == 0 || testSetting.TestMode==-1|| testSetting.TestMode == -2 || testSetting.TestMode == -3 || testSetting.TestMode == -100)
+            if (testSetting.TestMode == 0 || testSetting.TestMode==TestSetting.MODE_TASK|| testSetting.TestMode == TestSetting.MODE_QUESTIONNAIRE || testSetting.TestMode == -3 || testSetting.TestMode == -100)
             {
                 return GetCache_PaperProblems(paperID);
             }
@@ -1336,7 +1336,7 @@ namespace Nature.BLL
             Nature.Model.TestSetting testSetting = GetCache_TestSetting(paperID);
             // Same mode split as GetCache_StudentPaperProblems, but returning raw XML strings. In
             // mode 1 an empty result also counts as a miss.
-            if (testSetting.TestMode == 0 || testSetting.TestMode==-1 || testSetting.TestMode == -2 || testSetting.TestMode == -3 || testSetting.TestMode == -100)
+            if (testSetting.TestMode == 0 || testSetting.TestMode==TestSetting.MODE_TASK || testSetting.TestMode == TestSetting.MODE_QUESTIONNAIRE || testSetting.TestMode == -3 || testSetting.TestMode == -100)
             {
                 return GetCache_PaperProblemsXML(paperID);
             }
@@ -1478,10 +1478,10 @@ namespace Nature.BLL
             bool MultiServer = false;
             if (!string.IsNullOrEmpty(moduleFunction))
             {
-                JsonObject modles = JsonTextParser.ParseText(moduleFunction) as JsonObject;
-                if (modles.ContainsKey("MultiServer"))
+                JsonObject modules = JsonTextParser.ParseText(moduleFunction) as JsonObject;
+                if (modules.ContainsKey("MultiServer"))
                 {
-                    MultiServer = Convert.ToBoolean(modles.getAttribute("MultiServer"));
+                    MultiServer = Convert.ToBoolean(modules.getAttribute("MultiServer"));
                 }
             }
             //只有开启多服务后，在管理后台执行的缓存更新操作才通知Web
@@ -1532,8 +1532,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     List<GROUPINFO> branchGroups = GROUPINFOService.GetAllGroups();
                     HttpRuntime.Cache.Insert("Groups", branchGroups, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:Groups,用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:Groups,用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get("Groups") as List<GROUPINFO>;
@@ -1610,8 +1610,8 @@ namespace Nature.BLL
             {
                 if (HttpRuntime.Cache.Get(cacheKey) == null)
                 {
-                    List<PaperAuditSetting> arrangeList = PaperAuditSettingService.GetPaperAuditSettingList();
-                    HttpRuntime.Cache.Insert(cacheKey, arrangeList, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
+                    List<PaperAuditSetting> auditSettings = PaperAuditSettingService.GetPaperAuditSettingList();
+                    HttpRuntime.Cache.Insert(cacheKey, auditSettings, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<PaperAuditSetting>;
@@ -1632,8 +1632,8 @@ namespace Nature.BLL
                     /*从数据库中获取签到地点信息*/
                     List<AttendancePlace> attendancePlace = Nature.DAL.AttendancePlaceService.GetAttendancePlaceList();
                     HttpRuntime.Cache.Insert(cacheKey, attendancePlace, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as List<AttendancePlace>;
@@ -1697,8 +1697,8 @@ namespace Nature.BLL
                     // minutes drops all tracked entries.
                     Dictionary<string, JsonObject> devices = new Dictionary<string, JsonObject>();
                     HttpRuntime.Cache.Insert(cacheKey, devices, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as Dictionary<string, JsonObject>;
@@ -1713,8 +1713,8 @@ namespace Nature.BLL
                     DateTime dtStart = DateTime.Now;
                     Dictionary<string, JsonObject> userOnline = new Dictionary<string, JsonObject>();
                     HttpRuntime.Cache.Insert(cacheKey, userOnline, null, DateTime.MaxValue, TimeSpan.FromMinutes(30));
-                    TimeSpan ts = DateTime.Now - dtStart;
-                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + ts.TotalMilliseconds + "毫秒。");
+                    TimeSpan elapsed = DateTime.Now - dtStart;
+                    Logger.Log(Logger.LEVEL.INFO, "CacheManager", "构造Cache:key:" + cacheKey + ",用时:" + elapsed.TotalMilliseconds + "毫秒。");
                 }
             }
             return HttpRuntime.Cache.Get(cacheKey) as Dictionary<string, JsonObject>;
