@@ -26,7 +26,7 @@ namespace Nature.BLL
         public static string PushData(string url, Dictionary<string, string> para)
         {
             
-            List<Nature.Model.ServerConfig> list_sc = ServerConfigManager.GetServerConfig();
+            List<Nature.Model.ServerConfig> servers = ServerConfigManager.GetServerConfig();
             // The server serial number and master token are added to the caller's dictionary, so
             // the same dictionary cannot be passed twice without a duplicate-key exception.
             para.Add("serversn", BLLUtil.GetServerSN());
@@ -34,12 +34,12 @@ namespace Nature.BLL
             StringBuilder sb = new StringBuilder();
             sb.Append("[");
             string result = string.Empty;
-            foreach (Model.ServerConfig sc in list_sc)
+            foreach (Model.ServerConfig sc in servers)
             {
                 // Entries typed master or slave are never pushed to; only the remaining types
                 // receive data.
                 if ("master".Equals(sc.Type) || "slave".Equals(sc.Type)) continue;
-                string serveraction =  sc.Url;
+                string serverUrl =  sc.Url;
                 
                 if (!"master".Equals(sc.Type, StringComparison.CurrentCultureIgnoreCase) && Convert.ToBoolean(sc.Enabled))
                 {
@@ -55,21 +55,21 @@ namespace Nature.BLL
                         // of 15.
                         if ("SavePaper".Equals(action) || "SaveTestStudent".Equals(action))
                         {
-                            result = HttpUtil.Post(serveraction + url,para,30000);
+                            result = HttpUtil.Post(serverUrl + url,para,30000);
                         }else{
-                            result = HttpUtil.Post(serveraction + url, para, 15000);
+                            result = HttpUtil.Post(serverUrl + url, para, 15000);
                         }
 
                         sb.Append( result+",");
-                        Logger.Log(Logger.LEVEL.INFO, "向服务器推送指令", "server:" + serveraction + ",action:"+action+",结果：" + result);
+                        Logger.Log(Logger.LEVEL.INFO, "向服务器推送指令", "server:" + serverUrl + ",action:"+action+",结果：" + result);
                     }
                     catch (Exception ex)
                     {
-                        JsonObject jo = new JsonObject();
-                        jo.setAttribute("success", false);
-                        jo.setAttribute("msg", "访问异常，"+ex.Message);
-                        sb.Append(jo.ToString() + ",");
-                        Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushData", "server:" + serveraction + ",action:"+action+"访问异常，" + ex.Message + ex.StackTrace);
+                        JsonObject errorReply = new JsonObject();
+                        errorReply.setAttribute("success", false);
+                        errorReply.setAttribute("msg", "访问异常，"+ex.Message);
+                        sb.Append(errorReply.ToString() + ",");
+                        Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushData", "server:" + serverUrl + ",action:"+action+"访问异常，" + ex.Message + ex.StackTrace);
                     }
                 }
             }
@@ -196,7 +196,7 @@ namespace Nature.BLL
                 // entry whose URL is "localhost" is this server itself.
                 if (!"localhost".Equals(sc.Url) && sc.Status.Equals("1") && sc.CapaCity > 0)
                 {
-                    DateTime dt1 = DateTime.Now;
+                    DateTime serverStart = DateTime.Now;
                     try
                     {
 
@@ -237,8 +237,8 @@ namespace Nature.BLL
                        }
                         JsonSerializer serializer = new JsonSerializer();
 
-                        JsonArray ssa = jo.getAttribute("arranges") as JsonArray;
-                        foreach (object o in ssa.Items)
+                        JsonArray arranges = jo.getAttribute("arranges") as JsonArray;
+                        foreach (object o in arranges.Items)
                         {
                             JsonObject jo_arrange = o as JsonObject;
 
@@ -254,8 +254,8 @@ namespace Nature.BLL
                             // and the new local ID is used for its students.
                             if (ta == null)
                             {
-                                string p_data = Util.UnCompress(Convert.FromBase64String(jo_arrange.getAttribute("data").ToString()));
-                                ta = serializer.Deserialize(new StringReader(p_data), typeof(Model.TestArrange)) as Model.TestArrange;
+                                string dataJson = Util.UnCompress(Convert.FromBase64String(jo_arrange.getAttribute("data").ToString()));
+                                ta = serializer.Deserialize(new StringReader(dataJson), typeof(Model.TestArrange)) as Model.TestArrange;
                                 ta.PaperID = paperID;
                                 ta.AdminUserID = 0;
                                 arrangeID = TestArrangeManager.AddArrange(ta);
@@ -267,10 +267,10 @@ namespace Nature.BLL
 
                             if (jo_arrange.ContainsKey("students"))
                             {
-                                foreach (object o1 in (jo_arrange.getAttribute("students") as JsonArray).Items)
+                                foreach (object studentItem in (jo_arrange.getAttribute("students") as JsonArray).Items)
                                 {
-                                    JsonObject jos = o1 as JsonObject;
-                                    string userName = jos.getAttribute("name").ToString();
+                                    JsonObject studentJson = studentItem as JsonObject;
+                                    string userName = studentJson.getAttribute("name").ToString();
                                     Nature.Model.USERINFO user = USERManager.GetUserByName(userName);
                                     // Students are matched by user name, not ID, because IDs
                                     // differ between servers; names unknown on the master are
@@ -289,8 +289,8 @@ namespace Nature.BLL
                                         Nature.Model.TestStudent ts = TestPaperStudents.GetTestStudentByPaperID(paperID, studentUserID);
                                         if (ts == null)
                                         {
-                                            string p_data = Util.UnCompress(Convert.FromBase64String(jos.getAttribute("data").ToString()));
-                                            ts = serializer.Deserialize(new StringReader(p_data), typeof(Model.TestStudent)) as Model.TestStudent;
+                                            string dataJson = Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("data").ToString()));
+                                            ts = serializer.Deserialize(new StringReader(dataJson), typeof(Model.TestStudent)) as Model.TestStudent;
                                             ts.PaperID = paperID;
                                             ts.TestArrangeID = arrangeID;
                                             ts.StudentUserID = studentUserID;
@@ -314,101 +314,101 @@ namespace Nature.BLL
                                         }
                                         else
                                         {
-                                            string p_data = Util.UnCompress(Convert.FromBase64String(jos.getAttribute("data").ToString()));
-                                            Nature.Model.TestStudent ts1 = serializer.Deserialize(new StringReader(p_data), typeof(Model.TestStudent)) as Model.TestStudent;
-                                            ts1.PaperID = paperID;
-                                            ts1.TestArrangeID = arrangeID;
-                                            ts1.StudentUserID = studentUserID;
-                                            ts1.ServerName = site;
-                                            ts1.CommitStatus += 1000;
+                                            string dataJson = Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("data").ToString()));
+                                            Nature.Model.TestStudent branchStudent = serializer.Deserialize(new StringReader(dataJson), typeof(Model.TestStudent)) as Model.TestStudent;
+                                            branchStudent.PaperID = paperID;
+                                            branchStudent.TestArrangeID = arrangeID;
+                                            branchStudent.StudentUserID = studentUserID;
+                                            branchStudent.ServerName = site;
+                                            branchStudent.CommitStatus += 1000;
 
                                             // The branch copy replaces the master row only when it
                                             // has finished problems, the master row has an empty
                                             // status and the branch copy was updated later;
                                             // otherwise the master row is kept.
-                                            if (ts1.FinishedProblems > 0 && ts.Status == "" && ts1.LastUpdated > ts.LastUpdated)
+                                            if (branchStudent.FinishedProblems > 0 && ts.Status == "" && branchStudent.LastUpdated > ts.LastUpdated)
                                             {
-                                                TestPaperStudents.UpdateTestStudent(ts1);
-                                                if (!string.IsNullOrEmpty(ts1.PrivatePaperProblems))
+                                                TestPaperStudents.UpdateTestStudent(branchStudent);
+                                                if (!string.IsNullOrEmpty(branchStudent.PrivatePaperProblems))
                                                 {
-                                                    TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, ts1.PrivatePaperProblems);
+                                                    TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, branchStudent.PrivatePaperProblems);
                                                 }
 
-                                                if (!string.IsNullOrEmpty(ts1.ProblemOrder))
+                                                if (!string.IsNullOrEmpty(branchStudent.ProblemOrder))
                                                 {
-                                                    TestPaperStudentsService.UpdateProblemOrder(paperID, studentUserID, ts1.ProblemOrder);
+                                                    TestPaperStudentsService.UpdateProblemOrder(paperID, studentUserID, branchStudent.ProblemOrder);
                                                 }
                                             }
-                                            else if (ts1.FinishedProblems > 0 && ts.CommitStatus > 0 && ts.TimeSpell == 0 && (ts.BeginTime == null && ts.FinishedProblems == 0))
+                                            else if (branchStudent.FinishedProblems > 0 && ts.CommitStatus > 0 && ts.TimeSpell == 0 && (ts.BeginTime == null && ts.FinishedProblems == 0))
                                             {
-                                                TestPaperStudents.UpdateTestStudent(ts1);
-                                                if (!string.IsNullOrEmpty(ts1.PrivatePaperProblems))
+                                                TestPaperStudents.UpdateTestStudent(branchStudent);
+                                                if (!string.IsNullOrEmpty(branchStudent.PrivatePaperProblems))
                                                 {
-                                                    TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, ts1.PrivatePaperProblems);
+                                                    TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, branchStudent.PrivatePaperProblems);
                                                 }
 
-                                                if (!string.IsNullOrEmpty(ts1.ProblemOrder))
+                                                if (!string.IsNullOrEmpty(branchStudent.ProblemOrder))
                                                 {
-                                                    TestPaperStudentsService.UpdateProblemOrder(paperID, studentUserID, ts1.ProblemOrder);
+                                                    TestPaperStudentsService.UpdateProblemOrder(paperID, studentUserID, branchStudent.ProblemOrder);
                                                 }
                                             }
                                             // From here on ts refers to the branch copy, so the
                                             // history and answer sheet steps below use the
                                             // branch's arrange ID, user name and Chinese name.
-                                            ts = ts1;
+                                            ts = branchStudent;
                                         }
 
-                                        if (jos.ContainsKey("answersheet_history_list"))
+                                        if (studentJson.ContainsKey("answersheet_history_list"))
                                         {
-                                            foreach (object o2 in (jos.getAttribute("answersheet_history_list") as JsonArray).Items)
+                                            foreach (object historyItem in (studentJson.getAttribute("answersheet_history_list") as JsonArray).Items)
                                             {
-                                                JsonObject job = o2 as JsonObject;
+                                                JsonObject historyJson = historyItem as JsonObject;
                                                 
                                                 // Each history entry overwrites these fields on the
                                                 // same ts object before saving, so every history row
                                                 // carries its own arrange, times and private paper
                                                 // rather than the current ones.
-                                                ts.TestArrangeID = Convert.ToInt32(job.getAttribute("testarrangeid"));
-                                                ts.BeginTime = Convert.ToDateTime(job.getAttribute("begintime"));
-                                                ts.CommitTime = Convert.ToDateTime(job.getAttribute("committime"));
-                                                ts.TimeSpell = Convert.ToInt32(job.getAttribute("timespell"));
-                                                ts.PrivatePaperProblems = Convert.ToString(job.getAttribute("privatepaper"));
+                                                ts.TestArrangeID = Convert.ToInt32(historyJson.getAttribute("testarrangeid"));
+                                                ts.BeginTime = Convert.ToDateTime(historyJson.getAttribute("begintime"));
+                                                ts.CommitTime = Convert.ToDateTime(historyJson.getAttribute("committime"));
+                                                ts.TimeSpell = Convert.ToInt32(historyJson.getAttribute("timespell"));
+                                                ts.PrivatePaperProblems = Convert.ToString(historyJson.getAttribute("privatepaper"));
                                                 
 
-                                                Model.Answersheet as1 = new Model.Answersheet();
-                                                as1.Results = job.getAttribute("results").ToString();
-                                                as1.Score = Convert.ToDouble(job.getAttribute("score"));
-                                                as1.Scored = Convert.ToBoolean(job.getAttribute("scored"));
-                                                as1.Passed = Convert.ToBoolean(job.getAttribute("passed"));
-                                                as1.DataSubmitted = Convert.ToDateTime(job.getAttribute("dateSubmitted"));
-                                                as1.PaperID = paperID;
-                                                as1.StudentId = ts.UserName;
-                                                as1.StudentName = ts.ChineseName;
+                                                Model.Answersheet answerSheet = new Model.Answersheet();
+                                                answerSheet.Results = historyJson.getAttribute("results").ToString();
+                                                answerSheet.Score = Convert.ToDouble(historyJson.getAttribute("score"));
+                                                answerSheet.Scored = Convert.ToBoolean(historyJson.getAttribute("scored"));
+                                                answerSheet.Passed = Convert.ToBoolean(historyJson.getAttribute("passed"));
+                                                answerSheet.DataSubmitted = Convert.ToDateTime(historyJson.getAttribute("dateSubmitted"));
+                                                answerSheet.PaperID = paperID;
+                                                answerSheet.StudentId = ts.UserName;
+                                                answerSheet.StudentName = ts.ChineseName;
 
-                                                AnswerSheetManager.SaveAnswerSheet_History(ts, as1);
+                                                AnswerSheetManager.SaveAnswerSheet_History(ts, answerSheet);
 
-                                                Logger.Log(Logger.LEVEL.INFO, "RecycleExamData","收回学生" + as1.StudentId + "的Answersheet_history信息,DateSubmitted:" + as1.DataSubmitted + ",score:" + as1.Score);
+                                                Logger.Log(Logger.LEVEL.INFO, "RecycleExamData","收回学生" + answerSheet.StudentId + "的Answersheet_history信息,DateSubmitted:" + answerSheet.DataSubmitted + ",score:" + answerSheet.Score);
                                                 
                                             }
                                         }
 
-                                        if (jos.ContainsKey("answersheet"))
+                                        if (studentJson.ContainsKey("answersheet"))
                                         {
-                                            string as_data = Util.UnCompress(Convert.FromBase64String(jos.getAttribute("answersheet").ToString()));
-                                            Nature.Model.Answersheet as1 = serializer.Deserialize(new StringReader(as_data), typeof(Model.Answersheet)) as Model.Answersheet;
-                                            as1.PaperID = paperID;
+                                            string answerSheetJson = Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("answersheet").ToString()));
+                                            Nature.Model.Answersheet answerSheet = serializer.Deserialize(new StringReader(answerSheetJson), typeof(Model.Answersheet)) as Model.Answersheet;
+                                            answerSheet.PaperID = paperID;
 
 
-                                            Nature.Model.Answersheet as2 = AnswerSheetManager.GetAnswerSheet(paperID, userName);
+                                            Nature.Model.Answersheet existingSheet = AnswerSheetManager.GetAnswerSheet(paperID, userName);
 
-                                            if (as2 == null)
+                                            if (existingSheet == null)
                                             {
-                                                AnswerSheetManager.AddAnswerSheet(as1);
+                                                AnswerSheetManager.AddAnswerSheet(answerSheet);
                                                 // Only answer sheets new to the master are counted,
                                                 // so download_count reports first-time recoveries,
                                                 // not repeats.
                                                 download_count++;
-                                                Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的考试数据，PaperID:" + as1.PaperID + ",StudentID:" + as1.StudentId);
+                                                Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的考试数据，PaperID:" + answerSheet.PaperID + ",StudentID:" + answerSheet.StudentId);
                                             }
                                             else
                                             {
@@ -417,30 +417,30 @@ namespace Nature.BLL
                                                 // different time is a separate sitting and goes to
                                                 // the history table instead of replacing the current
                                                 // sheet.
-                                                if (as2.DataSubmitted == as1.DataSubmitted)
+                                                if (existingSheet.DataSubmitted == answerSheet.DataSubmitted)
                                                 {
-                                                    AnswerSheetManager.SaveAnswerSheetScore(as1);
+                                                    AnswerSheetManager.SaveAnswerSheetScore(answerSheet);
                                                 }
                                                 else
                                                 {
-                                                    AnswerSheetManager.SaveAnswerSheet_History(ts, as1);
+                                                    AnswerSheetManager.SaveAnswerSheet_History(ts, answerSheet);
                                                 }
-                                                Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的重复考试数据，PaperID:" + as1.PaperID + ",StudentID:" + as1.StudentId);
+                                                Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的重复考试数据，PaperID:" + answerSheet.PaperID + ",StudentID:" + answerSheet.StudentId);
                                             }
 
                                             //清理掉本地保存的数据
 
                                             Dictionary<string, string> para2 = new Dictionary<string, string>();
                                             para2.Add("action", "ClearAnswersheet");
-                                            para2.Add("paperid", as1.PaperID.ToString());
-                                            para2.Add("studentid", as1.StudentId);
+                                            para2.Add("paperid", answerSheet.PaperID.ToString());
+                                            para2.Add("studentid", answerSheet.StudentId);
 
-                                            string result2 = HttpUtil.Post(site + "/plugin/data/sync.aspx", para2,15 * 60 * 1000);
-                                            Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "清理支线" + sc.Name + "的考试数据，PaperID:" + as1.PaperID + ",StudentID:" + as1.StudentId);
+                                            HttpUtil.Post(site + "/plugin/data/sync.aspx", para2,15 * 60 * 1000);
+                                            Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "清理支线" + sc.Name + "的考试数据，PaperID:" + answerSheet.PaperID + ",StudentID:" + answerSheet.StudentId);
 
-                                            if (jos.ContainsKey("results"))
+                                            if (studentJson.ContainsKey("results"))
                                             {
-                                                List<Nature.Model.Test.AnswerCache> results = JsonConvert.DeserializeObject<List<Nature.Model.Test.AnswerCache>>(Util.UnCompress(Convert.FromBase64String(jos.getAttribute("results").ToString())));
+                                                List<Nature.Model.Test.AnswerCache> results = JsonConvert.DeserializeObject<List<Nature.Model.Test.AnswerCache>>(Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("results").ToString())));
                                                 
 
                                                 foreach (Nature.Model.Test.AnswerCache ac in results)
@@ -459,7 +459,7 @@ namespace Nature.BLL
 
                                             
 
-                                            Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.RecycleExamData", string.Format("完成考试数据回收：paperID:{0},studentname:{1},score:{2}", paperID, userName, as1.Score));
+                                            Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.RecycleExamData", string.Format("完成考试数据回收：paperID:{0},studentname:{1},score:{2}", paperID, userName, answerSheet.Score));
                                         }
                                     }
                                 }
@@ -483,8 +483,8 @@ namespace Nature.BLL
                             }
                         }
 
-                        TimeSpan ts11 = (DateTime.Now - dt1);
-                        Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "从支线服务器" + sc.Name + "获取考试" + paperID + "数据！下载了"+download_count+"份考试成绩！用时:" + ts11.TotalMilliseconds + "毫秒。");
+                        TimeSpan serverElapsed = (DateTime.Now - serverStart);
+                        Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "从支线服务器" + sc.Name + "获取考试" + paperID + "数据！下载了"+download_count+"份考试成绩！用时:" + serverElapsed.TotalMilliseconds + "毫秒。");
                     }
                     catch (Exception ex)
                     {
@@ -494,15 +494,15 @@ namespace Nature.BLL
 
             }
 
-            TimeSpan ts0 = (DateTime.Now - dt_begin);
-            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，共下载了" + download_count + "份考试数据。，用时:" + ts0.TotalMilliseconds + "毫秒。");
-            JsonObject jo1 = new JsonObject();
-            jo1.setAttribute("success", true);
-            jo1.setAttribute("download_count", (double)download_count);
+            TimeSpan totalElapsed = (DateTime.Now - dt_begin);
+            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，共下载了" + download_count + "份考试数据。，用时:" + totalElapsed.TotalMilliseconds + "毫秒。");
+            JsonObject reply = new JsonObject();
+            reply.setAttribute("success", true);
+            reply.setAttribute("download_count", (double)download_count);
             string list_students_caching = Util.Join(students_caching);
-            jo1.setAttribute("msg", resultErrorMsg);
-            jo1.setAttribute("students_caching", list_students_caching);
-            return jo1;
+            reply.setAttribute("msg", resultErrorMsg);
+            reply.setAttribute("students_caching", list_students_caching);
+            return reply;
         }
 
 
@@ -548,7 +548,7 @@ namespace Nature.BLL
             {
                 if (!"localhost".Equals(sc.Url) && sc.Enabled > 0 && sc.Status.Equals("1") && sc.CapaCity>0)
                 {
-                    DateTime dt1 = DateTime.Now;
+                    DateTime serverStart = DateTime.Now;
                     
                     string site = sc.Url;
                     if (!string.IsNullOrEmpty(sc.InnerUrl))
@@ -567,8 +567,8 @@ namespace Nature.BLL
                     }
                     JsonSerializer serializer = new JsonSerializer();
 
-                    JsonArray ssa = jo.getAttribute("arranges") as JsonArray;
-                    foreach (object o in ssa.Items)
+                    JsonArray arranges = jo.getAttribute("arranges") as JsonArray;
+                    foreach (object o in arranges.Items)
                     {
                         JsonObject jo_arrange = o as JsonObject;
 
@@ -580,8 +580,8 @@ namespace Nature.BLL
                         int arrangeID = 0;
                         if (ta == null)
                         {
-                            string p_data = Util.UnCompress(Convert.FromBase64String(jo_arrange.getAttribute("data").ToString()));
-                            ta = serializer.Deserialize(new StringReader(p_data), typeof(Model.TestArrange)) as Model.TestArrange;
+                            string dataJson = Util.UnCompress(Convert.FromBase64String(jo_arrange.getAttribute("data").ToString()));
+                            ta = serializer.Deserialize(new StringReader(dataJson), typeof(Model.TestArrange)) as Model.TestArrange;
                             ta.PaperID = paperID;
                             ta.AdminUserID = 0;
                             arrangeID = TestArrangeManager.AddArrange(ta);
@@ -592,10 +592,10 @@ namespace Nature.BLL
                         }
                         if (jo_arrange.ContainsKey("students"))
                         {
-                            foreach (object o1 in (jo_arrange.getAttribute("students") as JsonArray).Items)
+                            foreach (object studentItem in (jo_arrange.getAttribute("students") as JsonArray).Items)
                             {
-                                JsonObject jos = o1 as JsonObject;
-                                string userName = jos.getAttribute("name").ToString();
+                                JsonObject studentJson = studentItem as JsonObject;
+                                string userName = studentJson.getAttribute("name").ToString();
                                 Nature.Model.USERINFO user = USERManager.GetUserByName(userName);
                                 if (user == null)
                                 {
@@ -610,8 +610,8 @@ namespace Nature.BLL
                                     Nature.Model.TestStudent ts = TestPaperStudents.GetTestStudentByPaperID(paperID, studentUserID);
                                     if (ts == null)
                                     {
-                                        string p_data = Util.UnCompress(Convert.FromBase64String(jos.getAttribute("data").ToString()));
-                                        ts = serializer.Deserialize(new StringReader(p_data), typeof(Model.TestStudent)) as Model.TestStudent;
+                                        string dataJson = Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("data").ToString()));
+                                        ts = serializer.Deserialize(new StringReader(dataJson), typeof(Model.TestStudent)) as Model.TestStudent;
                                         ts.PaperID = paperID;
                                         ts.TestArrangeID = arrangeID;
                                         ts.StudentUserID = studentUserID;
@@ -629,68 +629,68 @@ namespace Nature.BLL
                                     }
                                     else
                                     {
-                                        string p_data = Util.UnCompress(Convert.FromBase64String(jos.getAttribute("data").ToString()));
-                                        Nature.Model.TestStudent ts1 = serializer.Deserialize(new StringReader(p_data), typeof(Model.TestStudent)) as Model.TestStudent;
-                                        ts1.PaperID = paperID;
-                                        ts1.TestArrangeID = arrangeID;
-                                        ts1.StudentUserID = studentUserID;
-                                        if (ts.Status == "" && ts1.LastUpdated > ts.LastUpdated)
+                                        string dataJson = Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("data").ToString()));
+                                        Nature.Model.TestStudent branchStudent = serializer.Deserialize(new StringReader(dataJson), typeof(Model.TestStudent)) as Model.TestStudent;
+                                        branchStudent.PaperID = paperID;
+                                        branchStudent.TestArrangeID = arrangeID;
+                                        branchStudent.StudentUserID = studentUserID;
+                                        if (ts.Status == "" && branchStudent.LastUpdated > ts.LastUpdated)
                                         {
-                                            TestPaperStudents.UpdateTestStudent(ts1);
-                                            if (!string.IsNullOrEmpty(ts1.PrivatePaperProblems))
+                                            TestPaperStudents.UpdateTestStudent(branchStudent);
+                                            if (!string.IsNullOrEmpty(branchStudent.PrivatePaperProblems))
                                             {
-                                                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, ts1.PrivatePaperProblems);
+                                                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, branchStudent.PrivatePaperProblems);
                                             }
-                                            if (!string.IsNullOrEmpty(ts1.ProblemOrder))
+                                            if (!string.IsNullOrEmpty(branchStudent.ProblemOrder))
                                             {
-                                                TestPaperStudentsService.UpdateProblemOrder(paperID, studentUserID, ts1.ProblemOrder);
+                                                TestPaperStudentsService.UpdateProblemOrder(paperID, studentUserID, branchStudent.ProblemOrder);
                                             }
                                         }
                                     }
 
-                                    if (jos.ContainsKey("answersheet"))
+                                    if (studentJson.ContainsKey("answersheet"))
                                     {
-                                        string as_data = Util.UnCompress(Convert.FromBase64String(jos.getAttribute("answersheet").ToString()));
-                                        Nature.Model.Answersheet as1 = serializer.Deserialize(new StringReader(as_data), typeof(Model.Answersheet)) as Model.Answersheet;
-                                        as1.PaperID = paperID;
+                                        string answerSheetJson = Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("answersheet").ToString()));
+                                        Nature.Model.Answersheet answerSheet = serializer.Deserialize(new StringReader(answerSheetJson), typeof(Model.Answersheet)) as Model.Answersheet;
+                                        answerSheet.PaperID = paperID;
 
 
-                                        Nature.Model.Answersheet as2 = AnswerSheetManager.GetAnswerSheet(paperID, userName);
+                                        Nature.Model.Answersheet existingSheet = AnswerSheetManager.GetAnswerSheet(paperID, userName);
 
-                                        if (as2 == null)
+                                        if (existingSheet == null)
                                         {
-                                            AnswerSheetManager.AddAnswerSheet(as1);
+                                            AnswerSheetManager.AddAnswerSheet(answerSheet);
                                             download_count++;
-                                            Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的考试数据，PaperID:" + as1.PaperID + ",StudentID:" + as1.StudentId);
+                                            Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的考试数据，PaperID:" + answerSheet.PaperID + ",StudentID:" + answerSheet.StudentId);
                                             
                                         }
                                         else
                                         {
-                                            if (as2.DataSubmitted == as1.DataSubmitted)
+                                            if (existingSheet.DataSubmitted == answerSheet.DataSubmitted)
                                             {
-                                                AnswerSheetManager.SaveAnswerSheetScore(as1);
+                                                AnswerSheetManager.SaveAnswerSheetScore(answerSheet);
                                             }
                                             else
                                             {
-                                                AnswerSheetManager.SaveAnswerSheet_History(ts, as1);
+                                                AnswerSheetManager.SaveAnswerSheet_History(ts, answerSheet);
                                             }
-                                            Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的重复考试数据，PaperID:" + as1.PaperID + ",StudentID:" + as1.StudentId);
+                                            Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "收回支线" + sc.Name + "的重复考试数据，PaperID:" + answerSheet.PaperID + ",StudentID:" + answerSheet.StudentId);
                                         }
 
                                         //清理掉本地保存的数据
 
                                         Dictionary<string, string> para2 = new Dictionary<string, string>();
                                         para2.Add("action", "ClearAnswersheet");
-                                        para2.Add("paperid", as1.PaperID.ToString());
-                                        para2.Add("studentid", as1.StudentId);
+                                        para2.Add("paperid", answerSheet.PaperID.ToString());
+                                        para2.Add("studentid", answerSheet.StudentId);
 
-                                        string result2 = HttpUtil.Post(site + "/plugin/data/sync.aspx", para2, 15 * 60 * 1000);
-                                        Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "清理支线" + sc.Name + "的考试数据，PaperID:" + as1.PaperID + ",StudentID:" + as1.StudentId);
+                                        HttpUtil.Post(site + "/plugin/data/sync.aspx", para2, 15 * 60 * 1000);
+                                        Logger.Log(Logger.LEVEL.INFO, "RecycleExamData", "清理支线" + sc.Name + "的考试数据，PaperID:" + answerSheet.PaperID + ",StudentID:" + answerSheet.StudentId);
 
                                          
-                                        if (jos.ContainsKey("results"))
+                                        if (studentJson.ContainsKey("results"))
                                         {
-                                            List<Nature.Model.Test.AnswerCache> results = JsonConvert.DeserializeObject<List<Nature.Model.Test.AnswerCache>>(Util.UnCompress(Convert.FromBase64String(jos.getAttribute("results").ToString())));
+                                            List<Nature.Model.Test.AnswerCache> results = JsonConvert.DeserializeObject<List<Nature.Model.Test.AnswerCache>>(Util.UnCompress(Convert.FromBase64String(studentJson.getAttribute("results").ToString())));
 
                                             foreach (Nature.Model.Test.AnswerCache ac in results)
                                             {
@@ -704,7 +704,7 @@ namespace Nature.BLL
                                         }
 
 
-                                        Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.RecycleExamData", string.Format("完成考试数据回收：paperID:{0},studentname:{1},score:{2}", paperID, userName, as1.Score));
+                                        Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.RecycleExamData", string.Format("完成考试数据回收：paperID:{0},studentname:{1},score:{2}", paperID, userName, answerSheet.Score));
                                     }
                                 }
                             }
@@ -713,18 +713,18 @@ namespace Nature.BLL
                         }
                     }
 
-                    TimeSpan ts11 = (DateTime.Now - dt1);
-                    Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "从支线服务器" + sc.Name + "获取到考试" + paperID + "结果!,用时:" + ts11.TotalMilliseconds + "毫秒。");
+                    TimeSpan serverElapsed = (DateTime.Now - serverStart);
+                    Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "从支线服务器" + sc.Name + "获取到考试" + paperID + "结果!,用时:" + serverElapsed.TotalMilliseconds + "毫秒。");
 
-                    JsonObject jo1 = new JsonObject();
-                    jo1.setAttribute("success", true);
-                    jo1.setAttribute("msg", "本次操作下载了" + download_count + "名学员的考试结果！");
+                    JsonObject reply = new JsonObject();
+                    reply.setAttribute("success", true);
+                    reply.setAttribute("msg", "本次操作下载了" + download_count + "名学员的考试结果！");
                 }
 
             }
 
-            TimeSpan ts0 = (DateTime.Now - dt_begin);
-            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，用时:" + ts0.TotalMilliseconds + "毫秒。");
+            TimeSpan totalElapsed = (DateTime.Now - dt_begin);
+            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.RecycleExamData", "回收考试数据paperID:" + paperID + "，用时:" + totalElapsed.TotalMilliseconds + "毫秒。");
 
             return true;
         }
@@ -749,7 +749,7 @@ namespace Nature.BLL
             string result = PushData("/CommonService/MultiServer.aspx", para);
             Logger.Log(Logger.LEVEL.ERROR, "PushExamDataToSubServer", "01.推送试卷" + paperID + ",result:" + result);
 
-            Model.TestSetting ts = CacheManager.GetCache_TestSetting(paperID);
+            Model.TestSetting setting = CacheManager.GetCache_TestSetting(paperID);
 
             para = new Dictionary<string, string>();
             para.Add("action", "SaveTestSetting");
@@ -761,7 +761,7 @@ namespace Nature.BLL
             List<int> problemIDs = new List<int>();
             // In test mode 0 every candidate shares the paper, so the paper's own problems decide
             // which images must be pushed.
-            if (ts.TestMode == 0)
+            if (setting.TestMode == 0)
             {
                 Dictionary<int, Model.Test.ProblemCache> problems = CacheManager.GetCache_PaperProblems(paperID);
                 foreach (int problemID in problems.Keys)
@@ -779,23 +779,23 @@ namespace Nature.BLL
 
             // Linked papers listed in PaperIDs are pushed as full papers too, and their problems
             // are added to the image list without duplicates.
-            if (!string.IsNullOrEmpty(ts.PaperIDs))
+            if (!string.IsNullOrEmpty(setting.PaperIDs))
             {
                 
-                foreach (string fid in ts.PaperIDs.Split(','))
+                foreach (string linkedPaperID in setting.PaperIDs.Split(','))
                 {
                     para = new Dictionary<string, string>();
                     para.Add("action", "SavePaper");
-                    para.Add("paperID", fid.ToString());
-                    string saveFPackge = GetPaperPackage(Convert.ToInt32(fid));
+                    para.Add("paperID", linkedPaperID);
+                    string linkedPackage = GetPaperPackage(Convert.ToInt32(linkedPaperID));
 
-                    para.Add("data", Util.EncodeBase64("utf-8", saveFPackge));
+                    para.Add("data", Util.EncodeBase64("utf-8", linkedPackage));
 
                     result = PushData("/CommonService/MultiServer.aspx", para);
-                    Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushExamDataTOSubServer", "02.推送关联试卷" + fid + ",result:" + result);
+                    Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushExamDataTOSubServer", "02.推送关联试卷" + linkedPaperID + ",result:" + result);
 
 
-                    Dictionary<int, Model.Test.ProblemCache> problems =CacheManager.GetCache_PaperProblems(Convert.ToInt32(fid));
+                    Dictionary<int, Model.Test.ProblemCache> problems =CacheManager.GetCache_PaperProblems(Convert.ToInt32(linkedPaperID));
                     foreach (int problemID in problems.Keys)
                     {
                         if (!problemIDs.Contains(problemID)) {
@@ -816,12 +816,12 @@ namespace Nature.BLL
                 para = new Dictionary<string, string>();
                 para.Add("action", "SaveTestArrange");
                 para.Add("arrangeID", ta.TestArrangeID.ToString());
-                JsonObject jo = GetTestArrangePackage(ta.TestArrangeID);
+                JsonObject arrangePackage = GetTestArrangePackage(ta.TestArrangeID);
                 
-                if (jo != null)
+                if (arrangePackage != null)
                 {
-                    para.Add("sn", jo.getAttribute("sn").ToString());
-                    para.Add("data", jo.getAttribute("data").ToString());
+                    para.Add("sn", arrangePackage.getAttribute("sn").ToString());
+                    para.Add("data", arrangePackage.getAttribute("data").ToString());
                 }
 
                 result = PushData("/CommonService/MultiServer.aspx", para);
@@ -832,45 +832,45 @@ namespace Nature.BLL
                 HttpRuntime.Cache.Insert("PushExamData_Percent_" + paperID, 25);
                 List<Model.TestStudent> lstTestStudents = ExamControlManager.GetTestStudentList(ta.TestArrangeID,true);
                 JsonArray cached_students = new JsonArray();
-                foreach (Model.TestStudent ts1 in lstTestStudents)
+                foreach (Model.TestStudent student in lstTestStudents)
                 {
                     count++;
                     // A candidate who has not committed is sent with all progress reset, so the
                     // branch starts them as not logged in.
-                    if (ts1.CommitStatus == 0)
+                    if (student.CommitStatus == 0)
                     {
                         //如果尚未交卷，无需同步原始信息，
-                        ts1.Status = "未登录";
-                        ts1.CommitStatus = 0;
-                        ts1.BeginTime = null;
-                        ts1.LoginTime = null;
-                        ts1.CommitTime = null;
-                        ts1.TimeSpell = 0;
-                        ts1.FinishedProblems = 0;
-                        ts1.LoginTimes = 0;
+                        student.Status = "未登录";
+                        student.CommitStatus = 0;
+                        student.BeginTime = null;
+                        student.LoginTime = null;
+                        student.CommitTime = null;
+                        student.TimeSpell = 0;
+                        student.FinishedProblems = 0;
+                        student.LoginTimes = 0;
                     }
 
                     para = new Dictionary<string, string>();
                     para.Add("action", "SaveTestStudent");
-                    para.Add("paperID", ts1.PaperID.ToString());
+                    para.Add("paperID", student.PaperID.ToString());
 
-                    para.Add("arrangeID", ts1.TestArrangeID.ToString());
-                    para.Add("studentUserID", ts1.StudentUserID.ToString());
-                    para.Add("name",ts1.UserName);
+                    para.Add("arrangeID", student.TestArrangeID.ToString());
+                    para.Add("studentUserID", student.StudentUserID.ToString());
+                    para.Add("name",student.UserName);
 
                     // In test mode 2 and above each candidate has an individual problem order, and
                     // those problems are added to the image list; duplicates are possible here and
                     // only affect the image query.
-                    if (ts.TestMode >= 2)
+                    if (setting.TestMode >= 2)
                     {
-                        List<int> students_caching = CacheManager.GetCache_ProblemOrder(ts1.TestArrangeID, ts1.StudentUserID);
-                        foreach (int problemID in students_caching)
+                        List<int> problemOrder = CacheManager.GetCache_ProblemOrder(student.TestArrangeID, student.StudentUserID);
+                        foreach (int problemID in problemOrder)
                         {
-                            problemIDs.Add(Convert.ToInt32(problemID));
+                            problemIDs.Add(problemID);
                         }
                     }
                     
-                    para.Add("data", GetTestStudentPackage(ts1));
+                    para.Add("data", GetTestStudentPackage(student));
 
                     result = PushData("/CommonService/MultiServer.aspx", para);
                     try
@@ -880,16 +880,16 @@ namespace Nature.BLL
                         // The push result is the array from PushData; the candidate counts as
                         // pushed only when every branch reported success.
                         JsonArray results = JsonTextParser.ParseText(result) as JsonArray;
-                        bool flag = true;
+                        bool allSucceeded = true;
                         foreach (object o in results.Items)
                         {
                             if(!Convert.ToBoolean((o as JsonObject).getAttribute("success"))){
-                                flag=false;
+                                allSucceeded=false;
                             }
                         }
-                        if (flag)
+                        if (allSucceeded)
                         {
-                            Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.PushExamDataToSubServer", "04.推送考生信息TestStudent成功。studentUserID:" + ts1.StudentUserID + ",result:" + result);
+                            Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.PushExamDataToSubServer", "04.推送考生信息TestStudent成功。studentUserID:" + student.StudentUserID + ",result:" + result);
                             // Servers are assigned only when the sitting starts more than 20
                             // minutes from now, so candidates are not moved shortly before or
                             // during an exam.
@@ -899,12 +899,12 @@ namespace Nature.BLL
 
                                 // Candidates without a generated private paper in random modes are
                                 // not assigned yet.
-                                if (ts.TestMode >= 2 && ts1.HasPrivatePaper == 0)
+                                if (setting.TestMode >= 2 && student.HasPrivatePaper == 0)
                                 {
-                                    Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.PushExamDataToSubServer", "还没有生成好随机试卷，所以不分配服务器,PaperID:" + ts1.PaperID + ",studentUserID:" + ts1.StudentUserID);
+                                    Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.PushExamDataToSubServer", "还没有生成好随机试卷，所以不分配服务器,PaperID:" + student.PaperID + ",studentUserID:" + student.StudentUserID);
                                     continue;
                                 }
-                                if (ts1.LoginTime == null)
+                                if (student.LoginTime == null)
                                 {
                                     // Only candidates after the first ten of this push are given a
                                     // server, and only if they have never logged in.
@@ -912,18 +912,18 @@ namespace Nature.BLL
                                     {
                                         // Clearing a "localhost" name forces SelectServer to draw
                                         // a server again instead of keeping this one.
-                                        if ("localhost".Equals(ts1.ServerName))
+                                        if ("localhost".Equals(student.ServerName))
                                         {
-                                            ts1.ServerName = "";
+                                            student.ServerName = "";
                                         }
-                                        SelectServer(ts1);
+                                        SelectServer(student);
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushExamDataToSubServer", "04.推送考生信息TestStudent失败。studentUserID:" + ts1.StudentUserID + ",result:" + result);
+                            Logger.Log(Logger.LEVEL.ERROR, "MultiServerControlManager.PushExamDataToSubServer", "04.推送考生信息TestStudent失败。studentUserID:" + student.StudentUserID + ",result:" + result);
                         }
                     }
                     catch(Exception ex1){
@@ -963,16 +963,16 @@ namespace Nature.BLL
         /// <returns></returns>
         public static string SelectServer(Nature.Model.TestStudent ts)
         {
-            List<Model.ServerConfig> list_scs = ServerConfigManager.GetServerConfig();
+            List<Model.ServerConfig> servers = ServerConfigManager.GetServerConfig();
 
             //没有配置任何从服务器，不需要进行选择
-            if (list_scs.Count <= 1)
+            if (servers.Count <= 1)
             {
                 return "";
             }
 
             string serverSite = "";
-            if (!string.IsNullOrEmpty(ts.ServerName) && list_scs.Find((Model.ServerConfig sc)=>{return sc.Url==ts.ServerName;})!=null)
+            if (!string.IsNullOrEmpty(ts.ServerName) && servers.Find((Model.ServerConfig sc)=>{return sc.Url==ts.ServerName;})!=null)
             {
                 serverSite = ts.ServerName;
             }
@@ -982,11 +982,11 @@ namespace Nature.BLL
                 // and student 32 always pick the same index for the same server list.
                 Random rand = new Random(ts.PaperID + ts.StudentUserID);
                 bool is_select_myself = ConfigManager.GetBoolean("EXAM_IsSelectMasterServer", true);
-                int serversel = list_scs.Count;
+                int serverCount = servers.Count;
                 // When the master may not be selected the last entry is excluded, which relies on
                 // the master being the last item of the list.
-                int randIndex = rand.Next(0, is_select_myself ? serversel : serversel - 1);
-                serverSite = list_scs[randIndex].Url;
+                int randIndex = rand.Next(0, is_select_myself ? serverCount : serverCount - 1);
+                serverSite = servers[randIndex].Url;
                 Logger.Log(Logger.LEVEL.INFO, "MultiServerControlManager.SelectServer", "为PaperID:" + ts.PaperID + ",ArrangeID:" + ts.TestArrangeID + ",StudentUserID:" + ts.StudentUserID + "学生分配服务器：" + serverSite);
                 ts.ServerName = serverSite;
                 TestPaperStudents.UpdateStudentServerName(ts.TestArrangeID,serverSite, ts.StudentUserID.ToString());
@@ -1010,7 +1010,7 @@ namespace Nature.BLL
         {
             string result = string.Empty;
             
-            List<Nature.Model.ServerConfig> list_sc = ServerConfigManager.GetServerConfig();
+            List<Nature.Model.ServerConfig> servers = ServerConfigManager.GetServerConfig();
             
             Dictionary<string, string> para = new Dictionary<string, string>();
             para.Add("serversn", BLLUtil.GetServerSN());
@@ -1018,7 +1018,7 @@ namespace Nature.BLL
             para.Add("action", "CheckImages");
             para.Add("images", Util.Join(",", list_images));
             string url = "/CommonService/MultiServer.aspx";
-            foreach (Nature.Model.ServerConfig sc in list_sc)
+            foreach (Nature.Model.ServerConfig sc in servers)
             {
                 if ("master".Equals(sc.Type) || "slave".Equals(sc.Type) || "master".Equals(sc.Type,StringComparison.CurrentCultureIgnoreCase)) continue;
 
@@ -1040,14 +1040,14 @@ namespace Nature.BLL
 
                             foreach (string srcFile in result.Split(','))
                             {
-                                Dictionary<string, string> para1 = new Dictionary<string, string>();
-                                para1.Add("serversn", BLLUtil.GetServerSN());
-                                para1.Add("token", ConfigManager.GetConfig("MasterServerTOKEN"));
-                                para1.Add("action", "SaveImage");
-                                para1.Add("filename", srcFile);
+                                Dictionary<string, string> imagePara = new Dictionary<string, string>();
+                                imagePara.Add("serversn", BLLUtil.GetServerSN());
+                                imagePara.Add("token", ConfigManager.GetConfig("MasterServerTOKEN"));
+                                imagePara.Add("action", "SaveImage");
+                                imagePara.Add("filename", srcFile);
                                 byte[] data = MEDIAManager.LoadFileData(srcFile);
-                                para1.Add("data", Convert.ToBase64String(data));
-                                HttpUtil.Post(sc.Url + url, para1,60000);
+                                imagePara.Add("data", Convert.ToBase64String(data));
+                                HttpUtil.Post(sc.Url + url, imagePara,60000);
                             }
 
 
@@ -1084,20 +1084,17 @@ namespace Nature.BLL
             
             foreach (int problemID in problemIDs)
             {
-                dt_problemids.Rows.Add(new object[] { Convert.ToInt32(problemID) });
+                dt_problemids.Rows.Add(new object[] { problemID });
             }
 
-            SqlBulkCopy sbc = new SqlBulkCopy(conn as SqlConnection, SqlBulkCopyOptions.Default, tran as SqlTransaction);
+            SqlBulkCopy bulkCopy = new SqlBulkCopy(conn as SqlConnection, SqlBulkCopyOptions.Default, tran as SqlTransaction);
 
-            sbc.DestinationTableName = "#ProblemIDs";
-            sbc.BatchSize = 100;
+            bulkCopy.DestinationTableName = "#ProblemIDs";
+            bulkCopy.BatchSize = 100;
 
-            SqlBulkCopyColumnMapping column1;
-
-            column1 = new SqlBulkCopyColumnMapping("ProblemID", "ProblemID");
-            sbc.ColumnMappings.Add(column1);
+            bulkCopy.ColumnMappings.Add(new SqlBulkCopyColumnMapping("ProblemID", "ProblemID"));
             
-            sbc.WriteToServer(dt_problemids);
+            bulkCopy.WriteToServer(dt_problemids);
 
             DataTable dt_images = new DataTable();
             dbh.Fill(dt_images, "select [hash],[type] from media m where [hash] in (select MediaHash from problemmediaused where problemid in (select problemid from #ProblemIDs))");
@@ -1126,18 +1123,18 @@ namespace Nature.BLL
             JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
             StringWriter sw = new StringWriter();
             serializer.Serialize(sw, p);
-            string saveP = Convert.ToBase64String(Util.Compress(sw.ToString()));
+            string paperData = Convert.ToBase64String(Util.Compress(sw.ToString()));
             sw.Close();
             Logger.Log(Logger.LEVEL.INFO, "paperData", "step01写入paperData");
-            jo.setAttribute("data", saveP);
+            jo.setAttribute("data", paperData);
 
             Nature.Model.PAPERDESIGN pd = PAPERDESIGNManager.GetPaperDesign(p.PaperDesign.PaperDesignID);
             sw = new StringWriter();
             serializer.Serialize(sw, pd);
-            string savePD = Convert.ToBase64String(Util.Compress(sw.ToString()));
+            string designData = Convert.ToBase64String(Util.Compress(sw.ToString()));
 
 
-            jo.setAttribute("paperdesign", savePD);
+            jo.setAttribute("paperdesign", designData);
 
 
             string author = string.Empty;
@@ -1156,10 +1153,10 @@ namespace Nature.BLL
             {
                 List<Nature.Model.COURSE> list_course = COURSEManager.GetAllCourses();
 
-                string[] strs = p.Description.Split(',');
-                for (int i = 0; i < strs.Length; i++)
+                string[] courseIDs = p.Description.Split(',');
+                for (int i = 0; i < courseIDs.Length; i++)
 				{
-                    string cid = strs[i];
+                    string cid = courseIDs[i];
 
                     Nature.Model.COURSE course = list_course.Find((Nature.Model.COURSE c) => { return c.CourseID == Convert.ToInt32(cid); });
                     if (course != null)
@@ -1183,12 +1180,12 @@ namespace Nature.BLL
         public static string GetTestSettingPackage(int paperID)
         {
             
-            Model.TestSetting ts = Nature.BLL.TestSettingManager.GetTestSetting(paperID);
+            Model.TestSetting setting = Nature.BLL.TestSettingManager.GetTestSetting(paperID);
 
 
             JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
             StringWriter sw = new StringWriter();
-            serializer.Serialize(sw, ts);
+            serializer.Serialize(sw, setting);
             string package = Convert.ToBase64String(Util.Compress(sw.ToString()));
             sw.Close();
 
@@ -1221,19 +1218,18 @@ namespace Nature.BLL
 
         public static string GetTestStudentPackage(Nature.Model.TestStudent ts)
         {
-            Model.TestSetting s = CacheManager.GetCache_TestSetting(ts.PaperID);
+            Model.TestSetting setting = CacheManager.GetCache_TestSetting(ts.PaperID);
             JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
             StringWriter sw = new StringWriter();
             // In test mode 1 the private paper is cleared before sending, so branches never get a
             // per-student paper in that mode; this also changes the passed object.
-            if (s.TestMode == 1)
+            if (setting.TestMode == 1)
             {
                 ts.HasPrivatePaper = 0;
                 ts.PrivatePaperProblems = "";
             }
             serializer.Serialize(sw, ts);
-            string package = Convert.ToBase64String(Util.Compress(sw.ToString()));
-            return package;
+            return Convert.ToBase64String(Util.Compress(sw.ToString()));
         }
 
         public static bool SyncPaper(string package)
