@@ -69,14 +69,14 @@ namespace Nature.BLL
         }
 
         //解析试题
-        private DataTable dtable;            //指标分类表
+        private DataTable partitionTable;            //指标分类表
         private COURSE course = null;   //课程
 
         public void Parse()
         {
             this.ErrMessage.Clear();
             this.ModelObjects.Clear();
-            dtable = FEATUREPARTITIONManager.GetFeaturePartitionTable();
+            partitionTable = FEATUREPARTITIONManager.GetFeaturePartitionTable();
             int currentProblem = 0;
             ProblemCount = 0;
 
@@ -148,9 +148,9 @@ namespace Nature.BLL
                 }
                 else
                 {
-                    double pt = this.TypePoints[featurePartitionID];
-                    if (model.featureValues.ContainsKey(2)) { model.featureValues[2] = pt; }
-                    else { model.featureValues.Add(2, pt); }
+                    double defaultPoint = this.TypePoints[featurePartitionID];
+                    if (model.featureValues.ContainsKey(2)) { model.featureValues[2] = defaultPoint; }
+                    else { model.featureValues.Add(2, defaultPoint); }
                 }
 
                 ProblemCount++;
@@ -246,7 +246,7 @@ namespace Nature.BLL
                 if (f.Name.Trim() == "分值单位") { continue; }
                 if (f.Type == 1)
                 {
-                    DataRow[] rows = dtable.Select("name='" + problemRow[f.Name].ToString().Trim().Replace("'", "''") + "'");
+                    DataRow[] rows = partitionTable.Select("name='" + problemRow[f.Name].ToString().Trim().Replace("'", "''") + "'");
                     if (rows.Length == 0 && !isnum && problemRow[f.Name].ToString().Trim() != "")
                     {
                         group.ExistError = true;
@@ -276,11 +276,11 @@ namespace Nature.BLL
                             group.groupMain = Txt2HtmlFormat(Convert.ToString(problemRow["共享题干"]).Substring(0, m.Index));
                             noOptionStart = true;
                         }
-                        string unformat = Convert.ToString(problemRow["共享题干"]).Substring(m.Index + m.Length);
+                        string remainingText = Convert.ToString(problemRow["共享题干"]).Substring(m.Index + m.Length);
                         List<string> sub = new List<string>();
                         while (true)
                         {
-                            string format;
+                            string optionText;
                             if (currentOption >= 65 + ext.Numchoices && ext.Numchoices != 0) //当备选项大于最大
                             {
                                 //除非最后一个没有找到开始符？
@@ -302,9 +302,9 @@ namespace Nature.BLL
                                                 quit = true;
                                                 break;
                                             }
-                                            format = Convert.ToString(problemRow["选项" + Convert.ToChar(currentOption)]);
-                                            CheckImage(format);
-                                            if (format == null || format == string.Empty)
+                                            optionText = Convert.ToString(problemRow["选项" + Convert.ToChar(currentOption)]);
+                                            CheckImage(optionText);
+                                            if (optionText == null || optionText == string.Empty)
                                             {
                                                 if (ext.Numchoices != 0)
                                                 {
@@ -331,16 +331,16 @@ namespace Nature.BLL
                                                 string imgUrl1 = this.ReadImages(iRow - 1, tagNames.IndexOf("选项" + Convert.ToChar(currentOption)));
                                                 if (!string.IsNullOrEmpty(imgUrl1))
                                                 {
-                                                    format += "<img src='" + imgUrl1 + "'>";
+                                                    optionText += "<img src='" + imgUrl1 + "'>";
                                                 }
-                                                sub.Add(Txt2HtmlFormat(format));
+                                                sub.Add(Txt2HtmlFormat(optionText));
                                             }
                                         }
                                         else
                                         {
                                             if (quit) { break; }
                                             errMessage = "没有找到备选项" + Convert.ToString(Convert.ToChar(currentOption + 1)) + "！";
-                                            sub.Add(Txt2HtmlFormat(unformat));
+                                            sub.Add(Txt2HtmlFormat(remainingText));
                                             quit = true;
                                         }
                                     }
@@ -353,16 +353,16 @@ namespace Nature.BLL
                                             AppendErrMessage(iRow, errMessage);
                                             break;
                                         }
-                                        string s1 = unformat.Substring(0, m.Index);
-                                        sub.Add(Txt2HtmlFormat(s1));
-                                        unformat = unformat.Substring(m.Index + m.Length);
+                                        string option = remainingText.Substring(0, m.Index);
+                                        sub.Add(Txt2HtmlFormat(option));
+                                        remainingText = remainingText.Substring(m.Index + m.Length);
                                     }
                                 }
                                 else
                                 {
                                     //因为有可能重复，匹配第2位置起
                                     optionStart = optionStart.Replace(Convert.ToChar(currentOption), Convert.ToChar(currentOption + 1));
-                                    m = Regex.Match(unformat, optionStart, RegexOptions.IgnoreCase);
+                                    m = Regex.Match(remainingText, optionStart, RegexOptions.IgnoreCase);
                                     //确实没有找到第2选项
                                     if (!m.Success)
                                     {
@@ -377,9 +377,9 @@ namespace Nature.BLL
                                         else
                                         {
                                             quit = true;
-                                            string s1 = unformat;
-                                            sub.Add(Txt2HtmlFormat(s1));
-                                            unformat = unformat.Substring(m.Index + m.Length);
+                                            string option = remainingText;
+                                            sub.Add(Txt2HtmlFormat(option));
+                                            remainingText = remainingText.Substring(m.Index + m.Length);
                                             errMessage = "没有找到备选项" + Convert.ToString(Convert.ToChar(currentOption));
                                         }
                                     }
@@ -394,9 +394,9 @@ namespace Nature.BLL
                                         }
                                         else
                                         {
-                                            string s1 = unformat.Substring(0, m.Index);
-                                            sub.Add(Txt2HtmlFormat(s1));
-                                            unformat = unformat.Substring(m.Index + m.Length);
+                                            string option = remainingText.Substring(0, m.Index);
+                                            sub.Add(Txt2HtmlFormat(option));
+                                            remainingText = remainingText.Substring(m.Index + m.Length);
                                         }
                                     }
                                 }
@@ -453,7 +453,7 @@ namespace Nature.BLL
             int blanks = 0;
             problem.LegacyProblemID = iRow;
             string main = problemRow["题干"].ToString();
-            if (!(ext.BasicType == 4 || ext.BasicType == 5) && string.IsNullOrEmpty(main))
+            if (!(ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC) && string.IsNullOrEmpty(main))
             {
                 problem.ExistError = true;
                 errMessage = "题干不能为空";
@@ -462,7 +462,7 @@ namespace Nature.BLL
             else
             {
                 problem.Main = main;
-                if ((ext.BasicType == 4 || ext.BasicType == 5) && !ext.ShareGroup && string.IsNullOrEmpty(ext.Definechoices))
+                if ((ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC) && !ext.ShareGroup && string.IsNullOrEmpty(ext.Definechoices))
                 {
                     bool noOptionStart = false;
                     int currentOption = 65; //A
@@ -478,12 +478,12 @@ namespace Nature.BLL
                     {
                         problem.Main = problem.Main + "<img src='" + imgUrl + "'>";
                     }
-                    string unformat = Convert.ToString(problemRow["题干"]).Substring(m.Index + m.Length);
+                    string remainingText = Convert.ToString(problemRow["题干"]).Substring(m.Index + m.Length);
                     List<string> sub = new List<string>();
                     bool isnoSecond = false;
                     while (true)
                     {
-                        string format;
+                        string optionText;
                         if (currentOption >= 65 + ext.Numchoices && ext.Numchoices!=0) //当备选项大于最大
                         {
                             //除非最后一个没有找到开始符？
@@ -505,9 +505,9 @@ namespace Nature.BLL
                                             isnoSecond = true;
                                             break;
                                         }
-                                        format = Convert.ToString(problemRow["选项" + Convert.ToChar(currentOption)]);
-                                        CheckImage(format);
-                                        if (format == null || format == string.Empty)
+                                        optionText = Convert.ToString(problemRow["选项" + Convert.ToChar(currentOption)]);
+                                        CheckImage(optionText);
+                                        if (optionText == null || optionText == string.Empty)
                                         {
                                             if (ext.Numchoices != 0)
                                             {
@@ -534,16 +534,16 @@ namespace Nature.BLL
                                             string imgUrl1 = this.ReadImages(iRow - 1, tagNames.IndexOf("选项" + Convert.ToChar(currentOption)));
                                             if (!string.IsNullOrEmpty(imgUrl1))
                                             {
-                                                format += "<img src='" + imgUrl1 + "'>";
+                                                optionText += "<img src='" + imgUrl1 + "'>";
                                             }
-                                            sub.Add(Txt2HtmlFormat(format));
+                                            sub.Add(Txt2HtmlFormat(optionText));
                                         }
                                     }
                                     else
                                     {
                                         if (isnoSecond) { break; }
                                         errMessage = "没有找到备选项" + Convert.ToString(Convert.ToChar(currentOption + 1)) + "！";
-                                        sub.Add(Txt2HtmlFormat(unformat));
+                                        sub.Add(Txt2HtmlFormat(remainingText));
                                         isnoSecond = true;
                                     }
                                 }
@@ -556,16 +556,16 @@ namespace Nature.BLL
                                         AppendErrMessage(iRow, errMessage);
                                         break;
                                     }
-                                    string s1 = unformat.Substring(0, m.Index);
-                                    sub.Add(Txt2HtmlFormat(s1));
-                                    unformat = unformat.Substring(m.Index + m.Length);
+                                    string option = remainingText.Substring(0, m.Index);
+                                    sub.Add(Txt2HtmlFormat(option));
+                                    remainingText = remainingText.Substring(m.Index + m.Length);
                                 }
                             }
                             else
                             {
                                 //因为有可能重复，匹配第2位置起
                                 optionStart = optionStart.Replace(Convert.ToChar(currentOption), Convert.ToChar(currentOption + 1));
-                                m = Regex.Match(unformat, optionStart, RegexOptions.IgnoreCase);
+                                m = Regex.Match(remainingText, optionStart, RegexOptions.IgnoreCase);
                                 //确实没有找到第2选项
                                 if (!m.Success)
                                 {
@@ -580,9 +580,9 @@ namespace Nature.BLL
                                     else
                                     {
                                         isnoSecond = true;
-                                        string s1 = unformat;
-                                        sub.Add(Txt2HtmlFormat(s1));
-                                        unformat = unformat.Substring(m.Index + m.Length);
+                                        string option = remainingText;
+                                        sub.Add(Txt2HtmlFormat(option));
+                                        remainingText = remainingText.Substring(m.Index + m.Length);
                                         errMessage = "没有找到备选项" + Convert.ToString(Convert.ToChar(currentOption));
                                     }
                                 }
@@ -597,9 +597,9 @@ namespace Nature.BLL
                                     }
                                     else
                                     {
-                                        string s1 = unformat.Substring(0, m.Index);
-                                        sub.Add(Txt2HtmlFormat(s1));
-                                        unformat = unformat.Substring(m.Index + m.Length);
+                                        string option = remainingText.Substring(0, m.Index);
+                                        sub.Add(Txt2HtmlFormat(option));
+                                        remainingText = remainingText.Substring(m.Index + m.Length);
                                     }
                                 }
                             }
@@ -608,7 +608,7 @@ namespace Nature.BLL
                     }
                     problem.Subs = sub.ToArray();
                 }
-                else if (ext.BasicType == 3)
+                else if (ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_FB)
                 {
                     blanks = this.CountBlank(main);
                     string imgUrl = this.ReadImages(iRow - 1, tagNames.IndexOf("题干"));
@@ -636,12 +636,12 @@ namespace Nature.BLL
                 OptionCount = group.Subs.Length;
                 for (int i = 0; i < group.Subs.Length; i++)
                 {
-                    for (int i1 = i + 1; i1 < group.Subs.Length; i1++)
+                    for (int j = i + 1; j < group.Subs.Length; j++)
                     {
-                        if (group.Subs[i] == group.Subs[i1])
+                        if (group.Subs[i] == group.Subs[j])
                         {
                             problem.ExistError = true;
-                            errMessage = "选项" + Convert.ToChar(65 + i) + "与选项" + Convert.ToChar(65 + i1) + "重复；";
+                            errMessage = "选项" + Convert.ToChar(65 + i) + "与选项" + Convert.ToChar(65 + j) + "重复；";
                             AppendErrMessage(iRow, errMessage);
                         }
                     }
@@ -652,12 +652,12 @@ namespace Nature.BLL
                 if (problem.Subs.Length > OptionCount) { OptionCount = problem.Subs.Length; }
                 for (int i = 0; i < problem.Subs.Length; i++)
                 {
-                    for (int i1 = i + 1; i1 < problem.Subs.Length; i1++)
+                    for (int j = i + 1; j < problem.Subs.Length; j++)
                     {
-                        if (problem.Subs[i] == problem.Subs[i1])
+                        if (problem.Subs[i] == problem.Subs[j])
                         {
                             problem.ExistError = true;
-                            errMessage = "选项" + Convert.ToChar(65 + i) + "与选项" + Convert.ToChar(65 + i1) + "重复；";
+                            errMessage = "选项" + Convert.ToChar(65 + i) + "与选项" + Convert.ToChar(65 + j) + "重复；";
                             AppendErrMessage(iRow, errMessage);
                         }
                     }
@@ -677,7 +677,7 @@ namespace Nature.BLL
             }
             else
             {
-                if (ext.BasicType == 4)
+                if (ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC)
                 {
                     
                     answer = this.ProcessOptionKey(answer);
@@ -699,7 +699,7 @@ namespace Nature.BLL
                     problem.key = key;
                     problem.Keys = new string[] { key };
                 }
-                else if (ext.BasicType == 5)
+                else if (ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                 {
                     answer = this.ProcessOptionKey(answer);
                     foreach (char an in answer)
@@ -723,7 +723,7 @@ namespace Nature.BLL
                     problem.key = key;
                     problem.Keys = new string[] { key };
                 }
-                else if (ext.BasicType == 2)
+                else if (ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN)
                 {
                     key = answer;
                     key = Regex.Replace(answer, mSettings.AnswerYN_Y, "1");
@@ -737,7 +737,7 @@ namespace Nature.BLL
                         AppendErrMessage(iRow, errMessage);
                     }
                 }
-                else if (ext.BasicType == 3)
+                else if (ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_FB)
                 {
                     //br整体替换
                     answer = answer.Replace("<br>", "\n\r");
@@ -748,7 +748,7 @@ namespace Nature.BLL
                     problem.key = problem.Keys[0];
                     if (blanks!=keys.Length) { problem.ExistError = true; errMessage = "填空题空格数与答案数不一致"; AppendErrMessage(iRow, errMessage); }
                 }
-                else if (ext.BasicType == 7)
+                else if (ext.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YNR)
                 {
                     key = Regex.Replace(answer, mSettings.AnswerYNR_N, "0");
                     key = Regex.Replace(key, mSettings.AnswerYNR_Y, "1");
@@ -939,16 +939,16 @@ namespace Nature.BLL
             Regex reg = new Regex(@"(?i)<(img|embed|video|audio|obj|table|tr|td|tbody|tfoot|thead|th|sub|sup|b|i|u|s|strong|strike)[^>]*>");
             strText = reg.Replace(strText, new MatchEvaluator(delegate(Match m) { return m.Value.Replace("&nbsp;", " "); }));
 
-            bool bold = false;  //如果未插入任何标记
-            StringBuilder sb1 = new StringBuilder();
+            bool inTag = false;  //如果未插入任何标记
+            StringBuilder html = new StringBuilder();
             for (int i = 0; i < strText.Length; i++)
             {
                 char c = strText[i];
                 if (c == '<')
                 {
                     //对于单标签标记，可以即时跳过
-                    Regex reg1 = new Regex(@"(?i)^</?(img|embed|video|audio|object|br|obj|table|tr|td|tbody|tfoot|thead|th|sub|sup|b|u|i|s|strong|em|strike)[/b]*[^>]*>");
-                    Match m = reg1.Match(strText.Substring(i));
+                    Regex tagRegex = new Regex(@"(?i)^</?(img|embed|video|audio|object|br|obj|table|tr|td|tbody|tfoot|thead|th|sub|sup|b|u|i|s|strong|em|strike)[/b]*[^>]*>");
+                    Match m = tagRegex.Match(strText.Substring(i));
                     if (m.Success)
                     {
                         string tag = m.Groups[1].Value;
@@ -961,43 +961,43 @@ namespace Nature.BLL
                                 int end = strText.IndexOf("</" + tag + ">", i + 1, StringComparison.CurrentCultureIgnoreCase);
                                 if (start != end)
                                 {
-                                    bold = false;
-                                    sb1.Append("&lt;");
+                                    inTag = false;
+                                    html.Append("&lt;");
                                     continue;
                                 }
-                                bold = true;
-                                sb1.Append(c);
+                                inTag = true;
+                                html.Append(c);
                                 continue;
                             }
                         }
-                        bold = true;
-                        sb1.Append(c);
+                        inTag = true;
+                        html.Append(c);
                     }
                     else
                     {
-                        bold = false;
-                        sb1.Append("&lt;");
+                        inTag = false;
+                        html.Append("&lt;");
                     }
                 }
                 else if (c == '>')
                 {
-                    if (bold)
+                    if (inTag)
                     {
-                        sb1.Append(c);
+                        html.Append(c);
                     }
                     else
                     {
-                        sb1.Append("&gt;");
+                        html.Append("&gt;");
                     }
                 }
                 else
                 {
-                    sb1.Append(c);
+                    html.Append(c);
                 }
             }
 
-            strText = sb1.ToString();
-            sb1 = new StringBuilder();
+            strText = html.ToString();
+            html = new StringBuilder();
             bool intable = false;
             bool incell = false;
             for (int i = 0; i < strText.Length; i++)
@@ -1034,9 +1034,9 @@ namespace Nature.BLL
                         continue;
                     }
                 }
-                sb1.Append(c);
+                html.Append(c);
             }
-            return sb1.ToString();
+            return html.ToString();
         }
 
         //读取Excel表格
@@ -1111,13 +1111,13 @@ namespace Nature.BLL
         }
 
         //读取图片
-        public string ReadImages(int iRow, int COL_picture)
+        public string ReadImages(int iRow, int pictureColumn)
         {
 
             List<Aspose.Cells.Drawing.Shape> shapes = new List<Shape>();
             foreach (Shape sh in this.CurSheet.Shapes)
             {
-                if (sh.UpperLeftColumn == COL_picture && sh.UpperLeftRow == iRow + 1)
+                if (sh.UpperLeftColumn == pictureColumn && sh.UpperLeftRow == iRow + 1)
                 {
                     shapes.Add(sh);
                 }
@@ -1125,13 +1125,13 @@ namespace Nature.BLL
             Shape image = null;
             if (shapes.Count > 1)
             {
-                double s = 0.0;
+                double largestArea = 0.0;
                 foreach (Shape sh in shapes)
                 {
                     double area = Convert.ToDouble(sh.Width) * Convert.ToDouble(sh.Height);
-                    if (s < area)
+                    if (largestArea < area)
                     {
-                        s = area;
+                        largestArea = area;
                         image = sh;
                     }
                 }
@@ -1150,10 +1150,10 @@ namespace Nature.BLL
                 options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 string filename = image.UpperLeftRow + "_" + ToFileNamePart(image.Name) + ".png";
                 
-                string filetoimg = HttpContext.Current.Server.MapPath("~/temp") + "\\" + filename;
-                image.ToImage(filetoimg, options);
+                string imagePath = HttpContext.Current.Server.MapPath("~/temp") + "\\" + filename;
+                image.ToImage(imagePath, options);
                 Dictionary<string, byte[]> images = new Dictionary<string, byte[]>();
-                FileStream fs = new FileStream(filetoimg, FileMode.Open, FileAccess.Read);
+                FileStream fs = new FileStream(imagePath, FileMode.Open, FileAccess.Read);
                 byte[] contents = new byte[fs.Length];
                 fs.Read(contents, 0, Convert.ToInt32(fs.Length));
                 fs.Close();
