@@ -34,7 +34,7 @@ namespace Nature.BLL
         /// <returns>Table</returns>
         public static List<COURSE> GetAllCourses()
         {
-            return (List<COURSE>)CacheManager.GetCache_Courses();
+            return CacheManager.GetCache_Courses();
         }
         #endregion
 
@@ -101,9 +101,9 @@ namespace Nature.BLL
         }
         
         public static List<int> GetAdminCourseIDs(int userID) {
-            List<int> list = new List<int>();
+            List<int> courseIDs = new List<int>();
             foreach (DataRow dr in CacheManager.GetCache_CoursesUsers().Select("UserID=" + userID + " and AdminFlag=1")) {
-                list.Add(Convert.ToInt32(dr["CourseID"]));
+                courseIDs.Add(Convert.ToInt32(dr["CourseID"]));
             }
             DataTable groups_users = CacheManager.GetCache_GroupsUsers();
             DataTable cache_CoursesGroups = CacheManager.GetCache_CoursesGroups();
@@ -114,20 +114,20 @@ namespace Nature.BLL
                 list_Groups.Add(gid);
                 foreach (DataRow dr_gc in cache_CoursesGroups.Select("GroupID=" + gid + " and AdminFlag=1")) {
                     int cid = Convert.ToInt32(dr_gc["CourseID"]);
-                    if (!list.Contains(cid)) {
-                        list.Add(cid);
+                    if (!courseIDs.Contains(cid)) {
+                        courseIDs.Add(cid);
                     }
                 }
             }
-            return list;
+            return courseIDs;
         }
 
         public static List<int> GetStudyCourseIDs(int userID)
         {
-            List<int> list = new List<int>();
+            List<int> courseIDs = new List<int>();
             foreach (DataRow dr in CacheManager.GetCache_CoursesUsers().Select("UserID=" + userID + " and StudyFlag=1"))
             {
-                list.Add(Convert.ToInt32(dr["CourseID"]));
+                courseIDs.Add(Convert.ToInt32(dr["CourseID"]));
             }
             DataTable groups_users = CacheManager.GetCache_GroupsUsers();
             DataTable cache_CoursesGroups = CacheManager.GetCache_CoursesGroups();
@@ -140,13 +140,13 @@ namespace Nature.BLL
                 foreach (DataRow dr_gc in cache_CoursesGroups.Select("GroupID=" + gid + " and StudyFlag=1"))
                 {
                     int cid = Convert.ToInt32(dr_gc["CourseID"]);
-                    if (!list.Contains(cid))
+                    if (!courseIDs.Contains(cid))
                     {
-                        list.Add(cid);
+                        courseIDs.Add(cid);
                     }
                 }
             }
-            return list;
+            return courseIDs;
         }
 
         #region ??????????????????
@@ -161,7 +161,7 @@ namespace Nature.BLL
         {
             List<int> liRoleIDs = USERROLEManager.GetRoles(userID);
             USERINFO userinfo = CacheManager.GetCache_UserInfo(userID);
-            if (liRoleIDs.Contains(0))
+            if (liRoleIDs.Contains((int)FixedRole.Administrator))
             {
 
                 List<COURSE> courses = Nature.DAL.COURSEService.GetAllCourses();
@@ -425,15 +425,15 @@ namespace Nature.BLL
 
         public static string GetCourseNames(List<int> courseIDs) {
             List<COURSE> courses = GetAllCourses();
-            List<string> cn = new List<string>();
+            List<string> names = new List<string>();
             foreach (int cid in courseIDs) {
                 COURSE course = courses.Find(c_temp => c_temp.CourseID == cid);
                 if (course != null) {
-                    cn.Add(course.Name);
+                    names.Add(course.Name);
                 }
             }
 
-            return  String.Join(",", cn.ToArray());
+            return  String.Join(",", names.ToArray());
         }
 
         /// <summary>
@@ -551,8 +551,8 @@ namespace Nature.BLL
             {
                 if (fp.Feature.FeatureID == 1)
                 {
-                    List<int> ct = new List<int>(new int[] { 1, 2, 3, 5, 13, 15, 16, 17 });
-                    if (ct.Contains(Convert.ToInt32(fp.Maximum)))
+                    List<int> defaultTypes = new List<int>(new int[] { 1, 2, 3, 5, 13, 15, 16, 17 });
+                    if (defaultTypes.Contains(Convert.ToInt32(fp.Maximum)))
                     {
                         Course_FeaManager.AddCourseFeaturePartitions(courseId, fp.FeaturepartitionID, 0);
                     }
@@ -575,12 +575,12 @@ namespace Nature.BLL
         /// <returns></returns>
         public static bool DelCourse(int courseid)
         {
-            bool res = COURSEService.DelCourse( courseid);
+            bool deleted = COURSEService.DelCourse( courseid);
             
             // ?????????
             System.Web.HttpRuntime.Cache.Remove("all_course_list");
 
-            return res;
+            return deleted;
         }
 
         /// <summary>
@@ -723,20 +723,20 @@ namespace Nature.BLL
                     string cursecode = js_course.getAttribute("coursecode").ToString();
                     DateTime maxUpdated = Convert.ToDateTime(js_course.getAttribute("maxUpdated"));
                     //以下两种码一致,或者[]型且cursecode一致则认为同一门
-                    bool sa_enable = false;
+                    bool isSameCourse = false;
                     if (course.Name.Equals(name))
                     {
-                        sa_enable = true;
+                        isSameCourse = true;
                     }
                     else if (course.Name.Length    >  name.Length &&
                              name.Equals(course.Name.Substring(0, name.Length)) 
                              && course.Name[name.Length] == '[' 
                              && course.Name[course.Name.Length - 1] == ']')
                     {
-                        sa_enable = true;
+                        isSameCourse = true;
                         Logger.Log(Logger.LEVEL.INFO, "HandleOldCourse", "找到相同课程名称，远程name" + name + ",本地name" + course.Name);
                     }
-                    if (sa_enable)
+                    if (isSameCourse)
                     {
                         if (Math.Abs((Convert.ToDateTime(js_local.getAttribute("maxUpdated")) - maxUpdated).TotalDays) < 3)
                         {
@@ -869,9 +869,9 @@ namespace Nature.BLL
                 {
                     string content = (JsonTextParser.ParseText(json_source) as JsonObject).getAttribute("data").ToString();
                     string savePath = HttpContext.Current.Server.MapPath("~/plugin/banks/banks.bin");
-                    byte[] b = Convert.FromBase64String(content);
+                    byte[] banksData = Convert.FromBase64String(content);
                     Nature.Common.FileUtil.SaveFile(savePath,
-                                        b, true);
+                                        banksData, true);
                     Logger.Log(Logger.LEVEL.INFO, "GetCloudCourseList", "从云端下载banks.bin文件");
                 }
             }
@@ -946,7 +946,7 @@ namespace Nature.BLL
             {
                 return null;
             }
-            JsonObject json = null;
+            JsonObject latest = null;
             foreach (JsonObject js_course in json_courses)
             {
                 if (((JsonObject)js_course.getAttribute("coursecode")).ToString().Substring(0, 4) == coursecode.Substring(0, 4))
@@ -955,11 +955,11 @@ namespace Nature.BLL
                     if (revision >= courseCode_Revision)
                     {
                         courseCode_Revision = revision;
-                        json = js_course;
+                        latest = js_course;
                     }
                 }
             }
-            return json;
+            return latest;
         }
 
         private static COURSE GetLocalNewCourse(string coursecode, List<JsonObject> cloud_courses) {
