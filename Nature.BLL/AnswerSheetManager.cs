@@ -200,14 +200,14 @@ namespace Nature.BLL
         {
             // The answer is saved before the log is written, and the logging result is ignored;
             // the caller only sees whether the answer save succeeded.
-            bool b = AnswerSheetService.SaveAnswer(answer);
+            bool saved = AnswerSheetService.SaveAnswer(answer);
             // Logging happens only when the config value is exactly the string "1"; any other
             // value, or a missing setting, skips the answer log.
             if ("1".Equals(ConfigManager.GetConfig("Enable_AnswerLog")))
             {
                 AnswerSheetService.SaveAnswerLog(answer.PaperID, answer.StudentUserID, answer.ProblemID);
             }
-            return b;
+            return saved;
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace Nature.BLL
 
             // The user log is written whatever the service returns, so a failed approval still
             // leaves a log entry.
-            bool b = AnswerSheetService.ApplyAdjustStudentFinalScore(paperID, teacherUserID, studentUserID, isApprove);
+            bool applied = AnswerSheetService.ApplyAdjustStudentFinalScore(paperID, teacherUserID, studentUserID, isApprove);
             string hostip = string.Empty;
             // HttpContext.Current is null outside a web request, such as in background jobs; the
             // host IP is then logged as an empty string.
@@ -276,7 +276,7 @@ namespace Nature.BLL
                 hostip = System.Web.HttpContext.Current.Request.UserHostAddress;
             }
             USERLOGManager.InsertUserLog(teacherUserID, DateTime.Now, hostip, UserLogAction.ScoreAdmin_ApplyAdjustScore, msg, logdetail);
-            return b;
+            return applied;
         }
 
         public static bool InsertAnswer(AnswerCache answer)

@@ -15,9 +15,9 @@ namespace Nature.BLL
         {
             // The cached list is removed after every write, even when the write fails, so the next
             // read reloads it from the database.
-            bool b = AttendancePlaceService.AddAttendancePlace(place);
+            bool added = AttendancePlaceService.AddAttendancePlace(place);
             CacheManager.Remove("list_attendance_place");
-            return b;
+            return added;
         }
         /// <summary>
         /// 获取签到区域列表
@@ -36,9 +36,9 @@ namespace Nature.BLL
         /// <returns></returns>
         public static bool UpdateAttendancePlace(AttendancePlace place)
         {
-            bool b = AttendancePlaceService.UpdateAttendancePlace(place);
+            bool updated = AttendancePlaceService.UpdateAttendancePlace(place);
             CacheManager.Remove("list_attendance_place");
-            return b;
+            return updated;
         }
         /// <summary>
         /// 删除签到区域
@@ -47,9 +47,9 @@ namespace Nature.BLL
         /// <returns></returns>
         public static bool DelAttendancePlace(int placeID)
         {
-            bool b = AttendancePlaceService.DelAttendancePlace(placeID);
+            bool deleted = AttendancePlaceService.DelAttendancePlace(placeID);
             CacheManager.Remove("list_attendance_place");
-            return b;
+            return deleted;
         }
 
    
