@@ -31,38 +31,38 @@ namespace Nature.BLL.Export
         public static string ExportExamScoreSheet_Filed(int paperID)
         {
             #region 加载默认导出字段
-            string filed = string.Empty;
-            if (string.IsNullOrEmpty(filed))
+            string fieldsJson = string.Empty;
+            if (string.IsNullOrEmpty(fieldsJson))
             {
-                filed = "[\"userName\",\"trueName\",\"userCode\",\"groupNames\",\"getScore\",\"lastScore\",\"isPass\",\"status\",\"arrangeName\",\"usedTime\",\"curPosition\",\"loginTime\",\"postTime\"]";
+                fieldsJson = "[\"userName\",\"trueName\",\"userCode\",\"groupNames\",\"getScore\",\"lastScore\",\"isPass\",\"status\",\"arrangeName\",\"usedTime\",\"curPosition\",\"loginTime\",\"postTime\"]";
             }
 
             // The match includes the trailing comma, so it only hits when "getScore" is not the
             // last item. One score column becomes two, e.g. [..,"getScore","lastScore",..] turns
             // into [..,"maxScore","firstScore","lastScore",..].
-            filed = filed.Replace("\"getScore\",", "\"maxScore\",\"firstScore\",");
-            // "IP" has no entry in smdic, so its header text stays "IP".
-            filed = filed.Replace("\"curPosition\",", "\"curPosition\",\"IP\",");
+            fieldsJson = fieldsJson.Replace("\"getScore\",", "\"maxScore\",\"firstScore\",");
+            // "IP" has no entry in fieldTitles, so its header text stays "IP".
+            fieldsJson = fieldsJson.Replace("\"curPosition\",", "\"curPosition\",\"IP\",");
 
-            var fieldJsonArray = JsonTextParser.ParseText(filed) as JsonArray;
+            var fieldJsonArray = JsonTextParser.ParseText(fieldsJson) as JsonArray;
 
             // Keys must equal the field names in the JSON list. A key that is not found leaves the
             // raw field name as the header. Dictionary.Add throws on a repeated key.
-            Dictionary<string, string> smdic = new Dictionary<string, string>();
-            smdic.Add("userName", "登录名");
-            smdic.Add("trueName", "真实姓名");
-            smdic.Add("userCode", "学号");
-            smdic.Add("groupNames", "用户组");
-            smdic.Add("maxScore", "最终成绩");
-            smdic.Add("firstScore", "首次成绩");
-            smdic.Add("lastScore", "补考成绩");
-            smdic.Add("isPass", "是否及格");
-            smdic.Add("status", "考试状态");
-            smdic.Add("arrangeName", "批次名称");
-            smdic.Add("usedTime", "答题时长");
-            smdic.Add("loginTime", "登录时间");
-            smdic.Add("postTime", "提交时间");
-            smdic.Add("curPosition", "座位IP");
+            Dictionary<string, string> fieldTitles = new Dictionary<string, string>();
+            fieldTitles.Add("userName", "登录名");
+            fieldTitles.Add("trueName", "真实姓名");
+            fieldTitles.Add("userCode", "学号");
+            fieldTitles.Add("groupNames", "用户组");
+            fieldTitles.Add("maxScore", "最终成绩");
+            fieldTitles.Add("firstScore", "首次成绩");
+            fieldTitles.Add("lastScore", "补考成绩");
+            fieldTitles.Add("isPass", "是否及格");
+            fieldTitles.Add("status", "考试状态");
+            fieldTitles.Add("arrangeName", "批次名称");
+            fieldTitles.Add("usedTime", "答题时长");
+            fieldTitles.Add("loginTime", "登录时间");
+            fieldTitles.Add("postTime", "提交时间");
+            fieldTitles.Add("curPosition", "座位IP");
             #endregion
 
             #region 取得用户属性说明
@@ -74,35 +74,35 @@ namespace Nature.BLL.Export
                 db.MakeInParam("paperid",paperID)
             };
             // A NULL or missing BranchGroupID is read as 0.
-            int bgid = Convert.ToInt32(DBUtil.DB2Value(db.ExecuteScalar(sqlStr, parms), 0));
+            int branchGroupID = Convert.ToInt32(DBUtil.DB2Value(db.ExecuteScalar(sqlStr, parms), 0));
 
 
-            List<UserDetailFields> Fields = UserDetailsManager.GetUserDetailFieldsByBranchGroupID(bgid);
-            foreach (UserDetailFields item in Fields)
+            List<UserDetailFields> detailFields = UserDetailsManager.GetUserDetailFieldsByBranchGroupID(branchGroupID);
+            foreach (UserDetailFields item in detailFields)
             {
                 int id = item.FieldID;
                 // The "field_" + FieldID key must match the later "field_" branch and the column
                 // names in the user display table. If two fields share an id, Add throws.
-                smdic.Add("field_" + id, item.Name);
+                fieldTitles.Add("field_" + id, item.Name);
             }
             #endregion
 
             #region 第一行,标头行
             // Headers follow the JSON list order and skip empty names, as the row loop does, so
             // header and value columns stay in the same order.
-            List<string> xlsArray = new List<string>();
+            List<string> headers = new List<string>();
             foreach (var item in fieldJsonArray.Items)
             {
                 var field = item.ToString();
                 if (!string.IsNullOrEmpty(field))
                 {
                     string fieldTitle = field;
-                    if (smdic.ContainsKey(field))
+                    if (fieldTitles.ContainsKey(field))
                     {
-                        fieldTitle = smdic[field];
+                        fieldTitle = fieldTitles[field];
                     }
 
-                    xlsArray.Add(fieldTitle);
+                    headers.Add(fieldTitle);
                 }
             }
             #endregion
@@ -121,26 +121,26 @@ namespace Nature.BLL.Export
                 passScore = checkPaperInfo.PassingScore;
             }
 
-            List<int> studentIDS = new List<int>();
+            List<int> studentIDs = new List<int>();
             foreach (DataRow item in dt.Rows)
             {
-                studentIDS.Add(Convert.ToInt32(item["StudentUserID"]));
+                studentIDs.Add(Convert.ToInt32(item["StudentUserID"]));
             }
             // One batched lookup for all students, used for group names and custom profile fields.
-            var udt = USERManager.GetUserDisplayFieldsByUserIDs(studentIDS);
+            var userFields = USERManager.GetUserDisplayFieldsByUserIDs(studentIDs);
             #region 行数据
             ExcelBuilder xls = new ExcelBuilder();
             xls.InsertSheet("成绩单");
-            xls.InsertRow(xlsArray.ToArray());
+            xls.InsertRow(headers.ToArray());
             foreach (DataRow item in dt.Rows)
             {
                 string field = string.Empty;
-                object strValue = string.Empty;
+                object cellValue = string.Empty;
                 List<object> fieldValues = new List<object>();
 
                 // Matches this student's row in the lookup table. Group and custom values are
                 // taken from the first match only.
-                var udrs = udt.Select("UserID=" + item["StudentUserID"].ToString());
+                var userRows = userFields.Select("UserID=" + item["StudentUserID"].ToString());
 
                 //先计算分数和状态
                 var scoreAndStatus = GetScoreAndStatus(item, passScore);
@@ -148,9 +148,9 @@ namespace Nature.BLL.Export
                 // A column present in the score table wins over every named branch below. For
                 // example, a "status" column in dt would be written raw instead of the computed
                 // status.
-                foreach (var itemfiled in fieldJsonArray.Items)
+                foreach (var fieldItem in fieldJsonArray.Items)
                 {
-                    field = itemfiled.ToString();
+                    field = fieldItem.ToString();
                     if (!string.IsNullOrEmpty(field))
                     {
                         if (dt.Columns.Contains(field))
@@ -173,52 +173,52 @@ namespace Nature.BLL.Export
                                 string reg = @"((^[0]|^-[0]{1})|(^[1-9][0-9]*|^-[1-9][0-9]*))([.]{1}[0-9]*){0,1}$";
                                 if (Regex.IsMatch(scoreStr, reg))
                                 {
-                                    strValue = Convert.ToDecimal(scoreStr);
+                                    cellValue = Convert.ToDecimal(scoreStr);
                                 }
                                 else
                                 {
-                                    strValue = scoreStr;
+                                    cellValue = scoreStr;
                                 }
 
                             }
                             else if (field.Trim().Equals("firstScore", StringComparison.CurrentCultureIgnoreCase) || field.Trim().Equals("maxScore", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 // 特殊处理公式成绩字段
-                                strValue = DBUtil.DB2Value(item[field], string.Empty).ToString();
+                                cellValue = DBUtil.DB2Value(item[field], string.Empty).ToString();
                                 // Same number pattern as the retake score. A non-matching value is
                                 // written as its string.
                                 string reg = @"((^[0]|^-[0]{1})|(^[1-9][0-9]*|^-[1-9][0-9]*))([.]{1}[0-9]*){0,1}$";
-                                if (Regex.IsMatch(strValue.ToString(), reg))
+                                if (Regex.IsMatch(cellValue.ToString(), reg))
                                 {
-                                    strValue = Convert.ToDecimal(strValue);
+                                    cellValue = Convert.ToDecimal(cellValue);
                                 }
                             }
                             else if ("userName".Equals(field) || "userCode".Equals(field))
                             {
                                 // 过滤掉账号和学号中的组织信息
-                                strValue = USERManager.RemoveBranchCodePrefix(DBUtil.DB2Value(item[field], string.Empty).ToString());
+                                cellValue = USERManager.RemoveBranchCodePrefix(DBUtil.DB2Value(item[field], string.Empty).ToString());
                             }
                             else
                             {
-                                strValue = DBUtil.DB2Value(item[field], string.Empty).ToString();
+                                cellValue = DBUtil.DB2Value(item[field], string.Empty).ToString();
                             }
-                            fieldValues.Add(strValue);
+                            fieldValues.Add(cellValue);
 
 
                         }
                         else if (field.Trim().Contains("groupNames"))
                         {
-                            if (udrs.Length > 0)
+                            if (userRows.Length > 0)
                             {
-                                strValue = GROUPUSERManager.GetGroupNames(DBUtil.DB2Value(udrs[0]["groupIDs"], "").ToString(), true);
+                                cellValue = GROUPUSERManager.GetGroupNames(DBUtil.DB2Value(userRows[0]["groupIDs"], "").ToString(), true);
                             }
 
-                            fieldValues.Add(strValue);
+                            fieldValues.Add(cellValue);
                         }
                         else if (field.Trim() == "arrangeName")
                         {
-                            strValue = DBUtil.DB2Value(item["TestArrangeName"], string.Empty).ToString();
-                            fieldValues.Add(strValue);
+                            cellValue = DBUtil.DB2Value(item["TestArrangeName"], string.Empty).ToString();
+                            fieldValues.Add(cellValue);
                         }
                         else if (field.Trim() == "usedTime")
                         {
@@ -246,19 +246,19 @@ namespace Nature.BLL.Export
                         else if (field.Trim().Contains("field_"))
                         {
                             //用户信息的支持
-                            if (udrs.Length > 0)
+                            if (userRows.Length > 0)
                             {
                                 // Custom profile values are read from the lookup row by the same
                                 // "field_" + id column name.
-                                strValue = Convert.ToString(DBUtil.DB2Value(udrs[0][field], string.Empty));
+                                cellValue = Convert.ToString(DBUtil.DB2Value(userRows[0][field], string.Empty));
                             }
-                            fieldValues.Add(strValue);
+                            fieldValues.Add(cellValue);
                         }
                         else if (field.Trim() == "isPass")
                         {
                             // 是否及格特殊处理
-                            strValue = Convert.ToBoolean(scoreAndStatus[3]) ? "及格" : "不及格";
-                            fieldValues.Add(strValue);
+                            cellValue = Convert.ToBoolean(scoreAndStatus[3]) ? "及格" : "不及格";
+                            fieldValues.Add(cellValue);
 
                         }
                     }
@@ -273,18 +273,18 @@ namespace Nature.BLL.Export
             #endregion
 
             //下载word文件名
-            string wordFileName = ExportUtil.FilterFileName(PaperManager.GetPaper(paperID).Name) + "_成绩单.xlsx";
+            string fileName = ExportUtil.FilterFileName(PaperManager.GetPaper(paperID).Name) + "_成绩单.xlsx";
             // Output goes to the "export" folder under the ServerPath setting, which is created on
             // first use.
-            string filedir = ConfigManager.GetConfig("ServerPath") + "\\export";
-            if (!Directory.Exists(filedir))
+            string exportDir = ConfigManager.GetConfig("ServerPath") + "\\export";
+            if (!Directory.Exists(exportDir))
             {
-                Directory.CreateDirectory(filedir);
+                Directory.CreateDirectory(exportDir);
             }
 
-            xls.SaveAs(filedir, wordFileName, false);
+            xls.SaveAs(exportDir, fileName, false);
             // Returns the full path of the saved file.
-            return Path.Combine(filedir, wordFileName);
+            return Path.Combine(exportDir, fileName);
         }
 
         /// <summary>
