@@ -239,9 +239,9 @@ namespace Nature.BLL
             #region 增加考试消息
             // Messages go to the students from GetArrangeStudents, not to the TestStudent list, so
             // the two sets may differ.
-            List<UserStudentsInfo> list = TestPaperStudentsService.GetArrangeStudents(arrangeID);
+            List<UserStudentsInfo> arrangeStudents = TestPaperStudentsService.GetArrangeStudents(arrangeID);
             //获取学生ID
-            foreach (UserStudentsInfo si in list)
+            foreach (UserStudentsInfo si in arrangeStudents)
             {
                 ExamMessage message = new ExamMessage();
                 message.EventID = eventid;
@@ -273,16 +273,16 @@ namespace Nature.BLL
         {
 
             #region 提前结束考试
-            TestArrange xta = TestArrangeService.GetTestArrangeByID(arrangeID);
+            TestArrange arrange = TestArrangeService.GetTestArrangeByID(arrangeID);
             // An unknown arrangement returns false before the end time is changed.
-            if (xta == null)
+            if (arrange == null)
                 return false;
             //更新考试结束时间，和是否已经结束
             ExamControlService.UpdateTestArrangeTimeAndAlredy(arrangeID);
 
 
             #region 增加日志
-            List<TestStudent> stlist = ExamControlManager.GetTestStudentList(arrangeID);
+            List<TestStudent> students = ExamControlManager.GetTestStudentList(arrangeID);
             ExamLog log = new ExamLog();
             log.EventType = ExamLog.EnumType.EndNow.ToString();
             log.Position = position;
@@ -293,9 +293,9 @@ namespace Nature.BLL
             int paperID = TestArrangeService.GetPaperIDByTestArrangeID(arrangeID);
 
             var studentUserIDs = string.Empty;
-            foreach (TestStudent temp in stlist)
+            foreach (TestStudent student in students)
             {
-                studentUserIDs += temp.StudentUserID + ",";
+                studentUserIDs += student.StudentUserID + ",";
             }
             // Builds a comma list with no trailing comma. Students 7 and 9 give "7,9", and an
             // empty list gives "".
@@ -311,9 +311,9 @@ namespace Nature.BLL
             #endregion
 
             #region 增加考试消息
-            List<UserStudentsInfo> list = TestPaperStudentsService.GetArrangeStudents(arrangeID);
+            List<UserStudentsInfo> arrangeStudents = TestPaperStudentsService.GetArrangeStudents(arrangeID);
             //获取学生ID
-            foreach (UserStudentsInfo si in list)
+            foreach (UserStudentsInfo si in arrangeStudents)
             {
                 ExamMessage message = new ExamMessage();
                 message.EventID = eventid;
@@ -364,20 +364,20 @@ namespace Nature.BLL
             log.TestArrangeID = arrangeID;
             int paperID = 0;
             var studentUserIDs = string.Empty;
-            foreach (TestStudent temp in stuList)
+            foreach (TestStudent student in stuList)
             {
                 // paperID ends up as the last student's PaperID, so this relies on every student
                 // in the arrangement sitting the same paper.
-                paperID = temp.PaperID;
-                studentUserIDs += temp.StudentUserID + ",";
+                paperID = student.PaperID;
+                studentUserIDs += student.StudentUserID + ",";
             }
             log.StudentUserIDs = studentUserIDs.TrimEnd(',');
 
             //修改考试结束时间
-            DateTime eTime = Convert.ToDateTime(ta.TestEndTime).AddMinutes(minutes);
+            DateTime newEndTime = Convert.ToDateTime(ta.TestEndTime).AddMinutes(minutes);
             // The new end time is the old end time plus minutes; for example, 10:00 plus 15 gives
             // 10:15. minutes is not range-checked here.
-            TestArrangeService.UpdateArrangeAddTime(arrangeID, minutes,eTime);
+            TestArrangeService.UpdateArrangeAddTime(arrangeID, minutes,newEndTime);
 
             log.PaperID = paperID;
             // EventMessage and each student Message carry the bare minute count, for example "15",
@@ -391,9 +391,9 @@ namespace Nature.BLL
             #endregion
 
             #region 增加考试消息
-            List<UserStudentsInfo> list = TestPaperStudentsService.GetArrangeStudents(arrangeID);
+            List<UserStudentsInfo> arrangeStudents = TestPaperStudentsService.GetArrangeStudents(arrangeID);
             //获取学生ID
-            foreach (UserStudentsInfo si in list)
+            foreach (UserStudentsInfo si in arrangeStudents)
             {
                 ExamMessage message = new ExamMessage();
                 message.EventID = eventid;
