@@ -217,7 +217,7 @@ namespace Nature.BLL
 
             }
             //做分支判断   可添加分支配置数据
-            Dictionary<string, string> entities = entities = CacheManager.GetCache_SystemConfig();
+            Dictionary<string, string> entities = CacheManager.GetCache_SystemConfig();
             if (entities.ContainsKey(configName))
             {
                 return entities[configName];
@@ -370,7 +370,7 @@ namespace Nature.BLL
 
             }
             //做分支判断   可添加分支配置数据
-            Dictionary<string, string> entities = entities = CacheManager.GetCache_SystemConfig();
+            Dictionary<string, string> entities = CacheManager.GetCache_SystemConfig();
             if (entities.ContainsKey(configName))
             {
                 return entities[configName];
