@@ -148,13 +148,13 @@ namespace Nature.BLL
         /// <summary>
         /// 将List数组转换未字符串格式。如：1,2,3,4
         /// </summary>
-        /// <param name="array"></param>
+        /// <param name="values"></param>
         /// <returns></returns>
-        public static string ListToString(List<int> array)
+        public static string ListToString(List<int> values)
         {
             // Empty list gives "". [1,2,3] gives "1,2,3".
             string result = "";
-            foreach (int i in array)
+            foreach (int i in values)
             {
                 result += i.ToString() + ",";
             }
@@ -195,14 +195,14 @@ namespace Nature.BLL
             byte[] bytes = Encoding.UTF8.GetBytes(input);
             bytes = md5Hasher.ComputeHash(bytes);
             // Create a new Stringbuilder to collect the bytes and create a string.
-            StringBuilder s = new StringBuilder();
+            StringBuilder hex = new StringBuilder();
             foreach (byte b in bytes)
             {
                 // Each byte becomes two lowercase hex digits, so the result is always 32
                 // characters.
-                s.Append(b.ToString("x2").ToLower());
+                hex.Append(b.ToString("x2").ToLower());
             }
-            return s.ToString();
+            return hex.ToString();
         }
 
         /// <summary>
@@ -215,12 +215,12 @@ namespace Nature.BLL
             System.Security.Cryptography.MD5CryptoServiceProvider md5Hasher = new System.Security.Cryptography.MD5CryptoServiceProvider();
             byte[] bytes = md5Hasher.ComputeHash(data);
             // Create a new Stringbuilder to collect the bytes and create a string.
-            StringBuilder s = new StringBuilder();
+            StringBuilder hex = new StringBuilder();
             foreach (byte b in bytes)
             {
-                s.Append(b.ToString("x2").ToLower());
+                hex.Append(b.ToString("x2").ToLower());
             }
-            return s.ToString();
+            return hex.ToString();
         }
 
         #region 记录时间点
@@ -288,10 +288,10 @@ namespace Nature.BLL
         /// <returns></returns>
         public static bool ConvertToBool(string value)
         {
-            bool outPut = false;
+            bool parsed = false;
             // Only "true"/"false" are accepted, in any case. Null and other text give false.
-            if (bool.TryParse(value, out outPut))
-                return outPut;
+            if (bool.TryParse(value, out parsed))
+                return parsed;
             else
                 return false;
         }
@@ -311,31 +311,31 @@ namespace Nature.BLL
         /// <summary>
         /// 将字符串数组转成指定数量个为一批的列表
         /// </summary>
-        /// <param name="arr"></param>
-        /// <param name="num"></param>
+        /// <param name="items"></param>
+        /// <param name="batchSize"></param>
         /// <returns></returns>
-        public static List<string> CreateBatchList(string[] arr, int num)
+        public static List<string> CreateBatchList(string[] items, int batchSize)
         {
-            // Example: 5 items with num 2 give "a,b", "c,d", "e". An empty array gives an empty
-            // list. With num 0 or less, count never matches and everything lands in one final
+            // Example: 5 items with batchSize 2 give "a,b", "c,d", "e". An empty array gives an empty
+            // list. With batchSize 0 or less, count never matches and everything lands in one final
             // entry.
             List<string> result = new List<string>();
-            string tmp = string.Empty;
+            string batch = string.Empty;
             int count = 0;
-            for (int i = 0; i < arr.Length; i++)
+            for (int i = 0; i < items.Length; i++)
             {
                 count++;
-                tmp += arr[i] + ",";
-                if (count == num)
+                batch += items[i] + ",";
+                if (count == batchSize)
                 {
-                    result.Add(tmp.TrimEnd(','));
-                    tmp = string.Empty;
+                    result.Add(batch.TrimEnd(','));
+                    batch = string.Empty;
                     count = 0;
                     continue;
                 }
-                else if (i == arr.Length - 1)
+                else if (i == items.Length - 1)
                 {
-                    result.Add(tmp.TrimEnd(','));
+                    result.Add(batch.TrimEnd(','));
                 }
             }
             return result;
