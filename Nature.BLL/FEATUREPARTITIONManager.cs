@@ -208,11 +208,11 @@ namespace Nature.BLL
         /// <summary>
         /// 删除属性分区
         /// </summary>
-        /// <param name="featuretitionID">属性ID</param>
+        /// <param name="featurePartitionID">属性ID</param>
         /// <returns>是否删除成功</returns>
-        public static bool DelFeaturePartition(int featuretitionID)
+        public static bool DelFeaturePartition(int featurePartitionID)
         { 
-            return FEATUREPARTITIONService.DelFeaturePartition(featuretitionID);
+            return FEATUREPARTITIONService.DelFeaturePartition(featurePartitionID);
         }
         /// <summary>
         /// 删除知识结构分区值

@@ -45,8 +45,8 @@ namespace Nature.BLL
             List<int> gids = new List<int>();
             if (!string.IsNullOrEmpty(groupIDs))
             {
-                string[] arr = groupIDs.Split(',');
-                foreach (string s in arr)
+                string[] idTexts = groupIDs.Split(',');
+                foreach (string s in idTexts)
                 {
                     gids.Add(Convert.ToInt32(s));
                 }
@@ -148,8 +148,8 @@ namespace Nature.BLL
                 List<int> list_groupIDs= new List<int>();
                 if (!string.IsNullOrEmpty(groupIDs))
                 {
-                    string[] arr = groupIDs.Split(',');
-                    foreach (string s in arr)
+                    string[] idTexts = groupIDs.Split(',');
+                    foreach (string s in idTexts)
                     {
                         list_groupIDs.Add(Convert.ToInt32(s));
                     }
@@ -174,34 +174,34 @@ namespace Nature.BLL
             // GetRightItem(userID, 1) holds, all their descendants are added too.
             List<int> myRoles = USERROLEManager.GetRoles(teacherUserID);
             List<GROUPINFO> groups = CacheManager.GetCache_Groups();
-            if (myRoles.Contains(0))
+            if (myRoles.Contains((int)FixedRole.Administrator))
             {
-                List <int > arr=new List<int>();
+                List <int > groupIDs=new List<int>();
                 foreach (GROUPINFO g in groups)
                 {
-                    arr.Add(g.GroupID);                    
+                    groupIDs.Add(g.GroupID);                    
                 }
-                return arr;
+                return groupIDs;
             }
             else
             {
-                List<int> arr = GROUPUSERService.GetGroupsByUserID(teacherUserID);
-                if (Right.GetRightItem(teacherUserID, 1))
+                List<int> groupIDs = GROUPUSERService.GetGroupsByUserID(teacherUserID);
+                if (Right.GetRightItem(teacherUserID, (int)RIGHTITEM.USER_ADMIN))
                 {
-                    // Copies first so the loop below can add to tmpArr while reading the original
+                    // Copies first so the loop below can add to withChildren while reading the original
                     // list. Overlapping subtrees can leave duplicate IDs.
-                    List<int> tmpArr = new List<int>();
-                    foreach (int gid in arr)
+                    List<int> withChildren = new List<int>();
+                    foreach (int gid in groupIDs)
                     {
-                        tmpArr.Add(gid);
+                        withChildren.Add(gid);
                     }
-                    foreach (int gid in arr)
+                    foreach (int gid in groupIDs)
                     {
-                        ListAddChildren(gid, tmpArr, groups);
+                        ListAddChildren(gid, withChildren, groups);
                     }
-                    arr = tmpArr;
+                    groupIDs = withChildren;
                 }                
-                return arr;
+                return groupIDs;
             }
         }
 
@@ -237,14 +237,14 @@ namespace Nature.BLL
         /// </summary>
         public static bool AddGroupUser(int groupID, int userID)
         {
-            bool flag = GROUPUSERService.AddGroupUser(groupID, userID);
+            bool added = GROUPUSERService.AddGroupUser(groupID, userID);
             DataRow[] dr = CacheManager.GetCache_USERS().Select("userID=" + userID);
             if (dr.Length > 0)
             {
-                List<int> grouparr = GROUPUSERService.GetGroupsByUserID(userID);
-                dr[0]["GroupIDs"] = Util.Join(grouparr);
+                List<int> groupIDs = GROUPUSERService.GetGroupsByUserID(userID);
+                dr[0]["GroupIDs"] = Util.Join(groupIDs);
             }
-            return flag;
+            return added;
         }
         public static bool DelGroupUserByUserID(int userID)
         {
