@@ -112,20 +112,20 @@ namespace Nature.BLL
         /// </summary>
         public static int FindAndCreateGroup(string groupPath, int parentGroupID, bool isCreate)
         {
-            string[] arrGroup = groupPath.Split('\\', '/');
-            int iTmp = 0;
-            foreach (string strGroupName in arrGroup)
+            string[] segments = groupPath.Split('\\', '/');
+            int foundID = 0;
+            foreach (string strGroupName in segments)
             {
-                iTmp = FindGroup(parentGroupID, strGroupName.Trim(), isCreate);
-                if (iTmp == -1)
+                foundID = FindGroup(parentGroupID, strGroupName.Trim(), isCreate);
+                if (foundID == -1)
                 {
                     return -1;
                 }
                 // The parent advances only after a segment resolves, so the result is the ID of
                 // the last segment.
-                parentGroupID = iTmp;
+                parentGroupID = foundID;
             }
-            return iTmp;
+            return foundID;
 
         }
         /// <summary>
@@ -184,11 +184,11 @@ namespace Nature.BLL
             string groupPaths = string.Empty;
             if (!string.IsNullOrEmpty(groupIDs))
             {
-                string[] arrGroup = groupIDs.Split(',');
+                string[] idTexts = groupIDs.Split(',');
                 List<GROUPINFO> groups = CacheManager.GetCache_Groups();
-                for (int i = 0; i < arrGroup.Length; i++)
+                for (int i = 0; i < idTexts.Length; i++)
                 {
-                    string groupPath = GetGroupPath(Convert.ToInt32(arrGroup[i]), groups);
+                    string groupPath = GetGroupPath(Convert.ToInt32(idTexts[i]), groups);
                     groupPaths += "|" + groupPath;
                 }
                 // Only the leading separator added before the first path is stripped; trailing or
