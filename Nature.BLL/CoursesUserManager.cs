@@ -33,7 +33,7 @@ namespace Nature.BLL
         {
             // Flag 1 marks the row as a course administrator. It is the same flag that
             // ModifyCourseUser accepts as adminFlag.
-            return CoursesUserService.AddCourseUser(userID, courseID, 1);
+            return CoursesUserService.AddCourseUser(userID, courseID, (int)CourseRole.管理员);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Nature.BLL
         {
             // Flag 0 marks the row as a student. An admin row and a student row differ only in
             // this value.
-            return CoursesUserService.AddCourseUser(userID, courseID, 0);
+            return CoursesUserService.AddCourseUser(userID, courseID, (int)CourseRole.学生);
         }
 
         public static bool AuthorizeCourseUser(int userID, int courseID)
