@@ -63,9 +63,9 @@ namespace Nature.BLL
         /// <summary>
         /// Overload whose bool is handed to the service as it stands.
         /// </summary>
-        public static List<FEATURE> GetFeaturesByCouID(int couid, bool falg)
+        public static List<FEATURE> GetFeaturesByCouID(int couid, bool positiveIDsOnly)
         {
-            return Course_FeaService.GetFeaturesByCouID(couid, falg);
+            return Course_FeaService.GetFeaturesByCouID(couid, positiveIDsOnly);
         }
 
         /// <summary>
@@ -135,13 +135,13 @@ namespace Nature.BLL
         {
             // One full partition list is read here and used for both passes below.
             List<FEATUREPARTITION> fp_list = FEATUREPARTITIONManager.GetAllFeaturePartitions();
-            foreach (FEATUREPARTITION temp in fp_list)
+            foreach (FEATUREPARTITION partition in fp_list)
             {
                 // First pass: every partition whose feature ID is at most 4, except feature 1, is
                 // linked to the course in full.
-                if (temp.Feature.FeatureID != 1 && temp.Feature.FeatureID <= 4)
+                if (partition.Feature.FeatureID != 1 && partition.Feature.FeatureID <= 4)
                 {
-                    AddCourseFeaturePartitions(courseID, temp.FeaturepartitionID, 0.0f);
+                    AddCourseFeaturePartitions(courseID, partition.FeaturepartitionID, 0.0f);
                 }
             }
             // Second pass: for feature 1, only the partition IDs listed in this setting are
@@ -153,8 +153,8 @@ namespace Nature.BLL
                 // are harmless because Convert.ToInt32 accepts leading and trailing white space.
                 strConfig = "1, 2, 3, 5, 13, 15, 16, 17";
             }
-            string[] arrFpids = strConfig.Split(',');
-            foreach (string fpid in arrFpids)
+            string[] fpidTexts = strConfig.Split(',');
+            foreach (string fpid in fpidTexts)
             {
                 FEATUREPARTITION fp_item = fp_list.Find(
                     delegate(FEATUREPARTITION fp_temp) { return fp_temp.Feature.FeatureID == 1 && fp_temp.FeaturepartitionID == System.Convert.ToInt32(fpid); });
@@ -191,12 +191,12 @@ namespace Nature.BLL
         /// <summary>
         /// 通过课程ID和特征划分ID删除关联关系
         /// </summary>
-        /// <param name="courid"></param>
-        /// <param name="parid"></param>
+        /// <param name="courseID"></param>
+        /// <param name="partitionID"></param>
         /// <returns></returns>
-        public static bool DelCourseFeaturePartitions(int courid, int parid)
+        public static bool DelCourseFeaturePartitions(int courseID, int partitionID)
         {
-            return Course_FeaService.DelCourseFeaturePartitions(courid, parid);
+            return Course_FeaService.DelCourseFeaturePartitions(courseID, partitionID);
         }
 
         /// <summary>

@@ -36,11 +36,11 @@ namespace Nature.BLL
         /// 根据题目id获取属性（包括属性值）
         /// </summary>
         /// <param name="problemID"></param>
-        /// <param name="falg"></param>
+        /// <param name="positiveIDsOnly"></param>
         /// <returns></returns>
-        public static List<FEATURE> GetFeatureByProblem(int problemID, bool falg)
+        public static List<FEATURE> GetFeatureByProblem(int problemID, bool positiveIDsOnly)
         {
-            return FEATUREService.GetFeatureByProblem(problemID, falg);
+            return FEATUREService.GetFeatureByProblem(problemID, positiveIDsOnly);
         }
 
         /// <summary>
@@ -190,9 +190,9 @@ namespace Nature.BLL
         /// <summary>
         /// Like the single-argument overload, but with a flag the service decides how to use.
         /// </summary>
-        public static List<FEATURE> GetFeaturesByCouID(string courseIDs, bool falg)
+        public static List<FEATURE> GetFeaturesByCouID(string courseIDs, bool positiveIDsOnly)
         {
-            return FEATUREService.GetFeaturesByCouID(courseIDs, falg);
+            return FEATUREService.GetFeaturesByCouID(courseIDs, positiveIDsOnly);
         }
 
         /// <summary>
