@@ -16,7 +16,7 @@ namespace Nature.BLL
         /// <param name="varTableName">varTableName</param>
         public string[] GetTableColumn(string database_path, string varTableName)
         {
-            DataTable tb = new DataTable();
+            DataTable columnsSchema = new DataTable();
             OleDbConnection con = new OleDbConnection();
             try
             {
@@ -24,15 +24,15 @@ namespace Nature.BLL
                 con.Open();
                 // The restriction array is catalog, schema, table, column; only the table name is
                 // fixed, so every column of that table is returned.
-                tb = con.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, varTableName, null });
-                int row_count = tb.Rows.Count;
+                columnsSchema = con.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, varTableName, null });
+                int row_count = columnsSchema.Rows.Count;
                 string[] columnNameArray = new string[row_count];
                 // The position of COLUMN_NAME is looked up by name rather than assumed, because
                 // the schema table carries many other columns.
-                int index = tb.Columns.IndexOf("COLUMN_NAME");//从整个表结构中找到表列的对应ID
+                int index = columnsSchema.Columns.IndexOf("COLUMN_NAME");//从整个表结构中找到表列的对应ID
                 for (int i = 0; i < row_count; i++)
                 {
-                    DataRow dr = tb.Rows[i];
+                    DataRow dr = columnsSchema.Rows[i];
                     columnNameArray[i] = dr.ItemArray.GetValue(index).ToString();//以表格列数为基本，将列名保存数组
                 }
                 return columnNameArray;//返回表列数组
@@ -100,11 +100,11 @@ namespace Nature.BLL
             // The name is wrapped in brackets with any "]" doubled so it stays one identifier; a
             // null name becomes "[]".
             varTableName = "[" + (varTableName ?? string.Empty).Replace("]", "]]") + "]";
-            OleDbCommand count = new OleDbCommand("select count(*) From " + varTableName, con);
-            count.Connection.Open();
+            OleDbCommand countCommand = new OleDbCommand("select count(*) From " + varTableName, con);
+            countCommand.Connection.Open();
             // The cast to int assumes the provider returns COUNT(*) as a 32-bit integer; any other
             // type throws here.
-            int rowsCount = (int)count.ExecuteScalar();//统计数据表的行数
+            int rowsCount = (int)countCommand.ExecuteScalar();//统计数据表的行数
             // The connection is closed only on success; if the query throws it stays open.
             con.Close();
             return rowsCount;
@@ -123,14 +123,14 @@ namespace Nature.BLL
             try
             {
                 con.Open();
-                DataSet myDs = new DataSet();
+                DataSet dataSet = new DataSet();
                 varTableName = "[" + (varTableName ?? string.Empty).Replace("]", "]]") + "]";
                 // The adapter uses the connection opened above, which is closed in finally.
-                OleDbDataAdapter myCommand = new OleDbDataAdapter(new OleDbCommand("select * From " + varTableName, con));
-                myCommand.Fill(myDs, varTableName); //填充数据集                     
+                OleDbDataAdapter adapter = new OleDbDataAdapter(new OleDbCommand("select * From " + varTableName, con));
+                adapter.Fill(dataSet, varTableName); //填充数据集                     
                 // The table is stored and looked up under the bracketed name, so both calls must use
                 // the same string.
-                return myDs.Tables[varTableName];
+                return dataSet.Tables[varTableName];
             }
             finally
             {

@@ -26,17 +26,17 @@ namespace Nature.BLL
         /// <returns></returns>
         public static ArrayList ShowAllCache()
         {
-            ArrayList arrkey = new ArrayList();
+            ArrayList keys = new ArrayList();
             Cache cache = HttpRuntime.Cache;
             if (cache.Count > 0)
             {
-                IDictionaryEnumerator CacheEnum = cache.GetEnumerator();
-                while (CacheEnum.MoveNext())
+                IDictionaryEnumerator cacheEnum = cache.GetEnumerator();
+                while (cacheEnum.MoveNext())
                 {
-                    arrkey.Add(CacheEnum.Key);
+                    keys.Add(cacheEnum.Key);
                 }
             }
-            return arrkey;
+            return keys;
         }
 
         /// <summary>
@@ -83,13 +83,13 @@ namespace Nature.BLL
         /// </summary>
         public static void RemoveAllCache()
         {
-            Cache _cache = HttpRuntime.Cache;
+            Cache cache = HttpRuntime.Cache;
             // Removing entries while enumerating is allowed here because Cache.GetEnumerator works
             // on a snapshot of the entries.
-            IDictionaryEnumerator CacheEnum = _cache.GetEnumerator();
-            while (CacheEnum.MoveNext())
+            IDictionaryEnumerator cacheEnum = cache.GetEnumerator();
+            while (cacheEnum.MoveNext())
             {
-                _cache.Remove(CacheEnum.Key.ToString());
+                cache.Remove(cacheEnum.Key.ToString());
             }
         }
     }

@@ -20,13 +20,13 @@ namespace Nature.BLL
         {
             // Attributes must convert to int; a non-numeric value throws FormatException, and a
             // null reference converts to 0.
-            int m = Convert.ToInt32(x.getAttribute("sort"));
-            int n = Convert.ToInt32(y.getAttribute("sort"));
-            if (m == n)
+            int xSort = Convert.ToInt32(x.getAttribute("sort"));
+            int ySort = Convert.ToInt32(y.getAttribute("sort"));
+            if (xSort == ySort)
             {
                 return Convert.ToInt32(x.getAttribute("id")).CompareTo(Convert.ToInt32(y.getAttribute("id")));
             }
-            return m.CompareTo(n);
+            return xSort.CompareTo(ySort);
         }
 
         #endregion

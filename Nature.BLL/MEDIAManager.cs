@@ -32,22 +32,22 @@ namespace Nature.BLL
             // file name and the return value.
             string strImageName = name + "." + ftype;
             #region 如有缓存文件直接显示
-            string webpath = ImagePath + "\\" + strImageName;
+            string cachedFile = ImagePath + "\\" + strImageName;
             #endregion
             try
             {
                 #region 没缓存文件信息
                 // A file already in the cache is used as it is; it is not compared with the stored
                 // media again.
-                if (!File.Exists(webpath))
+                if (!File.Exists(cachedFile))
                 {
-                    byte[] deserializedProduct = MEDIAService.ReadMedia(name);
-                    if (deserializedProduct == null)
+                    byte[] mediaData = MEDIAService.ReadMedia(name);
+                    if (mediaData == null)
                     {
                         return "";
                     }
                     // Null or empty data returns "" so no empty file is left in the cache.
-                    if (deserializedProduct.Length == 0)
+                    if (mediaData.Length == 0)
                     {
                         return "";
                     }
@@ -56,10 +56,10 @@ namespace Nature.BLL
                         Directory.CreateDirectory(ImagePath);
                     }
                     //写文件
-                    FileStream FStream = File.Create(webpath);
-                    FStream.Write(deserializedProduct, 0, deserializedProduct.Length);
-                    FStream.Close();
-                    FStream.Dispose();
+                    FileStream fileStream = File.Create(cachedFile);
+                    fileStream.Write(mediaData, 0, mediaData.Length);
+                    fileStream.Close();
+                    fileStream.Dispose();
                 }
                 #endregion
                 // Only the file name is returned, not the full path; callers join it to their own
@@ -89,16 +89,16 @@ namespace Nature.BLL
          
           
             // Looks under ServerPath\temp\images, the same folder the fallback call below fills.
-            string webpath = Path.Combine(ConfigManager.GetConfig("ServerPath") + "\\temp\\images",fileName);
-            if (!File.Exists(webpath))
+            string cachedFile = Path.Combine(ConfigManager.GetConfig("ServerPath") + "\\temp\\images",fileName);
+            if (!File.Exists(cachedFile))
             {
                fileName = MEDIAManager.GetImagePath(Path.Combine(ConfigManager.GetConfig("ServerPath"), "temp\\images"), name, filetype);
-               // If GetImagePath failed it returns "", so webpath becomes the folder itself, and
+               // If GetImagePath failed it returns "", so cachedFile becomes the folder itself, and
                // the File.Exists check below returns "".
-               webpath = Path.Combine(Path.Combine(ConfigManager.GetConfig("ServerPath"), "temp\\images"), fileName);
+               cachedFile = Path.Combine(Path.Combine(ConfigManager.GetConfig("ServerPath"), "temp\\images"), fileName);
             }
 
-            if (!File.Exists(webpath))
+            if (!File.Exists(cachedFile))
             {
                 return "";
             }
@@ -131,23 +131,23 @@ namespace Nature.BLL
             {
                 Directory.CreateDirectory(Cache_Path);
             }
-            string webpath = Cache_Path + "\\" + strImageName; 
-            if (!File.Exists(webpath))
+            string cachedFile = Cache_Path + "\\" + strImageName; 
+            if (!File.Exists(cachedFile))
             {
                 // The hash is the part before the first dot, so a file name like "ab12.png" reads
                 // media "ab12".
-                string[] sArray = strImageName.Split('.');
+                string[] nameParts = strImageName.Split('.');
                 // The data is read and checked before the file is created, so a null result from
                 // ReadMedia throws without leaving an empty file behind.
-                byte[] deserializedProduct = MEDIAService.ReadMedia(sArray[0]);
-                int dataLength = deserializedProduct.Length;
-                FileStream fstream = File.Create(webpath);
-                fstream.Write(deserializedProduct, 0, dataLength);
+                byte[] mediaData = MEDIAService.ReadMedia(nameParts[0]);
+                int dataLength = mediaData.Length;
+                FileStream fstream = File.Create(cachedFile);
+                fstream.Write(mediaData, 0, dataLength);
                 fstream.Close();
                 fstream.Dispose();
-                return deserializedProduct;
+                return mediaData;
             }
-            return FileUtil.ReadFile(webpath);
+            return FileUtil.ReadFile(cachedFile);
         }
 
         public static byte[] ReadMedia(string hash)

@@ -16,17 +16,17 @@ namespace Nature.BLL
                 { "",  "C",  "CC",  "CCC",  "CD",  "D",  "DC",  "DCC",  "DCCC",  "CM" }  }; // R Num with row = order of value and col = Num 0 to 9 as roman value
             string ret = "";
             int index = 0;
-            int n = 0;
+            int digit = 0;
             int x = 1000; // start with the hundreds digit
             while (index < 3)
             {
                 // Extracts one digit. For example, with pNum 347 and x 1000, the first pass gives
                 // 347 / 100 = 3, which selects row 2, CCC.
-                n = (int)Math.Floor((double)((pNum % x) / (x / 10)));
+                digit = (int)Math.Floor((double)((pNum % x) / (x / 10)));
                 // Rows are ordered units, tens, hundreds, so the row index counts down as x
                 // shrinks.
-                int columns = 2 - index;
-                ret += NRom[columns, n];
+                int row = 2 - index;
+                ret += NRom[row, digit];
                 index++;
                 x = x / 10;
             }

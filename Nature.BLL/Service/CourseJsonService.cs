@@ -18,29 +18,29 @@ namespace Nature.BLL.Service
         /// </summary>
         public static JsonObject GetPartitionByCourseID(int featureid,string courseids)
         {
-            JsonObject Jretvalue = new JsonObject();
-            List<JsonObject> jsonobjarr = new List<JsonObject>();
+            JsonObject envelope = new JsonObject();
+            List<JsonObject> partitions = new List<JsonObject>();
             List<FEATUREPARTITION> PartitionList = FEATUREPARTITIONManager.GetCommonFeaturePartiton(featureid, courseids);
             foreach (FEATUREPARTITION fp in PartitionList)
             {
-                JsonObject json1 = new JsonObject();
+                JsonObject partitionJson = new JsonObject();
                 // IDs go in as double because setAttribute has no int overload and an int would
                 // otherwise bind to the double overload anyway.
-                json1.setAttribute("partitionID", Convert.ToDouble(fp.FeaturepartitionID));
-                json1.setAttribute("partitionName", fp.Name);
-                json1.setAttribute("Minimum", fp.Minimum);
-                json1.setAttribute("Maximum", fp.Maximum);
-                jsonobjarr.Add(json1);
+                partitionJson.setAttribute("partitionID", Convert.ToDouble(fp.FeaturepartitionID));
+                partitionJson.setAttribute("partitionName", fp.Name);
+                partitionJson.setAttribute("Minimum", fp.Minimum);
+                partitionJson.setAttribute("Maximum", fp.Maximum);
+                partitions.Add(partitionJson);
             }
             // The key is spelled "totlalCount" here, unlike "totalCount" in the other envelopes,
             // so clients of this method read that spelling.
-            Jretvalue.setAttribute("totlalCount", Convert.ToDouble(PartitionList.Count));
-            Jretvalue.setAttribute("success", true);
-            Jretvalue.setAttribute("singleInfo", "");
-            Jretvalue.setAttribute("error", "");
-            Jretvalue.setAttribute("data", jsonobjarr.ToArray());
+            envelope.setAttribute("totlalCount", Convert.ToDouble(PartitionList.Count));
+            envelope.setAttribute("success", true);
+            envelope.setAttribute("singleInfo", "");
+            envelope.setAttribute("error", "");
+            envelope.setAttribute("data", partitions.ToArray());
 
-            return Jretvalue;
+            return envelope;
         }
             
 
@@ -51,28 +51,28 @@ namespace Nature.BLL.Service
         public static JsonObject GetFeaturesByCourseID(int courseID)
         {
             List<FEATURE> feaList = Course_FeaManager.GetFeaturesByCouID(courseID);
-            JsonObject Jretvalue = new JsonObject();
-            List<JsonObject> jsonobjarr = new List<JsonObject>();
+            JsonObject envelope = new JsonObject();
+            List<JsonObject> features = new List<JsonObject>();
             foreach (FEATURE fea in feaList)
             {
-                jsonobjarr.Add(GetJsons(fea));
+                features.Add(GetJsons(fea));
             }
-            Jretvalue.setAttribute("totalCount", Convert.ToDouble(feaList.Count));
-            Jretvalue.setAttribute("data", jsonobjarr.ToArray());   
+            envelope.setAttribute("totalCount", Convert.ToDouble(feaList.Count));
+            envelope.setAttribute("data", features.ToArray());   
 
-            return Jretvalue;
+            return envelope;
         }
         private static string  GetResult(List<FEATURE> feature) 
         {
             JsonObject json = new JsonObject();
-            List<JsonObject> jsonobjarr = new List<JsonObject>();
+            List<JsonObject> features = new List<JsonObject>();
 
             foreach (FEATURE fea in feature)
             {
-                jsonobjarr.Add(GetJsons(fea));
+                features.Add(GetJsons(fea));
             }
             json.setAttribute("totalCount", Convert.ToDouble(feature.Count));   
-            json.setAttribute("data", jsonobjarr.ToArray());
+            json.setAttribute("data", features.ToArray());
             return json.ToString();
         }
         /// <summary>
@@ -82,18 +82,18 @@ namespace Nature.BLL.Service
         private static JsonObject GetJsons(FEATURE feature)
         {
 
-            JsonObject json1 = new JsonObject();
-            json1.setAttribute("featureID", Convert.ToDouble(feature. FeatureID));
-            json1.setAttribute("featureName", feature.Name);
-            json1.setAttribute("featureType", Convert.ToDouble(feature.Type));
-            json1.setAttribute("featureFormat", feature.Featureformat.Format);
-            json1.setAttribute("defaultValue", feature.DefaultValue);
-            json1.setAttribute("minValue", feature.Minimum.ToString());
-            json1.setAttribute("maxValue", feature.Maximum.ToString());
+            JsonObject featureJson = new JsonObject();
+            featureJson.setAttribute("featureID", Convert.ToDouble(feature. FeatureID));
+            featureJson.setAttribute("featureName", feature.Name);
+            featureJson.setAttribute("featureType", Convert.ToDouble(feature.Type));
+            featureJson.setAttribute("featureFormat", feature.Featureformat.Format);
+            featureJson.setAttribute("defaultValue", feature.DefaultValue);
+            featureJson.setAttribute("minValue", feature.Minimum.ToString());
+            featureJson.setAttribute("maxValue", feature.Maximum.ToString());
 
 
 
-            return json1;
+            return featureJson;
         }
     }
 }

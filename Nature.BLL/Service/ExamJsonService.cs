@@ -16,7 +16,7 @@ namespace Nature.BLL.Service
         public static JsonObject GetExamListByStudentID(int userID)
         {
             JsonObject returnObject = new JsonObject();
-            List<JsonObject> paperInf = new List<JsonObject>();
+            List<JsonObject> papers = new List<JsonObject>();
             
             // The empty second argument is passed through as given. Each row yields one exam entry
             // whose name joins paper and arrangement with "--", e.g. "Midterm--Class A".
@@ -37,12 +37,12 @@ namespace Nature.BLL.Service
                 paperObject.setAttribute("testaddtime", Convert.ToString(drPaper["TestAddTime"]));
                 paperObject.setAttribute("addtime", Convert.ToString(drPaper["AddTime"]));
 
-                paperInf.Add(paperObject);
+                papers.Add(paperObject);
             }
 
-            returnObject.setAttribute("data", paperInf.ToArray());
+            returnObject.setAttribute("data", papers.ToArray());
             returnObject.setAttribute("success", true);
-            returnObject.setAttribute("totalCount", paperInf.Count);
+            returnObject.setAttribute("totalCount", papers.Count);
             return returnObject;
         }
 
