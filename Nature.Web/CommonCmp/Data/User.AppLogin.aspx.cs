@@ -27,22 +27,22 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         string device_model = Request.Form["device_model"];
         string appVersion = Request.Form["appVersion"];
 
-        int acctionType = 0;
+        int extendType = 0;
         if (type == "qq")
         {
-            acctionType = (int)AccountExtendType.QQ;
+            extendType = (int)AccountExtendType.QQ;
         }
         else if (type == "weixin")
         {
-            acctionType = (int)AccountExtendType.WeiXin;
+            extendType = (int)AccountExtendType.WeiXin;
         }
 
-        int errcode = 0;
+        int errcode = BusinessErrorCode.LOGIN_SUCESS;
         string oauth = string.Empty;
 
         JsonObject jObj = new JsonObject();
 
-        USERINFO loginUser = USERManager.GetUserByExtendAccount(account, acctionType);
+        USERINFO loginUser = USERManager.GetUserByExtendAccount(account, extendType);
         if (loginUser != null)
         {
             int user_id = loginUser.UserID;
@@ -107,7 +107,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
             if (!openApp)
             {
-                errcode = 2;
+                errcode = BusinessErrorCode.NO_RIGHT;
 
 
 
@@ -142,7 +142,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             List<int> roles = USERROLEManager.GetRoles(loginUser.UserID);
             if (!roles.Contains(-1))
             {
-                errcode = 1;
+                errcode = BusinessErrorCode.ERROR_USER;
 
 
             }
@@ -170,7 +170,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         string device_uuid = Request.Form["device_uuid"];
         string device_model = Request.Form["device_model"];
         string appVersion = Request.Form["appVersion"];
-        int errcode = 0;
+        int errcode = BusinessErrorCode.LOGIN_SUCESS;
 		
         string oauth = string.Empty;
        
@@ -231,7 +231,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
             if (!openApp)
             {
-                errcode = 2;
+                errcode = BusinessErrorCode.NO_RIGHT;
 
 
 
@@ -266,7 +266,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             List<int> roles = USERROLEManager.GetRoles(userID);
             if (!roles.Contains(-1))
             {
-                errcode = 1;
+                errcode = BusinessErrorCode.ERROR_USER;
 
 
             }
@@ -298,18 +298,18 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         string bindAccount = Request.Form["bindAccount"];
         string type = Request.Form["type"];
 
-        int acctionType = 0;
+        int extendType = 0;
         if (type == "qq")
         {
-            acctionType = (int)AccountExtendType.QQ;
+            extendType = (int)AccountExtendType.QQ;
         }
         else if (type == "weixin")
         {
-            acctionType = (int)AccountExtendType.WeiXin;
+            extendType = (int)AccountExtendType.WeiXin;
         }
         else if (type == "WXGZH")
         {
-            acctionType = (int)AccountExtendType.WXGZH;
+            extendType = (int)AccountExtendType.WXGZH;
         }
 
 
@@ -368,7 +368,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             }
         }
 
-        bool n = USERManager.BindAccount(loginUser.UserID, bindAccount, acctionType);
+        bool isBound = USERManager.BindAccount(loginUser.UserID, bindAccount, extendType);
 
         jObj.setAttribute("msg", "绑定成功");
         jObj.setAttribute("success", true);
@@ -588,8 +588,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         bool regOpen = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("OpenUserReg"), false);
         if (!regOpen)
         {
-            string suc = "0";
-            Response.Write(suc);
+            Response.Write("0");
             return;
 
         }
@@ -627,15 +626,15 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
             List<UserDetailFields> fieldList = UserDetailsManager.GetUserDetailFieldsByBranchGroupID(branch_groupid);
             Dictionary<int, string> dicField = new Dictionary<int, string>();
-            string fileValue;
+            string fieldValue;
             foreach (UserDetailFields item in fieldList)
             {
-                fileValue = Request.Form["fieldID_" + item.FieldID + ""].ToString();
-                if (fileValue.Trim() == item.Name.Trim())
+                fieldValue = Request.Form["fieldID_" + item.FieldID + ""].ToString();
+                if (fieldValue.Trim() == item.Name.Trim())
                 {
-                    fileValue = "";
+                    fieldValue = "";
                 }
-                dicField.Add(item.FieldID, fileValue);
+                dicField.Add(item.FieldID, fieldValue);
 
             }
 
@@ -731,7 +730,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
       "&redirect&secret=" + "YOUR_WEIXIN_APP_SECRET" +
       "&code=" + code +
       "&grant_type=authorization_code";
-        HttpWebRequest req = (HttpWebRequest)WebRequest.Create(getUrl) as HttpWebRequest;
+        HttpWebRequest req = (HttpWebRequest)WebRequest.Create(getUrl);
 
         //获取方式post 
         req.Method = "POST";
@@ -741,8 +740,8 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         HttpWebResponse wr = (HttpWebResponse)req.GetResponse();
         Stream respStream = wr.GetResponseStream();
         StreamReader sr = new StreamReader(respStream, System.Text.Encoding.UTF8);
-        string html1 = sr.ReadToEnd();
-        Dictionary<String, String> stringDict = JsonConvert.DeserializeObject<Dictionary<String, String>>(html1);
+        string tokenJson = sr.ReadToEnd();
+        Dictionary<String, String> stringDict = JsonConvert.DeserializeObject<Dictionary<String, String>>(tokenJson);
 
 
 
@@ -753,7 +752,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         string openid = stringDict["openid"];
         //2. 拉取用户信息(需scope为 snsapi_userinfo)
         string url = "https://api.weixin.qq.com/sns/userinfo?access_token=" + access_token + "&openid=" + openid + "";
-        HttpWebRequest req1 = (HttpWebRequest)WebRequest.Create(url) as HttpWebRequest;
+        HttpWebRequest req1 = (HttpWebRequest)WebRequest.Create(url);
 
         req1.Method = "Get";
         req1.Timeout = -1;
@@ -763,9 +762,9 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         Stream respStream1 = wr1.GetResponseStream();
         StreamReader sr1 = new StreamReader(respStream1, System.Text.Encoding.UTF8);
 
-        string dd1 = sr1.ReadToEnd();
+        string userInfoJson = sr1.ReadToEnd();
         Dictionary<String, String> strDict = new Dictionary<string, string>();
-        JsonObject jobj = (JsonObject)JsonTextParser.ParseText(dd1);
+        JsonObject jobj = (JsonObject)JsonTextParser.ParseText(userInfoJson);
         foreach (KeyValuePair<string, object> varPair in jobj.Attributes)
         {
             if (!string.IsNullOrEmpty(varPair.Value.ToString()))
@@ -790,7 +789,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         if (uid > 0)
         {
             USERROLEManager.AddUserRole(uid, -1);
-            Nature.BLL.USERManager.BindAccount(uid, weixin, 4);   //绑定微信
+            Nature.BLL.USERManager.BindAccount(uid, weixin, (int)AccountExtendType.WeiXin);   //绑定微信
         }
 
 

@@ -24,7 +24,7 @@ public partial class CommonCmp_Data_User : Page
         {
             
             Logger.Log(Logger.LEVEL.WARN, "_User.aspx", "trace.action:" + Request.Form["action"]); 
-            DateTime dt = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             string queryCode = Request.QueryString["code"];
             string action = Request.Form["action"];
 
@@ -134,8 +134,8 @@ public partial class CommonCmp_Data_User : Page
                 bool isOk = USERManager.checkUser(userAccount, passWord);
                 if (isOk)
                 {
-                    USERManager.cancelAccountBind(uid, 3);
-                    USERManager.cancelAccountBind(uid, 4);
+                    USERManager.cancelAccountBind(uid, (int)AccountExtendType.QQ);
+                    USERManager.cancelAccountBind(uid, (int)AccountExtendType.WeiXin);
                     Response.Write(JsonUtil.JSONTRUE);
                 }
                 else
@@ -416,10 +416,10 @@ public partial class CommonCmp_Data_User : Page
             }
 
             
-            TimeSpan ts = DateTime.Now - dt;
-            if (ts.TotalMilliseconds > 50)
+            TimeSpan elapsed = DateTime.Now - startTime;
+            if (elapsed.TotalMilliseconds > 50)
             {
-                Logger.Log(Logger.LEVEL.WARN, "_User.aspx", "spell:" + ts.TotalMilliseconds.ToString()+","+ action);
+                Logger.Log(Logger.LEVEL.WARN, "_User.aspx", "spell:" + elapsed.TotalMilliseconds.ToString()+","+ action);
             }
 
         }
@@ -593,8 +593,8 @@ public partial class CommonCmp_Data_User : Page
             else
             {
                 int userID = Convert.ToInt32(Session[SessionList.LoginUserID]);
-                bool b = ConfigManager.Convert2Boolean(ConfigManager.GetConfig(ConfigManager.UserAdmin_DefaultRoleStudent), true);
-                if (!b)
+                bool defaultRoleStudent = ConfigManager.Convert2Boolean(ConfigManager.GetConfig(ConfigManager.UserAdmin_DefaultRoleStudent), true);
+                if (!defaultRoleStudent)
                 {
                     List<int> roles = USERROLEManager.GetRoles(userID);
                     if (!roles.Contains(-1))
@@ -624,8 +624,8 @@ public partial class CommonCmp_Data_User : Page
 
             returnCode = BusinessErrorCode.ERROR_USER;
             Session["CheckCode"] = null;
-            bool b1= ConfigManager.GetBoolean("User_RecordLoginFail",false);
-            if (b1)
+            bool recordLoginFail= ConfigManager.GetBoolean("User_RecordLoginFail",false);
+            if (recordLoginFail)
             {
                 USERLOGManager.InsertUserLog(0, System.DateTime.Now, Request.UserHostAddress, UserLogAction.User_Login, "用户" + form["username"] + "登陆失败，用户名或密码错误！");
 
@@ -671,7 +671,7 @@ public partial class CommonCmp_Data_User : Page
         }
 
 
-        string um = form["username"];
+        string loginName = form["username"];
         bool openLockState = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("OpenPassword_Locked"), false);
         if (returnCode == BusinessErrorCode.ERROR_USER)  //错误次数处理
         {
@@ -687,7 +687,7 @@ public partial class CommonCmp_Data_User : Page
 
         string extraMsg = "";
 
-        USERINFO userinfo = USERManager.GetUserByName(um);
+        USERINFO userinfo = USERManager.GetUserByName(loginName);
         if (userinfo != null && !userinfo.Locked)
         {
             int userid0 = userinfo.UserID;
@@ -715,10 +715,10 @@ public partial class CommonCmp_Data_User : Page
                 }
                 else
                 {
-                    int times0 = times - Convert.ToInt32(Session["errCount"]);
-                    if (times0 <= 3)
+                    int remainingTimes = times - Convert.ToInt32(Session["errCount"]);
+                    if (remainingTimes <= 3)
                     {
-                        extraMsg = "用户名密码错误！再输错" + times0 + "次密码，账号将被锁定！";
+                        extraMsg = "用户名密码错误！再输错" + remainingTimes + "次密码，账号将被锁定！";
                     }
                 }
             }
@@ -739,7 +739,7 @@ public partial class CommonCmp_Data_User : Page
 
         jo.setAttribute("success", returnCode == BusinessErrorCode.LOGIN_SUCESS);
         if (returnCode == BusinessErrorCode.LOGIN_SUCESS ||
-            returnCode == 7 ||
+            returnCode == BusinessErrorCode.Login_MultiVerify ||
             returnCode == 9 ||
             returnCode == BusinessErrorCode.Login_Password_WeakPassword ||
             returnCode == 12
@@ -749,7 +749,7 @@ public partial class CommonCmp_Data_User : Page
             jo.setAttribute("loginTime", dtString);
             jo.setAttribute("isExaming", bind);
             jo.setAttribute("userID", user.UserID);
-            jo.setAttribute("userName", um);
+            jo.setAttribute("userName", loginName);
             jo.setAttribute("trueName", user.ChineseName);
             jo.setAttribute("Mobile", userMobile);
             jo.setAttribute("Weixin", wexinno);
@@ -798,8 +798,8 @@ public partial class CommonCmp_Data_User : Page
                 if ("WELSAVANPlugin".Equals(pluginName))
                 {
                     //强制单校
-                    bool b = SelectDefaultBranch_WELSAVAN(user);
-                    if (!b)
+                    bool hasDefaultBranch = SelectDefaultBranch_WELSAVAN(user);
+                    if (!hasDefaultBranch)
                     {
                         jo.setAttribute("url", "SelectBranch.html");
                     }

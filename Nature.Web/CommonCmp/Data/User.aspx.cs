@@ -68,8 +68,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         {
             rd.GetBytes(buffer);
         }
-        int values = 100000 + (int)(BitConverter.ToUInt32(buffer, 0) % 899999);
-        return values;
+        return 100000 + (int)(BitConverter.ToUInt32(buffer, 0) % 899999);
     }
 
     /// <summary>
@@ -139,12 +138,12 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             dbUser.Locked = true;
         }    
 
-        int intRecords = USERManager.AddUser(dbUser);
+        int newUserID = USERManager.AddUser(dbUser);
         if (parms.Count > 0) {
-            UserDetailsManager.SaveUserDetails(intRecords, parms);
+            UserDetailsManager.SaveUserDetails(newUserID, parms);
         }
         if (regPage.Equals("Personal")) {
-            USERROLEManager.AddUserRole(intRecords, -1);//学员
+            USERROLEManager.AddUserRole(newUserID, -1);//学员
 
             //新注册学员,默认迎新 Start
 			string config = ConfigManager.GetConfig("DefaultCourses");
@@ -153,7 +152,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 			{
                 foreach (string courseId in defaultCourses)
 				{
-					CoursesUserManager.AddCourseUser_Student(intRecords, Convert.ToInt32(courseId));
+					CoursesUserManager.AddCourseUser_Student(newUserID, Convert.ToInt32(courseId));
 				}
 			}
             //新注册学员,默认迎新 End
@@ -374,7 +373,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
                 Logger.Log(LEVEL.ERROR, "CheckLogin", "调试4091，密码错误次数，超过" + wrongTimesLimit + ",返回code11.");
                 JsonObject jo = new JsonObject();
                 jo.setAttribute("success", false);
-                jo.setAttribute("errCode", (double)11);
+                jo.setAttribute("errCode", (double)Errors.LimitAccess);
                 if ("app".Equals(loginType))
                 {
                     string PWDLOCKTime = "多次登录失败，限制访问。请卸载APP重新安装后再试！";
@@ -459,7 +458,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
                     {
                         JsonObject jo = new JsonObject();
                         jo.setAttribute("success", false);
-                        jo.setAttribute("errCode", (double)11);
+                        jo.setAttribute("errCode", (double)Errors.LimitAccess);
                         jo.setAttribute("msg", "非法请求，禁止后台登录！请联络系统运维人员！");
                         Response.Write(jo.ToString());
                         return;
@@ -478,7 +477,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
                     Logger.Log(LEVEL.ERROR, "_User.aspx.cs", "旧的管理员账号限制访问。name:" + userName);
                     JsonObject jo = new JsonObject();
                     jo.setAttribute("success", false);
-                    jo.setAttribute("errCode", (double)11);
+                    jo.setAttribute("errCode", (double)Errors.LimitAccess);
                     jo.setAttribute("msg", "非法请求！请联络系统运维人员！");
                     Response.Write(jo.ToString());
                     return;
@@ -668,7 +667,7 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Logger.Log(LEVEL.ERROR, "CheckLogin", "调试4091，密码错误次数，超过" + wrongTimesLimit + ",返回code11.");
             JsonObject jo = new JsonObject();
             jo.setAttribute("success", false);
-            jo.setAttribute("errCode", (double)11);
+            jo.setAttribute("errCode", (double)Errors.LimitAccess);
             if ("app".Equals(loginType))
             {
                 string PWDLOCKTime = "多次登录失败，限制访问。请卸载APP重新安装后再试！";
