@@ -39,7 +39,7 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
             // caught here.
             xmldoc.LoadXml(textSetting.Settings);
 
-            JsonObject jsonoj = new JsonObject();
+            JsonObject settingsJson = new JsonObject();
             try
             {
                 #region problemTypeData
@@ -57,8 +57,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 problemTypeDataSub1.Add("一、");
                 problemTypeData.Add(problemTypeDataSub1);
 
-                jsonoj.setAttribute("problemTypeValue", problemType.InnerText);
-                jsonoj.setAttribute("problemTypeData", problemTypeData);
+                settingsJson.setAttribute("problemTypeValue", problemType.InnerText);
+                settingsJson.setAttribute("problemTypeData", problemTypeData);
                 #endregion
 
                 #region subsData
@@ -85,8 +85,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 subsDataSub2.Add("A、");
                 subsData.Add(subsDataSub2);
 
-                jsonoj.setAttribute("subsValue", subs.InnerText);
-                jsonoj.setAttribute("subsData", subsData);
+                settingsJson.setAttribute("subsValue", subs.InnerText);
+                settingsJson.setAttribute("subsData", subsData);
                 #endregion
 
                 #region problemNumData
@@ -113,8 +113,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 problemNumDataSub3.Add("1:");
                 problemNumData.Add(problemNumDataSub3);
 
-                jsonoj.setAttribute("problemNumValue", problemNum.InnerText);
-                jsonoj.setAttribute("problemNumData", problemNumData);
+                settingsJson.setAttribute("problemNumValue", problemNum.InnerText);
+                settingsJson.setAttribute("problemNumData", problemNumData);
                 #endregion
 
                 #region keyData
@@ -126,8 +126,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 keyDataSub1.Add("答案:");
                 keyData.Add(keyDataSub1);
 
-                jsonoj.setAttribute("keyValue", key.InnerText);
-                jsonoj.setAttribute("keyData", keyData);
+                settingsJson.setAttribute("keyValue", key.InnerText);
+                settingsJson.setAttribute("keyData", keyData);
                 #endregion
 
                 #region groupData
@@ -139,8 +139,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 groupDataSub1.Add("组题:");
                 groupData.Add(groupDataSub1);
 
-                jsonoj.setAttribute("groupValue", group.InnerText);
-                jsonoj.setAttribute("groupData", groupData);
+                settingsJson.setAttribute("groupValue", group.InnerText);
+                settingsJson.setAttribute("groupData", groupData);
                 #endregion
 
                 #region analysisData
@@ -148,14 +148,14 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 JsonArray analysisDataSub1 = new JsonArray();
                 System.Xml.XmlNode analysis = xmldoc.DocumentElement.SelectSingleNode("//analysisData");
                 // In the saved branch this choice has no trailing colon, while the default branch
-                // at 435 offers it with one. A stored value that was picked from one list may
+                // below offers it with one. A stored value that was picked from one list may
                 // therefore not match the other list.
                 analysisDataSub1.Add("解析");
                 analysisDataSub1.Add("解析");
                 analysisData.Add(analysisDataSub1);
 
-                jsonoj.setAttribute("analysisValue", analysis.InnerText);
-                jsonoj.setAttribute("analysisData", analysisData);
+                settingsJson.setAttribute("analysisValue", analysis.InnerText);
+                settingsJson.setAttribute("analysisData", analysisData);
                 #endregion
 
                 #region blankData
@@ -195,8 +195,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 blankDataSub1.Add("顿号(、)");
                 blankData.Add(blankDataSub1);
 
-                jsonoj.setAttribute("blankValue", blank.InnerText);
-                jsonoj.setAttribute("blankData", blankData);
+                settingsJson.setAttribute("blankValue", blank.InnerText);
+                settingsJson.setAttribute("blankData", blankData);
                 #endregion
 
                 #region analysisSplitData
@@ -227,14 +227,14 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisSplitDataSub1.Add("冒号(：)");
                 analysisSplitData.Add(analysisSplitDataSub1);
 
-                jsonoj.setAttribute("analysisSplitValue", analysisSplit.InnerText);
-                jsonoj.setAttribute("analysisSplitData", analysisSplitData);
+                settingsJson.setAttribute("analysisSplitValue", analysisSplit.InnerText);
+                settingsJson.setAttribute("analysisSplitData", analysisSplitData);
                 #endregion
 
                 #region analysisRightData
                 // The analysisRight and analysisWrong lists put the word choice first, while the
-                // judgeRight and judgeWrong lists put the symbol first. The defaults at 523 and
-                // 557 follow those same first entries.
+                // judgeRight and judgeWrong lists put the symbol first. The defaults in the
+                // default branch below follow those same first entries.
                 System.Xml.XmlNode analysisRight = xmldoc.DocumentElement.SelectSingleNode("//analysisRightData");
                 JsonArray analysisRightData = new JsonArray();
 
@@ -248,8 +248,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisRightDataSub2.Add("√");
                 analysisRightData.Add(analysisRightDataSub2);
 
-                jsonoj.setAttribute("analysisRightValue", analysisRight.InnerText);
-                jsonoj.setAttribute("analysisRightData", analysisRightData);
+                settingsJson.setAttribute("analysisRightValue", analysisRight.InnerText);
+                settingsJson.setAttribute("analysisRightData", analysisRightData);
                 #endregion
 
                 #region analysisWrongData
@@ -266,8 +266,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisWrongDataSub2.Add("×");
                 analysisWrongData.Add(analysisWrongDataSub2);
 
-                jsonoj.setAttribute("analysisWrongValue", analysisWrong.InnerText);
-                jsonoj.setAttribute("analysisWrongData", analysisWrongData);
+                settingsJson.setAttribute("analysisWrongValue", analysisWrong.InnerText);
+                settingsJson.setAttribute("analysisWrongData", analysisWrongData);
                 #endregion
 
                 #region judgeRightData
@@ -284,8 +284,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 judgeRightDataSub2.Add("对");
                 judgeRightData.Add(judgeRightDataSub2);
 
-                jsonoj.setAttribute("judgeRightValue", judgeRight.InnerText);
-                jsonoj.setAttribute("judgeRightData", judgeRightData);
+                settingsJson.setAttribute("judgeRightValue", judgeRight.InnerText);
+                settingsJson.setAttribute("judgeRightData", judgeRightData);
                 #endregion
 
                 #region judgeWrongData
@@ -302,8 +302,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 judgeWrongDataSub2.Add("错");
                 judgeWrongData.Add(judgeWrongDataSub2);
 
-                jsonoj.setAttribute("judgeWrongValue", judgeWrong.InnerText);
-                jsonoj.setAttribute("judgeWrongData", judgeWrongData);
+                settingsJson.setAttribute("judgeWrongValue", judgeWrong.InnerText);
+                settingsJson.setAttribute("judgeWrongData", judgeWrongData);
                 #endregion
 
                 #region answerSplitData
@@ -315,8 +315,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 System.Xml.XmlElement answerSplit = (System.Xml.XmlElement)xmldoc.DocumentElement.SelectSingleNode("//answerSplitData");
                 JsonArray answerSplitData = new JsonArray();
 
-                // The saved branch offers three answer-area markers, while the default branch at
-                // 579 offers only the last one.
+                // The saved branch offers three answer-area markers, while the default branch
+                // below offers only the last one.
                 JsonArray answerSplitDataSub1 = new JsonArray();
                 answerSplitDataSub1.Add("参考答案:");
                 answerSplitDataSub1.Add("参考答案:");
@@ -331,21 +331,21 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 answerSplitDataSub1.Add("答案区域:");
                 answerSplitDataSub1.Add("答案区域:");
                 answerSplitData.Add(answerSplitDataSub1);
-                jsonoj.setAttribute("answerSplitData", answerSplitData);
+                settingsJson.setAttribute("answerSplitData", answerSplitData);
 
                 bool isAnswerArea = false;
                 if (answerSplit.HasAttribute("hasAnswerArea"))
                 {
                     isAnswerArea = answerSplit.Attributes["hasAnswerArea"].Value.ToLower() == "true";
-                    jsonoj.setAttribute("hasAnswerArea", isAnswerArea);
+                    settingsJson.setAttribute("hasAnswerArea", isAnswerArea);
                 }
                 if (isAnswerArea)
                 {
-                    jsonoj.setAttribute("answerSplitValue", answerSplit.InnerText);
+                    settingsJson.setAttribute("answerSplitValue", answerSplit.InnerText);
                 }
                 else
                 {
-                    jsonoj.setAttribute("answerSplitValue", "");
+                    settingsJson.setAttribute("answerSplitValue", "");
                 }
                 #endregion
 
@@ -356,23 +356,23 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 XmlElement IsIgnoreWrapElement = (XmlElement)xmldoc.DocumentElement.SelectSingleNode("//IsIgnoreWrap");
                 if (IsIgnoreWrapElement != null)
                 {
-                    jsonoj.setAttribute("isIgnoreWrap", Convert.ToBoolean(IsIgnoreWrapElement.InnerText));
+                    settingsJson.setAttribute("isIgnoreWrap", Convert.ToBoolean(IsIgnoreWrapElement.InnerText));
                 }
 
                 // The plugin setting overrides the saved value: when PluginName matches,
                 // isIgnoreWrap is forced to true, so this must stay after the saved-setting read
-                // at 313. If the two blocks swap, the user's stored value wins instead.
+                // above. If the two blocks swap, the user's stored value wins instead.
                 string plugName = ConfigManager.GetConfig("PluginName");
                 if ("NatureBanksPlugin".Equals(plugName))
                 {
-                    jsonoj.setAttribute("isIgnoreWrap", true);
+                    settingsJson.setAttribute("isIgnoreWrap", true);
                 }
 
 
                 XmlElement HasFeatureLineElement = (XmlElement)xmldoc.DocumentElement.SelectSingleNode("//HasFeatureLine");
                 if (HasFeatureLineElement != null)
                 {
-                    jsonoj.setAttribute("hasFeatureLine", Convert.ToBoolean(HasFeatureLineElement.InnerText));
+                    settingsJson.setAttribute("hasFeatureLine", Convert.ToBoolean(HasFeatureLineElement.InnerText));
                 }
 
                 // OptionCount is sent as a string, and "0" when the element is absent, so the key
@@ -380,11 +380,11 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 XmlElement optionCount = (XmlElement)xmldoc.DocumentElement.SelectSingleNode("//OptionCount");
                 if (optionCount != null)
                 {
-                    jsonoj.setAttribute("optionCount", optionCount.InnerText);
+                    settingsJson.setAttribute("optionCount", optionCount.InnerText);
                 }
                 else
                 {
-                    jsonoj.setAttribute("optionCount", "0");
+                    settingsJson.setAttribute("optionCount", "0");
                 }
 
 
@@ -396,13 +396,13 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
 
             // This runs even after an exception was written, so the body always ends with the JSON
             // text.
-            Response.Write(jsonoj.ToString());
+            Response.Write(settingsJson.ToString());
         }
         else
         {
             // Used when the user has nothing saved. Each Value here is the first or an existing
             // choice of its list, so the initial selection is always one of the offered entries.
-            JsonObject jsonoj = new JsonObject();
+            JsonObject settingsJson = new JsonObject();
 
             try
             {
@@ -414,8 +414,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 problemTypeDataSub1.Add("一、");
                 problemTypeData.Add(problemTypeDataSub1);
 
-                jsonoj.setAttribute("problemTypeValue", "一、");
-                jsonoj.setAttribute("problemTypeData", problemTypeData);
+                settingsJson.setAttribute("problemTypeValue", "一、");
+                settingsJson.setAttribute("problemTypeData", problemTypeData);
                 #endregion
 
                 #region subsData
@@ -431,8 +431,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 subsDataSub2.Add("A、");
                 subsData.Add(subsDataSub2);
 
-                jsonoj.setAttribute("subsValue", "A.");
-                jsonoj.setAttribute("subsData", subsData);
+                settingsJson.setAttribute("subsValue", "A.");
+                settingsJson.setAttribute("subsData", subsData);
                 #endregion
 
                 #region problemNumData
@@ -453,8 +453,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 problemNumDataSub3.Add("1:");
                 problemNumData.Add(problemNumDataSub3);
 
-                jsonoj.setAttribute("problemNumValue", "1.");
-                jsonoj.setAttribute("problemNumData", problemNumData);
+                settingsJson.setAttribute("problemNumValue", "1.");
+                settingsJson.setAttribute("problemNumData", problemNumData);
                 #endregion
 
                 #region keyData
@@ -465,8 +465,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 keyDataSub1.Add("答案:");
                 keyData.Add(keyDataSub1);
 
-                jsonoj.setAttribute("keyValue", "答案:");
-                jsonoj.setAttribute("keyData", keyData);
+                settingsJson.setAttribute("keyValue", "答案:");
+                settingsJson.setAttribute("keyData", keyData);
                 #endregion
 
                 #region groupData
@@ -477,8 +477,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 groupDataSub1.Add("组题:");
                 groupData.Add(groupDataSub1);
 
-                jsonoj.setAttribute("groupValue", "组题:");
-                jsonoj.setAttribute("groupData", groupData);
+                settingsJson.setAttribute("groupValue", "组题:");
+                settingsJson.setAttribute("groupData", groupData);
                 #endregion
 
                 #region analysisData
@@ -488,8 +488,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisDataSub1.Add("解析:");
                 analysisData.Add(analysisDataSub1);
 
-                jsonoj.setAttribute("analysisValue", "解析:");
-                jsonoj.setAttribute("analysisData", analysisData);
+                settingsJson.setAttribute("analysisValue", "解析:");
+                settingsJson.setAttribute("analysisData", analysisData);
                 #endregion
 
                 #region blankData
@@ -524,8 +524,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 blankDataSub1.Add("顿号(、)");
                 blankData.Add(blankDataSub1);
 
-                jsonoj.setAttribute("blankValue", ";；");
-                jsonoj.setAttribute("blankData", blankData);
+                settingsJson.setAttribute("blankValue", ";；");
+                settingsJson.setAttribute("blankData", blankData);
                 #endregion
 
                 #region analysisSplitData
@@ -555,8 +555,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisSplitDataSub1.Add("冒号(：)");
                 analysisSplitData.Add(analysisSplitDataSub1);
 
-                jsonoj.setAttribute("analysisSplitValue", ";；");
-                jsonoj.setAttribute("analysisSplitData", analysisSplitData);
+                settingsJson.setAttribute("analysisSplitValue", ";；");
+                settingsJson.setAttribute("analysisSplitData", analysisSplitData);
                 #endregion
 
                 #region analysisRightData
@@ -572,8 +572,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisRightDataSub2.Add("√");
                 analysisRightData.Add(analysisRightDataSub2);
 
-                jsonoj.setAttribute("analysisRightValue", "对");
-                jsonoj.setAttribute("analysisRightData", analysisRightData);
+                settingsJson.setAttribute("analysisRightValue", "对");
+                settingsJson.setAttribute("analysisRightData", analysisRightData);
                 #endregion
 
                 #region analysisWrongData
@@ -589,8 +589,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 analysisWrongDataSub2.Add("×");
                 analysisWrongData.Add(analysisWrongDataSub2);
 
-                jsonoj.setAttribute("analysisWrongValue", "错");
-                jsonoj.setAttribute("analysisWrongData", analysisWrongData);
+                settingsJson.setAttribute("analysisWrongValue", "错");
+                settingsJson.setAttribute("analysisWrongData", analysisWrongData);
                 #endregion
 
                 #region judgeRightData
@@ -606,8 +606,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 judgeRightDataSub2.Add("对");
                 judgeRightData.Add(judgeRightDataSub2);
 
-                jsonoj.setAttribute("judgeRightValue", "√");
-                jsonoj.setAttribute("judgeRightData", judgeRightData);
+                settingsJson.setAttribute("judgeRightValue", "√");
+                settingsJson.setAttribute("judgeRightData", judgeRightData);
                 #endregion
 
                 #region judgeWrongData
@@ -623,8 +623,8 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 judgeWrongDataSub2.Add("错");
                 judgeWrongData.Add(judgeWrongDataSub2);
 
-                jsonoj.setAttribute("judgeWrongValue", "×");
-                jsonoj.setAttribute("judgeWrongData", judgeWrongData);
+                settingsJson.setAttribute("judgeWrongValue", "×");
+                settingsJson.setAttribute("judgeWrongData", judgeWrongData);
                 #endregion
 
                 #region answerSplitData
@@ -637,22 +637,22 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
 
                 // hasAnswerArea is not sent here, although answerSplitValue is set. A client that
                 // relies on that flag sees it as absent for users without saved settings.
-                jsonoj.setAttribute("answerSplitValue", "答案区域:");
-                jsonoj.setAttribute("answerSplitData", answerSplitData);
+                settingsJson.setAttribute("answerSplitValue", "答案区域:");
+                settingsJson.setAttribute("answerSplitData", answerSplitData);
 
                 #endregion
 
-                jsonoj.setAttribute("isIgnoreWrap", false);
+                settingsJson.setAttribute("isIgnoreWrap", false);
                 // Same plugin override as for saved settings. It must come after the default false
                 // is set so that the later setAttribute replaces it.
                 string plugName = ConfigManager.GetConfig("PluginName");
                 if ("NatureBanksPlugin".Equals(plugName))
                 {
-                    jsonoj.setAttribute("isIgnoreWrap", true);
+                    settingsJson.setAttribute("isIgnoreWrap", true);
                 }
 
                 // Defaults to false. There is no optionCount key in this branch.
-                jsonoj.setAttribute("hasFeatureLine", false);
+                settingsJson.setAttribute("hasFeatureLine", false);
 
             }
             catch (Exception e1)
@@ -660,7 +660,7 @@ public partial class Txt2DB_Data_LoadSetting : System.Web.UI.Page
                 Response.Write(e1);
             }
 
-            Response.Write(jsonoj.ToString());
+            Response.Write(settingsJson.ToString());
         }
 
     }
