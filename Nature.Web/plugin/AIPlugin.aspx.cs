@@ -116,7 +116,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         //2.将文本加载到LegacyObjects中
         var txtSettings = TextSettings.GetDefaultTextSettings();
         var textLoader = new TextLoader(txtSettings);
-        bool flag = textLoader.LoadFileV3(filePath);
+        bool ok = textLoader.LoadFileV3(filePath);
 
         foreach (var kvp in textLoader.LegacyObjects)
         {
@@ -124,16 +124,16 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
             {
                 LegacyPartition tmp_legacy_partition = (LegacyPartition)kvp.Value;
                 // The partition heading is split on '、', so "一、单选" gives type_name "单选". A heading
-                // with no '、' has no tmp[1] and throws. An unknown name leaves currPartition null.
+                // with no '、' has no headingParts[1] and throws. An unknown name leaves currPartition null.
                 // Both cases end in Page_Load's catch.
-                string[] tmp = tmp_legacy_partition.PartitionText.Split('、');
-                string type_name = tmp[1];
+                string[] headingParts = tmp_legacy_partition.PartitionText.Split('、');
+                string type_name = headingParts[1];
                 FEATUREPARTITION currPartition = GetParttitionByName(type_name);
                 // Every partition is mapped in this pass, before Parse runs.
                 tmp_legacy_partition.MapPartitionID = currPartition.FeaturepartitionID;
             }
         }
-        flag = textLoader.Parse();
+        ok = textLoader.Parse();
         //3.检查格式返回结果
         var jrt = new JsonObject();
         jrt.setAttribute("success", true);
@@ -159,8 +159,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                 jobj.setAttribute("main", pm.Main);
                 // LegacyObjects is keyed by LegacyProblemID, so each model finds its problem
                 // number and key there.
-                var tmp = textLoader.LegacyObjects[pm.LegacyProblemID] as LegacyProblem;
-                jobj.setAttribute("index", tmp.ProblemNumber);
+                var legacyProblem = textLoader.LegacyObjects[pm.LegacyProblemID] as LegacyProblem;
+                jobj.setAttribute("index", legacyProblem.ProblemNumber);
                 if (pm.Subs != null)
                 {
                     var jsubs = new JsonArray();
@@ -168,7 +168,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                         jsubs.Add(item);
                     jobj.setAttribute("subs", jsubs);
                 }
-                jobj.setAttribute("key", tmp.Key);
+                jobj.setAttribute("key", legacyProblem.Key);
                 jarry.Add(jobj);
             }
         }
@@ -294,9 +294,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                             xmlPro.LoadXml("<PROBLEMS></PROBLEMS>");
                             foreach (int problemID in group.ProblemIDs)
                             {
-                                int pID = problemID;
                                 XmlElement xmlProblem = xmlPro.CreateElement("PROBLEM");
-                                xmlProblem.SetAttribute("ID", Convert.ToString(pID));
+                                xmlProblem.SetAttribute("ID", Convert.ToString(problemID));
                                 xmlPro.DocumentElement.AppendChild(xmlProblem);
                             }
                             proGroup.Problemhierarchy = xmlPro.OuterXml;
@@ -313,9 +312,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                             xmlPro.LoadXml("<PROBLEMS></PROBLEMS>");
                             foreach (int problemID in group.ProblemIDs)
                             {
-                                int pID = problemID;
                                 XmlElement xmlProblem = xmlPro.CreateElement("PROBLEM");
-                                xmlProblem.SetAttribute("ID", Convert.ToString(pID));
+                                xmlProblem.SetAttribute("ID", Convert.ToString(problemID));
                                 xmlPro.DocumentElement.AppendChild(xmlProblem);
                             }
                             proGroup.Problemhierarchy = xmlPro.OuterXml;
@@ -568,12 +566,12 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                         if (pm.ContentID > 0)
                         {
                             string typesKey = pm.ContentID + "_" + pb.TypePartitionID;
-                            int num_count = 0;
+                            int newCount = 0;
                             if (dictNewStat.ContainsKey(typesKey))
                             {
-                                num_count = dictNewStat[typesKey];
+                                newCount = dictNewStat[typesKey];
                             }
-                            dictNewStat[typesKey] = num_count + 1;
+                            dictNewStat[typesKey] = newCount + 1;
                         }
 
                         //更新整体试题信息
@@ -602,13 +600,13 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                             {
                                 int key = kvpProFeatureVal.Key;
                                 double value = kvpProFeatureVal.Value;
-                                bool bFlag = Pro_FeaManager.SaveProblemFeature(pb.ProblemID, Convert.ToInt32(key), -1, value);
+                                bool saved = Pro_FeaManager.SaveProblemFeature(pb.ProblemID, Convert.ToInt32(key), -1, value);
                             }
                             foreach (var kvp_ProFeature_Multi in pm.featureValues_Multi)
                             {
                                 int key = kvp_ProFeature_Multi.Key;
                                 List<double> value = kvp_ProFeature_Multi.Value;
-                                bool bFlag = Pro_FeaManager.SaveProblemFeaturesMulti(pb.ProblemID, Convert.ToInt32(key), value);
+                                bool saved = Pro_FeaManager.SaveProblemFeaturesMulti(pb.ProblemID, Convert.ToInt32(key), value);
                             }
                         }
                         // Only newly created problems enter the group hierarchy. Reused duplicates
@@ -631,9 +629,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                     xmlPro.LoadXml("<PROBLEMS></PROBLEMS>");
                     foreach (int problemID in group.ProblemIDs)
                     {
-                        int pID = problemID;
                         XmlElement xmlProblem = xmlPro.CreateElement("PROBLEM");
-                        xmlProblem.SetAttribute("ID", Convert.ToString(pID));
+                        xmlProblem.SetAttribute("ID", Convert.ToString(problemID));
                         xmlPro.DocumentElement.AppendChild(xmlProblem);
                     }
                     proGroup.Problemhierarchy = xmlPro.OuterXml;
@@ -782,7 +779,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         DateTime start_time = new DateTime();
         #region http调用国产AI接口
 
-        string rlt = string.Empty;
+        string reply = string.Empty;
 
         // "deepseek" is tried first, "doubao" only on an empty reply, and "qwen" only when an
         // exception escapes. CallAIModel logs and rethrows request failures, so they reach the
@@ -790,23 +787,23 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         try
         {
             var js_Model = models["deepseek"];
-            rlt = CallAIModel(prompt, js_Model);
-            if (string.IsNullOrEmpty(rlt))
+            reply = CallAIModel(prompt, js_Model);
+            if (string.IsNullOrEmpty(reply))
             {
                 js_Model = models["doubao"];
-                rlt = CallAIModel(prompt, js_Model);
+                reply = CallAIModel(prompt, js_Model);
             }
         }
         catch (Exception ex)
         {
             var js_Model = models["qwen"];
-            rlt = CallAIModel(prompt, js_Model);
+            reply = CallAIModel(prompt, js_Model);
             Logger.Log(Logger.LEVEL.ERROR, "CreateProblemByAI", "ERROR" + ex.Message + ex.StackTrace);
         }
 
         // The reply must be chat-completion JSON with choices[0].message.content. Anything else,
         // throws here and reaches Page_Load's catch.
-        JsonObject jsResult = new JsonObject(rlt);
+        JsonObject jsResult = new JsonObject(reply);
 
         JsonArray jsChoices = (JsonArray)jsResult.getAttribute("choices");
         JsonObject jsObj = (JsonObject)jsChoices.Items[0];
@@ -837,7 +834,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         //2.将文本加载到LegacyObjects中
         var txtSettings = TextSettings.GetDefaultTextSettings();
         var textLoader = new TextLoader(txtSettings);
-        bool flag = textLoader.LoadFileV3(filePath);
+        bool ok = textLoader.LoadFileV3(filePath);
 
         foreach (var kvp in textLoader.LegacyObjects)
         {
@@ -849,7 +846,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                 tmp_legacy_partition.MapPartitionID = curr_Typepartition.FeaturepartitionID;
             }
         }
-        flag = textLoader.Parse();
+        ok = textLoader.Parse();
         //3.检查格式返回结果
         var jrt = new JsonObject();
         jrt.setAttribute("success", true);
@@ -863,8 +860,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
             var pm = kvp.Value as ProblemModel;
             var jobj = new JsonObject();
             jobj.setAttribute("main", pm.Main);
-            var tmp = textLoader.LegacyObjects[pm.LegacyProblemID] as LegacyProblem;
-            jobj.setAttribute("index", tmp.ProblemNumber);
+            var legacyProblem = textLoader.LegacyObjects[pm.LegacyProblemID] as LegacyProblem;
+            jobj.setAttribute("index", legacyProblem.ProblemNumber);
             if (pm.Subs != null)
             {
                 var jsubs = new JsonArray();
@@ -872,7 +869,7 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
                     jsubs.Add(item);
                 jobj.setAttribute("subs", jsubs);
             }
-            jobj.setAttribute("key", tmp.Key);
+            jobj.setAttribute("key", legacyProblem.Key);
             jarry.Add(jobj);
         }
 
@@ -894,28 +891,28 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         {
             var curr_fp = curr_partitions.Find(fp => "单选".Equals(fp.Name));
             if (curr_fp == null)
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 4 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC && partition.Group == false; });
             return curr_fp;
         }
         else if ("2".Equals(problem_type))//判断题
         {
             var curr_fp = curr_partitions.Find(fp => "是非".Equals(fp.Name));
             if (curr_fp == null)
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 2 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN && partition.Group == false; });
             return curr_fp;
         }
         else if ("1.1".Equals(problem_type))//解词题
         {
             var curr_fp = curr_partitions.Find(fp => "解词".Equals(fp.Name));
             if (curr_fp == null)
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 1 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_QA && partition.Group == false; });
             return curr_fp;
         }
         else if ("1.3".Equals(problem_type))//问答题
         {
             var curr_fp = curr_partitions.Find(fp => "问答".Equals(fp.Name));
             if (curr_fp == null)
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 1 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_QA && partition.Group == false; });
             return curr_fp;
         }
         return null;
@@ -933,22 +930,22 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
         {
             if ("单选".Equals(typeName))//单选题
             {
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 4 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC && partition.Group == false; });
                 return curr_fp;
             }
             else if ("是非".Equals(typeName))//判断题
             {
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 2 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN && partition.Group == false; });
                 return curr_fp;
             }
             else if ("解词".Equals(typeName))//解词题
             {
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 1 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_QA && partition.Group == false; });
                 return curr_fp;
             }
             else if ("问答".Equals(typeName))//问答题
             {
-                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == 1 && partition.Group == false; });
+                curr_fp = curr_partitions.Find(fp => { var partition = new Nature.Model.Test.PartitionExt(fp.ExtProperties); return partition.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_QA && partition.Group == false; });
                 return curr_fp;
             }
         }
@@ -1204,8 +1201,8 @@ public partial class plugin_AIPlugin : System.Web.UI.Page
             JsonObject jsonObject = new JsonObject();
             jsonObject.setAttribute("prompt", "请提供20道人力资源管理试题。包含答案。");
             jsonObject.setAttribute("max_tokens", 50);
-            string str1 = jsonObject.ToString();
-            var bytes = Encoding.UTF8.GetBytes(str1);
+            string requestBody = jsonObject.ToString();
+            var bytes = Encoding.UTF8.GetBytes(requestBody);
 
             httpRequest.ContentLength = bytes.Length;
             using (var writer = httpRequest.GetRequestStream())

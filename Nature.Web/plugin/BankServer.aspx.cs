@@ -107,9 +107,9 @@ namespace ASP
                     }
 
 
-                    List<Nature.Common.Json.JsonObject> temp = handler.BuildProblemGroupsJson(course.CourseID, fieldFilters);
+                    List<Nature.Common.Json.JsonObject> problemGroups = handler.BuildProblemGroupsJson(course.CourseID, fieldFilters);
 
-                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(temp.ToArray()));
+                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(problemGroups.ToArray()));
                     string b64 = Convert.ToBase64String(bytes);
                     Response.Write(b64);
                 }
@@ -133,9 +133,9 @@ namespace ASP
                     {
                         fieldFilters = "{customernumber:\"" + customernumber + "\"}";
                     }
-                    List<Nature.Common.Json.JsonObject> temp = handler.BuildProblemsJson(course.CourseID, Convert.ToInt32(start), 1000,fieldFilters);
-                    Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.DEBUG, "BankServer.aspx调试", Nature.Common.Json.JsonUtil.JsonObjectArrayToString(temp.ToArray()));
-                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(temp.ToArray()));
+                    List<Nature.Common.Json.JsonObject> problems = handler.BuildProblemsJson(course.CourseID, Convert.ToInt32(start), 1000,fieldFilters);
+                    Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.DEBUG, "BankServer.aspx调试", Nature.Common.Json.JsonUtil.JsonObjectArrayToString(problems.ToArray()));
+                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(problems.ToArray()));
                     string b64 = Convert.ToBase64String(bytes);
                     Response.Write(b64);
                 }
@@ -171,9 +171,9 @@ namespace ASP
                         string hash = row["hash"].ToString();
                         string fileType = row["type"].ToString();
 
-                        Nature.Common.Json.JsonObject obj = new Nature.Common.Json.JsonObject();
-                        obj.setAttribute("hash", hash);
-                        obj.setAttribute("ftype", fileType);
+                        Nature.Common.Json.JsonObject mediaObj = new Nature.Common.Json.JsonObject();
+                        mediaObj.setAttribute("hash", hash);
+                        mediaObj.setAttribute("ftype", fileType);
                         string file = System.IO.Path.Combine(targetDir, hash + "." + fileType);
                         if (!System.IO.File.Exists(file))
                         {
@@ -181,7 +181,7 @@ namespace ASP
                             Nature.BLL.MEDIAManager.GetImagePath(Server.MapPath("~/temp"), hash, fileType);
                         }
 
-                        jsonArray.Add(obj);
+                        jsonArray.Add(mediaObj);
                     }
                     Response.Write(jsonArray);
                 }
@@ -338,9 +338,9 @@ namespace ASP
                 }
 
                 Nature.Common.Json.JsonArray jsonArray = resultObj.getAttribute("data") as Nature.Common.Json.JsonArray;
-                foreach (object obj in jsonArray.Items)
+                foreach (object item in jsonArray.Items)
                 {
-                    Nature.Common.Json.JsonObject courseObj = obj as Nature.Common.Json.JsonObject;
+                    Nature.Common.Json.JsonObject courseObj = item as Nature.Common.Json.JsonObject;
                     postData.Clear();
                     string url = server_url + "/plugin/update.aspx";
                     postData.Add("action", "SaveFeatures");
@@ -415,10 +415,10 @@ namespace ASP
             Nature.Common.Json.JsonObject jsonObj = Nature.Common.Json.JsonTextParser.ParseText(result) as Nature.Common.Json.JsonObject;
             Nature.Common.Json.JsonArray jsonArray = jsonObj.getAttribute("data") as Nature.Common.Json.JsonArray;
             int idx = 0;
-            foreach (object obj in jsonArray.Items)
+            foreach (object item in jsonArray.Items)
             {
                 idx++;
-                Nature.Common.Json.JsonObject jsonResultObj = obj as Nature.Common.Json.JsonObject;
+                Nature.Common.Json.JsonObject jsonResultObj = item as Nature.Common.Json.JsonObject;
                 int paperid = Convert.ToInt32(jsonResultObj.getAttribute("paperid"));
                 string papersn = jsonResultObj.getAttribute("sn").ToString();
                 string customernumber = jsonResultObj.getAttribute("customernumber").ToString();
@@ -439,10 +439,10 @@ namespace ASP
                 string sql2 = "select count(*) from examdata_students where papersn=@papersn";
                 int studentCount = 0;
                 int studentProblemCount = 0;
-                object obj1 = dbhelper.ExecuteScalar(sql, dbhelper.MakeInParam("papersn", papersn));
-                studentProblemCount = Convert.ToInt32(obj1);
-                obj1 = dbhelper.ExecuteScalar(sql2, dbhelper.MakeInParam("papersn", papersn));
-                studentCount = Convert.ToInt32(obj1);
+                object scalar = dbhelper.ExecuteScalar(sql, dbhelper.MakeInParam("papersn", papersn));
+                studentProblemCount = Convert.ToInt32(scalar);
+                scalar = dbhelper.ExecuteScalar(sql2, dbhelper.MakeInParam("papersn", papersn));
+                studentCount = Convert.ToInt32(scalar);
                 string sqlSavePaper = " if not exists(select * from EXAMDATA_PAPERS where [PaperSN]=@PaperSN ) \n";
                 sqlSavePaper += "INSERT INTO [dbo].[EXAMDATA_PAPERS]([PaperSN],[OriginPaperID],[FromCustomer],[TestBeginTime],[TestEndTime],[TestMode],[FullScore],[UploadTime],[StudentCount],[StudentProblemCount]) VALUES(@PaperSN, @PaperID,@FromCustomer, @TestBeginTime, @TestEndTime, @TestMode, @FullScore,getdate(), @StudentCount, @StudentProblemCount)\n";
                 sqlSavePaper += "else \n";
@@ -460,7 +460,7 @@ namespace ASP
                 postData2.Add("papersn", papersn);
                 postData2.Add("studentcount", studentCount.ToString());
                 postData2.Add("problemcount", studentProblemCount.ToString());
-                string result2 = Nature.Common.HttpUtil.Post(url, postData2);
+                string finishResult = Nature.Common.HttpUtil.Post(url, postData2);
 
                 Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "RecycleExamData.SaveResults", "成功回收PaperSN:" + papersn + ",StudentCount:" + studentCount + ",ProblemCount:" + studentProblemCount);
                 Response.Write("成功回收PaperSN:" + papersn + ",StudentCount:" + studentCount + ",ProblemCount:" + studentProblemCount + "<br>");
@@ -486,24 +486,24 @@ namespace ASP
             string customernumber = jsonObj.getAttribute("FromCustomerNumber").ToString();
 
             Nature.DAL.Util.IDBHelper dbhelper = Nature.DAL.Util.DBUtil.GetInstance();
-            foreach (object obj in jsonArray.Items)//循环学生状态
+            foreach (object studentItem in jsonArray.Items)//循环学生状态
             {
-                Nature.Common.Json.JsonObject studentObj = obj as Nature.Common.Json.JsonObject;
+                Nature.Common.Json.JsonObject studentObj = studentItem as Nature.Common.Json.JsonObject;
                 string userName = studentObj.getAttribute("UserName").ToString();
-                Dictionary<string, string> postData1 = new Dictionary<string, string>();
-                postData1.Add("action", "GetTestResults");
-                postData1.Add("paperid", paperid.ToString());
-                postData1.Add("studentname", userName);
-                string result1 = Nature.Common.HttpUtil.Post(url, postData1, 120000);
-                Nature.Common.Json.JsonObject jsonObj1 = Nature.Common.Json.JsonTextParser.ParseText(result1) as Nature.Common.Json.JsonObject;
-                Nature.Common.Json.JsonArray jsonArray1 = jsonObj1.getAttribute("data") as Nature.Common.Json.JsonArray;
-                if (jsonArray1.Count == 0)
+                Dictionary<string, string> resultsPostData = new Dictionary<string, string>();
+                resultsPostData.Add("action", "GetTestResults");
+                resultsPostData.Add("paperid", paperid.ToString());
+                resultsPostData.Add("studentname", userName);
+                string resultsText = Nature.Common.HttpUtil.Post(url, resultsPostData, 120000);
+                Nature.Common.Json.JsonObject resultsObj = Nature.Common.Json.JsonTextParser.ParseText(resultsText) as Nature.Common.Json.JsonObject;
+                Nature.Common.Json.JsonArray studentResults = resultsObj.getAttribute("data") as Nature.Common.Json.JsonArray;
+                if (studentResults.Count == 0)
                 {
                     continue;
                 }
-                foreach (object obj1 in jsonArray1.Items)//循环每一个学生的答卷项
+                foreach (object resultItem in studentResults.Items)//循环每一个学生的答卷项
                 {
-                    Nature.Common.Json.JsonObject problemObj = obj1 as Nature.Common.Json.JsonObject;
+                    Nature.Common.Json.JsonObject problemObj = resultItem as Nature.Common.Json.JsonObject;
 
                     string sql = " if not exists(select * from EXAMDATA_RESULTS where [PaperSN]=@PaperSN and [UserName]=@UserName and ProblemHash=@ProblemHash) \n";
                     sql += "INSERT INTO [dbo].[EXAMDATA_RESULTS]([PaperSN],[UserName],[Cloud_ProblemID],[ProblemSN],[ProblemHash],[BasicType],[CourseSN],[CourseCode],[FullScore],[GetScore])\nVALUES(@PaperSN,@UserName,null,@ProblemSN,@ProblemHash,@BasicType,@CourseSN,@CourseCode,@FullScore,@GetScore)\n";
@@ -527,7 +527,7 @@ namespace ASP
                     }
 
                 }
-                problemCount += jsonArray1.Count;
+                problemCount += studentResults.Count;
                 studentCount++;
                 string sql2 = " if not exists(select * from EXAMDATA_STUDENTS where [PaperSN]=@PaperSN and [UserName]=@UserName) \n";
                 sql2 += "INSERT INTO [dbo].[EXAMDATA_STUDENTS]([PaperSN],[UserName],[FinishedProblems],[TotalProblems],[TimeSpell],[CommitTime],[MaxScore],[RankRate]) VALUES(@PaperSN,@UserName,@FinishedProblems,@TotalProblems,@TimeSpell,@CommitTime,@MaxScore,@RankRate)  \n";
@@ -540,7 +540,7 @@ namespace ASP
                     dbhelper.MakeInParam("CommitTime", studentObj.getAttribute("CommitTime").ToString()),
                     dbhelper.MakeInParam("MaxScore", studentObj.getAttribute("MaxScore").ToString()),
                     dbhelper.MakeInParam("RankRate", studentObj.getAttribute("RankRate").ToString()));
-                Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "RecycleExamData.SaveResults", "成功回收" + jsonArray1.Count + "条答案!PaperSN:" + papersn + ",UserName:" + userName);
+                Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "RecycleExamData.SaveResults", "成功回收" + studentResults.Count + "条答案!PaperSN:" + papersn + ",UserName:" + userName);
             }
         }
         private void GetMedia()
@@ -634,7 +634,7 @@ namespace ASP
             Nature.DAL.Util.IDBHelper helper = Nature.DAL.Util.DBUtil.GetInstance();
             DataTable dt = new DataTable();
             helper.Fill(dt, sql, helper.MakeInParam("coursecode", coursecode));
-            List<Nature.Common.Json.JsonObject> temp = new List<Nature.Common.Json.JsonObject>();
+            List<Nature.Common.Json.JsonObject> features = new List<Nature.Common.Json.JsonObject>();
             int totalcount = 0;
             foreach (DataRow row in dt.Rows)
             {
@@ -660,12 +660,12 @@ namespace ASP
                 }
                 problem_param.setAttribute("feature3", feature3);
                 problem_param.setAttribute("feature4", feature4);
-                temp.Add(problem_param);
+                features.Add(problem_param);
             }
 
             Nature.Common.Json.JsonObject retObj = new Nature.Common.Json.JsonObject();
             retObj.setAttribute("success", true);
-            retObj.setAttribute("data", temp.ToArray());
+            retObj.setAttribute("data", features.ToArray());
             return retObj;
         }
 
@@ -870,17 +870,17 @@ namespace ASP
             {
                 string papersn = Convert.ToString(row["papersn"]);
                 string sql1 = "select * from examdata_students where papersn=@papersn order by maxscore desc";
-                DataTable dt1 = new DataTable();
-                helper.Fill(dt1, sql1, helper.MakeInParam("papersn", papersn));
+                DataTable dtStudents = new DataTable();
+                helper.Fill(dtStudents, sql1, helper.MakeInParam("papersn", papersn));
                 double value = 0;
-                double total = dt1.Rows.Count;
+                double total = dtStudents.Rows.Count;
                 int index = 0;
-                foreach (DataRow row1 in dt1.Rows)
+                foreach (DataRow studentRow in dtStudents.Rows)
                 {
                     index++;
                     string sql2 = "update examdata_students set rankrate=@rankrate where papersn=@papersn and userName=@username";
                     value = (double)index / (double)(total + 1.0);
-                    helper.ExecuteNonQuery(sql2, helper.MakeInParam("papersn", papersn), helper.MakeInParam("username", Convert.ToString(row1["UserName"])), helper.MakeInParam("rankrate", value));
+                    helper.ExecuteNonQuery(sql2, helper.MakeInParam("papersn", papersn), helper.MakeInParam("username", Convert.ToString(studentRow["UserName"])), helper.MakeInParam("rankrate", value));
                 }
                 Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "BankServer.aspx>CalcRankRate", "papersn:" + papersn + ",total:" + total);
                 Response.Write("paper:" + papersn + ",共" + total + "学生排名！<br>");
@@ -951,7 +951,7 @@ namespace ASP
 
         private void SavePaperAnalyseRecord()
         {
-            Nature.Common.Json.JsonObject obj = new Nature.Common.Json.JsonObject(Nature.Common.Util.DecodeBase64("utf-8", Request["data"]));
+            Nature.Common.Json.JsonObject paperObj = new Nature.Common.Json.JsonObject(Nature.Common.Util.DecodeBase64("utf-8", Request["data"]));
             string sql = " if not exists(select * from EXAMDATA_PAPERS where [PaperSN]=@PaperSN ) \n";
             sql += "INSERT INTO [dbo].[EXAMDATA_PAPERS]([PaperSN],[OriginPaperID],[FromCustomer],[TestBeginTime],[TestEndTime],[TestMode],[FullScore],[UploadTime],[StudentCount],[StudentProblemCount]) VALUES(@PaperSN, @PaperID,@FromCustomer, @TestBeginTime, @TestEndTime, @TestMode, @FullScore,getdate(), @StudentCount, @StudentProblemCount)\n";
             sql += "else \n";
@@ -959,14 +959,14 @@ namespace ASP
 
             Nature.DAL.Util.IDBHelper dbhelper = Nature.DAL.Util.DBUtil.GetInstance();
             dbhelper.ExecuteNonQuery(sql,
-                    dbhelper.MakeInParam("PaperSN", ((Nature.Common.Json.JsonObject)obj).getAttribute("sn").ToString()),
-                    dbhelper.MakeInParam("PaperID", ((Nature.Common.Json.JsonObject)obj).getAttribute("paperid").ToString()),
-                        dbhelper.MakeInParam("FromCustomer", ((Nature.Common.Json.JsonObject)obj).getAttribute("customernumber").ToString()),
-                        dbhelper.MakeInParam("TestBeginTime", ((Nature.Common.Json.JsonObject)obj).getAttribute("testbegtintime").ToString()),
-                        dbhelper.MakeInParam("TestEndTime", ((Nature.Common.Json.JsonObject)obj).getAttribute("testendtime").ToString()),
-                        dbhelper.MakeInParam("TestMode", ((Nature.Common.Json.JsonObject)obj).getAttribute("testmode").ToString()),
-                        dbhelper.MakeInParam("FullScore", ((Nature.Common.Json.JsonObject)obj).getAttribute("fullscore").ToString()),
-                         dbhelper.MakeInParam("StudentCount", ((Nature.Common.Json.JsonObject)obj).getAttribute("studentCount").ToString()), dbhelper.MakeInParam("StudentProblemCount", ((Nature.Common.Json.JsonObject)obj).getAttribute("studentProblemCount").ToString()));
+                    dbhelper.MakeInParam("PaperSN", paperObj.getAttribute("sn").ToString()),
+                    dbhelper.MakeInParam("PaperID", paperObj.getAttribute("paperid").ToString()),
+                        dbhelper.MakeInParam("FromCustomer", paperObj.getAttribute("customernumber").ToString()),
+                        dbhelper.MakeInParam("TestBeginTime", paperObj.getAttribute("testbegtintime").ToString()),
+                        dbhelper.MakeInParam("TestEndTime", paperObj.getAttribute("testendtime").ToString()),
+                        dbhelper.MakeInParam("TestMode", paperObj.getAttribute("testmode").ToString()),
+                        dbhelper.MakeInParam("FullScore", paperObj.getAttribute("fullscore").ToString()),
+                         dbhelper.MakeInParam("StudentCount", paperObj.getAttribute("studentCount").ToString()), dbhelper.MakeInParam("StudentProblemCount", paperObj.getAttribute("studentProblemCount").ToString()));
             Response.Write(Nature.Common.Json.JsonUtil.JSONTRUE);
         }
         /// <summary>
@@ -978,25 +978,25 @@ namespace ASP
             string userName = Request["username"];//获取用户名
             Nature.DAL.Util.IDBHelper dbhelper = Nature.DAL.Util.DBUtil.GetInstance();
             string jsonText = Nature.Common.Util.DecodeBase64("utf-8", Request["data"]);
-            Nature.Common.Json.JsonArray jsonObj = Nature.Common.Json.JsonTextParser.ParseText(jsonText) as Nature.Common.Json.JsonArray;
+            Nature.Common.Json.JsonArray jsonArray = Nature.Common.Json.JsonTextParser.ParseText(jsonText) as Nature.Common.Json.JsonArray;
 
-            foreach (object obj in jsonObj.Items)
+            foreach (object item in jsonArray.Items)
             {
-                Nature.Common.Json.JsonObject jsonResultObj = obj as Nature.Common.Json.JsonObject;
+                Nature.Common.Json.JsonObject jsonResultObj = item as Nature.Common.Json.JsonObject;
                 string sql = " if not exists(select * from EXAMDATA_RESULTS where [PaperSN]=@PaperSN and [UserName]=@UserName and ProblemHash=@ProblemHash) \n";
                 sql += "INSERT INTO [dbo].[EXAMDATA_RESULTS]([PaperSN],[UserName],[Cloud_ProblemID],[ProblemSN],[ProblemHash],[BasicType],[CourseSN],[CourseCode],[FullScore],[GetScore])\nVALUES(@PaperSN,@UserName,null,@ProblemSN,@ProblemHash,@BasicType,@CourseSN,@CourseCode,@FullScore,@GetScore)\n";
                 sql += "else \n";
                 sql += "     update EXAMDATA_RESULTS set GetScore=@GetScore,FullScore=@FullScore where PaperSN=@PaperSN and UserName=@UserName and ProblemHash=@ProblemHash";
                 dbhelper.ExecuteNonQuery(sql,
-                    dbhelper.MakeInParam("PaperSN", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("PaperSN").ToString()),
-                    dbhelper.MakeInParam("UserName", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("UserName").ToString()),
-                    dbhelper.MakeInParam("ProblemSN", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("ProblemSN").ToString()),
-                    dbhelper.MakeInParam("ProblemHash", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("ProblemHash").ToString()),
-                    dbhelper.MakeInParam("BasicType", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("BasicType").ToString()),
-                    dbhelper.MakeInParam("CourseSN", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("CourseSN").ToString()),
-                    dbhelper.MakeInParam("CourseCode", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("CourseCode").ToString()),
-                    dbhelper.MakeInParam("FullScore", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("FullScore").ToString()),
-                       dbhelper.MakeInParam("GetScore", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("GetScore").ToString()));
+                    dbhelper.MakeInParam("PaperSN", jsonResultObj.getAttribute("PaperSN").ToString()),
+                    dbhelper.MakeInParam("UserName", jsonResultObj.getAttribute("UserName").ToString()),
+                    dbhelper.MakeInParam("ProblemSN", jsonResultObj.getAttribute("ProblemSN").ToString()),
+                    dbhelper.MakeInParam("ProblemHash", jsonResultObj.getAttribute("ProblemHash").ToString()),
+                    dbhelper.MakeInParam("BasicType", jsonResultObj.getAttribute("BasicType").ToString()),
+                    dbhelper.MakeInParam("CourseSN", jsonResultObj.getAttribute("CourseSN").ToString()),
+                    dbhelper.MakeInParam("CourseCode", jsonResultObj.getAttribute("CourseCode").ToString()),
+                    dbhelper.MakeInParam("FullScore", jsonResultObj.getAttribute("FullScore").ToString()),
+                       dbhelper.MakeInParam("GetScore", jsonResultObj.getAttribute("GetScore").ToString()));
             }
             Response.Write(Nature.Common.Json.JsonUtil.JSONTRUE);
         }
@@ -1008,24 +1008,24 @@ namespace ASP
         {
             Nature.DAL.Util.IDBHelper dbhelper = Nature.DAL.Util.DBUtil.GetInstance();
             string jsonText = Nature.Common.Util.DecodeBase64("utf-8", Request["data"]);
-            Nature.Common.Json.JsonArray jsonObj = Nature.Common.Json.JsonTextParser.ParseText(jsonText) as Nature.Common.Json.JsonArray;
+            Nature.Common.Json.JsonArray jsonArray = Nature.Common.Json.JsonTextParser.ParseText(jsonText) as Nature.Common.Json.JsonArray;
 
-            foreach (object obj in jsonObj.Items)
+            foreach (object item in jsonArray.Items)
             {
-                Nature.Common.Json.JsonObject jsonResultObj = obj as Nature.Common.Json.JsonObject;
+                Nature.Common.Json.JsonObject jsonResultObj = item as Nature.Common.Json.JsonObject;
                 string sql = " if not exists(select * from EXAMDATA_STUDENTS where [PaperSN]=@PaperSN and [UserName]=@UserName) \n";
                 sql += "INSERT INTO [dbo].[EXAMDATA_STUDENTS]([PaperSN],[UserName],[FinishedProblems],[TotalProblems],[TimeSpell],[CommitTime],[MaxScore],[RankRate]) VALUES(@PaperSN,@UserName,@FinishedProblems,@TotalProblems,@TimeSpell,@CommitTime,@MaxScore,@RankRate)  \n";
                 sql += "else \n";
                 sql += "     update EXAMDATA_STUDENTS set MaxScore=@MaxScore where PaperSN=@PaperSN and UserName=@UserName ";
                 dbhelper.ExecuteNonQuery(sql,
-                    dbhelper.MakeInParam("PaperSN", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("PaperSN").ToString()),
-                    dbhelper.MakeInParam("UserName", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("UserName").ToString()),
-                    dbhelper.MakeInParam("FinishedProblems", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("FinishedProblems").ToString()),
-                    dbhelper.MakeInParam("TotalProblems", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("TotalProblems").ToString()),
-                    dbhelper.MakeInParam("TimeSpell", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("TimeSpell").ToString()),
-                    dbhelper.MakeInParam("CommitTime", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("CommitTime").ToString()),
-                    dbhelper.MakeInParam("MaxScore", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("MaxScore").ToString()),
-                       dbhelper.MakeInParam("RankRate", ((Nature.Common.Json.JsonObject)jsonResultObj).getAttribute("RankRate").ToString()));
+                    dbhelper.MakeInParam("PaperSN", jsonResultObj.getAttribute("PaperSN").ToString()),
+                    dbhelper.MakeInParam("UserName", jsonResultObj.getAttribute("UserName").ToString()),
+                    dbhelper.MakeInParam("FinishedProblems", jsonResultObj.getAttribute("FinishedProblems").ToString()),
+                    dbhelper.MakeInParam("TotalProblems", jsonResultObj.getAttribute("TotalProblems").ToString()),
+                    dbhelper.MakeInParam("TimeSpell", jsonResultObj.getAttribute("TimeSpell").ToString()),
+                    dbhelper.MakeInParam("CommitTime", jsonResultObj.getAttribute("CommitTime").ToString()),
+                    dbhelper.MakeInParam("MaxScore", jsonResultObj.getAttribute("MaxScore").ToString()),
+                       dbhelper.MakeInParam("RankRate", jsonResultObj.getAttribute("RankRate").ToString()));
             }
             Response.Write(Nature.Common.Json.JsonUtil.JSONTRUE);
         }
@@ -1038,23 +1038,23 @@ namespace ASP
             List<Nature.Common.Json.JsonObject> list = new List<Nature.Common.Json.JsonObject>();
             foreach (DataRow row in dt.Rows)
             {
-                Nature.Common.Json.JsonObject obj = new Nature.Common.Json.JsonObject();
-                obj.setAttribute("id", Convert.ToInt32(row["id"]));
-                obj.setAttribute("coursecode", Convert.ToString(row["coursecode"]));
-                obj.setAttribute("desc", Convert.ToString(Nature.DAL.Util.DBUtil.DB2Value(row["description"], "")));
-                obj.setAttribute("name", Convert.ToString(row["name"]));
-                obj.setAttribute("sn", Convert.ToString(row["sn"]));
-                obj.setAttribute("author", Convert.ToString(Nature.DAL.Util.DBUtil.DB2Value(row["author"], "")));
-                obj.setAttribute("revision", Convert.ToInt32(row["revision"]));
-                obj.setAttribute("lastupdated", Convert.ToDateTime(row["lastupdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                Nature.Common.Json.JsonObject courseObj = new Nature.Common.Json.JsonObject();
+                courseObj.setAttribute("id", Convert.ToInt32(row["id"]));
+                courseObj.setAttribute("coursecode", Convert.ToString(row["coursecode"]));
+                courseObj.setAttribute("desc", Convert.ToString(Nature.DAL.Util.DBUtil.DB2Value(row["description"], "")));
+                courseObj.setAttribute("name", Convert.ToString(row["name"]));
+                courseObj.setAttribute("sn", Convert.ToString(row["sn"]));
+                courseObj.setAttribute("author", Convert.ToString(Nature.DAL.Util.DBUtil.DB2Value(row["author"], "")));
+                courseObj.setAttribute("revision", Convert.ToInt32(row["revision"]));
+                courseObj.setAttribute("lastupdated", Convert.ToDateTime(row["lastupdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
                 if (System.DBNull.Value.Equals(row["minUpdated"]))
                 {
                     continue;
                 }
-                obj.setAttribute("problemcount", Convert.ToInt32(row["problemcount"]));
-                obj.setAttribute("minUpdated", Convert.ToDateTime(row["minUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
-                obj.setAttribute("maxUpdated", Convert.ToDateTime(row["maxUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
-                list.Add(obj);
+                courseObj.setAttribute("problemcount", Convert.ToInt32(row["problemcount"]));
+                courseObj.setAttribute("minUpdated", Convert.ToDateTime(row["minUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                courseObj.setAttribute("maxUpdated", Convert.ToDateTime(row["maxUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                list.Add(courseObj);
             }
             byte[] data = Nature.Common.Util.Compress(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(list));
             int i = 0;
@@ -1122,20 +1122,20 @@ namespace ASP
             Cache.Insert("Export_Percent_" + req_customernumber + "_" + course.SN, 0);
             if (course != null)
             {
-                DateTime dt1 = DateTime.Now;//记录生成压缩包耗时的变量；2019年12月3日；
+                DateTime startTime = DateTime.Now;//记录生成压缩包耗时的变量；2019年12月3日；
                 string targetDir = Server.MapPath("~/Export/Banks");
-                string targetDir1 = System.IO.Path.Combine(targetDir, course.SN);
+                string courseDir = System.IO.Path.Combine(targetDir, course.SN);
 
-                if (!System.IO.Directory.Exists(targetDir1))
+                if (!System.IO.Directory.Exists(courseDir))
                 {
-                    System.IO.Directory.CreateDirectory(targetDir1);
+                    System.IO.Directory.CreateDirectory(courseDir);
                 }
                 else
                 {
-                    System.IO.Directory.Delete(targetDir1, true);
-                    if (!System.IO.Directory.Exists(targetDir1))
+                    System.IO.Directory.Delete(courseDir, true);
+                    if (!System.IO.Directory.Exists(courseDir))
                     {
-                        System.IO.Directory.CreateDirectory(targetDir1);
+                        System.IO.Directory.CreateDirectory(courseDir);
                     }
                 }
 
@@ -1155,28 +1155,28 @@ namespace ASP
                     string jsonStr = jsonObj1.ToString();
                     byte[] bytes = System.Text.Encoding.UTF8.GetBytes(jsonStr);
                     string b64 = Convert.ToBase64String(bytes);
-                    string filename1 = System.IO.Path.Combine(targetDir1, "course.json");
-                    if (!System.IO.File.Exists(filename1))
+                    string courseFile = System.IO.Path.Combine(courseDir, "course.json");
+                    if (!System.IO.File.Exists(courseFile))
                     {
-                        System.IO.FileStream stream1 = System.IO.File.Create(filename1);
-                        stream1.Close();
+                        System.IO.FileStream courseStream = System.IO.File.Create(courseFile);
+                        courseStream.Close();
                     }
 
-                    System.IO.StreamWriter sw1 = System.IO.File.CreateText(filename1);
-                    sw1.WriteLine(b64);
-                    sw1.Close();
-                    sw1.Dispose();
+                    System.IO.StreamWriter courseWriter = System.IO.File.CreateText(courseFile);
+                    courseWriter.WriteLine(b64);
+                    courseWriter.Close();
+                    courseWriter.Dispose();
                     Cache.Insert("Export_Percent_" + req_customernumber + "_" + course.SN, 10);
 
                     int currIdx = 0;
                     string fieldFilters = string.Empty;
                     List<Nature.Common.Json.JsonObject> problemgroups = handler.BuildProblemGroupsJson(course.CourseID, fieldFilters);
 
-                    string filename2 = System.IO.Path.Combine(targetDir1, "group.json");
-                    System.IO.StreamWriter sw = System.IO.File.CreateText(filename2);
-                    byte[] bytes4 = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(problemgroups.ToArray()));
-                    string b64v3 = Convert.ToBase64String(bytes4);
-                    sw.WriteLine(b64v3);
+                    string groupFile = System.IO.Path.Combine(courseDir, "group.json");
+                    System.IO.StreamWriter sw = System.IO.File.CreateText(groupFile);
+                    byte[] groupBytes = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(problemgroups.ToArray()));
+                    string groupB64 = Convert.ToBase64String(groupBytes);
+                    sw.WriteLine(groupB64);
                     sw.Close();
                     sw.Dispose();
                     Cache.Insert("Export_Percent_" + req_customernumber + "_" + course.SN, 30);
@@ -1192,11 +1192,11 @@ namespace ASP
                             index_v2 = Convert.ToInt32(listProblemGroup[listProblemGroup.Count - 1].getAttribute("id"));
                         }
                         //2019年12月15日修改优化：+1000更换现在的算法：以题目组为轮询id。
-                        string targetFile = System.IO.Path.Combine(targetDir1, "problem." + (pageCnt).ToString("00#"));
+                        string targetFile = System.IO.Path.Combine(courseDir, "problem." + (pageCnt).ToString("00#"));
                         System.IO.StreamWriter sw_problem = System.IO.File.CreateText(targetFile);
-                        byte[] bytes3 = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(listProblemGroup.ToArray()));
-                        string b64v2 = Convert.ToBase64String(bytes3);
-                        sw_problem.WriteLine(b64v2);
+                        byte[] problemBytes = System.Text.Encoding.UTF8.GetBytes(Nature.Common.Json.JsonUtil.JsonObjectArrayToString(listProblemGroup.ToArray()));
+                        string problemB64 = Convert.ToBase64String(problemBytes);
+                        sw_problem.WriteLine(problemB64);
                         sw_problem.Close();
                         sw_problem.Dispose();
                         Cache.Insert("Export_Percent_" + req_customernumber + "_" + course.SN, 30 + (Convert.ToInt32(currRowIdx) * 60) / course.ProblemCount);
@@ -1215,7 +1215,7 @@ namespace ASP
                                          )";
                     DataTable dt = new DataTable();
                     dbhelper.Fill(dt, sqlstr, dbhelper.MakeInParam("courseid", course.CourseID));
-                    string mediaDir = System.IO.Path.Combine(targetDir1, "media");
+                    string mediaDir = System.IO.Path.Combine(courseDir, "media");
                     if (!System.IO.Directory.Exists(mediaDir))
                     {
                         System.IO.Directory.CreateDirectory(mediaDir);
@@ -1234,10 +1234,10 @@ namespace ASP
                     string targetZipFile2 = Server.MapPath("~/Export/Banks");
                     targetZipFile2 = System.IO.Path.Combine(targetZipFile2, "C" + course.SN + ".zip");
                     Nature.Common.ZipClass zipObj = new Nature.Common.ZipClass();
-                    zipObj.ZipFileFromDirectory(targetDir1, targetZipFile2, 0);
+                    zipObj.ZipFileFromDirectory(courseDir, targetZipFile2, 0);
                     Cache.Insert("Export_Percent_" + req_customernumber + "_" + course.SN, 100);
-                    TimeSpan time1 = DateTime.Now - dt1;
-                    Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.WARN, "客户：" + req_customernumber + ",生成课程数据包", "C" + course.SN + ".zip！用时:" + time1.TotalMilliseconds + "毫秒！");
+                    TimeSpan elapsed = DateTime.Now - startTime;
+                    Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.WARN, "客户：" + req_customernumber + ",生成课程数据包", "C" + course.SN + ".zip！用时:" + elapsed.TotalMilliseconds + "毫秒！");
 
                 }
             }
@@ -1252,14 +1252,14 @@ namespace ASP
             string req_customernumber = Request["customernumber"];
             string require_coursesn = Request["coursesn"];
             string keyStr = "Export_Percent_" + req_customernumber + "_" + require_coursesn;
-            object v = Cache.Get(keyStr);
-            int idx = 0;
-            if (v != null)
+            object cached = Cache.Get(keyStr);
+            int percent = 0;
+            if (cached != null)
             {
-                idx = Convert.ToInt32(v);
+                percent = Convert.ToInt32(cached);
             }
-            Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "Export.GetPercent", "Percent:" + idx);
-            Response.Write("{success:true,percent:" + idx + "}");
+            Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "Export.GetPercent", "Percent:" + percent);
+            Response.Write("{success:true,percent:" + percent + "}");
         }
 
         private void GetBanksList()
@@ -1345,44 +1345,43 @@ namespace ASP
                 });
                 foreach (Nature.Model.COURSE course in courses)
                 {
-                    Nature.Model.COURSE course1 = course;
-                    if (course1.Locked > 1) continue;
-                    Nature.Common.Json.JsonObject obj2 = new Nature.Common.Json.JsonObject();
-                    obj2.setAttribute("courseid", course1.CourseID);
-                    obj2.setAttribute("coursecode", course1.CourseCode);
-                    obj2.setAttribute("name", course1.Name);
-                    obj2.setAttribute("sn", course1.SN);
-                    obj2.setAttribute("author", course1.Author);
-                    obj2.setAttribute("revision", course1.Revision);
-                    obj2.setAttribute("lastupdated", course1.Lastupdated);
-                    DataRow[] dtStatRow = dtStat.Select("courseid=" + course1.CourseID);
+                    if (course.Locked > 1) continue;
+                    Nature.Common.Json.JsonObject courseObj = new Nature.Common.Json.JsonObject();
+                    courseObj.setAttribute("courseid", course.CourseID);
+                    courseObj.setAttribute("coursecode", course.CourseCode);
+                    courseObj.setAttribute("name", course.Name);
+                    courseObj.setAttribute("sn", course.SN);
+                    courseObj.setAttribute("author", course.Author);
+                    courseObj.setAttribute("revision", course.Revision);
+                    courseObj.setAttribute("lastupdated", course.Lastupdated);
+                    DataRow[] dtStatRow = dtStat.Select("courseid=" + course.CourseID);
                     if (dtStatRow.Length > 0)
                     {
                         DataRow rowStat = dtStatRow[0];
-                        obj2.setAttribute("minUpdated", Convert.ToDateTime(rowStat["minUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
-                        obj2.setAttribute("maxUpdated", Convert.ToDateTime(rowStat["maxUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                        courseObj.setAttribute("minUpdated", Convert.ToDateTime(rowStat["minUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                        courseObj.setAttribute("maxUpdated", Convert.ToDateTime(rowStat["maxUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
 
                     }
-                    DataRow[] dtStatRow2 = dtStat.Select("courseid=" + course1.CourseID);
+                    DataRow[] dtStatRow2 = dtStat.Select("courseid=" + course.CourseID);
                     if (dtStatRow2.Length > 0)
                     {
                         DataRow rowStat = dtStatRow2[0];
-                        obj2.setAttribute("minUpdated", Convert.ToDateTime(rowStat["minUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
-                        obj2.setAttribute("maxUpdated", Convert.ToDateTime(rowStat["maxUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                        courseObj.setAttribute("minUpdated", Convert.ToDateTime(rowStat["minUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                        courseObj.setAttribute("maxUpdated", Convert.ToDateTime(rowStat["maxUpdated"]).ToString("yyyy-MM-dd HH:mm:ss"));
 
                     }
-                    obj2.setAttribute("problemcount", course1.ProblemCount);
-                    if (course1.ProblemCount > 0)
+                    courseObj.setAttribute("problemcount", course.ProblemCount);
+                    if (course.ProblemCount > 0)
                     {
-                        list.Add(obj2);
+                        list.Add(courseObj);
                     }
                 }
             }
-            Nature.Common.Json.JsonObject obj1 = new Nature.Common.Json.JsonObject();
-            obj1.setAttribute("success", true);
-            obj1.setAttribute("data", list.ToArray());
-            obj1.setAttribute("totalCount", list.Count);
-            Response.Write(obj1.ToString());
+            Nature.Common.Json.JsonObject result = new Nature.Common.Json.JsonObject();
+            result.setAttribute("success", true);
+            result.setAttribute("data", list.ToArray());
+            result.setAttribute("totalCount", list.Count);
+            Response.Write(result.ToString());
         }
 
         public void CreateLicense()
