@@ -928,10 +928,10 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
     {
         string strException = string.Empty;
         List<string> colsList;//验证列名
-        int colNum2 = 0;//题干排在第几列
-        int colNum3 = 0;//题型排在第几列
-        int colNum4 = 0;//答案排在第几列
-        int colNum = 0;
+        int stemColumn = 0;//题干排在第几列
+        int typeColumn = 0;//题型排在第几列
+        int answerColumn = 0;//答案排在第几列
+        int columnIndex = 0;
         DataTable newTable = null;
 
         string ext = Session[SessionList.CurSourceType].ToString().Trim();
@@ -952,15 +952,15 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 colsList.Add(cn);
                 if ("题干".Equals(cn))
                 {
-                    colNum2 = i;
+                    stemColumn = i;
                 }
                 if ("题型".Equals(cn))
                 {
-                    colNum3 = i;
+                    typeColumn = i;
                 }
                 if ("答案".Equals(cn))
                 {
-                    colNum4 = i;
+                    answerColumn = i;
                 }
             }
             for (int i = 1; i < cells.MaxDataRow + 1; i++)
@@ -968,8 +968,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 DataRow row = newTable.NewRow();
                 for (int j = 0; j < cells.MaxDataColumn + 1; j++)
                 {
-                    string s = cells[i, j].StringValue.Trim();
-                    row[cells[0, j].StringValue.Trim()] = s;
+                    string cellText = cells[i, j].StringValue.Trim();
+                    row[cells[0, j].StringValue.Trim()] = cellText;
                 }
                 newTable.Rows.Add(row);
             }
@@ -989,18 +989,18 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 colsList.Add(col.ColumnName);
                 if (col.ColumnName.Trim() == ("题干".Trim()))
                 {
-                    colNum2 = colNum;
+                    stemColumn = columnIndex;
                 }
                 if (col.ColumnName.Trim() == ("题型".Trim()))
                 {
-                    colNum3 = colNum;
+                    typeColumn = columnIndex;
                 }
                 if (col.ColumnName.Trim() == ("答案".Trim()))
                 {
-                    colNum4 = colNum;
+                    answerColumn = columnIndex;
                 }
 
-                colNum++;
+                columnIndex++;
             }
         }
 
@@ -1019,13 +1019,13 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         }
         else
         {
-            string str1 = string.Empty;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
-            DataTable dt2 = new DataTable();
-            dt2.Columns.Add("题干");
-            dt2.Columns.Add("题型");
-            dt2.Columns.Add("答案");
+            string emptyStemMark = string.Empty;
+            string emptyTypeMark = string.Empty;
+            string emptyAnswerMark = string.Empty;
+            DataTable emptyCellTable = new DataTable();
+            emptyCellTable.Columns.Add("题干");
+            emptyCellTable.Columns.Add("题型");
+            emptyCellTable.Columns.Add("答案");
             if (ext == "xls" || ext == "xlsx")
             {
                 //判断选中列中是否有空项或错误项
@@ -1036,14 +1036,14 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 Aspose.Cells.Cells cells = sheet.Cells;
                 for (int i = 1; i < cells.MaxDataRow + 1; i++)
                 {
-                    DataRow row = dt2.NewRow();
-                    string str = cells[i, colNum2].StringValue.Trim();
-                    row["题干"] = string.IsNullOrEmpty(str) ? "" + i + "" : "";
-                    str = cells[i, colNum3].StringValue.Trim();
-                    row["题型"] = string.IsNullOrEmpty(str) ? "" + i + "" : "";
-                    str = cells[i, colNum4].StringValue.Trim();
-                    row["答案"] = string.IsNullOrEmpty(str) ? "" + i + "" : "";
-                    dt2.Rows.Add(row);
+                    DataRow row = emptyCellTable.NewRow();
+                    string cellText = cells[i, stemColumn].StringValue.Trim();
+                    row["题干"] = string.IsNullOrEmpty(cellText) ? "" + i + "" : "";
+                    cellText = cells[i, typeColumn].StringValue.Trim();
+                    row["题型"] = string.IsNullOrEmpty(cellText) ? "" + i + "" : "";
+                    cellText = cells[i, answerColumn].StringValue.Trim();
+                    row["答案"] = string.IsNullOrEmpty(cellText) ? "" + i + "" : "";
+                    emptyCellTable.Rows.Add(row);
                 }
             }
             else
@@ -1051,7 +1051,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 int rowNum = 1;//跳过第一行列名
                 foreach (System.Data.DataRow row in newTable.Rows)
                 {
-                    DataRow dtRow = dt2.NewRow();
+                    DataRow dtRow = emptyCellTable.NewRow();
                     if (string.IsNullOrEmpty(row["题干"].ToString().Trim()))
                     {
                         dtRow["题干"] = rowNum;
@@ -1076,43 +1076,43 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     {
                         dtRow["答案"] = "";
                     }
-                    dt2.Rows.Add(dtRow);
+                    emptyCellTable.Rows.Add(dtRow);
 
                     rowNum++;
                 }
             }
 
-            Session["IsTypeEmpty"] = dt2;
+            Session["IsTypeEmpty"] = emptyCellTable;
 
-            if (dt2.Rows.Count < 1)
+            if (emptyCellTable.Rows.Count < 1)
             {
                 Response.Write("{success:true,columnIsFull:false,msg:\"源数据不存在任何记录，转库终止\"}");
                 return;
             }
             DataTable workDataTable = new DataTable();
 
-            foreach (DataRow dr in dt2.Rows)
+            foreach (DataRow dr in emptyCellTable.Rows)
             {
                 if (!string.IsNullOrEmpty(dr["题干"].ToString()))
                 {
-                    str1 = "abc";
+                    emptyStemMark = "abc";
                 }
                 if (!string.IsNullOrEmpty(dr["题型"].ToString()))
                 {
-                    str2 = "abc";
+                    emptyTypeMark = "abc";
                 }
                 if (!string.IsNullOrEmpty(dr["答案"].ToString()))
                 {
-                    str3 = "abc";
+                    emptyAnswerMark = "abc";
                 }
             }
-            bool rst = false;
+            bool formatOk = false;
             if (ext == "xls" || ext == "xlsx")
             {
-                if ((!string.IsNullOrEmpty(str1)) && (!string.IsNullOrEmpty(str2)) && (!string.IsNullOrEmpty(str3)))
+                if ((!string.IsNullOrEmpty(emptyStemMark)) && (!string.IsNullOrEmpty(emptyTypeMark)) && (!string.IsNullOrEmpty(emptyAnswerMark)))
                 {
                     //标记未保存错误
-                    rst = false;
+                    formatOk = false;
                 }
                 else
                 {
@@ -1125,8 +1125,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     {
                         setting = TextSettingsManager.GetCurrentSettings(Convert.ToInt32(Session[SessionList.LoginUserID]));
 
-                        string reason = Nature.BLL.ConfigManager.GetConfig("PluginName");
-                        if ("NatureBanksPlugin".Equals(reason))
+                        string pluginName = Nature.BLL.ConfigManager.GetConfig("PluginName");
+                        if ("NatureBanksPlugin".Equals(pluginName))
                         {
                             setting.IgnoreWrap = true;
                         }
@@ -1145,24 +1145,24 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     {
                         workDataTable.Columns["分值"].ColumnName = "分值单位";
                     }
-                    rst = true;
+                    formatOk = true;
                 }
             }
             else if (ext == "mdb")//(.mdb)
             {
-                if ((!string.IsNullOrEmpty(str1)) && (!string.IsNullOrEmpty(str2)) && (!string.IsNullOrEmpty(str3)))
+                if ((!string.IsNullOrEmpty(emptyStemMark)) && (!string.IsNullOrEmpty(emptyTypeMark)) && (!string.IsNullOrEmpty(emptyAnswerMark)))
                 {
                     //标记未保存错误
-                    rst = false;
+                    formatOk = false;
 
                 }
                 else
                 {
-                    rst = true;
+                    formatOk = true;
                 }
             }
 
-            if (rst)
+            if (formatOk)
             {
                 if (ext == "xls" || ext == "xlsx")
                 {
@@ -1464,13 +1464,13 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             List<FEATURE> features = FEATUREManager.GetFeaturesByCouID(Convert.ToString(Session[SessionList.CurCourseID]));
 
             JsonTextParser parser = new JsonTextParser();
-            Object obj = parser.Parse(gradeValues_problemLists);
-            JsonArray arry = (JsonArray)obj;
-            for (int i = 0; i < arry.Count; i++)
+            Object parsed = parser.Parse(gradeValues_problemLists);
+            JsonArray problemList = (JsonArray)parsed;
+            for (int i = 0; i < problemList.Count; i++)
             {
-                if (arry.Items[i].GetType().ToString() == "Nature.Common.Json.JsonObject")
+                if (problemList.Items[i].GetType().ToString() == "Nature.Common.Json.JsonObject")
                 {
-                    JsonObject json = (JsonObject)arry.Items[i];
+                    JsonObject json = (JsonObject)problemList.Items[i];
                     int lineNum = Convert.ToInt32(json.getAttribute("lineNum"));
                 }
             }
@@ -1487,13 +1487,13 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             List<FEATURE> features = FEATUREManager.GetFeaturesByCouID(Convert.ToString(Session[SessionList.CurCourseID]));
 
             JsonTextParser parser = new JsonTextParser();
-            Object obj = parser.Parse(gradeValues_problemLists);
-            JsonArray arry = (JsonArray)obj;
-            for (int i = 0; i < arry.Count; i++)
+            Object parsed = parser.Parse(gradeValues_problemLists);
+            JsonArray problemList = (JsonArray)parsed;
+            for (int i = 0; i < problemList.Count; i++)
             {
-                if (arry.Items[i].GetType().ToString().Contains("Json.JsonObject"))
+                if (problemList.Items[i].GetType().ToString().Contains("Json.JsonObject"))
                 {
-                    JsonObject json = (JsonObject)arry.Items[i];
+                    JsonObject json = (JsonObject)problemList.Items[i];
                     int lineNum = Convert.ToInt32(json.getAttribute("lineNum"));
 
                     string ext = Session[SessionList.CurSourceType].ToString().Trim();
@@ -1547,52 +1547,52 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         if (ext == "xls" || ext == "xlsx" || ext == "mdb")
         {
             ExcelLoad loader = (ExcelLoad)HttpRuntime.Cache.Get(SessionList.CurTextLoader + Session.SessionID);
-            Dictionary<string, byte[]> tmpDic = null;
+            Dictionary<string, byte[]> imageDic = null;
             if (Session[SessionList.CurImageDic_Txt2DB] != null)
             {
-                tmpDic = (Dictionary<string, byte[]>)Session[SessionList.CurImageDic_Txt2DB];
+                imageDic = (Dictionary<string, byte[]>)Session[SessionList.CurImageDic_Txt2DB];
             }
             else
             {
-                tmpDic = new Dictionary<string, byte[]>();
+                imageDic = new Dictionary<string, byte[]>();
             }
             int j = 0;
             for (int i = 0; i < loader.ImgUrls.Count; i++)
             {
-                if (!tmpDic.ContainsKey(loader.ImgUrls[i]))
+                if (!imageDic.ContainsKey(loader.ImgUrls[i]))
                 {
-                    byte[] tmpBytes = new byte[postFiles[j].ContentLength];
-                    postFiles[j].InputStream.Read(tmpBytes, 0, tmpBytes.Length);
-                    tmpDic.Add(loader.ImgUrls[i], tmpBytes);
+                    byte[] imageBytes = new byte[postFiles[j].ContentLength];
+                    postFiles[j].InputStream.Read(imageBytes, 0, imageBytes.Length);
+                    imageDic.Add(loader.ImgUrls[i], imageBytes);
                     j++;
                 }
             }
-            Session[SessionList.CurImageDic_Txt2DB] = tmpDic;
+            Session[SessionList.CurImageDic_Txt2DB] = imageDic;
         }
         else
         {
             TextLoader loader = (TextLoader)HttpRuntime.Cache.Get(SessionList.CurTextLoader + Session.SessionID);
-            Dictionary<string, byte[]> tmpDic = null;
+            Dictionary<string, byte[]> imageDic = null;
             if (Session[SessionList.CurImageDic_Txt2DB] != null)
             {
-                tmpDic = (Dictionary<string, byte[]>)Session[SessionList.CurImageDic_Txt2DB];
+                imageDic = (Dictionary<string, byte[]>)Session[SessionList.CurImageDic_Txt2DB];
             }
             else
             {
-                tmpDic = new Dictionary<string, byte[]>();
+                imageDic = new Dictionary<string, byte[]>();
             }
             int j = 0;
             for (int i = 0; i < loader.ImgUrls.Count; i++)
             {
-                if (!tmpDic.ContainsKey(loader.ImgUrls[i]))
+                if (!imageDic.ContainsKey(loader.ImgUrls[i]))
                 {
-                    byte[] tmpBytes = new byte[postFiles[j].ContentLength];
-                    postFiles[j].InputStream.Read(tmpBytes, 0, tmpBytes.Length);
-                    tmpDic.Add(loader.ImgUrls[i], tmpBytes);
+                    byte[] imageBytes = new byte[postFiles[j].ContentLength];
+                    postFiles[j].InputStream.Read(imageBytes, 0, imageBytes.Length);
+                    imageDic.Add(loader.ImgUrls[i], imageBytes);
                     j++;
                 }
             }
-            Session[SessionList.CurImageDic_Txt2DB] = tmpDic;
+            Session[SessionList.CurImageDic_Txt2DB] = imageDic;
         }
         Response.Write("{success:true}");
     }
@@ -1601,20 +1601,20 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
     {
         string charset = "utf-8";
         string savedtext = string.Empty;
-        string text = Request.Form["texts"];
-        if (!string.IsNullOrEmpty(text))
+        string encodedText = Request.Form["texts"];
+        if (!string.IsNullOrEmpty(encodedText))
         {
             try
             {
-                savedtext = Util.DecodeBase64(charset, text);
+                savedtext = Util.DecodeBase64(charset, encodedText);
             }
             catch (Exception e)
             {
-                JsonObject json3 = new JsonObject();
-                json3.setAttribute("success", true);
-                json3.setAttribute("txtFormat", false);
-                json3.setAttribute("msg", e.Message);
-                Response.Write(json3.ToString());
+                JsonObject errorJson = new JsonObject();
+                errorJson.setAttribute("success", true);
+                errorJson.setAttribute("txtFormat", false);
+                errorJson.setAttribute("msg", e.Message);
+                Response.Write(errorJson.ToString());
                 return;
             }
         }
@@ -1624,9 +1624,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         }
         
         string txtPath = Session["curTextFile"].ToString();
-        Encoding type = FileUtil.GetFileEncoding(txtPath);
+        Encoding encoding = FileUtil.GetFileEncoding(txtPath);
 
-        using (StreamWriter sw = new StreamWriter(txtPath, false, type))
+        using (StreamWriter sw = new StreamWriter(txtPath, false, encoding))
         {
             sw.Write(savedtext);
             sw.Close();
@@ -1648,21 +1648,21 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         JsonObject json = new JsonObject();
         string charset = "utf-8";
         string savedtext = string.Empty;
-        string text = Request.Form["texts"];
+        string encodedText = Request.Form["texts"];
 
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(encodedText))
         {
             try
             {
-                savedtext = Util.DecodeBase64(charset, text);
+                savedtext = Util.DecodeBase64(charset, encodedText);
             }
             catch (Exception e)
             {
-                JsonObject json3 = new JsonObject();
-                json3.setAttribute("success", true);
-                json3.setAttribute("txtFormat", false);
-                json3.setAttribute("msg", e.Message);
-                Response.Write(json3.ToString());
+                JsonObject errorJson = new JsonObject();
+                errorJson.setAttribute("success", true);
+                errorJson.setAttribute("txtFormat", false);
+                errorJson.setAttribute("msg", e.Message);
+                Response.Write(errorJson.ToString());
                 return;
             }
         }
@@ -1672,8 +1672,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         }
 
         string txtPath = Session["curTextFile"].ToString();
-        Encoding type = FileUtil.GetFileEncoding(txtPath);
-        using (StreamWriter sw = new StreamWriter(txtPath, false, type))
+        Encoding encoding = FileUtil.GetFileEncoding(txtPath);
+        using (StreamWriter sw = new StreamWriter(txtPath, false, encoding))
         {
             sw.Write(savedtext);
             sw.Close();
@@ -1722,8 +1722,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 {
                     setting = TextSettingsManager.GetCurrentSettings(Convert.ToInt32(Session[SessionList.LoginUserID]));
 
-                    string reason = Nature.BLL.ConfigManager.GetConfig("PluginName");
-                    if ("NatureBanksPlugin".Equals(reason))
+                    string pluginName = Nature.BLL.ConfigManager.GetConfig("PluginName");
+                    if ("NatureBanksPlugin".Equals(pluginName))
                     {
                         setting.IgnoreWrap = true;
                     }
@@ -1751,7 +1751,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             int startAt = para.ListFormat.ListLevel.StartAt;
                             if (numStyle == "SimpChinNum1")
                             {
-                                string text = para.GetText();
+                                string paragraphText = para.GetText();
                                 doubtedParagraphs.Add(para);
                                 Aspose.Words.Run run = new Aspose.Words.Run(words);
                                 run.Text = ("[题型]");
@@ -1790,8 +1790,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     Session["curTextFile"] = filename;
                 }
 
-                string type = Util.GetString(Session["Import_Type"]);
-                if ("questionnaire".Equals(type))
+                string importType = Util.GetString(Session["Import_Type"]);
+                if ("questionnaire".Equals(importType))
                 {
                     //调整设置
                     setting.IgnoreAnswers = true;
@@ -1824,8 +1824,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 {
                     setting = TextSettingsManager.GetCurrentSettings(Convert.ToInt32(Session[SessionList.LoginUserID]));
 
-                    string reason = Nature.BLL.ConfigManager.GetConfig("PluginName");
-                    if ("NatureBanksPlugin".Equals(reason))
+                    string pluginName = Nature.BLL.ConfigManager.GetConfig("PluginName");
+                    if ("NatureBanksPlugin".Equals(pluginName))
                     {
                         setting.IgnoreWrap = true;
                     }
@@ -1919,9 +1919,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         string script = reader.ReadOuterXml();
                         offset++;
 
-                        XmlDocument tempDic = new XmlDocument();
-                        tempDic.LoadXml("<images><image>" + script + "</image></images>");
-                        XmlNamespaceManager mgr = new XmlNamespaceManager(tempDic.NameTable);
+                        XmlDocument fragmentDoc = new XmlDocument();
+                        fragmentDoc.LoadXml("<images><image>" + script + "</image></images>");
+                        XmlNamespaceManager mgr = new XmlNamespaceManager(fragmentDoc.NameTable);
                         mgr.AddNamespace("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
                         mgr.AddNamespace("wp", "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing");
                         mgr.AddNamespace("v", "urn:schemas-microsoft-com:vml");
@@ -1929,16 +1929,16 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         mgr.AddNamespace("o", "urn:schemas-microsoft-com:office:office");
                         mgr.AddNamespace("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
 
-                        XmlNodeList list0 = tempDic.SelectNodes("//v:imagedata", mgr);
+                        XmlNodeList matchedNodes = fragmentDoc.SelectNodes("//v:imagedata", mgr);
                         string imageName = "";
-                        if (list0.Count > 0)
+                        if (matchedNodes.Count > 0)
                         {
-                            foreach (XmlNode node in list0)
+                            foreach (XmlNode node in matchedNodes)
                             {
                                 string id = node.Attributes["r:id"].Value;
 
-                                string value = relDic[id];
-                                string desFilePath = ResolvePackagePartPath(curPath, value);
+                                string relTarget = relDic[id];
+                                string desFilePath = ResolvePackagePartPath(curPath, relTarget);
                                 FileInfo info = new FileInfo(filePath);
 
                                 imageName = info.Name + "." + id + new FileInfo(desFilePath).Extension;
@@ -1948,21 +1948,21 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         }
                         else
                         {
-                            list0 = tempDic.SelectNodes("//wp:inline", mgr);
+                            matchedNodes = fragmentDoc.SelectNodes("//wp:inline", mgr);
 
-                            if (list0.Count > 0)
+                            if (matchedNodes.Count > 0)
                             {
                                 result.Add(offset + "-图形", script);
                             }
                             else
                             {
-                                list0 = tempDic.SelectNodes("//v:group", mgr);
-                                if (list0.Count > 0)
+                                matchedNodes = fragmentDoc.SelectNodes("//v:group", mgr);
+                                if (matchedNodes.Count > 0)
                                 {
                                     String previousLinename = lineNames[lineNames.Count - 2];
                                     if (!previousLinename.Contains("Fallback"))//如果是fallback行中的，跳过，以正常的图片截取为主
                                     {
-                                        result.Add(offset + "-组合", tempDic.InnerXml.ToString());
+                                        result.Add(offset + "-组合", fragmentDoc.InnerXml.ToString());
                                     }
                                 }
                                 else
@@ -1981,9 +1981,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     {
                         string script = reader.ReadOuterXml();
 
-                        XmlDocument tempDic = new XmlDocument();
-                        tempDic.LoadXml("<office2003><formula>" + script + "</formula><files></files></office2003>");
-                        XmlNamespaceManager mgr = new XmlNamespaceManager(tempDic.NameTable);
+                        XmlDocument fragmentDoc = new XmlDocument();
+                        fragmentDoc.LoadXml("<office2003><formula>" + script + "</formula><files></files></office2003>");
+                        XmlNamespaceManager mgr = new XmlNamespaceManager(fragmentDoc.NameTable);
                         mgr.AddNamespace("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
                         mgr.AddNamespace("wp", "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing");
                         mgr.AddNamespace("v", "urn:schemas-microsoft-com:vml");
@@ -1991,34 +1991,34 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         mgr.AddNamespace("o", "urn:schemas-microsoft-com:office:office");
                         mgr.AddNamespace("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
 
-                        XmlNodeList list0 = tempDic.SelectNodes("//v:imagedata", mgr);
-                        foreach (XmlNode node in list0)
+                        XmlNodeList matchedNodes = fragmentDoc.SelectNodes("//v:imagedata", mgr);
+                        foreach (XmlNode node in matchedNodes)
                         {
                             string id = node.Attributes["r:id"].Value;
 
-                            string value = relDic[id];
-                            byte[] imageBytes = FileUtil.ReadFile(ResolvePackagePartPath(curPath, value));
-                            XmlElement en = tempDic.CreateElement("file");
-                            en.SetAttribute("id", id);
-                            en.SetAttribute("target", value);
-                            en.AppendChild(tempDic.CreateCDataSection(Convert.ToBase64String(imageBytes)));
-                            tempDic.DocumentElement.SelectSingleNode("files").AppendChild(en);
+                            string relTarget = relDic[id];
+                            byte[] imageBytes = FileUtil.ReadFile(ResolvePackagePartPath(curPath, relTarget));
+                            XmlElement fileElement = fragmentDoc.CreateElement("file");
+                            fileElement.SetAttribute("id", id);
+                            fileElement.SetAttribute("target", relTarget);
+                            fileElement.AppendChild(fragmentDoc.CreateCDataSection(Convert.ToBase64String(imageBytes)));
+                            fragmentDoc.DocumentElement.SelectSingleNode("files").AppendChild(fileElement);
                         }
-                        XmlNodeList list1 = tempDic.SelectNodes("//o:OLEObject", mgr);
-                        foreach (XmlNode node in list1)
+                        XmlNodeList oleObjectNodes = fragmentDoc.SelectNodes("//o:OLEObject", mgr);
+                        foreach (XmlNode node in oleObjectNodes)
                         {
                             string id = node.Attributes["r:id"].Value;
 
-                            string value = relDic[id];
-                            byte[] imageBytes = FileUtil.ReadFile(ResolvePackagePartPath(curPath, value));
-                            XmlElement en = tempDic.CreateElement("file");
-                            en.SetAttribute("id", id);
-                            en.SetAttribute("target", value);
-                            en.AppendChild(tempDic.CreateCDataSection(Convert.ToBase64String(imageBytes)));
-                            tempDic.DocumentElement.SelectSingleNode("files").AppendChild(en);
+                            string relTarget = relDic[id];
+                            byte[] imageBytes = FileUtil.ReadFile(ResolvePackagePartPath(curPath, relTarget));
+                            XmlElement fileElement = fragmentDoc.CreateElement("file");
+                            fileElement.SetAttribute("id", id);
+                            fileElement.SetAttribute("target", relTarget);
+                            fileElement.AppendChild(fragmentDoc.CreateCDataSection(Convert.ToBase64String(imageBytes)));
+                            fragmentDoc.DocumentElement.SelectSingleNode("files").AppendChild(fileElement);
                         }
                         offset++;
-                        result.Add(offset + "-公式2003", tempDic.OuterXml);
+                        result.Add(offset + "-公式2003", fragmentDoc.OuterXml);
                     }
                 }
             }
@@ -2074,21 +2074,21 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
     private void FeatureValuesSave()
     {
         #region
-        string text = Request.Form["featureValues"];
-        Session["curTextFeatureValues"] = text;
+        string featureValuesText = Request.Form["featureValues"];
+        Session["curTextFeatureValues"] = featureValuesText;
         JsonTextParser parser = new JsonTextParser();
-        Object obj = parser.Parse(text);
-        JsonArray array = null;
+        Object parsed = parser.Parse(featureValuesText);
+        JsonArray featureSettings = null;
 
         List<FEATURE> features = FEATUREManager.GetFeaturesByCouID(Session[SessionList.CurCourseID].ToString(), true);
 
         #region 生成指定文件
-        if (obj.GetType() == typeof(JsonArray))
+        if (parsed.GetType() == typeof(JsonArray))
         {
-            array = (JsonArray)obj;
-            for (int i = 0; i < array.Count; i++)
+            featureSettings = (JsonArray)parsed;
+            for (int i = 0; i < featureSettings.Count; i++)
             {
-                JsonObject json = (JsonObject)array.Items[i];
+                JsonObject json = (JsonObject)featureSettings.Items[i];
                 int featurePartitionID = Convert.ToInt32((String)json.getAttribute("partitionID"));
                 FEATURE feature = FEATUREManager.GetFeature(featurePartitionID);
                 json.setAttribute("type", feature.Type);
@@ -2159,7 +2159,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         problemModel.ContentID = contentID;
                         problemModel.ContentName = contentName;
                     }
-                    int featureColumnCount = (features.Count - array.Count);
+                    int featureColumnCount = (features.Count - featureSettings.Count);
                     foreach (FEATURE feature in features)
                     {
                         string featureName = feature.Name;
@@ -2255,8 +2255,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                                     List<double> _value = new List<double>();
                                     if (!string.IsNullOrEmpty(strvalue))
                                     {
-                                        string[] list = strvalue.Split(new Char[] { '、', ',', ';', '，', '|' });
-                                        foreach (string per in list)
+                                        string[] partitionNames = strvalue.Split(new Char[] { '、', ',', ';', '，', '|' });
+                                        foreach (string per in partitionNames)
                                         {
                                             strvalue = per;
                                             DataRow[] rows = featurePartitonTable.Select("featureid=" + feature.FeatureID + " and name='" + strvalue.Replace("'", "''") + "'");
@@ -2302,9 +2302,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         }
                     }
                     i++;
-                    for(int j = 0; j < array.Count; j++)
+                    for(int j = 0; j < featureSettings.Count; j++)
                     {
-                        JsonObject json2 = (JsonObject)array.Items[j];
+                        JsonObject json2 = (JsonObject)featureSettings.Items[j];
                         bool isFixed = (bool)json2.getAttribute("isFixed");
                         int partitionID = Convert.ToInt32((String)json2.getAttribute("partitionID"));
                         if (isFixed)
@@ -2339,15 +2339,15 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             }
                             else
                             {
-                                var array3 = json2.getAttribute("valuelist").ToString().Split(',');
-                                int count = array3.Length;
+                                var valueList = json2.getAttribute("valuelist").ToString().Split(',');
+                                int count = valueList.Length;
                                 if (problemModel.featureValues.ContainsKey(partitionID))
                                 {
-                                    problemModel.featureValues[partitionID] = Convert.ToDouble(array3[rand.Next(count)]);
+                                    problemModel.featureValues[partitionID] = Convert.ToDouble(valueList[rand.Next(count)]);
                                 }
                                 else
                                 {
-                                    problemModel.featureValues.Add(partitionID, Convert.ToDouble(array3[rand.Next(count)]));
+                                    problemModel.featureValues.Add(partitionID, Convert.ToDouble(valueList[rand.Next(count)]));
                                 }
                             }
                         }
@@ -2392,8 +2392,8 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             if (feature.Type == 1)
                             {
                                 double defaultvalue = feature.DefaultValue;
-                                bool result = double.TryParse(legacyProblem.LegacyFeatures[featureName], out defaultvalue);
-                                if (result && feature.Maximum >= defaultvalue && feature.Minimum <= defaultvalue)
+                                bool isNumber = double.TryParse(legacyProblem.LegacyFeatures[featureName], out defaultvalue);
+                                if (isNumber && feature.Maximum >= defaultvalue && feature.Minimum <= defaultvalue)
                                 {
                                     isdone = true;
                                 }
@@ -2474,9 +2474,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                                 if (!string.IsNullOrEmpty(strvalue))
                                 {
                                     List<FEATUREPARTITION> fpCollection = FEATUREPARTITIONManager.GetFeaturePartitionsByFeatureID(feature.FeatureID);
-                                    string[] list = strvalue.Split(new Char[] { '、', ',', ';', '，', '|' });
+                                    string[] partitionNames = strvalue.Split(new Char[] { '、', ',', ';', '，', '|' });
                                     double value = 0;
-                                    foreach (string per in list)
+                                    foreach (string per in partitionNames)
                                     {
                                         strvalue = per;
 
@@ -2531,9 +2531,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         problemModel.ContentID = contentID;
                         problemModel.ContentName = contentName;
                     }
-                    for (int j = 0; j < array.Count; j++)
+                    for (int j = 0; j < featureSettings.Count; j++)
                     {
-                        JsonObject json2 = (JsonObject)array.Items[j];
+                        JsonObject json2 = (JsonObject)featureSettings.Items[j];
                         bool isFixed = (bool)json2.getAttribute("isFixed");
                         int partitionID = Convert.ToInt32((String)json2.getAttribute("partitionID"));
                         if (handlePartition.ContainsKey(partitionID) && handlePartition[partitionID])//手动处理
@@ -2573,15 +2573,15 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             }
                             else
                             {
-                                var array3 = json2.getAttribute("valuelist").ToString().Split(',');
-                                int count = array3.Length;
+                                var valueList = json2.getAttribute("valuelist").ToString().Split(',');
+                                int count = valueList.Length;
                                 if (problemModel.featureValues.ContainsKey(partitionID))
                                 {
-                                    problemModel.featureValues[partitionID] = Convert.ToDouble(array3[rand.Next(count)]);
+                                    problemModel.featureValues[partitionID] = Convert.ToDouble(valueList[rand.Next(count)]);
                                 }
                                 else
                                 {
-                                    problemModel.featureValues.Add(partitionID, Convert.ToDouble(array3[rand.Next(count)]));
+                                    problemModel.featureValues.Add(partitionID, Convert.ToDouble(valueList[rand.Next(count)]));
                                 }
                             }
                         }
@@ -2661,10 +2661,10 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             mappingList = (JsonArray)parser.Parse(tmpStr);
             Dictionary<string, object>.KeyCollection keys = mapping.Keys;
             string columnName = string.Empty;
-            foreach (object obj in mappingList.Items)
+            foreach (object item in mappingList.Items)
             {
                 object key;
-                mapping = (JsonObject)obj;
+                mapping = (JsonObject)item;
                 Dictionary<string, object>.KeyCollection colKeys = mapping.Keys;
                 int offset = 0;
                 int row = 0;
@@ -2690,46 +2690,46 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             Session["NewWorkDataTable"] = targetTable;
             List<string> excelColumns = new List<string>();
             //工作内存表中保存的修改
-            int n1 = 0;
-            int n2 = 0;
-            int n3 = 0;
-            int n4 = 0;
+            int columnIndex = 0;
+            int stemColumn = 0;
+            int typeColumn = 0;
+            int answerColumn = 0;
             foreach (AppLibrary.ReadExcel.Cell col in colCells)
             {
                 excelColumns.Add(col.Value.ToString().Trim());
                 if (col.Value.ToString().Trim() == ("题干".Trim()))
                 {
-                    n2 = n1;
+                    stemColumn = columnIndex;
                 }
                 if (col.Value.ToString().Trim() == ("题型".Trim()))
                 {
-                    n3 = n1;
+                    typeColumn = columnIndex;
                 }
                 if (col.Value.ToString().Trim() == ("答案".Trim()))
                 {
-                    n4 = n1;
+                    answerColumn = columnIndex;
                 }
 
-                n1++;
+                columnIndex++;
             }
-            int num = 0;
+            int emptyCount = 0;
 
             foreach (DataRow row in targetTable.Rows)
             {
-                if (string.IsNullOrEmpty(row[n2].ToString()))
+                if (string.IsNullOrEmpty(row[stemColumn].ToString()))
                 {
-                    num++;
+                    emptyCount++;
                 }
-                if (string.IsNullOrEmpty(row[n3].ToString()))
+                if (string.IsNullOrEmpty(row[typeColumn].ToString()))
                 {
-                    num++;
+                    emptyCount++;
                 }
-                if (string.IsNullOrEmpty(row[n4].ToString()))
+                if (string.IsNullOrEmpty(row[answerColumn].ToString()))
                 {
-                    num++;
+                    emptyCount++;
                 }
             }
-            if (num > 0)
+            if (emptyCount > 0)
             {
                 Response.Write("{success:true,format:false}");
             }
@@ -2753,10 +2753,10 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             mappingList = (JsonArray)parser.Parse(tmpStr);
             Dictionary<string, object>.KeyCollection keys = mapping.Keys;
             string columnName = string.Empty;
-            foreach (object obj in mappingList.Items)
+            foreach (object item in mappingList.Items)
             {
                 object key;
-                mapping = (JsonObject)obj;
+                mapping = (JsonObject)item;
                 Dictionary<string, object>.KeyCollection colKeys = mapping.Keys;
                 int offset = 0;
                 int row = 0;
@@ -2782,24 +2782,24 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             Session["NewWorkDataTable"] = targetTable;
             
             //问题题干、类型、答案的空项判断
-            int num = 0;
+            int emptyCount = 0;
 
             foreach (DataRow row in targetTable.Rows)
             {
                 if (string.IsNullOrEmpty(row["题干"].ToString()))
                 {
-                    num++;
+                    emptyCount++;
                 }
                 if (string.IsNullOrEmpty(row["题型"].ToString()))
                 {
-                    num++;
+                    emptyCount++;
                 }
                 if (string.IsNullOrEmpty(row["答案"].ToString()))
                 {
-                    num++;
+                    emptyCount++;
                 }
             }
-            if (num > 0)
+            if (emptyCount > 0)
             {
                 Response.Write("{success:true,format:false}");
             }
@@ -2824,9 +2824,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         //错误项表格中做过修改的项
         ExcelLoad loader = (ExcelLoad)HttpRuntime.Cache.Get(SessionList.CurTextLoader + Session.SessionID);
         DataTable targetTable = loader.ProblemTable;
-        foreach (object obj in mappingList.Items)
+        foreach (object item in mappingList.Items)
         {
-            mappingObj = (JsonObject)obj;
+            mappingObj = (JsonObject)item;
             Dictionary<string, object>.KeyCollection colKeys = mappingObj.Keys;
             int row = Convert.ToInt32(mappingObj.getAttribute("rowNum"));
             int offset = -1;
@@ -2834,8 +2834,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
             {
                 if (offset > -1)
                 {
-                    string str = (mappingObj.getAttribute(colName.ToString())).ToString();
-                    targetTable.Rows[row - 1][offset] = str;
+                    targetTable.Rows[row - 1][offset] = (mappingObj.getAttribute(colName.ToString())).ToString();
                 }
                 offset++;
             }
@@ -2867,9 +2866,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
         int featurePartitionID = 0;
         double pointValue = 1;
         string backmappingid = string.Empty;
-        foreach (object obj in mappingList.Items)
+        foreach (object item in mappingList.Items)
         {
-            JsonObject map = (JsonObject)obj;
+            JsonObject map = (JsonObject)item;
             Dictionary<string, object>.KeyCollection keys2 = map.Keys;
             featurePartitionID = Convert.ToInt32(map.getAttribute("partitionID"));
             mapping.Add(map.getAttribute("sourceName").ToString(), featurePartitionID);
@@ -2885,23 +2884,23 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
     private static void PartitionMappingToTextLoader(string mapping, TextLoader loader)
     {
         JsonTextParser textparser = new JsonTextParser();
-        Object obj = textparser.Parse(mapping);
-        if (obj.GetType() == typeof(JsonArray))
+        Object parsed = textparser.Parse(mapping);
+        if (parsed.GetType() == typeof(JsonArray))
         {
-            JsonArray array = (JsonArray)obj;
+            JsonArray partitionMappings = (JsonArray)parsed;
             int pindex = 0;
 
-            int[] i = new int[loader.LegacyObjects.Count];
-            loader.LegacyObjects.Keys.CopyTo(i, 0);
-            for (int j = 0; j < i.Length; j++)
+            int[] legacyKeys = new int[loader.LegacyObjects.Count];
+            loader.LegacyObjects.Keys.CopyTo(legacyKeys, 0);
+            for (int j = 0; j < legacyKeys.Length; j++)
             {
-                if (loader.LegacyObjects[i[j]].GetType() == typeof(LegacyPartition))
+                if (loader.LegacyObjects[legacyKeys[j]].GetType() == typeof(LegacyPartition))
                 {
-                    LegacyPartition par = (LegacyPartition)loader.LegacyObjects[i[j]];
-                    JsonObject temp = (JsonObject)array.Items[pindex];
-                    par.MapPartitionID = Convert.ToInt32(temp.getAttribute("partitionID"));
-                    par.DefaultPoint = Convert.ToDouble(temp.getAttribute("problemScore"));
-                    loader.LegacyObjects[i[j]] = par;
+                    LegacyPartition par = (LegacyPartition)loader.LegacyObjects[legacyKeys[j]];
+                    JsonObject partitionMapping = (JsonObject)partitionMappings.Items[pindex];
+                    par.MapPartitionID = Convert.ToInt32(partitionMapping.getAttribute("partitionID"));
+                    par.DefaultPoint = Convert.ToDouble(partitionMapping.getAttribute("problemScore"));
+                    loader.LegacyObjects[legacyKeys[j]] = par;
                     pindex++;
                 }
             }
@@ -3186,31 +3185,31 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
 
 
 
-                    int pid1 = PROBLEMManager.AddProblem(problem);
+                    int newProblemID = PROBLEMManager.AddProblem(problem);
                     if (problemModel.ContentID > 0)//仅导入到章节中
                     {
-                        string key2 = problemModel.ContentID + "_" + builder.TypePartitionID;
-                        int curCount2 = 0;
-                        if (dic_New_Stat.ContainsKey(key2))
+                        string newStatKey = problemModel.ContentID + "_" + builder.TypePartitionID;
+                        int newCount = 0;
+                        if (dic_New_Stat.ContainsKey(newStatKey))
                         {
-                            curCount2 = dic_New_Stat[key2];
+                            newCount = dic_New_Stat[newStatKey];
                         }
-                        dic_New_Stat[key2] = curCount2 + 1;
+                        dic_New_Stat[newStatKey] = newCount + 1;
                         //增加章节中问题统计
                     }
 
                     //插入问题多媒体资源 
-                    builder.SaveProblemMedia(pid1);
+                    builder.SaveProblemMedia(newProblemID);
 
-                    builder.ProblemID = pid1;
-                    problemModel.problemID = pid1;
-                    ids.Add(pid1);
+                    builder.ProblemID = newProblemID;
+                    problemModel.problemID = newProblemID;
+                    ids.Add(newProblemID);
                     if (problem.Problemgroupid > 0)
                     {
                         List<int> problePids = PROBLEMGROUPManager.GetProblemIDsInGroup(problem.Problemgroupid);
                         int sort = problePids.Count;
                         //保存试题问题组中问题组
-                        PROBLEMManager.ModifyProblemGroupSort(pid1, problem.Problemgroupid, sort);
+                        PROBLEMManager.ModifyProblemGroupSort(newProblemID, problem.Problemgroupid, sort);
                     }
 
                     //给试题打上课程下该章节的标签
@@ -3219,21 +3218,21 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         Pro_ConManager.AddProblemContents(builder.ProblemID, problemModel.ContentID);
                         foreach (var kvp in problemModel.featureValues)
                         {
-                            int key3 = kvp.Key;
+                            int featureID = kvp.Key;
                             double value = kvp.Value;
-                            bool saved = Pro_FeaManager.SaveProblemFeature(builder.ProblemID, Convert.ToInt32(key3), -1, value);
+                            bool saved = Pro_FeaManager.SaveProblemFeature(builder.ProblemID, Convert.ToInt32(featureID), -1, value);
                         }
                         foreach (var kvp in problemModel.featureValues_Multi)
                         {
-                            int key3 = kvp.Key;
+                            int featureID = kvp.Key;
                             List<double> values = kvp.Value;
-                            bool saved = Pro_FeaManager.SaveProblemFeaturesMulti(builder.ProblemID, Convert.ToInt32(key3), values);
+                            bool saved = Pro_FeaManager.SaveProblemFeaturesMulti(builder.ProblemID, Convert.ToInt32(featureID), values);
                         }
                     }
 
                     if (builder.Ext.Group)
                     {
-                        groupModel.ProblemIDs.Add(pid1);
+                        groupModel.ProblemIDs.Add(newProblemID);
                     }
                     readedProblems++;
                     Session[SessionList.ReadProblems] = readedProblems;
@@ -3399,16 +3398,16 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         problem.Scripts = string.Empty;
                         problem.Problemgroupid = builder.ProblemGroupID;
                         problem.CreateID = userID;
-                        int pid1 = PROBLEMManager.AddProblem(problem);
-                        builder.ProblemID = pid1;
-                        builder.SaveProblemMedia(pid1);
-                        ids.Add(pid1);
+                        int newProblemID = PROBLEMManager.AddProblem(problem);
+                        builder.ProblemID = newProblemID;
+                        builder.SaveProblemMedia(newProblemID);
+                        ids.Add(newProblemID);
                         if (problem.Problemgroupid > 0)
                         {
                             List<int> problePids = PROBLEMGROUPManager.GetProblemIDsInGroup(problem.Problemgroupid);
                             int sort = problePids.Count;
                             //保存试题问题组中问题组
-                            PROBLEMManager.ModifyProblemGroupSort(pid1, problem.Problemgroupid, sort);
+                            PROBLEMManager.ModifyProblemGroupSort(newProblemID, problem.Problemgroupid, sort);
                         }
                         DataRow[] rows = repeatProTable.Select("ID=" + offset + "");
                         if (rows.Length > 0)
@@ -3439,7 +3438,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         }
                         if (builder.Ext.Group)
                         {
-                            groupModel.ProblemIDs.Add(pid1);
+                            groupModel.ProblemIDs.Add(newProblemID);
                         }
                         readedProblems++;
                         Session[SessionList.ReadProblems] = readedProblems;
@@ -3653,28 +3652,28 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                                 }
                             }
                         }
-                        int pid1 = PROBLEMManager.AddProblem(problem);
+                        int newProblemID = PROBLEMManager.AddProblem(problem);
 
                         if (problemModel.ContentID > 0)//仅导入到章节中
                         {
-                            string key2 = problemModel.ContentID + "_" + builder.TypePartitionID;
-                            int curCount2 = 0;
-                            if (dic_New_Stat.ContainsKey(key2))
+                            string newStatKey = problemModel.ContentID + "_" + builder.TypePartitionID;
+                            int newCount = 0;
+                            if (dic_New_Stat.ContainsKey(newStatKey))
                             {
-                                curCount2 = dic_New_Stat[key2];
+                                newCount = dic_New_Stat[newStatKey];
                             }
-                            dic_New_Stat[key2] = curCount2 + 1;
+                            dic_New_Stat[newStatKey] = newCount + 1;
                         }
-                        builder.ProblemID = pid1;
+                        builder.ProblemID = newProblemID;
                         //插入问题多媒体资源 
-                        builder.SaveProblemMedia(pid1);
-                        ids.Add(pid1);
+                        builder.SaveProblemMedia(newProblemID);
+                        ids.Add(newProblemID);
                         if (builder.Ext.Group)
                         {
-                            groupModel.ProblemIDs.Add(pid1);
+                            groupModel.ProblemIDs.Add(newProblemID);
                             List<int> problePids = PROBLEMGROUPManager.GetProblemIDsInGroup(problem.Problemgroupid);
                             int sort = problePids.Count;
-                            PROBLEMManager.ModifyProblemGroupSort(pid1, builder.ProblemGroupID, sort);
+                            PROBLEMManager.ModifyProblemGroupSort(newProblemID, builder.ProblemGroupID, sort);
                         }
 
                         if (problemModel.ContentID > 0)
@@ -3682,15 +3681,15 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             Pro_ConManager.AddProblemContents(builder.ProblemID, problemModel.ContentID);
                             foreach (var kvp in problemModel.featureValues)
                             {
-                                int key3 = kvp.Key;
+                                int featureID = kvp.Key;
                                 double value = kvp.Value;
-                                bool saved = Pro_FeaManager.SaveProblemFeature(builder.ProblemID, Convert.ToInt32(key3), -1, value);
+                                bool saved = Pro_FeaManager.SaveProblemFeature(builder.ProblemID, Convert.ToInt32(featureID), -1, value);
                             }
                             foreach (var kvp in problemModel.featureValues_Multi)
                             {
-                                int key3 = kvp.Key;
+                                int featureID = kvp.Key;
                                 List<double> values = kvp.Value;
-                                bool saved = Pro_FeaManager.SaveProblemFeaturesMulti(builder.ProblemID, Convert.ToInt32(key3), values);
+                                bool saved = Pro_FeaManager.SaveProblemFeaturesMulti(builder.ProblemID, Convert.ToInt32(featureID), values);
                             }
                         }
                         readProblems++;
