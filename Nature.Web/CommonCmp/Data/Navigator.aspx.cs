@@ -266,8 +266,8 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         // Role 0 is the super administrator. Every superadmin check in this file tests for that
         // ID.
-        bool isSupperAdmin = userroles.Contains(0);//超级管理员
-        bool right5 = Right.GetRightItem(uid, 5);
+        bool isSupperAdmin = userroles.Contains((int)FixedRole.Administrator);//超级管理员
+        bool hasSystemSettingRight = Right.GetRightItem(uid, 5);
         bool SystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);//是否设置系统管理员不赋予业务权限
 
         bool business_auth = true;//业务权限
@@ -284,7 +284,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         {
             modules.Add(11);//功能设置
         }
-        if (Right.GetRightItem(uid, 31) || Right.GetRightItem(uid, 32) || Right.GetRightItem(uid, 34))
+        if (Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserEditDelete) || Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserAuthen) || Right.GetRightItem(uid, (int)RIGHTGROUP.AdminCourseFeature))
         {
             modules.Add(12);//专业设置
         }
@@ -327,12 +327,12 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         if (business_auth)
         {
-            if (Right.GetRightItem(uid, 61))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
             {
                 modules.Add(31);//智能组卷
             }
 
-            if (Right.GetRightItem(uid, 61) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, 63) || Right.GetRightItem(uid, 64))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
             {
                 modules.Add(32);//试卷管理
             }
@@ -340,7 +340,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             // Arranged exams (33) are offered only under this plugin, and only with right 61.
             if ("TALNOZAPlugin".Equals(plugin))
             {
-                if (Right.GetRightItem(uid, 61))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
                 {
                     modules.Add(33);//安排考试
                 }
@@ -354,29 +354,29 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 }
             }
 
-            if (Right.GetRightItem(uid, 53) && mode_study)
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) && mode_study)
             {
                 modules.Add(41);//试题检索
             }
-            if (Right.GetRightItem(uid, 54) && mode_study)
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS) && mode_study)
             {
                 modules.Add(42);//试题统计
             }
             // Question-bank management appears if the user holds any of five question rights, so
             // it shows even for users who can only search or only view statistics.
-            if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 55) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+            if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_EXPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
             {
                 modules.Add(43);//题库管理
             }
             if (module_ProblemAdmin)
             {
-                if (Right.GetRightItem(uid, 52))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
                 {
                     modules.Add(44);//文件转换
                 }
             }
 
-            if (Right.GetRightItem(uid, 72))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
             {
                 modules.Add(51);//考试安排
             }
@@ -404,7 +404,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {
                     // Semester management and course scores additionally require the superadmin
                     // role. The right alone is not enough.
-                    if (userroles.Contains(0))
+                    if (userroles.Contains((int)FixedRole.Administrator))
                     {
                         modules.Add(141);//学期管理
                         modules.Add(142);//课程成绩
@@ -420,7 +420,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
             if (mode_study)
             {
-                if (Right.GetRightItem(uid, 111))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.WORK_ARRANGE))
                 {
                     modules.Add(81);//作业安排
                 }
@@ -477,7 +477,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             {
                 // Training settings need superadmin or right 5. The other two training entries
                 // depend only on right 84.
-                if (isSupperAdmin || right5)
+                if (isSupperAdmin || hasSystemSettingRight)
                 {
                     modules.Add(111);//培训设置
                 }
@@ -1358,7 +1358,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 dictChildren.setAttribute("condition", "features");
                 children.Add(dictChildren);
             }
-            if (Right.GetRightItem(uid, 31) || Right.GetRightItem(uid, 32) || Right.GetRightItem(uid, 34))
+            if (Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserEditDelete) || Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserAuthen) || Right.GetRightItem(uid, (int)RIGHTGROUP.AdminCourseFeature))
             {
                 dictChildren = new JsonObject();
                 dictChildren.setAttribute("id", 12);
@@ -1370,7 +1370,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 dictChildren.setAttribute("condition", "subjectscourses");
                 children.Add(dictChildren);
             }
-            if (userroles.Contains(0))
+            if (userroles.Contains((int)FixedRole.Administrator))
             {
                 dictChildren = new JsonObject();
                 dictChildren.setAttribute("id", 13);
@@ -1511,7 +1511,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             children.Add(userChildren);
         }
 
-        if (userroles.Contains(0) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
         {
             userChildren = new JsonObject();
             userChildren.setAttribute("id", 24);
@@ -1545,7 +1545,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         JsonObject testChildren = new JsonObject();
         JsonObject testParent = new JsonObject();
         children = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 61))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
         {
             testChildren = new JsonObject();
             testChildren.setAttribute("id", 31);
@@ -1558,7 +1558,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             children.Add(testChildren);
         }
 
-        if (Right.GetRightItem(uid, 61) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, 63) || Right.GetRightItem(uid, 64))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
         {
             testChildren = new JsonObject();
             testChildren.setAttribute("id", 32);
@@ -1610,7 +1610,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         JsonObject problemChildren = new JsonObject();
         JsonObject problemParent = new JsonObject();
         children = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 53))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH))
         {
             problemChildren = new JsonObject();
             problemChildren.setAttribute("id", 41);
@@ -1620,7 +1620,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             problemChildren.setAttribute("type", 1000);
             children.Add(problemChildren);
         }
-        if (Right.GetRightItem(uid, 54))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
         {
             problemChildren = new JsonObject();
             problemChildren.setAttribute("id", 42);
@@ -1631,7 +1631,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             children.Add(problemChildren);
         }
 
-        if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 55) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+        if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_EXPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
         {
             problemChildren = new JsonObject();
             problemChildren.setAttribute("id", 43);
@@ -1643,7 +1643,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
         if (module_ProblemAdmin)
         {
-            if (Right.GetRightItem(uid, 52))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
             {
                 problemChildren = new JsonObject();
                 problemChildren.setAttribute("id", 44);
@@ -1676,7 +1676,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         JsonObject testOlChildren = new JsonObject();
         JsonObject testOlParent = new JsonObject();
         children = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             testOlChildren = new JsonObject();
             testOlChildren.setAttribute("id", 51);
@@ -1749,7 +1749,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             var RIGHT_COURSE_SCORE_CONFIG = 204;//课程成绩配置
             if (Right.GetRightItem(uid, RIGHT_COURSE_SCORE) || Right.GetRightItem(uid, RIGHT_COURSE_SCORE_CONFIG))
             {
-                if (userroles.Contains(0))
+                if (userroles.Contains((int)FixedRole.Administrator))
                 {
                     XQChildren = new JsonObject();
                     XQChildren.setAttribute("id", 141);
@@ -1800,7 +1800,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         JsonObject studyChildren = new JsonObject();
         JsonObject studyParent = new JsonObject();
         children = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 111))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.WORK_ARRANGE))
         {
             studyChildren = new JsonObject();
             studyChildren.setAttribute("id", 81);
@@ -2055,7 +2055,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         #region//考试练习
         JsonObject jo = null;
         var desktopjo = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             jo = new JsonObject(); jo.setAttribute("id", "51"); jo.setAttribute("text", GetLangString("examinationarrangement")); jo.setAttribute("iconCls", "testOnlineConfigIcon"); jo.setAttribute("imgUrl", "OnlineTest.gif"); desktopjo.Add(jo);
         }
@@ -2128,8 +2128,8 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                                 );
             try
             {
-                string str1 = sr.ReadToEnd();
-                langJsonObj = (JsonObject)JsonTextParser.ParseText(str1);
+                string langJsonText = sr.ReadToEnd();
+                langJsonObj = (JsonObject)JsonTextParser.ParseText(langJsonText);
                 Application["LanguageJson"] = langJsonObj;
             }
             finally
@@ -2187,7 +2187,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             }
         }
 
-        bool isSupperAdmin = userroles.Contains(0);//超级管理员
+        bool isSupperAdmin = userroles.Contains((int)FixedRole.Administrator);//超级管理员
         bool SystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);//是否设置系统管理员不赋予业务权限
 
         bool business_auth = true;//业务权限
@@ -2221,7 +2221,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             }
 
 
-            if (Right.GetRightItem(uid, 31) || Right.GetRightItem(uid, 32) || Right.GetRightItem(uid, 34))
+            if (Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserEditDelete) || Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserAuthen) || Right.GetRightItem(uid, (int)RIGHTGROUP.AdminCourseFeature))
             {
                 optionjo.Add(new JsonObject()
             {
@@ -2232,7 +2232,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            if (userroles.Contains(0))
+            if (userroles.Contains((int)FixedRole.Administrator))
             {
                 optionjo.Add(new JsonObject()
             {
@@ -2375,7 +2375,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
 
 
-        if (userroles.Contains(0) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
         {
             usermanagejo.Add(new JsonObject()
         {
@@ -2409,7 +2409,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             //试卷管理
             #region//试卷管理
             var papertj = new List<JsonObject>();
-            if (Right.GetRightItem(uid, 61))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
             {
                 papertj.Add(new JsonObject()
             {
@@ -2428,7 +2428,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 m33 = "试卷管理";
                 m23 = "考试计划";
             }
-            if (Right.GetRightItem(uid, 61) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, 63) || Right.GetRightItem(uid, 64))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
             {
                 papertj.Add(new JsonObject()
             {
@@ -2443,7 +2443,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             // as in LoadModules.
             if ("TALNOZAPlugin".Equals(plugin))
             {
-                if (Right.GetRightItem(uid, 61) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, 63) || Right.GetRightItem(uid, 64))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
                 {
                     papertj.Add(new JsonObject()
                     {
@@ -2487,7 +2487,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             //题库管理
             #region//题库管理
             var questionjo = new List<JsonObject>();
-            if (Right.GetRightItem(uid, 53))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH))
             {
                 questionjo.Add(new JsonObject()
             {
@@ -2498,7 +2498,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            if (Right.GetRightItem(uid, 54))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
             {
                 questionjo.Add(new JsonObject()
             {
@@ -2509,7 +2509,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 55) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+            if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_EXPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
             {
                 questionjo.Add(new JsonObject()
             {
@@ -2523,7 +2523,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
             if (module_ProblemAdmin)
             {
-                if (Right.GetRightItem(uid, 52))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
                 {
                     questionjo.Add(new JsonObject()
                     {
@@ -2555,7 +2555,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             //考试管理
             #region//考试管理
             var testOLjo = new List<JsonObject>();
-            if (Right.GetRightItem(uid, 72))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
             {
                 testOLjo.Add(new JsonObject()
             {
@@ -2568,7 +2568,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             }
             // Admission management (57) shares right 72 with exam arrangement, so the two always
             // appear together.
-            if (Right.GetRightItem(uid, 72))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
             {
                 testOLjo.Add(new JsonObject()
             {
@@ -2635,7 +2635,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 var RIGHT_COURSE_SCORE_CONFIG = 204;//课程成绩配置
                 if (Right.GetRightItem(uid, RIGHT_COURSE_SCORE) || Right.GetRightItem(uid, RIGHT_COURSE_SCORE_CONFIG))
                 {
-                    if (userroles.Contains(0))
+                    if (userroles.Contains((int)FixedRole.Administrator))
                     {
                         testOLjo.Add(new JsonObject()
                     {
@@ -2682,7 +2682,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             var jo_learn = new List<JsonObject>();
             #region//作业管理
             var studytj = new List<JsonObject>();
-            if (Right.GetRightItem(uid, 111))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.WORK_ARRANGE))
             {
                 studytj.Add(new JsonObject()
             {
@@ -2730,7 +2730,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
             if (module_Bussiness)
             {
-                if (userroles.Contains(0))
+                if (userroles.Contains((int)FixedRole.Administrator))
                 {
                     #region//积分管理
                     var bussinejo = new List<JsonObject>();
@@ -3157,7 +3157,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             }
 
 
-            if (Right.GetRightItem(uid, 31) || Right.GetRightItem(uid, 32) || Right.GetRightItem(uid, 34))
+            if (Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserEditDelete) || Right.GetRightItem(uid, (int)RIGHTGROUP.CourseUserAuthen) || Right.GetRightItem(uid, (int)RIGHTGROUP.AdminCourseFeature))
             {
                 optionjo.Add(new JsonObject()
             {
@@ -3168,7 +3168,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            if (userroles.Contains(0))
+            if (userroles.Contains((int)FixedRole.Administrator))
             {
                 optionjo.Add(new JsonObject()
             {
@@ -3272,7 +3272,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
 
 
-        if (userroles.Contains(0) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
         {
             usermanagejo.Add(new JsonObject()
         {
@@ -3302,7 +3302,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         //试卷管理
         #region//试卷管理
         var papertj = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 61))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
         {
             papertj.Add(new JsonObject()
         {
@@ -3313,7 +3313,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         });
         }
 
-        if (Right.GetRightItem(uid, 61) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, 63) || Right.GetRightItem(uid, 64))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
         {
             papertj.Add(new JsonObject()
         {
@@ -3357,7 +3357,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         //题库管理
         #region//题库管理
         var questionjo = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 53))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH))
         {
             questionjo.Add(new JsonObject()
         {
@@ -3368,7 +3368,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         });
         }
 
-        if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 55) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+        if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_EXPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
         {
             questionjo.Add(new JsonObject()
         {
@@ -3382,7 +3382,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         if (module_ProblemAdmin)
         {
-            if (Right.GetRightItem(uid, 52))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
             {
                 questionjo.Add(new JsonObject()
                 {
@@ -3414,7 +3414,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         //考试管理
         #region//考试管理
         var testOLjo = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             testOLjo.Add(new JsonObject()
         {
@@ -3477,7 +3477,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             var RIGHT_COURSE_SCORE_CONFIG = 204;//课程成绩配置
             if (Right.GetRightItem(uid, RIGHT_COURSE_SCORE) || Right.GetRightItem(uid, RIGHT_COURSE_SCORE_CONFIG))
             {
-                if (userroles.Contains(0))
+                if (userroles.Contains((int)FixedRole.Administrator))
                 {
                     testOLjo.Add(new JsonObject()
                 {
@@ -3524,7 +3524,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         var jo_learn = new List<JsonObject>();
         #region//作业管理
         var studytj = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 111))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.WORK_ARRANGE))
         {
             studytj.Add(new JsonObject()
         {
@@ -3572,7 +3572,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         if (module_Bussiness)
         {
-            if (userroles.Contains(0))
+            if (userroles.Contains((int)FixedRole.Administrator))
             {
                 #region//积分管理
                 var bussinejo = new List<JsonObject>();
@@ -3892,7 +3892,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 { "leaf", true }
             });
 
-            if (userroles.Contains(0))
+            if (userroles.Contains((int)FixedRole.Administrator))
             {
                 optionjo.Add(new JsonObject()
                 {
@@ -3966,7 +3966,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {"leaf", true }
             });
         }
-        if (userroles.Contains(0) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
         {
             usermanagejo.Add(new JsonObject()
             {
@@ -3991,7 +3991,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         #region//试卷管理
         var papertj = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 61))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
         {
             papertj.Add(new JsonObject()
             {
@@ -4001,7 +4001,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {"leaf", true }
             });
         }
-        if (Right.GetRightItem(uid, 61) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, 63) || Right.GetRightItem(uid, 64))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
         {
             papertj.Add(new JsonObject()
             {
@@ -4037,7 +4037,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         #region//题库管理
         var questionjo = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 53))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH))
         {
             questionjo.Add(new JsonObject()
             {
@@ -4047,7 +4047,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {"leaf", true }
             });
         }
-        if (Right.GetRightItem(uid, 54))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
         {
             questionjo.Add(new JsonObject()
             {
@@ -4057,7 +4057,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {"leaf", true }
             });
         }
-        if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+        if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
         {
             questionjo.Add(new JsonObject()
             {
@@ -4069,7 +4069,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
         if (module_ProblemAdmin)
         {
-            if (Right.GetRightItem(uid, 52))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
             {
                 questionjo.Add(new JsonObject()
                 {
@@ -4095,7 +4095,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         #region//考试管理
         var testOLjo = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             testOLjo.Add(new JsonObject()
             {
@@ -4151,7 +4151,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         #region//作业管理
         var studytj = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 111))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.WORK_ARRANGE))
         {
             studytj.Add(new JsonObject()
             {
@@ -4390,7 +4390,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         // Superadmin and the named system-admin role get three guide groups. The department admin
         // gets its own group below. A user holding both roles gets both sets, and two groups then
         // share the ID "r_3".
-        if (userroles.Contains(0) || userroles.Contains(ROLE_ADMIN))
+        if (userroles.Contains((int)FixedRole.Administrator) || userroles.Contains(ROLE_ADMIN))
         {
             qudaopjos = new List<JsonObject>();
             qudaopjo = new JsonObject();
@@ -4567,7 +4567,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 qudaopjo.setAttribute("imgUrl", "QuestionEdit.gif");
                 qudaopjos.Add(qudaopjo);
             }
-            if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+            if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
             {
                 qudaopjo = new JsonObject();
                 qudaopjo.setAttribute("id", "43");
@@ -4576,7 +4576,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 qudaopjo.setAttribute("imgUrl", "QuestionEdit.gif");
                 qudaopjos.Add(qudaopjo);
             }
-            if (Right.GetRightItem(uid, 52))
+            if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
             {
                 qudaopjo = new JsonObject();
                 qudaopjo.setAttribute("id", "44");
@@ -4594,7 +4594,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
         //考试练习
         qudaopjos = new List<JsonObject>();
-        if (Right.GetRightItem(uid, 61))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
         {
             qudaopjo = new JsonObject();
             qudaopjo.setAttribute("id", "31");
@@ -4605,7 +4605,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         }
 
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             qudaopjo = new JsonObject();
             qudaopjo.setAttribute("id", "51");
@@ -4744,7 +4744,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         int uid = Convert.ToInt32(Session["LoginUserID"]);
         List<int> userroles = USERROLEManager.GetRoles(uid);
 
-        bool isSupperAdmin = userroles.Contains(0);//超级管理员
+        bool isSupperAdmin = userroles.Contains((int)FixedRole.Administrator);//超级管理员
         bool SystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);//是否设置系统管理员不赋予业务权限
 
         bool business_auth = true;//业务权限
@@ -4791,7 +4791,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                     qudaopjo.setAttribute("imgUrl", "QuestionEdit.gif");
                     qudaopjos.Add(qudaopjo);
                 }
-                if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, 52) || Right.GetRightItem(uid, 53) || Right.GetRightItem(uid, 54))
+                if (Right.GetRightItem(uid, 51) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_SEARCH) || Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_STATISTICS))
                 {
                     qudaopjo = new JsonObject();
                     qudaopjo.setAttribute("id", "43");
@@ -4800,7 +4800,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                     qudaopjo.setAttribute("imgUrl", "QuestionEdit.gif");
                     qudaopjos.Add(qudaopjo);
                 }
-                if (Right.GetRightItem(uid, 52))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.PROBLEM_IMPORT))
                 {
                     qudaopjo = new JsonObject();
                     qudaopjo.setAttribute("id", "44");
@@ -4823,7 +4823,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 qudaopjos = new List<JsonObject>();
                 // Right 61 brings in both smart paper generation and paper management. There is no
                 // separate paper-management right here.
-                if (Right.GetRightItem(uid, 61))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE))
                 {
                     qudaopjo = new JsonObject();
                     qudaopjo.setAttribute("id", "31");
@@ -4839,7 +4839,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                     qudaopjo.setAttribute("leaf", true);
                     qudaopjos.Add(qudaopjo);
                 }
-                if (Right.GetRightItem(uid, 72))
+                if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
                 {
                     qudaopjo = new JsonObject();
                     qudaopjo.setAttribute("id", "51");
@@ -4973,7 +4973,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         JsonObject jo2 = null;
 
         List<int> userroles = USERROLEManager.GetRoles(uid);
-        if (userroles.Contains(0) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
         {
             jo2 = new JsonObject()
             {
@@ -4987,7 +4987,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         #endregion
 
         #region//考试管理
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             jo2 = new JsonObject()
             {
@@ -4998,7 +4998,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             };
             jos.Add(jo2);
         }
-        if (Right.GetRightItem(uid, 72))
+        if (Right.GetRightItem(uid, (int)RIGHTITEM.TESTARRANGE_ADMIN))
         {
             jo2 = new JsonObject()
             {
