@@ -105,14 +105,14 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
         string isNeedAuth = ConfigManager.GetConfig(ConfigManager.IsUserRegConfirm);
         string isFullScreen = ConfigManager.GetConfig(ConfigManager.Practice_isFullScreen);
         string downLoadUrl = ConfigManager.GetConfig(ConfigManager.App_Download);
-        string copyrihgt = ConfigManager.GetConfig("UI_CopyRight");
+        string copyright = ConfigManager.GetConfig("UI_CopyRight");
         string DBVersion = ConfigManager.GetConfig(ConfigManager.DBVersion);
         string CustomerNumber = ConfigManager.GetConfig("CustomerNumber");
         //是否显示重置按钮
         bool ShowResetPassword = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("Show_ResetPassword"), false);
         string regUrl = "";
-        if ("".Equals(copyrihgt) || copyrihgt == null)
-            copyrihgt = "技术支持：星河科技";
+        if ("".Equals(copyright) || copyright == null)
+            copyright = "技术支持：星河科技";
         if (openUserReg == "0" || openUserReg == "false")
         {
             regUrl = "";
@@ -233,14 +233,14 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
         {
             //1.0.3 建议将反斜杠改为文字
             UI_Title = "考试学习系统";
-            copyrihgt = "考试学习系统";
+            copyright = "考试学习系统";
         }
 
         json.setAttribute("UI_BgColor", UI_BgColor);
         json.setAttribute("UI_TitleImage", UI_TitleImage);
         json.setAttribute("UI_MainImage", UI_MainImage);
         json.setAttribute("SystemTitle", UI_Title);
-        json.setAttribute("CopyRight", copyrihgt);
+        json.setAttribute("CopyRight", copyright);
         json.setAttribute("DBVersion", DBVersion);
         json.setAttribute("CustomerNumber", CustomerNumber);
         json.setAttribute("ResetPassword", ShowResetPassword);
@@ -549,29 +549,29 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             json.setAttribute("UIType", uitype);
             string pluginName = ConfigManager.GetConfig("PluginName");
             json.setAttribute("PluginName", pluginName);
-            string sConfig = ConfigManager.GetConfig(ConfigManager.UserAdmin_SyncUsers_ReadOnly);
+            string readOnlyConfig = ConfigManager.GetConfig(ConfigManager.UserAdmin_SyncUsers_ReadOnly);
             bool UserAdmin_ReadOnly = false;
-            if (!string.IsNullOrEmpty(sConfig))
+            if (!string.IsNullOrEmpty(readOnlyConfig))
             {
-                UserAdmin_ReadOnly = "1".Equals(sConfig) || "true".Equals(sConfig);
+                UserAdmin_ReadOnly = "1".Equals(readOnlyConfig) || "true".Equals(readOnlyConfig);
             }
             json.setAttribute("UserAdmin_ReadOnly", UserAdmin_ReadOnly);
-            string sConfig1 = string.Empty;
+            string allStudentAdminConfig = string.Empty;
             if (branchGroup > 0)
             {
-                sConfig1 = ConfigManager.GetBranchConfig(branchGroup, "UserAdmin_AllStudentAdmin");
+                allStudentAdminConfig = ConfigManager.GetBranchConfig(branchGroup, "UserAdmin_AllStudentAdmin");
             }
             else
             {
-                sConfig1 = ConfigManager.GetConfig(ConfigManager.UserAdmin_AllStudentAdmin);
+                allStudentAdminConfig = ConfigManager.GetConfig(ConfigManager.UserAdmin_AllStudentAdmin);
             }
-            bool UserAdmin_AllStudentAdmin = ConfigManager.Convert2Boolean(sConfig1, true);
+            bool UserAdmin_AllStudentAdmin = ConfigManager.Convert2Boolean(allStudentAdminConfig, true);
             json.setAttribute("UserAdmin_AllStudentAdmin", UserAdmin_AllStudentAdmin);
-            string sConfig2 = ConfigManager.GetConfig("EnableAddALLStudents");
-            bool EnableAddALLStudents = Convert2Boolean(sConfig2, true);
+            string addAllStudentsConfig = ConfigManager.GetConfig("EnableAddALLStudents");
+            bool EnableAddALLStudents = Convert2Boolean(addAllStudentsConfig, true);
             json.setAttribute("EnableAddALLStudents", EnableAddALLStudents);
-            string sConfig3 = ConfigManager.GetConfig("Audit_isOpenCheck");
-            bool Paper_isCheck = Convert2Boolean(sConfig3, false);
+            string auditOpenCheckConfig = ConfigManager.GetConfig("Audit_isOpenCheck");
+            bool Paper_isCheck = Convert2Boolean(auditOpenCheckConfig, false);
             json.setAttribute("Paper_isCheck", Paper_isCheck);
 
             bool Paper_ShowImportToBanks = ConfigManager.GetBoolean("Paper_ShowImportToBanks", true);
@@ -583,15 +583,15 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
 
             //审核数据
             int maxAuditVal = 0;
-            List<PaperAuditSetting> aidits = PaperAuditSettingManage.GetPaperAuditSettingList();
-            JsonObject jsonAudit1 = new JsonObject();
+            List<PaperAuditSetting> audits = PaperAuditSettingManage.GetPaperAuditSettingList();
+            JsonObject auditSettings = new JsonObject();
             var IsCheck = ConfigManager.GetBoolean("Audit_isOpenCheck", false);
             var CheckType = ConfigManager.GetConfig("Audit_checkType");
             var ShowCheckTab = ConfigManager.GetBoolean("Audit_ShowCheckTab", false);
             if ("BBPlugin".Equals(pluginName))
             {
                 var Roles = Nature.BLL.USERROLEManager.GetRoles(userId);
-                if (!Roles.Contains(0))
+                if (!Roles.Contains((int)FixedRole.Administrator))
                 {
                     ShowCheckTab = false;
                 }
@@ -599,15 +599,15 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             var ShowWaitCheck = ConfigManager.GetBoolean("Audit_ShowWaitCheck", false);
             //校验类型  1：登录检查，2：设置检查 3:教师检查 4:教师设置检查，5：全部都检查
             //设置检查 IsCheck=1, 教师检查：IsCheck=1,CheckType=（3,4,5） -->ShowWaitCheck=1;ShowCheckTab=1
-            jsonAudit1.setAttribute("IsCheck", IsCheck);
-            jsonAudit1.setAttribute("CheckType", CheckType);
-            jsonAudit1.setAttribute("ShowCheckTab", ShowCheckTab);
-            jsonAudit1.setAttribute("ShowWaitCheck", ShowWaitCheck);
+            auditSettings.setAttribute("IsCheck", IsCheck);
+            auditSettings.setAttribute("CheckType", CheckType);
+            auditSettings.setAttribute("ShowCheckTab", ShowCheckTab);
+            auditSettings.setAttribute("ShowWaitCheck", ShowWaitCheck);
 
             if ("TALNOZAPlugin".Equals(pluginName))
             {
                 json.setAttribute("IsCheckTemplate", true);
-                if (ListRoleId.Contains(0))
+                if (ListRoleId.Contains((int)FixedRole.Administrator))
                 {
                     json.setAttribute("IsCheckTemplate", true);
                 }
@@ -617,23 +617,23 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             //加载试卷审核状态
             //{name: '待审核', value: '1'<0情况下的值是所有值的最大值> },
             List<JsonObject> jsonArr = new List<JsonObject>();
-            foreach (PaperAuditSetting audit in aidits)
+            foreach (PaperAuditSetting audit in audits)
             {
-                JsonObject jobdugi1 = new JsonObject();
-                jobdugi1.setAttribute("name", audit.Name);
-                jobdugi1.setAttribute("value", audit.AuditID);
-                jsonArr.Add(jobdugi1);
+                JsonObject auditItem = new JsonObject();
+                auditItem.setAttribute("name", audit.Name);
+                auditItem.setAttribute("value", audit.AuditID);
+                jsonArr.Add(auditItem);
                 maxAuditVal = audit.AuditID;
             }
-            jsonAudit1.setAttribute("data", jsonArr);
-            jsonAudit1.setAttribute("MaxAuditValue", maxAuditVal);
+            auditSettings.setAttribute("data", jsonArr);
+            auditSettings.setAttribute("MaxAuditValue", maxAuditVal);
 
-            json.setAttribute("PaperAuditSettings", Util.EncodeBase64("utf-8", jsonAudit1.ToString()));
+            json.setAttribute("PaperAuditSettings", Util.EncodeBase64("utf-8", auditSettings.ToString()));
             json.setAttribute("PAPERAUDIT_VALUE", maxAuditVal);
             json.setAttribute("MARK_DigitalCount", 2);
 
-            string sConfig4 = ConfigManager.GetConfig("ProblemAudit_isOpenCheck");
-            bool Problem_isCheck = Convert2Boolean(sConfig4, false);
+            string problemAuditConfig = ConfigManager.GetConfig("ProblemAudit_isOpenCheck");
+            bool Problem_isCheck = Convert2Boolean(problemAuditConfig, false);
             json.setAttribute("Problem_isCheck", Problem_isCheck);
 
 
@@ -641,8 +641,8 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             json.setAttribute("Problem_CreateByAI", Problem_CreateByAI);
 
 
-            string sConfig5 = ConfigManager.GetConfig("ShowBlankType");
-            bool ShowBlankType = Convert2Boolean(sConfig5, true);
+            string showBlankTypeConfig = ConfigManager.GetConfig("ShowBlankType");
+            bool ShowBlankType = Convert2Boolean(showBlankTypeConfig, true);
             json.setAttribute("ShowBlankType", ShowBlankType);
             //登录界面开启强密码
             bool OpenStrongPassword = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("OpenStrongPassword"), false);
@@ -720,8 +720,8 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             json.setAttribute("UI_TitleImage", "images/login/" + titleImage);
             json.setAttribute("CopyRight", UI_CopyRight);
             //数据库版本号   当前系统数据库中的版本号
-            string version1 = ConfigManager.GetConfig("DBVersion");
-            json.setAttribute("VersionNum", version1);
+            string dbVersion = ConfigManager.GetConfig("DBVersion");
+            json.setAttribute("VersionNum", dbVersion);
 
 
             //1.0.4.12 获取客户编码
@@ -730,31 +730,31 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
 
             JsonObject jsonRight = new JsonObject();
             //试题管理
-            bool Problem_Admin = Right.GetRightItem(userId, 50);//查询
-            bool Problem_Import = Right.GetRightItem(userId, 52);//导入
+            bool Problem_Admin = Right.GetRightItem(userId, (int)RIGHTITEM.PROBLEM_ADMIN);//查询
+            bool Problem_Import = Right.GetRightItem(userId, (int)RIGHTITEM.PROBLEM_IMPORT);//导入
             json.setAttribute("IsProblemAdmin", Problem_Admin);
             jsonRight.setAttribute("Problem_Admin", Problem_Admin);
 
             jsonRight.setAttribute("Problem_Import", Problem_Import);
-            jsonRight.setAttribute("Problem_Export", Right.GetRightItem(userId, 55));
-            jsonRight.setAttribute("Course_Content", Right.GetRightItem(userId, 33));//下载
-            jsonRight.setAttribute("Course_User", Right.GetRightItem(userId, 32));//上传
-            jsonRight.setAttribute("Course_Feature", Right.GetRightItem(userId, 34));//删除
+            jsonRight.setAttribute("Problem_Export", Right.GetRightItem(userId, (int)RIGHTITEM.PROBLEM_EXPORT));
+            jsonRight.setAttribute("Course_Content", Right.GetRightItem(userId, (int)RIGHTGROUP.AdminCourseContent));//下载
+            jsonRight.setAttribute("Course_User", Right.GetRightItem(userId, (int)RIGHTGROUP.CourseUserAuthen));//上传
+            jsonRight.setAttribute("Course_Feature", Right.GetRightItem(userId, (int)RIGHTGROUP.AdminCourseFeature));//删除
 
-            jsonRight.setAttribute("Paper_Import", Right.GetRightItem(userId, 63));
-            jsonRight.setAttribute("Paper_Export", Right.GetRightItem(userId, 65));
+            jsonRight.setAttribute("Paper_Import", Right.GetRightItem(userId, (int)RIGHTITEM.PAPERIMPORT));
+            jsonRight.setAttribute("Paper_Export", Right.GetRightItem(userId, (int)RIGHTITEM.PAPEREXPORT));
             jsonRight.setAttribute("Paper_Compare", Right.GetRightItem(userId, 66));
 
             jsonRight.setAttribute("Exam_Admin", Right.GetRightItem(userId, 70));
-            jsonRight.setAttribute("Exam_Arrange", Right.GetRightItem(userId, 72));//预约考试
+            jsonRight.setAttribute("Exam_Arrange", Right.GetRightItem(userId, (int)RIGHTITEM.TESTARRANGE_ADMIN));//预约考试
 
             jsonRight.setAttribute("User_Admin", Right.GetRightItem(userId, 1));//用户登录写死的
             if (EnabledAdjustScore)
-                jsonRight.setAttribute("Exam_AdjustScore", Right.GetRightItem(userId, 78));//调整成绩
+                jsonRight.setAttribute("Exam_AdjustScore", Right.GetRightItem(userId, (int)RIGHTITEM.SCORE_ADJUST));//调整成绩
             else
                 jsonRight.setAttribute("Exam_AdjustScore", false);
 
-            jsonRight.setAttribute("Paper_CheckTemplate", ListRoleId.Contains(0));
+            jsonRight.setAttribute("Paper_CheckTemplate", ListRoleId.Contains((int)FixedRole.Administrator));
 
             json.setAttribute("RightItems", jsonRight);
 
@@ -764,7 +764,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             bool IsShowOrder = false;
             if ("Nature.Plugin.ValleVelPlugin".Equals(pluginName))
             {
-                if (ListRoleId.Contains(2) || ListRoleId.Contains(3))
+                if (ListRoleId.Contains((int)ROLEINFO.ROLE.BanZhuRen) || ListRoleId.Contains((int)ROLEINFO.ROLE.BanZhuRen_ZhengZhi))
                 {
                     string regex = @"[0-9]{10}";
                     if (System.Text.RegularExpressions.Regex.IsMatch(user.UserCode, regex))
@@ -775,7 +775,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             }
             else
             {
-                IsShowOrder = ListRoleId.Contains(0);
+                IsShowOrder = ListRoleId.Contains((int)FixedRole.Administrator);
             }
 
             bool ShowMenu = false;
@@ -810,8 +810,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
         {
             byte[] bytes = new byte[4];
             rng.GetBytes(bytes);
-            int RandKey = 100000 + (int)(BitConverter.ToUInt32(bytes, 0) % 899999);
-            return RandKey;
+            return 100000 + (int)(BitConverter.ToUInt32(bytes, 0) % 899999);
         }
     }
 
