@@ -116,15 +116,15 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
                 }
                 else if (Request.Form["action"] == "delAutherUsers")
                 {
-                    bool resu;
+                    bool modified;
                     string userIDs = Request.Form["userIDs"];
                     string courseID = Request.Form["courseIDs"];
                     string type = Request.Form["type"];
                     string[] caIDs = courseID.Split(',');
-                    int flag = 0;
+                    int courseRole = (int)CourseRole.学生;
                     if (type.Equals("courseSetting"))
                     {
-                        flag = 1;
+                        courseRole = (int)CourseRole.管理员;
                     }
                     if (!string.IsNullOrEmpty(userIDs))
                     {
@@ -133,7 +133,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
                         {
                             for (int j = 0; j < uIDs.Length; j++)
                             {
-                                resu = CoursesUserManager.ModifyCourseUser(Convert.ToInt32(uIDs[j]), Convert.ToInt32(caIDs[i]), flag);
+                                modified = CoursesUserManager.ModifyCourseUser(Convert.ToInt32(uIDs[j]), Convert.ToInt32(caIDs[i]), courseRole);
                             }
                         }
                     }
@@ -160,12 +160,12 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         int start = Convert.ToInt32(Request.Form["start"]);
         string type = Request.Form["type"];
         int totalCount = 0;
-        int flag = 0;
+        int courseRole = (int)CourseRole.学生;
 
         //为courseBatchAddPeople标志，批量添加失败时，有剔除已有用户的功能。
         if (type.Equals("courseSetting") || "courseAdminBatchAddPeople".Equals(type))
         {
-            flag = 1;
+            courseRole = (int)CourseRole.管理员;
         }
         string groupIDs = string.Empty;
 
@@ -211,7 +211,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
 
         //分支机构管理员，仅显示起保管辖范围内的用户
         int branchGroupID = login.BranchGroupID;
-        if (flag > 0)
+        if (courseRole > 0)
         {
             dictionary.Add("AdminFlag", "1");
             if (branchGroupID > 0)
@@ -233,21 +233,20 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         if ("courseBatchAddPeople".Equals(type) || "courseAdminBatchAddPeople".Equals(type))
         {
             unAuthorizedUserIDs = CoursesUserManager.GetUnAuthorizedCoursesUsersList(dictionary);
-            list = CoursesUserManager.GetUnAuthorizedCoursesUsers(dictionary, start, limit, out totalCount, flag);
+            list = CoursesUserManager.GetUnAuthorizedCoursesUsers(dictionary, start, limit, out totalCount, courseRole);
         }
         else
         {
             //为后续操作保存一个userID的列表
             unAuthorizedUserIDs = CoursesUserManager.GetUnAuthorizedCoursesUsersList(Convert.ToInt32(courseIDs), dictionary);
-            list = CoursesUserManager.GetUnAuthorizedCoursesUsers(Convert.ToInt32(courseIDs), dictionary, start, limit, out totalCount, flag);
+            list = CoursesUserManager.GetUnAuthorizedCoursesUsers(Convert.ToInt32(courseIDs), dictionary, start, limit, out totalCount, courseRole);
         }
         Session["UnAuthorizedCoursesUsersList"] = unAuthorizedUserIDs;
 
         List<int> listUserIDs = new List<int>();
         foreach (USERINFO u in list)
         {
-            USERINFO cuser = u;
-            listUserIDs.Add(cuser.UserID);
+            listUserIDs.Add(u.UserID);
         }
 
         DataTable dt_UsersGroups = USERManager.GetUserDisplayFieldsByUserIDs(listUserIDs);
@@ -288,10 +287,10 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         int limit = Convert.ToInt32(Request.Form["limit"]);
         int start = Convert.ToInt32(Request.Form["start"]);
         string itype = Request.Form["type"];
-        int flag = 0;
+        int courseRole = (int)CourseRole.学生;
         if (itype.Equals("courseSetting"))
         {
-            flag = 1;
+            courseRole = (int)CourseRole.管理员;
         }
         int totalCount;
         List<USERINFO> list = null;
@@ -315,7 +314,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         USERINFO login = USERManager.GetUserById(userID);
 
         List<int> roles = USERROLEManager.GetRoles(userID);
-        if (!roles.Contains(0))
+        if (!roles.Contains((int)FixedRole.Administrator))
         {
             DataTable user_course = CacheManager.GetCache_TeacherAuthorCourses();
             DataRow[] drs = user_course.Select("UserID=" + userID + " and courseID=" + Convert.ToInt32(courseIDs));
@@ -335,7 +334,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         if (branchGroupID > 0)
             dictionary.Add("BranchGroupID", Convert.ToString(branchGroupID));
 
-        list = USERManager.GetAccreditUser(start, limit, courseIDs, dictionary, type, userIDs, out totalCount, flag);
+        list = USERManager.GetAccreditUser(start, limit, courseIDs, dictionary, type, userIDs, out totalCount, courseRole);
 
         List<JsonObject> usersList = new List<JsonObject>();
 
@@ -390,7 +389,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
 
     }
 
-    private void getAllCourseBySubID(string flag)
+    private void getAllCourseBySubID(string userType)
     {
         int userID = LoginChecker.GetUserID();
         USERINFO login = CacheManager.GetCache_UserInfo(userID);
@@ -403,7 +402,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
             subID = -1;
         }
         dictionary.Add("SubjectID", subID.ToString());
-        if ("student".Equals(flag))
+        if ("student".Equals(userType))
         {
             dictionary.Add("studyflag", "true");
 
@@ -441,7 +440,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         List<COURSE> list = new List<COURSE>();
 
         #region 管理员可以显示所有课程，教师只显示本人相关课程
-        if (roles.Contains(0))
+        if (roles.Contains((int)FixedRole.Administrator))
         {
             list = GetCoursesFromCache(dictionary);
         }
@@ -761,7 +760,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
 
         List<int> roles = USERROLEManager.GetRoles(userID);
         //admin可以看到所有课程
-        if (roles.Contains(0) && branchGroupID == 0)
+        if (roles.Contains((int)FixedRole.Administrator) && branchGroupID == 0)
         {
             userID = 0;
             CacheManager.Remove("all_course_list");
@@ -937,7 +936,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         string[] courseID = courseIDs.Split(',');
         #region 权限检验
         List<int> roles = USERROLEManager.GetRoles(userID);
-        if (!roles.Contains(0))//非管理员
+        if (!roles.Contains((int)FixedRole.Administrator))//非管理员
         {
             if (!Right.GetRightItem(userID, (int)RIGHTGROUP.AllAdmin))
             {
