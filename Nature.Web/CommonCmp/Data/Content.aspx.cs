@@ -192,14 +192,14 @@ public partial class CommonCmp_Data_Content : System.Web.UI.Page
     /// </summary>
     private void getContentsBySubjectID()
     {
-        int subjectID = USERManager.GetUserById(Convert.ToInt32(Session[SessionList.LoginUserID])).BranchGroupID;
+        int branchGroupID = USERManager.GetUserById(Convert.ToInt32(Session[SessionList.LoginUserID])).BranchGroupID;
         string type = Request.Form["type"];
         string courseIDs = "";
         string jsonStr = "";
         string node = Request.Form["node"];
-        string subjID = Request.Form["subjectID"];
-        int uploaderID = 0;
-        int.TryParse(subjID,out uploaderID);
+        string subjectIDText = Request.Form["subjectID"];
+        int subjectID = 0;
+        int.TryParse(subjectIDText,out subjectID);
         
         string userID = string.Empty;
         if (HttpContext.Current.Session["LoginUserID"] != null)
@@ -218,17 +218,16 @@ public partial class CommonCmp_Data_Content : System.Web.UI.Page
         if (node == "root")
         {
             
-            List<COURSE> courses = COURSEManager.GetCoursesByUserID(Convert.ToInt32(userID),uploaderID);
+            List<COURSE> courses = COURSEManager.GetCoursesByUserID(Convert.ToInt32(userID),subjectID);
             if (courses.Count > 0)
             {
                 foreach (COURSE item in courses)
                 {
-                    COURSE c = item;
-                    courseIDs = courseIDs + c.CourseID.ToString() + ",";
+                    courseIDs = courseIDs + item.CourseID.ToString() + ",";
                 }
                 courseIDs = courseIDs.Substring(0, courseIDs.Length - 1);
-                List<JsonObject> list1 = LoadCourseTree(courseIDs);
-                jsonStr = JsonUtil.JsonObjectArrayToString(list1.ToArray());
+                List<JsonObject> nodes = LoadCourseTree(courseIDs);
+                jsonStr = JsonUtil.JsonObjectArrayToString(nodes.ToArray());
             }else
             {
                 jsonStr = "[]";
@@ -238,13 +237,13 @@ public partial class CommonCmp_Data_Content : System.Web.UI.Page
         {
             courseIDs = node.Split('-')[1];
             List<int> contentIDsUsed = null;
-            string type1 = string.Empty;
+            string nodeType = string.Empty;
             if (type == "practice")
             {
                 XmlDocument doc = new XmlDocument();
                 string arrangeXML = string.Empty;
                 XmlNode setNode = null;
-                CoursePracticeSetting models = PracticeManager.GetCoursePracticeSetting(Convert.ToInt32(courseIDs), subjectID);
+                CoursePracticeSetting models = PracticeManager.GetCoursePracticeSetting(Convert.ToInt32(courseIDs), branchGroupID);
                 if (models != null && models.PracticeArrange != "NULL")
                 {
                     arrangeXML = models.PracticeArrange;
@@ -261,10 +260,10 @@ public partial class CommonCmp_Data_Content : System.Web.UI.Page
                         contentIDsUsed.Add(contentID);
                     }
                 }
-                type1 = "disabled";
+                nodeType = "disabled";
             }
             XmlDocument doc2 = new XmlDocument();
-            List<JsonObject> list1 = new List<JsonObject>();
+            List<JsonObject> nodes = new List<JsonObject>();
             COURSE course = COURSEManager.GetCourseById(Convert.ToInt32(courseIDs));
 
             doc2.LoadXml(course.Contenthieyarchy.ToString());
@@ -275,12 +274,12 @@ public partial class CommonCmp_Data_Content : System.Web.UI.Page
                 int contentID = Convert.ToInt32(ctnode.Attributes["ID"].Value);
                 if (contents.ContainsKey(contentID))
                 {
-                    JsonObject nodeJson = GetContentJsonNode(contents, ctnode, uploaderID, type1, contentIDsUsed);
-                    list1.Add(nodeJson);
+                    JsonObject nodeJson = GetContentJsonNode(contents, ctnode, subjectID, nodeType, contentIDsUsed);
+                    nodes.Add(nodeJson);
                 }
             }
 
-            jsonStr = JsonUtil.JsonObjectArrayToString(list1.ToArray());
+            jsonStr = JsonUtil.JsonObjectArrayToString(nodes.ToArray());
 
         }
         Response.Write(jsonStr);
