@@ -206,15 +206,15 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
         string date2 = Request["date2"];
         string type = Request["type"];
         string time = Request["time"];
-        DateTime dt1 = Convert.ToDateTime(date1);
-        DateTime dt2 = Convert.ToDateTime(date2);
+        DateTime firstDate = Convert.ToDateTime(date1);
+        DateTime lastDate = Convert.ToDateTime(date2);
         string[] arrUserids = userids.Split(',');
         //按天添加考勤记录
-        for (DateTime dt = dt1.Date; dt <=dt2; dt = dt.AddDays(1))
+        for (DateTime day = firstDate.Date; day <=lastDate; day = day.AddDays(1))
         {
             foreach (string userid in arrUserids)
             {                
-                DateTime created = Convert.ToDateTime(dt.ToString("yyyy-MM-dd") + " " + time);
+                DateTime created = Convert.ToDateTime(day.ToString("yyyy-MM-dd") + " " + time);
                 AttendanceRecords record = new AttendanceRecords();
                 record.UserID = Convert.ToInt32(userid);
                 record.Flag = 1;
@@ -240,9 +240,9 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
                 string start_day = created.Date.ToString("yyyy-MM-dd");
                 string end_day = start_day + " 23:59:59";
                 //重新计算此用户当天的打卡结果
-                List<AttendanceRecords> list = AttendanceRecordsManager.GetTodayAttendanceRecordList(user_id, start_day, end_day);
+                List<AttendanceRecords> dayRecords = AttendanceRecordsManager.GetTodayAttendanceRecordList(user_id, start_day, end_day);
                 //重新计算出勤小时数
-                CalcStudentDutyStat(user_id, created.Date, list);
+                CalcStudentDutyStat(user_id, created.Date, dayRecords);
             }
         }
         JsonObject MyJsonObject = new JsonObject();
@@ -392,17 +392,17 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
             DateTime? startdate = null;
             DateTime? enddate = null;
 
-            DataRow[] dr2 = dt_userDutyHour.Select("UserID=" + user.UserID);
-            DataRow[] dr3 = dt_finishDays.Select("UserID=" + user.UserID);
-            if (dr2.Length > 0)
+            DataRow[] dutyHourRows = dt_userDutyHour.Select("UserID=" + user.UserID);
+            DataRow[] finishDayRows = dt_finishDays.Select("UserID=" + user.UserID);
+            if (dutyHourRows.Length > 0)
             {
-                dutyhour = Convert.ToDouble(dr2[0]["totalhour"]);
-                startdate = DBUtil.DBDateTime2Null(dr2[0]["startDate"]);
-                enddate = DBUtil.DBDateTime2Null(dr2[0]["EndDate"]);
+                dutyhour = Convert.ToDouble(dutyHourRows[0]["totalhour"]);
+                startdate = DBUtil.DBDateTime2Null(dutyHourRows[0]["startDate"]);
+                enddate = DBUtil.DBDateTime2Null(dutyHourRows[0]["EndDate"]);
             }
-            if (dr3.Length > 0)
+            if (finishDayRows.Length > 0)
             {
-                finishdays = Convert.ToDouble(dr3[0]["finishdays"]);
+                finishdays = Convert.ToDouble(finishDayRows[0]["finishdays"]);
             }
 
             recordVal.Add(finishdays);
@@ -516,10 +516,10 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
             {
                 k++;
                 double dutyTime = 0;
-                DataRow[] dr2 = dt.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
-                if (dr2.Length > 0)
+                DataRow[] statRows = dt.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
+                if (statRows.Length > 0)
                 {
-                    dutyTime = Convert.ToDouble(dr2[0]["DutyHour"]);
+                    dutyTime = Convert.ToDouble(statRows[0]["DutyHour"]);
                     totalduty += dutyTime;
                     if (dutyTime >= v_MaxDutyHour)
                     {
@@ -645,10 +645,10 @@ public partial class TrainingAdmin_AttendanceData : System.Web.UI.Page
             {
                 k++;
                 double dutyTime = 0;
-                DataRow[] dr2 = dt_userAttStat.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
-                if (dr2.Length > 0)
+                DataRow[] statRows = dt_userAttStat.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
+                if (statRows.Length > 0)
                 {
-                    dutyTime = Convert.ToDouble(dr2[0]["DutyHour"]);
+                    dutyTime = Convert.ToDouble(statRows[0]["DutyHour"]);
                     recordVal.Add(dutyTime);
                 }
                 else
@@ -1611,10 +1611,10 @@ else
             {
                 k++;
                 double dutyTime = 0;
-                DataRow[] dr2 = dt.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
-                if (dr2.Length > 0)
+                DataRow[] statRows = dt.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
+                if (statRows.Length > 0)
                 {
-                    dutyTime = Convert.ToDouble(dr2[0]["DutyHour"]);
+                    dutyTime = Convert.ToDouble(statRows[0]["DutyHour"]);
                     if (dutyTime >= v_MaxDutyHour)
                     {
                         finish_days++;
@@ -1753,10 +1753,10 @@ else
             {
                 k++;
                 double dutyTime = 0;
-                DataRow[] dr2 = dt.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
-                if (dr2.Length > 0)
+                DataRow[] statRows = dt.Select("UserID=" + userid + " and [AttendanceDate]='" + datenow.ToString("yyyy-MM-dd") + "'");
+                if (statRows.Length > 0)
                 {
-                    dutyTime = Convert.ToDouble(dr2[0]["DutyHour"]);
+                    dutyTime = Convert.ToDouble(statRows[0]["DutyHour"]);
                     total += dutyTime;
                     item.setAttribute("day" + k, dutyTime);
                 }
@@ -1786,56 +1786,56 @@ else
 
         //demo
 
-        JsonObject item1 = new JsonObject();
-        item1.setAttribute("name", "s0006[张三]");
-        item1.setAttribute("total", 163.6);
+        JsonObject demoRow = new JsonObject();
+        demoRow.setAttribute("name", "s0006[张三]");
+        demoRow.setAttribute("total", 163.6);
         for (int i = 1; i <= 31; i++)
         {
-            item1.setAttribute("day" + i, "6.3");
+            demoRow.setAttribute("day" + i, "6.3");
             if (i == 5 || i == 6)
             {
-                item1.setAttribute("day" + i, "");
+                demoRow.setAttribute("day" + i, "");
             }
         }
-        MyJsonObjectList.Add(item1);
+        MyJsonObjectList.Add(demoRow);
 
-        item1 = new JsonObject();
-        item1.setAttribute("name", "s0007[张三]");
-        item1.setAttribute("total", 163.6);
+        demoRow = new JsonObject();
+        demoRow.setAttribute("name", "s0007[张三]");
+        demoRow.setAttribute("total", 163.6);
         for (int i = 1; i <= 31; i++)
         {
-            item1.setAttribute("day" + i, "6.3");
+            demoRow.setAttribute("day" + i, "6.3");
             if (i == 5 || i == 6)
             {
-                item1.setAttribute("day" + i, "");
+                demoRow.setAttribute("day" + i, "");
             }
         }
-        MyJsonObjectList.Add(item1);
-        item1 = new JsonObject();
-        item1.setAttribute("name", "s0008[张三]");
-        item1.setAttribute("total", 163.6);
+        MyJsonObjectList.Add(demoRow);
+        demoRow = new JsonObject();
+        demoRow.setAttribute("name", "s0008[张三]");
+        demoRow.setAttribute("total", 163.6);
         for (int i = 1; i <= 31; i++)
         {
-            item1.setAttribute("day" + i, "6.3");
+            demoRow.setAttribute("day" + i, "6.3");
             if (i == 5 || i == 6)
             {
-                item1.setAttribute("day" + i, "");
+                demoRow.setAttribute("day" + i, "");
             }
         }
-        MyJsonObjectList.Add(item1);
+        MyJsonObjectList.Add(demoRow);
 
-        item1 = new JsonObject();
-        item1.setAttribute("name", "s0009[张三]");
-        item1.setAttribute("total", 163.6);
+        demoRow = new JsonObject();
+        demoRow.setAttribute("name", "s0009[张三]");
+        demoRow.setAttribute("total", 163.6);
         for (int i = 1; i <= 31; i++)
         {
-            item1.setAttribute("day" + i, "6.3");
+            demoRow.setAttribute("day" + i, "6.3");
             if (i == 5 || i == 6)
             {
-                item1.setAttribute("day" + i, "");
+                demoRow.setAttribute("day" + i, "");
             }
         }
-        MyJsonObjectList.Add(item1);
+        MyJsonObjectList.Add(demoRow);
 
 
         //demo
