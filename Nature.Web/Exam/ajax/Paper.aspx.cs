@@ -196,7 +196,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         DataTable dt = null;
         int totalCount = 0;
 
-        if (!userRoles.Contains(0))
+        if (!userRoles.Contains((int)FixedRole.Administrator))
         {
             filters.Add("AdminUserID", curUserID.ToString());
         }
@@ -570,7 +570,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             }
 
             JsonArray answer_subs = new JsonArray();
-            if (answer.Type == 3 && !String.IsNullOrEmpty(answer.ValueText))
+            if (answer.Type == (int)QuestionType.FillBlank && !String.IsNullOrEmpty(answer.ValueText))
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(answer.ValueText);
@@ -580,7 +580,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                     answer_subs.Add(element.InnerText);
                 }
             }
-            else if ((answer.Type == 4 || answer.Type == 5) && String.IsNullOrEmpty(answer.ValueText) == false)
+            else if ((answer.Type == (int)QuestionType.MultipleChoice || answer.Type == (int)QuestionType.MultipleCorrection) && String.IsNullOrEmpty(answer.ValueText) == false)
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(answer.ValueText);
@@ -592,12 +592,12 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             }
             
             int blankCount = 0;
-            if (answer.Type == 3)
+            if (answer.Type == (int)QuestionType.FillBlank)
             {
                 blankCount = pro.Keys.Count;
             }
 
-            if (pro.Type == 4 || pro.Type == 5)
+            if (pro.Type == (int)QuestionType.MultipleChoice || pro.Type == (int)QuestionType.MultipleCorrection)
             {
                 List<int> nodeXml = new List<int>();
                 if(!string.IsNullOrEmpty(answer.Value))
@@ -1674,7 +1674,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 main_answer = answerMain; 
             }
             JsonArray answer_subs = new JsonArray();
-            if (answer.Type == 3 && !String.IsNullOrEmpty(answer.ValueText))
+            if (answer.Type == (int)QuestionType.FillBlank && !String.IsNullOrEmpty(answer.ValueText))
             {
                 
                 XmlDocument doc = new XmlDocument();
@@ -1688,7 +1688,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             int blankCount = 0;
             
            
-            if (answer.Type == 3)
+            if (answer.Type == (int)QuestionType.FillBlank)
             {
                 blankCount = pro.Keys.Count;
             }
@@ -2057,11 +2057,11 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             String userAnswer = string.Empty;
             if (answer != null)
             {
-                if (answer.Type == 4 || answer.Type == 5 || answer.Type==2)
+                if (answer.Type == (int)QuestionType.MultipleChoice || answer.Type == (int)QuestionType.MultipleCorrection || answer.Type==(int)QuestionType.TrueOrFalse)
                 {
                     userAnswer = answer.Value;
                 }
-                else if (answer.Type == 3 && !string.IsNullOrEmpty(answer.ValueText))
+                else if (answer.Type == (int)QuestionType.FillBlank && !string.IsNullOrEmpty(answer.ValueText))
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(answer.ValueText);
@@ -2071,7 +2071,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                         userAnswer = userAnswer + element.InnerText + "<br/>";
                     }
                 }
-                else if (answer.Type ==7)
+                else if (answer.Type ==(int)QuestionType.ImageOption)
                 {
                     try
                     {
@@ -2180,7 +2180,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 //判断作答状态
                 isDone =( !string.IsNullOrEmpty(answer.Value) || !String.IsNullOrEmpty(answer.ValueText)) ;
                 ProblemCache cache_problem = cache_problems[pro_id];
-                if(cache_problem.Type==3)
+                if(cache_problem.Type==(int)QuestionType.FillBlank)
                 {
                     XmlDocument doc = new XmlDocument();
                     if (!string.IsNullOrEmpty(answer.ValueText))
@@ -2646,7 +2646,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                             if (fp_temp != null)
                             {
                                 PartitionExt pa_extlog = new PartitionExt(fp_temp.ExtProperties);
-                                if (pa_extlog.BasicType == 2 || pa_extlog.BasicType == 4 || pa_extlog.BasicType == 5)
+                                if (pa_extlog.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN || pa_extlog.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || pa_extlog.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                                 {
                                 }
                                 else
@@ -2731,7 +2731,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 PartFullMark[pro.PartitionName] =pre_sum;
             }
 
-            if (pro.Type == 2 || pro.Type == 4 || pro.Type == 5)
+            if (pro.Type == (int)QuestionType.TrueOrFalse || pro.Type == (int)QuestionType.MultipleChoice || pro.Type == (int)QuestionType.MultipleCorrection)
             {
                 keguan =keguan +Convert.ToDouble(pro.Mark);
             }else
