@@ -826,14 +826,14 @@ insert into bralelor_nq_exambatch_history(ID,EXAM_CODE,SEMESTER_ID,COURSE_ID,COU
                         studentAnswer = answercache.Value;
                         getscore = answercache.Score;
                         comments = answercache.Comments;
-                        if ((answercache.Type == 2) ||
-                            (answercache.Type == 4) ||
-                            (answercache.Type == 5)
+                        if ((answercache.Type == (int)QuestionType.TrueOrFalse) ||
+                            (answercache.Type == (int)QuestionType.MultipleChoice) ||
+                            (answercache.Type == (int)QuestionType.MultipleCorrection)
                             )
                         {
                             //获得学生成绩
                             realScore += answercache.Score;
-                            if (answercache.Type == 2)//判断
+                            if (answercache.Type == (int)QuestionType.TrueOrFalse)//判断
                             {
                                 string rightstr = "√";
                                 string falsestr = "×";
@@ -845,7 +845,7 @@ insert into bralelor_nq_exambatch_history(ID,EXAM_CODE,SEMESTER_ID,COURSE_ID,COU
                                 else//未回答
                                     studentAnswer = "";
                             }
-                            else if (answercache.Type == 4 || answercache.Type == 5)
+                            else if (answercache.Type == (int)QuestionType.MultipleChoice || answercache.Type == (int)QuestionType.MultipleCorrection)
                             {
                                 try
                                 {
