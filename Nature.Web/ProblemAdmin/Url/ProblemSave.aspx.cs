@@ -399,13 +399,13 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
 
             Logger.Log(Logger.LEVEL.DEBUG, "ProblemSave", log.ToString());
 
-            JsonObject result1 = new JsonObject();
-            result1.setAttribute("success", true);
-            result1.setAttribute("problemID", pb.ProblemID);
+            JsonObject resultJson = new JsonObject();
+            resultJson.setAttribute("success", true);
+            resultJson.setAttribute("problemID", pb.ProblemID);
             if (pb.Ext.Group)
             {
-                result1.setAttribute("problemGroupID", pb.ProblemGroupID);
-                result1.setAttribute("groupMain", pb.GroupMain);
+                resultJson.setAttribute("problemGroupID", pb.ProblemGroupID);
+                resultJson.setAttribute("groupMain", pb.GroupMain);
                 if (pb.Ext.ShareGroup)
                 {
                     JsonArray arrSubs = new JsonArray();
@@ -413,18 +413,18 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
                     {
                         arrSubs.Add(sub);
                     }
-                    result1.setAttribute("subs", arrSubs);
+                    resultJson.setAttribute("subs", arrSubs);
                 }
             }
-            Response.Write(result1.ToString());
+            Response.Write(resultJson.ToString());
         }
         catch (Exception ex)
         {
             Logger.Log(Logger.LEVEL.LOG, this, ex.Message + "\n\r" + ex.StackTrace);
-            JsonObject result1 = new JsonObject();
-            result1.setAttribute("success", false);
-            result1.setAttribute("errorinfo", ex.Message);
-            Response.Write(result1.ToString());
+            JsonObject resultJson = new JsonObject();
+            resultJson.setAttribute("success", false);
+            resultJson.setAttribute("errorinfo", ex.Message);
+            Response.Write(resultJson.ToString());
         }
     }
 
@@ -844,13 +844,13 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
 
             Logger.Log(Logger.LEVEL.DEBUG, "ProblemSave", log.ToString());
 
-            JsonObject result1 = new JsonObject();
-            result1.setAttribute("success", true);
-            result1.setAttribute("problemID", pb.ProblemID);
+            JsonObject resultJson = new JsonObject();
+            resultJson.setAttribute("success", true);
+            resultJson.setAttribute("problemID", pb.ProblemID);
             if (pb.Ext.Group)
             {
-                result1.setAttribute("problemGroupID", pb.ProblemGroupID);
-                result1.setAttribute("groupMain", pb.GroupMain);
+                resultJson.setAttribute("problemGroupID", pb.ProblemGroupID);
+                resultJson.setAttribute("groupMain", pb.GroupMain);
                 if (pb.Ext.ShareGroup)
                 {
                     JsonArray arrSubs = new JsonArray();
@@ -858,18 +858,18 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
                     {
                         arrSubs.Add(sub);
                     }
-                    result1.setAttribute("subs", arrSubs);
+                    resultJson.setAttribute("subs", arrSubs);
                 }
             }
-            Response.Write(result1.ToString());
+            Response.Write(resultJson.ToString());
         }
         catch (Exception ex)
         {
             Logger.Log(Logger.LEVEL.LOG, this, ex.Message + "\n\r" + ex.StackTrace);
-            JsonObject result1 = new JsonObject();
-            result1.setAttribute("success", false);
-            result1.setAttribute("errorinfo", ex.Message);
-            Response.Write(result1.ToString());
+            JsonObject resultJson = new JsonObject();
+            resultJson.setAttribute("success", false);
+            resultJson.setAttribute("errorinfo", ex.Message);
+            Response.Write(resultJson.ToString());
         }
     }
 
@@ -901,7 +901,7 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
         int userID = Convert.ToInt32(Session["LoginUserID"]);
         String problemIDs = Request.Form["problemIDs"];
         int auditID = Convert.ToInt32(Request.Form["auditID"]);
-        if (auditID > 0 && !Nature.BLL.Right.GetRightItem(userID, auditID + 100) && !Nature.BLL.USERROLEManager.GetRoles(userID).Contains(0))
+        if (auditID > 0 && !Nature.BLL.Right.GetRightItem(userID, auditID + 100) && !Nature.BLL.USERROLEManager.GetRoles(userID).Contains((int)Nature.Model.FixedRole.Administrator))
         {
             throw new Exception("没有该审核权限");
         }
