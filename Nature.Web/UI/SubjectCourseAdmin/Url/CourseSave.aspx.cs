@@ -94,30 +94,30 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
                 InsertModel.Subjectsensitive = 1;
             }
             //调用
-            int ret = COURSEManager.AddCourse(InsertModel);
+            int newCourseID = COURSEManager.AddCourse(InsertModel);
             //添加课程与学科对应
             string[] subjectarr = relSub.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < subjectarr.Length; i++)
             {
-                bool subret = Cour_SubManager.AddCourseSubjects(ret, Convert.ToInt32(subjectarr[i]));
+                bool added = Cour_SubManager.AddCourseSubjects(newCourseID, Convert.ToInt32(subjectarr[i]));
             }
-            CoursesUserManager.AddCourseUser_Admin(_userid, ret);
+            CoursesUserManager.AddCourseUser_Admin(_userid, newCourseID);
             CacheManager.Remove("table_CoursesUsers");
             //判断输出页面按钮权限的
             bool isAuthen = false;
             bool isAdminContent = false;
             bool isAdminFeature = false;
             //作者
-            bool Q1 = Right.GetRightItem(_userid, 30);
+            bool hasAllAdminRight = Right.GetRightItem(_userid, (int)Nature.Model.RIGHTGROUP.AllAdmin);
             //编辑
-            bool Q2 = Right.GetRightItem(_userid, 31);
+            bool hasEditDeleteRight = Right.GetRightItem(_userid, (int)Nature.Model.RIGHTGROUP.CourseUserEditDelete);
             //审核
-            bool Q3 = Right.GetRightItem(_userid, 32);
+            bool hasUserAuthenRight = Right.GetRightItem(_userid, (int)Nature.Model.RIGHTGROUP.CourseUserAuthen);
             //发布
-            bool Q4 = Right.GetRightItem(_userid, 33);
+            bool hasContentAdminRight = Right.GetRightItem(_userid, (int)Nature.Model.RIGHTGROUP.AdminCourseContent);
             //归档
-            bool Q5 = Right.GetRightItem(_userid, 34);
-            if (Q1) //有作者权限，授权按钮亮
+            bool hasFeatureAdminRight = Right.GetRightItem(_userid, (int)Nature.Model.RIGHTGROUP.AdminCourseFeature);
+            if (hasAllAdminRight) //有作者权限，授权按钮亮
             {
                 isAuthen = true;
                 isAdminContent = true;
@@ -125,15 +125,15 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
             }
             else
             {
-                if (Q3) //有审核权限,授权按钮亮
+                if (hasUserAuthenRight) //有审核权限,授权按钮亮
                 {
                     isAuthen = true;
                 }
-                if (Q4) //有发布权限,编辑内容按钮亮
+                if (hasContentAdminRight) //有发布权限,编辑内容按钮亮
                 {
                     isAdminContent = true;
                 }
-                if (Q5) //有归档权限,高级编辑按钮亮
+                if (hasFeatureAdminRight) //有归档权限,高级编辑按钮亮
                 {
                     isAdminFeature = true;
                 }
@@ -142,7 +142,7 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
             //赋值
             JsonObject json = new JsonObject();
             json.setAttribute("success", true);
-            json.setAttribute("courseID", (double)ret);
+            json.setAttribute("courseID", (double)newCourseID);
             JsonObject options = new JsonObject();
             options.setAttribute("isEditDel", true);
             options.setAttribute("isAuthen", isAuthen);
@@ -152,7 +152,7 @@ public partial class UI_SubjectCourseAdmin_Url_CourseSave : System.Web.UI.Page
             //返回
             Response.Write(json.ToString());
             ActionParams _paramlist = new ActionParams(ActionSource.AdminCenter_CourseList);
-            _paramlist.AddParam(new ActionParam(ParamType.SubjectId, ret,name));
+            _paramlist.AddParam(new ActionParam(ParamType.SubjectId, newCourseID,name));
             USERLOGManager.InsertUserLog(_userid, DateTime.Now, Request.UserHostAddress, UserLogAction.Course_Insert, _paramlist);
         }
     }
