@@ -496,9 +496,9 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                             {
                                 if (!string.IsNullOrEmpty(dr[dc.ColumnName].ToString()))
                                 {
-                                    double temp=0;
-                                    double.TryParse(dr[dc.ColumnName].ToString(),out temp);
-                                    getScore += temp;                                   
+                                    double cellScore=0;
+                                    double.TryParse(dr[dc.ColumnName].ToString(),out cellScore);
+                                    getScore += cellScore;                                   
                                 }                                                                
                             }
                         }
@@ -928,11 +928,11 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
 
 
                         JsonArray jaResult = JsonTextParser.ParseText(answer.Results) as JsonArray;
-                        int num = 0;
+                        int problemNum = 0;
 
                         foreach (object joItem in jaResult.Items)
                         {
-                            num++;
+                            problemNum++;
 
                             string resultJson = string.Empty;
                             JsonObject answerJo = joItem as JsonObject;
@@ -954,7 +954,7 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                                     resultJson ="";
                                 }
                             }
-                            joAnswer.setAttribute("problemNum_" + num, resultJson);
+                            joAnswer.setAttribute("problemNum_" + problemNum, resultJson);
                         }
                         results.Add(joAnswer);
                     }
@@ -2132,11 +2132,11 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
         JsonTextParser jtp = new JsonTextParser();
         ja = (JsonArray)jtp.Parse(new_string);
 
-        foreach (object obj in ja.Items)
+        foreach (object item in ja.Items)
         {
             dr = answers.NewRow();
 
-            JsonObject jo = (JsonObject)obj;
+            JsonObject jo = (JsonObject)item;
             System.Collections.Generic.Dictionary<string, object>.KeyCollection keyColl = jo.Keys;
 
             string zz = string.Empty;
@@ -2514,12 +2514,12 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                 {
                     drItem[string.Format("未选数")] = k.Value;
                     drItem[string.Format("未选率")] = Convert.ToDouble(k.Value) / studentCount;
-                    double temp = 0;
+                    double unselectedScore = 0;
                     if (optionAllScore.ContainsKey(""))
                     {
-                        temp = optionAllScore[""];
+                        unselectedScore = optionAllScore[""];
                     }
-                    drItem[string.Format("平均分")] = temp / Convert.ToDouble(k.Value);
+                    drItem[string.Format("平均分")] = unselectedScore / Convert.ToDouble(k.Value);
 
                 }
                 else
@@ -2616,12 +2616,12 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
             {
                 if (string.IsNullOrEmpty(k.Key))
                 {
-                    double temp = 0;
+                    double unselectedScore = 0;
                     if (optionAllScore.ContainsKey(""))
                     {
-                        temp = optionAllScore[""];
+                        unselectedScore = optionAllScore[""];
                     }
-                    row[string.Format("未选率")] = temp / Convert.ToDouble(k.Value);
+                    row[string.Format("未选率")] = unselectedScore / Convert.ToDouble(k.Value);
                 }
                 else
                 {
@@ -2634,8 +2634,8 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                     }
                     else
                     {
-                        double par = optionAllScore[k.Key.Trim()] / Convert.ToDouble(k.Value);
-                        allscore2 += par;
+                        double wrongOptionMean = optionAllScore[k.Key.Trim()] / Convert.ToDouble(k.Value);
+                        allscore2 += wrongOptionMean;
                         countnum++;
                     }
                     row[string.Format("选" + k.Key + "率")] = optionAllScore[k.Key.Trim()] / Convert.ToDouble(k.Value);
@@ -2663,9 +2663,9 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                 if (index > 0)
                 {
 
-                    double par = string.IsNullOrEmpty(table_contain.Rows[1][dc.ColumnName].ToString()) ? 0d : Convert.ToDouble(table_contain.Rows[1][dc.ColumnName]);
-                    double par1 = string.IsNullOrEmpty(table_contain.Rows[3][dc.ColumnName].ToString()) ? 0d : Convert.ToDouble(table_contain.Rows[3][dc.ColumnName]);
-                    row[dc.ColumnName] = par - par1;
+                    double highGroupRate = string.IsNullOrEmpty(table_contain.Rows[1][dc.ColumnName].ToString()) ? 0d : Convert.ToDouble(table_contain.Rows[1][dc.ColumnName]);
+                    double lowGroupRate = string.IsNullOrEmpty(table_contain.Rows[3][dc.ColumnName].ToString()) ? 0d : Convert.ToDouble(table_contain.Rows[3][dc.ColumnName]);
+                    row[dc.ColumnName] = highGroupRate - lowGroupRate;
 
                 }
                 index++;
@@ -2698,9 +2698,9 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                         string[] everys = everyscore.Split(',');
                         for (int r = 0; r < everys.Length; r++)
                         {
-                            double par = (Convert.ToDouble(everys[r]) - avergeEvery) * (Convert.ToDouble(everys[r]) - avergeEvery);
+                            double squaredDeviation = (Convert.ToDouble(everys[r]) - avergeEvery) * (Convert.ToDouble(everys[r]) - avergeEvery);
 
-                            sum += par;
+                            sum += squaredDeviation;
                         }
                     }
                     else
