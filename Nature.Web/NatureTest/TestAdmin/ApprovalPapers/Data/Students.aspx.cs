@@ -209,7 +209,7 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
         Response.Charset = "utf-8";
         Response.Write(jo.ToString());
 
-        JsonObject xxx = (JsonObject)JsonTextParser.ParseText(jo.ToString());
+        JsonObject reparsed = (JsonObject)JsonTextParser.ParseText(jo.ToString());
     }
 
     private void GetViewScorePaper()
@@ -905,18 +905,18 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
 
             string strProblem = problemIndex + "." + problemTitlesEle.InnerText;
             int su = 0;
-            string s = string.Empty;
-            foreach (XmlNode x in problemTitlesElems.ChildNodes)
+            string optionsText = string.Empty;
+            foreach (XmlNode optionNode in problemTitlesElems.ChildNodes)
             {
-                if (!string.IsNullOrEmpty(x.InnerText.Trim()))
+                if (!string.IsNullOrEmpty(optionNode.InnerText.Trim()))
                 {
-                    s = s + ((char)(65 + su)) + ":" + x.InnerText + " &nbsp; ";
+                    optionsText = optionsText + ((char)(65 + su)) + ":" + optionNode.InnerText + " &nbsp; ";
                 }
                 su++;
             }
-            if (!string.IsNullOrEmpty(s))
+            if (!string.IsNullOrEmpty(optionsText))
             {
-                strProblem = strProblem + "<br>" + s;
+                strProblem = strProblem + "<br>" + optionsText;
             }
 
             JsonObject jsonProblem = new JsonObject();
@@ -1267,11 +1267,11 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
                             }
                            
                             int empty = 0;
-                            foreach (XmlNode x in subs.ChildNodes)
+                            foreach (XmlNode optionNode in subs.ChildNodes)
                             {
-                                if (!string.IsNullOrEmpty(x.InnerText.Trim()))
+                                if (!string.IsNullOrEmpty(optionNode.InnerText.Trim()))
                                 {
-                                    groupProblem = groupProblem + ((char)(65 + empty)) + ":" + x.InnerText + " &nbsp; ";
+                                    groupProblem = groupProblem + ((char)(65 + empty)) + ":" + optionNode.InnerText + " &nbsp; ";
                                 }
                                 empty++;
                             }
@@ -1290,18 +1290,18 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
 
                     strProblem = studentSmallNum + "." + problemTitlesEle.InnerText;
                     int su = 0;
-                    string s = string.Empty;
-                    foreach (XmlNode x in problemTitlesElems.ChildNodes)
+                    string optionsText = string.Empty;
+                    foreach (XmlNode optionNode in problemTitlesElems.ChildNodes)
                     {
-                        if (!string.IsNullOrEmpty(x.InnerText.Trim()))
+                        if (!string.IsNullOrEmpty(optionNode.InnerText.Trim()))
                         {
-                            s = s + ((char)(65 + su)) + ":" + x.InnerText + " &nbsp; ";
+                            optionsText = optionsText + ((char)(65 + su)) + ":" + optionNode.InnerText + " &nbsp; ";
                         }
                         su++;
                     }
-                    if (!string.IsNullOrEmpty(s))
+                    if (!string.IsNullOrEmpty(optionsText))
                     {
-                        strProblem = strProblem + "<br>" + s;
+                        strProblem = strProblem + "<br>" + optionsText;
                     }
                     strProblem = PROBLEMLoader.ProcessImageURL(strProblem, problemNode.OuterXml);
                     if (!string.IsNullOrEmpty(groupProblem))
@@ -2125,17 +2125,17 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
 
     #region  辅助方法
 
-    private string GetPreviousUserID(string[] array, string userID)
+    private string GetPreviousUserID(string[] userIDs, string userID)
     {
         string strResults = string.Empty;
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < userIDs.Length; i++)
         {
-            if (array[i] == userID)
+            if (userIDs[i] == userID)
             {
                 if (i > 0)
                 {
-                    strResults = array[i - 1];
+                    strResults = userIDs[i - 1];
                 }
             }
         }
@@ -2143,17 +2143,17 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
         return strResults;
     }
 
-    private string GetNextUserID(string[] array, string userID)
+    private string GetNextUserID(string[] userIDs, string userID)
     {
         string strResults = string.Empty;
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < userIDs.Length; i++)
         {
-            if (array[i] == userID)
+            if (userIDs[i] == userID)
             {
-                if (i < array.Length - 1)
+                if (i < userIDs.Length - 1)
                 {
-                    strResults = array[i + 1];
+                    strResults = userIDs[i + 1];
                 }
             }
         }
@@ -2161,13 +2161,13 @@ public partial class NatureTest_TestAdmin_ApprovalPapers_Data_Students : System.
     }
 
 
-    private int GetIndexOf(string[] array, string userID)
+    private int GetIndexOf(string[] userIDs, string userID)
     {
         int index = 0;
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < userIDs.Length; i++)
         {
-            if (array[i] == userID)
+            if (userIDs[i] == userID)
             {
                 index = i + 1;
             }
