@@ -211,10 +211,10 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
             double totalScore = 0.0;
             Boolean remarkUser = true;
 
-            XmlNodeList xx = xmlAnsDoc.DocumentElement.SelectNodes("PR");
+            XmlNodeList resultNodes = xmlAnsDoc.DocumentElement.SelectNodes("PR");
             //一级遍历，同卷的    
 
-            foreach (XmlNode item in xx)
+            foreach (XmlNode item in resultNodes)
             {
                 double curprscore = 0;
                  XmlElement curpr = (XmlElement)item;
@@ -248,21 +248,20 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                     List<String> staAnswereds = new List<string>();
                     foreach (String key in curproblem.Keys)//可能有多个标准答案，目前即使是多选题也只有一个标准答案，格式如“1，2，3”
                     {
-                        String anskey = key;
-                        string[] s1 = anskey.Split(',');
-                        foreach (string s in s1)
+                        string[] keyChoices = key.Split(',');
+                        foreach (string choice in keyChoices)
                         {
-                            staAnswereds.Add(s);
+                            staAnswereds.Add(choice);
                         }
                     }
 
                     int errorstaIndex = 0;
                     int errorstuIndex = 0;
-                    foreach (string s in stuChoices)
+                    foreach (string choice in stuChoices)
                     {
-                        if (staAnswereds.Contains(s))
+                        if (staAnswereds.Contains(choice))
                         {
-                            staAnswereds.Remove(s);
+                            staAnswereds.Remove(choice);
                         }
                         else
                         {
@@ -305,10 +304,10 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                             }
                             else
                             {
-                                string[] s1 = problemStudentAnswer.Split(',');
-                                foreach (string s in s1)
+                                string[] answerParts = problemStudentAnswer.Split(',');
+                                foreach (string answerPart in answerParts)
                                 {
-                                    stuAnswereds.Add(s);
+                                    stuAnswereds.Add(answerPart);
                                 }
                             }
                         }
@@ -393,15 +392,15 @@ public class NatureTest_TestAdmin_MarkPapers_Url_AutoMarkObjectiveProblems : Sys
                                 try
                                 {
                                     string aiResult = AIHandler.Call(aiQuery);
-                                    JsonObject job = JsonTextParser.ParseText(aiResult) as JsonObject;
-                                    JsonArray choices = job.getAttribute("choices") as JsonArray;
-                                    JsonObject choicse1 = choices.Items[0] as JsonObject;
-                                    JsonObject message = choicse1.getAttribute("message") as JsonObject;
+                                    JsonObject aiResponse = JsonTextParser.ParseText(aiResult) as JsonObject;
+                                    JsonArray choices = aiResponse.getAttribute("choices") as JsonArray;
+                                    JsonObject firstChoice = choices.Items[0] as JsonObject;
+                                    JsonObject message = firstChoice.getAttribute("message") as JsonObject;
                                     string rec_text = message.getAttribute("content").ToString();
                                     rec_text = rec_text.Substring(rec_text.IndexOf("{"), rec_text.LastIndexOf("}") - rec_text.IndexOf("{") + 1);
                                     Logger.Log(Logger.LEVEL.INFO, "MarkProblems.AIMark", "studnet_name;" + studentName + ",ProblemID:" + pid + ",AI阅卷结果" + rec_text);
-                                    JsonObject jjj = JsonTextParser.ParseText(rec_text) as JsonObject;
-                                    mark = Convert.ToDouble(jjj.getAttribute("getscore"));
+                                    JsonObject markResult = JsonTextParser.ParseText(rec_text) as JsonObject;
+                                    mark = Convert.ToDouble(markResult.getAttribute("getscore"));
                                     msg.AppendLine(user.Name + "(" + user.ChineseName + ")第" + curproblem.Index + "题，AI自动评分：" + mark + "分<br>");
                                     Session["markpaper_messages"] = msg.ToString();
                                 }
