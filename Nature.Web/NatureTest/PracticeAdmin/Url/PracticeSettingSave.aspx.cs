@@ -241,9 +241,9 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                     string Courseids = Request.Form["courseID"];
                     string[] strCouid = Courseids.Split(',');
                     int delLoginID = Convert.ToInt32(Session[SessionList.LoginUserID]);
-                    foreach (string str in strCouid)
+                    foreach (string courseIDText in strCouid)
                     {
-                        if (!AccessController.CheckAccess(delLoginID, "courseadmin", Convert.ToInt32(str)))
+                        if (!AccessController.CheckAccess(delLoginID, "courseadmin", Convert.ToInt32(courseIDText)))
                         {
                             Response.Write("{success:false}");
                             return;
@@ -442,8 +442,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
                         paper.PaperDesign.PaperDesignID = paperDesignID;
                         paper.CreateID = userid;
                         paper.BranchGroupID = branchGroupID;
-                        int result = Nature.BLL.PaperManager.AddPaper(paper);
-                        paperId = result.ToString();
+                        paperId = Nature.BLL.PaperManager.AddPaper(paper).ToString();
 
                         string strXml = xml.OuterXml;
 
@@ -810,8 +809,7 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
 
         if (Convert.ToInt32(editPaperID) == 0)//试卷ID为0，执行插入操作
         {
-            int result = Nature.BLL.PaperManager.AddPaper(paper);
-            return result;
+            return Nature.BLL.PaperManager.AddPaper(paper);
         }
         else
         {
@@ -878,14 +876,14 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
 
 
         //枚举类型特征点
-        foreach (JsonObject temp in enumFeatures.Items)
+        foreach (JsonObject feature in enumFeatures.Items)
         {
 
             //类型Id
-            int featureId = Convert.ToInt32(temp.getAttribute("featureID"));
+            int featureId = Convert.ToInt32(feature.getAttribute("featureID"));
 
             //分区ID列表
-            string partitionIDs_value = (temp.getAttribute("partitionIDs")).ToString();
+            string partitionIDs_value = (feature.getAttribute("partitionIDs")).ToString();
             string[] partitionIDs = partitionIDs_value.Split(',');
 
             XML.Append("<FEATURE ID=\"" + featureId + "\" TYPE=\"0\">"); //枚举类型
@@ -900,11 +898,11 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         }
 
         //数值型特征点
-        foreach (JsonObject temp in digitalFeatures.Items)
+        foreach (JsonObject feature in digitalFeatures.Items)
         {
 
-            int featureId = Convert.ToInt32(temp.getAttribute("featureID"));
-            string values = (temp.getAttribute("values")).ToString();
+            int featureId = Convert.ToInt32(feature.getAttribute("featureID"));
+            string values = (feature.getAttribute("values")).ToString();
 
             XML.Append("<FEATURE ID=\"" + featureId + "\" TYPE=\"1\" MinValue=\"" + values.Split(',')[0] + "\" MaxValue=\"" + values.Split(',')[1] + "\"/>");
 
@@ -932,11 +930,11 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         int loginID = Convert.ToInt32(Session[SessionList.LoginUserID]);
         string groupids = Request.Form["groupIDs"];
         string courseIds = Request.Form["courseID"];
-        string[] id = courseIds.Split(',');
-        foreach (string str in id)
+        string[] courseIDArray = courseIds.Split(',');
+        foreach (string courseIDText in courseIDArray)
         {
-            bool fag = AccessController.CheckAccess(loginID, "courseadmin", Convert.ToInt32(str));//判断是否当前登陆用户是否具有该课程权限
-            if (!fag)
+            bool hasAccess = AccessController.CheckAccess(loginID, "courseadmin", Convert.ToInt32(courseIDText));//判断是否当前登陆用户是否具有该课程权限
+            if (!hasAccess)
             {
                 JsonObject oResult = new JsonObject();
                 oResult.setAttribute("success", false);
@@ -954,12 +952,12 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         //添加群组权限
         if (groupids != null)
         {
-            string[] strAry = groupids.Split(',');
-            for (int j = 0; j < id.Length; j++)
+            string[] groupIDArray = groupids.Split(',');
+            for (int j = 0; j < courseIDArray.Length; j++)
             {
-                for (int i = 0; i < strAry.Length; i++)
+                for (int i = 0; i < groupIDArray.Length; i++)
                 {
-                    bool bl = COURSEGROUPManager.AddCourseGroup_Student(Convert.ToInt32(strAry[i]), Convert.ToInt32(id[j]), true);
+                    bool added = COURSEGROUPManager.AddCourseGroup_Student(Convert.ToInt32(groupIDArray[i]), Convert.ToInt32(courseIDArray[j]), true);
                 }
                 
             }
@@ -969,10 +967,10 @@ public partial class NatureTest_PracticeAdmin_Url_PracticeSettingSave : System.W
         
         //插入日志操作
         string sLog = string.Empty;
-        for (int k = 0; k < id.Length; k++)
+        for (int k = 0; k < courseIDArray.Length; k++)
         {
             ActionParams ops = new ActionParams(1);
-            ops.AddParam(new ActionParam(ParamType.Course, Convert.ToInt32(id[k]), COURSEManager.GetCourseById(Convert.ToInt32(id[k])).Name));
+            ops.AddParam(new ActionParam(ParamType.Course, Convert.ToInt32(courseIDArray[k]), COURSEManager.GetCourseById(Convert.ToInt32(courseIDArray[k])).Name));
             USERLOGManager.InsertUserLog(Convert.ToInt32(Session[SessionList.LoginUserID]), DateTime.Now, Request.UserHostAddress, Nature.BLL.UserLogAction.Course_Permission, ops);
         }
 
