@@ -48,14 +48,14 @@ public partial class Paper_TestGen_Data_TestGenPartitionList : System.Web.UI.Pag
         root.setAttribute("totalScore", 0d);
         root.setAttribute("leaf", false);
 
-        int tc = 0;
+        int problemTotal = 0;
         foreach (DataRow row in table.Rows)
         {
             // The root's total is the sum of every type's question count, so it matches the rows
             // listed under it.
-            tc += Convert.ToInt32(row["TotalCount"].ToString());
+            problemTotal += Convert.ToInt32(row["TotalCount"].ToString());
         }
-        root.setAttribute("totalCount", (double)tc);
+        root.setAttribute("totalCount", (double)problemTotal);
 
         list.Add(root);
 
@@ -127,7 +127,7 @@ public partial class Paper_TestGen_Data_TestGenPartitionList : System.Web.UI.Pag
             node_f3.setAttribute("partitionID", -3d);                 
             node_f3.setAttribute("featureID", (double)3);            
             node_f3.setAttribute("partitionName", "难度范围");       
-            node_f3.setAttribute("totalCount", (double)tc);
+            node_f3.setAttribute("totalCount", (double)problemTotal);
             node_f3.setAttribute("selCount", "&ensp;--&ensp;");
             node_f3.setAttribute("problemScore", "&ensp;--&ensp;");
             node_f3.setAttribute("totalScore", "合计：0");
@@ -194,7 +194,7 @@ public partial class Paper_TestGen_Data_TestGenPartitionList : System.Web.UI.Pag
 
         List<JsonObject> list = new List<JsonObject>();
 
-        List<FEATUREPARTITION> temp_fp_list = (List<FEATUREPARTITION>)CacheManager.GetCache_TYPE_PARTITIONS();
+        List<FEATUREPARTITION> temp_fp_list = CacheManager.GetCache_TYPE_PARTITIONS();
 
         #region 去除模板中缺少的题型
         if (!string.IsNullOrEmpty(defaultpart))
