@@ -131,20 +131,20 @@ public partial class Paper_PaperAdjust_Data_PaperAdjustProblemUpdate : System.We
         }
         else if (oPb.Ext.BasicType == (int)BasicTypes.T填空)
         {
-            JsonArray arr = JsonTextParser.ParseText(key) as JsonArray;
+            JsonArray keyArray = JsonTextParser.ParseText(key) as JsonArray;
             List<int> intArr = new List<int>();
-            foreach (object o in arr.Items)
+            foreach (object optionIndex in keyArray.Items)
             {
-                intArr.Add(Convert.ToInt32(o));
+                intArr.Add(Convert.ToInt32(optionIndex));
             }
             keys.Add(Util.Join(intArr));
         }
         else if (oPb.Ext.BasicType == (int)BasicTypes.T配伍)
         {
             string[] target = PROBLEMBuilder.SplitStringWithBR(key);
-            foreach (string t in target)
+            foreach (string keyLine in target)
             {
-                keys.Add(t);
+                keys.Add(keyLine);
             }
 
         }
