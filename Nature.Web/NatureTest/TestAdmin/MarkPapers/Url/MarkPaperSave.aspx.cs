@@ -315,9 +315,9 @@ public partial class NatureTest_TestAdmin_MarkPapers_Url_MarkPaperSave : System.
             if (index < nodeResult.ChildNodes.Count)
             {
                 XmlElement questionElement = (XmlElement)questionNode;
-                XmlElement r1 = (XmlElement)questionElement.SelectSingleNode("./RESULT");
-                string problemScore = r1.GetAttribute("SCORE");
-                string scored = r1.GetAttribute("SCORED");
+                XmlElement resultElement = (XmlElement)questionElement.SelectSingleNode("./RESULT");
+                string problemScore = resultElement.GetAttribute("SCORE");
+                string scored = resultElement.GetAttribute("SCORED");
 
                 if (!string.IsNullOrEmpty(problemScore))
                 {
@@ -441,9 +441,9 @@ public partial class NatureTest_TestAdmin_MarkPapers_Url_MarkPaperSave : System.
             if (index < nodeResult.ChildNodes.Count)
             {
                 XmlElement questionElement = (XmlElement)questionNode;
-                XmlElement r1 = (XmlElement)questionElement.SelectSingleNode("./RESULT");
-                string problemScore = r1.GetAttribute("SCORE");
-                string scored = r1.GetAttribute("SCORED");
+                XmlElement resultElement = (XmlElement)questionElement.SelectSingleNode("./RESULT");
+                string problemScore = resultElement.GetAttribute("SCORE");
+                string scored = resultElement.GetAttribute("SCORED");
 
                 if (!string.IsNullOrEmpty(problemScore))
                 {
@@ -526,9 +526,9 @@ public partial class NatureTest_TestAdmin_MarkPapers_Url_MarkPaperSave : System.
             if (index < nodeResult.ChildNodes.Count)
             {
                 XmlElement questionElement = (XmlElement)questionNode;
-                XmlElement r1 = (XmlElement)questionElement.SelectSingleNode("./RESULT");
-                string problemScore = r1.GetAttribute("SCORE");
-                string scored = r1.GetAttribute("SCORED");
+                XmlElement resultElement = (XmlElement)questionElement.SelectSingleNode("./RESULT");
+                string problemScore = resultElement.GetAttribute("SCORE");
+                string scored = resultElement.GetAttribute("SCORED");
 
                 if (!string.IsNullOrEmpty(problemScore))
                 {
