@@ -31,17 +31,17 @@ public class QuestionnaireAdmin_Url_QuestionnaireStatistics : System.Web.UI.Page
     }
     protected void Page_Load(object sender, System.EventArgs e)
     {
-        string str = Request.Form["action"];
+        string action = Request.Form["action"];
         //判断操作类型
-        if (str == "saveGroup")
+        if (action == "saveGroup")
         {
             Response.Write("{success:true}");
         }
-        else if (str == "delGroup")
+        else if (action == "delGroup")
         {
             Response.Write("{success:true}");
         }
-        else if (str == "saveQuestionnaire")//保存试卷
+        else if (action == "saveQuestionnaire")//保存试卷
         {
             int loginUserID = Convert.ToInt32(Session["LoginUserID"]);
             string PaperID = Request.Form["paperID"];
@@ -101,16 +101,16 @@ public class QuestionnaireAdmin_Url_QuestionnaireStatistics : System.Web.UI.Page
                 XmlElement xeScorePublish = (XmlElement)xnScorePublish;
                 xeScorePublish.SetAttribute("Type", ScorePublishType);
                 xeScorePublish.SetAttribute("PublishDate", DateTime.Now.AddHours(2).ToString("yyyy-MM-dd HH:mm:ss"));
-                XmlElement no = (XmlElement)xd.DocumentElement.SelectSingleNode("//FullScreen");
-                if (no != null)
+                XmlElement fullScreenElement = (XmlElement)xd.DocumentElement.SelectSingleNode("//FullScreen");
+                if (fullScreenElement != null)
                 {
-                    no.SetAttribute("value", "false");
+                    fullScreenElement.SetAttribute("value", "false");
                 }
                 else
                 {
-                    no = xd.CreateElement("FullScreen");
-                    no.SetAttribute("value", "false");
-                    xd.DocumentElement.AppendChild(no);
+                    fullScreenElement = xd.CreateElement("FullScreen");
+                    fullScreenElement.SetAttribute("value", "false");
+                    xd.DocumentElement.AppendChild(fullScreenElement);
                 }
 
                 XmlElement xeAllowLoginAgain = (XmlElement)xd.DocumentElement.SelectSingleNode("//AllowLoginAgain");
@@ -234,16 +234,16 @@ public class QuestionnaireAdmin_Url_QuestionnaireStatistics : System.Web.UI.Page
                 XmlElement xeScorePublish = (XmlElement)xnScorePublish;
                 xeScorePublish.SetAttribute("Type", ScorePublishType);
                 xeScorePublish.SetAttribute("PublishDate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                XmlElement no = (XmlElement)xd.DocumentElement.SelectSingleNode("//FullScreen");
-                if (no != null)
+                XmlElement fullScreenElement = (XmlElement)xd.DocumentElement.SelectSingleNode("//FullScreen");
+                if (fullScreenElement != null)
                 {
-                    no.SetAttribute("value", "false");
+                    fullScreenElement.SetAttribute("value", "false");
                 }
                 else
                 {
-                    no = xd.CreateElement("FullScreen");
-                    no.SetAttribute("value", "false");
-                    xd.DocumentElement.AppendChild(no);
+                    fullScreenElement = xd.CreateElement("FullScreen");
+                    fullScreenElement.SetAttribute("value", "false");
+                    xd.DocumentElement.AppendChild(fullScreenElement);
                 }
 
                 XmlElement xeAllowLoginAgain = (XmlElement)xd.DocumentElement.SelectSingleNode("//AllowLoginAgain");
@@ -301,7 +301,7 @@ public class QuestionnaireAdmin_Url_QuestionnaireStatistics : System.Web.UI.Page
             }
             Response.Write("{success:true,paperID:" + Convert.ToInt32(PaperID) + "}");
         }
-        else if (str == "delWork")//删除试卷
+        else if (action == "delWork")//删除试卷
         {
             string ids = Request.Form["ids"];
             string[] aryids = ids.Split(',');
@@ -313,7 +313,7 @@ public class QuestionnaireAdmin_Url_QuestionnaireStatistics : System.Web.UI.Page
             }
             Response.Write("{success:true}");
         }
-        else if (str == "QuestionnairePointSettings")
+        else if (action == "QuestionnairePointSettings")
         {
             string qPaperIDs = Request.Form["qPaperIDs"];
             string QuestionnairePoint = Request.Form["QuestionnairePoint"];
