@@ -265,11 +265,11 @@ else
     private void GetPlace()
     {
         DataTable dt = LoginChecker.GetAdminObjects();
-        DataRow[] drs = dt.Select("category='place'");
-        List<int> objectids = new List<int>();
-        foreach (DataRow dr in drs)
+        DataRow[] placeRows = dt.Select("category='place'");
+        List<int> placeIDs = new List<int>();
+        foreach (DataRow dr in placeRows)
         {
-            objectids.Add(Convert.ToInt32(dr["objectid"]));
+            placeIDs.Add(Convert.ToInt32(dr["objectid"]));
         }        
         List<AttendancePlace> apls = AttendancePlaceManager.GetAttendancePlaceList();
 
@@ -288,9 +288,9 @@ else
             js.setAttribute("admin", adminnames);
             js.setAttribute("position", apl.Latitude.ToString() + "," + apl.Longitude.ToString());
             js.setAttribute("checked", false);
-            if (objectids.Count > 0)
+            if (placeIDs.Count > 0)
             {
-                if (objectids.Contains(apl.PlaceID))
+                if (placeIDs.Contains(apl.PlaceID))
                 {
                     js.setAttribute("checked", true);
                 }
@@ -348,22 +348,22 @@ else
     {
         List<GROUPINFO> groups = CacheManager.GetCache_Groups();
         DataTable dt = LoginChecker.GetAdminObjects();
-        DataRow[] drs = dt.Select("category='year'");
-        DataRow[] drs2 = dt.Select("category='instance'");
-        List<int> objectids = new List<int>();
-        foreach (DataRow dr in drs)
+        DataRow[] yearRows = dt.Select("category='year'");
+        DataRow[] instanceRows = dt.Select("category='instance'");
+        List<int> yearIDs = new List<int>();
+        foreach (DataRow dr in yearRows)
         {
-            objectids.Add(Convert.ToInt32(dr["objectid"]));
+            yearIDs.Add(Convert.ToInt32(dr["objectid"]));
         }
-        foreach (DataRow dr in drs2)
+        foreach (DataRow dr in instanceRows)
         {
             int instanceid = Convert.ToInt32(dr["objectid"]);
             GROUPINFO instance = groups.Find(g1 => g1.GroupID == instanceid);
             if (instance != null)
             {
-                if (!objectids.Contains(instance.ParentGroupID))
+                if (!yearIDs.Contains(instance.ParentGroupID))
                 {
-                    objectids.Add(instance.ParentGroupID);
+                    yearIDs.Add(instance.ParentGroupID);
                 }
             }
         }
@@ -375,9 +375,9 @@ else
             {
                 if (categoryid == 0 || g.ParentGroupID == categoryid)
                 {
-                    if (objectids.Count > 0)
+                    if (yearIDs.Count > 0)
                     {
-                        if (!objectids.Contains(g.GroupID))
+                        if (!yearIDs.Contains(g.GroupID))
                             continue;                        
                     }
                     JsonObject js = new JsonObject();
@@ -443,19 +443,19 @@ else
     {
         List<GROUPINFO> groups = CacheManager.GetCache_Groups();
         DataTable dt = LoginChecker.GetAdminObjects();
-        DataRow[] drs = dt.Select("category='year'");
-        DataRow[] drs2 = dt.Select("category='instance'");
-        DataRow[] drs3 = dt.Select("category='place'");
+        DataRow[] yearRows = dt.Select("category='year'");
+        DataRow[] instanceRows = dt.Select("category='instance'");
+        DataRow[] placeRows = dt.Select("category='place'");
         int category = -1;
-        List<int> objectids = new List<int>();
-        List<int> objectids2 = new List<int>();
-        foreach (DataRow dr in drs)
+        List<int> yearIDs = new List<int>();
+        List<int> instanceIDs = new List<int>();
+        foreach (DataRow dr in yearRows)
         {
-            objectids.Add(Convert.ToInt32(dr["objectid"]));
+            yearIDs.Add(Convert.ToInt32(dr["objectid"]));
         }
-        foreach (DataRow dr in drs2)
+        foreach (DataRow dr in instanceRows)
         {
-            objectids2.Add(Convert.ToInt32(dr["objectid"]));
+            instanceIDs.Add(Convert.ToInt32(dr["objectid"]));
         }
 
         List<JsonObject> jsArray = new List<JsonObject>();
@@ -475,9 +475,9 @@ else
                     adminnames += dr["chinesename"].ToString() + ",";
                 }
                 js.setAttribute("admin", adminnames);
-                if (objectids.Count + objectids2.Count > 0)
+                if (yearIDs.Count + instanceIDs.Count > 0)
                 {
-                    if (!objectids.Contains(g.ParentGroupID) && !objectids2.Contains(g.GroupID))
+                    if (!yearIDs.Contains(g.ParentGroupID) && !instanceIDs.Contains(g.GroupID))
                         continue;                    
                 }
                 jsArray.Add(js);
