@@ -16,11 +16,11 @@ public class admin_handler_bralelor : System.Web.UI.Page
         int paperid = Convert.ToInt32(Request["paperid"]);
         PAPER paper = CacheManager.GetCache_Paper(paperid);
         string extProperties = paper.ExtProperties;
-        JsonObject convert = string.IsNullOrEmpty(extProperties) ? new JsonObject() : (JsonObject)JsonTextParser.ParseText(extProperties);
+        JsonObject paperExt = string.IsNullOrEmpty(extProperties) ? new JsonObject() : (JsonObject)JsonTextParser.ParseText(extProperties);
         string bralelor_papercode = string.Empty;
         if (!string.IsNullOrEmpty(extProperties))
         {
-            bralelor_papercode = Util.GetString(convert.getAttribute("bralelor_papercode"));
+            bralelor_papercode = Util.GetString(paperExt.getAttribute("bralelor_papercode"));
         }
         IDBHelper idbhelper = DBUtil.GetInstance();
         // Rows come newest id first, so the loop below can stop choosing at the first match.
