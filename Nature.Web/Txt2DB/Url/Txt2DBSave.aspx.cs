@@ -548,11 +548,11 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         }
                         string classname = json.getAttribute("className").ToString();
                         string coursename = json.getAttribute("courseName").ToString();
-                        Nature.Common.Json.JsonObject json2 = new Nature.Common.Json.JsonObject();
-                        json2.setAttribute("coursename", coursename);
-                        json2.setAttribute("classname", classname);
-                        json2.setAttribute("examtime", dateUsed.ToString("yyyy-MM-dd"));
-                        info = json2.ToString();
+                        Nature.Common.Json.JsonObject paperInfoJson = new Nature.Common.Json.JsonObject();
+                        paperInfoJson.setAttribute("coursename", coursename);
+                        paperInfoJson.setAttribute("classname", classname);
+                        paperInfoJson.setAttribute("examtime", dateUsed.ToString("yyyy-MM-dd"));
+                        info = paperInfoJson.ToString();
                     }
                     else if (Session["isGeneratedPapers"] != null)
                     {
@@ -750,11 +750,11 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             }
                             string classname = json.getAttribute("className").ToString();
                             string coursename = json.getAttribute("courseName").ToString();
-                            Nature.Common.Json.JsonObject json2 = new Nature.Common.Json.JsonObject();
-                            json2.setAttribute("coursename", coursename);
-                            json2.setAttribute("classname", classname);
-                            json2.setAttribute("examtime", dateUsed.ToString("yyyy-MM-dd"));
-                            info = json2.ToString();
+                            Nature.Common.Json.JsonObject paperInfoJson = new Nature.Common.Json.JsonObject();
+                            paperInfoJson.setAttribute("coursename", coursename);
+                            paperInfoJson.setAttribute("classname", classname);
+                            paperInfoJson.setAttribute("examtime", dateUsed.ToString("yyyy-MM-dd"));
+                            info = paperInfoJson.ToString();
                         }
                         else if (Session["isGeneratedPapers"] != null)
                         {
@@ -2304,27 +2304,27 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     i++;
                     for(int j = 0; j < featureSettings.Count; j++)
                     {
-                        JsonObject json2 = (JsonObject)featureSettings.Items[j];
-                        bool isFixed = (bool)json2.getAttribute("isFixed");
-                        int partitionID = Convert.ToInt32((String)json2.getAttribute("partitionID"));
+                        JsonObject featureSetting = (JsonObject)featureSettings.Items[j];
+                        bool isFixed = (bool)featureSetting.getAttribute("isFixed");
+                        int partitionID = Convert.ToInt32((String)featureSetting.getAttribute("partitionID"));
                         if (isFixed)
                         {
                             if (problemModel.featureValues.ContainsKey(partitionID))
                             {
-                                problemModel.featureValues[partitionID] = Convert.ToDouble(json2.getAttribute("values"));
+                                problemModel.featureValues[partitionID] = Convert.ToDouble(featureSetting.getAttribute("values"));
                             }
                             else
                             {
-                                problemModel.featureValues.Add(partitionID, Convert.ToDouble(json2.getAttribute("values")));
+                                problemModel.featureValues.Add(partitionID, Convert.ToDouble(featureSetting.getAttribute("values")));
                             }
                         }
                         else
                         {
-                            if (Convert.ToInt32(json2.getAttribute("type")) == 1)
+                            if (Convert.ToInt32(featureSetting.getAttribute("type")) == 1)
                             {
-                                double min = Convert.ToDouble(json2.getAttribute("min"));
-                                double max = Convert.ToDouble(json2.getAttribute("max"));
-                                double inc = Convert.ToDouble(json2.getAttribute("increment"));
+                                double min = Convert.ToDouble(featureSetting.getAttribute("min"));
+                                double max = Convert.ToDouble(featureSetting.getAttribute("max"));
+                                double inc = Convert.ToDouble(featureSetting.getAttribute("increment"));
                                 int count = Convert.ToInt32((max - min) / inc);
                                 int tick = rand.Next(0, count);
                                 double value = min + inc * tick;
@@ -2339,7 +2339,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             }
                             else
                             {
-                                var valueList = json2.getAttribute("valuelist").ToString().Split(',');
+                                var valueList = featureSetting.getAttribute("valuelist").ToString().Split(',');
                                 int count = valueList.Length;
                                 if (problemModel.featureValues.ContainsKey(partitionID))
                                 {
@@ -2533,9 +2533,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                     }
                     for (int j = 0; j < featureSettings.Count; j++)
                     {
-                        JsonObject json2 = (JsonObject)featureSettings.Items[j];
-                        bool isFixed = (bool)json2.getAttribute("isFixed");
-                        int partitionID = Convert.ToInt32((String)json2.getAttribute("partitionID"));
+                        JsonObject featureSetting = (JsonObject)featureSettings.Items[j];
+                        bool isFixed = (bool)featureSetting.getAttribute("isFixed");
+                        int partitionID = Convert.ToInt32((String)featureSetting.getAttribute("partitionID"));
                         if (handlePartition.ContainsKey(partitionID) && handlePartition[partitionID])//手动处理
                         {
                             continue;
@@ -2545,20 +2545,20 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         {
                             if (problemModel.featureValues.ContainsKey(partitionID))
                             {
-                                problemModel.featureValues[partitionID] = Convert.ToDouble(json2.getAttribute("values"));
+                                problemModel.featureValues[partitionID] = Convert.ToDouble(featureSetting.getAttribute("values"));
                             }
                             else
                             {
-                                problemModel.featureValues.Add(partitionID, Convert.ToDouble(json2.getAttribute("values")));
+                                problemModel.featureValues.Add(partitionID, Convert.ToDouble(featureSetting.getAttribute("values")));
                             }
                         }
                         else
                         {
-                            if (Convert.ToInt32(json2.getAttribute("type")) == 1)
+                            if (Convert.ToInt32(featureSetting.getAttribute("type")) == 1)
                             {
-                                double min = Convert.ToDouble(json2.getAttribute("min"));
-                                double max = Convert.ToDouble(json2.getAttribute("max"));
-                                double inc = Convert.ToDouble(json2.getAttribute("increment"));
+                                double min = Convert.ToDouble(featureSetting.getAttribute("min"));
+                                double max = Convert.ToDouble(featureSetting.getAttribute("max"));
+                                double inc = Convert.ToDouble(featureSetting.getAttribute("increment"));
                                 int count = Convert.ToInt32((max - min) / inc);
                                 int tick = rand.Next(0, count);
                                 double value = min + inc * tick;
@@ -2573,7 +2573,7 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             }
                             else
                             {
-                                var valueList = json2.getAttribute("valuelist").ToString().Split(',');
+                                var valueList = featureSetting.getAttribute("valuelist").ToString().Split(',');
                                 int count = valueList.Length;
                                 if (problemModel.featureValues.ContainsKey(partitionID))
                                 {
@@ -3426,9 +3426,9 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                             bool saved;
                             if (card && Convert.ToBoolean(FEATUREManager.GetFeature(key).SubjectSensitive))
                             {
-                                foreach (int value1 in allsubjectidList)
+                                foreach (int subjectID in allsubjectidList)
                                 {
-                                    saved = Pro_FeaManager.SaveProblemFeature(builder.ProblemID, Convert.ToInt32(key), value1, value);
+                                    saved = Pro_FeaManager.SaveProblemFeature(builder.ProblemID, Convert.ToInt32(key), subjectID, value);
                                 }
                             }
                             else
@@ -3763,31 +3763,31 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
 
             if (total > readed)//进度小于总数时。
             {
-                JsonObject json2 = new JsonObject();
-                json2.setAttribute("success", true);
-                json2.setAttribute("total", total);
-                json2.setAttribute("read", readed);
+                JsonObject progressJson = new JsonObject();
+                progressJson.setAttribute("success", true);
+                progressJson.setAttribute("total", total);
+                progressJson.setAttribute("read", readed);
                 if (Session["ImportProblems_Errors"] != null)
                 {
-                    json2.setAttribute("msg", Session["ImportProblems_Errors"].ToString());
+                    progressJson.setAttribute("msg", Session["ImportProblems_Errors"].ToString());
                 }
                 else
                 {
-                    json2.setAttribute("msg", "导入第" + readed + "题。");
+                    progressJson.setAttribute("msg", "导入第" + readed + "题。");
                 }
 
-                json2.setAttribute("isCheckRepeatPro", isCheckRepeatPro);
+                progressJson.setAttribute("isCheckRepeatPro", isCheckRepeatPro);
 
-                Response.Write(json2.ToString());
+                Response.Write(progressJson.ToString());
             }
             else//保存信息，返回页面。
             {
                 if (Session["Txt2DB_ThreadEnd"] != null)
                 {
                     pid = Convert.ToInt32(Session["Import_PaperID"]);
-                    JsonObject json3 = new JsonObject();
+                    JsonObject finishedJson = new JsonObject();
 
-                    json3.setAttribute("success", true);
+                    finishedJson.setAttribute("success", true);
 
                     StringBuilder sb = new StringBuilder();
 
@@ -3917,10 +3917,10 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                         }
                     }
 
-                    json3.setAttribute("msg", sb.ToString());
-                    json3.setAttribute("isCheckRepeatPro", isCheckRepeatPro);
-                    json3.setAttribute("paperID", pid);
-                    Response.Write(json3.ToString());
+                    finishedJson.setAttribute("msg", sb.ToString());
+                    finishedJson.setAttribute("isCheckRepeatPro", isCheckRepeatPro);
+                    finishedJson.setAttribute("paperID", pid);
+                    Response.Write(finishedJson.ToString());
 
                     //跳转前创建试题索引文件
                     int curCourseid = Convert.ToInt32(Session[SessionList.CurCourseID]);
@@ -3945,17 +3945,17 @@ public partial class Txt2DB_Url_Txt2DBSave:System.Web.UI.Page
                 }
                 else
                 {
-                    JsonObject json2 = new JsonObject();
-                    json2.setAttribute("success", true);
-                    json2.setAttribute("total", total);
-                    json2.setAttribute("read", total - 1);
+                    JsonObject progressJson = new JsonObject();
+                    progressJson.setAttribute("success", true);
+                    progressJson.setAttribute("total", total);
+                    progressJson.setAttribute("read", total - 1);
                     if (Session["ImportProblems_Errors"] != null)
                     {
-                        json2.setAttribute("msg", Session["ImportProblems_Errors"].ToString());
+                        progressJson.setAttribute("msg", Session["ImportProblems_Errors"].ToString());
                     }
 
-                    json2.setAttribute("isCheckRepeatPro", isCheckRepeatPro);
-                    Response.Write(json2.ToString());
+                    progressJson.setAttribute("isCheckRepeatPro", isCheckRepeatPro);
+                    Response.Write(progressJson.ToString());
                 }
             }
             Response.Write("  ");
