@@ -356,11 +356,11 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             if (String.IsNullOrEmpty(serverURL))
             {
                 //重置ServerName
-                List<ServerConfig> List2 = ServerConfigManager.GetServerConfig();
+                List<ServerConfig> serverConfigs = ServerConfigManager.GetServerConfig();
                 //随机抽取
                 Random r = new Random();
-                int index = r.Next(0, List2.Count);
-                ServerConfig sc = List2[index] as ServerConfig;
+                int index = r.Next(0, serverConfigs.Count);
+                ServerConfig sc = serverConfigs[index] as ServerConfig;
                 serverURL = sc.Url;
 
                 Logger.Log(Logger.LEVEL.INFO, "SelectServer.aspx", "arrangeID:" + testArrangeID + ",随机抽取服务器"+sc.Name+",url:"+sc.Url);
@@ -638,12 +638,12 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             list.Add(json);
         }
 
-        JsonObject resJson2 = new JsonObject();
-        resJson2.setAttribute("success", true);
-        resJson2.setAttribute("title", paper.Name);
-        resJson2.setAttribute("data", list.ToArray());
-        this.Response.Write(resJson2.ToString());
-        Logger.Log(Logger.LEVEL.INFO, "调试5:", "jsonChild:" + resJson2.ToString());
+        JsonObject resultJson = new JsonObject();
+        resultJson.setAttribute("success", true);
+        resultJson.setAttribute("title", paper.Name);
+        resultJson.setAttribute("data", list.ToArray());
+        this.Response.Write(resultJson.ToString());
+        Logger.Log(Logger.LEVEL.INFO, "调试5:", "jsonChild:" + resultJson.ToString());
     }
 
     public void SimulateExamLoginV2(bool reload)
@@ -1557,10 +1557,10 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         TestArrange arrange = CacheManager.GetCache_TestArrange(arrangeID);
         if (arrange.TestBeginTime > DateTime.Now)
         {
-            JsonObject resJson1 = new JsonObject();
-            resJson1.setAttribute("success", false);
-            resJson1.setAttribute("msg", "考试尚未开始!");
-            this.Response.Write(resJson1.ToString());
+            JsonObject notStartedJson = new JsonObject();
+            notStartedJson.setAttribute("success", false);
+            notStartedJson.setAttribute("msg", "考试尚未开始!");
+            this.Response.Write(notStartedJson.ToString());
             return;
         }      
         Dictionary<int, AnswerCache> cache_answersheet = CacheManager.GetCache_AnswerSheet(paperID, userID);
@@ -1793,8 +1793,8 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 if (Session["Test_LoginTime"] != null)
                 {
                     DateTime loginTime = (DateTime)Session["Test_LoginTime"];
-                    TimeSpan span2 = DateTime.Now - loginTime;
-                    Test_LoginTime = Convert.ToInt32(span2.TotalSeconds);
+                    TimeSpan sinceLogin = DateTime.Now - loginTime;
+                    Test_LoginTime = Convert.ToInt32(sinceLogin.TotalSeconds);
                 }
                 if (Test_LoginTime > 20)
                 {
@@ -1895,7 +1895,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         }
 
         
-        JsonObject json2 = new JsonObject();
+        JsonObject resultJson = new JsonObject();
         if (arrange.TestBeginTime > DateTime.Now.AddSeconds(5.0))//有些客户端时间不准确，设置一个误差
         {
             Logger.Log(Logger.LEVEL.ERROR, "Paper.aspx->BeginExam", "时间未到，禁止开始考试。");
@@ -1904,8 +1904,8 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         }
         Session["Test_LastTime"] = DateTime.Now;
         TestController.BeginExam(arrangeID, userID);
-        json2.setAttribute("success", true);
-        this.Response.Write(json2.ToString());
+        resultJson.setAttribute("success", true);
+        this.Response.Write(resultJson.ToString());
     }
 
     private JsonObject GetValidTestInfo()
@@ -2118,10 +2118,10 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         TestArrange arrange = CacheManager.GetCache_TestArrange(arrangeID);
         if (arrange.TestBeginTime > DateTime.Now) 
         {
-            JsonObject resJson1 = new JsonObject();
-            resJson1.setAttribute("success", false);
-            resJson1.setAttribute("msg", "考试尚未开始!");
-            this.Response.Write(resJson1.ToString());
+            JsonObject notStartedJson = new JsonObject();
+            notStartedJson.setAttribute("success", false);
+            notStartedJson.setAttribute("msg", "考试尚未开始!");
+            this.Response.Write(notStartedJson.ToString());
             return;
         }
        
@@ -2427,17 +2427,17 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         {
             if (ta.TimeAllocated == 0)
             {
-                TimeSpan ts3 = ta.TestEndTime.AddMinutes(ts.AddTime) - DateTime.Now;
-                if (ts3.TotalSeconds <= 0)
+                TimeSpan remaining = ta.TestEndTime.AddMinutes(ts.AddTime) - DateTime.Now;
+                if (remaining.TotalSeconds <= 0)
                 {
                     json.setAttribute("remainSeconds", "0");
                 }
                 else
                 {
-                    json.setAttribute("remainSeconds", ts3.TotalSeconds.ToString("0"));
+                    json.setAttribute("remainSeconds", remaining.TotalSeconds.ToString("0"));
                 }
-                TimeSpan span2 = DateTime.Now - (DateTime)Session["Test_BeginTime"];
-                json.setAttribute("timeSpell", (Int32)span2.TotalSeconds + ts.TimeSpell);
+                TimeSpan spentSinceBegin = DateTime.Now - (DateTime)Session["Test_BeginTime"];
+                json.setAttribute("timeSpell", (Int32)spentSinceBegin.TotalSeconds + ts.TimeSpell);
                 json.setAttribute("ElapsedSeconds", 0);
             } else
             {
@@ -2446,27 +2446,27 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 String FreeStart_ByTimeSpell = ConfigManager.GetConfig("FreeStart_ByTimeSpell");
                 if ("1".Equals(FreeStart_ByTimeSpell) || "true".Equals(FreeStart_ByTimeSpell)) //意即按照动态下发的timeSpell
                 {
-                    TimeSpan ts1 = DateTime.Now - (DateTime)Session["Test_BeginTime"];
-                    int remainSeconds = totalCost * 60 - (int)ts1.TotalSeconds - Convert.ToInt32(Session["Test_TimeSpell"]);
+                    TimeSpan sinceBegin = DateTime.Now - (DateTime)Session["Test_BeginTime"];
+                    int remainSeconds = totalCost * 60 - (int)sinceBegin.TotalSeconds - Convert.ToInt32(Session["Test_TimeSpell"]);
                     json.setAttribute("remainSeconds", remainSeconds.ToString());//客户端收到消息
 
-                    ElapsedSeconds = (int)ts1.TotalSeconds + Convert.ToInt32(Session["Test_TimeSpell"]);
+                    ElapsedSeconds = (int)sinceBegin.TotalSeconds + Convert.ToInt32(Session["Test_TimeSpell"]);
 
                 }
                 else//意即按照服务器时钟，不用timeSpell
                 {
                     DateTime stuBeginTime = (DateTime)ts.BeginTime;
-                    TimeSpan ts3 = stuBeginTime.AddMinutes(totalCost) - DateTime.Now;
-                    if (ts3.TotalSeconds <= 0)
+                    TimeSpan remaining = stuBeginTime.AddMinutes(totalCost) - DateTime.Now;
+                    if (remaining.TotalSeconds <= 0)
                     {
                         json.setAttribute("remainSeconds", "0");
                     }
                     else
                     {
-                        json.setAttribute("remainSeconds", ts3.TotalSeconds.ToString("0"));
+                        json.setAttribute("remainSeconds", remaining.TotalSeconds.ToString("0"));
                     }
-                    TimeSpan ts4 = DateTime.Now - (DateTime)ts.BeginTime;
-                    ElapsedSeconds = (int)ts4.TotalSeconds;
+                    TimeSpan elapsed = DateTime.Now - (DateTime)ts.BeginTime;
+                    ElapsedSeconds = (int)elapsed.TotalSeconds;
                 }
                 json.setAttribute("ElapsedSeconds", ElapsedSeconds);
             }
@@ -2474,17 +2474,17 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         }
         else
         {
-            TimeSpan ts3 = ta.TestEndTime.AddMinutes( ts.AddTime) - DateTime.Now;
-            if (ts3.TotalSeconds <= 0)
+            TimeSpan remaining = ta.TestEndTime.AddMinutes( ts.AddTime) - DateTime.Now;
+            if (remaining.TotalSeconds <= 0)
             {
                 json.setAttribute("remainSeconds", "0");
             }
             else
             {
-                json.setAttribute("remainSeconds", ts3.TotalSeconds.ToString("0"));
+                json.setAttribute("remainSeconds", remaining.TotalSeconds.ToString("0"));
             }
-            TimeSpan ts4 = DateTime.Now - ta.TestBeginTime;
-            json.setAttribute("ElapsedSeconds", ts4.TotalSeconds.ToString("0"));
+            TimeSpan elapsed = DateTime.Now - ta.TestBeginTime;
+            json.setAttribute("ElapsedSeconds", elapsed.TotalSeconds.ToString("0"));
         }
         
         if ("revisal".Equals(Prfix))
@@ -2575,8 +2575,8 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 }
                 int usedCount = 0;
 
-                TimeSpan ts3 = DateTime.Now - (DateTime)Session["Test_BeginTime"];
-                int tScore = Convert.ToInt32(Session["Test_TimeSpell"]) + (int)ts3.TotalSeconds;
+                TimeSpan sinceBegin = DateTime.Now - (DateTime)Session["Test_BeginTime"];
+                int tScore = Convert.ToInt32(Session["Test_TimeSpell"]) + (int)sinceBegin.TotalSeconds;
 
                 Dictionary<int, AnswerCache> cache_answersheet = CacheManager.GetCache_AnswerSheet(paperID, userID);
                 foreach (AnswerCache answer in cache_answersheet.Values)
@@ -2798,12 +2798,12 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         for (int i = 0; i < 8; i++)
         {
             char letter = (char)(0x41 + i);
-            Random wr = new Random(DateTime.Now.DayOfYear + i);
-            int rse = wr.Next(256);
-            Random wr2 = new Random(i * 20 + DateTime.Now.Hour);
-            int rse2 = wr2.Next(256);
+            Random random1 = new Random(DateTime.Now.DayOfYear + i);
+            int randomByte1 = random1.Next(256);
+            Random random2 = new Random(i * 20 + DateTime.Now.Hour);
+            int randomByte2 = random2.Next(256);
             int j = DateTime.Now.DayOfYear * 24 + DateTime.Now.Hour;
-            string fileName = DateTime.Now.ToString("yy") + j.ToString("X4") + Util.Convert2Hexstring(new byte[] { (byte)rse, (byte)rse2 }) + extname;
+            string fileName = DateTime.Now.ToString("yy") + j.ToString("X4") + Util.Convert2Hexstring(new byte[] { (byte)randomByte1, (byte)randomByte2 }) + extname;
             try
             {
                 string serverPath = HttpContext.Current.Server.MapPath("~/");
@@ -2985,14 +2985,14 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
             if (arrange.TimeAllocated <= 0)
             {
                 DateTime endtime = arrange.TestEndTime;
-                TimeSpan ts3 = endtime.AddMinutes(ts.AddTime) - DateTime.Now;
-                if (ts3.TotalSeconds <= 0)
+                TimeSpan remaining = endtime.AddMinutes(ts.AddTime) - DateTime.Now;
+                if (remaining.TotalSeconds <= 0)
                 {
                     jsonUserInfo.setAttribute("remainSeconds", 0);
                 }
                 else
                 {
-                    jsonUserInfo.setAttribute("remainSeconds", Convert.ToInt32(ts3.TotalSeconds));
+                    jsonUserInfo.setAttribute("remainSeconds", Convert.ToInt32(remaining.TotalSeconds));
                 }
                 jsonUserInfo.setAttribute("ElapsedSeconds", 0);
             }
@@ -3002,8 +3002,8 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                 String FreeStart_ByTimeSpell = ConfigManager.GetConfig("FreeStart_ByTimeSpell");
                 if ("1".Equals(FreeStart_ByTimeSpell) || "true".Equals(FreeStart_ByTimeSpell)) //意即按照动态下发的timeSpell
                 {
-                    TimeSpan ts1 = DateTime.Now - (DateTime)Session["Test_BeginTime"];
-                    int remainSeconds = totalCost * 60 - (int)ts1.TotalSeconds - Convert.ToInt32(Session["Test_TimeSpell"]);
+                    TimeSpan sinceBegin = DateTime.Now - (DateTime)Session["Test_BeginTime"];
+                    int remainSeconds = totalCost * 60 - (int)sinceBegin.TotalSeconds - Convert.ToInt32(Session["Test_TimeSpell"]);
                     jsonUserInfo.setAttribute("remainSeconds", remainSeconds);
                 }
                 else//意即按照服务器时钟，不用timeSpell
@@ -3017,38 +3017,38 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
                     else
                     {
                         DateTime stuBeginTime = ts.BeginTime.Value;
-                        TimeSpan ts3 = stuBeginTime.AddMinutes(totalCost) - DateTime.Now;
-                        if (ts3.TotalSeconds <= 0)
+                        TimeSpan remaining = stuBeginTime.AddMinutes(totalCost) - DateTime.Now;
+                        if (remaining.TotalSeconds <= 0)
                         {
                             jsonUserInfo.setAttribute("remainSeconds", "0");
                             jsonUserInfo.setAttribute("totalEndTime", DateTime.Now);
                         }
                         else
                         {
-                            jsonUserInfo.setAttribute("remainSeconds", ts3.TotalSeconds.ToString("0"));
-                            jsonUserInfo.setAttribute("totalEndTime", DateTime.Now.AddSeconds(ts3.TotalSeconds).ToString("yyyy-MM-dd HH:mm:ss"));
+                            jsonUserInfo.setAttribute("remainSeconds", remaining.TotalSeconds.ToString("0"));
+                            jsonUserInfo.setAttribute("totalEndTime", DateTime.Now.AddSeconds(remaining.TotalSeconds).ToString("yyyy-MM-dd HH:mm:ss"));
                         }
                         jsonUserInfo.setAttribute("stuBeginTime", ts.BeginTime.Value.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                 }
 
-                TimeSpan ts4 = DateTime.Now - arrange.TestBeginTime;
-                jsonUserInfo.setAttribute("ElapsedSeconds", ts4.TotalSeconds.ToString("0"));
+                TimeSpan elapsed = DateTime.Now - arrange.TestBeginTime;
+                jsonUserInfo.setAttribute("ElapsedSeconds", elapsed.TotalSeconds.ToString("0"));
             }
         } else//从考试开始计时
         {
             DateTime endtime = arrange.TestBeginTime;
-            TimeSpan ts3 = endtime.AddMinutes(totalCost) - DateTime.Now;
-            if (ts3.TotalSeconds <= 0)
+            TimeSpan remaining = endtime.AddMinutes(totalCost) - DateTime.Now;
+            if (remaining.TotalSeconds <= 0)
             {
                 jsonUserInfo.setAttribute("remainSeconds", "0");
             }
             else
             {
-                jsonUserInfo.setAttribute("remainSeconds", ts3.TotalSeconds.ToString("0"));
+                jsonUserInfo.setAttribute("remainSeconds", remaining.TotalSeconds.ToString("0"));
             }
-            TimeSpan ts4 = DateTime.Now - arrange.TestBeginTime;
-            jsonUserInfo.setAttribute("ElapsedSeconds", ts4.TotalSeconds.ToString("0"));
+            TimeSpan elapsed = DateTime.Now - arrange.TestBeginTime;
+            jsonUserInfo.setAttribute("ElapsedSeconds", elapsed.TotalSeconds.ToString("0"));
         }
 
         if (ts.Status == "已登录")
@@ -3059,17 +3059,17 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         }
         jsonUserInfo.setAttribute("currentTime", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
-        JsonObject json4 = new JsonObject();
-        json4.setAttribute("success", true);
-        json4.setAttribute("MaxCameraMonitorCount", maxMonitorCount);
-        json4.setAttribute("browserCameraServer", browserCameraServer);
-        json4.setAttribute("isFullScreen", isFullScreen);
-        json4.setAttribute("isOverrun", isOverrun);
-        json4.setAttribute("paperInfo", jsonPaperInfo);
-        json4.setAttribute("userInfo", jsonUserInfo);
-        json4.setAttribute("settingInfo", jsonSettingInfo);
+        JsonObject resultJson = new JsonObject();
+        resultJson.setAttribute("success", true);
+        resultJson.setAttribute("MaxCameraMonitorCount", maxMonitorCount);
+        resultJson.setAttribute("browserCameraServer", browserCameraServer);
+        resultJson.setAttribute("isFullScreen", isFullScreen);
+        resultJson.setAttribute("isOverrun", isOverrun);
+        resultJson.setAttribute("paperInfo", jsonPaperInfo);
+        resultJson.setAttribute("userInfo", jsonUserInfo);
+        resultJson.setAttribute("settingInfo", jsonSettingInfo);
         
-        this.Response.Write(json4.ToString());
+        this.Response.Write(resultJson.ToString());
     }
     /// <summary>
     /// OSCE等
