@@ -1217,8 +1217,8 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                 {
                     studentKV.Status = "未登录";
                 }
-                TimeSpan ts2 = DateTime.Now - studentKV.LastUpdated;
-                jo.setAttribute("online", (ts2.TotalSeconds<100));
+                TimeSpan sinceLastUpdate = DateTime.Now - studentKV.LastUpdated;
+                jo.setAttribute("online", (sinceLastUpdate.TotalSeconds<100));
                 jo.setAttribute("status", studentKV.Status);
 
 
@@ -1329,14 +1329,14 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
         }
         if (string.IsNullOrEmpty(ResponseExt))
         {
-            int arrangeID1 = Convert.ToInt32(Request.Form["arrangeID"]);
-            if (Application["ExamMessage_" + arrangeID1] == null)
+            int messageArrangeID = Convert.ToInt32(Request.Form["arrangeID"]);
+            if (Application["ExamMessage_" + messageArrangeID] == null)
             {
-                Application["ExamMessage_" + arrangeID1] = 0;
+                Application["ExamMessage_" + messageArrangeID] = 0;
             }
             else
             {
-                Application["ExamMessage_" + arrangeID1] = (int)Application["ExamMessage_" + arrangeID1] + 1;
+                Application["ExamMessage_" + messageArrangeID] = (int)Application["ExamMessage_" + messageArrangeID] + 1;
             }
         }
         else
@@ -2918,16 +2918,16 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                                 Application.UnLock();
                             }
 
-                            string imgurl1 = "";
-                            string imgurl2 = "";
+                            string latestImage = "";
+                            string nextImage = "";
                             string userHostAddress = Request.UserHostAddress;
                             try
                             {
-                                GetSnapshotFiles(Convert.ToInt32(myMessage.StudentUserIDs), arrangeID, out imgurl1, out imgurl2);
-                                if(!string.IsNullOrEmpty(imgurl1) && !handlers.Contains(imgurl1))
+                                GetSnapshotFiles(Convert.ToInt32(myMessage.StudentUserIDs), arrangeID, out latestImage, out nextImage);
+                                if(!string.IsNullOrEmpty(latestImage) && !handlers.Contains(latestImage))
                                 {
                                     //对两张图进行对比，如果相同则自动处理浮窗截屏事件
-                                    double value = ImageUtil.compareImage(imgurl1, imgurl2, true);
+                                    double value = ImageUtil.compareImage(latestImage, nextImage, true);
                                     if (value < 0.98)
                                     {
                                         if (value == -1)
@@ -2940,7 +2940,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                                         string ResponseExt = "1";
 
                                         isExit = true;
-                                        Logger.Log(Logger.LEVEL.ERROR, "TestStudent.aspx", "浮窗检测截屏，已在后台自动处理!图片："+imgurl1+ "相识度：" + value);
+                                        Logger.Log(Logger.LEVEL.ERROR, "TestStudent.aspx", "浮窗检测截屏，已在后台自动处理!图片："+latestImage+ "相识度：" + value);
                                         ExamControlManager.UpdateStudentExamMessage(arrangeID, Convert.ToInt32(myMessage.StudentUserIDs), ExamLog.EnumType.WindowChanged.ToString());
                                         Logger.Log(Logger.LEVEL.DEBUG, "调试GetTeacherUnResponedMessage", "浮窗判定没有作弊，后台自动处理解除锁屏，相识度：" + value);
                                         Dictionary<string, string> paraMirror = new Dictionary<string, string>();
@@ -2953,7 +2953,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                                         string strUrl = "/CommonService/MultiServer.aspx";
                                         PostData_MultiServer(strUrl, paraMirror);//将数据推送到镜像服务器
                                     }
-                                    handlers.Add(imgurl1);
+                                    handlers.Add(latestImage);
                                 }
                             }
                             catch(Exception exa)
@@ -3094,7 +3094,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
         
     }
 
-    public void GetSnapshotFiles(int userID, int arrangeID, out string imgurl1, out string imgurl2)
+    public void GetSnapshotFiles(int userID, int arrangeID, out string latestImage, out string nextImage)
     {
         Dictionary<string, string> para = new Dictionary<string, string>();     
         string path = Server.MapPath("~/StudentCenter");
@@ -3102,8 +3102,8 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
         if (!Directory.Exists(path))
         {
             Logger.Log(Logger.LEVEL.ERROR, "GetSnapshotFiles", "还没有快照照片");
-            imgurl1 = "";
-            imgurl2 = "";
+            latestImage = "";
+            nextImage = "";
            
         }
         else
@@ -3118,13 +3118,13 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
                 lstFiles.Sort(new FileInfoComparer());
                 FileInfo fileLatest = lstFiles[0];
                 FileInfo fileNext = lstFiles[1];
-                imgurl1 = path + "/" + fileLatest.Name;
-                imgurl2 = path + "/" + fileNext.Name;
+                latestImage = path + "/" + fileLatest.Name;
+                nextImage = path + "/" + fileNext.Name;
             }
             else
             {
-                imgurl1 = "";
-                imgurl2 = "";
+                latestImage = "";
+                nextImage = "";
             }
         }
     }
