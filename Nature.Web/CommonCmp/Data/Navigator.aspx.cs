@@ -788,22 +788,22 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             testChildren.setAttribute("condition", "");
             children.Add(testChildren);
         }
-        var m33 = "试卷管理";
-        var m23 = "组卷模板";
+        var paperMenuTitle = "试卷管理";
+        var templateMenuTitle = "组卷模板";
 
         // Under this plugin the template entry (33) is renamed. Its title is shown as the
         // exam-plan label.
         if ("TALNOZAPlugin".Equals(plugin))
         {
-            m33 = "试卷管理";
-            m23 = "考试计划";
+            paperMenuTitle = "试卷管理";
+            templateMenuTitle = "考试计划";
         }
         if (list_modules.Contains(32))
         {
             testChildren = new JsonObject();
             testChildren.setAttribute("id", 32);
             testChildren.setAttribute("pid", 3);
-            testChildren.setAttribute("title", (m33));
+            testChildren.setAttribute("title", (paperMenuTitle));
             testChildren.setAttribute("router", ("#showwin:papermanagement"));
             testChildren.setAttribute("alias", "nature:papermanagement");
             testChildren.setAttribute("type", 999);
@@ -817,7 +817,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             testChildren = new JsonObject();
             testChildren.setAttribute("id", 33);
             testChildren.setAttribute("pid", 3);
-            testChildren.setAttribute("title", (m23));
+            testChildren.setAttribute("title", (templateMenuTitle));
             testChildren.setAttribute("router", ("#showwin:papertemplate"));
             testChildren.setAttribute("alias", "nature:papertemplate");
             testChildren.setAttribute("type", 999);
@@ -2069,10 +2069,10 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         parentjo.setAttribute("id", "r_2");
         parentjo.setAttribute("text", GetLangString("Onlineexamination"));
         parentjo.setAttribute("children", desktopjo.ToArray());
-        var jolist1 = new List<JsonObject>();
-        jolist1.Add(parentjo);
+        var menuList = new List<JsonObject>();
+        menuList.Add(parentjo);
 
-        return jolist1;
+        return menuList;
         #endregion
     }
 
@@ -2420,20 +2420,20 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            var m33 = "试卷管理";
-            var m23 = "组卷模板";
+            var paperMenuTitle = "试卷管理";
+            var templateMenuTitle = "组卷模板";
 
             if ("TALNOZAPlugin".Equals(plugin))
             {
-                m33 = "试卷管理";
-                m23 = "考试计划";
+                paperMenuTitle = "试卷管理";
+                templateMenuTitle = "考试计划";
             }
             if (Right.GetRightItem(uid, (int)RIGHTITEM.PAPERCREATE) || Right.GetRightItem(uid, 62) || Right.GetRightItem(uid, (int)RIGHTITEM.PAPERIMPORT) || Right.GetRightItem(uid, 64))
             {
                 papertj.Add(new JsonObject()
             {
                 {"id", "32" },
-                {"text", m33 },
+                {"text", paperMenuTitle },
                 {"iconCls","paperAdminIcon" },
                 {"leaf", true }
             });
@@ -2448,7 +2448,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                     papertj.Add(new JsonObject()
                     {
                         {"id", "33" },
-                        {"text", m23 },
+                        {"text", templateMenuTitle },
                         {"iconCls","paperAdminIcon" },
                         {"leaf", true }
                     });
@@ -4531,7 +4531,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         int uid = Convert.ToInt32(Session["LoginUserID"]);
         List<int> userroles = USERROLEManager.GetRoles(uid);
-        var jolist1 = new List<JsonObject>();
+        var menuList = new List<JsonObject>();
 
         var qudaopjos = new List<JsonObject>();
         var qudaopjo = new JsonObject();
@@ -4590,7 +4590,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             qudaopPjo.setAttribute("id", "r_1");
             qudaopPjo.setAttribute("text", GetLangString("Itembank"));
             qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-            jolist1.Add(qudaopPjo);
+            menuList.Add(qudaopPjo);
         }
         //考试练习
         qudaopjos = new List<JsonObject>();
@@ -4639,7 +4639,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         qudaopPjo.setAttribute("id", "r_2");
         qudaopPjo.setAttribute("text", GetLangString("Onlineexamination"));
         qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-        jolist1.Add(qudaopPjo);
+        menuList.Add(qudaopPjo);
 
         //学习课程
         qudaopjos = new List<JsonObject>();
@@ -4686,7 +4686,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         qudaopPjo.setAttribute("id", "r_4");
         qudaopPjo.setAttribute("text", GetLangString("Onlinelearningprocess"));
         qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-        jolist1.Add(qudaopPjo);
+        menuList.Add(qudaopPjo);
 
         qudaopjos = new List<JsonObject>();
         if (Right.GetRightItem(uid, 74))
@@ -4730,9 +4730,9 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         qudaopPjo.setAttribute("id", "r_3");
         qudaopPjo.setAttribute("text", GetLangString("statisticalanalysis"));
         qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-        jolist1.Add(qudaopPjo);
+        menuList.Add(qudaopPjo);
 
-        return jolist1;
+        return menuList;
     }
     /// <summary>
     /// Default desktop. All groups are hidden when superadmin business rights are stripped. The
@@ -4753,7 +4753,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             business_auth = false;
         }
 
-        var jolist1 = new List<JsonObject>();
+        var menuList = new List<JsonObject>();
 
         var qudaopjos = new List<JsonObject>();
         var qudaopjo = new JsonObject();
@@ -4814,7 +4814,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 qudaopPjo.setAttribute("id", "r_1");
                 qudaopPjo.setAttribute("text", GetLangString("Itembank"));
                 qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-                jolist1.Add(qudaopPjo);
+                menuList.Add(qudaopPjo);
             }
 
             if (module_ExamAdmin)
@@ -4861,7 +4861,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 qudaopPjo.setAttribute("id", "r_2");
                 qudaopPjo.setAttribute("text", GetLangString("Onlineexamination"));
                 qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-                jolist1.Add(qudaopPjo);
+                menuList.Add(qudaopPjo);
 
             }
             qudaopjos = new List<JsonObject>();
@@ -4905,7 +4905,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             qudaopPjo.setAttribute("id", "r_4");
             qudaopPjo.setAttribute("text", GetLangString("Onlinelearningprocess"));
             qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-            jolist1.Add(qudaopPjo);
+            menuList.Add(qudaopPjo);
 
             qudaopjos = new List<JsonObject>();
 
@@ -4950,10 +4950,10 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             qudaopPjo.setAttribute("id", "r_3");
             qudaopPjo.setAttribute("text", GetLangString("statisticalanalysis"));
             qudaopPjo.setAttribute("children", qudaopjos.ToArray());
-            jolist1.Add(qudaopPjo);
+            menuList.Add(qudaopPjo);
         }
 
-        return jolist1;
+        return menuList;
     }
 
     /// <summary>
