@@ -389,10 +389,10 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
             Logger.Log(Logger.LEVEL.INFO, "_User.aspx>isMirrorEnter", "isMirrorEnter" + isMirrorEnter);
             if (!isMirrorEnter)
             {
-                JsonObject jObj1 = new JsonObject();
-                jObj1.setAttribute("success", false);
-                jObj1.setAttribute("errCode", (double)15);
-                Response.Write(jObj1.ToString());
+                JsonObject refusedJson = new JsonObject();
+                refusedJson.setAttribute("success", false);
+                refusedJson.setAttribute("errCode", (double)15);
+                Response.Write(refusedJson.ToString());
                 return;
             }
         }
@@ -865,9 +865,9 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
         us.Name = name;
         us.Password = pass;
         us.Locked = false;
-        int uid1 = Nature.BLL.USERManager.GetUserID(name);
+        int existingUserID = Nature.BLL.USERManager.GetUserID(name);
 
-        if (uid1 > 0)
+        if (existingUserID > 0)
 
         {
             Response.Write("{success:false,msg:\"用户已经注册过！\"}");
@@ -895,10 +895,10 @@ public partial class CommonCmp_Data_User : System.Web.UI.Page, System.Web.Sessio
 
             if ((DateTime.Now - lastTime).TotalSeconds < 60)
             {
-                JsonObject jobj1 = new JsonObject();
-                jobj1.setAttribute("success", false);
-                jobj1.setAttribute("msg", "非法请求！");
-                Response.Write(jobj1.ToString());
+                JsonObject refusedJson = new JsonObject();
+                refusedJson.setAttribute("success", false);
+                refusedJson.setAttribute("msg", "非法请求！");
+                Response.Write(refusedJson.ToString());
                 isLegal = false;
             }
 

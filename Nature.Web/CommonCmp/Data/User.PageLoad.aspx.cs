@@ -690,7 +690,7 @@ public partial class CommonCmp_Data_User : Page
         USERINFO userinfo = USERManager.GetUserByName(loginName);
         if (userinfo != null && !userinfo.Locked)
         {
-            int userid0 = userinfo.UserID;
+            int accountUserID = userinfo.UserID;
             if (openLockState)
             {
                 string lockedTimes = ConfigManager.GetConfig("OpenPassword_LockedTimes");
@@ -702,10 +702,10 @@ public partial class CommonCmp_Data_User : Page
                 if (Convert.ToInt32(Session["errCount"]) >= times)
                 {
                     returnCode = BusinessErrorCode.Login_AccountLocked;
-                    USERManager.ModifyLockeState(userid0.ToString(), -1);
+                    USERManager.ModifyLockeState(accountUserID.ToString(), -1);
                     string clientip = Request.UserHostAddress;
 
-                    USERLOGManager.InsertUserLog(userid0, System.DateTime.Now, clientip, UserLogAction.Password_CheckLocked, "输错密码" + times + "次，已锁定");
+                    USERLOGManager.InsertUserLog(accountUserID, System.DateTime.Now, clientip, UserLogAction.Password_CheckLocked, "输错密码" + times + "次，已锁定");
                     bool showReset = ConfigManager.GetBoolean("Show_ResetPassword", false);
                     extraMsg = "多次密码错误，账号被锁定！";
                     if (showReset)
