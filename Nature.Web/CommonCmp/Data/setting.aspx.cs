@@ -151,10 +151,10 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
                 //需要从OAUTH登录
                 ShowKCAuthLogin = true;
                 //增加第三方登录地址
-                string url1 = Request.Url.ToString();
+                string requestUrl = Request.Url.ToString();
                 string serverURL = string.Empty;
 
-                serverURL = url1.Substring(0, url1.IndexOf("/commoncmp/data/_setting.aspx", 0, StringComparison.CurrentCultureIgnoreCase));
+                serverURL = requestUrl.Substring(0, requestUrl.IndexOf("/commoncmp/data/_setting.aspx", 0, StringComparison.CurrentCultureIgnoreCase));
                 string MasterServerURL = ConfigManager.GetConfig("MasterServerURL");
                 if (!string.IsNullOrEmpty(MasterServerURL))
                 {
@@ -182,8 +182,8 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
                 serverURL = ConfigManager.GetConfig("MasterServerURL");
                 if (string.IsNullOrEmpty(serverURL))
                 {
-                    string url1 = Request.Url.ToString();
-                    serverURL = url1.Substring(0, url1.IndexOf("/commoncmp/data/_setting.aspx", 0, StringComparison.CurrentCultureIgnoreCase));
+                    string requestUrl = Request.Url.ToString();
+                    serverURL = requestUrl.Substring(0, requestUrl.IndexOf("/commoncmp/data/_setting.aspx", 0, StringComparison.CurrentCultureIgnoreCase));
                 }
 
                 string auth_server = ConfigManager.GetConfig("Login_AuthServerUrl");
