@@ -390,15 +390,15 @@ public partial class PaperAnalyse_Data_AnswerSheet : System.Web.UI.Page
                 answerUserNames.Add(answer.StudentId.Trim());
             }
 
-            int count2 = 0;//依场次有效人数
+            int arrangeValidCount = 0;//依场次有效人数
             for (int j = 0; j < userNames.Count; j++)
             {
                 if (answerUserNames.Contains(userNames[j]))
                 {
-                    count2++;
+                    arrangeValidCount++;
                 }
             }
-            count += count2;
+            count += arrangeValidCount;
         }
         JsonObject joResult = new JsonObject();
         joResult.setAttribute("success", true);
