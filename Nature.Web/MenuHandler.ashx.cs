@@ -91,23 +91,23 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
 
         //总管理员可选择二级机构
         string AdminSubGroup = ConfigManager.GetConfig(ConfigManager.AdminSubGroup);
-        JsonObject result2 = new JsonObject();
-        result2.setAttribute("success", true);
+        JsonObject configJson = new JsonObject();
+        configJson.setAttribute("success", true);
         // Only the exact strings "1" or "true" turn this on. Because Equals is case-sensitive,
         // "True" or "TRUE" give false. The same rule holds for ProblemRevise and
         // UserAdmin_ReadOnly.
-        result2.setAttribute("AdminSubGroup", ("1".Equals(AdminSubGroup) || "true".Equals(AdminSubGroup)));
+        configJson.setAttribute("AdminSubGroup", ("1".Equals(AdminSubGroup) || "true".Equals(AdminSubGroup)));
 
         JsonObject userinfo = new JsonObject();
 
         userinfo.setAttribute("userid", user.UserID);
         userinfo.setAttribute("name", user.Name);
         userinfo.setAttribute("chinesename", user.ChineseName);
-        result2.setAttribute("user", userinfo);
+        configJson.setAttribute("user", userinfo);
 
         //课程导出只能导出课程名,方便导入、导出
         bool IsCourseNameOnly = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("IsCourseNameOnly"), true);
-        result2.setAttribute("IsCourseNameOnly",IsCourseNameOnly);
+        configJson.setAttribute("IsCourseNameOnly",IsCourseNameOnly);
 
         //问题修订
         bool Problem_isRevise = false;
@@ -116,7 +116,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
         {
             Problem_isRevise = "1".Equals(ProblemRevise) || "true".Equals(ProblemRevise);
         }
-        result2.setAttribute("ProblemRevise", Problem_isRevise);
+        configJson.setAttribute("ProblemRevise", Problem_isRevise);
         
         string strModules = ConfigManager.GetConfig(ConfigManager.Modules);
         bool ProblemAdmin = false;
@@ -168,20 +168,20 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
             }
         }
        
-        result2.setAttribute("ProblemAdmin", ProblemAdmin);
-        result2.setAttribute("ExamAdmin", ExamAdmin);
+        configJson.setAttribute("ProblemAdmin", ProblemAdmin);
+        configJson.setAttribute("ExamAdmin", ExamAdmin);
         //强制改密码
         bool ExamMonitor_ResetPD = ConfigManager.GetBoolean("ExamMonitor_ResetPD", true);
-        result2.setAttribute("ExamMonitor_ResetPD", ExamMonitor_ResetPD);
-        result2.setAttribute("StudyAdmin", StudyAdmin);
+        configJson.setAttribute("ExamMonitor_ResetPD", ExamMonitor_ResetPD);
+        configJson.setAttribute("StudyAdmin", StudyAdmin);
         // PaperAnalyse is not configured on its own; it always mirrors ProblemAdmin.
-        result2.setAttribute("PaperAnalyse", ProblemAdmin);
-        result2.setAttribute("MultiServer", MultiServer);
-        result2.setAttribute("UIType", uiType);
+        configJson.setAttribute("PaperAnalyse", ProblemAdmin);
+        configJson.setAttribute("MultiServer", MultiServer);
+        configJson.setAttribute("UIType", uiType);
 
         //当前平台，没有TY306插件时则为空
         string PluginName = ConfigManager.GetConfig("PluginName");
-        result2.setAttribute("PluginName", PluginName);
+        configJson.setAttribute("PluginName", PluginName);
 
         //是否能修改账号
         string UserAdmin_ReadOnly = ConfigManager.GetConfig(ConfigManager.UserAdmin_SyncUsers_ReadOnly);
@@ -190,7 +190,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
         {
             IsReadonly = "1".Equals(UserAdmin_ReadOnly) || "true".Equals(UserAdmin_ReadOnly);
         }
-        result2.setAttribute("UserAdmin_ReadOnly", IsReadonly);
+        configJson.setAttribute("UserAdmin_ReadOnly", IsReadonly);
 
 
         //学员管理员是否具有所有学员的管理权限
@@ -207,15 +207,15 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
         }
         
         bool IsAdminAllStudents = ConfigManager.Convert2Boolean(UserAdmin_AllStudentAdmin, true);
-        result2.setAttribute("UserAdmin_AllStudentAdmin", IsAdminAllStudents);
+        configJson.setAttribute("UserAdmin_AllStudentAdmin", IsAdminAllStudents);
         
         bool EnableAddALLStudents = ConfigManager.GetBoolean("EnableAddALLStudents",true);
 
-        result2.setAttribute("EnableAddALLStudents", EnableAddALLStudents);
+        configJson.setAttribute("EnableAddALLStudents", EnableAddALLStudents);
 
         //试卷审核
         bool Paper_isCheck = ConfigManager.GetBoolean("Audit_isOpenCheck", false);
-        result2.setAttribute("Paper_isCheck", Paper_isCheck);
+        configJson.setAttribute("Paper_isCheck", Paper_isCheck);
         //--------------------试卷审核级别------------------------------------------
         int MaxAuditValue = 0;
 
@@ -257,37 +257,37 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
 
         // The audit block is sent as Base64 of its UTF-8 JSON text, not as a nested object, so the
         // client must decode it. Rights below is sent the same way.
-        result2.setAttribute("PaperAuditSettings", Util.EncodeBase64("utf-8", paperAudit.ToString()));
-        result2.setAttribute("PAPERAUDIT_VALUE", MaxAuditValue);
+        configJson.setAttribute("PaperAuditSettings", Util.EncodeBase64("utf-8", paperAudit.ToString()));
+        configJson.setAttribute("PAPERAUDIT_VALUE", MaxAuditValue);
         //--------------------试卷审核级别------------------------------------------
 
 
         //问题审核
         bool Problem_isCheck = ConfigManager.GetBoolean("ProblemAudit_isOpenCheck", false);
-        result2.setAttribute("Problem_isCheck", Problem_isCheck);
+        configJson.setAttribute("Problem_isCheck", Problem_isCheck);
         
         bool ShowBlankType = ConfigManager.GetBoolean("ShowBlankType",true);
-        result2.setAttribute("ShowBlankType", ShowBlankType);
+        configJson.setAttribute("ShowBlankType", ShowBlankType);
 
         bool OpenStrongPassword = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("OpenStrongPassword"),false);
 
-        result2.setAttribute("OpenStrongPassword", OpenStrongPassword);
+        configJson.setAttribute("OpenStrongPassword", OpenStrongPassword);
 
         bool OpenStudentStrongPassword = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("OpenStudentStrongPassword"), false);
-        result2.setAttribute("OpenStudentStrongPassword", OpenStudentStrongPassword);
+        configJson.setAttribute("OpenStudentStrongPassword", OpenStudentStrongPassword);
 
         bool IsShowRepeatScore = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("ScoreAdmin_IsShowRepeatScore"), true);
-        result2.setAttribute("IsShowRepeatScore", IsShowRepeatScore);
+        configJson.setAttribute("IsShowRepeatScore", IsShowRepeatScore);
 
         //信呼
         bool XinKaoShow = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("XinKaoShow"), false);
-        result2.setAttribute("XinKaoShow", XinKaoShow);
+        configJson.setAttribute("XinKaoShow", XinKaoShow);
 
         string XinKaoServerUrl = ConfigManager.GetConfig("XinKaoServerUrl");
-        result2.setAttribute("XinKaoServerUrl", XinKaoServerUrl);
+        configJson.setAttribute("XinKaoServerUrl", XinKaoServerUrl);
 
         //左上角LOGO
-        result2.setAttribute("logo", "Images/leaf-small.png");
+        configJson.setAttribute("logo", "Images/leaf-small.png");
         //系统标题
         string title = ConfigManager.GetConfig("UI_Title");
         //版权，界面底部的版权字样
@@ -315,17 +315,17 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
             title = "考试学习系统";
             CopyRight = "  ";
         }
-        result2.setAttribute("SystemTitle", title);
+        configJson.setAttribute("SystemTitle", title);
 
         //管理员是否能够调整学员成绩
         bool EnabledAdjustScore = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("EnabledAdjustScore"), false);
         //指导老师是否具有调整学员成绩的审批权限。
         bool EnabledApprovalAdjustScore = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("EnabledApprovalAdjustScore"), false);
 
-        result2.setAttribute("EnabledAdjustScore", EnabledAdjustScore);
-        result2.setAttribute("EnabledApprovalAdjustScore", EnabledApprovalAdjustScore);
+        configJson.setAttribute("EnabledAdjustScore", EnabledAdjustScore);
+        configJson.setAttribute("EnabledApprovalAdjustScore", EnabledApprovalAdjustScore);
 
-        result2.setAttribute("BranchGroupID", branchID);
+        configJson.setAttribute("BranchGroupID", branchID);
         //系统标题图片, 界面顶部
         string UI_TitleImage = ConfigManager.GetConfig("UI_TitleImage");
         if (string.IsNullOrEmpty(UI_TitleImage))
@@ -333,13 +333,13 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
             UI_TitleImage = "default_titles.png";
         }
         // UI_TitleImage holds only a file name; the images/login/ folder is prepended here.
-        result2.setAttribute("UI_TitleImage", "images/login/" + UI_TitleImage);
-        result2.setAttribute("CopyRight", CopyRight);
+        configJson.setAttribute("UI_TitleImage", "images/login/" + UI_TitleImage);
+        configJson.setAttribute("CopyRight", CopyRight);
 
         string VersionNum=ConfigManager.GetConfig("DBVersion");
-        result2.setAttribute("VersionNum", VersionNum);
+        configJson.setAttribute("VersionNum", VersionNum);
 
-        result2.setAttribute("CustomerNumber", ConfigManager.GetConfig("CustomerNumber"));
+        configJson.setAttribute("CustomerNumber", ConfigManager.GetConfig("CustomerNumber"));
 
         
         //检查当前用户的权限
@@ -349,7 +349,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
         bool IsProblemImport = Right.GetRightItem(userID, (int)RIGHTITEM.PROBLEM_IMPORT);
         bool IsProblemExport = Right.GetRightItem(userID, (int)RIGHTITEM.PROBLEM_EXPORT);
 
-        result2.setAttribute("IsProblemAdmin", IsProblemAdmin);
+        configJson.setAttribute("IsProblemAdmin", IsProblemAdmin);
         jsRights.setAttribute("Problem_Admin",IsProblemAdmin );
         jsRights.setAttribute("Problem_Import", IsProblemImport);
         jsRights.setAttribute("Problem_Export", Right.GetRightItem(userID, (int)RIGHTITEM.PROBLEM_EXPORT));
@@ -376,7 +376,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
             jsRights.setAttribute("Exam_AdjustScore", false);
         }
 
-        result2.setAttribute("RightItems", jsRights);
+        configJson.setAttribute("RightItems", jsRights);
 
         // The Rights tags come from the cached rights list, not from Right.GetRightItem as
         // RightItems above does. Each tag is a key the client matches on.
@@ -445,7 +445,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
         {
             Right_list.Add("study_arrange");
         }
-        result2.setAttribute("Rights", Util.EncodeBase64("utf-8", Right_list.ToString()));
+        configJson.setAttribute("Rights", Util.EncodeBase64("utf-8", Right_list.ToString()));
 
         //判断是否显示排序菜单
         bool showOrderBtn = false;
@@ -474,15 +474,15 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
         if ("TY306Plugin".Equals(PluginName))
         {
             ShowSyncMenu = true;
-            result2.setAttribute("ShowSyncMenu", ShowSyncMenu);
+            configJson.setAttribute("ShowSyncMenu", ShowSyncMenu);
         }
 
         //重置密码
         bool IsResetPassword = ConfigManager.Convert2Boolean(ConfigManager.GetConfig("IsUserAdminResetPassword"), true);
-        result2.setAttribute("IsResetPassword", IsResetPassword);
+        configJson.setAttribute("IsResetPassword", IsResetPassword);
 
-        result2.setAttribute("IsShowOrder", showOrderBtn);
-        result2.setAttribute("success", true);
+        configJson.setAttribute("IsShowOrder", showOrderBtn);
+        configJson.setAttribute("success", true);
 
         //加密json数据
         JsonObject encryptResult = new JsonObject();
@@ -491,14 +491,14 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
 
         string AESKey = ConfigManager.GetConfig("ServerSN");
         string AESIv = "nature" + ConfigManager.GetConfig("CustomerNumber");
-        string enc = AESHelper.AESEncrypt(result2.ToString(), AESKey, AESIv);
+        string enc = AESHelper.AESEncrypt(configJson.ToString(), AESKey, AESIv);
         encryptResult.setAttribute("data", enc);
 
 
 
 
-        // The response body is the plain JSON of result2.
-        Response.Write(result2.ToString());
+        // The response body is the plain JSON of configJson.
+        Response.Write(configJson.ToString());
     }
 
     //取控制台首页数据
@@ -752,7 +752,7 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
             JsonObject node = new JsonObject();
             // The problem count comes from the full course list, matched by CourseID. It is 0 when
             // the course is not found there.
-            COURSE c1 = AllCourses.Find(c_temp => c_temp.CourseID == c.CourseID);
+            COURSE fullCourse = AllCourses.Find(c_temp => c_temp.CourseID == c.CourseID);
 
 
             node.setAttribute("courseID", c.CourseID);
@@ -760,9 +760,9 @@ public class MenuHandler : IHttpHandler, IRequiresSessionState
 
             int problemCount = 0;
 
-            if (c1 != null)
+            if (fullCourse != null)
             {
-                problemCount = c1.ProblemCount;
+                problemCount = fullCourse.ProblemCount;
             }
 
 
