@@ -287,22 +287,22 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
 
     private List<JsonObject> GetProblemTotal(Dictionary<int, Nature.Model.Test.ProblemCache> problems)
     {
-        var list = new Dictionary<int, JsonObject>();
+        var partitionTotals = new Dictionary<int, JsonObject>();
         foreach (var kv in problems)
         {
             var key = kv.Key;
             var pc = kv.Value;
             if (pc.IsGroup) continue;
-            if (list.ContainsKey(pc.PartitionID))
+            if (partitionTotals.ContainsKey(pc.PartitionID))
             {
-                var count = Convert.ToInt32(list[pc.PartitionID].getAttribute("count"));
-                var mark = Convert.ToSingle(list[pc.PartitionID].getAttribute("mark"));
+                var count = Convert.ToInt32(partitionTotals[pc.PartitionID].getAttribute("count"));
+                var mark = Convert.ToSingle(partitionTotals[pc.PartitionID].getAttribute("mark"));
                 var jo = new JsonObject();
                 jo.setAttribute("name", pc.PartitionName); //模块名
                 jo.setAttribute("help", pc.PartitionExt.Help); //模块名
                 jo.setAttribute("mark", mark + Convert.ToSingle(pc.Mark));
                 jo.setAttribute("count", count + 1);//考点的个数
-                list[pc.PartitionID] = jo;
+                partitionTotals[pc.PartitionID] = jo;
             }
             else
             {
@@ -311,17 +311,17 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
                 jo.setAttribute("help", pc.PartitionExt.Help);// 考点名
                 jo.setAttribute("mark", Convert.ToSingle(pc.Mark));
                 jo.setAttribute("count", 1);
-                list.Add(pc.PartitionID, jo);
+                partitionTotals.Add(pc.PartitionID, jo);
             }
         }
 
-        var list2 = new List<JsonObject>();
-        foreach (var item in list.Values)
+        var totalList = new List<JsonObject>();
+        foreach (var item in partitionTotals.Values)
         {
-            list2.Add(item);
+            totalList.Add(item);
         }
 
-        return list2;
+        return totalList;
     }
 
     //生成并保存一条paper数据记录
@@ -333,7 +333,7 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
         {
             hideflag = 100; //表示此数据库中保存的是 临时题库里的 试题..
         }
-        var zperson = LoginChecker.GetUserID();
+        var loginUserID = LoginChecker.GetUserID();
         Logger.Log(Logger.LEVEL.ERROR, "testgen.ashx>CreatePaperByTemplate", "PaperDesignID:" + Request["PaperDesignID"]);
         var paperDesignID = Convert.ToInt32(Request["PaperDesignID"]);
         var paperDesign = PAPERDESIGNManager.GetPaperDesign(paperDesignID);
@@ -378,7 +378,7 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
         paper.DateUsed = Convert.ToDateTime(jor.getAttribute("publishdate"));
         paper.Pwd = GetString(jor.getAttribute("password"));
         paper.Problems = problems;
-        paper.CreateID = Convert.ToInt32(zperson);
+        paper.CreateID = Convert.ToInt32(loginUserID);
         paper.Description = PaperManager.GetCourseIDs(Convert.ToInt32(paperDesignID));
         paper.BranchGroupID = Convert.ToInt32(CacheManager.GetCache_UserInfo(paper.CreateID).BranchGroupID);
         
@@ -396,12 +396,12 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
         Response.Write(JsonUtil.JSONTRUE);
     }
 
-    private string GetString(object obj)
+    private string GetString(object value)
     {
         string ret = string.Empty;
-        if (obj != null)
+        if (value != null)
         {
-            ret = obj.ToString();
+            ret = value.ToString();
         }
         return ret;
     }
@@ -450,23 +450,23 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
         }
         else if (type == ((int)PAPERDESIGN.enumPaperType.章节题型).ToString())
         {
-            var c = rules;
-            var jor = Nature.Common.Json.JsonTextParser.ParseText(c) as JsonObject;
+            var contentTypeSettings = rules;
+            var jor = Nature.Common.Json.JsonTextParser.ParseText(contentTypeSettings) as JsonObject;
             var courseid = Session[SessionList.PA_DE_ContentLevel].ToString();
             if (courseid == "99")
             {
-                c = c.Replace("contentID", "courseID");//我在网站前台，全都统一使用contentID作为章节节点的id键,
+                contentTypeSettings = contentTypeSettings.Replace("contentID", "courseID");//我在网站前台，全都统一使用contentID作为章节节点的id键,
             }
-            Logger.Log(Logger.LEVEL.INFO, "TestGenContentTypeSave.aspx", c);
+            Logger.Log(Logger.LEVEL.INFO, "TestGenContentTypeSave.aspx", contentTypeSettings);
 
-            Session[SessionList.PA_DE_ContentTypeSettings] = c;
+            Session[SessionList.PA_DE_ContentTypeSettings] = contentTypeSettings;
         }
 
         // =2会把试卷保存到题库里。
         if ("template".Equals(mode))
         {
             var pdesignid = 0;
-            var zperson = context.Session["LoginUserID"].ToString();
+            var loginUserID = context.Session["LoginUserID"].ToString();
             var paperDesign = new PAPERDESIGN();
             paperDesign.Template = true;
             if (!string.IsNullOrEmpty(context.Session["publishDate"].ToString()))
@@ -557,7 +557,7 @@ public class TestGenHanlder : IHttpHandler,IRequiresSessionState
             paper.TotalScore = Convert.ToDecimal(paperDesign.Score);
             paper.PassingScore = Convert.ToDecimal(paperDesign.PassingScore);
             paper.Problems = problems;
-            paper.CreateID = Convert.ToInt32(zperson);
+            paper.CreateID = Convert.ToInt32(loginUserID);
             paper.BranchGroupID = Convert.ToInt32(CacheManager.GetCache_UserInfo(paper.CreateID).BranchGroupID);
 
             if (!string.IsNullOrEmpty(Convert.ToString(context.Session["publishDate"])))
@@ -651,11 +651,11 @@ private string GetRulesused(HttpContext context)
             contentPercent = "CONTENT";
             childElt = xdoc.CreateElement(featurePercent);
             childElt.SetAttribute("ID", "0");
-            string val4 = null;
-            int ii = 0;
-            if (feaDic.TryGetValue(ii, out val4))
+            string weight = null;
+            int contentsKey = 0;
+            if (feaDic.TryGetValue(contentsKey, out weight))
             {
-                childElt.SetAttribute("VALUE", val4);
+                childElt.SetAttribute("VALUE", weight);
             }
             parentElt = (XmlElement)rootElt.AppendChild(childElt);
 
@@ -664,21 +664,21 @@ private string GetRulesused(HttpContext context)
             {
                 childElt = xdoc.CreateElement(contentPercent);
                 childElt.SetAttribute("ID", key.ToString());
-                if (conDic.TryGetValue(key, out val4))
+                if (conDic.TryGetValue(key, out weight))
                 {
-                    childElt.SetAttribute("VALUE", val4);
+                    childElt.SetAttribute("VALUE", weight);
                 }
                 parentElt.AppendChild(childElt);
             }
         }
 
-        JsonArray jo = new JsonArray();
+        JsonArray featureArray = new JsonArray();
         if (featurePercent != "[]")
         {
-            jo = (JsonArray)JsonTextParser.ParseText(featurePercent);
+            featureArray = (JsonArray)JsonTextParser.ParseText(featurePercent);
         }
 
-        foreach (Object o in jo.Items)
+        foreach (Object o in featureArray.Items)
         {
             JsonObject jobject = (JsonObject)o;
             childElt = xdoc.CreateElement("FEATURE");
@@ -690,10 +690,10 @@ private string GetRulesused(HttpContext context)
                     childElt.SetAttribute("ID",
                         (jobject.getAttribute("featureID")).ToString());
                     /* 为了兼容旧参数 */
-                    int temp = Convert.ToInt32(((jobject.getAttribute("featureID")).ToString()));
-                    if (feaDic.ContainsKey(temp))
+                    int featureID = Convert.ToInt32(((jobject.getAttribute("featureID")).ToString()));
+                    if (feaDic.ContainsKey(featureID))
                     {
-                        childElt.SetAttribute("VALUE", feaDic[temp]);
+                        childElt.SetAttribute("VALUE", feaDic[featureID]);
                     }
                     else
                     {
@@ -728,132 +728,125 @@ private string GetRulesused(HttpContext context)
     private Dictionary<string, DataTable> GetDicFeature(string contentTypeSetting, double sumScore)
     {
         Dictionary<string, DataTable> dtDic = new Dictionary<string, DataTable>();
-        object contentid;
-        List<int> intList = new List<int>();
+        object featureID;
+        List<int> contentIDs = new List<int>();
         //序列化传过来的数据
-        JsonArray jo = new JsonArray();
+        JsonArray featureArray = new JsonArray();
         JsonTextParser jsonTextParser = new JsonTextParser();
-        jo = (JsonArray)jsonTextParser.Parse(contentTypeSetting);
-        DataTable dtsearch;
+        featureArray = (JsonArray)jsonTextParser.Parse(contentTypeSetting);
+        DataTable weightTable;
         List<string> partitionList;
-        //遍历jo
-        foreach (Object o in jo.Items)
+        //遍历featureArray
+        foreach (Object o in featureArray.Items)
         {
-            dtsearch = new DataTable();
-            dtsearch.Columns.Add("contentid");
-            dtsearch.Columns.Add("featurepartionid");
-            dtsearch.Columns.Add("value", typeof(double));
+            weightTable = new DataTable();
+            weightTable.Columns.Add("contentid");
+            weightTable.Columns.Add("featurepartionid");
+            weightTable.Columns.Add("value", typeof(double));
             partitionList = new List<string>();
             JsonObject jobject = (JsonObject)o;
-            contentid = jobject.getAttribute("featureID");//featurepartitionid
+            featureID = jobject.getAttribute("featureID");//featurepartitionid
             object i = 1;
-            object contents = jobject.getAttribute("contents");
-            JsonArray ja1 = (JsonArray)contents;
-            foreach (Object o1 in ja1.Items)
+            JsonArray contentArray = (JsonArray)jobject.getAttribute("contents");
+            foreach (Object contentItem in contentArray.Items)
             {
-                object con1 = o1;
-                JsonObject jo1 = (JsonObject)con1;
-                object partitions = jo1.getAttribute("partitions");
-                JsonArray partitionJsonArray = (JsonArray)partitions;
-                foreach (Object o2 in partitionJsonArray.Items)
+                JsonObject contentJson = (JsonObject)contentItem;
+                JsonArray partitionJsonArray = (JsonArray)contentJson.getAttribute("partitions");
+                foreach (Object partitionItem in partitionJsonArray.Items)
                 {
-                    object obj1 = o2;
-                    JsonObject jo2 = (JsonObject)obj1;
-                    object partitionId = jo2.getAttribute("partitionID");
+                    JsonObject partitionJson = (JsonObject)partitionItem;
+                    object partitionId = partitionJson.getAttribute("partitionID");
                     partitionList.Add(partitionId.ToString());
                 }
                 break;
             }
-            DataTable dttype = (DataTable)Session["Table_featurepartitionID"];
+            DataTable partitionTable = (DataTable)Session["Table_featurepartitionID"];
             int colCount = 0;
-            if (dttype != null && contentid.ToString() == "1")
+            if (partitionTable != null && featureID.ToString() == "1")
             {
-                colCount = dttype.Rows.Count + 1;
+                colCount = partitionTable.Rows.Count + 1;
             }
             else
             {
                 colCount = partitionList.Count + 1;
             }
-            object[,] ptcontent = new object[ja1.Items.Count + 1, colCount];
-            int count1 = 1;
-            int count2 = 0;
-            foreach (Object o1 in ja1.Items)
+            object[,] weightMatrix = new object[contentArray.Items.Count + 1, colCount];
+            int rowIndex = 1;
+            int headerCount = 0;
+            foreach (Object contentItem in contentArray.Items)
             {
-                object con1 = o1;
-                JsonObject jo1 = (JsonObject)con1;
-                object partitions = jo1.getAttribute("partitions");
-                object contentindexid_ = jo1.getAttribute("contentID");
-                if (!intList.Contains(Convert.ToInt32(contentindexid_)))
-                    intList.Add(int.Parse(contentindexid_.ToString()));
-                JsonArray ja2 = (JsonArray)partitions;
-                int count3 = 1;
-                if (count2 == 0)
+                JsonObject contentJson = (JsonObject)contentItem;
+                object partitions = contentJson.getAttribute("partitions");
+                object contentID = contentJson.getAttribute("contentID");
+                if (!contentIDs.Contains(Convert.ToInt32(contentID)))
+                    contentIDs.Add(int.Parse(contentID.ToString()));
+                JsonArray partitionArray = (JsonArray)partitions;
+                int headerColumn = 1;
+                if (headerCount == 0)
                 {
-                    foreach (Object o2 in ja2.Items)
+                    foreach (Object partitionItem in partitionArray.Items)
                     {
-                        object obj1 = o2;
-                        JsonObject jo2 = (JsonObject)obj1;
-                        object partitionId = jo2.getAttribute("partitionID");
-                        ptcontent[0, 0] = 0;
-                        ptcontent[0, count3] = Convert.ToInt32(partitionId);
-                        count3++;
-                        count2++;
+                        JsonObject partitionJson = (JsonObject)partitionItem;
+                        object partitionId = partitionJson.getAttribute("partitionID");
+                        weightMatrix[0, 0] = 0;
+                        weightMatrix[0, headerColumn] = Convert.ToInt32(partitionId);
+                        headerColumn++;
+                        headerCount++;
                     }
-                    if (contentid.ToString() == "1")
+                    if (featureID.ToString() == "1")
                     {
-                        foreach (DataRow fearow in dttype.Rows)
+                        foreach (DataRow fearow in partitionTable.Rows)
                         {
                             if (!partitionList.Contains(fearow[0].ToString()))
                             {
-                                ptcontent[0, count3] = Convert.ToInt32(fearow[0].ToString());
-                                count3++;
+                                weightMatrix[0, headerColumn] = Convert.ToInt32(fearow[0].ToString());
+                                headerColumn++;
                             }
                         }
                     }
                 }
                 DataRow row = null;
-                int count4 = 1;
-                ptcontent[count1, 0] = Convert.ToInt32(contentindexid_.ToString());//首列
-                foreach (Object o2 in ja2.Items)
+                int column = 1;
+                weightMatrix[rowIndex, 0] = Convert.ToInt32(contentID.ToString());//首列
+                foreach (Object partitionItem in partitionArray.Items)
                 {
-                    object obj1 = o2;
-                    JsonObject jo2 = (JsonObject)obj1;
-                    object value = jo2.getAttribute("value");
-                    object partitionId = jo2.getAttribute("partitionID");//首行
-                    ptcontent[count1, count4] = Convert.ToDouble(value.ToString()) / sumScore;
-                    row = dtsearch.NewRow();
-                    row["contentid"] = contentindexid_.ToString();
+                    JsonObject partitionJson = (JsonObject)partitionItem;
+                    object value = partitionJson.getAttribute("value");
+                    object partitionId = partitionJson.getAttribute("partitionID");//首行
+                    weightMatrix[rowIndex, column] = Convert.ToDouble(value.ToString()) / sumScore;
+                    row = weightTable.NewRow();
+                    row["contentid"] = contentID.ToString();
                     row["featurepartionid"] = partitionId.ToString(); //所有题型
                     row["value"] = Convert.ToDouble(value.ToString()) / sumScore;
-                    dtsearch.Rows.Add(row);
-                    count4++;
+                    weightTable.Rows.Add(row);
+                    column++;
                 }
-                if (contentid.ToString() == "1")
+                if (featureID.ToString() == "1")
                 {
-                    for (int j = count4; j < colCount; j++)
+                    for (int j = column; j < colCount; j++)
                     {
-                        ptcontent[count1, j] = 0;
+                        weightMatrix[rowIndex, j] = 0;
                     }
 
-                    foreach (DataRow fearow in dttype.Rows)
+                    foreach (DataRow fearow in partitionTable.Rows)
                     {
                         if (!partitionList.Contains(fearow[0].ToString()))
                         {
                             //把其他没有的考点添加进去
-                            row = dtsearch.NewRow();
+                            row = weightTable.NewRow();
 
-                            row["contentid"] = contentindexid_.ToString();
+                            row["contentid"] = contentID.ToString();
                             row["featurepartionid"] = Convert.ToInt32(fearow[0].ToString());
 
                             row["value"] = 0;
-                            dtsearch.Rows.Add(row);
+                            weightTable.Rows.Add(row);
                         }
                     }
                 }
-                count1++;
+                rowIndex++;
 
             }
-            dtDic.Add(contentid.ToString(), dtsearch);
+            dtDic.Add(featureID.ToString(), weightTable);
         }
         Session["FeatureDics_Modify"] = dtDic;
         return dtDic;
@@ -861,29 +854,29 @@ private string GetRulesused(HttpContext context)
 
     private string GetRulesused2(HttpContext context, string rules, double sumScore)
     {
-        Dictionary<string, DataTable> dic = GetDicFeature(rules, sumScore);
-        List<string> list = new List<string>();
+        Dictionary<string, DataTable> featureTables = GetDicFeature(rules, sumScore);
+        List<string> contentIDs = new List<string>();
         StringBuilder sb = new StringBuilder();
         sb.Append("<DEFAULT>");
-        foreach (object key in dic.Keys)
+        foreach (object key in featureTables.Keys)
         {
             string keystr = key.ToString();
             sb.Append("<FEATURE ID=\"" + keystr + "\">");
-            DataTable dt = (DataTable)dic[keystr];
+            DataTable dt = featureTables[keystr];
             foreach (DataRow row in dt.Rows)
             {
                 sb.Append("<NODE CONTENT=\"" + row["contentid"] + "\" FEATUREPARTITION=\"" + row["featurepartionid"] + "\" VALUE=\"" + row["value"] + "\"/>");
-                if (!list.Contains(row["contentid"].ToString()))
+                if (!contentIDs.Contains(row["contentid"].ToString()))
                 {
-                    list.Add(row["contentid"].ToString());
+                    contentIDs.Add(row["contentid"].ToString());
                 }
             }
             sb.Append("</FEATURE>");
         }
         sb.Append("<SELECTCONTENTS>");
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < contentIDs.Count; i++)
         {
-            sb.Append("<SELCONTENT ID=\"" + list[i].ToString() + "\"/>");
+            sb.Append("<SELCONTENT ID=\"" + contentIDs[i].ToString() + "\"/>");
         }
         sb.Append("</SELECTCONTENTS>");
         sb.Append("</DEFAULT>");
