@@ -107,11 +107,11 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
     private void CheckLoginState_QDQT()
     {
         int userID = LoginChecker.GetUserID();
-        JsonObject rs = new JsonObject();
+        JsonObject result = new JsonObject();
 
         if (userID == 0)
         {
-            string config = ConfigManager.GetConfig("OAuthServer");
+            string oauthServer = ConfigManager.GetConfig("OAuthServer");
             string url = System.Web.HttpContext.Current.Request.Url.ToString();
             string serverurl = string.Empty;
             try
@@ -129,32 +129,32 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
             if (!string.IsNullOrEmpty(serverurl))
             {
                 string callback = serverurl + "/plugin/LoginQD.aspx";
-                string authurl = config + "/login?service=" + callback;
-                rs.setAttribute("auth_url", authurl);
+                string authurl = oauthServer + "/login?service=" + callback;
+                result.setAttribute("auth_url", authurl);
             }
-            rs.setAttribute("success", false);
+            result.setAttribute("success", false);
         }
         else
         {
-            rs.setAttribute("success", true);
+            result.setAttribute("success", true);
             USERINFO model = CacheManager.GetCache_UserInfo(userID);
 
 
-            rs.setAttribute("userID", model.UserID);
-            rs.setAttribute("name", model.Name);
-            rs.setAttribute("chineseName", model.ChineseName);
+            result.setAttribute("userID", model.UserID);
+            result.setAttribute("name", model.Name);
+            result.setAttribute("chineseName", model.ChineseName);
         }
-        Response.Write(rs.ToString());
+        Response.Write(result.ToString());
     }
 
     private void ModifyPassword()
     {
         JsonObject json = new JsonObject();
-        string res = Request["data"];
+        string encryptedData = Request["data"];
 
         string customerid = ConfigManager.GetConfig("CustomerNumber");
-        string param = Nature.Common.Security.AESHelper.AESDecrypt(res, "AES_KEY_PLACEHOLDER", "nature" + customerid);
-        JsonObject args = new JsonObject(param);
+        string decryptedData = Nature.Common.Security.AESHelper.AESDecrypt(encryptedData, "AES_KEY_PLACEHOLDER", "nature" + customerid);
+        JsonObject args = new JsonObject(decryptedData);
 
         string pwd = args.getAttribute("pass").ToString();
         string newpwd = args.getAttribute("newpass").ToString();
@@ -211,9 +211,9 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
 
     private void ModifyUserinfo()
     {
-        string res = Request["data"];
+        string dataText = Request["data"];
 
-        JsonObject data = JsonTextParser.ParseText(res) as JsonObject;
+        JsonObject data = JsonTextParser.ParseText(dataText) as JsonObject;
         int uid = Convert.ToInt32(Session["LoginUserID"]);
         USERINFO model = CacheManager.GetCache_UserInfo(uid);
         bool codeEditable = ConfigManager.Convert2Boolean(ConfigManager.GetConfig(ConfigManager.UserCodeEditable), false);
@@ -235,10 +235,10 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
             string key = "field_" + field.FieldID;
             if (data.ContainsKey(key))
             {
-                string v = data.getAttribute(key).ToString();
-                if (!string.IsNullOrEmpty(v))
+                string fieldValue = data.getAttribute(key).ToString();
+                if (!string.IsNullOrEmpty(fieldValue))
                 {
-                    details.Add(field.FieldID, v);
+                    details.Add(field.FieldID, fieldValue);
                 }
             }
         }
@@ -334,13 +334,13 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
     private List<JsonObject> LoadALLGroups(int BranchGroupID)
     {
         List<GROUPINFO> allgroups = CacheManager.GetCache_Groups();
-        List<JsonObject> rs = new List<JsonObject>();
+        List<JsonObject> nodes = new List<JsonObject>();
         foreach (GROUPINFO g in allgroups)
         {
-            bool flag;
-            if (BranchGroupID > 0) { flag = g.GroupID == BranchGroupID; }
-            else { flag = g.ParentGroupID == 0; }
-            if (flag)
+            bool isTopNode;
+            if (BranchGroupID > 0) { isTopNode = g.GroupID == BranchGroupID; }
+            else { isTopNode = g.ParentGroupID == 0; }
+            if (isTopNode)
             {
                 JsonObject node = new JsonObject();
                 node.setAttribute("id", g.GroupID);
@@ -363,11 +363,11 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
                 {
                     node.setAttribute("leaf", true);
                 }
-                rs.Add(node);
+                nodes.Add(node);
             }
         }
-        rs.Sort(new GroupComparer());
-        return rs;
+        nodes.Sort(new GroupComparer());
+        return nodes;
     }
 
     private List<JsonObject> GetTreeChildren(int groupID, List<GROUPINFO> groups)
@@ -403,19 +403,19 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
 
     private void GetRoleList()
     {
-        List<JsonObject> list = new List<JsonObject>();
+        List<JsonObject> roles = new List<JsonObject>();
 
         List<ROLEADMIN> allRoles = ROLEADMINManger.GetAllRoles();
         foreach (ROLEADMIN role in allRoles)
         {
-            JsonObject r = new JsonObject();
-            r.setAttribute("roleid", role.RoleID);
-            r.setAttribute("name", role.RoleName);
-            list.Add(r);
+            JsonObject roleJson = new JsonObject();
+            roleJson.setAttribute("roleid", role.RoleID);
+            roleJson.setAttribute("name", role.RoleName);
+            roles.Add(roleJson);
         }
         JsonObject result = new JsonObject();
         result.setAttribute("success", true);
-        result.setAttribute("data", list);
+        result.setAttribute("data", roles);
         Response.Write(result.ToString());
     }
 
@@ -508,20 +508,20 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
                 }
                 result.setAttribute("ShowStudentPaperExport", ShowStudentPaperExport);
 
-                DataTable dataTable = MessageManager.GetAllUnReadMessages();
-                DataRow[] dataRowArray = dataTable.Select("toUserID=" + LoginUserID);
-                result.setAttribute("messageCount", dataRowArray.Length);
+                DataTable unreadMessages = MessageManager.GetAllUnReadMessages();
+                DataRow[] unreadRows = unreadMessages.Select("toUserID=" + LoginUserID);
+                result.setAttribute("messageCount", unreadRows.Length);
 
-                if (dataRowArray.Length > 0)
+                if (unreadRows.Length > 0)
                 {
-                    result.setAttribute("messageID", Convert.ToInt32(dataRowArray[0]["messageID"]));
+                    result.setAttribute("messageID", Convert.ToInt32(unreadRows[0]["messageID"]));
 
                 }
                 #region 判断考生时候有当前考试，如果有，则不进入教考平台，直接跳转到考试试卷页面
                 if (IsPracticeLogin)
                 {
-                    bool bol = Nature.BLL.USERManager.IsInExaming(Convert.ToInt32(LoginUserID));
-                    if (bol)
+                    bool isInExam = Nature.BLL.USERManager.IsInExaming(Convert.ToInt32(LoginUserID));
+                    if (isInExam)
                     {
                         result.setAttribute("url", "../StudentCenter/Exam/examlist.html");
                     }
@@ -610,10 +610,10 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
 
                 if (pic != null && pic.Length > 0)
                 {
-                    FileStream fx = File.Create(fileName);
-                    fx.Write(pic, 0, pic.Length);
-                    fx.Close();
-                    fx.Dispose();
+                    FileStream stream = File.Create(fileName);
+                    stream.Write(pic, 0, pic.Length);
+                    stream.Close();
+                    stream.Dispose();
                     return fileName;
                 }
                 else
