@@ -188,8 +188,7 @@ public class TORNELIOLogin : AbstractLoginChecker
                     string key = Nature.BLL.ConfigManager.GetConfig("zfssokey");
                     if (!string.IsNullOrEmpty(key))
                     {
-                        string strKey = key;
-                        string to_verify = MD5Encrypt32(userName, strKey, strSysDatetime, jsName);
+                        string to_verify = MD5Encrypt32(userName, key, strSysDatetime, jsName);
                         if (to_verify.Equals(verify) && (MarkVerifyUsed(verify) || Nature.BLL.USERManager.GetUserID(userName).Equals(System.Web.HttpContext.Current.Session[SessionList.LoginUserID])))
                         {
                             int userID = Nature.BLL.USERManager.GetUserID(userName);
@@ -314,12 +313,12 @@ public class TORNELIOLogin : AbstractLoginChecker
             {
                 if (rt != null)
                 {
-                    string s = rt.Path;
-                    int i = s.LastIndexOf("/");
+                    string userDn = rt.Path;
+                    int i = userDn.LastIndexOf("/");
                     if (i > 0)
                     {
-                        s = s.Substring(i + 1, s.Length - i - 1);
-                        entry = new System.DirectoryServices.DirectoryEntry(rt.Path, s, strPwd,
+                        userDn = userDn.Substring(i + 1, userDn.Length - i - 1);
+                        entry = new System.DirectoryServices.DirectoryEntry(rt.Path, userDn, strPwd,
                         System.DirectoryServices.AuthenticationTypes.None);
                         try
                         {
@@ -390,14 +389,14 @@ public class TORNELIOLogin : AbstractLoginChecker
 
     public static String MD5Encrypt32(String userName, String strKey, String strSysDatetime, String jsName)
     {
-        String Text = userName + strKey + strSysDatetime + jsName;
-        String password = "";
+        String source = userName + strKey + strSysDatetime + jsName;
+        String hash = "";
         System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
-        byte[] pwds = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Text));
-        for (int i = 0; i < pwds.Length; i++)
+        byte[] hashBytes = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(source));
+        for (int i = 0; i < hashBytes.Length; i++)
         {
-            password = password + pwds[i].ToString("X2");
+            hash = hash + hashBytes[i].ToString("X2");
         }
-        return password;
+        return hash;
     }
 }
