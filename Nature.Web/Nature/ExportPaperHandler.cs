@@ -1916,24 +1916,24 @@ namespace Nature
             //添加页脚
             if (tileRegion.ContainsKey("footer"))
             {
-                Nature.Common.Json.JsonObject footer_txt = tileRegion.getAttribute("footer") as Nature.Common.Json.JsonObject;
-                string footer_txt1 = footer_txt.getAttribute("appendtext").ToString();
+                Nature.Common.Json.JsonObject footerSettings = tileRegion.getAttribute("footer") as Nature.Common.Json.JsonObject;
+                string footerText = footerSettings.getAttribute("appendtext").ToString();
                 string footer_extstr = "";
                 string classname = paper.ExtProperties;
                 if (!string.IsNullOrEmpty(classname))
                 {
-                    Nature.Common.Json.JsonObject footer_txt2 = Nature.Common.Json.JsonTextParser.ParseText(classname) as Nature.Common.Json.JsonObject;
-                    if (footer_txt2.ContainsKey("classname"))
+                    Nature.Common.Json.JsonObject extProperties = Nature.Common.Json.JsonTextParser.ParseText(classname) as Nature.Common.Json.JsonObject;
+                    if (extProperties.ContainsKey("classname"))
                     {
-                        footer_extstr = GetString(footer_txt2.getAttribute("classname"));
+                        footer_extstr = GetString(extProperties.getAttribute("classname"));
                     }
 
                 }
 
                 // $班次$ is filled from the classname in the paper's ExtProperties JSON. It becomes
                 // empty when ExtProperties or its classname is absent.
-                footer_txt1 = footer_txt1.Replace("$班次$", footer_extstr);
-                this.AppendToFooter(doc, footer_txt1);
+                footerText = footerText.Replace("$班次$", footer_extstr);
+                this.AppendToFooter(doc, footerText);
             }
             if (tileRegion.ContainsKey("qrcode"))
             {
@@ -1972,12 +1972,12 @@ namespace Nature
 
         }
 
-        private string GetString(object obj)
+        private string GetString(object value)
         {
             string result = string.Empty;
-            if (obj != null)
+            if (value != null)
             {
-                result = obj.ToString();
+                result = value.ToString();
             }
             return result;
         }
@@ -2004,12 +2004,12 @@ namespace Nature
             ThoughtWorks.QRCode.Codec.QRCodeEncoder enc = new ThoughtWorks.QRCode.Codec.QRCodeEncoder();
             enc.QRCodeErrorCorrect = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.L;
             enc.QRCodeVersion = 0;
-            Bitmap img1 = enc.Encode(qrstr);
+            Bitmap qrImage = enc.Encode(qrstr);
             // One image per paper id in the Export folder, overwritten by each export of that
             // paper.
             string codePath = Path.Combine(HttpContext.Current.Server.MapPath("~/Export"), "qr_paper_" + paperid + ".png");
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            img1.Save(codePath, System.Drawing.Imaging.ImageFormat.Png);
+            qrImage.Save(codePath, System.Drawing.Imaging.ImageFormat.Png);
             return codePath;
         }
         /// <summary>
@@ -2202,12 +2202,12 @@ namespace Nature
             {
                 return htmlStr;
             }
-            string value;
-            string value2;
+            string imgTag;
+            string sizedImgTag;
             foreach (System.Text.RegularExpressions.Match match in results)
             {
-                value = match.Value;
-                value2 = string.Empty;
+                imgTag = match.Value;
+                sizedImgTag = string.Empty;
                 System.Text.RegularExpressions.Match styleMatch = System.Text.RegularExpressions.Regex.Match(match.Value, @"(?is)\bstyle=(['""]?)(?<style>[^'"">]+)\1");
                 if (styleMatch.Success)
                 {
@@ -2233,24 +2233,24 @@ namespace Nature
                     {
                         string heightSetting = @"height[\s]*=[\s]*[^\s]*";
                         string widthSetting = @"width[\s]*=[\s]*[^\s]*";
-                        value = System.Text.RegularExpressions.Regex.Replace(value, heightSetting, string.Empty);
-                        value = System.Text.RegularExpressions.Regex.Replace(value, widthSetting, string.Empty);
-                        value2 = value.Substring(0, 4);
-                        value2 += " width= " + wstyle.Trim().Replace("px", "") + " ";
-                        value2 += value.Substring(4);
-                        value2 += " height= " + hstyle.Trim().Replace("px", "") + " ";
+                        imgTag = System.Text.RegularExpressions.Regex.Replace(imgTag, heightSetting, string.Empty);
+                        imgTag = System.Text.RegularExpressions.Regex.Replace(imgTag, widthSetting, string.Empty);
+                        sizedImgTag = imgTag.Substring(0, 4);
+                        sizedImgTag += " width= " + wstyle.Trim().Replace("px", "") + " ";
+                        sizedImgTag += imgTag.Substring(4);
+                        sizedImgTag += " height= " + hstyle.Trim().Replace("px", "") + " ";
                     }
                     else
                     {
-                        value2 = value;
+                        sizedImgTag = imgTag;
                     }
 
-                    sb.Append(value2);
+                    sb.Append(sizedImgTag);
 
                 }
                 else
                 {
-                    sb.Append(value);
+                    sb.Append(imgTag);
                 }
 
                 if (match.NextMatch().Success)
@@ -2808,13 +2808,13 @@ namespace Nature
         {
             string paperProblemsXml = BLL.CacheManager.GetCache_PaperProblemsXML(paperID);
 
-            XmlDocument xmldoc1 = new XmlDocument();
+            XmlDocument problemsDoc = new XmlDocument();
             // With no resolver, no external DTD or entity is fetched while parsing the stored XML.
-            xmldoc1.XmlResolver = null;
-            xmldoc1.LoadXml(paperProblemsXml);
-            XmlNode xn1 = xmldoc1.DocumentElement;
+            problemsDoc.XmlResolver = null;
+            problemsDoc.LoadXml(paperProblemsXml);
+            XmlNode rootNode = problemsDoc.DocumentElement;
             Dictionary<string, string> dic_Equations = new Dictionary<string, string>();
-            XmlNodeList equsnodelist = xmldoc1.DocumentElement.SelectNodes("//EQUS");
+            XmlNodeList equsnodelist = problemsDoc.DocumentElement.SelectNodes("//EQUS");
             foreach (XmlNode equsnode in equsnodelist)
             {
                 XmlNodeList childnodelist = equsnode.SelectNodes("EQU");
