@@ -44,8 +44,8 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
                 //编辑完成传来的试题结果
                 string paperResult = "[" + PaperInfo + "]";
                 //使用JsonTextParser类中的静态方法Parse来解析中间得到的字符串
-                JsonTextParser p = new JsonTextParser();
-                JsonArray c = (JsonArray)p.Parse(paperResult);
+                JsonTextParser parser = new JsonTextParser();
+                JsonArray problemArray = (JsonArray)parser.Parse(paperResult);
                 //遍历编辑完成传来的试题，存入list
                 JsonObject item;
                 //编辑完成传来的试题ID数组
@@ -55,9 +55,9 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
                 //编辑完成传来的试题分值数组
                 List<double> ProMark = new List<double>();
 
-                foreach (object obj in c.Items)
+                foreach (object entry in problemArray.Items)
                 {
-                    item = (JsonObject)obj;
+                    item = (JsonObject)entry;
                     ProID.Add(Convert.ToInt32(item.getAttribute("ID")));
                     ProIndex.Add(Convert.ToInt32(item.getAttribute("Index")));
                     ProMark.Add(Convert.ToDouble(item.getAttribute("Mark")));
@@ -530,11 +530,11 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
                 Designmodel.ContentsUsed = context.Session[SessionList.courseXML].ToString();
             if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == 1)
                 Designmodel.RulesUsed = GetRulesused(context);
-            else if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == 2)
+            else if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == (int)PAPERDESIGN.enumPaperType.按百分比式)
                 Designmodel.RulesUsed = GetRulesused2(context);
-            else if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == 5)
+            else if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == (int)PAPERDESIGN.enumPaperType.题型题量)
                 Designmodel.RulesUsed = context.Session["PA_DE_TypeSettings"].ToString();
-            else if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == 6)
+            else if (Convert.ToInt32(context.Session[SessionList.PA_DE_PaperType]) == (int)PAPERDESIGN.enumPaperType.章节题型)
                 Designmodel.RulesUsed = context.Session[SessionList.PA_DE_ContentTypeSettings].ToString();
         }
 
@@ -721,7 +721,7 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
         string contentIDs = Convert.ToString(context.Session["contentIDs_Modify5"]);
 
-        string[] details_1 = contentIDs.Split(',');
+        string[] contentIDArray = contentIDs.Split(',');
         StringBuilder sb = new StringBuilder();
         sb.Append("<DEFAULT>");
         sb.Append("<FEATURE ID=\"" + 1 + "\" VALUE=\"" + 1 + "\">");
@@ -741,9 +741,9 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
         }
         sb.Append("</FEATURE>");
         sb.Append("<SELECTCONTENTS>");
-        for (int j = 0; j < details_1.Length; j++)
+        for (int j = 0; j < contentIDArray.Length; j++)
         {
-            sb.Append("<SELCONTENT ID=\"" + details_1[j].ToString() + "\"/>");
+            sb.Append("<SELCONTENT ID=\"" + contentIDArray[j].ToString() + "\"/>");
         }
         sb.Append("</SELECTCONTENTS>");
         sb.Append("<TYPEPOINTS>");
@@ -858,7 +858,7 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
         XmlDocument xmldoc = new XmlDocument();
         //创建根节点
         xmldoc.LoadXml("<DEFAULT/>");
-        XmlElement root = (XmlElement)xmldoc.DocumentElement;
+        XmlElement root = xmldoc.DocumentElement;
         XmlElement item;
         XmlElement itemroot;
         //获取各特性的权重的值
@@ -875,11 +875,11 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
         string feaVlue = null;
 
-        foreach (string item1 in arrFeatureWeight)
+        foreach (string featurePair in arrFeatureWeight)
         {
-            intFeatureID = item1.Split(':')[0].Replace("\"", "");
+            intFeatureID = featurePair.Split(':')[0].Replace("\"", "");
 
-            feaVlue = item1.Split(':')[1].Replace("\"", "");
+            feaVlue = featurePair.Split(':')[1].Replace("\"", "");
 
             Featurevalues.Add(Convert.ToInt32(intFeatureID), feaVlue);
         }
@@ -898,11 +898,11 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
         string contentValue = null;
 
 
-        foreach (var item1 in arrContentWeight)
+        foreach (var contentPair in arrContentWeight)
         {
-            contentID = item1.Split(':')[0].Replace("\"", "");
+            contentID = contentPair.Split(':')[0].Replace("\"", "");
 
-            contentValue = item1.Split(':')[1].Replace("\"", "");
+            contentValue = contentPair.Split(':')[1].Replace("\"", "");
 
             contentValues.Add(Convert.ToInt32(contentID), (Convert.ToDouble(contentValue) / 100).ToString());
 
@@ -1006,10 +1006,10 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
     }
 
-    private string BuildPaperProblems(HttpContext context, string result, int subID, DataTable selProblem, DataTable selProblemGroup, List<int> problemIDs)
+    private string BuildPaperProblems(HttpContext context, string paperInfo, int subID, DataTable selProblem, DataTable selProblemGroup, List<int> problemIDs)
     {
         //在页面上编辑排序和分值完成需要保存的试卷结果
-        string paperResult = "[" + result + "]";
+        string paperResult = "[" + paperInfo + "]";
 
         //存于有序的结果集
         Dictionary<int, double> markArr = new Dictionary<int, double>();
@@ -1017,16 +1017,16 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
 
         //使用JsonTextParser类中的静态方法Parse来解析中间得到的字符串
-        JsonTextParser p = new JsonTextParser();
-        JsonArray c = (JsonArray)p.Parse(paperResult);
+        JsonTextParser parser = new JsonTextParser();
+        JsonArray problemArray = (JsonArray)parser.Parse(paperResult);
         //遍历编辑完成传来的试题Id，分值，排序存入数组中
         JsonObject item;
 
         string IDs = null;
 
-        foreach (object obj in c.Items)
+        foreach (object entry in problemArray.Items)
         {
-            item = (JsonObject)obj;
+            item = (JsonObject)entry;
             markArr.Add(Convert.ToInt32(item.getAttribute("ID")), Convert.ToDouble(item.getAttribute("Mark")));
             indexArr.Add(Convert.ToInt32(item.getAttribute("ID")), Convert.ToInt32(item.getAttribute("Index")));
             IDs = IDs + item.getAttribute("ID").ToString() + ",";
@@ -1091,10 +1091,10 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
     /// <returns></returns>
     private XmlElement FormXMLForPaper(int groupid, string preamble, string problemHierarchy)
     {
-        XmlDocument doc1 = new XmlDocument();
-        XmlDocument doc2 = new XmlDocument();
-        XmlDocument doc3 = new XmlDocument();
-        XmlElement paGroup = doc1.CreateElement("GROUP");
+        XmlDocument paperDoc = new XmlDocument();
+        XmlDocument preambleDoc = new XmlDocument();
+        XmlDocument hierarchyDoc = new XmlDocument();
+        XmlElement paGroup = paperDoc.CreateElement("GROUP");
         paGroup.SetAttribute("ID", groupid.ToString());
         //处理Preamble的XML
         if (preamble.StartsWith("{"))
@@ -1102,17 +1102,17 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
             //CK格式数据
             preamble = PROBLEMBuilder.GetProblemXML(preamble);
         }
-        doc2.LoadXml(preamble);
-        XmlElement root = doc2.DocumentElement;
-        XmlNode xmlPream = doc1.AppendChild(doc1.ImportNode(root, true));
+        preambleDoc.LoadXml(preamble);
+        XmlElement root = preambleDoc.DocumentElement;
+        XmlNode xmlPream = paperDoc.AppendChild(paperDoc.ImportNode(root, true));
         paGroup.AppendChild(xmlPream);
 
         //处理题干层级次序的信息
         if (!String.IsNullOrEmpty(problemHierarchy))
         {
-            doc3.LoadXml(problemHierarchy);
-            XmlElement feaRoot = doc3.DocumentElement;
-            XmlNode xmlfeatures = doc1.AppendChild(doc1.ImportNode(feaRoot, true));
+            hierarchyDoc.LoadXml(problemHierarchy);
+            XmlElement feaRoot = hierarchyDoc.DocumentElement;
+            XmlNode xmlfeatures = paperDoc.AppendChild(paperDoc.ImportNode(feaRoot, true));
             paGroup.AppendChild(xmlfeatures);
         }
 
@@ -1134,16 +1134,16 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
     /// <returns></returns>
     private XmlElement FormDetailsXML(string details, int problemid, double mark, int index, int problemGoupid, string ExtValue,int feaID)
     {
-        XmlDocument doc1 = new XmlDocument();
-        XmlDocument doc2 = new XmlDocument();
+        XmlDocument paperDoc = new XmlDocument();
+        XmlDocument problemDoc = new XmlDocument();
 
         if (details.StartsWith("{"))
         {
             details = Nature.BLL.PROBLEMBuilder.GetProblemXML(details);
         }
-        doc2.LoadXml(details);
+        problemDoc.LoadXml(details);
         
-        XmlElement root = doc2.DocumentElement;
+        XmlElement root = problemDoc.DocumentElement;
 
         root.SetAttribute("ID", problemid.ToString());
         root.SetAttribute("MARK", mark.ToString());
@@ -1163,9 +1163,9 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
             extDoc.LoadXml(fp_temp.ExtProperties);
 
-            doc2.DocumentElement.AppendChild(doc2.ImportNode(extDoc.DocumentElement, true));
+            problemDoc.DocumentElement.AppendChild(problemDoc.ImportNode(extDoc.DocumentElement, true));
 
-            extNode = (XmlElement)doc2.DocumentElement.SelectSingleNode("//EXT");
+            extNode = (XmlElement)problemDoc.DocumentElement.SelectSingleNode("//EXT");
 
             extNode.SetAttribute("FeaturePartitionID", feaID.ToString());
 
@@ -1196,7 +1196,7 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
             }
         }
 
-        return doc2.DocumentElement;
+        return problemDoc.DocumentElement;
     }
 
     /// <summary>
@@ -1206,7 +1206,7 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
     /// <returns></returns>
     private Dictionary<int, string> getExtsWithProblemIDs(string aProblemIDs,int SubjectID)
     {
-        Dictionary<int, string> ret = new Dictionary<int, string>();
+        Dictionary<int, string> extsByProblemID = new Dictionary<int, string>();
 
         Dictionary<int, string> all = FEATUREPARTITIONManager.GetExtByFeaID();
 
@@ -1216,17 +1216,17 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
         foreach (KeyValuePair<int, int> item in marFeaturePartitionDic)
         {
-            if (!ret.ContainsKey(item.Key))
+            if (!extsByProblemID.ContainsKey(item.Key))
             {
                 ext = null;
                 if (all.TryGetValue(item.Value, out ext))
                 {
-                    ret.Add(item.Key, ext);
+                    extsByProblemID.Add(item.Key, ext);
                 }
             }
         }
 
-        return ret;
+        return extsByProblemID;
     }
 
     //编辑session
@@ -1247,11 +1247,11 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
         selProblems.DefaultView.Sort = "Index ASC";
 
-        DataTable dt2 = selProblems.DefaultView.ToTable();
+        DataTable sortedProblems = selProblems.DefaultView.ToTable();
 
-        dt2.PrimaryKey = new DataColumn[] { dt2.Columns["ProblemID"] };
+        sortedProblems.PrimaryKey = new DataColumn[] { sortedProblems.Columns["ProblemID"] };
 
-        return dt2;
+        return sortedProblems;
     }
 
 
