@@ -57,7 +57,7 @@ public class ExamClientService : System.Web.Services.WebService {
         else {
             USERINFO user = LoginChecker.GetInstance().CheckLogin(pUserName.Trim(), pPwd.Trim());
 
-            JsonObject obj = new JsonObject();
+            JsonObject loginResult = new JsonObject();
 
             if (user != null)
             {
@@ -65,23 +65,23 @@ public class ExamClientService : System.Web.Services.WebService {
                 {
 
                     //jsonData
-                    obj.setAttribute("isValid", true);
-                    obj.setAttribute("isValid", true);
-                    obj.setAttribute("sex", "");
-                    obj.setAttribute("userID", user.UserID.ToString());
-                    obj.setAttribute("userName", user.Name);
+                    loginResult.setAttribute("isValid", true);
+                    loginResult.setAttribute("isValid", true);
+                    loginResult.setAttribute("sex", "");
+                    loginResult.setAttribute("userID", user.UserID.ToString());
+                    loginResult.setAttribute("userName", user.Name);
                     List<int> groups = GROUPUSERManager.GetGroupsByUserID(user.UserID);
                     string groupNames = GROUPINFOManager.GetGroupNamesByUserID(user.UserID);
-                    obj.setAttribute("groupName", groupNames);
-                    obj.setAttribute("message", "登陆成功");
-                    obj.setAttribute("trueName", user.ChineseName);
-                    obj.setAttribute("userPhoto", "");
+                    loginResult.setAttribute("groupName", groupNames);
+                    loginResult.setAttribute("message", "登陆成功");
+                    loginResult.setAttribute("trueName", user.ChineseName);
+                    loginResult.setAttribute("userPhoto", "");
                     //生成token
                     JWTToken tk = new JWTToken();
                     string token = tk.CreateToken(user.UserID, user.Name);
                    
-                    obj.setAttribute("oauth", token);
-                    obj.setAttribute("loginCode", user.UserCode);
+                    loginResult.setAttribute("oauth", token);
+                    loginResult.setAttribute("loginCode", user.UserCode);
 
                     Application.Lock();
                     try
@@ -126,7 +126,7 @@ public class ExamClientService : System.Web.Services.WebService {
                         Application.UnLock();
                     }
                        
-                    obj.setAttribute("token", token);
+                    loginResult.setAttribute("token", token);
                     USERManager.ModifyLoginPosition(user.UserID, HttpContext.Current.Request.UserHostAddress);
                     Session[SessionList.Practice_LoginUserID] = user.UserID;
                 }
@@ -134,20 +134,20 @@ public class ExamClientService : System.Web.Services.WebService {
                 {
                     //jsonData
                     
-                    obj.setAttribute("isValid", false);
-                    obj.setAttribute("message", "没有相关的考试权限！");
+                    loginResult.setAttribute("isValid", false);
+                    loginResult.setAttribute("message", "没有相关的考试权限！");
                 }
             }
             else 
             {
                 //jsonData
-                obj.setAttribute("isValid", false);
-                obj.setAttribute("message", "用户名或密码错误！");
+                loginResult.setAttribute("isValid", false);
+                loginResult.setAttribute("message", "用户名或密码错误！");
                 Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.FATAL, "ValidateStudent", string.Format("用户名[{0}]或密码错误", pUserName));
 
             }
            
-            return obj.ToString();
+            return loginResult.ToString();
         }
 
 
@@ -165,15 +165,15 @@ public class ExamClientService : System.Web.Services.WebService {
     public string CheckNewClient(string curVersion)
     {
         //retjsonData
-        JsonObject ret = new JsonObject();
+        JsonObject versionInfo = new JsonObject();
         string serverVersion = ConfigManager.GetConfig("ExamClientVersion");
         if(string.IsNullOrEmpty(serverVersion))
         {
             serverVersion = "2.5";
         }
-        ret.setAttribute("Version", serverVersion);
-        ret.setAttribute("UpdateUrl", "Components/PatchClient.exe");//备用
-        return ret.ToString();
+        versionInfo.setAttribute("Version", serverVersion);
+        versionInfo.setAttribute("UpdateUrl", "Components/PatchClient.exe");//备用
+        return versionInfo.ToString();
     }
 
     [WebMethod(EnableSession = true)]
@@ -217,7 +217,7 @@ public class ExamClientService : System.Web.Services.WebService {
             if (null != user)
             {
                 List<int> roles = USERROLEManager.GetRoles(user.UserID);
-                if (roles.Contains(0) || arrange.AdminUserID == user.UserID)
+                if (roles.Contains((int)FixedRole.Administrator) || arrange.AdminUserID == user.UserID)
                 {
                     return "{\"success\":true}";
                 }
@@ -256,7 +256,7 @@ public class ExamClientService : System.Web.Services.WebService {
                 else
                 {
                     List<int> roles = USERROLEManager.GetRoles(user.UserID);
-                    if (roles.Contains(0))
+                    if (roles.Contains((int)FixedRole.Administrator))
                     {
                         return "{\"isValid\":true}";
                     }
@@ -322,19 +322,19 @@ public class ExamClientService : System.Web.Services.WebService {
             if (userID > 0)
             {
                 //retjsonData
-                JsonObject ret = ExamJsonService.GetExamSettingsByArrangeID(arrangeID);
+                JsonObject examSettings = ExamJsonService.GetExamSettingsByArrangeID(arrangeID);
 
                 int loginTimes = ExamControlManager.UpdateStudentLoginInfo(arrangeID, userID, HttpContext.Current.Request.UserHostAddress, position, clientVer);
-                ret.setAttribute("loginTimes", loginTimes);
+                examSettings.setAttribute("loginTimes", loginTimes);
 
-                if (Convert.ToInt32(ret.getAttribute("bindingIPType")) == 0)
+                if (Convert.ToInt32(examSettings.getAttribute("bindingIPType")) == 0)
                 {
-                    ret.setAttribute("position", TestPaperStudents.GetSudentPosition(arrangeID, userID));
+                    examSettings.setAttribute("position", TestPaperStudents.GetSudentPosition(arrangeID, userID));
                 }
 
                 //消耗的附加时间
                 int addTime = ExamControlManager.GetTotalAddTimeByStudentID(arrangeID, userID);
-                ret.setAttribute("totalUsedAddTime", addTime);
+                examSettings.setAttribute("totalUsedAddTime", addTime);
 
                 //是否非法登录
                 List<ExamMessage> a = ExamControlManager.GetExamMessageByStudentID(arrangeID, userID, ExamLog.EnumType.IllegalEnterExam);
@@ -352,12 +352,12 @@ public class ExamClientService : System.Web.Services.WebService {
                         reason += ex.Message + "\n";
                     }
 
-                    ret.setAttribute("IllegalEnterExam", true);
-                    ret.setAttribute("IllegalEnterExamReason", reason);
+                    examSettings.setAttribute("IllegalEnterExam", true);
+                    examSettings.setAttribute("IllegalEnterExamReason", reason);
                 }
                 else
                 {
-                    ret.setAttribute("IllegalEnterExam", false);
+                    examSettings.setAttribute("IllegalEnterExam", false);
                 }
 
                 //更新session里面的数据
@@ -378,7 +378,7 @@ public class ExamClientService : System.Web.Services.WebService {
 
                 Dictionary<int, AnswerCache> answers = CacheManager.GetCache_AnswerSheet(paperID, userID);
 
-                return ret.ToString();
+                return examSettings.ToString();
             }
             else
             {
@@ -579,40 +579,40 @@ public class ExamClientService : System.Web.Services.WebService {
 
                 int oldmarked = answerCache.Marked;
 
-                string newValue = ((JsonObject)json).getAttribute("ANSWER").ToString();
-                string marked = ((JsonObject)json).getAttribute("MARKED").ToString();
+                string newValue = json.getAttribute("ANSWER").ToString();
+                string marked = json.getAttribute("MARKED").ToString();
 
-                int md = Convert.ToInt32(marked);
-                answerCache.Marked = md;
+                int markedValue = Convert.ToInt32(marked);
+                answerCache.Marked = markedValue;
 
                 TimeSpan ts = DateTime.Now - (DateTime)Session["Test_LastTime"];
                 answerCache.Timespend += (int)ts.TotalSeconds;
                 Session["Test_LastTime"] = DateTime.Now;
 
-                if (type == 2 || type == 4 || type == 5)
+                if (type == (int)QuestionType.TrueOrFalse || type == (int)QuestionType.MultipleChoice || type == (int)QuestionType.MultipleCorrection)
                 {
                     string old = answers[problemid].Value;
                     value = newValue;
                     answerCache.Value = value;
-                    isdirty = (oldmarked != md || old != value);
+                    isdirty = (oldmarked != markedValue || old != value);
                 }
-                else if (type == 3)
+                else if (type == (int)QuestionType.FillBlank)
                 {
                     string old = answers[problemid].ValueText;
                     value = newValue;
                     answerCache.ValueText = value;
-                    isdirty = oldmarked != md || old != value;
+                    isdirty = oldmarked != markedValue || old != value;
                 }
-                else if (type == 8 || type == 9)
+                else if (type == (int)QuestionType.Diagram || type == (int)QuestionType.CompletionOfTheProgram)
                 {
                     XmlDocument answerDoc = new XmlDocument();
                     answerDoc.LoadXml("<ANSWER><MAIN></MAIN><SUBS /></ANSWER>");
                     answerDoc.DocumentElement.SelectSingleNode("MAIN").RemoveAll();
                     answerDoc.DocumentElement.SelectSingleNode("MAIN").AppendChild(answerDoc.CreateCDataSection(newValue));
 
-                    if (((JsonObject)json).ContainsKey("ATTACHMENTS"))
+                    if (json.ContainsKey("ATTACHMENTS"))
                     {
-                        string attachments = ((JsonObject)json).getAttribute("ATTACHMENTS").ToString();
+                        string attachments = json.getAttribute("ATTACHMENTS").ToString();
                         if (!string.IsNullOrEmpty(attachments))
                         {
                             XmlDocument docAttach = new XmlDocument();
@@ -628,9 +628,9 @@ public class ExamClientService : System.Web.Services.WebService {
 
                     }
 
-                    if (((JsonObject)json).ContainsKey("RULES"))
+                    if (json.ContainsKey("RULES"))
                     {
-                        string rules = ((JsonObject)json).getAttribute("RULES").ToString();
+                        string rules = json.getAttribute("RULES").ToString();
                         if (!string.IsNullOrEmpty(rules))
                         {
                             XmlDocument docStartClassRule = new XmlDocument();
@@ -652,7 +652,7 @@ public class ExamClientService : System.Web.Services.WebService {
                     string old = answers[problemid].ValueText;
                     value = newValue;
                     answerCache.ValueText = value;
-                    isdirty = oldmarked != md || old != value;
+                    isdirty = oldmarked != markedValue || old != value;
                     
                 }
 
@@ -676,8 +676,8 @@ public class ExamClientService : System.Web.Services.WebService {
                 }
 
                 //计算已经作答的时间
-                TimeSpan tssss = DateTime.Now - (DateTime)Session["Test_BeginTime"];
-                int timeSpell = Convert.ToInt32(Session["Test_TimeSpell"]) + (int)tssss.TotalSeconds;
+                TimeSpan elapsed = DateTime.Now - (DateTime)Session["Test_BeginTime"];
+                int timeSpell = Convert.ToInt32(Session["Test_TimeSpell"]) + (int)elapsed.TotalSeconds;
 
 
                 bool needSync = false;
@@ -690,12 +690,12 @@ public class ExamClientService : System.Web.Services.WebService {
 
                 if (needSync)
                 {
-                    int cc = 0;
+                    int answeredCount = 0;
                     foreach (AnswerCache ac in answers.Values)
                     {
                         if (!string.IsNullOrEmpty(ac.Value) || !string.IsNullOrEmpty(ac.ValueText))
                         {
-                            cc++;
+                            answeredCount++;
                         }
                     }
 
@@ -704,7 +704,7 @@ public class ExamClientService : System.Web.Services.WebService {
                     Session["Test_LastSaveTime"] = DateTime.Now;
 
                     //异步线程 更新状态
-                    TestController.UpdateStudentState(paperID,arrangeID,userID, cc, timeSpell, needSync);
+                    TestController.UpdateStudentState(paperID,arrangeID,userID, answeredCount, timeSpell, needSync);
                 }
 
                 return JsonUtil.JSONTRUE;
@@ -794,16 +794,16 @@ public class ExamClientService : System.Web.Services.WebService {
                         string value = string.Empty;
                         answerCache.Timespend = Convert.ToInt32(itemObj.getAttribute("timespend"));
 
-                        if (type == 2 || type == 4 || type == 5)
+                        if (type == (int)QuestionType.TrueOrFalse || type == (int)QuestionType.MultipleChoice || type == (int)QuestionType.MultipleCorrection)
                         {
                             string old = answers[problemid].Value;
                             answerCache.Value = newValue;
                         }
-                        else if (type == 3)
+                        else if (type == (int)QuestionType.FillBlank)
                         {
                             answerCache.ValueText = newValue;
                         }
-                        else if (type == 8 || type == 9)
+                        else if (type == (int)QuestionType.Diagram || type == (int)QuestionType.CompletionOfTheProgram)
                         {
                             string rules = string.Empty;
                             string attachments = string.Empty;
@@ -895,8 +895,8 @@ public class ExamClientService : System.Web.Services.WebService {
                         Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.FATAL, "输出Test_TimeSpell", Convert.ToString(Session["Test_TimeSpell"]));
                         Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.FATAL, "输出Test_LastSaveTime", Convert.ToString(Session["Test_LastSaveTime"]));
                         Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.FATAL, "SessionID", Session.SessionID);
-                        TimeSpan tssss = DateTime.Now - (DateTime)Session["Test_BeginTime"];
-                        int timeSpell =Convert.ToInt32(Session["Test_TimeSpell"]) + (int)tssss.TotalSeconds;
+                        TimeSpan elapsed = DateTime.Now - (DateTime)Session["Test_BeginTime"];
+                        int timeSpell =Convert.ToInt32(Session["Test_TimeSpell"]) + (int)elapsed.TotalSeconds;
 
                         bool needSync = true;
                         if (null == Session["Test_LastSaveTime"])
@@ -906,12 +906,12 @@ public class ExamClientService : System.Web.Services.WebService {
 
                         if (needSync)
                         {
-                            int cc = 0;
+                            int answeredCount = 0;
                             foreach (AnswerCache ac in answers.Values)
                             {
                                 if (!string.IsNullOrEmpty(ac.Value) || !string.IsNullOrEmpty(ac.ValueText))
                                 {
-                                    cc++;
+                                    answeredCount++;
                                 }
                             }
 
@@ -919,7 +919,7 @@ public class ExamClientService : System.Web.Services.WebService {
                             Session["Test_LastSaveTime"] = DateTime.Now;
 
                             //异步线程 更新状态
-                           TestController.UpdateStudentState(paperID, arrangeID, userID, cc, timeSpell, needSync);
+                           TestController.UpdateStudentState(paperID, arrangeID, userID, answeredCount, timeSpell, needSync);
                         }
                     }
                 }
@@ -1059,23 +1059,23 @@ public class ExamClientService : System.Web.Services.WebService {
 
                     int right = 0;
                     int scored = 0;
-                    double s = 0;
+                    double problemScore = 0;
                     try
                     {
                         right = Convert.ToInt32(ele["RESULT"].GetAttribute("RIGHT"));
                         scored = Convert.ToInt32(ele["RESULT"].GetAttribute("SCORED"));
-                        s = Convert.ToDouble(ele["RESULT"].GetAttribute("SCORE"));
+                        problemScore = Convert.ToDouble(ele["RESULT"].GetAttribute("SCORE"));
                     }
                     catch
                     { }
 
-                    answers[pid].Score = s;
+                    answers[pid].Score = problemScore;
                     answers[pid].Right = right;
                     answers[pid].Scored = scored;
                     answers[pid].IsSaved = false;
 
-                    isright &= s == 1;
-                    score += s;
+                    isright &= problemScore == 1;
+                    score += problemScore;
                 }
 
                 AnswerSheetManager.SaveAnswers(answers);
@@ -1118,7 +1118,7 @@ public class ExamClientService : System.Web.Services.WebService {
         {
             int userID = user.UserID;
 
-            Dictionary<string, string> j = TestController.CommitTest2(paperID, arrangeID, userID, commitType, string.Empty);
+            Dictionary<string, string> commitResult = TestController.CommitTest2(paperID, arrangeID, userID, commitType, string.Empty);
 
             return JsonUtil.JSONTRUE;
         }
@@ -1225,7 +1225,7 @@ public class ExamClientService : System.Web.Services.WebService {
 
 
             }
-            double ts = Convert.ToDouble(json.getAttribute("totalGetScore"));
+            double totalGetScore = Convert.ToDouble(json.getAttribute("totalGetScore"));
 
             TestController.CommitTestClient(paperID, arrangeID, userID,  commitType, string.Empty);
 
@@ -1280,8 +1280,8 @@ public class ExamClientService : System.Web.Services.WebService {
             {
                 int addTimeSum = 0;
                 string msgStr = string.Empty;
-                List<ExamMessage> l = ExamControlManager.GetExamMessageByStudentID(arrangeID, userID);
-                foreach (ExamMessage em in l)
+                List<ExamMessage> messages = ExamControlManager.GetExamMessageByStudentID(arrangeID, userID);
+                foreach (ExamMessage em in messages)
                 {
                     if (em.Type.Equals(ExamLog.EnumType.Backup.ToString()))
                     {
@@ -1420,9 +1420,9 @@ public class ExamClientService : System.Web.Services.WebService {
         }
         else
         {
-            int pid = FEATUREPARTITIONManager.GetFeaturepartitionByProID(pProblemID).FeaturepartitionID;
-            string pName = FEATUREPARTITIONManager.GetFeaturePartitons(pid).Name;
-            return "{\"partitionID\":" + pid + ",\"partitionName\":\"" + pName + "\"}";
+            int partitionID = FEATUREPARTITIONManager.GetFeaturepartitionByProID(pProblemID).FeaturepartitionID;
+            string partitionName = FEATUREPARTITIONManager.GetFeaturePartitons(partitionID).Name;
+            return "{\"partitionID\":" + partitionID + ",\"partitionName\":\"" + partitionName + "\"}";
             
         }
     }
@@ -1442,8 +1442,8 @@ public class ExamClientService : System.Web.Services.WebService {
             }
             //更新状态
             TestController controller = new TestController();
-            bool r = TestController.InitTest(paperID, testArrangeID);
-            if (!r)
+            bool initialized = TestController.InitTest(paperID, testArrangeID);
+            if (!initialized)
             {
                 return false;
             }
@@ -1637,8 +1637,8 @@ public class ExamClientService : System.Web.Services.WebService {
                 problemJson.setAttribute("problemid", problem.Problemid);
                 problemJson.setAttribute("problemgroupid", problem.Problemgroupid);
 
-                FEATUREPARTITION p = GetPartition(partitions, partitionIDDict[problem.Problemid]);
-                problemJson.setAttribute("partitionid", p.FeaturepartitionID);
+                FEATUREPARTITION partition = GetPartition(partitions, partitionIDDict[problem.Problemid]);
+                problemJson.setAttribute("partitionid", partition.FeaturepartitionID);
                 problemJson.setAttribute("mark", markDict[problem.Problemid]);
 
                 problemJson.setAttribute("details", problem.Details);
@@ -1647,13 +1647,13 @@ public class ExamClientService : System.Web.Services.WebService {
                 problemJsonAry.Add(problemJson);
 
                 //分数区间对象
-                if (!partitionJsonDict.ContainsKey(p.FeaturepartitionID))
+                if (!partitionJsonDict.ContainsKey(partition.FeaturepartitionID))
                 {
                     JsonObject partitionJson = new JsonObject();
-                    partitionJson.setAttribute("partitionid", p.FeaturepartitionID);
-                    partitionJson.setAttribute("name", p.Name);
-                    partitionJson.setAttribute("ext", p.ExtProperties);
-                    partitionJsonDict.Add(p.FeaturepartitionID, partitionJson);
+                    partitionJson.setAttribute("partitionid", partition.FeaturepartitionID);
+                    partitionJson.setAttribute("name", partition.Name);
+                    partitionJson.setAttribute("ext", partition.ExtProperties);
+                    partitionJsonDict.Add(partition.FeaturepartitionID, partitionJson);
                 }
 
                 //问题组对象 排除
@@ -1665,30 +1665,30 @@ public class ExamClientService : System.Web.Services.WebService {
             }
 
             retJsonData.setAttribute("problems", problemJsonAry.ToArray());
-            JsonObject[] d = new JsonObject[groupJsonDict.Values.Count];
-            groupJsonDict.Values.CopyTo(d, 0);
-            retJsonData.setAttribute("groups", d);
-            JsonObject[] e = new JsonObject[partitionJsonDict.Values.Count];
-            partitionJsonDict.Values.CopyTo(e, 0);
-            retJsonData.setAttribute("partitions", e);
+            JsonObject[] groupArray = new JsonObject[groupJsonDict.Values.Count];
+            groupJsonDict.Values.CopyTo(groupArray, 0);
+            retJsonData.setAttribute("groups", groupArray);
+            JsonObject[] partitionArray = new JsonObject[partitionJsonDict.Values.Count];
+            partitionJsonDict.Values.CopyTo(partitionArray, 0);
+            retJsonData.setAttribute("partitions", partitionArray);
 
 
             //已经完成的问题判断数据库是否包含答案记录
-            List<PracticeResult> b = PracticeResultManager.GetPracticeResultsByPracticeID(practiceID);
-            List<JsonObject> d2 = new List<JsonObject>();
-            foreach (PracticeResult result in b)
+            List<PracticeResult> practiceResults = PracticeResultManager.GetPracticeResultsByPracticeID(practiceID);
+            List<JsonObject> answerList = new List<JsonObject>();
+            foreach (PracticeResult result in practiceResults)
             {
-                JsonObject j = new JsonObject();
+                JsonObject answerJson = new JsonObject();
 
-                j.setAttribute("problemid", result.ProblemID);
-                j.setAttribute("result", result.Result);
-                j.setAttribute("fullscore", result.FullScore);
-                j.setAttribute("getscore", result.Score);
-                j.setAttribute("scored", result.Scored);
-                j.setAttribute("timespend", result.TimeSpend);
-                d2.Add(j);
+                answerJson.setAttribute("problemid", result.ProblemID);
+                answerJson.setAttribute("result", result.Result);
+                answerJson.setAttribute("fullscore", result.FullScore);
+                answerJson.setAttribute("getscore", result.Score);
+                answerJson.setAttribute("scored", result.Scored);
+                answerJson.setAttribute("timespend", result.TimeSpend);
+                answerList.Add(answerJson);
             }
-            retJsonData.setAttribute("answers", d2.ToArray());
+            retJsonData.setAttribute("answers", answerList.ToArray());
 
 
             retJsonData.setAttribute("success", true);
@@ -1708,27 +1708,27 @@ public class ExamClientService : System.Web.Services.WebService {
         try
         {
             JsonObject json = JsonTextParser.ParseText(answers) as JsonObject;
-            JsonArray d = json.getAttribute("data") as JsonArray;
-            foreach (Object item in d.Items)
+            JsonArray answerItems = json.getAttribute("data") as JsonArray;
+            foreach (Object item in answerItems.Items)
             {
                 JsonObject jsitem = (JsonObject)item;
                 int pid = Convert.ToInt32(jsitem.getAttribute("problemid"));
-                double s = Convert.ToDouble(jsitem.getAttribute("score"));
+                double score = Convert.ToDouble(jsitem.getAttribute("score"));
                 bool scored = Convert.ToBoolean(jsitem.getAttribute("scored"));
                 string value = string.Empty;
                 string rules = string.Empty;
                 string attachments = string.Empty;
                 if (jsitem.ContainsKey("answer"))
                 {
-                    value = ((JsonObject)jsitem).getAttribute("answer").ToString();
+                    value = jsitem.getAttribute("answer").ToString();
                 }
                 if (jsitem.ContainsKey("rules"))
                 {
-                    rules = ((JsonObject)jsitem).getAttribute("rules").ToString();
+                    rules = jsitem.getAttribute("rules").ToString();
                 }
                 if (jsitem.ContainsKey("attachments"))
                 {
-                    attachments = ((JsonObject)jsitem).getAttribute("attachments").ToString();
+                    attachments = jsitem.getAttribute("attachments").ToString();
                 }
                 if (!string.IsNullOrEmpty(attachments) || !string.IsNullOrEmpty(rules))
                 {
@@ -1771,7 +1771,7 @@ public class ExamClientService : System.Web.Services.WebService {
                     value = docAnswer.OuterXml;
                 }
                 int timespend = Convert.ToInt32(jsitem.getAttribute("timespend"));
-                PracticeResultManager.UpdatePracticeResult(practiceID, pid, value, scored, s, false, timespend);
+                PracticeResultManager.UpdatePracticeResult(practiceID, pid, value, scored, score, false, timespend);
             }
 
             int during = 0;
