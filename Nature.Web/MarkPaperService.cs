@@ -43,18 +43,18 @@ public class MarkPaperService : System.Web.Services.WebService {
     public string getMarkPaperList(string paperName, string markStatu, int teachID)
     {
         List<Nature.Model.PAPER> paperList = PaperManager.getMarkPaper(paperName, markStatu, teachID);
-        PaperList pl = new PaperList();
-        foreach (PAPER p in paperList)
+        PaperList markPapers = new PaperList();
+        foreach (PAPER paper in paperList)
         {
-            pl.Paperlist.Add(p);
+            markPapers.Paperlist.Add(paper);
         }
 
         // 序列化试卷信息
-        XmlSerializer sr = new XmlSerializer(typeof(PaperList));
+        XmlSerializer serializer = new XmlSerializer(typeof(PaperList));
         StringBuilder sb = new StringBuilder();
-        StringWriter ss = new StringWriter(sb);
-        sr.Serialize(ss, pl);
-        ss.Close();
+        StringWriter writer = new StringWriter(sb);
+        serializer.Serialize(writer, markPapers);
+        writer.Close();
         return sb.ToString();
     }
 
@@ -62,51 +62,51 @@ public class MarkPaperService : System.Web.Services.WebService {
     public DataSet getMarkPaperTable(string paperName, string markStatu, int teachID)
     {
         DataTable dataTable = new DataTable("markPapers");
-        DataColumn dimColumn = new DataColumn("ID", typeof(Int32));
-        dataTable.Columns.Add(dimColumn);
-        DataColumn factColumn = new DataColumn("试卷名称", typeof(String));
-        dataTable.Columns.Add(factColumn);
-        DataColumn dim1Column = new DataColumn("所属专业", typeof(String));
-        dataTable.Columns.Add(dim1Column);
-        DataColumn dim2Column = new DataColumn("所属课程", typeof(String));
-        dataTable.Columns.Add(dim2Column);
-        DataColumn dim3Column = new DataColumn("批改状态", typeof(String));
-        dataTable.Columns.Add(dim3Column);
-        DataColumn dim4Column = new DataColumn("参考人数", typeof(String));
-        dataTable.Columns.Add(dim4Column);
+        DataColumn idColumn = new DataColumn("ID", typeof(Int32));
+        dataTable.Columns.Add(idColumn);
+        DataColumn nameColumn = new DataColumn("试卷名称", typeof(String));
+        dataTable.Columns.Add(nameColumn);
+        DataColumn subjectColumn = new DataColumn("所属专业", typeof(String));
+        dataTable.Columns.Add(subjectColumn);
+        DataColumn courseColumn = new DataColumn("所属课程", typeof(String));
+        dataTable.Columns.Add(courseColumn);
+        DataColumn markStatusColumn = new DataColumn("批改状态", typeof(String));
+        dataTable.Columns.Add(markStatusColumn);
+        DataColumn examineeCountColumn = new DataColumn("参考人数", typeof(String));
+        dataTable.Columns.Add(examineeCountColumn);
 
         List<Nature.Model.PAPER> paperList = PaperManager.getMarkPaper(paperName, markStatu, teachID);
 
         //获得课程信息
         List<COURSE> courseList = COURSEManager.GetAllCourses();
         Dictionary<int, string> dicCourse = new Dictionary<int, string>();
-        foreach (COURSE c in courseList)
+        foreach (COURSE course in courseList)
         {
-            dicCourse.Add(c.CourseID, c.Name);
+            dicCourse.Add(course.CourseID, course.Name);
         }
       
 
-        foreach (PAPER p in paperList)
+        foreach (PAPER paper in paperList)
         {
             DataRow dataRow = dataTable.NewRow();
-            dataRow["ID"] = p.PaperID;
-            dataRow["试卷名称"] = p.Name;
+            dataRow["ID"] = paper.PaperID;
+            dataRow["试卷名称"] = paper.Name;
             string[] strCourseID = null;
             string strCoursename = string.Empty;
-            if (p.PaperDesign.Subject == null)
+            if (paper.PaperDesign.Subject == null)
             {
                 dataRow["所属专业"] = "";
             }
             else
             {
-                dataRow["所属专业"] = p.PaperDesign.Subject.Name;
+                dataRow["所属专业"] = paper.PaperDesign.Subject.Name;
             }
-            if (string.IsNullOrEmpty(p.Description))
+            if (string.IsNullOrEmpty(paper.Description))
             {
             }
             else
             {
-                strCourseID = p.Description.Split(',');
+                strCourseID = paper.Description.Split(',');
                 for (int i = 0; i < strCourseID.Length; i++)
                 {
                     if (dicCourse.ContainsKey(Convert.ToInt32(strCourseID[i])))
@@ -120,15 +120,15 @@ public class MarkPaperService : System.Web.Services.WebService {
             }
 
             //根据考试状态，设置批改状态
-            Dictionary<string, Object> dic = BatcVolumeSetManager.GetPaperStateInfo(p.PaperID);
-            int int_testCount = (int)dic["TestCount"];
-            int int_studentCount = (int)dic["StudentCount"];
-            int int_answerCount = (int)dic["AnswerCount"];
-            int int_markCount = (int)dic["MarkCount"];
-            DateTime test_begintime = (DateTime)dic["TestBeginTime"];
-            DateTime test_endtime = (DateTime)dic["TestEndTime"];
-            int int_flag = (int)dic["BeginTestFlag"];
-            int int_already = (int)dic["AlreadyTest"];
+            Dictionary<string, Object> stateInfo = BatcVolumeSetManager.GetPaperStateInfo(paper.PaperID);
+            int int_testCount = (int)stateInfo["TestCount"];
+            int int_studentCount = (int)stateInfo["StudentCount"];
+            int int_answerCount = (int)stateInfo["AnswerCount"];
+            int int_markCount = (int)stateInfo["MarkCount"];
+            DateTime test_begintime = (DateTime)stateInfo["TestBeginTime"];
+            DateTime test_endtime = (DateTime)stateInfo["TestEndTime"];
+            int int_flag = (int)stateInfo["BeginTestFlag"];
+            int int_already = (int)stateInfo["AlreadyTest"];
             
             DateTime now = DateTime.Now;
             dataRow["参考人数"] = int_answerCount.ToString() + " / " + int_studentCount.ToString();
@@ -190,9 +190,9 @@ public class MarkPaperService : System.Web.Services.WebService {
             dataTable.Rows.Add(dataRow);
 
         }
-        DataSet da = new DataSet();
-        da.Tables.Add(dataTable);
-        return da;
+        DataSet dataSet = new DataSet();
+        dataSet.Tables.Add(dataTable);
+        return dataSet;
     }
 
     [WebMethod]
@@ -200,29 +200,29 @@ public class MarkPaperService : System.Web.Services.WebService {
     {       
         DataTable dataTable = new DataTable("MarkStudents");      
         dataTable = AnswerSheetManager.GetMarkStudents(paperID, studentName);
-        DataSet da = new DataSet();
-        da.Tables.Add(dataTable);
-        return da;       
+        DataSet dataSet = new DataSet();
+        dataSet.Tables.Add(dataTable);
+        return dataSet;       
     }
 
     [WebMethod]
     public DataSet getMarkProblems(int paperID, int curUserID)
     {
         DataTable dataTable = new DataTable("markProblems");
-        DataColumn dim = new DataColumn("题目ID", typeof(Int32));      
-        dataTable.Columns.Add(dim);
-        DataColumn fact = new DataColumn("题型", typeof(String));
-        dataTable.Columns.Add(fact);
-        DataColumn dim1 = new DataColumn("题目", typeof(String));
-        dataTable.Columns.Add(dim1);
-        DataColumn dim2 = new DataColumn("标准答案", typeof(String));
-        dataTable.Columns.Add(dim2);
-        DataColumn dim3 = new DataColumn("学生答案", typeof(String));
-        dataTable.Columns.Add(dim3);
-        DataColumn dim4 = new DataColumn("分值", typeof(String));
-        dataTable.Columns.Add(dim4);
-        DataColumn dim5 = new DataColumn("打分", typeof(String));
-        dataTable.Columns.Add(dim5);
+        DataColumn problemIDColumn = new DataColumn("题目ID", typeof(Int32));      
+        dataTable.Columns.Add(problemIDColumn);
+        DataColumn partitionColumn = new DataColumn("题型", typeof(String));
+        dataTable.Columns.Add(partitionColumn);
+        DataColumn problemColumn = new DataColumn("题目", typeof(String));
+        dataTable.Columns.Add(problemColumn);
+        DataColumn keyColumn = new DataColumn("标准答案", typeof(String));
+        dataTable.Columns.Add(keyColumn);
+        DataColumn answerColumn = new DataColumn("学生答案", typeof(String));
+        dataTable.Columns.Add(answerColumn);
+        DataColumn markColumn = new DataColumn("分值", typeof(String));
+        dataTable.Columns.Add(markColumn);
+        DataColumn scoreColumn = new DataColumn("打分", typeof(String));
+        dataTable.Columns.Add(scoreColumn);
 
         TestSetting testAttr = CacheManager.GetCache_TestSetting(paperID);
         string strPaperProblemsXML = string.Empty;
@@ -372,8 +372,8 @@ public class MarkPaperService : System.Web.Services.WebService {
 
         //获取最新的题目作答文件
         string curUserStuId = USERManager.GetUserById(curUserID).Name;
-        DateRecover dr = new DateRecover();
-        dr.RecoverExamData(paperID);
+        DateRecover recover = new DateRecover();
+        recover.RecoverExamData(paperID);
         Answersheet answersheet = PaperAnalyseManager.GetAnswer(paperID, curUserStuId);
 
         string sAnswer = answersheet.Results;
@@ -741,9 +741,9 @@ public class MarkPaperService : System.Web.Services.WebService {
                 }
                 else
                 {
-                    double result1 = Convert.ToDouble(dicResult[int_featurepartitionid]);
-                    double result2 = result1 + Convert.ToDouble(dataRow["打分"].ToString());
-                    dicResult[int_featurepartitionid] = result2.ToString();
+                    double partitionScore = Convert.ToDouble(dicResult[int_featurepartitionid]);
+                    double newPartitionScore = partitionScore + Convert.ToDouble(dataRow["打分"].ToString());
+                    dicResult[int_featurepartitionid] = newPartitionScore.ToString();
                 }
                 dataRow["题型"] = strPartitionname;
                 dataRow["题目"] = strOutText1;
@@ -754,41 +754,41 @@ public class MarkPaperService : System.Web.Services.WebService {
                 dataTable.Rows.Add(dataRow);
             }
         }
-        DataSet da = new DataSet();
-        da.Tables.Add(dataTable);      
+        DataSet dataSet = new DataSet();
+        dataSet.Tables.Add(dataTable);      
         Double zong = 0;
-        DataTable dt = new DataTable("PartitionScore");
-        DataRow datarow = dt.NewRow();
+        DataTable partitionScoreTable = new DataTable("PartitionScore");
+        DataRow partitionScoreRow = partitionScoreTable.NewRow();
         foreach (KeyValuePair<int, string> pair in dicResult)
         {
             int order = dicPartTitionOrder[pair.Key];
             string partionpartname = Nature.BLL.Num2Cn.ConvertToZhCN(order.ToString());
 
-            DataColumn factColumn = new DataColumn(partionpartname, typeof(String));
-            dt.Columns.Add(factColumn);
-            datarow[partionpartname] = pair.Value;
+            DataColumn orderColumn = new DataColumn(partionpartname, typeof(String));
+            partitionScoreTable.Columns.Add(orderColumn);
+            partitionScoreRow[partionpartname] = pair.Value;
             zong = zong + Convert.ToDouble(pair.Value);
         }
-        DataColumn factC = new DataColumn("总分", typeof(String));
-        dt.Columns.Add(factC);
-        datarow["总分"] = zong.ToString("0.00");
-        dt.Rows.Add(datarow);        
-        da.Tables.Add(dt);
-        return da;
+        DataColumn totalColumn = new DataColumn("总分", typeof(String));
+        partitionScoreTable.Columns.Add(totalColumn);
+        partitionScoreRow["总分"] = zong.ToString("0.00");
+        partitionScoreTable.Rows.Add(partitionScoreRow);        
+        dataSet.Tables.Add(partitionScoreTable);
+        return dataSet;
     }
 
     [WebMethod]
     public string getMarkPaperInfo(int paperID)
     {
-        DataTable da = ScoreAdminMessage.GetPaperStudentMesg(paperID);
-        string paperName = da.Rows[0]["name"].ToString();
-        int refcount = Convert.ToInt32(da.Rows[0]["refcount"]);
-        int truecount = Convert.ToInt32(da.Rows[0]["truecount"]);
-        int totalScore = Convert.ToInt32(da.Rows[0]["totalScore"]);
-        int passingscore = Convert.ToInt32(da.Rows[0]["passingscore"]);
-        int arrangecount = Convert.ToInt32(da.Rows[0]["arrangecount"]);
-        int timeallocated = Convert.ToInt32(da.Rows[0]["timeallocated"]);
-        int weight = Convert.ToInt32(da.Rows[0]["weight"]);
+        DataTable paperInfo = ScoreAdminMessage.GetPaperStudentMesg(paperID);
+        string paperName = paperInfo.Rows[0]["name"].ToString();
+        int refcount = Convert.ToInt32(paperInfo.Rows[0]["refcount"]);
+        int truecount = Convert.ToInt32(paperInfo.Rows[0]["truecount"]);
+        int totalScore = Convert.ToInt32(paperInfo.Rows[0]["totalScore"]);
+        int passingscore = Convert.ToInt32(paperInfo.Rows[0]["passingscore"]);
+        int arrangecount = Convert.ToInt32(paperInfo.Rows[0]["arrangecount"]);
+        int timeallocated = Convert.ToInt32(paperInfo.Rows[0]["timeallocated"]);
+        int weight = Convert.ToInt32(paperInfo.Rows[0]["weight"]);
         return paperName + "(总分：" + weight + " 及格分：" + passingscore + " 总人数：" + truecount +  " 批次数：" + arrangecount + ")";
  
     }
@@ -796,8 +796,7 @@ public class MarkPaperService : System.Web.Services.WebService {
     [WebMethod]
     public int GetStudentAnswerStatu(int paperID)
     {
-        var ret = PaperManager.GetStudentAnswerStatu(paperID);
-        return ret.NoPassed;
+        return PaperManager.GetStudentAnswerStatu(paperID).NoPassed;
     }
 
 
@@ -805,9 +804,9 @@ public class MarkPaperService : System.Web.Services.WebService {
     public DataSet GetStudentAnswerByPidandScored(int pPaperID)
     {
         DataTable dataTable = AnswerSheetManager.GetStudentAnswerByPidandScored(pPaperID, 0);
-        DataSet da = new DataSet();
-        da.Tables.Add(dataTable);
-        return da;
+        DataSet dataSet = new DataSet();
+        dataSet.Tables.Add(dataTable);
+        return dataSet;
     }
 
 
@@ -832,8 +831,8 @@ public class MarkPaperService : System.Web.Services.WebService {
             strscored = "-1";
             pValue = "0";
         }
-        string user = USERManager.GetUserById(pUserID).Name;       
-        Answersheet answersheet = PaperAnalyseManager.GetAnswer(pPaperID, user);
+        string studentName = USERManager.GetUserById(pUserID).Name;       
+        Answersheet answersheet = PaperAnalyseManager.GetAnswer(pPaperID, studentName);
         string sAnswer = answersheet.Results;
         XmlDocument docResult = new XmlDocument();
         docResult.LoadXml(sAnswer);
@@ -849,12 +848,12 @@ public class MarkPaperService : System.Web.Services.WebService {
 
         //确定学员是否审核通过
         bool studentPass = true;  //认为学生通过
-        int j = 1;
+        int problemNumber = 1;
         double zongfen = 0;
         XmlNode nroot = docResult.DocumentElement.SelectSingleNode("//PRESULT");
         foreach (XmlNode n in nroot.ChildNodes)
         {
-            if (j < nroot.ChildNodes.Count)
+            if (problemNumber < nroot.ChildNodes.Count)
             {
                 XmlElement xData = (XmlElement)n;
                 XmlElement eResult1 = (XmlElement)xData.SelectSingleNode("./RESULT");
@@ -869,11 +868,11 @@ public class MarkPaperService : System.Web.Services.WebService {
                 {
                     studentPass = false;
                 }
-                j++;
+                problemNumber++;
             }
         }
 
-        AnswerSheetManager.ModifyAnswerSheet(sAnswer, user, pPaperID, zongfen, studentPass);
+        AnswerSheetManager.ModifyAnswerSheet(sAnswer, studentName, pPaperID, zongfen, studentPass);
     }
 
     public void OutputAttachment(XmlNodeList nodes, List<string> fileList, string curPath)
