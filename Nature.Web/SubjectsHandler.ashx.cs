@@ -92,13 +92,13 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
         {
             // A group stands for a subject only when its Type is non-empty and its GroupCode
             // equals the SubjectCode. Find takes the first such group.
-            GROUPINFO g = all_groups.Find(o => !string.IsNullOrEmpty(o.Type) && o.GroupCode == subject.SubjectCode);
+            GROUPINFO subjectGroup = all_groups.Find(o => !string.IsNullOrEmpty(o.Type) && o.GroupCode == subject.SubjectCode);
 
-            if(g != null)
+            if(subjectGroup != null)
             {
                 // userInGroups keeps the order of the subject list, and LoadUserGroups builds the
                 // tree in that order.
-                userInGroups.Add(g);
+                userInGroups.Add(subjectGroup);
 
               
                 //课程数量 已发布课程数量 题目数量
@@ -118,7 +118,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
 
                  
 
-                userInGroupIDs.Add(g.GroupID);
+                userInGroupIDs.Add(subjectGroup.GroupID);
             }
             else
             {
@@ -131,10 +131,10 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
         List<JsonObject> treeList = new List<JsonObject>();
 
         //默认系统：逐级（一级/二级/三级/四级）显示，非默认系统级别较多显示受限
-        string wenjuanModel = ConfigManager.GetConfig("PluginName");
+        string pluginName = ConfigManager.GetConfig("PluginName");
         bool IsDefaultSystem = true;
         int i = 0;        
-        if ("QDQTPlugin".Equals(wenjuanModel))
+        if ("QDQTPlugin".Equals(pluginName))
         {
             // The tree is built only when PluginName is "QDQTPlugin". Otherwise treeList stays
             // empty.
@@ -176,7 +176,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
             }
 
             //ID 存在，系统管理员所在的组，展开该节点至底层组别
-            if (((object)item.getAttribute("id")).ToString() == Convert.ToString(Session["BranchGroupID"]))
+            if (item.getAttribute("id").ToString() == Convert.ToString(Session["BranchGroupID"]))
             {
                 item.setAttribute("expanded", true);
             }
@@ -218,14 +218,14 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
             string roleCode = "";
             GROUPINFO NextGroup = g;
 
-            JsonObject o = new JsonObject();
+            JsonObject node = new JsonObject();
 
             // This group was already built, either as a descendant of an earlier subject or as an
             // ancestor. Only its children that are not yet in dicExists are added to it.
             if (dicExists.ContainsKey(NextGroup.GroupID))
             {
                 //a.叶子节点已生成
-                o = dicExists[NextGroup.GroupID];
+                node = dicExists[NextGroup.GroupID];
 
                 //dicExists里面存在很多应该出去包括体检呢
                 foreach (GROUPINFO gnode in all_groups)
@@ -241,12 +241,12 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                             child.setAttribute("sort", gnode.Sort);
                             child.setAttribute("desc", gnode.Description);
                             child.setAttribute("qtip", gnode.Description);
-                            bool editable_ = false;
+                            bool childEditable = false;
 
-                            editable_ = !gnode.Type.Equals("department");
+                            childEditable = !gnode.Type.Equals("department");
                            
                             
-                            child.setAttribute("editable", editable_);
+                            child.setAttribute("editable", childEditable);
 
                             //编码一致才是科目节点
                             SUBJECT subject = all_subjects.Find(s => !string.IsNullOrEmpty(gnode.Type) && gnode.GroupCode == s.SubjectCode);
@@ -292,12 +292,12 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                             // JSON children are held as a fixed array. The existing array is
                             // copied into a list, the new child is appended, and the list is
                             // sorted and stored back as a new array.
-                            if (o.ContainsKey("children"))
+                            if (node.ContainsKey("children"))
                             {
-                                JsonObject[] array = o.getAttribute("children") as JsonObject[];
-                                foreach (JsonObject obj in array)
+                                JsonObject[] existingChildArray = node.getAttribute("children") as JsonObject[];
+                                foreach (JsonObject existingChild in existingChildArray)
                                 {
-                                    children.Add(obj);
+                                    children.Add(existingChild);
                                 }
                             }
                             children.Add(child);
@@ -305,7 +305,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                             //排序
                             children.Sort(new GroupComparer());
 
-                            o.setAttribute("children", children.ToArray());
+                            node.setAttribute("children", children.ToArray());
 
                             //调试
                             Logger.Log(Logger.LEVEL.DEBUG, "调试：", "g.GroupID:" + g.GroupID + ",child:" + child.ToString());
@@ -323,11 +323,11 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
             }
             else
             {
-                o.setAttribute("id", g.GroupID);
-                o.setAttribute("text", g.Name);
-                o.setAttribute("sort", g.Sort);
-                o.setAttribute("desc", g.Description);
-                o.setAttribute("qtip", g.Description);
+                node.setAttribute("id", g.GroupID);
+                node.setAttribute("text", g.Name);
+                node.setAttribute("sort", g.Sort);
+                node.setAttribute("desc", g.Description);
+                node.setAttribute("qtip", g.Description);
                 //考试科目与分组科目关联： selNodeType == gov ? false : true,//是否可改 性别为false ,其他两个true；
                 bool editable = false;
 
@@ -338,7 +338,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                     editable =  true ;
                 }
 
-                o.setAttribute("editable", editable);
+                node.setAttribute("editable", editable);
 
                 //编码一致才是科目节点
                 SUBJECT subject = all_subjects.Find(s => !string.IsNullOrEmpty(g.Type) && g.GroupCode == s.SubjectCode);
@@ -361,9 +361,9 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                         ProblemCount += c.ProblemCount;
                     }
 
-                    o.setAttribute("courseCount", courseCount);
-                    o.setAttribute("buildCount", releasedCourseCount);
-                    o.setAttribute("problemCount", ProblemCount);
+                    node.setAttribute("courseCount", courseCount);
+                    node.setAttribute("buildCount", releasedCourseCount);
+                    node.setAttribute("problemCount", ProblemCount);
                     
 
 
@@ -374,20 +374,20 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                 List<JsonObject> children = GetTreeChildren(g.GroupID, all_groups, dicExists);
                 if (children.Count > 0)
                 {
-                    o.setAttribute("children", children.ToArray());
+                    node.setAttribute("children", children.ToArray());
                 }
                 else
                 {
-                    o.setAttribute("leaf", true);
+                    node.setAttribute("leaf", true);
                 }
 
                 // The node is registered before the climb, so ancestors built below, and later
                 // subjects, can find it by id.
-                dicExists.Add(g.GroupID, o);
+                dicExists.Add(g.GroupID, node);
 
-                //需要拷贝节点o，直到父节点为0：即输出的顶级节点
-                List<JsonObject> ox = new List<JsonObject>();
-                ox.Add(o);
+                //需要拷贝节点node，直到父节点为0：即输出的顶级节点
+                List<JsonObject> parentChildren = new List<JsonObject>();
+                parentChildren.Add(node);
                 // Climbs parent by parent until ParentGroupID is 0 or less. Only the topmost node
                 // of a new chain is added to treeList.
                 if (NextGroup.ParentGroupID > 0)
@@ -401,13 +401,13 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
 
                             //取出原有数组，再加上新增元素，重置父节点的孩子数组
                             //Array原生数据不支持动态扩展
-                            JsonObject[] temp = (JsonObject[])dicExists[NextGroup.ParentGroupID].getAttribute("children");
+                            JsonObject[] existingChildren = (JsonObject[])dicExists[NextGroup.ParentGroupID].getAttribute("children");
                             List<JsonObject> list_children = new List<JsonObject>();
-                            for (int z = 0; z < temp.Length; z++)
+                            for (int z = 0; z < existingChildren.Length; z++)
                             {
-                                list_children.Add(temp[z]);
+                                list_children.Add(existingChildren[z]);
                             }
-                            list_children.Add(o);
+                            list_children.Add(node);
 
                             dicExists[NextGroup.ParentGroupID].setAttribute("children", list_children.ToArray());
 
@@ -434,17 +434,17 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                             parent.setAttribute("qtip", NextGroup.Description);
                             // Ancestors built during the climb are always editable, unlike nodes
                             // built from subject groups.
-                            bool editable_ = true;
+                            bool parentEditable = true;
 
 
-                            parent.setAttribute("editable", editable_);
+                            parent.setAttribute("editable", parentEditable);
 
                             //强加子节点参数
 
-                            parent.setAttribute("children", ox.ToArray());
+                            parent.setAttribute("children", parentChildren.ToArray());
                             dicExists.Add(NextGroup.GroupID, parent);
                             //继续循环
-                            o = parent;
+                            node = parent;
 
                             // Each new parent wraps only the node built one step earlier. For a
                             // chain 30 → 20 → 10 → 0, node 20 gets children [30], node 10 gets
@@ -455,8 +455,8 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                                 Logger.Log(Logger.LEVEL.DEBUG, "继续查找父节点", NextGroup.Name + "," + "父ID:" + NextGroup.ParentGroupID);
 
                                 //hold children，清空后一次加入上次的，父节点为0则不出现此段代码
-                                ox = new List<JsonObject>();
-                                ox.Add(parent);
+                                parentChildren = new List<JsonObject>();
+                                parentChildren.Add(parent);
 
                             }
                             else
@@ -475,9 +475,9 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                 }
                 else
                 {
-                    Console.WriteLine(o.getAttribute("id").ToString() + o.getAttribute("text").ToString());
+                    Console.WriteLine(node.getAttribute("id").ToString() + node.getAttribute("text").ToString());
                     // A group with no parent is itself a top-level node.
-                    treeList.Add(o);
+                    treeList.Add(node);
                 }
 
 
@@ -512,9 +512,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                     double total = 0;
                     foreach (JsonObject child in children)
                     {
-                        object val = child.getAttribute(col);
-                        double v=Convert.ToDouble(val);
-                        total += v;
+                        total += Convert.ToDouble(child.getAttribute(col));
                     }
 
                     item.setAttribute(col, total);
@@ -548,9 +546,7 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
                     double total = 0;
                     foreach (JsonObject child in children)
                     {
-                        object val = child.getAttribute(col);
-                        double v = Convert.ToDouble(val);
-                        total += v;
+                        total += Convert.ToDouble(child.getAttribute(col));
                     }
 
                     item.setAttribute(col, total);
@@ -572,15 +568,15 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
         // Returns a new filtered array, but the nodes themselves are changed in place (the
         // disabled flag and the children array).
         List<JsonObject> processedTreeList = new List<JsonObject>();
-        foreach (JsonObject o in treeList)
+        foreach (JsonObject node in treeList)
         {
 
             //标记已关闭的  
-            o.setAttribute("disabled", !enabledGroupList.Contains(Convert.ToInt32(o.getAttribute("id"))));
+            node.setAttribute("disabled", !enabledGroupList.Contains(Convert.ToInt32(node.getAttribute("id"))));
 
-            if (o.ContainsKey("children"))
+            if (node.ContainsKey("children"))
             {
-                JsonObject[] children = o.getAttribute("children") as JsonObject[];
+                JsonObject[] children = node.getAttribute("children") as JsonObject[];
                 // Children are filtered first. A disabled node that still has visible descendants
                 // keeps them and stays in the output.
                 JsonObject[] sum_children = TraverseTree_Disabled(children, enabledGroupList);
@@ -589,14 +585,14 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
 
                 if (sum_children.Length > 0)
                 {
-                    o.setAttribute("children", sum_children);
+                    node.setAttribute("children", sum_children);
                 }
                 else
                 {
                     //移除子节点
-                    o.removeAttribute("children");
+                    node.removeAttribute("children");
                     // All children were filtered out, so the node is shown as a leaf.
-                    o.setAttribute("leaf", true);
+                    node.setAttribute("leaf", true);
                 }
 
             }
@@ -611,10 +607,10 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
 
             // A disabled node is dropped only when no children remain. The AdminSubGroup setting,
             // default false, keeps it anyway.
-            if (!enabledGroupList.Contains(Convert.ToInt32(o.getAttribute("id"))))
+            if (!enabledGroupList.Contains(Convert.ToInt32(node.getAttribute("id"))))
             {
 
-                if (!o.ContainsKey("children"))
+                if (!node.ContainsKey("children"))
                 {
                     visible = false;
                 }
@@ -623,13 +619,13 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
 
             if (visible)
             {
-                processedTreeList.Add(o);
+                processedTreeList.Add(node);
             }
             else
             {
                 if (ShowChildrenDisableNode)
                 {
-                    processedTreeList.Add(o);
+                    processedTreeList.Add(node);
                 }
 
             }
@@ -653,33 +649,33 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
         {
             if (g.ParentGroupID == groupID)
             {
-                JsonObject o = new JsonObject();
-                o.setAttribute("id", g.GroupID);
-                o.setAttribute("text", g.Name);
-                o.setAttribute("sort", g.Sort);
-                o.setAttribute("desc", g.Description);
-                o.setAttribute("qtip", g.Description);
+                JsonObject node = new JsonObject();
+                node.setAttribute("id", g.GroupID);
+                node.setAttribute("text", g.Name);
+                node.setAttribute("sort", g.Sort);
+                node.setAttribute("desc", g.Description);
+                node.setAttribute("qtip", g.Description);
                 bool editable = false;
 
                 editable = !g.Type.Equals("department");
-                o.setAttribute("editable", editable);
+                node.setAttribute("editable", editable);
 
                 List<JsonObject> grandChildren = GetTreeChildren(g.GroupID, groups);
                 if (grandChildren.Count > 0)
                 {
-                    o.setAttribute("children", grandChildren.ToArray());
+                    node.setAttribute("children", grandChildren.ToArray());
                 }
                 else
                 {
-                    o.setAttribute("leaf", true);
+                    node.setAttribute("leaf", true);
                 }
                
                 //填充数据列：考生数量，，课程数量,题目数量
-                o.setAttribute("courseCount", 5);
-                o.setAttribute("courseCount", 5);
-                o.setAttribute("problemCount", 1200);
+                node.setAttribute("courseCount", 5);
+                node.setAttribute("courseCount", 5);
+                node.setAttribute("problemCount", 1200);
 
-                children.Add(o);
+                children.Add(node);
             }
         }
 
@@ -702,31 +698,31 @@ public class SubjectsHandler : IHttpHandler, IRequiresSessionState
         {
             if (g.ParentGroupID == groupID)
             {
-                JsonObject o = new JsonObject();
-                o.setAttribute("id", g.GroupID);
-                o.setAttribute("text", g.Name);
-                o.setAttribute("sort", g.Sort);
-                o.setAttribute("desc", g.Description);
-                o.setAttribute("qtip", g.Description);
+                JsonObject node = new JsonObject();
+                node.setAttribute("id", g.GroupID);
+                node.setAttribute("text", g.Name);
+                node.setAttribute("sort", g.Sort);
+                node.setAttribute("desc", g.Description);
+                node.setAttribute("qtip", g.Description);
                 bool editable = false;
 
                 editable = !g.Type.Equals("department");
-                o.setAttribute("editable", editable);
+                node.setAttribute("editable", editable);
 
                 List<JsonObject> grandChildren = GetTreeChildren(g.GroupID, groups, dicExists);
                 if (grandChildren.Count > 0)
                 {
-                    o.setAttribute("children", grandChildren.ToArray());
+                    node.setAttribute("children", grandChildren.ToArray());
                 }
                 else
                 {
-                    o.setAttribute("leaf", true);
+                    node.setAttribute("leaf", true);
                 }
                                 
 
-                dicExists.Add(g.GroupID, o);
+                dicExists.Add(g.GroupID, node);
                 
-                children.Add(o);
+                children.Add(node);
             }
             
             children.Sort(new GroupComparer());
