@@ -269,8 +269,8 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         string realcode = GetDecryptCode(code);
 
-        string[] temp = realcode.Split('.');
-        int paperID = Convert.ToInt32(temp[1]);
+        string[] codeParts = realcode.Split('.');
+        int paperID = Convert.ToInt32(codeParts[1]);
         PAPER paper = PaperManager.GetPaper(paperID);
         JsonObject extProperties = new JsonObject();
         string sharePassword = String.Empty;
@@ -476,10 +476,10 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         DateTime created = paper.Created.Value;
         TimeSpan ts = now - created;
 
-        String DecodeString = Math.Floor(ts.TotalDays) + "." + paperid;
+        String plainCode = Math.Floor(ts.TotalDays) + "." + paperid;
 
 
-        return GetEncryptCode(DecodeString);
+        return GetEncryptCode(plainCode);
     }
 
     private string GetEncryptCode(string text)
@@ -724,7 +724,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             }
 
 
-            if (pc.Type == 4 || pc.Type == 5)
+            if (pc.Type == (int)QuestionType.MultipleChoice || pc.Type == (int)QuestionType.MultipleCorrection)
             {
                 if (pc.PartitionExt.Numchoices > 0)
                 {
@@ -747,7 +747,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 currentPartitionObject.setAttribute("option_count", optionCount);
                 currentPartitionObject.setAttribute("col_count", colCount);
             }
-            else if (pc.Type == 2)
+            else if (pc.Type == (int)QuestionType.TrueOrFalse)
             {
                 optionCount = 2;
                 colCount = 5;
@@ -789,7 +789,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 int type = Convert.ToInt32(partitionSetting.getAttribute("type"));
                 int partitionid = Convert.ToInt32(partitionSetting.getAttribute("id"));
 
-                if (type == 2 || type == 4 || type == 5)
+                if (type == (int)QuestionType.TrueOrFalse || type == (int)QuestionType.MultipleChoice || type == (int)QuestionType.MultipleCorrection)
                 {
                     string option_count = "option_count_" + partitionid;
                     string col_count = "col_count_" + partitionid;
@@ -807,8 +807,8 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 }
                 else if (type == 1 || type == 7)
                 {
-                    JsonArray ps = partitionSetting.getAttribute("problems") as JsonArray;
-                    foreach (object psobj in ps.Items)
+                    JsonArray problemSettings = partitionSetting.getAttribute("problems") as JsonArray;
+                    foreach (object psobj in problemSettings.Items)
                     {
                         JsonObject problemSetting = psobj as JsonObject;
 
@@ -1074,15 +1074,15 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         ExportUtil.ExportServerFile("试卷审批单.docx", exportFilePath);
     }
-    private string GetNull(object obj)
+    private string GetNull(object value)
     {
-        if (obj == null)
+        if (value == null)
         {
             return "";
         }
         else
         {
-            return obj.ToString();
+            return value.ToString();
         }
     }
 
@@ -1163,8 +1163,8 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         string configCourseLevels = ConfigManager.GetConfig("BB_CourseLevels");
         if (!String.IsNullOrEmpty(configCourseLevels))
         {
-            String[] temp = configCourseLevels.Split(new char[] { ',', '\r', '\n' });
-            foreach (string curLevel in temp)
+            String[] courseLevels = configCourseLevels.Split(new char[] { ',', '\r', '\n' });
+            foreach (string curLevel in courseLevels)
             {
                 if (!string.IsNullOrEmpty(curLevel))
                 {
@@ -1304,11 +1304,11 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
     private void GetPaperList(string type)
     {
         int userID = Convert.ToInt32(Session["LoginUserID"]);
-        Dictionary<string, string> temp = new Dictionary<string, string>();
+        Dictionary<string, string> searchArgs = new Dictionary<string, string>();
         int group = CacheManager.GetCache_UserInfo(userID).BranchGroupID;
         if (group > 0)
         {
-            temp.Add("BranchGroupID", group.ToString());
+            searchArgs.Add("BranchGroupID", group.ToString());
         }
 
         if (!string.IsNullOrEmpty(type))
@@ -1319,22 +1319,22 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 List<int> courseIDs = TALNOZA_GetCourseByPlanID(planID);
                 if (courseIDs.Count > 0)
                 {
-                    temp.Add("CourseIDs", Util.Join(courseIDs));
+                    searchArgs.Add("CourseIDs", Util.Join(courseIDs));
                 }
             }
         }
 
-        bool haveAdminRights = Right.GetRightItem(userID, 60);
+        bool haveAdminRights = Right.GetRightItem(userID, (int)RIGHTITEM.PAPERADMIN);
         if (haveAdminRights)
         {
-            temp.Add("AdminUserID", userID.ToString());
+            searchArgs.Add("AdminUserID", userID.ToString());
         }
         else
         {
-            bool canCreateCreateItemPapperRight = Right.GetRightItem(userID, 61);
+            bool canCreateCreateItemPapperRight = Right.GetRightItem(userID, (int)RIGHTITEM.PAPERCREATE);
             if (canCreateCreateItemPapperRight)
             {
-                temp.Add("CreateID", userID.ToString());
+                searchArgs.Add("CreateID", userID.ToString());
             }
             else
             {
@@ -1351,18 +1351,18 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             {
                 List<int> courseIDs = PaperManager.GetCourseIDsByPaperID(paperID);
                 courseID = Util.Join(courseIDs);
-                temp.Add("CourseIDs", courseID);
+                searchArgs.Add("CourseIDs", courseID);
             }
         }
         else
         {
-            temp.Add("CourseIDs", courseID);
+            searchArgs.Add("CourseIDs", courseID);
         }
 
         string paperName = Request.Form["paperName"];
         if (!String.IsNullOrEmpty(paperName))
         {
-            temp.Add("paperName", paperName);
+            searchArgs.Add("paperName", paperName);
         }
 
         string from = Request.Form["create_begin"];
@@ -1372,30 +1372,29 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         if (!string.IsNullOrEmpty(from))
         {
-            temp.Add("from", from);
+            searchArgs.Add("from", from);
         }
 
         if (!string.IsNullOrEmpty(to))
         {
-            temp.Add("to", to);
+            searchArgs.Add("to", to);
         }
 
         string author = Request.Form["author"];
         if (!string.IsNullOrEmpty(author))
         {
-            temp.Add("author", author);
+            searchArgs.Add("author", author);
         }
 
-        List<PAPER> paperList = PaperManager.SearchPapers(temp);
+        List<PAPER> paperList = PaperManager.SearchPapers(searchArgs);
 
         List<int> paperIDs = new List<int>();
-        foreach (PAPER p in paperList)
+        foreach (PAPER paper in paperList)
         {
-            PAPER paper = p;
             paperIDs.Add(paper.PaperID);
         }
 
-        DataTable sql = BatcVolumeSetManager.GetPaperStateInfo(paperIDs);
+        DataTable paperStates = BatcVolumeSetManager.GetPaperStateInfo(paperIDs);
 
 
         #region 上报模式的处理
@@ -1420,9 +1419,8 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         #endregion
 
         List<JsonObject> reData = new List<JsonObject>();
-        foreach (PAPER p in paperList)
+        foreach (PAPER paper in paperList)
         {
-            PAPER paper = p;
 
             JsonObject pJson = new JsonObject();
             pJson.setAttribute("paperID", paper.PaperID);
@@ -1432,7 +1430,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             pJson.setAttribute("CreatePaperDate", paper.Created.ToString());
             pJson.setAttribute("lastupdated", paper.LastUpdated.ToString("yyyy-MM-dd HH:mm:ss"));
 
-            DataRow[] rows = sql.Select("paperID=" + paper.PaperID + "");
+            DataRow[] rows = paperStates.Select("paperID=" + paper.PaperID + "");
             bool isSelectedCourseDesign = false;
 
             string[] courseIDs = null;
@@ -1628,7 +1626,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 PAPERDESIGN design = PAPERDESIGNManager.GetpaperDesignBypaperID(sourcePaperID);
                 string rules = design.RulesUsed;
 
-                if (design.PaperType == 5 && design.RulesUsed.StartsWith("["))
+                if (design.PaperType == (int)PAPERDESIGN.enumPaperType.题型题量 && design.RulesUsed.StartsWith("["))
                 {//题型模式
 
                     resultStr.AppendLine("<table class=\"layui-table\">");
@@ -1648,8 +1646,8 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
                         double mark = Convert.ToDouble(rule.getAttribute("mark"));
 
-                        List<FEATUREPARTITION> tpl = CacheManager.GetCache_TYPE_PARTITIONS();
-                        FEATUREPARTITION item = tpl.Find(fptemp => fptemp.FeaturepartitionID == fpid);
+                        List<FEATUREPARTITION> typePartitions = CacheManager.GetCache_TYPE_PARTITIONS();
+                        FEATUREPARTITION item = typePartitions.Find(fptemp => fptemp.FeaturepartitionID == fpid);
                         if (item != null)
                         {
                             resultStr.AppendLine("<tr><td>" + item.Name + "</td><td>" + count + "</td><td>" + mark.ToString("0.00") + "</td></tr>");
@@ -1663,7 +1661,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
                     resultStr.AppendLine("</table>");
                 }
-                else if (design.PaperType == 6 && design.RulesUsed.StartsWith("["))
+                else if (design.PaperType == (int)PAPERDESIGN.enumPaperType.章节题型 && design.RulesUsed.StartsWith("["))
                 {//综合模式
                     Dictionary<int, double> allProblems = new Dictionary<int, double>();
                     JsonTextParser parser = new JsonTextParser();
@@ -1672,36 +1670,36 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                     //列名称集合首行数组
                     DataTable dt = new DataTable();
                     //列名称集合
-                    string tr = "";
+                    string headerRow = "";
                     //循环章
                     int conNum = 0;
                     resultStr.AppendLine("<table class=\"layui-table\">");
-                    foreach (object jorule in jaRules.Items)
+                    foreach (object ruleItem in jaRules.Items)
                     {
                         conNum++;
-                        JsonObject jormlue = jorule as JsonObject;
+                        JsonObject ruleJson = ruleItem as JsonObject;
                         int courseID = 0;
                         int conID = 0;
                         //章名
                         string conttr = "";
-                        if (jormlue.ContainsKey("courseID"))
+                        if (ruleJson.ContainsKey("courseID"))
                         {
-                            courseID = Convert.ToInt32(jormlue.getAttribute("courseID"));
+                            courseID = Convert.ToInt32(ruleJson.getAttribute("courseID"));
                         }
                         else
                         {
-                            conID = Convert.ToInt32(jormlue.getAttribute("contentID"));
+                            conID = Convert.ToInt32(ruleJson.getAttribute("contentID"));
                         }
-                        JsonArray partitions = jormlue.getAttribute("partitions") as JsonArray;
-                        string txt = "<tr>";
+                        JsonArray partitions = ruleJson.getAttribute("partitions") as JsonArray;
+                        string chapterRow = "<tr>";
                         //行名称拼接
-                        tr = "<tr>";
+                        headerRow = "<tr>";
                         //一行题型
-                        foreach (object jopartitiondsql in partitions.Items)
+                        foreach (object partitionItem in partitions.Items)
                         {
                             int fpid = 0;
 
-                            JsonObject partition = jopartitiondsql as JsonObject;
+                            JsonObject partition = partitionItem as JsonObject;
                             fpid = Convert.ToInt32(partition.getAttribute("fpid"));
                             int countRules = Convert.ToInt32(partition.getAttribute("count"));
                             decimal markLocal = Convert.ToDecimal(partition.getAttribute("point"));
@@ -1710,12 +1708,12 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                             int countM = 0;//总数
 
                             decimal markM = markLocal * countRules;//总分
-                            List<FEATUREPARTITION> tpl = CacheManager.GetCache_TYPE_PARTITIONS();
-                            FEATUREPARTITION item = tpl.Find(fptemp => fptemp.FeaturepartitionID == fpid);
+                            List<FEATUREPARTITION> typePartitions = CacheManager.GetCache_TYPE_PARTITIONS();
+                            FEATUREPARTITION item = typePartitions.Find(fptemp => fptemp.FeaturepartitionID == fpid);
                             if (item != null)
                             {
                                 //题型名称及分值
-                                tr += "<th>" + item.Name + "(每题" + markLocal + "分)</th>";
+                                headerRow += "<th>" + item.Name + "(每题" + markLocal + "分)</th>";
                             }
                             else
                             {
@@ -1723,22 +1721,22 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                             }
                             if (countRules == 0)
                             {
-                                txt += "<td>&nbsp;</td>";
+                                chapterRow += "<td>&nbsp;</td>";
                             }
                             else
                             {
                                 //本章本题型的数量和分数
-                                txt += "<td>" + countRules + "题," + markM + "分</td>";
+                                chapterRow += "<td>" + countRules + "题," + markM + "分</td>";
                             }
 
                         }
-                        txt += ("</tr>");
-                        tr += ("</tr>");
+                        chapterRow += ("</tr>");
+                        headerRow += ("</tr>");
                         if (conNum == 1)
                         {
-                            resultStr.AppendLine(tr);
+                            resultStr.AppendLine(headerRow);
                         }
-                        resultStr.AppendLine(txt);
+                        resultStr.AppendLine(chapterRow);
                     }
                     resultStr.AppendLine("</table>");
 
@@ -1746,7 +1744,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 else if (design.PaperType == 1 && design.RulesUsed.StartsWith("<"))
                 {//抽取模式
                 }
-                else if (design.PaperType == 2 && design.RulesUsed.StartsWith("<"))
+                else if (design.PaperType == (int)PAPERDESIGN.enumPaperType.按百分比式 && design.RulesUsed.StartsWith("<"))
                 {//章节模式
                 }
             }
@@ -1785,23 +1783,23 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
     private void GetPaperListByComparePaperID()
     {
         int userID = Convert.ToInt32(Session["LoginUserID"]);
-        Dictionary<string, string> temp = new Dictionary<string, string>();
+        Dictionary<string, string> searchArgs = new Dictionary<string, string>();
         int group = CacheManager.GetCache_UserInfo(userID).BranchGroupID;
         if (group > 0)
         {
-            temp.Add("BranchGroupID", group.ToString());
+            searchArgs.Add("BranchGroupID", group.ToString());
         }
-        bool haveAdminRights = Right.GetRightItem(userID, 60);
+        bool haveAdminRights = Right.GetRightItem(userID, (int)RIGHTITEM.PAPERADMIN);
         if (haveAdminRights)
         {
-            temp.Add("AdminUserID", userID.ToString());
+            searchArgs.Add("AdminUserID", userID.ToString());
         }
         else
         {
-            bool canCreateCreateItemPapperRight = Right.GetRightItem(userID, 61);
+            bool canCreateCreateItemPapperRight = Right.GetRightItem(userID, (int)RIGHTITEM.PAPERCREATE);
             if (canCreateCreateItemPapperRight)
             {
-                temp.Add("Created", userID.ToString());
+                searchArgs.Add("Created", userID.ToString());
             }
             else
             {
@@ -1818,11 +1816,11 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             List<int> courseIDs = PaperManager.GetCourseIDsByPaperID(paperID);
             courseID = Util.Join(courseIDs);
         }
-        temp.Add("CourseIDs", courseID);
+        searchArgs.Add("CourseIDs", courseID);
         string paperName = Request.Form["paperName"];
         if (!String.IsNullOrEmpty(paperName))
         {
-            temp.Add("paperName", paperName);
+            searchArgs.Add("paperName", paperName);
         }
 
         string from = Request.Form["create_begin"];
@@ -1832,37 +1830,35 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         if (!string.IsNullOrEmpty(from))
         {
-            temp.Add("from", from);
+            searchArgs.Add("from", from);
         }
 
         if (!string.IsNullOrEmpty(to))
         {
-            temp.Add("to", to);
+            searchArgs.Add("to", to);
         }
 
         string author = Request.Form["author"];
         if (!string.IsNullOrEmpty(author))
         {
-            temp.Add("author", author);
+            searchArgs.Add("author", author);
         }
 
-        List<PAPER> paperList = PaperManager.SearchPapers(temp);
+        List<PAPER> paperList = PaperManager.SearchPapers(searchArgs);
 
         List<int> paperIDs = new List<int>();
-        foreach (PAPER p in paperList)
+        foreach (PAPER paper in paperList)
         {
-            PAPER paper = p;
             paperIDs.Add(paper.PaperID);
         }
 
-        DataTable sql = BatcVolumeSetManager.GetPaperStateInfo(paperIDs);
+        DataTable paperStates = BatcVolumeSetManager.GetPaperStateInfo(paperIDs);
 
 
 
         List<JsonObject> reData = new List<JsonObject>();
-        foreach (PAPER p in paperList)
+        foreach (PAPER paper in paperList)
         {
-            PAPER paper = p;
 
             JsonObject pJson = new JsonObject();
             pJson.setAttribute("paperID", paper.PaperID);
@@ -1872,7 +1868,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             pJson.setAttribute("CreatePaperDate", paper.Created.ToString());
             pJson.setAttribute("lastupdated", paper.LastUpdated.ToString("yyyy-MM-dd HH:mm:ss"));
 
-            DataRow[] rows = sql.Select("paperID=" + paper.PaperID + "");
+            DataRow[] rows = paperStates.Select("paperID=" + paper.PaperID + "");
             bool isSelectedCourseDesign = false;
 
             string[] courseIDs = null;
@@ -2062,10 +2058,10 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             bool canAccess = AccessController.CheckAccess(userid, "paper", paperID);
             if (!canAccess)
             {
-                JsonObject failb = new JsonObject();
-                failb["success"] = false;
-                failb["msg"] = "对试卷没有操作权限！";
-                Response.Write(failb.ToString());
+                JsonObject failResult = new JsonObject();
+                failResult["success"] = false;
+                failResult["msg"] = "对试卷没有操作权限！";
+                Response.Write(failResult.ToString());
                 return;
             }
 
@@ -2097,8 +2093,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             {
                 if (Session["BRALELOR_TemplateID"] != null)
                 {
-                    string temp = "{\"bralelor_templateid\":\"" + Session["BRALELOR_TemplateID"] + "\"}";
-                    Session["paperExtProperties"] = temp;
+                    Session["paperExtProperties"] = "{\"bralelor_templateid\":\"" + Session["BRALELOR_TemplateID"] + "\"}";
                 }
             }
 
@@ -2218,9 +2213,9 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             + " where c.courseID=@courseID";
         IDBHelper helper = DBUtil.GetInstance();
 
-        DataTable sqlpaperdesigning = new DataTable();
-        helper.Fill(sqlpaperdesigning, sql, helper.MakeInParam("courseID", courseID));
-        foreach (DataRow dr in sqlpaperdesigning.Rows)
+        DataTable examBatches = new DataTable();
+        helper.Fill(examBatches, sql, helper.MakeInParam("courseID", courseID));
+        foreach (DataRow dr in examBatches.Rows)
         {
             string code = dr["exam_Code"].ToString();
             re.Add(code);
@@ -2303,12 +2298,12 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         {
             JsonObject jData = new JsonObject(data);
 
-            string name = ((object)jData.getAttribute("name")).ToString();
-            string password = ((object)jData.getAttribute("password")).ToString();
-            decimal totalscore = Convert.ToDecimal(((object)jData.getAttribute("totalscore")).ToString());
-            decimal passingScore = Convert.ToDecimal(((object)jData.getAttribute("passingscore")).ToString());
-            DateTime publish_date = Convert.ToDateTime(((object)jData.getAttribute("publishdate")).ToString());
-            int timeAllocated = Convert.ToInt32(((object)jData.getAttribute("timeAllocated")).ToString());
+            string name = jData.getAttribute("name").ToString();
+            string password = jData.getAttribute("password").ToString();
+            decimal totalscore = Convert.ToDecimal(jData.getAttribute("totalscore").ToString());
+            decimal passingScore = Convert.ToDecimal(jData.getAttribute("passingscore").ToString());
+            DateTime publish_date = Convert.ToDateTime(jData.getAttribute("publishdate").ToString());
+            int timeAllocated = Convert.ToInt32(jData.getAttribute("timeAllocated").ToString());
 
             string codeTxt = "";
             string ext = String.Empty;
@@ -2317,10 +2312,10 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             string pluginName = ConfigManager.GetConfig("PluginName");
             if ("BELSATOPlugin".Equals(pluginName))
             {
-                string code = ((object)jData.getAttribute("belsato_coursecode")).ToString();
-                string category = ((object)jData.getAttribute("belsato_category")).ToString();
-                string grade = ((object)jData.getAttribute("belsato_grade")).ToString();
-                string target = ((object)jData.getAttribute("belsato_target")).ToString();
+                string code = jData.getAttribute("belsato_coursecode").ToString();
+                string category = jData.getAttribute("belsato_category").ToString();
+                string grade = jData.getAttribute("belsato_grade").ToString();
+                string target = jData.getAttribute("belsato_target").ToString();
                 dExt.setAttribute("coursecode", code);
                 dExt.setAttribute("category", category);
                 dExt.setAttribute("grade", grade);
@@ -2385,12 +2380,12 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         Response.Write(result.ToString());
     }
 
-    private string GetString(object obj)
+    private string GetString(object value)
     {
         string re = string.Empty;
-        if (obj != null)
+        if (value != null)
         {
-            re = obj.ToString();
+            re = value.ToString();
         }
 
         return re;
@@ -2506,14 +2501,14 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             int problemID = Convert.ToInt32(dr["problemID"]);
             ProblemCache problem = problems[problemID];
             JsonObject targetPartition = null;
-            foreach (object o in partitions.Items)
+            foreach (object partitionItem in partitions.Items)
             {
-                JsonObject jp = o as JsonObject;
+                JsonObject partitionJson = partitionItem as JsonObject;
 
-                int id = Convert.ToInt32(jp.getAttribute("id"));
+                int id = Convert.ToInt32(partitionJson.getAttribute("id"));
                 if (id == problem.PartitionID)
                 {
-                    targetPartition = jp;
+                    targetPartition = partitionJson;
                     break;
                 }
             }
@@ -2675,9 +2670,9 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         //根据章的顺序排列
         foreach (int cid in courses)
         {
-            List<CONTENT> contenttemp = COURSEManager.LoadContents(cid);
+            List<CONTENT> courseContents = COURSEManager.LoadContents(cid);
 
-            foreach (CONTENT ct in contenttemp)
+            foreach (CONTENT ct in courseContents)
             {
                 if (summaryInfo.ContainsKey(ct.ContentID))
                 {
@@ -2703,26 +2698,26 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
                     foreach (KeyValuePair<int, string> pair in features)
                     {
-                        JsonObject cp = null;
-                        foreach (object o in partitions.Items)
+                        JsonObject matchedPartition = null;
+                        foreach (object partitionItem in partitions.Items)
                         {
-                            JsonObject pp = o as JsonObject;
-                            if (Convert.ToInt32(pp.getAttribute("id")) == pair.Key)
+                            JsonObject partitionJson = partitionItem as JsonObject;
+                            if (Convert.ToInt32(partitionJson.getAttribute("id")) == pair.Key)
                             {
-                                cp = pp;
+                                matchedPartition = partitionJson;
 
                                 break;
                             }
-                            cp = null;
+                            matchedPartition = null;
                         }
-                        if (cp != null)
+                        if (matchedPartition != null)
                         {
 
                             //题量
-                            sheet.Cells[rowNumber, markColNumber].PutValue(Convert.ToInt32(cp.getAttribute("count")));
+                            sheet.Cells[rowNumber, markColNumber].PutValue(Convert.ToInt32(matchedPartition.getAttribute("count")));
                             //分值
-                            sheet.Cells[rowNumber, markColNumber + 1].PutValue(Convert.ToDecimal(cp.getAttribute("mark")));
-                            colSum += Convert.ToDecimal(cp.getAttribute("mark"));
+                            sheet.Cells[rowNumber, markColNumber + 1].PutValue(Convert.ToDecimal(matchedPartition.getAttribute("mark")));
+                            colSum += Convert.ToDecimal(matchedPartition.getAttribute("mark"));
                         }
                         else
                         {
