@@ -283,9 +283,9 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
 
             switch (curPro.Type)
             {
-                case 2:
-                case 4:
-                case 5:
+                case (int)QuestionType.TrueOrFalse:
+                case (int)QuestionType.MultipleChoice:
+                case (int)QuestionType.MultipleCorrection:
                     //客观1 
                     if (curPro.Subs.Count > 5)
                     {
@@ -296,7 +296,7 @@ public class PaperAdjustSave : IHttpHandler, IRequiresSessionState
                         ObjNumber1++;
                     }
                     break;
-                case 3:
+                case (int)QuestionType.FillBlank:
                     //单黑
                     ObjNumberSingle++;
                     break;
