@@ -154,13 +154,13 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
         string appName = string.Empty;
         if (!string.IsNullOrEmpty(secrets))
         {
-            JsonArray ja = JsonTextParser.ParseText(secrets) as JsonArray;
-            foreach (Object o in ja.Items)
+            JsonArray apps = JsonTextParser.ParseText(secrets) as JsonArray;
+            foreach (Object appItem in apps.Items)
             {
-                JsonObject jo = o as JsonObject;
-                string name = jo.getAttribute("name").ToString();
-                string appID = jo.getAttribute("appid").ToString();
-                string appSecret = jo.getAttribute("appsecret").ToString();
+                JsonObject app = appItem as JsonObject;
+                string name = app.getAttribute("name").ToString();
+                string appID = app.getAttribute("appid").ToString();
+                string appSecret = app.getAttribute("appsecret").ToString();
                 if (appID.Equals(INTERFACE_APPID) && appSecret.Equals(INTERFACE_APPSECRET))
                 {
                     isConfionfirm = true;
@@ -213,37 +213,37 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
         string begintime = context.Request["begintime"];
         string endTime = context.Request["begintime"];
 
-        Dictionary<string, string> dic = new Dictionary<string, string>();
+        Dictionary<string, string> searchArgs = new Dictionary<string, string>();
 
         int count = 0;
 
         string course = context.Request["c"];
         if (!string.IsNullOrEmpty(coursecode))
         {
-            dic.Add("courseCode", coursecode);
+            searchArgs.Add("courseCode", coursecode);
         }
         string name = context.Request["n"];
         if (!string.IsNullOrEmpty(name))
         {
-            dic.Add("paperName", name);
+            searchArgs.Add("paperName", name);
         }
         string from = context.Request["begintime"];
         string to = context.Request["endtime"];
         List<COURSE> courses = COURSEManager.GetAllCourses();
         if (!string.IsNullOrEmpty(from))
         {
-            dic.Add("from", from);
+            searchArgs.Add("from", from);
         }
         if (!string.IsNullOrEmpty(to))
         {
-            dic.Add("to", to);
+            searchArgs.Add("to", to);
         }
         string author = context.Request["u"];
         if (!string.IsNullOrEmpty(author))
         {            
-            dic.Add("author", author);
+            searchArgs.Add("author", author);
         }        
-        List<PAPER> papers = PaperManager.SearchPapers(dic);
+        List<PAPER> papers = PaperManager.SearchPapers(searchArgs);
         JsonObject js = new JsonObject();
         js.setAttribute("success", true);
         List<JsonObject> jsArr = new List<JsonObject>();
@@ -299,7 +299,7 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
                     subCount = paperProblems[pc.GroupID * -1].Subs.Count;
                 }
                 string answerAll = pc.Keys[0];
-                if (pc.Type == 3)
+                if (pc.Type == (int)QuestionType.FillBlank)
                 {
                     for (int ai = 1; ai < pc.Keys.Count; ai++)
                     {
@@ -314,7 +314,7 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
                 jo.setAttribute("mark", Convert.ToDouble(pc.Mark));
                 jo.setAttribute("problem_outline", problemOutline);
                 jo.setAttribute("subs_count", subCount);
-                jo.setAttribute("blanks_count", (pc.Type == 3 ? pc.Keys.Count : 0));
+                jo.setAttribute("blanks_count", (pc.Type == (int)QuestionType.FillBlank ? pc.Keys.Count : 0));
 
                 jo.setAttribute("answer", answerAll);
                 
@@ -364,10 +364,10 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
         PAPER paper = PaperManager.GetPaper(paperID);
         if (paper == null)
         {
-            JsonObject js0 = new JsonObject();
-            js0.setAttribute("paperID", paperID);
-            js0.setAttribute("paperName", "");
-            return js0;
+            JsonObject emptyResult = new JsonObject();
+            emptyResult.setAttribute("paperID", paperID);
+            emptyResult.setAttribute("paperName", "");
+            return emptyResult;
         }
         List<JsonObject> jsArr = new List<JsonObject>();
         Dictionary<int, ProblemCache> paperProblems = CacheManager.GetCache_PaperProblems(paperID);
@@ -398,7 +398,7 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
                     subCount = paperProblems[pc.GroupID * -1].Subs.Count;
                 }
                 string answerAll = pc.Keys[0];
-                if (pc.Type == 3)
+                if (pc.Type == (int)QuestionType.FillBlank)
                 {
                     for (int ai = 1; ai < pc.Keys.Count; ai++)
                     {
@@ -412,7 +412,7 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
                 jo.setAttribute("Mark", Convert.ToDouble(pc.Mark));
                 jo.setAttribute("ProblemOutLine", pc.Main);
                 jo.setAttribute("ProblemSubs", subCount);
-                jo.setAttribute("ProblemBlanks", (pc.Type == 3 ? pc.Keys.Count : 0));
+                jo.setAttribute("ProblemBlanks", (pc.Type == (int)QuestionType.FillBlank ? pc.Keys.Count : 0));
 
                 jo.setAttribute("Answer", answerAll);
                 jo.setAttribute("AnswerHeight", answerHeight);
@@ -630,14 +630,14 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
             if (pageSetting.ContainsKey("margin"))
             {
                 pageMargin = pageSetting.getAttribute("margin") as JsonObject;
-                double leftMargin = Convert.ToDouble(pageMargin.getAttribute("top"));
-                double rightMargin = Convert.ToDouble(pageMargin.getAttribute("bottom"));
-                double topMargin = Convert.ToDouble(pageMargin.getAttribute("left"));
-                double bottomMargin = Convert.ToDouble(pageMargin.getAttribute("right"));
-                doc.Sections[0].PageSetup.TopMargin = (double)(leftMargin / 20);
-                doc.Sections[0].PageSetup.BottomMargin = (double)(rightMargin / 20);
-                doc.Sections[0].PageSetup.LeftMargin = (double)(topMargin / 20);
-                doc.Sections[0].PageSetup.RightMargin = (double)(bottomMargin / 20);
+                double marginTop = Convert.ToDouble(pageMargin.getAttribute("top"));
+                double marginBottom = Convert.ToDouble(pageMargin.getAttribute("bottom"));
+                double marginLeft = Convert.ToDouble(pageMargin.getAttribute("left"));
+                double marginRight = Convert.ToDouble(pageMargin.getAttribute("right"));
+                doc.Sections[0].PageSetup.TopMargin = marginTop / 20;
+                doc.Sections[0].PageSetup.BottomMargin = marginBottom / 20;
+                doc.Sections[0].PageSetup.LeftMargin = marginLeft / 20;
+                doc.Sections[0].PageSetup.RightMargin = marginRight / 20;
             }
 
         }
@@ -672,13 +672,13 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
                 Paragraph para = (Paragraph)node;
                 if (para.Runs != null && para.Runs.Count > 0)
                 {
-                    string s = para.Runs[0].Text.Trim();
-                    if (s.Contains("答卷纸"))
+                    string firstRunText = para.Runs[0].Text.Trim();
+                    if (firstRunText.Contains("答卷纸"))
                     {
                         Logger.Log(Logger.LEVEL.DEBUG, "PaperExportWord", "找到段落答卷纸");
                         para.ParagraphFormat.PageBreakBefore = true;
                     }
-                    if (s.Contains("参考答案"))
+                    if (firstRunText.Contains("参考答案"))
                     {
                         Logger.Log(Logger.LEVEL.DEBUG, "PaperExportWord", "找到段落参考答案");
                         para.ParagraphFormat.PageBreakBefore = true;
@@ -707,10 +707,10 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
 
             for (int i = 0; i < partitionList.Count; i++)
             {
-                Aspose.Words.Tables.Table t = partitionList[i] as Aspose.Words.Tables.Table;
-                if (t.Rows[0].Cells[0].GetText().StartsWith("得"))
+                Aspose.Words.Tables.Table table = partitionList[i] as Aspose.Words.Tables.Table;
+                if (table.Rows[0].Cells[0].GetText().StartsWith("得"))
                 {
-                    t.TextWrapping = Aspose.Words.Tables.TextWrapping.Around;
+                    table.TextWrapping = Aspose.Words.Tables.TextWrapping.Around;
                 }
             }
 
@@ -753,10 +753,10 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
             XmlNode xn_r_t = xn.ParentNode.SelectSingleNode("w:r/w:t", nsmgrDocument);
             if (xn_r_t != null)
             {
-                string s = xn_r_t.InnerText;
-                Logger.Log(Logger.LEVEL.INFO,"PaperExportWord",s);
+                string runText = xn_r_t.InnerText;
+                Logger.Log(Logger.LEVEL.INFO,"PaperExportWord",runText);
 
-                if (Regex.IsMatch(s, @"[一二三四五六七八九十]{1,2}、"))
+                if (Regex.IsMatch(runText, @"[一二三四五六七八九十]{1,2}、"))
                 {
                     attr.Value = "bottom";
                 }
@@ -818,8 +818,8 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
 
                 Trim_xmlns(newNode);
                 //处理.bin文件
-                XmlNodeList list1 = newNode.SelectNodes("//o:OLEObject", nsmgrDocument);
-                foreach (XmlNode oleNode in list1)
+                XmlNodeList oleObjectNodes = newNode.SelectNodes("//o:OLEObject", nsmgrDocument);
+                foreach (XmlNode oleNode in oleObjectNodes)
                 {
                     XmlElement oleEle = oleNode as XmlElement;
                     string fileID = oleEle.GetAttribute("r:id");
@@ -1074,14 +1074,14 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
     /// <returns></returns>
     private int GetCurImageID(string zipPath)
     {
-        string tmdir = Path.Combine(zipPath, "word\\media");
-        if (!Directory.Exists(tmdir))
+        string mediaDir = Path.Combine(zipPath, "word\\media");
+        if (!Directory.Exists(mediaDir))
         {
-            Directory.CreateDirectory(tmdir);
+            Directory.CreateDirectory(mediaDir);
         }
-        string[] fs = Directory.GetFiles(tmdir);
+        string[] files = Directory.GetFiles(mediaDir);
         int max = 0;
-        foreach (string f in fs)
+        foreach (string f in files)
         {
             Match m = Regex.Match(f, @"image([0-9]{1,3})\.");
             if (m.Success)
@@ -1095,14 +1095,14 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
 
     private int GetCurObjectID(string zipPath)
     {
-        string tmdir = Path.Combine(zipPath, "word\\embeddings");
-        if (!Directory.Exists(tmdir))
+        string embeddingsDir = Path.Combine(zipPath, "word\\embeddings");
+        if (!Directory.Exists(embeddingsDir))
         {
-            Directory.CreateDirectory(tmdir);
+            Directory.CreateDirectory(embeddingsDir);
         }
-        string[] fs = Directory.GetFiles(tmdir);
+        string[] files = Directory.GetFiles(embeddingsDir);
         int max = 0;
-        foreach (string f in fs)
+        foreach (string f in files)
         {
             Match m = Regex.Match(f, @"oleObject([0-9]{1,3})\.bin");
             if (m.Success)
@@ -1150,8 +1150,8 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
                 {
                     DeleteDirectory(s);
                 }
-                string[] fs = Directory.GetFiles(dir);
-                foreach (string f in fs)
+                string[] files = Directory.GetFiles(dir);
+                foreach (string f in files)
                 {
                     File.Delete(f);
                 }
@@ -1243,9 +1243,9 @@ public class PaperServiceHandler : IHttpHandler, IRequiresSessionState
 
         pContent = regEx2_testPaper.Replace(pContent, "");
 
-        Regex regEx2_testPaper_Fixbug = new Regex("(?is)<div id=(['\"]?)_testPaper(['\"]?)[^>]*style=(['\"]?)DISPLAY:[\\s]*none[^>]*?(['\"]?)>" 
+        Regex regEx_testPaperIdBeforeStyle = new Regex("(?is)<div id=(['\"]?)_testPaper(['\"]?)[^>]*style=(['\"]?)DISPLAY:[\\s]*none[^>]*?(['\"]?)>" 
             + "(?><DIV[^>]*>(?<o>)|</DIV>(?<-o>)|(?:(?!</?DIV\\b).)*)*(?(o)(?!))</DIV>", RegexOptions.IgnoreCase);
-        pContent = regEx2_testPaper_Fixbug.Replace(pContent, "");
+        pContent = regEx_testPaperIdBeforeStyle.Replace(pContent, "");
 
 
         Regex regEx3 = new Regex("(?is)<DIV class=_partitionScoreTable style=(['\"]?)DISPLAY: none(['\"]?)[^>]*>" //hide partition table
