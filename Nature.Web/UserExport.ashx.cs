@@ -34,17 +34,17 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
                 string brower = context.Request.Form["brower"];
 
 
-                int user = Convert.ToInt32(context.Session["LoginUserID"]);
-                USERINFO adminUser = CacheManager.GetCache_UserInfo(user);
-                bool right = Right.GetRightItem(adminUser.UserID, RightItem.AssistManagerUser);
-                if (!right)
+                int loginUserID = Convert.ToInt32(context.Session["LoginUserID"]);
+                USERINFO adminUser = CacheManager.GetCache_UserInfo(loginUserID);
+                bool canExport = Right.GetRightItem(adminUser.UserID, RightItem.AssistManagerUser);
+                if (!canExport)
                 {
                     Logger.Log(Logger.LEVEL.ERROR, "UserExport.ashx", "权限不足，非法访问用户导出");
                     return;//非法访问
                 }
 
                 Logger.Log(Logger.LEVEL.INFO, "UserExport.ashx", "导出用户信息");
-                USERLOGManager.InsertUserLog(user, System.DateTime.Now, context.Request.UserHostAddress,
+                USERLOGManager.InsertUserLog(loginUserID, System.DateTime.Now, context.Request.UserHostAddress,
                     new Nature.BLL.Action("UserExport", "导出用户信息到Excel。", 0), "导出用户信息到Excel。");
 
 
@@ -73,42 +73,41 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
                 }
                 string param = context.Request.Form["param"];
                 List<USERINFO> users = new List<USERINFO>();
-                Dictionary<string, string> dic = new Dictionary<string, string>();
+                Dictionary<string, string> searchArgs = new Dictionary<string, string>();
                 int branchGroupID = adminUser.BranchGroupID;
                 if (branchGroupID > 0)
                 {
-                    dic.Add("BranchGroupID", branchGroupID.ToString());
+                    searchArgs.Add("BranchGroupID", branchGroupID.ToString());
                 }
-                int conunt = 0;
+                int totalCount = 0;
                 if (!string.IsNullOrEmpty(param))
                 {
-                    Nature.Common.Json.JsonObject hs = (Nature.Common.Json.JsonObject)Nature.Common.Json.JsonTextParser.ParseText(param);
-                    foreach (KeyValuePair<string, object> pair in hs.Attributes)
+                    Nature.Common.Json.JsonObject filters = (Nature.Common.Json.JsonObject)Nature.Common.Json.JsonTextParser.ParseText(param);
+                    foreach (KeyValuePair<string, object> pair in filters.Attributes)
                     {
                         if (!string.IsNullOrEmpty(pair.Value.ToString()))
                         {
-                            dic.Add(pair.Key, pair.Value.ToString());
+                            searchArgs.Add(pair.Key, pair.Value.ToString());
                         }
                     }
-                    users = USERManager.GetUsersByGroupIDs(0, 0, dic, out conunt);
+                    users = USERManager.GetUsersByGroupIDs(0, 0, searchArgs, out totalCount);
                 }
                 else
                 {
                     param = string.Empty;
-                    users = USERManager.GetUsersByGroupIDs(userGroupID, param, 0, 0, out conunt, adminUser.BranchGroupID);
+                    users = USERManager.GetUsersByGroupIDs(userGroupID, param, 0, 0, out totalCount, adminUser.BranchGroupID);
                 }
 
                 List<ROLEADMIN> roles = ROLEADMINManger.GetAllRoles();
 
-                string ret = "0";
+                string userIDList = "0";
 
-                List<int> ids2 = new List<int>();
+                List<int> userIDs = new List<int>();
 
-                foreach (USERINFO user1 in users)
+                foreach (USERINFO item in users)
                 {
-                    USERINFO item = user1;
-                    ret = ret + "," + item.UserID.ToString();
-                    ids2.Add(Convert.ToInt32(item.UserID.ToString()));
+                    userIDList = userIDList + "," + item.UserID.ToString();
+                    userIDs.Add(Convert.ToInt32(item.UserID.ToString()));
                 }
 
                 USERINFO userInfo = CacheManager.GetCache_UserInfo(LoginChecker.GetUserID());
@@ -117,7 +116,7 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
                 List<UserDetailFields> dFields = UserDetailsManager.GetUserDetailFieldsByBranchGroupID(userBranchGroupID);
 
                 DataTable userTable = new DataTable("exportUserInfoTable");
-                DataTable userInfoDisplayFields = USERManager.GetUserDisplayFieldsByUserIDs(ids2);
+                DataTable userInfoDisplayFields = USERManager.GetUserDisplayFieldsByUserIDs(userIDs);
 
 
                 userTable.Columns.Add("Name");
@@ -150,9 +149,8 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
                 }
 
 
-                foreach (USERINFO user1 in users)
+                foreach (USERINFO item in users)
                 {
-                    USERINFO item = user1;
                     string lastLoginTime = item.LastContacted.HasValue ? item.LastContacted.Value.ToString("yyyy-MM-dd HH:mm:ss") : "";
 
                     DataRow dr = userTable.NewRow();
@@ -263,30 +261,30 @@ public class UserExport : IHttpHandler, System.Web.SessionState.IRequiresSession
         List<Nature.Common.Json.JsonObject> nodes = new List<Nature.Common.Json.JsonObject>();
         Nature.Common.Json.JsonObject node = new Nature.Common.Json.JsonObject();
         List<int> ids = null;
-        List<int> ids2 = GROUPROLEManager.GetRoleIDsByUserID(userID);
+        List<int> groupRoleIDs = GROUPROLEManager.GetRoleIDsByUserID(userID);
 
-        List<int> ids3 = USERROLEManager.GetRolessByUserID(userID);
+        List<int> userRoleIDs = USERROLEManager.GetRolessByUserID(userID);
         foreach (ROLEADMIN role in roles)
         {
 
-            Nature.Common.Json.JsonObject node1 = new Nature.Common.Json.JsonObject();
-            node1.setAttribute("id", role.RoleID.ToString());
-            node1.setAttribute("text", role.RoleName);
+            Nature.Common.Json.JsonObject roleNode = new Nature.Common.Json.JsonObject();
+            roleNode.setAttribute("id", role.RoleID.ToString());
+            roleNode.setAttribute("text", role.RoleName);
 
-            nodes.Add(node1);
+            nodes.Add(roleNode);
 
         }
 
-        string ret = String.Empty;
-        foreach (Nature.Common.Json.JsonObject node1 in nodes)
+        string roleNames = String.Empty;
+        foreach (Nature.Common.Json.JsonObject roleNode in nodes)
         {
-            if (ids3.Contains(Convert.ToInt32(node1.getAttribute("id"))) || ids2.Contains(Convert.ToInt32(node1.getAttribute("id"))))
+            if (userRoleIDs.Contains(Convert.ToInt32(roleNode.getAttribute("id"))) || groupRoleIDs.Contains(Convert.ToInt32(roleNode.getAttribute("id"))))
             {
-                ret = ret + Convert.ToString(node1.getAttribute("text")) + "、";
+                roleNames = roleNames + Convert.ToString(roleNode.getAttribute("text")) + "、";
             }
         }
 
-        return ret.TrimEnd(new char[] { '、' });
+        return roleNames.TrimEnd(new char[] { '、' });
     }
 
     public bool IsReusable
