@@ -535,9 +535,9 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
         if (gradeStudent)
         {
-            bool isMobile = USERManager.IsInExaming(Convert.ToInt32(userID));
+            bool isInExam = USERManager.IsInExaming(Convert.ToInt32(userID));
 
-            if (isMobile)
+            if (isInExam)
             {
                 userInfo.setAttribute("url", "../StudentCenter/Exam/examlist.html");
             }
@@ -786,7 +786,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         if ("BBPlugin".Equals(PluginName))
         {
             List<int> roleids = USERROLEManager.GetRoles(userID);
-            if (!roleids.Contains(0))
+            if (!roleids.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 showCheckTab = false;
             }
@@ -802,7 +802,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         if ("QDQTPlugin".Equals(PluginName))
         {
             config.setAttribute("IsCheckTemplate", true);
-            if (roles.Contains(0))
+            if (roles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 config.setAttribute("IsCheckTemplate", true);
             }
@@ -922,26 +922,26 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
         string serverMode = ConfigManager.GetConfig("ServerMode");
 
-        bool ProblemAdmin_right = Right.GetRightItem(userID, 50);
-        bool ProblemImport_right = Right.GetRightItem(userID, 52);
-        bool ProblemExport_right = Right.GetRightItem(userID, 55);
+        bool ProblemAdmin_right = Right.GetRightItem(userID, (int)Rights.Problem_Admin);
+        bool ProblemImport_right = Right.GetRightItem(userID, (int)Rights.Problem_Import);
+        bool ProblemExport_right = Right.GetRightItem(userID, (int)Rights.Problem_Export);
         config.setAttribute("IsProblemAdmin", ProblemAdmin_right);
         RightItems.setAttribute("Problem_Admin", ProblemAdmin_right);
         RightItems.setAttribute("Problem_Import", ProblemImport_right);
         RightItems.setAttribute("Problem_Export", ProblemExport_right);
-        RightItems.setAttribute("Course_Content", Right.GetRightItem(userID, 33));
-        RightItems.setAttribute("Course_User", Right.GetRightItem(userID, 32));
-        RightItems.setAttribute("Course_Feature", Right.GetRightItem(userID, 34));
-        RightItems.setAttribute("Paper_Import", Right.GetRightItem(userID, 63));
-        RightItems.setAttribute("Paper_Export", Right.GetRightItem(userID, 65));
-        RightItems.setAttribute("Paper_Compare", Right.GetRightItem(userID, 66));
-        RightItems.setAttribute("Exam_Admin", Right.GetRightItem(userID, 70));
-        RightItems.setAttribute("Exam_Arrange", Right.GetRightItem(userID, 72));
-        RightItems.setAttribute("User_Admin", Right.GetRightItem(userID, 1));
+        RightItems.setAttribute("Course_Content", Right.GetRightItem(userID, (int)Rights.Course_Content));
+        RightItems.setAttribute("Course_User", Right.GetRightItem(userID, (int)Rights.Course_User));
+        RightItems.setAttribute("Course_Feature", Right.GetRightItem(userID, (int)Rights.Course_Feature));
+        RightItems.setAttribute("Paper_Import", Right.GetRightItem(userID, (int)Rights.Paper_Import));
+        RightItems.setAttribute("Paper_Export", Right.GetRightItem(userID, (int)Rights.Paper_Export));
+        RightItems.setAttribute("Paper_Compare", Right.GetRightItem(userID, (int)Rights.Paper_Compare));
+        RightItems.setAttribute("Exam_Admin", Right.GetRightItem(userID, (int)Rights.Exam_Admin));
+        RightItems.setAttribute("Exam_Arrange", Right.GetRightItem(userID, (int)Rights.Exam_Arrange));
+        RightItems.setAttribute("User_Admin", Right.GetRightItem(userID, (int)Rights.User_Admin));
 
         if (isEnableAdjustScore)
         {
-            RightItems.setAttribute("Exam_AdjustScore", Right.GetRightItem(userID, 78));
+            RightItems.setAttribute("Exam_AdjustScore", Right.GetRightItem(userID, (int)Rights.Exam_AdjustScore));
         }
         else
         {
@@ -950,14 +950,14 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
 
 
-        RightItems.setAttribute("Paper_CheckTemplate", roles.Contains(0));
+        RightItems.setAttribute("Paper_CheckTemplate", roles.Contains((int)ROLEINFO.ROLE.Admin));
         config.setAttribute("RightItems", RightItems);
 
 
 
         List<int> rights = CacheManager.GetCache_UserRights(userID);
         JsonArray rightResult = new JsonArray();
-        if (roles.Contains(0))
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             rights.Add(0);
         }
@@ -971,7 +971,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         }
 
 
-        bool isSystemAdmin = roles.Contains(0);
+        bool isSystemAdmin = roles.Contains((int)ROLEINFO.ROLE.Admin);
 
         bool IsSystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);
 
@@ -987,8 +987,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             {
                 if (rights[i] >= 40)
                 {
-                    int temp = rights[i];
-                    rights.Remove(temp);
+                    rights.Remove(rights[i]);
                 }
             }
         }
@@ -1005,8 +1004,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
                     continue;
                 }
 
-                int temp = rights[i];
-                rights.Remove(temp);
+                rights.Remove(rights[i]);
             }
 
             if (rights.Contains(0))
@@ -1024,7 +1022,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         bool IsShowOrder = false;
         if ("Nature.Plugin.ValleVelPlugin".Equals(PluginName))
         {
-            if (roles.Contains(2) || roles.Contains(3))
+            if (roles.Contains((int)ROLEINFO.ROLE.BanZhuRen) || roles.Contains((int)ROLEINFO.ROLE.BanZhuRen_ZhengZhi))
             {
                 if (Regex.IsMatch(user.UserCode, "[0-9]{10}"))
                 {
@@ -1034,7 +1032,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         }
         else
         {
-            IsShowOrder = roles.Contains(0);
+            IsShowOrder = roles.Contains((int)ROLEINFO.ROLE.Admin);
         }
 
         bool enableGroupTest = false;
@@ -1095,10 +1093,10 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
         List<int> roles = USERROLEManager.GetRoles(userID);
         bool isStu = (roles.Count == 1 && roles[0] == -1);
-        bool isSys = roles.Contains(0);
+        bool isSystemAdmin = roles.Contains((int)ROLEINFO.ROLE.Admin);
         bool NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);
         bool IsBusinessAuth = true;
-        if (isSys && NoBusinessAuth)
+        if (isSystemAdmin && NoBusinessAuth)
         {
             IsBusinessAuth = false;
         }
@@ -1123,10 +1121,10 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         #region 获取所有有权限的课程下的题目数量
 
         List<COURSE> courses = COURSEManager.GetCoursesByUserID_Admin(userID);
-        List<COURSE> s1 = COURSEManager.GetAllCourses();
+        List<COURSE> allCourses = COURSEManager.GetAllCourses();
         foreach (COURSE course in courses)
         {
-            COURSE c = s1.Find(delegate (COURSE c_temp)
+            COURSE c = allCourses.Find(delegate (COURSE c_temp)
             {
                 return c_temp.CourseID == course.CourseID;
             });
@@ -1145,12 +1143,12 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
 
 
-        if (!Right.GetRightItem(userID, 60))
+        if (!Right.GetRightItem(userID, (int)Rights.Paper_Admin))
         {
             sql += " and createid=@userID " ;
         }
 
-        if (roles.Contains(0))
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             sql = "select count(*) from paper where deleteflag=0 and hideflag=0 " ;
         }
@@ -1181,12 +1179,12 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         //创建人过滤 或者 课程关联过滤
 
 
-        if (roles.Contains(0))
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             sqlans = "select count(*) from answersheet an inner join paper p on an.paperid=p.paperid where 1=1 " + branchFilter ;
         }
 
-        if (!Right.GetRightItem(userID, 70))
+        if (!Right.GetRightItem(userID, (int)Rights.Exam_Admin))
         {
             sqlans += " and p.createid=@userID ";
         }
@@ -1225,17 +1223,17 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
 
 
-        bool paperlistAll_right = Right.GetRightItem(userID, 70);
+        bool paperlistAll_right = Right.GetRightItem(userID, (int)Rights.Exam_Admin);
 
-        bool arranges_right = Right.GetRightItem(userID, 72);
+        bool arranges_right = Right.GetRightItem(userID, (int)Rights.Exam_Arrange);
 
-        bool courses_right = Right.GetRightItem(userID, 51) ||
-        Right.GetRightItem(userID, 52) ||
-        Right.GetRightItem(userID, 55) ||
-        Right.GetRightItem(userID, 53) ||
-        Right.GetRightItem(userID, 54);
+        bool courses_right = Right.GetRightItem(userID, (int)Rights.Problem_AddModDel) ||
+        Right.GetRightItem(userID, (int)Rights.Problem_Import) ||
+        Right.GetRightItem(userID, (int)Rights.Problem_Export) ||
+        Right.GetRightItem(userID, (int)Rights.Problem_Search) ||
+        Right.GetRightItem(userID, (int)Rights.Problem_Static);
 
-        bool papers_right = Right.GetRightItem(userID, 61);
+        bool papers_right = Right.GetRightItem(userID, (int)Rights.Paper_AddModDel);
 
 
         if (IsBusinessAuth)
@@ -1282,7 +1280,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             dicSearch.Add("BranchGroupID", branchGroupID.ToString());
         }
 
-        bool isPaperAll = Right.GetRightItem(userID, 60);
+        bool isPaperAll = Right.GetRightItem(userID, (int)Rights.Paper_Admin);
 
         if (isPaperAll)
         {
@@ -1290,7 +1288,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         }
         else
         {
-            bool isPaperList = Right.GetRightItem(userID, 61);
+            bool isPaperList = Right.GetRightItem(userID, (int)Rights.Paper_AddModDel);
 
             if (isPaperList)
             {
@@ -1337,7 +1335,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
     {
         IDBHelper helper = DBUtil.GetInstance();
 
-        List<JsonObject> list = new List<JsonObject>();
+        List<JsonObject> arranges = new List<JsonObject>();
 
         int userID = Convert.ToInt32(Session[SessionList.LoginUserID]);
 
@@ -1362,7 +1360,7 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
 
         DataTable dtArranges = null;
-        if (roles.Contains(0))
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             dtArranges = TestArrangeManager.GetTestArrangeInfoByAdminID(0, 6, out total, dicSearch);
         }
@@ -1412,10 +1410,10 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
 
 
 
-            list.Add(arrange);
+            arranges.Add(arrange);
         }
 
-        return list;
+        return arranges;
     }
 
 
@@ -1424,16 +1422,16 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         int userID = LoginCreator.GetLoginUserID();
         int branchGroupID = CacheManager.GetCache_UserInfo(userID).BranchGroupID;
 
-        Dictionary<string, string> Key_Value = new Dictionary<string, string>();
+        Dictionary<string, string> searchArgs = new Dictionary<string, string>();
 
         int LoginUserID = Convert.ToInt32(Session["LoginUserID"]);
         int subID = Convert.ToInt32(Request.Form["subID"]);
-        Key_Value.Add("SubjectID", subID.ToString());
+        searchArgs.Add("SubjectID", subID.ToString());
         //加入搜索条件
         string searchStr = Request.Form["searchStr"];
         if (!string.IsNullOrEmpty(searchStr))
         {
-            Key_Value.Add("searchStr", searchStr);
+            searchArgs.Add("searchStr", searchStr);
         }
 
 
@@ -1442,20 +1440,20 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
         {
             if (IsBranchAdmin(branchGroupID, LoginUserID))
             {
-                Key_Value.Add("BranchGroupID", branchGroupID.ToString());
+                searchArgs.Add("BranchGroupID", branchGroupID.ToString());
             }
         }
 
        List<int> roles=  USERROLEManager.GetRoles(LoginUserID);
 
-        if (roles.Contains(0) && branchGroupID == 0)
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin) && branchGroupID == 0)
         {
             LoginUserID = 0;
         }
 
-        List<COURSE> allCploblemCnt = COURSEManager.GetAllCourses();
+        List<COURSE> allCourses = COURSEManager.GetAllCourses();
 
-        List<COURSE> courses = COURSEManager.GetCoursesByUserID(LoginUserID, Key_Value);
+        List<COURSE> courses = COURSEManager.GetCoursesByUserID(LoginUserID, searchArgs);
         courses.Sort(delegate (COURSE c1, COURSE c2) { return c2.Lastupdated.CompareTo(c1.Lastupdated); });
         List<JsonObject> result = new List<JsonObject>();
 
@@ -1469,13 +1467,13 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             }
 
             count++;
-            JsonObject temp = new JsonObject();
-            COURSE c = allCploblemCnt.Find(delegate (COURSE c_temp)
+            JsonObject courseNode = new JsonObject();
+            COURSE c = allCourses.Find(delegate (COURSE c_temp)
             {
                 return c_temp.CourseID == course.CourseID;
             });
-            temp.setAttribute("courseID", course.CourseID);
-            temp.setAttribute("name", course.Name);
+            courseNode.setAttribute("courseID", course.CourseID);
+            courseNode.setAttribute("name", course.Name);
             int iPCnt = 0;
             if (c != null)
             {
@@ -1483,10 +1481,10 @@ public class SettingsHandler : System.Web.IHttpHandler, System.Web.SessionState.
             }
 
 
-            temp.setAttribute("count", iPCnt);
-            temp.setAttribute("handler", "add|stat");
+            courseNode.setAttribute("count", iPCnt);
+            courseNode.setAttribute("handler", "add|stat");
 
-            result.Add(temp);
+            result.Add(courseNode);
         }
 
         return result;
@@ -1530,9 +1528,9 @@ where [action] not in ('User_Login','User_Logout')
 
         List<int> roles = USERROLEManager.GetRoles(user.UserID);
 
-        if (!roles.Contains(0))
+        if (!roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
-            bool User_Admin = Right.GetRightItem(user.UserID, 1);
+            bool User_Admin = Right.GetRightItem(user.UserID, (int)Rights.User_Admin);
 
             if (User_Admin)
             {
@@ -1691,7 +1689,7 @@ where [action] not in ('User_Login','User_Logout')
         xAxisData.setAttribute("type", "category");
         xAxisData.setAttribute("name", "日期");
         //从8天前到今天的数组
-        JsonArray xAxisDataData = new JsonArray();
+        JsonArray dayLabels = new JsonArray();
 
 
 
@@ -1700,29 +1698,29 @@ where [action] not in ('User_Login','User_Logout')
 
 
 
-        JsonArray yAxisDataData = new JsonArray();
+        JsonArray dayCounts = new JsonArray();
 
         int i = 8;
         while (i >= 0)
         {
-            DateTime dt7 = DateTime.Now.AddDays(-1 * i);
+            DateTime day = DateTime.Now.AddDays(-1 * i);
 
             string currdayString = DateTime.Now.AddDays(-1 * i).ToString("yyyy-MM-dd");
 
 
-            DataRow[] dr = data.Select("d='" + currdayString + "'");
+            DataRow[] dayRows = data.Select("d='" + currdayString + "'");
 
 
             int cnt = 0;
-            if (dr.Length > 0)
+            if (dayRows.Length > 0)
             {
-                cnt = Convert.ToInt32(dr[0]["Cnt"]);
+                cnt = Convert.ToInt32(dayRows[0]["Cnt"]);
 
             }
 
-            string time = dt7.ToString("MM-dd");
+            string time = day.ToString("MM-dd");
 
-            int dayofweek = Convert.ToInt32(dt7.DayOfWeek);
+            int dayofweek = Convert.ToInt32(day.DayOfWeek);
 
 
             string currentday = Util.DayOfWeek_Chinese(dayofweek);
@@ -1730,18 +1728,18 @@ where [action] not in ('User_Login','User_Logout')
             time = time + "["+ currentday + "]";
 
 
-            xAxisDataData.Add(time);
-            yAxisDataData.Add(cnt);
+            dayLabels.Add(time);
+            dayCounts.Add(cnt);
 
             i--;
 
         }
-        xAxisData.setAttribute("data", xAxisDataData);
+        xAxisData.setAttribute("data", dayLabels);
         xAxis.setAttribute("xAxis", xAxisData);
 
-        JsonObject series0 = new JsonObject();
-        series0.setAttribute("data", yAxisDataData);
-        series0.setAttribute("type", "bar");
+        JsonObject barSeries = new JsonObject();
+        barSeries.setAttribute("data", dayCounts);
+        barSeries.setAttribute("type", "bar");
 
         JsonObject label = new JsonObject();
 
@@ -1749,11 +1747,11 @@ where [action] not in ('User_Login','User_Logout')
         label.setAttribute("position", "end");
         label.setAttribute("formatter", "{b}");
         label.setAttribute("rotate", 90);
-        series0.setAttribute("label", label);
-        series0.setAttribute("labelLine", true);
+        barSeries.setAttribute("label", label);
+        barSeries.setAttribute("labelLine", true);
 
         JsonArray series = new JsonArray();
-        series.Add(series0);
+        series.Add(barSeries);
 
         jsonObject.setAttribute("xAxis", xAxisData);
 
