@@ -65,8 +65,7 @@ public class CourseService : System.Web.Services.WebService {
     {
         if (BLL.USERManager.getUserID(userName, passWord) > 0)
         {
-            string result = BLL.SubjectCourseManager.GetSubject();
-            return result;
+            return BLL.SubjectCourseManager.GetSubject();
         }
         else
         {
@@ -85,16 +84,16 @@ public class CourseService : System.Web.Services.WebService {
         int userID = BLL.USERManager.getUserID(userName, password);
         if (userID > 0)
         {
-            var dic = new Dictionary<string, string>();
+            var searchArgs = new Dictionary<string, string>();
             List<int> roles = BLL.USERROLEManager.GetRoles(userID);
-            if (roles.Contains(0))
+            if (roles.Contains((int)Model.FixedRole.Administrator))
             {
                 userID = 0;
             }
-            dic.Add("KeySubjectID", subjectID.ToString());
-            List<Model.COURSE> courseList = BLL.COURSEManager.GetCoursesByUserID(userID, dic);
+            searchArgs.Add("KeySubjectID", subjectID.ToString());
+            List<Model.COURSE> courseList = BLL.COURSEManager.GetCoursesByUserID(userID, searchArgs);
             Nature.Common.Json.JsonObject jsonObj = new Nature.Common.Json.JsonObject();
-            List<Nature.Common.Json.JsonObject> list = new List<Nature.Common.Json.JsonObject>();
+            List<Nature.Common.Json.JsonObject> courseNodes = new List<Nature.Common.Json.JsonObject>();
             foreach (Model.COURSE course in courseList)
             {
                 Nature.Common.Json.JsonObject json = new Nature.Common.Json.JsonObject();
@@ -103,11 +102,11 @@ public class CourseService : System.Web.Services.WebService {
                 json.setAttribute("courseDesc", course.Description.ToString());
                 json.setAttribute("courseCode", course.CourseCode);
                 json.setAttribute("keySubjectID", course.KeySubjectID);
-                list.Add(json);
+                courseNodes.Add(json);
             };
             jsonObj.setAttribute("totalCount", courseList.Count);
             jsonObj.setAttribute("success", true);
-            jsonObj.setAttribute("data", list.ToArray());
+            jsonObj.setAttribute("data", courseNodes.ToArray());
             return jsonObj.ToString();
         }
         else
@@ -133,8 +132,8 @@ public class CourseService : System.Web.Services.WebService {
             XmlDocument inputDoc = new XmlDocument();
             List<Nature.Common.Json.JsonObject> jsonGroup = new List<Nature.Common.Json.JsonObject>();
 
-            Model.COURSE cou = BLL.COURSEManager.GetCourseById(courseID);
-            inputDoc.LoadXml(cou.Contenthieyarchy.ToString());
+            Model.COURSE course = BLL.COURSEManager.GetCourseById(courseID);
+            inputDoc.LoadXml(course.Contenthieyarchy.ToString());
             // 获得根节点列表
             foreach (XmlNode node in inputDoc.DocumentElement)
             {
@@ -224,12 +223,12 @@ public class CourseService : System.Web.Services.WebService {
         {
             json.setAttribute("leaf", false);
             json.setAttribute("expanded", true);
-            List<Nature.Common.Json.JsonObject> list = new List<Nature.Common.Json.JsonObject>();
+            List<Nature.Common.Json.JsonObject> childNodes = new List<Nature.Common.Json.JsonObject>();
             foreach (XmlNode cn in node.ChildNodes)
             {
-                list.Add(GetJsonNode(cn));
+                childNodes.Add(GetJsonNode(cn));
             }
-            json.setAttribute("children", list.ToArray());
+            json.setAttribute("children", childNodes.ToArray());
         }
         else
         {
@@ -251,8 +250,7 @@ public class CourseService : System.Web.Services.WebService {
         int userID = BLL.USERManager.getUserID(userName, password);
         if (userID > 0)
         {
-            string ext = Nature.BLL.FEATUREPARTITIONManager.GetFeaturePartitons(partitionID).ExtProperties;
-            return ext;
+            return Nature.BLL.FEATUREPARTITIONManager.GetFeaturePartitons(partitionID).ExtProperties;
         }
         else
         {
@@ -372,16 +370,16 @@ public class CourseService : System.Web.Services.WebService {
         StringBuilder sb = new StringBuilder();
         strText = strText.Replace("&lt;", "<");
         strText = strText.Replace("&gt;", ">");
-        System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"<img\b[^<>]*?\bsrc[\s\t\r\n]*=[\s\t\r\n]*[""']?[\s\t\r\n]*(?<imgUrl>[^\s\t\r\n""'<>]*)[^<>]*?/?[\s\t\r\n]*>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-        System.Text.RegularExpressions.MatchCollection ms = r.Matches(strText);
-        if (ms.Count == 0)
+        System.Text.RegularExpressions.Regex imgRegex = new System.Text.RegularExpressions.Regex(@"<img\b[^<>]*?\bsrc[\s\t\r\n]*=[\s\t\r\n]*[""']?[\s\t\r\n]*(?<imgUrl>[^\s\t\r\n""'<>]*)[^<>]*?/?[\s\t\r\n]*>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        System.Text.RegularExpressions.MatchCollection matches = imgRegex.Matches(strText);
+        if (matches.Count == 0)
         {
             return strText;
         }
         else
         {
             int prePos = 0;
-            foreach (System.Text.RegularExpressions.Match m in ms)
+            foreach (System.Text.RegularExpressions.Match m in matches)
             {
                 int imgPos = m.Groups["imgUrl"].Index;
                 sb.Append(strText.Substring(prePos, imgPos - prePos));
