@@ -21,7 +21,7 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
             int userid = LoginChecker.GetUserID();
             if (userid > 0)
             {
-                bool rightItem = Nature.BLL.Right.GetRightItem(userid, 51);
+                bool canEditProblems = Nature.BLL.Right.GetRightItem(userid, (int)Rights.Problem_AddModDel);
 
 
                 //重要：增加上传文件格式检查（闻所未闻的非法文件格式，上传之IIS会急剧损坏！两天啊！）
@@ -34,7 +34,7 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
 
                 if ("uploadSinglePic".Equals(action))
                 {
-                    if (!rightItem)
+                    if (!canEditProblems)
                     {
                         Logger.Log(Logger.LEVEL.ERROR, "UploadFile.ashx",
                             "非法请求uploadSinglePic，" + context.Request.UserHostAddress + "," + context.Request.UserAgent);
@@ -45,7 +45,7 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
                 }
                 else if ("uploadPicsFromWord".Equals(action))
                 {
-                    if (!rightItem)
+                    if (!canEditProblems)
                     {
                         Logger.Log(Logger.LEVEL.ERROR, "UploadFile.ashx",
                             "非法请求uploadPicsFromWord，" + context.Request.UserHostAddress + "," + context.Request.UserAgent);
@@ -56,8 +56,8 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
                 }
                 else if ("uploadUserPhotos".Equals(action))
                 {
-                    bool rightUserItem = Nature.BLL.Right.GetRightItem(userid, 1);
-                    if (!rightUserItem)
+                    bool canAdminUsers = Nature.BLL.Right.GetRightItem(userid, (int)Rights.User_Admin);
+                    if (!canAdminUsers)
                     {
                         Logger.Log(Logger.LEVEL.ERROR, "UploadFile.ashx",
                             "非法请求uploadUserPhotos，" + context.Request.UserHostAddress + "," + context.Request.UserAgent);
@@ -282,8 +282,8 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
             pFile.InputStream.Read(buffer, 0, pFile.ContentLength);
             //内存序列化解决IIS服务器自循环计数器溢出问题
             String hashedStr = BLLUtil.GetMD5Hash(buffer);
-            string gifName = hashedStr + pFile.FileName.Substring(pFile.FileName.LastIndexOf('.'));
-            String fileNameToSave = Path.Combine(dirPath, gifName);//拼接文件名
+            string savedFileName = hashedStr + pFile.FileName.Substring(pFile.FileName.LastIndexOf('.'));
+            String fileNameToSave = Path.Combine(dirPath, savedFileName);//拼接文件名
             if (!System.IO.File.Exists(fileNameToSave))//由hashedStr + pFile.FileName.Substring(pFile.FileName.LastIndexOf('.'));约束，不存在同名文件
             {
                 pFile.SaveAs(fileNameToSave);
@@ -291,20 +291,20 @@ public class UploadFile : IHttpHandler, IRequiresSessionState
 
 
             /*将图片保存至Session真实存储中，供BLLUtil.CheckImages检查保存图片时使用*/
-            Dictionary<String, byte[]> dic = null;
+            Dictionary<String, byte[]> imageDic = null;
             if (context.Session[SessionList.CurImageDic_Edit] == null)
             {
-                dic = new Dictionary<string, byte[]>();
+                imageDic = new Dictionary<string, byte[]>();
             }
             else
             {
-                dic = (Dictionary<String, byte[]>)context.Session[SessionList.CurImageDic_Edit];
+                imageDic = (Dictionary<String, byte[]>)context.Session[SessionList.CurImageDic_Edit];
             }
-            if(!dic.ContainsKey(gifName))//避免重复存储
-                dic.Add(gifName, buffer);
+            if(!imageDic.ContainsKey(savedFileName))//避免重复存储
+                imageDic.Add(savedFileName, buffer);
 
-            context.Session[SessionList.CurImageDic_Edit] = dic;
-            result.setAttribute("src", "Temp/" + gifName);
+            context.Session[SessionList.CurImageDic_Edit] = imageDic;
+            result.setAttribute("src", "Temp/" + savedFileName);
             result.setAttribute("name", hashedStr);
             result.setAttribute("alt", pFile.FileName);
 
