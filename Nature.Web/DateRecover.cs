@@ -95,10 +95,10 @@ public class DateRecover
                     XmlSerializer xs = new XmlSerializer(typeof(AnswersheetRoot));
                     AnswersheetRoot sheetRoot = (AnswersheetRoot)xs.Deserialize(sr);
                     sr.Close();
-                    List<Answersheet> list = sheetRoot.AnswersheetList;
-                    Logger.Log(Logger.LEVEL.DEBUG, "RecoverExamData调试", "成功回收答案数量" + list.Count);
+                    List<Answersheet> sheets = sheetRoot.AnswersheetList;
+                    Logger.Log(Logger.LEVEL.DEBUG, "RecoverExamData调试", "成功回收答案数量" + sheets.Count);
                     // 回收每个人的数据
-                    foreach (Answersheet sheet in list)
+                    foreach (Answersheet sheet in sheets)
                     {
                         // 获取用户在本服务器的id
 
@@ -111,24 +111,24 @@ public class DateRecover
 
                         sheet.StudentName = user.ChineseName;
                         // 检查用户的是否安排了该次考试，避免有人搞鬼
-                        TestStudent ts = TestPaperStudents.GetTestStudentByPaperID(paperID, user.UserID);
+                        TestStudent testStudent = TestPaperStudents.GetTestStudentByPaperID(paperID, user.UserID);
 
-                        if (ts == null)
+                        if (testStudent == null)
                         {
                             Logger.Log(Logger.LEVEL.ERROR, "RecoverExamData", "回收试卷：[" + paperID + "]，子服务器" + sv.Url + "上的学员[" + sheet.StudentId + "]在主服务器未安排考试.");
                             continue;
                         }
 
                         // 获得正确的试卷安排ID和学员id，并解析成一个学员状态对象
-                        string stuXml = sv.GetTestStudentInfo(ts.TestArrangeID, user.UserID);
-                        StringReader sr3 = new StringReader(stuXml.ToString());
-                        XmlSerializer xs3 = new XmlSerializer(typeof(TestStudent));
-                        TestStudent stu = (TestStudent)xs3.Deserialize(sr3);
+                        string stuXml = sv.GetTestStudentInfo(testStudent.TestArrangeID, user.UserID);
+                        StringReader studentReader = new StringReader(stuXml.ToString());
+                        XmlSerializer studentSerializer = new XmlSerializer(typeof(TestStudent));
+                        TestStudent stu = (TestStudent)studentSerializer.Deserialize(studentReader);
                         sr.Close();
 
                         if (stu == null)
                         {
-                            Logger.Log(Logger.LEVEL.ERROR, "RecoverExamData", "回收试卷：[" + paperID + "]，子服务器上未能获得学生的TestStudent信息,arrangeID:" + ts.TestArrangeID + ",userID" + user.UserID);
+                            Logger.Log(Logger.LEVEL.ERROR, "RecoverExamData", "回收试卷：[" + paperID + "]，子服务器上未能获得学生的TestStudent信息,arrangeID:" + testStudent.TestArrangeID + ",userID" + user.UserID);
                             continue;
                         }
                         stu.ServerName = svConfig.Url;  //临时增加考试点信息
@@ -140,7 +140,7 @@ public class DateRecover
                         {
                             AnswerSheetManager.AddAnswerSheet(sheet);
 
-                            if (!ts.BeginTime.HasValue)
+                            if (!testStudent.BeginTime.HasValue)
                             {
                                 if (!string.IsNullOrEmpty(stu.Status) && !stu.Status.Equals("未登录"))
                                 {
@@ -174,16 +174,16 @@ public class DateRecover
                                 postValues.Add("token", ConfigManager.GetConfig("MasterServerTOKEN"));
                                 string responseText = HttpUtil.Post(svConfig.Url + "/CommonService/MultiServer.aspx", postValues);
 
-                                JsonObject o = JsonTextParser.ParseText(responseText) as JsonObject;
+                                JsonObject resultJson = JsonTextParser.ParseText(responseText) as JsonObject;
                                 
-                                string base64EncodedStr = o.getAttribute("data").ToString();
+                                string base64EncodedStr = resultJson.getAttribute("data").ToString();
 
                      
                                 string compressedString = Util.UnCompress(Convert.FromBase64String(base64EncodedStr));
 
-                                List<AnswerCache> list2 = JsonConvert.DeserializeObject<List<AnswerCache>>(compressedString);
-                                Logger.Log(Logger.LEVEL.DEBUG, "DateRecover.RecoverExamData", "GetTestResults:list.Count: " + list2.Count);
-                                AnswerSheetService.SaveTestResults(list2);
+                                List<AnswerCache> answerCaches = JsonConvert.DeserializeObject<List<AnswerCache>>(compressedString);
+                                Logger.Log(Logger.LEVEL.DEBUG, "DateRecover.RecoverExamData", "GetTestResults:list.Count: " + answerCaches.Count);
+                                AnswerSheetService.SaveTestResults(answerCaches);
                             
                             }
                             catch (Exception ex)
@@ -244,12 +244,12 @@ public class DateRecover
     [Obsolete]
     public void AnswersheetRecover(int paperID)
     {
-        List<ServerConfig> ls = ServerConfigManager.GetServerConfig();
+        List<ServerConfig> serverConfigs = ServerConfigManager.GetServerConfig();
 
         // 访问用户答题信息的服务
         WebReference.ServerConfigService sv = new WebReference.ServerConfigService();
 
-        foreach (ServerConfig svConfig in ls)
+        foreach (ServerConfig svConfig in serverConfigs)
         {
             if (svConfig.Enabled > 0 && svConfig.Status.Equals("1") && svConfig.CapaCity > 0)
             {
@@ -264,9 +264,9 @@ public class DateRecover
                 XmlSerializer xs = new XmlSerializer(typeof(AnswersheetRoot));
                 AnswersheetRoot sheetRoot = (AnswersheetRoot)xs.Deserialize(sr);
                 sr.Close();
-                List<Answersheet> list = sheetRoot.AnswersheetList;
+                List<Answersheet> sheets = sheetRoot.AnswersheetList;
                 // 回收每个人的数据
-                foreach (Answersheet sheet in list)
+                foreach (Answersheet sheet in sheets)
                 {
                     bool isExist = ExamCommunicationManager.isAnswersheet(paperID, sheet.StudentId);
                     if (!isExist)
@@ -286,18 +286,18 @@ public class DateRecover
                         continue;
                     }
                     // 检查该学生是否退出考试了
-                    TestStudent ts = ExamCommunicationManager.GetTestStudent(paperID, user.UserID);
-                    if (ts == null)
+                    TestStudent testStudent = ExamCommunicationManager.GetTestStudent(paperID, user.UserID);
+                    if (testStudent == null)
                     {
                         Logger.Log(Logger.LEVEL.ERROR, "DateRecover.AnswersheetRecover", "回收试卷：[" + paperID + "]，学员[" + sheet.StudentId + "]在主服务器未安排考试.");
                         continue;
                     }
 
                     // 获得正确的试卷安排ID和学员id，并解析成一个学员状态对象
-                    string stuXml = sv.GetTestStudentInfo(ts.TestArrangeID, user.UserID);
-                    StringReader sr3 = new StringReader(stuXml.ToString());
-                    XmlSerializer xs3 = new XmlSerializer(typeof(TestStudent));
-                    TestStudent stu = (TestStudent)xs3.Deserialize(sr3);
+                    string stuXml = sv.GetTestStudentInfo(testStudent.TestArrangeID, user.UserID);
+                    StringReader studentReader = new StringReader(stuXml.ToString());
+                    XmlSerializer studentSerializer = new XmlSerializer(typeof(TestStudent));
+                    TestStudent stu = (TestStudent)studentSerializer.Deserialize(studentReader);
                     sr.Close();
 
                     // 如果该次试卷考试已经完成，则删除子函数器的数据
@@ -321,12 +321,12 @@ public class DateRecover
     [Obsolete]
     public void TestStudentRecover(int paperID)
     {
-        List<ServerConfig> ls = ServerConfigManager.GetServerConfig();
+        List<ServerConfig> serverConfigs = ServerConfigManager.GetServerConfig();
 
         // 考试数据通讯接口
         WebReference.ServerConfigService sv = new WebReference.ServerConfigService();
 
-        foreach (ServerConfig svConfig in ls)
+        foreach (ServerConfig svConfig in serverConfigs)
         {
             if (svConfig.Enabled > 0 && svConfig.Status.Equals("1") && svConfig.CapaCity > 0)
             {
@@ -339,18 +339,18 @@ public class DateRecover
                 XmlSerializer xs = new XmlSerializer(typeof(TestStudentRoot));
                 TestStudentRoot testStudentRoot = (TestStudentRoot)xs.Deserialize(sr);
                 sr.Close();
-                List<TestStudent> list = testStudentRoot.TestStudentList;
+                List<TestStudent> students = testStudentRoot.TestStudentList;
 
                 // 回收每个人的数据
-                foreach (TestStudent student in list)
+                foreach (TestStudent student in students)
                 {
                     ExamCommunicationManager.UpdateStudentInfo(student);
 
                     // 获得正确的试卷安排ID和学员id，并解析成一个学员状态对象
                     string stuXml = sv.GetTestStudentInfo(student.TestArrangeID, student.StudentUserID);
-                    StringReader sr3 = new StringReader(stuXml.ToString());
-                    XmlSerializer xs3 = new XmlSerializer(typeof(TestStudent));
-                    TestStudent stu = (TestStudent)xs3.Deserialize(sr3);
+                    StringReader studentReader = new StringReader(stuXml.ToString());
+                    XmlSerializer studentSerializer = new XmlSerializer(typeof(TestStudent));
+                    TestStudent stu = (TestStudent)studentSerializer.Deserialize(studentReader);
                     sr.Close();
 
                     // 如果该次试卷考试已经完成，则删除子函数器的数据
@@ -373,12 +373,12 @@ public class DateRecover
     /// <param name="TestArrangeID"></param>
     public void ExamlogRecover(int TestArrangeID)
     {
-        List<ServerConfig> ls = ServerConfigManager.GetServerConfig();
+        List<ServerConfig> serverConfigs = ServerConfigManager.GetServerConfig();
 
         // 考试数据通讯接口
         WebReference.ServerConfigService sv = new WebReference.ServerConfigService();
 
-        foreach (ServerConfig svConfig in ls)
+        foreach (ServerConfig svConfig in serverConfigs)
         {
             if (svConfig.Enabled > 0 && svConfig.Status.Equals("1") && svConfig.CapaCity > 0)
             {
@@ -391,10 +391,10 @@ public class DateRecover
                 XmlSerializer xs = new XmlSerializer(typeof(ExamlogRoot));
                 ExamlogRoot examlogRoot = (ExamlogRoot)xs.Deserialize(sr);
                 sr.Close();
-                List<ExamLog> list = examlogRoot.ExamLogList;
+                List<ExamLog> examLogs = examlogRoot.ExamLogList;
 
                 // 回收每个人的数据
-                foreach (ExamLog examlog in list)
+                foreach (ExamLog examlog in examLogs)
                 {
                     ExamLogService.AddExamLog(examlog);
                 }
