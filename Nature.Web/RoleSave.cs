@@ -62,7 +62,7 @@ public class RoleSave : IHttpHandler, IRequiresSessionState
                     USERLOGManager.InsertUserLog(userID, DateTime.Now, context.Request.UserHostAddress, UserLogAction.Role_Update, parms);
                 }
                 bool result = GROUPROLEManager.DelGroupRoleByRoleID(Convert.ToInt32(roleID));
-                bool result1 = RolesRightManager.DelRolePermissionByRoleID(Convert.ToInt32(roleID));
+                bool permissionsDeleted = RolesRightManager.DelRolePermissionByRoleID(Convert.ToInt32(roleID));
                 if (!string.IsNullOrEmpty(groupIDs))
                 {
                     foreach (string groupid in groupIDs.Split(','))
@@ -80,7 +80,7 @@ public class RoleSave : IHttpHandler, IRequiresSessionState
 
                 if (Convert.ToInt32(roleID).Equals(admin_roleID))
                 {
-                    bool flag = COURSEGROUPManager.DelCourseGroupByCourseID(admin_courseID);
+                    bool courseGroupResult = COURSEGROUPManager.DelCourseGroupByCourseID(admin_courseID);
                     string[] groupIDArr = string.IsNullOrEmpty(groupIDs) ? new string[0] : groupIDs.Split(',');
                     foreach (string groupid in groupIDArr)
                     {
@@ -94,7 +94,7 @@ public class RoleSave : IHttpHandler, IRequiresSessionState
                             foreach (Nature.Model.COURSE item in courseList)
                             {
                                 int courseID = item.CourseID;
-                                flag = COURSEGROUPManager.AddCourseGroup_Admin(Convert.ToInt32(groupIDList[i]), courseID);//新权限设置没有的组将之前有权限的课程都加入此组
+                                courseGroupResult = COURSEGROUPManager.AddCourseGroup_Admin(Convert.ToInt32(groupIDList[i]), courseID);//新权限设置没有的组将之前有权限的课程都加入此组
                             }
                         }
                     }
@@ -102,8 +102,8 @@ public class RoleSave : IHttpHandler, IRequiresSessionState
                     {
                         if (!groupIDList.Contains(Convert.ToInt32(groupIDArr[i])))
                         {
-                            flag = COURSEGROUPManager.DelCourseGroupByGroupID(Convert.ToInt32(groupIDArr[i]));
-                            flag = COURSEGROUPManager.AddCourseGroup_Admin(Convert.ToInt32(groupIDArr[i]), admin_courseID);//新进组的权限为所有课程组
+                            courseGroupResult = COURSEGROUPManager.DelCourseGroupByGroupID(Convert.ToInt32(groupIDArr[i]));
+                            courseGroupResult = COURSEGROUPManager.AddCourseGroup_Admin(Convert.ToInt32(groupIDArr[i]), admin_courseID);//新进组的权限为所有课程组
                         }
                     }
                 }
