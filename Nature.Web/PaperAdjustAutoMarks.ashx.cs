@@ -28,8 +28,8 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
                     Dictionary<int, double> ProblemSet = new Dictionary<int, double>();
                     Dictionary<int, double> ProblemMarkSet = new Dictionary<int, double>();
 
-                    JsonTextParser percer = new JsonTextParser();
-                    JsonArray arr = (JsonArray)percer.Parse(ProblemInfo);
+                    JsonTextParser parser = new JsonTextParser();
+                    JsonArray problemArray = (JsonArray)parser.Parse(ProblemInfo);
                     double _Single = 1;
                     double _Multiple = 0;
                     double _choice = 0;
@@ -37,7 +37,7 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
                     float sumWgt = 0;//权重
 
                     //取出问题 ID及分值，分类存储
-                    foreach (object item in arr.Items)
+                    foreach (object item in problemArray.Items)
                     {
                         JsonObject json = (JsonObject)item;
                         ProblemSet.Add(Convert.ToInt32(json.getAttribute("ID")),
@@ -64,18 +64,18 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
                     }
                     //======状态调整
                     Adjust2(ProblemSet, ProblemMarkSet, tScore);
-                    List<JsonObject> list = new List<JsonObject>();
+                    List<JsonObject> scoreNodes = new List<JsonObject>();
                     JsonObject result = new JsonObject();
-                    foreach (KeyValuePair<int, double> p in ProblemSet)
+                    foreach (KeyValuePair<int, double> problemScore in ProblemSet)
                     {
                         JsonObject item = new JsonObject();
-                        item.setAttribute("problemID", p.Key);
-                        item.setAttribute("problemScore", Math.Round(p.Value, 2));
-                        list.Add(item);
+                        item.setAttribute("problemID", problemScore.Key);
+                        item.setAttribute("problemScore", Math.Round(problemScore.Value, 2));
+                        scoreNodes.Add(item);
                     }
 
                     result.setAttribute("success", true);
-                    result.setAttribute("data", list.ToArray());
+                    result.setAttribute("data", scoreNodes.ToArray());
                     context.Response.Write(result.ToString());
                 }
             }
@@ -104,7 +104,7 @@ public class PaperAdjustAutoMarks : IHttpHandler, IRequiresSessionState
         double MinScore = 999;//最小值
         foreach (double DoubleMark in ProblemMarkSet.Values)
         {
-            double MarkItem = (double)DoubleMark;
+            double MarkItem = DoubleMark;
             ProblemSum += MarkItem;
             if (MarkItem < MinScore)
                 MinScore = MarkItem;
