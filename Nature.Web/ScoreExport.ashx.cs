@@ -30,9 +30,9 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
 
         if (answerList.Count > 0)
         {
-            Answersheet sht = answerList[0];
+            Answersheet firstSheet = answerList[0];
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(sht.Results);
+            doc.LoadXml(firstSheet.Results);
             XmlNode node = doc.DocumentElement.SelectSingleNode("//PRESULT");
             for (int i = 0; i < node.ChildNodes.Count - 1; i++)
             {
@@ -51,9 +51,9 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
 
         if (answerList.Count > 0)
         {
-            Answersheet sht = answerList[0];
+            Answersheet firstSheet = answerList[0];
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(sht.Results);
+            doc.LoadXml(firstSheet.Results);
             XmlNode node = doc.DocumentElement.SelectSingleNode("//PRESULT");
             for (int i = 0; i < node.ChildNodes.Count - 1; i++)
             {
@@ -89,11 +89,11 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
             k = 1;
             if (answerList.Count > 0)
             {
-                Answersheet sht = answerList[0];
+                Answersheet firstSheet = answerList[0];
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(sht.Results);
+                doc.LoadXml(firstSheet.Results);
                 XmlNode node = doc.DocumentElement.SelectSingleNode("//PRESULT");
-                int p = 0;
+                int column = 0;
                 foreach (XmlNode element in node.ChildNodes)
                 {
                     if (k < node.ChildNodes.Count)
@@ -107,22 +107,22 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
 
                         if (m == 0)
                         {
-                            dr[p.ToString()] = TYPEName;
+                            dr[column.ToString()] = TYPEName;
                         }
                         else if (m == 1)
                         {
-                            dr[p.ToString()] = Content;
+                            dr[column.ToString()] = Content;
                         }
                         else if (m == 2)
                         {
-                            dr[p.ToString()] = trueAnswer;
+                            dr[column.ToString()] = trueAnswer;
                         }
                         else if (m == 3)
                         {
-                            dr[p.ToString()] = fullScore;
+                            dr[column.ToString()] = fullScore;
                         }
 
-                        p++;
+                        column++;
                         k++;
                     }
 
@@ -157,8 +157,7 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
                     }
                     else
                     {
-                        string result = element.FirstChild.FirstChild.InnerText;
-                        dr[k.ToString()] = result;
+                        dr[k.ToString()] = element.FirstChild.FirstChild.InnerText;
                     }
 
                     i++;
@@ -237,10 +236,10 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
     private string CreateExcelXml(HttpContext context, List<string> headers, DataTable dt, string fileName)
     {
         StringBuilder sb = new StringBuilder();
-        DateTime t = new DateTime();
+        DateTime created = new DateTime();
         sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?> ");   
 	     sb.Append(" <ss:Workbook xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:x=\"urn:schemas-microsoft-com:office:excel\" xmlns:o=\"urn:schemas-microsoft-com:office:office\"> ");   
-		 sb.Append(" <o:DocumentProperties><o:Title>离线成绩</o:Title><Created>" + t.ToString() + "</Created></o:DocumentProperties>");
+		 sb.Append(" <o:DocumentProperties><o:Title>离线成绩</o:Title><Created>" + created.ToString() + "</Created></o:DocumentProperties>");
 	     sb.Append(" <ss:ExcelWorkbook>");   
 	    sb.Append("   <ss:WindowHeight>9000</ss:WindowHeight>"); 
 	    sb.Append("   <ss:WindowWidth>9000</ss:WindowWidth>"); 
@@ -325,8 +324,8 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
             sb.Append("<ss:Row>");
             for (int j = 0; j < dt.Columns.Count;j++ )
             {
-                string row = System.Security.SecurityElement.Escape(Convert.ToString(dr[dt.Columns[j].ColumnName]));
-                 sb.Append("<ss:Cell ss:StyleID=\"headercell\"><ss:Data ss:Type=\"String\">" + row + "</ss:Data></ss:Cell>");   
+                string cellText = System.Security.SecurityElement.Escape(Convert.ToString(dr[dt.Columns[j].ColumnName]));
+                 sb.Append("<ss:Cell ss:StyleID=\"headercell\"><ss:Data ss:Type=\"String\">" + cellText + "</ss:Data></ss:Cell>");   
             }
           
             sb.Append("</ss:Row>"); 
