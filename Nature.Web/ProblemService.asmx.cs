@@ -35,18 +35,18 @@ public class ProblemService : System.Web.Services.WebService {
             JsonObject resultObj = new JsonObject();
             resultObj.setAttribute("success", true);
             resultObj.setAttribute("totalCount", problemList.Count);
-            List<JsonObject> aryObj = new List<JsonObject>();
+            List<JsonObject> problemNodes = new List<JsonObject>();
             foreach (PROBLEM problem in problemList)
             {
-                JsonObject obj = new JsonObject();
-                obj.setAttribute("ProblemID", problem.Problemid);
-                obj.setAttribute("ProblemGroudid", problem.Problemgroupid.ToString() == "0" ? "0" : problem.Problemgroupid.ToString());
-                obj.setAttribute("LastUpdated", problem.Lastupdated.ToString());
-                obj.setAttribute("ProblemName", PROBLEMLoader.GetProblemHtmlOutLine(problem.Details.ToString()));
-                obj.setAttribute("createID", problem.CreateID);
-                aryObj.Add(obj);
+                JsonObject problemJson = new JsonObject();
+                problemJson.setAttribute("ProblemID", problem.Problemid);
+                problemJson.setAttribute("ProblemGroudid", problem.Problemgroupid.ToString() == "0" ? "0" : problem.Problemgroupid.ToString());
+                problemJson.setAttribute("LastUpdated", problem.Lastupdated.ToString());
+                problemJson.setAttribute("ProblemName", PROBLEMLoader.GetProblemHtmlOutLine(problem.Details.ToString()));
+                problemJson.setAttribute("createID", problem.CreateID);
+                problemNodes.Add(problemJson);
             }
-            resultObj.setAttribute("data", aryObj.ToArray());
+            resultObj.setAttribute("data", problemNodes.ToArray());
             return resultObj.ToString();
         }
         else
