@@ -60,8 +60,7 @@ public class ServerConfigService : System.Web.Services.WebService
     [WebMethod]
     public bool addTimeForStudents(int teacherid, string position, int arrangeID, string userNames, int times)
     {
-        bool res = ExamControlManager.AddStudentExamTime(teacherid, position, arrangeID, userNames, times);
-        return res;
+        return ExamControlManager.AddStudentExamTime(teacherid, position, arrangeID, userNames, times);
     }
 
     [WebMethod]
@@ -170,9 +169,7 @@ public class ServerConfigService : System.Web.Services.WebService
     public int GetServerCapaCity(int TestArrangeID, int paperID)
     {
 
-        int gradeId = ExamCommunicationManager.GetServerCapacity(paperID, TestArrangeID);
-
-        return gradeId;
+        return ExamCommunicationManager.GetServerCapacity(paperID, TestArrangeID);
     }
 
     /// <summary>
@@ -208,17 +205,14 @@ public class ServerConfigService : System.Web.Services.WebService
         //只支持单文件单次上传，多次上传多文件由调用者循环控制
         sr.Close();
 
-        bool ret;
         //存在则更新，不存在则新增
         if (ExamCommunicationManager.isAnswersheet(model.PaperID, model.StudentId))
         {
-            ret = AnswerSheetManager.ModifyAnswerSheet(model);
-            return ret;
+            return AnswerSheetManager.ModifyAnswerSheet(model);
         }
         else
         {
-            ret = ExamCommunicationManager.AddAnswerSheet(model);
-            return ret;
+            return ExamCommunicationManager.AddAnswerSheet(model);
         }
 
     }
@@ -271,8 +265,7 @@ public class ServerConfigService : System.Web.Services.WebService
         XmlSerializer createSer = new System.Xml.Serialization.XmlSerializer(typeof(TestStudent));
         TestStudent model = (TestStudent)createSer.Deserialize(sr);
         sr.Close();
-        bool ret = ExamCommunicationManager.UpdateStudentInfo(model);
-        return ret;
+        return ExamCommunicationManager.UpdateStudentInfo(model);
     }
 
     [WebMethod]
@@ -317,8 +310,7 @@ public class ServerConfigService : System.Web.Services.WebService
     public string GetsubServerName(int paperID, int arrangeID, int userID)
     {
 
-        string subServername = ExamCommunicationManager.GetStudentServerName(paperID, arrangeID, userID);
-        return subServername;
+        return ExamCommunicationManager.GetStudentServerName(paperID, arrangeID, userID);
     }
 
     [WebMethod]
@@ -398,21 +390,18 @@ public class ServerConfigService : System.Web.Services.WebService
     [WebMethod]
     public bool DelAnswerSheet(int paperID, string studentid)
     {
-        bool ret = ExamCommunicationManager.DelAnswerSheet(paperID, studentid);
-        return ret;
+        return ExamCommunicationManager.DelAnswerSheet(paperID, studentid);
     }
 
     [WebMethod]//删除单场考试考场记录
     public bool DelTestStudent(int testarrangeID, int userID)
     {
-        bool ret = TestPaperStudents.DeleteStudent(testarrangeID, userID);
-        return ret;
+        return TestPaperStudents.DeleteStudent(testarrangeID, userID);
     }
 
     [WebMethod]//删除单场考试exam_log记录
     public bool DelExamlog(int testarrangeID)
     {
-        bool ret = ExamCommunicationManager.DelExamlog(testarrangeID);
-        return ret;
+        return ExamCommunicationManager.DelExamlog(testarrangeID);
     }
 }
