@@ -53,9 +53,9 @@ public class ExportProblemRender
                 if (childNode.NodeType == XmlNodeType.Element)
                 {
                     string order = childNode.Attributes["ID"].Value;
-                    int theid = Convert.ToInt32(order);
+                    int childID = Convert.ToInt32(order);
 
-                    if (problemid == theid) break;
+                    if (problemid == childID) break;
                 }
             }
             html = html + "<br/>【" + iCount + "/" + lCount + "】";
@@ -118,10 +118,10 @@ public class ExportProblemRender
             }
             else
             {
-                string[] s = probext.Definechoices.Split(',');
-                for (int j = 0; j < s.Length; j++)
+                string[] definedChoices = probext.Definechoices.Split(',');
+                for (int j = 0; j < definedChoices.Length; j++)
                 {
-                    choices = choices + (string.IsNullOrEmpty(choices) ? "" : "<br/>") + (char)(65 + i) + ":" + s[j];
+                    choices = choices + (string.IsNullOrEmpty(choices) ? "" : "<br/>") + (char)(65 + i) + ":" + definedChoices[j];
                     i++;
                 }
             }
@@ -482,8 +482,8 @@ public class ExportProblemRender
         }
         if (matchs.Count > 0)
         {
-            Match lm = matchs[matchs.Count - 1];
-            builder.Append(strText.Substring(lm.Index + lm.Length));
+            Match lastMatch = matchs[matchs.Count - 1];
+            builder.Append(strText.Substring(lastMatch.Index + lastMatch.Length));
         }
         return builder.ToString();
     }
@@ -525,10 +525,10 @@ public class checkMobileLogTimeOut
     {
         if (HttpContext.Current.Session[SessionList.Practice_LoginUserID] == null || HttpContext.Current.Session[SessionList.Practice_LoginUserID].ToString().Equals(""))
         {
-            Nature.Common.Json.JsonObject obj = new Nature.Common.Json.JsonObject();
-            obj.setAttribute("success", true);
-            obj.setAttribute("navigate", true);
-            HttpContext.Current.Response.Write(obj.ToString());
+            Nature.Common.Json.JsonObject navigateResult = new Nature.Common.Json.JsonObject();
+            navigateResult.setAttribute("success", true);
+            navigateResult.setAttribute("navigate", true);
+            HttpContext.Current.Response.Write(navigateResult.ToString());
 
             return false;
         }
