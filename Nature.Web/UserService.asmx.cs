@@ -251,11 +251,11 @@ public class UserService : WebService
 
         }
         int totalCount = 0;
-        Dictionary<string,string> ps=new Dictionary<string,string>();
-        ps.Add("userName",userName);
+        Dictionary<string,string> searchArgs=new Dictionary<string,string>();
+        searchArgs.Add("userName",userName);
 
 
-        List<USERINFO> users = BLL.USERManager.SearchUsers("", ps, false, 0, 0, out totalCount);
+        List<USERINFO> users = BLL.USERManager.SearchUsers("", searchArgs, false, 0, 0, out totalCount);
 
         List<JsonObject> datas = new List<JsonObject>();
         List<ROLEADMIN> roles=BLL.ROLEADMINManger.GetAllRoles();
@@ -267,12 +267,12 @@ public class UserService : WebService
             element.setAttribute("userCode", u.UserCode);
             //所属角色
             string roleName=string.Empty;
-            List<int> uroles = BLL.USERROLEManager.GetRoles(u.UserID);
+            List<int> userRoleIDs = BLL.USERROLEManager.GetRoles(u.UserID);
             foreach (var role in roles)
             {
-                foreach (int it in uroles)
+                foreach (int userRoleID in userRoleIDs)
                 {
-                    if (role.RoleID == it)
+                    if (role.RoleID == userRoleID)
                     {
                         roleName +=(role.RoleName+",");
                     }
@@ -289,7 +289,7 @@ public class UserService : WebService
         JsonObject ret=new JsonObject();
         ret.setAttribute("success", datas.Count>0);
         ret.setAttribute("totalCount",(double)datas.Count);
-        ret.setAttribute("data",(JsonObject[])datas.ToArray());
+        ret.setAttribute("data",datas.ToArray());
         return ret.ToString();
     
     }
