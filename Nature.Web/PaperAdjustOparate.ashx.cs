@@ -56,7 +56,7 @@ public class PaperAdjustOparate : IHttpHandler, IRequiresSessionState
         string[] problemIDsAry = null;                      //操作ID集合
         string[] problemShowIDsAry = null;                    //显示试题ID集合
         string[] problemHideIDsAry = null;                    //隐藏试题ID集合
-        char[] c = new char[] { '[', '{', '}', ']' };
+        char[] trimChars = new char[] { '[', '{', '}', ']' };
 
 
         #region 试题ID数组赋值
@@ -68,13 +68,13 @@ public class PaperAdjustOparate : IHttpHandler, IRequiresSessionState
         {
             // An empty list "[]" trims to "" and splits to {""}. Convert.ToInt32 then throws a
             // FormatException, which is reported through the catch block.
-            problemIDsAry = _problemIDs.Trim(c).Split(',');
+            problemIDsAry = _problemIDs.Trim(trimChars).Split(',');
         }
         else
         {
             string[] aryIDs = _problemIDs.Split('|');
-            problemShowIDsAry = aryIDs[0].Trim(c).Split(',');
-            problemHideIDsAry = aryIDs[1].Trim(c).Split(',');
+            problemShowIDsAry = aryIDs[0].Trim(trimChars).Split(',');
+            problemHideIDsAry = aryIDs[1].Trim(trimChars).Split(',');
         }
         #endregion
 
