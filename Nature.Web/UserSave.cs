@@ -90,16 +90,16 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
         //是否是平台管理员
         bool isAdmin = adminRoles.Contains(admin_roleID);
         //是否有编辑用户基本信息的权限
-        bool isEditUser = Nature.BLL.Right.GetRightItem(adminUserID, (int)RightItem.EditUser);
+        bool isEditUser = Nature.BLL.Right.GetRightItem(adminUserID, RightItem.EditUser);
         //是否有分公司管理员的权限
-        bool isBranchAdmin = Nature.BLL.Right.GetRightItem(adminUserID, (int)RightItem.BranchAdmin);
+        bool isBranchAdmin = Nature.BLL.Right.GetRightItem(adminUserID, RightItem.BranchAdmin);
 
         //自主招生项目
         string pluginName = ConfigManager.GetConfig("PluginName");
         if ("SJZZYPlugin".Equals(pluginName))
         {
             //设置为 学生组管理员
-            isEditUser |= Right.GetRightItem(adminUserID, (int)RightItem.SJZZStudentGroupAdmin);
+            isEditUser |= Right.GetRightItem(adminUserID, RightItem.SJZZStudentGroupAdmin);
         } 
         string msg = string.Empty;
         //循环处理
@@ -442,9 +442,9 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
 
         //所在分组
         //取出是否有编辑人员基本信息的权限
-        bool isEditUser = Right.GetRightItem(LoginUserID, (int)RightItem.EditUser);
-        bool isCoursesUserArea = Right.GetRightItem(LoginUserID, (int)RightItem.CoursesUserArea);
-        bool isBranchAdmin = Right.GetRightItem(LoginUserID, (int)RightItem.BranchAdmin);
+        bool isEditUser = Right.GetRightItem(LoginUserID, RightItem.EditUser);
+        bool isCoursesUserArea = Right.GetRightItem(LoginUserID, RightItem.CoursesUserArea);
+        bool isBranchAdmin = Right.GetRightItem(LoginUserID, RightItem.BranchAdmin);
         //若编辑用户，则要考虑添加到的分组问题
         List<int> roles = USERROLEManager.GetRoles(LoginUserID);
         //若是平台管理员，则可已添加到任何分组
@@ -474,9 +474,9 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
             if (isEditUser)
             {
                 //获取登陆者具有管理权限的分组集合
-                List<int> la = GROUPUSERManager.GetAdminGroupsByUserID(LoginUserID);
+                List<int> adminGroupIDs = GROUPUSERManager.GetAdminGroupsByUserID(LoginUserID);
                 //got到人员原来所在的分组
-                List<int> o = Nature.DAL.GROUPUSERService.GetGroupsByUserID(NewUserID);
+                List<int> previousGroupIDs = Nature.DAL.GROUPUSERService.GetGroupsByUserID(NewUserID);
                 List<int> GroupUser = new List<int>();
                 string[] selectedGroup = groupIDs.Split(',');
 
@@ -492,9 +492,9 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
 
                 //如果用户之前是属于登陆者有管理权限的分组
                 //且登陆者不包含在新所属分组中，则要从登陆者的分组表中删除
-                foreach (int g in o)
+                foreach (int g in previousGroupIDs)
                 {
-                    if (la.Contains(g) && !GroupUser.Contains(g))
+                    if (adminGroupIDs.Contains(g) && !GroupUser.Contains(g))
                         GROUPUSERManager.DelGroupUser(g, NewUserID);
                 }
             }
@@ -510,12 +510,12 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
         {
             //构造相应的Fields ID集合
             string[] fieldIDNames = fieldIDs.Split(',');
-            JsonObject obj = (JsonObject)JsonTextParser.ParseText(attachInfo);
+            JsonObject attachJson = (JsonObject)JsonTextParser.ParseText(attachInfo);
             Dictionary<int, string> fieldIDAndValues = new Dictionary<int, string>();
             foreach (string fieldIDName in fieldIDNames)
             {
                 //获取相应的Fields IDName 的值
-                object fieldValue = obj.getAttribute("field_" + fieldIDName);
+                object fieldValue = attachJson.getAttribute("field_" + fieldIDName);
                 fieldIDAndValues.Add(Convert.ToInt32(fieldIDName), fieldValue.ToString());
             }
             //相应地保存到数据库中去
@@ -538,16 +538,16 @@ public class UserSave : IHttpHandler,IRequiresSessionState {
                 {
 
                     content = new byte[fs.Length];
-                    byte[] readed = new byte[1024];
+                    byte[] chunk = new byte[1024];
                     int readBytes;
                     int index = 0;
-                    while ((readBytes = fs.Read(readed, 0, readed.Length)) > 0)
+                    while ((readBytes = fs.Read(chunk, 0, chunk.Length)) > 0)
                     {
                         for (int i = 0; i < 1024; i++)
                         {
                             if (index * 1024 + i < content.Length)
                             {
-                                content[index * 1024 + i] = readed[i];
+                                content[index * 1024 + i] = chunk[i];
                             }
                         }
                         index++;
