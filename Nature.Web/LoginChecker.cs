@@ -76,9 +76,7 @@ public class LoginChecker : AbstractLoginChecker
 
     public override USERINFO CheckLogin(string userName, string password)
     {
-        USERINFO uInfo = USERManager.CheckLoginPassword(userName, password);
-
-        return uInfo;
+        return USERManager.CheckLoginPassword(userName, password);
     }
 
     public static int GetUserID()
@@ -200,10 +198,10 @@ public class LoginChecker : AbstractLoginChecker
     {
         if (HttpContext.Current.Session["Admin_Objects"] == null)
         {
-            DataTable dt = AdminObjectsManager.GetAdminObjects(GetUserID());
+            DataTable adminObjects = AdminObjectsManager.GetAdminObjects(GetUserID());
             //将可管理对象Table存入SESSION
-            HttpContext.Current.Session["Admin_Objects"] = dt;
-            return dt;
+            HttpContext.Current.Session["Admin_Objects"] = adminObjects;
+            return adminObjects;
 
         }
         else
@@ -212,15 +210,15 @@ public class LoginChecker : AbstractLoginChecker
         }
     }
 
-    private static string GetString(object obj)
+    private static string GetString(object value)
     {
-        if (obj == null)
+        if (value == null)
         {
             return string.Empty;
         }            
         else 
         {
-            return obj.ToString();
+            return value.ToString();
         }
     }
     public static JsonObject KeepLogin(HttpRequest Request)
