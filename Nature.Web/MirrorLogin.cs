@@ -29,8 +29,7 @@ public class MirrorLogin : AbstractLoginChecker
             JsonObject json = JsonTextParser.ParseText(result) as JsonObject;
             if (Convert.ToBoolean(json.getAttribute("success")))
             {
-                USERINFO user = new USERINFO();
-                return user;
+                return new USERINFO();
             }
             Logger.Log(Logger.LEVEL.ERROR, "MirrorLogin.Failed", "userName:"+userName+",result:"+result);
             return null;
