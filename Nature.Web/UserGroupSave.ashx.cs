@@ -171,9 +171,9 @@ public class UserGroupSave : IHttpHandler, System.Web.SessionState.IRequiresSess
                 group.ParentGroupID = 0;
             }
             List<GROUPINFO> Groups = CacheManager.GetCache_Groups();
-            GROUPINFO g = Groups.Find(g_temp => g_temp.GroupID == group.GroupID);
-            string preGroupName = g.Name;
-            int preParentID = g.ParentGroupID;
+            GROUPINFO originalGroup = Groups.Find(g_temp => g_temp.GroupID == group.GroupID);
+            string preGroupName = originalGroup.Name;
+            int preParentID = originalGroup.ParentGroupID;
             GROUPINFO parent = null;
             int parentid = group.ParentGroupID;
             while (true)
@@ -256,10 +256,10 @@ public class UserGroupSave : IHttpHandler, System.Web.SessionState.IRequiresSess
 
             if (!string.IsNullOrEmpty(roleIDs))
             {
-                string[] arr = roleIDs.Split(new char[] { ',' });
-                for (int i = 0; i < arr.Length; i++)
+                string[] roleIDArray = roleIDs.Split(new char[] { ',' });
+                for (int i = 0; i < roleIDArray.Length; i++)
                 {
-                    bool r = GROUPROLEManager.AddGroupRole(groupID, Convert.ToInt32(arr[i]));
+                    bool r = GROUPROLEManager.AddGroupRole(groupID, Convert.ToInt32(roleIDArray[i]));
                 }
 
                 //重新插入课程并且授权给该用户组
@@ -338,11 +338,11 @@ public class UserGroupSave : IHttpHandler, System.Web.SessionState.IRequiresSess
             {
                 if (!string.IsNullOrEmpty(authorCourseIDs))
                 {
-                    string[] arr = authorCourseIDs.Split(new char[] { ',' });
-                    for (int i = 0; i < arr.Length; i++)
+                    string[] courseIDArray = authorCourseIDs.Split(new char[] { ',' });
+                    for (int i = 0; i < courseIDArray.Length; i++)
                     {
-                        bool r = COURSEGROUPManager.AddCourseGroup_Admin(groupID, Convert.ToInt32(arr[i]));
-                        r = COURSEGROUPManager.AddCourseGroup_Student(groupID, Convert.ToInt32(arr[i]));
+                        bool r = COURSEGROUPManager.AddCourseGroup_Admin(groupID, Convert.ToInt32(courseIDArray[i]));
+                        r = COURSEGROUPManager.AddCourseGroup_Student(groupID, Convert.ToInt32(courseIDArray[i]));
                     }
                 }
             }
