@@ -54,12 +54,12 @@ public class PaperRecovery : IHttpHandler, IRequiresSessionState
 
                     string paperIDs = context.Request.Form["paperIDs"];
                     string[] paperIDArray = paperIDs.Split(',');
-                    XmlDocument xd = new XmlDocument();
-                    xd.LoadXml("<PAPER></PAPER>");
-                    XmlElement problemss = xd.CreateElement("PROBLEMS");
-                    XmlElement groupss = xd.CreateElement("GROUPS");
-                    List<int> problemIDss = new List<int>();
-                    List<int> groupIDss = new List<int>();
+                    XmlDocument mergedDoc = new XmlDocument();
+                    mergedDoc.LoadXml("<PAPER></PAPER>");
+                    XmlElement mergedProblems = mergedDoc.CreateElement("PROBLEMS");
+                    XmlElement mergedGroups = mergedDoc.CreateElement("GROUPS");
+                    List<int> mergedProblemIDs = new List<int>();
+                    List<int> mergedGroupIDs = new List<int>();
 
                     string title = "合并试卷：";
 
@@ -83,13 +83,13 @@ public class PaperRecovery : IHttpHandler, IRequiresSessionState
                         {
                             XmlElement xeProblems = (XmlElement)xnProblems;
 
-                            XmlNode xmlnode = xd.ImportNode(xnProblems, true);
+                            XmlNode xmlnode = mergedDoc.ImportNode(xnProblems, true);
                             int problemID = int.Parse(xeProblems.GetAttribute("ID"));
 
-                            if (!problemIDss.Contains(problemID))
+                            if (!mergedProblemIDs.Contains(problemID))
                             {
-                                problemIDss.Add(problemID);
-                                problemss.AppendChild(xmlnode);
+                                mergedProblemIDs.Add(problemID);
+                                mergedProblems.AppendChild(xmlnode);
                             }
 
 
@@ -98,12 +98,12 @@ public class PaperRecovery : IHttpHandler, IRequiresSessionState
                         XmlNodeList groupSL = xmlDoc.DocumentElement.SelectNodes("GROUPS/GROUP");
                         foreach (XmlNode xn in groupSL)
                         {
-                            XmlNode xmlnode = xd.ImportNode(xn, true);
+                            XmlNode xmlnode = mergedDoc.ImportNode(xn, true);
                             int groupID = Convert.ToInt32(xn.Attributes["ID"].Value);
-                            if (!groupIDss.Contains(groupID))
+                            if (!mergedGroupIDs.Contains(groupID))
                             {
-                                groupIDss.Add(groupID);
-                                groupss.AppendChild(xmlnode);
+                                mergedGroupIDs.Add(groupID);
+                                mergedGroups.AppendChild(xmlnode);
                             }
 
                         }
@@ -126,22 +126,22 @@ public class PaperRecovery : IHttpHandler, IRequiresSessionState
 
                     }
 
-                    xd.DocumentElement.AppendChild(problemss);
-                    xd.DocumentElement.AppendChild(groupss);
+                    mergedDoc.DocumentElement.AppendChild(mergedProblems);
+                    mergedDoc.DocumentElement.AppendChild(mergedGroups);
 
-                    string problemXml = xd.OuterXml;
+                    string problemXml = mergedDoc.OuterXml;
 
                     //临时把试卷的尺寸以及定制过程中的内容设置为一样
 
                     PAPERDESIGN paperDesign = PAPERDESIGNManager.GetPaperDesign(firstPaper.PaperDesign.PaperDesignID);
 
                     //====题目分数重新分配开始
-                    float markForEachProblem = paperDesign.Score / problemIDss.Count;
+                    float markForEachProblem = paperDesign.Score / mergedProblemIDs.Count;
 
-                    XmlDocument xd2 = new XmlDocument();
+                    XmlDocument markedDoc = new XmlDocument();
 
-                    xd2.LoadXml(problemXml);
-                    XmlNodeList xnlProblems2 = xd2.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
+                    markedDoc.LoadXml(problemXml);
+                    XmlNodeList xnlProblems2 = markedDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
 
                     float markTotal = 0;
                     int index = 0;
@@ -181,7 +181,7 @@ public class PaperRecovery : IHttpHandler, IRequiresSessionState
 
                     //====题目分数重新分配结束
 
-                    problemXml = xd2.OuterXml;
+                    problemXml = markedDoc.OuterXml;
                     paperDesign.Name = (title.Length > 99 ? title.Substring(0, 99) : title);
                     int paperDesignID = PAPERDESIGNManager.AddPaperDesign(paperDesign);
 
