@@ -36,23 +36,23 @@ public class PaperAdminPaperCopy : IHttpHandler, IRequiresSessionState
 
     private void CopyPaperByID(HttpContext context, string paperID)
     {
-        string admin = context.Session["LoginUserID"].ToString();
-        Nature.Model.PAPERDESIGN new_pd1 = PAPERDESIGNManager.GetpaperDesignBypaperID(Convert.ToInt32(paperID));
-        Nature.Model.PAPERDESIGN new_pd = new Nature.Model.PAPERDESIGN();
-        new_pd.Template = false;
-        new_pd.SubjectID = -1;
-        new_pd.PaperType = new_pd1.PaperType;
-        new_pd.ContentsUsed = new_pd1.ContentsUsed;
-        new_pd.RulesUsed = new_pd1.RulesUsed;
-        new_pd.Weight = new_pd1.Weight;
-        new_pd.Score = new_pd1.Score;
-        new_pd.TimeAllocated = new_pd1.TimeAllocated;
-        new_pd.PassingScore = new_pd1.PassingScore;
-        new_pd.Description = new_pd1.Description;
-        new_pd.DatePublish = new_pd1.DatePublish;
-        new_pd.Name = new_pd1.Name;
-        int new_pdInt_s = PAPERDESIGNManager.AddPaperDesign(new_pd);
-        if (new_pdInt_s < 0)
+        string loginUserID = context.Session["LoginUserID"].ToString();
+        Nature.Model.PAPERDESIGN sourceDesign = PAPERDESIGNManager.GetpaperDesignBypaperID(Convert.ToInt32(paperID));
+        Nature.Model.PAPERDESIGN newDesign = new Nature.Model.PAPERDESIGN();
+        newDesign.Template = false;
+        newDesign.SubjectID = -1;
+        newDesign.PaperType = sourceDesign.PaperType;
+        newDesign.ContentsUsed = sourceDesign.ContentsUsed;
+        newDesign.RulesUsed = sourceDesign.RulesUsed;
+        newDesign.Weight = sourceDesign.Weight;
+        newDesign.Score = sourceDesign.Score;
+        newDesign.TimeAllocated = sourceDesign.TimeAllocated;
+        newDesign.PassingScore = sourceDesign.PassingScore;
+        newDesign.Description = sourceDesign.Description;
+        newDesign.DatePublish = sourceDesign.DatePublish;
+        newDesign.Name = sourceDesign.Name;
+        int newDesignID = PAPERDESIGNManager.AddPaperDesign(newDesign);
+        if (newDesignID < 0)
         {
             context.Response.Write("{success:false}");
             return;
@@ -60,26 +60,26 @@ public class PaperAdminPaperCopy : IHttpHandler, IRequiresSessionState
 
         #region 复制试卷共有
 
-        Nature.Model.PAPER new_p = new Nature.Model.PAPER();
-        new_p.PaperDesign = PAPERDESIGNManager.GetPaperDesign(new_pdInt_s);
-        Nature.Model.PAPER old_p = PaperManager.GetPaper(Convert.ToInt32(paperID));
-        new_p.Problems = old_p.Problems;
-        new_p.DateUsed = old_p.DateUsed;
-        new_p.Description = old_p.Description;
-        new_p.Pwd = old_p.Pwd;
-        new_p.TotalScore = old_p.TotalScore;
-        new_p.TimeAllocated = old_p.TimeAllocated;
-        new_p.PassingScore = old_p.PassingScore;
-        new_p.Name = old_p.Name + "[副本]";
-        new_p.CreateID = Convert.ToInt32(admin);
-        new_p.BranchGroupID = CacheManager.GetCache_UserInfo(new_p.CreateID).BranchGroupID;
+        Nature.Model.PAPER newPaper = new Nature.Model.PAPER();
+        newPaper.PaperDesign = PAPERDESIGNManager.GetPaperDesign(newDesignID);
+        Nature.Model.PAPER sourcePaper = PaperManager.GetPaper(Convert.ToInt32(paperID));
+        newPaper.Problems = sourcePaper.Problems;
+        newPaper.DateUsed = sourcePaper.DateUsed;
+        newPaper.Description = sourcePaper.Description;
+        newPaper.Pwd = sourcePaper.Pwd;
+        newPaper.TotalScore = sourcePaper.TotalScore;
+        newPaper.TimeAllocated = sourcePaper.TimeAllocated;
+        newPaper.PassingScore = sourcePaper.PassingScore;
+        newPaper.Name = sourcePaper.Name + "[副本]";
+        newPaper.CreateID = Convert.ToInt32(loginUserID);
+        newPaper.BranchGroupID = CacheManager.GetCache_UserInfo(newPaper.CreateID).BranchGroupID;
         
-        int new_pInt_s = PaperManager.AddPaper(new_p);
-        if (new_pInt_s < 0)
+        int newPaperID = PaperManager.AddPaper(newPaper);
+        if (newPaperID < 0)
         {
             context.Response.Write("{success:false}");
         }
-        if (new_pdInt_s > 0 && new_pInt_s > 0)
+        if (newDesignID > 0 && newPaperID > 0)
         {
             context.Response.Write("{success:true}");
         }
@@ -89,8 +89,8 @@ public class PaperAdminPaperCopy : IHttpHandler, IRequiresSessionState
         }
         #endregion
         ActionParams parms = new ActionParams(1);
-        parms.AddParam(new ActionParam(ParamType.Paper, new_p.PaperID, new_p.Name));
-        USERLOGManager.InsertUserLog(Convert.ToInt32(admin), DateTime.Now, context.Request.UserHostAddress, UserLogAction.Paper_Copy, parms);
+        parms.AddParam(new ActionParam(ParamType.Paper, newPaper.PaperID, newPaper.Name));
+        USERLOGManager.InsertUserLog(Convert.ToInt32(loginUserID), DateTime.Now, context.Request.UserHostAddress, UserLogAction.Paper_Copy, parms);
     }
 
 
