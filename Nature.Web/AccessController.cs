@@ -21,12 +21,12 @@ public class AccessController
 
     private static bool CheckPaperAccess(int userID, int paperID)
     {
-        bool right1 = Nature.BLL.Right.GetRightItem(userID, 50);
-        bool right2 = Nature.BLL.Right.GetRightItem(userID, 61);
+        bool canAdminProblems = Nature.BLL.Right.GetRightItem(userID, (int)Rights.Problem_Admin);
+        bool canEditPapers = Nature.BLL.Right.GetRightItem(userID, (int)Rights.Paper_AddModDel);
         Nature.Model.PAPER paper = CacheManager.GetCache_Paper(paperID);
 
         //允许试卷库管理(编辑)用户修改自己创建的试卷
-        if (right2)
+        if (canEditPapers)
         {
             if (paper.CreateID == userID)
             {
@@ -34,7 +34,7 @@ public class AccessController
             }
         }
 
-        if (!right1)
+        if (!canAdminProblems)
         {
             return false;
         }
@@ -74,7 +74,7 @@ public class AccessController
     private static bool CheckCourseAdminAccess(int userID, int courseID)
     {
         List<int> roleIDs = Nature.BLL.USERROLEManager.GetRoles(userID);
-        if (roleIDs.Contains(0))
+        if (roleIDs.Contains((int)Nature.Model.FixedRole.Administrator))
         {
             return true;
         }
