@@ -58,8 +58,8 @@ public class CALMEVOLogin : AbstractLoginChecker
                 }
             }
 
-            string value = HttpContext.Current.Request.Headers.Get("X-Requested-With");
-            if (value != null && value.ToLower().Equals("xmlhttprequest"))
+            string requestedWith = HttpContext.Current.Request.Headers.Get("X-Requested-With");
+            if (requestedWith != null && requestedWith.ToLower().Equals("xmlhttprequest"))
             {
                 HttpContext.Current.Response.AddHeader("sessionstatus", "timeout");
             }
