@@ -7,7 +7,7 @@ public class FileUploadThread
 {
     private long _bytesRead;
 
-    private Thread _tID;
+    private Thread _uploadThread;
 
     private string _filename;
     private Stream _stream;
@@ -69,17 +69,17 @@ public class FileUploadThread
         _exception = null;
 
         // Create a thread that will stream the content.
-        _tID = new Thread(uploadThread);
+        _uploadThread = new Thread(uploadThread);
 
         // Start streaming.
-        _tID.Start();
+        _uploadThread.Start();
     }
 
     public void Cancel()
     {
         // Abort raises ThreadAbortException in the copy loop; the catch stores it, but the runtime
         // raises it again after the catch, so Uploaded stays false.
-        _tID.Abort();
+        _uploadThread.Abort();
     }
 
     private void uploadThread()
