@@ -21,9 +21,9 @@ public partial class RENLADORLogin : AbstractLoginChecker
             if (url.Contains("Default.aspx"))
             {
                 Logger.Log(Logger.LEVEL.DEBUG, "WYX单点登录DEBUG", HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Path));
-                string UserName = HttpContext.Current.Request["UserName"] as string;
-                string fromPage = HttpContext.Current.Request["FromPage"] as string;
-                string safeCode = HttpContext.Current.Request["SafeCode"] as string;
+                string UserName = HttpContext.Current.Request["UserName"];
+                string fromPage = HttpContext.Current.Request["FromPage"];
+                string safeCode = HttpContext.Current.Request["SafeCode"];
 
                 if (!string.IsNullOrEmpty(UserName))
                 {
