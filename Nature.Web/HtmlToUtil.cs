@@ -183,18 +183,18 @@ public class HtmlToUtil
         if (m.Success)
         {
             iStart = m.Index;
-            string s = htmlTag.Substring(m.Index + m.Value.Length);
+            string afterEquals = htmlTag.Substring(m.Index + m.Value.Length);
             bool bIsFirstPos = true;
             string sOpenQuote = string.Empty;
-            for (int i = 0; i < s.Length; i++)
+            for (int i = 0; i < afterEquals.Length; i++)
             {
-                if (Char.IsWhiteSpace(s, i))
+                if (Char.IsWhiteSpace(afterEquals, i))
                 {
                     if (!bIsFirstPos)
                     {
                         if (sOpenQuote == "'" || sOpenQuote == "\"")//如果在双引号或单引号内
                         {
-                            value += s[i];
+                            value += afterEquals[i];
                         }
                         else
                         {
@@ -205,7 +205,7 @@ public class HtmlToUtil
                     else
                         continue;
                 }
-                else if (s[i] == '\'')
+                else if (afterEquals[i] == '\'')
                 {
                     if (bIsFirstPos)
                         sOpenQuote = "'";
@@ -215,7 +215,7 @@ public class HtmlToUtil
                         break;
                     }
                 }
-                else if (s[i] == '\"')
+                else if (afterEquals[i] == '\"')
                 {
                     if (bIsFirstPos)
                         sOpenQuote = "\"";
@@ -225,14 +225,14 @@ public class HtmlToUtil
                         break;
                     }
                 }
-                else if (s[i] == '>' && sOpenQuote == string.Empty)
+                else if (afterEquals[i] == '>' && sOpenQuote == string.Empty)
                 {
                     iEnd = i;
                     break;
                 }
                 else
                 {
-                    value += s[i];
+                    value += afterEquals[i];
                 }
                 bIsFirstPos = false;
             }
