@@ -25,29 +25,29 @@ namespace Nature.BLL
         }
         public static int SelectRandomPaperIDFromPaperIDs(int paperID, int studentUserID, int addtion_seed)
         {
-            TestSetting cache_TestSetting = CacheManager.GetCache_TestSetting(paperID);
-            string sQLStringWithOutEncode = "select PrivatePaperSN from TestStudent where paperID=@paperID and StudentUserID=@studentUserID";
-            IDBHelper instance = DBUtil.GetInstance();
-            string text = DBUtil.DB2Value(instance.ExecuteScalar(sQLStringWithOutEncode, new DbParameter[]
+            TestSetting testSetting = CacheManager.GetCache_TestSetting(paperID);
+            string sql = "select PrivatePaperSN from TestStudent where paperID=@paperID and StudentUserID=@studentUserID";
+            IDBHelper db = DBUtil.GetInstance();
+            string privatePaperSN = DBUtil.DB2Value(db.ExecuteScalar(sql, new DbParameter[]
             {
-                instance.MakeInParam("paperID", paperID),
-                instance.MakeInParam("studentUserID", studentUserID)
+                db.MakeInParam("paperID", paperID),
+                db.MakeInParam("studentUserID", studentUserID)
             }), "").ToString();
-            int num = 0;
+            int realPaperID = 0;
             // A paper already assigned to this student through its SN takes priority over a new
             // random pick.
-            if (text != null && text.Length > 0)
+            if (privatePaperSN != null && privatePaperSN.Length > 0)
             {
-                PAPER paper = PaperManager.GetPaper(text, false);
+                PAPER paper = PaperManager.GetPaper(privatePaperSN, false);
                 if (paper != null)
                 {
-                    num = paper.PaperID;
-                    Logger.Log(Logger.LEVEL.DEBUG, "调试SelectRandomPaperIDFromPaperIDs", "读取PaperID:" + num + ",SN:" + text);
+                    realPaperID = paper.PaperID;
+                    Logger.Log(Logger.LEVEL.DEBUG, "调试SelectRandomPaperIDFromPaperIDs", "读取PaperID:" + realPaperID + ",SN:" + privatePaperSN);
                 }
             }
-            if (num == 0)
+            if (realPaperID == 0)
             {
-                string[] array = cache_TestSetting.PaperIDs.Split(new char[]
+                string[] paperIDs = testSetting.PaperIDs.Split(new char[]
                 {
                     ','
                 });
@@ -55,13 +55,13 @@ namespace Nature.BLL
                 // student always gets the same paper from the list. The choice is also stored as
                 // PrivatePaperSN so later calls reuse it.
                 Random random = new Random(studentUserID + paperID + addtion_seed);
-                int num2 = random.Next(array.Length);
-                num = Convert.ToInt32(array[num2]);
-                PAPER paper2 = PaperManager.GetPaper(num, false);
-                TestPaperStudentsService.UpdatePrivatePaperSN(paperID, studentUserID, paper2.SN);
-                Logger.Log(Logger.LEVEL.INFO, "调试StudentPaperCreator.SelectRundomPaperID", "realPaperID:" + num + ",p2.SN:" + paper2.SN);
+                int pickedIndex = random.Next(paperIDs.Length);
+                realPaperID = Convert.ToInt32(paperIDs[pickedIndex]);
+                PAPER pickedPaper = PaperManager.GetPaper(realPaperID, false);
+                TestPaperStudentsService.UpdatePrivatePaperSN(paperID, studentUserID, pickedPaper.SN);
+                Logger.Log(Logger.LEVEL.INFO, "调试StudentPaperCreator.SelectRundomPaperID", "realPaperID:" + realPaperID + ",p2.SN:" + pickedPaper.SN);
             }
-            return num;
+            return realPaperID;
         }
         public static void FixPaperProblemCount(int paperID)
         {
@@ -70,7 +70,7 @@ namespace Nature.BLL
         {
             Logger.Log(Logger.LEVEL.TRACE, "StudentPaperCreator.CreateRandomPaper", 
                 string.Format("生成学生的随机试卷，paperID:{0},studentUserID:{1}",paperID,studentUserID));
-            string text = string.Empty;
+            string paperXml = string.Empty;
             // A paper design is only needed for modes above 1 and for -3; modes 1 and 6 work from
             // the setting's PaperIDs.
             if (ts.TestMode > 1 || ts.TestMode == -3)
@@ -83,78 +83,77 @@ namespace Nature.BLL
             if (ts.TestMode == 1)
             {
                 //学生记录直接copy准备好的学生记录
-                text = CacheManager.GetCache_PaperProblemsXML(StudentPaperCreator.SelectRandomPaperIDFromPaperIDs(paperID, studentUserID));
-                text = StudentPaperCreator.HandleImages_StudentPaper(text);
-                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, text);
+                paperXml = CacheManager.GetCache_PaperProblemsXML(StudentPaperCreator.SelectRandomPaperIDFromPaperIDs(paperID, studentUserID));
+                paperXml = StudentPaperCreator.HandleImages_StudentPaper(paperXml);
+                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, paperXml);
             }
             else if (ts.TestMode == 2)
             {
                 // In this mode PaperIDs must hold a single big paper ID, since it is converted to
                 // one int.
-                text = StudentPaperCreator.CreateSmallPaperByBigPaper(Convert.ToInt32(ts.PaperIDs), pd.RulesUsed, pd.Score);
-                text = StudentPaperCreator.HandleImages_StudentPaper(text);
-                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, text);
+                paperXml = StudentPaperCreator.CreateSmallPaperByBigPaper(Convert.ToInt32(ts.PaperIDs), pd.RulesUsed, pd.Score);
+                paperXml = StudentPaperCreator.HandleImages_StudentPaper(paperXml);
+                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, paperXml);
             }
             else if (ts.TestMode == 3 || ts.TestMode == -3 || ts.TestMode == 4 || ts.TestMode == 30)
             {
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.LoadXml(pd.ContentsUsed);//首先要看知识点
-                List<string> list = new List<string>();
+                List<string> contentIDs = new List<string>();
                 XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes("//CONTENT");
                 for (int i = 0; i < xmlNodeList.Count; i++)
                 {
-                    list.Add(xmlNodeList.Item(i).Attributes.GetNamedItem("ID").Value);
+                    contentIDs.Add(xmlNodeList.Item(i).Attributes.GetNamedItem("ID").Value);
                 }
-                string allContent = string.Join(",", list.ToArray());
+                string allContent = string.Join(",", contentIDs.ToArray());
                 // Types 5 and 6 with a JSON-style rule list (starting with "[") draw by partition
                 // counts over the listed content IDs. Every other design goes through the template
                 // path.
-                if (pd.PaperType == 5 && pd.RulesUsed.StartsWith("["))
+                if (pd.PaperType == (int)PAPERDESIGN.enumPaperType.题型题量 && pd.RulesUsed.StartsWith("["))
                 {
-                    text = StudentPaperCreator.BuildPaperFromProblemDic(PAPERCreator.CreatePaperByPartitionCount(allContent, pd.RulesUsed));
+                    paperXml = StudentPaperCreator.BuildPaperFromProblemDic(PAPERCreator.CreatePaperByPartitionCount(allContent, pd.RulesUsed));
                 }
-                else if (pd.PaperType == 6 && pd.RulesUsed.StartsWith("["))
+                else if (pd.PaperType == (int)PAPERDESIGN.enumPaperType.章节题型 && pd.RulesUsed.StartsWith("["))
                 {
-                    text = StudentPaperCreator.BuildPaperFromProblemDic(PAPERCreator.CreatePaperByContentPartitionCount(allContent, pd.RulesUsed));
+                    paperXml = StudentPaperCreator.BuildPaperFromProblemDic(PAPERCreator.CreatePaperByContentPartitionCount(allContent, pd.RulesUsed));
                 }
                 else
                 {
-                    text = StudentPaperCreator.CreatePaperByTemplate(pd);
+                    paperXml = StudentPaperCreator.CreatePaperByTemplate(pd);
                 }
-                text = StudentPaperCreator.HandleImages_StudentPaper(text);
-                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, text);
+                paperXml = StudentPaperCreator.HandleImages_StudentPaper(paperXml);
+                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, paperXml);
             }
             else if (ts.TestMode == 5)
             {
-                text = StudentPaperCreator.CreateRandomPaperByUserID(studentUserID, pd);
-                text = StudentPaperCreator.HandleImages_StudentPaper(text);
-                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, text);
+                paperXml = StudentPaperCreator.CreateRandomPaperByUserID(studentUserID, pd);
+                paperXml = StudentPaperCreator.HandleImages_StudentPaper(paperXml);
+                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, paperXml);
             }
             else if (ts.TestMode == 6)
             {
-                string[] array2 = ts.PaperIDs.Split(new char[]
+                string[] templatePaperIDs = ts.PaperIDs.Split(new char[]
 				{
 					','
 				});
-                Dictionary<int, double> dictionary = new Dictionary<int, double>();
-                string[] array3 = array2;
-                for (int j = 0; j < array3.Length; j++)
+                Dictionary<int, double> problemMarks = new Dictionary<int, double>();
+                for (int j = 0; j < templatePaperIDs.Length; j++)
                 {
-                    string item = array3[j];
+                    string templatePaperID = templatePaperIDs[j];
                     // Merging several template papers: when a problem appears in more than one,
                     // the first paper's mark wins.
-                    foreach (KeyValuePair<int, double> current in PAPERCreator.CreatePaperByTemplatePaperID(Convert.ToInt32(item)))
+                    foreach (KeyValuePair<int, double> problemMark in PAPERCreator.CreatePaperByTemplatePaperID(Convert.ToInt32(templatePaperID)))
                     {
-                        if (!dictionary.ContainsKey(current.Key))
+                        if (!problemMarks.ContainsKey(problemMark.Key))
                         {
-                            dictionary.Add(current.Key, current.Value);
+                            problemMarks.Add(problemMark.Key, problemMark.Value);
                         }
                     }
                 }
-                Logger.Log(Logger.LEVEL.INFO, "StudentPaperCreator.CreateRandomPaper", "调试，TestMode=6,生成组合试卷，题数:" + dictionary.Count);
-                text = StudentPaperCreator.BuildPaperFromProblemDic(dictionary);
-                text = StudentPaperCreator.HandleImages_StudentPaper(text);
-                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, text);
+                Logger.Log(Logger.LEVEL.INFO, "StudentPaperCreator.CreateRandomPaper", "调试，TestMode=6,生成组合试卷，题数:" + problemMarks.Count);
+                paperXml = StudentPaperCreator.BuildPaperFromProblemDic(problemMarks);
+                paperXml = StudentPaperCreator.HandleImages_StudentPaper(paperXml);
+                TestPaperStudents.ModifyStudentPaperByPaperID(paperID, studentUserID, paperXml);
             }
             // Cached views of the student's paper, problem order and answer sheet are dropped so
             // the regenerated paper is read fresh. This runs even when no mode matched and the
@@ -162,7 +161,7 @@ namespace Nature.BLL
             CacheManager.Remove_StudentPaper(paperID, studentUserID);
             CacheManager.Remove_ProblemOrder(paperID, studentUserID);
             CacheManager.Remove_Answersheet(paperID, studentUserID);
-            return text;
+            return paperXml;
         }
         /// <summary>
         /// Rewrites image references in question, sub-question and key text as CDATA, stores each
@@ -171,127 +170,126 @@ namespace Nature.BLL
         /// </summary>
         public static string HandleImages_StudentPaper(string privatePaper)
         {
-            List<string> list = new List<string>();
+            List<string> mediaKeys = new List<string>();
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(privatePaper);
             XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes("PROBLEMS/PROBLEM");
-            foreach (XmlNode xmlNode in xmlNodeList)
+            foreach (XmlNode problemNode in xmlNodeList)
             {
-                XmlElement xmlElement = (XmlElement)xmlNode;
-                int num = Convert.ToInt32(xmlNode["TYPE"].InnerText);
-                string attribute = xmlElement.GetAttribute("ID");
-                int num2 = 0;
-                if (!string.IsNullOrEmpty(attribute))
+                XmlElement problemElement = (XmlElement)problemNode;
+                int problemType = Convert.ToInt32(problemNode["TYPE"].InnerText);
+                string problemIDText = problemElement.GetAttribute("ID");
+                int problemID = 0;
+                if (!string.IsNullOrEmpty(problemIDText))
                 {
-                    num2 = Convert.ToInt32(attribute);
+                    problemID = Convert.ToInt32(problemIDText);
                 }
-                string innerText = xmlNode["QUESTION"]["MAIN"].InnerText;
-                innerText = PROBLEMLoader.ProcessImageURL(xmlNode["QUESTION"]["MAIN"].InnerText, xmlNode["QIMGS"], xmlNode["EQUS"]);
-                XmlElement xmlElement2 = xmlNode["QUESTION"]["MAIN"];
+                string mainText = problemNode["QUESTION"]["MAIN"].InnerText;
+                mainText = PROBLEMLoader.ProcessImageURL(problemNode["QUESTION"]["MAIN"].InnerText, problemNode["QIMGS"], problemNode["EQUS"]);
+                XmlElement mainElement = problemNode["QUESTION"]["MAIN"];
 
-                xmlElement2.RemoveAll();
-                xmlElement2.AppendChild(xmlDocument.CreateCDataSection(innerText));
-                foreach (XmlNode node in xmlNode.SelectNodes("QUESTION/SUBS/SUB"))
+                mainElement.RemoveAll();
+                mainElement.AppendChild(xmlDocument.CreateCDataSection(mainText));
+                foreach (XmlNode node in problemNode.SelectNodes("QUESTION/SUBS/SUB"))
                 {
-                    string text5 = node.InnerText;
-                    text5 = PROBLEMLoader.ProcessImageURL(node.InnerText, xmlNode["QIMGS"], xmlNode["EQUS"]);
+                    string subText = node.InnerText;
+                    subText = PROBLEMLoader.ProcessImageURL(node.InnerText, problemNode["QIMGS"], problemNode["EQUS"]);
                     var xmlElementSub = (XmlElement)node;
 
                     xmlElementSub.RemoveAll();
-                    xmlElementSub.AppendChild(xmlDocument.CreateCDataSection(text5));
+                    xmlElementSub.AppendChild(xmlDocument.CreateCDataSection(subText));
                 }
-                XmlElement xmlElement3 = xmlNode["KEY"];
+                XmlElement keyElement = problemNode["KEY"];
                 // Type 3 keys are left unprocessed; their KEY holds FKEY children that replacing
                 // the content with CDATA would wipe out.
-                if (num != 3)
+                if (problemType != (int)QuestionType.FillBlank)
                 {
-                    string text6 = xmlElement3.InnerText;
-                    text6 = PROBLEMLoader.ProcessImageURL(text6, xmlNode["QIMGS"], xmlNode["EQUS"]);
-                    XmlElement xmlElement4 = xmlElement3;
+                    string keyText = keyElement.InnerText;
+                    keyText = PROBLEMLoader.ProcessImageURL(keyText, problemNode["QIMGS"], problemNode["EQUS"]);
 
-                    xmlElement4.RemoveAll();
-                    xmlElement4.AppendChild(xmlDocument.CreateCDataSection(text6));
+                    keyElement.RemoveAll();
+                    keyElement.AppendChild(xmlDocument.CreateCDataSection(keyText));
                 }
-                XmlElement xmlElement5 = xmlNode["QIMGS"];
-                foreach (XmlNode obj in xmlElement5)
+                XmlElement qimgsElement = problemNode["QIMGS"];
+                foreach (XmlNode imageNode in qimgsElement)
                 {
-                    string text7 = obj.Attributes["NAME"].Value;
-                    string text8 = obj.Attributes["FTYPE"].Value;
-                    byte[] bytes = Convert.FromBase64String(obj.InnerText);
-                    string mD5Hash = Util.GetMD5Hash(bytes);
+                    string imageName = imageNode.Attributes["NAME"].Value;
+                    string fileType = imageNode.Attributes["FTYPE"].Value;
+                    byte[] bytes = Convert.FromBase64String(imageNode.InnerText);
+                    string md5Hash = Util.GetMD5Hash(bytes);
                     // File types longer than five characters are stored as jpg.
-                    if (text8.Length > 5)
+                    if (fileType.Length > 5)
                     {
-                        text8 = "jpg";
+                        fileType = "jpg";
                     }
-                    Nature.DAL.MEDIAService.SaveMedia(mD5Hash, text8, bytes);
-                    if (!list.Contains(mD5Hash))
+                    Nature.DAL.MEDIAService.SaveMedia(md5Hash, fileType, bytes);
+                    if (!mediaKeys.Contains(md5Hash))
                     {
-                        list.Add(mD5Hash);
+                        mediaKeys.Add(md5Hash);
                     }
                 }
-                xmlElement5.RemoveAll();
+                qimgsElement.RemoveAll();
                 // Collects the names of embedded media tags found in the problem text, alongside
                 // the image hashes, into the same list.
                 Regex regex = new Regex("<(img|embed|video|audio|bgsound|object)[^<>]*>", RegexOptions.IgnoreCase);
-                MatchCollection matchCollection = regex.Matches(xmlNode.InnerText);
+                MatchCollection matchCollection = regex.Matches(problemNode.InnerText);
                 int count = matchCollection.Count;
-                foreach (object obj2 in matchCollection)
+                foreach (object match in matchCollection)
                 {
-                    string value = ((Match)obj2).Value;
-                    string text10 = PROBLEMLoader.GetHtmlNodeAttributeValue(value, "id");
-                    string text11 = PROBLEMLoader.GetHtmlNodeAttributeValue(value, "name");
-                    if (!list.Contains(text11))
+                    string tag = ((Match)match).Value;
+                    string tagID = PROBLEMLoader.GetHtmlNodeAttributeValue(tag, "id");
+                    string tagName = PROBLEMLoader.GetHtmlNodeAttributeValue(tag, "name");
+                    if (!mediaKeys.Contains(tagName))
                     {
-                        list.Add(text11);
+                        mediaKeys.Add(tagName);
                     }
                 }
             }
             xmlNodeList = xmlDocument.DocumentElement.SelectNodes("GROUPS/GROUP");
-            foreach (XmlNode xmlNode2 in xmlNodeList)
+            foreach (XmlNode groupNode in xmlNodeList)
             {
-                string value2 = xmlNode2.Attributes["ID"].Value;
-                int num3 = 0;
-                if (!string.IsNullOrEmpty(value2))
+                string groupIDText = groupNode.Attributes["ID"].Value;
+                int groupID = 0;
+                if (!string.IsNullOrEmpty(groupIDText))
                 {
-                    num3 = Convert.ToInt32(value2);
+                    groupID = Convert.ToInt32(groupIDText);
                 }
-                XmlElement xmlElement6 = xmlNode2["PROBLEM"]["QUESTION"]["MAIN"];
-                string text12 = xmlElement6.InnerText;
-                text12 = PROBLEMLoader.ProcessImageURL(text12, xmlNode2["PROBLEM"]["QIMGS"], xmlNode2["PROBLEM"]["EQUS"]);
+                XmlElement groupMainElement = groupNode["PROBLEM"]["QUESTION"]["MAIN"];
+                string groupMainText = groupMainElement.InnerText;
+                groupMainText = PROBLEMLoader.ProcessImageURL(groupMainText, groupNode["PROBLEM"]["QIMGS"], groupNode["PROBLEM"]["EQUS"]);
 
-                xmlElement6.RemoveAll();
-                xmlElement6.AppendChild(xmlDocument.CreateCDataSection(text12));
+                groupMainElement.RemoveAll();
+                groupMainElement.AppendChild(xmlDocument.CreateCDataSection(groupMainText));
 
-                foreach (XmlNode node in xmlNode2.SelectNodes("PROBLEM/QUESTION/SUBS/SUB"))
+                foreach (XmlNode node in groupNode.SelectNodes("PROBLEM/QUESTION/SUBS/SUB"))
                 {
-                    string text13 = node.InnerText;
+                    string subText = node.InnerText;
                     // Sub-questions of a group look up QIMGS and EQUS on the group's PROBLEM,
                     // as the main text does.
-                    text13 = PROBLEMLoader.ProcessImageURL(node.InnerText, xmlNode2["PROBLEM"]["QIMGS"], xmlNode2["PROBLEM"]["EQUS"]);
+                    subText = PROBLEMLoader.ProcessImageURL(node.InnerText, groupNode["PROBLEM"]["QIMGS"], groupNode["PROBLEM"]["EQUS"]);
                     var xmlElementSub = (XmlElement)node;
 
                     xmlElementSub.RemoveAll();
-                    xmlElementSub.AppendChild(xmlDocument.CreateCDataSection(text13));
+                    xmlElementSub.AppendChild(xmlDocument.CreateCDataSection(subText));
                 }
-                XmlElement xmlElement7 = xmlNode2["PROBLEM"]["QIMGS"];
-                foreach (XmlNode obj3 in xmlElement7)
+                XmlElement qimgsElement = groupNode["PROBLEM"]["QIMGS"];
+                foreach (XmlNode imageNode in qimgsElement)
                 {
-                    string text14 = obj3.Attributes["NAME"].Value;
-                    string text15 = obj3.Attributes["FTYPE"].Value;
-                    byte[] bytes2 = Convert.FromBase64String(obj3.InnerText);
-                    string mD5Hash2 = Util.GetMD5Hash(bytes2);
-                    if (text15.Length > 5)
+                    string imageName = imageNode.Attributes["NAME"].Value;
+                    string fileType = imageNode.Attributes["FTYPE"].Value;
+                    byte[] bytes = Convert.FromBase64String(imageNode.InnerText);
+                    string md5Hash = Util.GetMD5Hash(bytes);
+                    if (fileType.Length > 5)
                     {
-                        text15 = "jpg";
+                        fileType = "jpg";
                     }
-                    Nature.DAL.MEDIAService.SaveMedia(mD5Hash2, text15, bytes2);
-                    if (!list.Contains(mD5Hash2))
+                    Nature.DAL.MEDIAService.SaveMedia(md5Hash, fileType, bytes);
+                    if (!mediaKeys.Contains(md5Hash))
                     {
-                        list.Add(mD5Hash2);
+                        mediaKeys.Add(md5Hash);
                     }
                 }
-                xmlElement7.RemoveAll();
+                qimgsElement.RemoveAll();
             }
 
             return xmlDocument.OuterXml;
@@ -303,317 +301,315 @@ namespace Nature.BLL
         /// </summary>
         public static string CreateSmallPaperByBigPaper(int bigPaperID, string ruleUsed, float fullScore)
         {
-            string xmlStr = string.Empty;
+            string blankCountType = string.Empty;
 
-            XmlDocument xmlDocument = new XmlDocument();
-            string cache_PaperProblemsXML = CacheManager.GetCache_PaperProblemsXML(bigPaperID);
-            xmlDocument.LoadXml(cache_PaperProblemsXML);
-            DataTable dataTable = new DataTable();
-            dataTable.Columns.Add("FEATUREPARTITIONID", typeof(int));
-            dataTable.Columns.Add("POINTS", typeof(double));
-            dataTable.Columns.Add("COUNT", typeof(int));
-            dataTable.Columns.Add("SCORE", typeof(double));
-            XmlDocument xmlDocument2 = new XmlDocument();
-            xmlDocument2.LoadXml(ruleUsed);
-            if (xmlDocument2.DocumentElement.HasAttribute("BLANKCOUNTTYPE"))
+            XmlDocument bigPaperDoc = new XmlDocument();
+            string bigPaperXml = CacheManager.GetCache_PaperProblemsXML(bigPaperID);
+            bigPaperDoc.LoadXml(bigPaperXml);
+            DataTable partitionSummary = new DataTable();
+            partitionSummary.Columns.Add("FEATUREPARTITIONID", typeof(int));
+            partitionSummary.Columns.Add("POINTS", typeof(double));
+            partitionSummary.Columns.Add("COUNT", typeof(int));
+            partitionSummary.Columns.Add("SCORE", typeof(double));
+            XmlDocument ruleDoc = new XmlDocument();
+            ruleDoc.LoadXml(ruleUsed);
+            if (ruleDoc.DocumentElement.HasAttribute("BLANKCOUNTTYPE"))
             {
-                xmlStr = xmlDocument2.DocumentElement.GetAttribute("BLANKCOUNTTYPE");
+                blankCountType = ruleDoc.DocumentElement.GetAttribute("BLANKCOUNTTYPE");
             }
-            XmlNodeList xmlNodeList = xmlDocument2.DocumentElement.SelectNodes("FEATURE/FEATUREPARTITION");
-            XmlDocument xmlDocument3 = new XmlDocument();
+            XmlNodeList partitionRules = ruleDoc.DocumentElement.SelectNodes("FEATURE/FEATUREPARTITION");
+            XmlDocument smallPaperDoc = new XmlDocument();
             // The result always has both PROBLEMS and GROUPS, even when no rule matches.
-            xmlDocument3.LoadXml("<PAPER><PROBLEMS /><GROUPS /></PAPER>");
-            int num = 0;
-            foreach (XmlNode xmlNode in xmlNodeList)
+            smallPaperDoc.LoadXml("<PAPER><PROBLEMS /><GROUPS /></PAPER>");
+            int problemIndex = 0;
+            foreach (XmlNode partitionRule in partitionRules)
             {
-                int num2 = Convert.ToInt32(xmlNode.Attributes["ID"].Value);
-                double num3 = Convert.ToDouble(xmlNode.Attributes["VALUE"].Value);
-                double num4 = Convert.ToDouble(xmlDocument2.DocumentElement.SelectSingleNode("TYPEPOINTS/FEATUREPARTITION[@ID=" + num2 + "]").Attributes["POINTS"].Value);
-                int num5 = 0;
-                if (num4 != 0.0)
+                int partitionID = Convert.ToInt32(partitionRule.Attributes["ID"].Value);
+                double scoreShare = Convert.ToDouble(partitionRule.Attributes["VALUE"].Value);
+                double pointsPerProblem = Convert.ToDouble(ruleDoc.DocumentElement.SelectSingleNode("TYPEPOINTS/FEATUREPARTITION[@ID=" + partitionID + "]").Attributes["POINTS"].Value);
+                int targetCount = 0;
+                if (pointsPerProblem != 0.0)
                 {
                     // Problem count = share of the full score / points per problem. For example, a
                     // VALUE of 0.2 with a full score of 100 and 5 points per problem gives 4
                     // problems. A points value of 0 leaves the count at 0.
-                    num5 = Convert.ToInt32(num3 * (double)fullScore / num4);
+                    targetCount = Convert.ToInt32(scoreShare * (double)fullScore / pointsPerProblem);
                 }
-                dataTable.Rows.Add(new object[]
+                partitionSummary.Rows.Add(new object[]
 				{
-					num2,
-					num4,
-					num5,
-					num3 * (double)fullScore
+					partitionID,
+					pointsPerProblem,
+					targetCount,
+					scoreShare * (double)fullScore
 				});
-                XmlNodeList xmlNodeList2 = xmlDocument.DocumentElement.SelectNodes("PROBLEMS/PROBLEM[EXT/@FeaturePartitionID=" + num2 + "]");
-                Dictionary<int, XmlNode> dictionary = new Dictionary<int, XmlNode>();
-                Dictionary<int, XmlNode> dictionary2 = new Dictionary<int, XmlNode>();
+                XmlNodeList partitionProblems = bigPaperDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM[EXT/@FeaturePartitionID=" + partitionID + "]");
+                Dictionary<int, XmlNode> problemsByID = new Dictionary<int, XmlNode>();
+                Dictionary<int, XmlNode> groupsByID = new Dictionary<int, XmlNode>();
                 // Whether the partition is grouped or serial is read from the first matching
                 // problem only, so all problems of a partition are assumed to share these flags.
                 // There must be at least one match.
-                XmlElement xmlElement = xmlNodeList2[0].SelectSingleNode("EXT") as XmlElement;
-                bool flag = Convert.ToBoolean(xmlElement["GROUP"].InnerText);
-                bool flag2 = Convert.ToBoolean(xmlElement["SERIAL"].InnerText);
-                foreach (XmlNode xmlNode2 in xmlNodeList2)
+                XmlElement firstExt = partitionProblems[0].SelectSingleNode("EXT") as XmlElement;
+                bool isGrouped = Convert.ToBoolean(firstExt["GROUP"].InnerText);
+                bool isSerial = Convert.ToBoolean(firstExt["SERIAL"].InnerText);
+                foreach (XmlNode problemNode in partitionProblems)
                 {
-                    int num6 = Convert.ToInt32(xmlNode2.Attributes["ID"].Value);
-                    dictionary.Add(num6, xmlNode2);
-                    if (flag)
+                    int problemID = Convert.ToInt32(problemNode.Attributes["ID"].Value);
+                    problemsByID.Add(problemID, problemNode);
+                    if (isGrouped)
                     {
-                        int num7 = Convert.ToInt32(xmlNode2.Attributes["GROUPID"].Value);
-                        if (!dictionary2.ContainsKey(num7))
+                        int groupID = Convert.ToInt32(problemNode.Attributes["GROUPID"].Value);
+                        if (!groupsByID.ContainsKey(groupID))
                         {
                             // A group missing from the big paper is rebuilt from its preamble in
                             // the problem bank. If it cannot be found either, it is left out of
                             // the candidates.
-                            XmlNode xmlNode3 = xmlDocument.DocumentElement.SelectSingleNode("GROUPS/GROUP[@ID=" + num7 + "]");
-                            if (xmlNode3 == null)
+                            XmlNode groupNode = bigPaperDoc.DocumentElement.SelectSingleNode("GROUPS/GROUP[@ID=" + groupID + "]");
+                            if (groupNode == null)
                             {
-                                Logger.Log(Logger.LEVEL.TRACE, "大试卷中找不到用户组", "problemid:" + num6 + ",groupID:" + num7);
+                                Logger.Log(Logger.LEVEL.TRACE, "大试卷中找不到用户组", "problemid:" + problemID + ",groupID:" + groupID);
                                 //如果找不到题组...
-                                PROBLEMGROUP problemGroup = PROBLEMGROUPManager.GetProblemGroup(num7);
+                                PROBLEMGROUP problemGroup = PROBLEMGROUPManager.GetProblemGroup(groupID);
                                 if (problemGroup != null)
                                 {
                                     var preambleContent = PROBLEMBuilder.GetProblemXML(problemGroup.Preamble);
-                                    XmlDocument xmlD = new XmlDocument();
-                                    xmlD.LoadXml(preambleContent);
-                                    dictionary2.Add(num7, xmlD.DocumentElement);
-                                    Logger.Log(Logger.LEVEL.TRACE, "查题库，修复problemgroup节点", "problemid:" + num6 + ",groupID:" + num7);
+                                    XmlDocument preambleDoc = new XmlDocument();
+                                    preambleDoc.LoadXml(preambleContent);
+                                    groupsByID.Add(groupID, preambleDoc.DocumentElement);
+                                    Logger.Log(Logger.LEVEL.TRACE, "查题库，修复problemgroup节点", "problemid:" + problemID + ",groupID:" + groupID);
                                 }
                                 else
                                 {
-                                    Logger.Log(Logger.LEVEL.TRACE, "大试卷中找不到用户组", "problemid:" + num6 + ",groupID:" + num7);
+                                    Logger.Log(Logger.LEVEL.TRACE, "大试卷中找不到用户组", "problemid:" + problemID + ",groupID:" + groupID);
                                 }
                             }
                             else
                             {
-                                dictionary2.Add(num7, xmlNode3);
+                                groupsByID.Add(groupID, groupNode);
                             }
                         }
                     }
                 }
-                int num8 = 0;
-                if (flag)
+                int drawnCount = 0;
+                if (isGrouped)
                 {
-                    int count = dictionary2.Count;
-                    int num9 = 0;
-                    int[] array = new int[count];
-                    dictionary2.Keys.CopyTo(array, 0);
-                    string text = string.Empty;
-                    int[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++)
+                    int groupCount = groupsByID.Count;
+                    int usedGroupCount = 0;
+                    int[] groupIDs = new int[groupCount];
+                    groupsByID.Keys.CopyTo(groupIDs, 0);
+                    string groupIDList = string.Empty;
+                    for (int i = 0; i < groupIDs.Length; i++)
                     {
-                        int num10 = array2[i];
-                        text = text + num10 + ",";
+                        groupIDList = groupIDList + groupIDs[i] + ",";
                     }
                     Logger.Log(Logger.LEVEL.TRACE, "调试", string.Concat(new object[]
 					{
 						"fpID:",
-						num2,
+						partitionID,
 						",TypePoint:",
-						num4,
+						pointsPerProblem,
 						",groupids:",
-						text
+						groupIDList
 					}));
                     // Group drawing counts problems, not groups. A whole group is added each time,
                     // so the count can pass the target, and the block below corrects the marks.
-                    while (num8 < num5 && num9 < count)
+                    while (drawnCount < targetCount && usedGroupCount < groupCount)
                     {
                         // A new Random per iteration is seeded from the clock, so draws within one
                         // tick may repeat the same index. Swapping the last unused slot into the
                         // picked one still keeps groups distinct.
-                        int num11 = new Random().Next(0, count - num9);
-                        int num12 = array[num11];
-                        XmlNode xmlNode4 = dictionary2[num12];
+                        int pick = new Random().Next(0, groupCount - usedGroupCount);
+                        int pickedGroupID = groupIDs[pick];
+                        XmlNode pickedGroup = groupsByID[pickedGroupID];
 
-                        if (xmlNode4 == null)
+                        if (pickedGroup == null)
                         {
-                            Logger.Log(Logger.LEVEL.TRACE, "CreateSmallPaperByBigPaper", "异常,找不到Group：" + num12);
+                            Logger.Log(Logger.LEVEL.TRACE, "CreateSmallPaperByBigPaper", "异常,找不到Group：" + pickedGroupID);
                         }
-                        int num13 = count - num9 - 1;
-                        array[num11] = array[num13];
-                        XmlElement xmlElement2 = xmlDocument3.ImportNode(xmlNode4, true) as XmlElement;
-                        int num14 = Convert.ToInt32(xmlElement2.GetAttribute("ID"));
-                        xmlDocument3.DocumentElement.SelectSingleNode("GROUPS").AppendChild(xmlElement2);
-                        xmlElement2.SelectNodes("PROBLEMS/PROBLEM/@ID");
-                        XmlNodeList xmlNodeList3 = xmlDocument.DocumentElement.SelectNodes("PROBLEMS/PROBLEM[@GROUPID=" + num14 + "]");
-                        foreach (XmlNode xmlNode5 in xmlNodeList3)
+                        int lastUnused = groupCount - usedGroupCount - 1;
+                        groupIDs[pick] = groupIDs[lastUnused];
+                        XmlElement importedGroup = smallPaperDoc.ImportNode(pickedGroup, true) as XmlElement;
+                        int importedGroupID = Convert.ToInt32(importedGroup.GetAttribute("ID"));
+                        smallPaperDoc.DocumentElement.SelectSingleNode("GROUPS").AppendChild(importedGroup);
+                        importedGroup.SelectNodes("PROBLEMS/PROBLEM/@ID");
+                        XmlNodeList groupProblems = bigPaperDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM[@GROUPID=" + importedGroupID + "]");
+                        foreach (XmlNode groupProblem in groupProblems)
                         {
-                            num++;
-                            XmlElement xmlElement3 = xmlDocument3.ImportNode(xmlNode5, true) as XmlElement;
-                            xmlElement3.SetAttribute("MARK", num4.ToString());
-                            xmlElement3.SetAttribute("INDEX", num.ToString());
-                            xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(xmlElement3);
-                            num8++;
+                            problemIndex++;
+                            XmlElement importedProblem = smallPaperDoc.ImportNode(groupProblem, true) as XmlElement;
+                            importedProblem.SetAttribute("MARK", pointsPerProblem.ToString());
+                            importedProblem.SetAttribute("INDEX", problemIndex.ToString());
+                            smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(importedProblem);
+                            drawnCount++;
                         }
-                        num9++;
+                        usedGroupCount++;
                     }
-                    if (num8 != num5)
+                    if (drawnCount != targetCount)
                     {
-                        double d = num4 * (double)num5;
-                        XmlNodeList xmlNodeList4 = xmlDocument3.DocumentElement.SelectNodes("PROBLEMS/PROBLEM[EXT/@FeaturePartitionID=" + num2 + "]");
+                        double partitionTotal = pointsPerProblem * (double)targetCount;
+                        XmlNodeList drawnProblems = smallPaperDoc.DocumentElement.SelectNodes("PROBLEMS/PROBLEM[EXT/@FeaturePartitionID=" + partitionID + "]");
                         // When grouped drawing overshoots the target count, the partition's total,
                         // points times target count, is spread over the problems actually drawn,
                         // in half-point steps. The remainder in half points is handed out as +0.5
                         // to the first problems. For example, a total of 10 over 3 problems gives
                         // a base of 3.0, a remainder of 2 halves, and marks 3.5, 3.5, 3.
-                        double num15 = Math.Floor(d * 2.0 / (double)num8) / 2.0;
-                        int num16 = Convert.ToInt32((d - num15 * (double)num8) * 2.0);
-                        foreach (XmlNode xmlNode6 in xmlNodeList4)
+                        double baseMark = Math.Floor(partitionTotal * 2.0 / (double)drawnCount) / 2.0;
+                        int extraHalves = Convert.ToInt32((partitionTotal - baseMark * (double)drawnCount) * 2.0);
+                        foreach (XmlNode drawnProblem in drawnProblems)
                         {
-                            (xmlNode6 as XmlElement).SetAttribute("MARK", num15.ToString());
+                            (drawnProblem as XmlElement).SetAttribute("MARK", baseMark.ToString());
                         }
-                        foreach (XmlNode xmlNode7 in xmlNodeList4)
+                        foreach (XmlNode drawnProblem in drawnProblems)
                         {
-                            if (num16 <= 0)
+                            if (extraHalves <= 0)
                             {
                                 break;
                             }
-                            (xmlNode7 as XmlElement).SetAttribute("MARK", Convert.ToString(num15 + 0.5));
-                            num16--;
+                            (drawnProblem as XmlElement).SetAttribute("MARK", Convert.ToString(baseMark + 0.5));
+                            extraHalves--;
                         }
                     }
                 }
                 else
                 {
-                    int count2 = xmlNodeList2.Count;
-                    int[] array3 = new int[count2];
+                    int candidateCount = partitionProblems.Count;
+                    int[] candidateIDs = new int[candidateCount];
                     // The keys come from the dictionary built from the same node list, so the
                     // array holds every candidate problem ID once; its order follows the
                     // dictionary's enumeration, not document order.
-                    dictionary.Keys.CopyTo(array3, 0);
+                    problemsByID.Keys.CopyTo(candidateIDs, 0);
                     Random random = new Random();
-                    if (xmlElement["BASICTYPE"].InnerText == "3" && xmlStr.Equals("BLANK"))
+                    if (firstExt["BASICTYPE"].InnerText == "3" && blankCountType.Equals("BLANK"))
                     {
-                        int num17 = 0;
-                        DataTable dataTable2 = new DataTable();
-                        dataTable2.Columns.Add("ProblemID", typeof(int));
-                        dataTable2.Columns.Add("FillCount", typeof(int));
+                        int blankCount = 0;
+                        DataTable drawnBlanks = new DataTable();
+                        drawnBlanks.Columns.Add("ProblemID", typeof(int));
+                        drawnBlanks.Columns.Add("FillCount", typeof(int));
                         // For fill-in-the-blank problems the target count is blanks, not problems.
                         // Each problem contributes one unit per KEY/FKEY element and its mark is
                         // that count times the per-blank points, so 3 blanks at 2 points gives a
                         // mark of 6.
-                        while (num17 < num5)
+                        while (blankCount < targetCount)
                         {
-                            num++;
+                            problemIndex++;
                             // Partial Fisher–Yates draw: a random slot among the still-unused
                             // prefix is picked, then the last unused slot is copied over it, so no
                             // problem is drawn twice. The row count of the tracking table is the
                             // number already used.
-                            int num18 = random.Next(0, count2 - dataTable2.Rows.Count);
-                            int num19 = array3[num18];
-                            int num20 = count2 - dataTable2.Rows.Count - 1;
-                            array3[num18] = array3[num20];
-                            XmlElement xmlElement4 = xmlDocument3.ImportNode(dictionary[num19], true) as XmlElement;
-                            XmlNodeList xmlNodeList5 = xmlElement4.SelectNodes("KEY/FKEY");
-                            double d2 = (double)xmlNodeList5.Count * num4;
-                            num17 += xmlNodeList5.Count;
-                            xmlElement4.SetAttribute("MARK", d2.ToString());
-                            xmlElement4.SetAttribute("INDEX", num.ToString());
-                            xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(xmlElement4);
-                            dataTable2.Rows.Add(new object[]
+                            int pick = random.Next(0, candidateCount - drawnBlanks.Rows.Count);
+                            int pickedID = candidateIDs[pick];
+                            int lastUnused = candidateCount - drawnBlanks.Rows.Count - 1;
+                            candidateIDs[pick] = candidateIDs[lastUnused];
+                            XmlElement importedProblem = smallPaperDoc.ImportNode(problemsByID[pickedID], true) as XmlElement;
+                            XmlNodeList blankKeys = importedProblem.SelectNodes("KEY/FKEY");
+                            double mark = (double)blankKeys.Count * pointsPerProblem;
+                            blankCount += blankKeys.Count;
+                            importedProblem.SetAttribute("MARK", mark.ToString());
+                            importedProblem.SetAttribute("INDEX", problemIndex.ToString());
+                            smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(importedProblem);
+                            drawnBlanks.Rows.Add(new object[]
 							{
-								num19,
-								xmlNodeList5.Count
+								pickedID,
+								blankKeys.Count
 							});
                         }
                         // Overshoot handling: first look for one drawn problem whose blank count
                         // equals the excess exactly and drop it; failing that, drop a problem with
                         // fewer blanks than the excess and retry. The loop stops when no smaller
                         // problem is left.
-                        if (num17 - num5 > 0)
+                        if (blankCount - targetCount > 0)
                         {
-                            while (num17 > num5)
+                            while (blankCount > targetCount)
                             {
-                                int num21 = num17 - num5;
-                                DataRow[] array4 = dataTable2.Select("FillCount=" + num21);
-                                if (array4.Length != 0)
+                                int excess = blankCount - targetCount;
+                                DataRow[] exactRows = drawnBlanks.Select("FillCount=" + excess);
+                                if (exactRows.Length != 0)
                                 {
-                                    XmlNode xmlNode8 = xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS/PROBLEM[@ID=" + array4[0][0] + "]");
-                                    xmlDocument3.DocumentElement["PROBLEMS"].RemoveChild(xmlNode8);
-                                    num17 = num5;
+                                    XmlNode exactNode = smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS/PROBLEM[@ID=" + exactRows[0][0] + "]");
+                                    smallPaperDoc.DocumentElement["PROBLEMS"].RemoveChild(exactNode);
+                                    blankCount = targetCount;
                                     break;
                                 }
-                                DataRow[] array5 = dataTable2.Select("FillCount<" + num21);
-                                if (array5.Length == 0)
+                                DataRow[] smallerRows = drawnBlanks.Select("FillCount<" + excess);
+                                if (smallerRows.Length == 0)
                                 {
                                     break;
                                 }
-                                XmlNode xmlNode9 = xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS/PROBLEM[@ID=" + array5[0][0] + "]");
-                                xmlDocument3.DocumentElement["PROBLEMS"].RemoveChild(xmlNode9);
-                                num17 -= Convert.ToInt32(array5[0][1]);
-                                dataTable2.Rows.Remove(array5[0]);
+                                XmlNode smallerNode = smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS/PROBLEM[@ID=" + smallerRows[0][0] + "]");
+                                smallPaperDoc.DocumentElement["PROBLEMS"].RemoveChild(smallerNode);
+                                blankCount -= Convert.ToInt32(smallerRows[0][1]);
+                                drawnBlanks.Rows.Remove(smallerRows[0]);
                             }
                             // Refill after removals. The draw range is based on the current row
                             // count, which has shrunk, so an already-used ID can come back; when
                             // it does, the loop stops instead of adding a duplicate.
-                            while (num17 < num5)
+                            while (blankCount < targetCount)
                             {
-                                int num18 = random.Next(0, count2 - dataTable2.Rows.Count);
-                                int num35 = array3[num18];
-                                if (dataTable2.Select("ProblemID=" + num35).Length != 0)
+                                int pick = random.Next(0, candidateCount - drawnBlanks.Rows.Count);
+                                int pickedID = candidateIDs[pick];
+                                if (drawnBlanks.Select("ProblemID=" + pickedID).Length != 0)
                                 {
                                     break;
                                 }
-                                XmlElement xmlElement9 = xmlDocument3.ImportNode(dictionary[num35], true) as XmlElement;
-                                XmlNodeList xmlNodeList8 = xmlElement9.SelectNodes("KEY/FKEY");
-                                double d4 = (double)xmlNodeList8.Count * num4;
-                                xmlElement9.SetAttribute("MARK", d4.ToString());
-                                xmlElement9.SetAttribute("INDEX", num.ToString());
-                                xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(xmlElement9);
-                                dataTable2.Rows.Add(new object[]
+                                XmlElement importedProblem = smallPaperDoc.ImportNode(problemsByID[pickedID], true) as XmlElement;
+                                XmlNodeList blankKeys = importedProblem.SelectNodes("KEY/FKEY");
+                                double mark = (double)blankKeys.Count * pointsPerProblem;
+                                importedProblem.SetAttribute("MARK", mark.ToString());
+                                importedProblem.SetAttribute("INDEX", problemIndex.ToString());
+                                smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(importedProblem);
+                                drawnBlanks.Rows.Add(new object[]
 								{
-									num35,
-									xmlNodeList8.Count
+									pickedID,
+									blankKeys.Count
 								});
                             }
                             // If the blank total still misses the target, the problem with the
                             // most blanks absorbs the difference in its mark. For example, with 5
                             // blanks, 1 blank over and 2 points per blank, its mark becomes (5 -
                             // 1) * 2 = 8.
-                            if (num17 != num5)
+                            if (blankCount != targetCount)
                             {
-                                int num36 = 0;
-                                int num37 = 0;
-                                foreach (DataRow dataRow in dataTable2.Rows)
+                                int mostBlanks = 0;
+                                int mostBlanksID = 0;
+                                foreach (DataRow row in drawnBlanks.Rows)
                                 {
-                                    if (Convert.ToInt32(dataRow[1]) > num36)
+                                    if (Convert.ToInt32(row[1]) > mostBlanks)
                                     {
-                                        num36 = Convert.ToInt32(dataRow[1]);
-                                        num37 = Convert.ToInt32(dataRow[0]);
+                                        mostBlanks = Convert.ToInt32(row[1]);
+                                        mostBlanksID = Convert.ToInt32(row[0]);
                                     }
                                 }
-                                XmlNode xmlNode10 = xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS/PROBLEM[@ID=" + num37 + "]");
-                                double d5 = ((double)num36 - (double)(num17 - num5)) * num4;
-                                xmlNode10.Attributes["MARK"].Value = d5.ToString();
+                                XmlNode mostBlanksNode = smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS/PROBLEM[@ID=" + mostBlanksID + "]");
+                                double adjustedMark = ((double)mostBlanks - (double)(blankCount - targetCount)) * pointsPerProblem;
+                                mostBlanksNode.Attributes["MARK"].Value = adjustedMark.ToString();
                             }
                         }
                     }
                     else
                     {
-                        Random random2 = new Random();
-                        for (int j = 0; j < num5; j++)
+                        Random plainRandom = new Random();
+                        for (int j = 0; j < targetCount; j++)
                         {
-                            num++;
-                            int num24 = random2.Next(0, count2 - j);
-                            int num25 = array3[num24];
-                            int num26 = count2 - j - 1;
+                            problemIndex++;
+                            int pick = plainRandom.Next(0, candidateCount - j);
+                            int pickedID = candidateIDs[pick];
+                            int lastUnused = candidateCount - j - 1;
                             // Stops once the candidates run out. The check comes after the index
                             // draw, so Next is called with a bound of zero in the last round,
                             // which returns 0.
-                            if (num26 < 0)
+                            if (lastUnused < 0)
                             {
                                 break;
                             }
-                            array3[num24] = array3[num26];
-                            XmlElement xmlElement10 = xmlDocument3.ImportNode(dictionary[num25], true) as XmlElement;
-                            xmlElement10.SetAttribute("MARK", num4.ToString());
-                            xmlElement10.SetAttribute("INDEX", num.ToString());
-                            xmlDocument3.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(xmlElement10);
+                            candidateIDs[pick] = candidateIDs[lastUnused];
+                            XmlElement importedProblem = smallPaperDoc.ImportNode(problemsByID[pickedID], true) as XmlElement;
+                            importedProblem.SetAttribute("MARK", pointsPerProblem.ToString());
+                            importedProblem.SetAttribute("INDEX", problemIndex.ToString());
+                            smallPaperDoc.DocumentElement.SelectSingleNode("PROBLEMS").AppendChild(importedProblem);
                         }
                     }
                 }
             }
-            return xmlDocument3.OuterXml;
+            return smallPaperDoc.OuterXml;
         }
         /// <summary>
         /// Builds paper XML from problem ID to mark pairs. Problems not found in the bank are
@@ -622,39 +618,39 @@ namespace Nature.BLL
         /// </summary>
         public static string BuildPaperFromProblemDic(Dictionary<int, double> dic_problems)
         {
-            DataTable dataTable = new DataTable("Problems");
-            dataTable.Columns.Add(new DataColumn("Index", typeof(int)));
-            dataTable.Columns.Add(new DataColumn("Mark", typeof(double)));
-            dataTable.Columns.Add(new DataColumn("ProblemID", typeof(int)));
-            dataTable.Columns.Add(new DataColumn("Details", typeof(string)));
-            dataTable.Columns.Add(new DataColumn("FeaturePartitionID", typeof(int)));
-            dataTable.Columns.Add(new DataColumn("ProblemGroupID", typeof(int)));
-            dataTable.PrimaryKey = new DataColumn[]
+            DataTable problemTable = new DataTable("Problems");
+            problemTable.Columns.Add(new DataColumn("Index", typeof(int)));
+            problemTable.Columns.Add(new DataColumn("Mark", typeof(double)));
+            problemTable.Columns.Add(new DataColumn("ProblemID", typeof(int)));
+            problemTable.Columns.Add(new DataColumn("Details", typeof(string)));
+            problemTable.Columns.Add(new DataColumn("FeaturePartitionID", typeof(int)));
+            problemTable.Columns.Add(new DataColumn("ProblemGroupID", typeof(int)));
+            problemTable.PrimaryKey = new DataColumn[]
 			{
-				dataTable.Columns["ProblemID"]
+				problemTable.Columns["ProblemID"]
 			};
-            DataTable dataTable2 = new DataTable("ProblemGroups");
-            dataTable2.Columns.Add(new DataColumn("ProblemGroupID", typeof(int)));
-            dataTable2.Columns.Add(new DataColumn("Preamble", typeof(string)));
-            dataTable2.Columns.Add(new DataColumn("problemHierarchy", typeof(string)));
-            dataTable2.PrimaryKey = new DataColumn[]
+            DataTable groupTable = new DataTable("ProblemGroups");
+            groupTable.Columns.Add(new DataColumn("ProblemGroupID", typeof(int)));
+            groupTable.Columns.Add(new DataColumn("Preamble", typeof(string)));
+            groupTable.Columns.Add(new DataColumn("problemHierarchy", typeof(string)));
+            groupTable.PrimaryKey = new DataColumn[]
 			{
-				dataTable2.Columns["ProblemGroupID"]
+				groupTable.Columns["ProblemGroupID"]
 			};
-            int num = 0;
+            int index = 0;
             foreach (KeyValuePair<int, double> keyValuePair in dic_problems)
             {
-                DataRow dataRow = dataTable.NewRow();
-                Logger.Log(Logger.LEVEL.TRACE,"row","count:" + dataTable.Rows.Count + "kv.key:" + keyValuePair.Key + "，kv.value:" + keyValuePair.Value);
-                dataRow["Index"] = num;
-                num++;
-                dataRow["Mark"] = (double)keyValuePair.Value;
-                dataRow["ProblemID"] = keyValuePair.Key;
+                DataRow row = problemTable.NewRow();
+                Logger.Log(Logger.LEVEL.TRACE,"row","count:" + problemTable.Rows.Count + "kv.key:" + keyValuePair.Key + "，kv.value:" + keyValuePair.Value);
+                row["Index"] = index;
+                index++;
+                row["Mark"] = keyValuePair.Value;
+                row["ProblemID"] = keyValuePair.Key;
                 Nature.Model.PROBLEM problem = PROBLEMManager.GetProblem(keyValuePair.Key);
                 if (problem != null)
                 {
                     string problemXML = PROBLEMBuilder.GetProblemXML(problem.Details);
-                    dataRow["Details"] = problemXML;
+                    row["Details"] = problemXML;
                     Nature.Model.FEATUREPARTITION featurepartition = FEATUREPARTITIONManager.GetFeaturepartitionByProID(keyValuePair.Key);
                     // Problems with no stored partition get a default one by TYPE, and type 4
                     // splits on whether the problem belongs to a group. An unknown type leaves the
@@ -663,41 +659,41 @@ namespace Nature.BLL
                     {
                         XmlDocument xmlDocument = new XmlDocument();
                         xmlDocument.LoadXml(problemXML);
-                        int num2 = Convert.ToInt32(xmlDocument.DocumentElement.SelectSingleNode("TYPE").InnerText);
-                        Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "type:" + num2);
-                        if (num2 == 4 && problem.Problemgroupid == 0)
+                        int problemType = Convert.ToInt32(xmlDocument.DocumentElement.SelectSingleNode("TYPE").InnerText);
+                        Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "type:" + problemType);
+                        if (problemType == (int)QuestionType.MultipleChoice && problem.Problemgroupid == 0)
                         {
                             featurepartition = FEATUREPARTITIONManager.GetFeaturePartitons(1);
                         }
-                        else if (num2 == 2)
+                        else if (problemType == (int)QuestionType.TrueOrFalse)
                         {
                             featurepartition = FEATUREPARTITIONManager.GetFeaturePartitons(13);
                         }
-                        else if (num2 == 3)
+                        else if (problemType == (int)QuestionType.FillBlank)
                         {
                             featurepartition = FEATUREPARTITIONManager.GetFeaturePartitons(15);
                         }
-                        else if (num2 == 1)
+                        else if (problemType == (int)QuestionType.SpecialProblem)
                         {
                             featurepartition = FEATUREPARTITIONManager.GetFeaturePartitons(17);
                         }
-                        else if (num2 == 5)
+                        else if (problemType == (int)QuestionType.MultipleCorrection)
                         {
                             featurepartition = FEATUREPARTITIONManager.GetFeaturePartitons(5);
                         }
-                        else if (num2 == 4 && problem.Problemgroupid > 0)
+                        else if (problemType == (int)QuestionType.MultipleChoice && problem.Problemgroupid > 0)
                         {
                             featurepartition = FEATUREPARTITIONManager.GetFeaturePartitons(2);
-                            Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "type:" + num2 + ",problem:" + problemXML);
+                            Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "type:" + problemType + ",problem:" + problemXML);
                         }
                         else
                         {
-                            Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "无法确定题型type:" + num2 + ",problem:" + problemXML);
+                            Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "无法确定题型type:" + problemType + ",problem:" + problemXML);
                         }
                     }
-                    dataRow["FeaturePartitionID"] = featurepartition.FeaturepartitionID;
-                    dataRow["ProblemGroupID"] = problem.Problemgroupid;
-                    dataTable.Rows.Add(dataRow);
+                    row["FeaturePartitionID"] = featurepartition.FeaturepartitionID;
+                    row["ProblemGroupID"] = problem.Problemgroupid;
+                    problemTable.Rows.Add(row);
                     if (problem.Problemgroupid != 0)
                     {
                         try
@@ -705,14 +701,14 @@ namespace Nature.BLL
                             // Each group's preamble and hierarchy are loaded once. A failure is
                             // logged and the group is left out, while its problems stay in the
                             // table.
-                            if (dataTable2.Select("ProblemGroupID=" + problem.Problemgroupid).Length == 0)
+                            if (groupTable.Select("ProblemGroupID=" + problem.Problemgroupid).Length == 0)
                             {
-                                DataRow dataRow2 = dataTable2.NewRow();
-                                dataRow2["ProblemGroupID"] = problem.Problemgroupid;
+                                DataRow groupRow = groupTable.NewRow();
+                                groupRow["ProblemGroupID"] = problem.Problemgroupid;
                                 PROBLEMGROUP problemGroup = PROBLEMGROUPManager.GetProblemGroup(problem.Problemgroupid);
-                                dataRow2["Preamble"] = PROBLEMBuilder.GetProblemXML(problemGroup.Preamble);
-                                dataRow2["problemHierarchy"] = PROBLEMGROUPManager.GetProblemHierarchy(problemGroup.Problemid);
-                                dataTable2.Rows.Add(dataRow2);
+                                groupRow["Preamble"] = PROBLEMBuilder.GetProblemXML(problemGroup.Preamble);
+                                groupRow["problemHierarchy"] = PROBLEMGROUPManager.GetProblemHierarchy(problemGroup.Problemid);
+                                groupTable.Rows.Add(groupRow);
                             }
                         }
                         catch (Exception ex)
@@ -722,16 +718,16 @@ namespace Nature.BLL
                     }
                 }
             }
-            DateTime now2 = DateTime.Now;
-            TimeSpan timeSpan = DateTime.Now - now2;
+            DateTime startTime = DateTime.Now;
+            TimeSpan timeSpan = DateTime.Now - startTime;
             Console.WriteLine(timeSpan.Milliseconds);
             try
             {
-                Logger.Log(Logger.LEVEL.TRACE, "调试BuildPaperFromProblemDic", "组卷截图题目数,dic_count：" + dic_problems.Count + ",table_count:" + dataTable.Rows.Count + ",group_count:" + dataTable2.Rows.Count);
+                Logger.Log(Logger.LEVEL.TRACE, "调试BuildPaperFromProblemDic", "组卷截图题目数,dic_count：" + dic_problems.Count + ",table_count:" + problemTable.Rows.Count + ",group_count:" + groupTable.Rows.Count);
 
                 // The exception is rethrown with throw ex2, which resets its stack trace; the
                 // logged trace is the original one.
-                dataTable = StudentPaperCreator.ResortProblemTable(dataTable, dataTable2);
+                problemTable = StudentPaperCreator.ResortProblemTable(problemTable, groupTable);
             }
             catch (Exception ex2)
             {
@@ -739,11 +735,11 @@ namespace Nature.BLL
                 throw ex2;
             }
             // ToTable inside the resort returns a new table, so the primary key is set again here.
-            dataTable.PrimaryKey = new DataColumn[]
+            problemTable.PrimaryKey = new DataColumn[]
 			{
-				dataTable.Columns["ProblemID"]
+				problemTable.Columns["ProblemID"]
 			};
-            return StudentPaperCreator.SaveProblems(dataTable, dataTable2);
+            return StudentPaperCreator.SaveProblems(problemTable, groupTable);
         }
 
         /// <summary>
@@ -752,16 +748,16 @@ namespace Nature.BLL
         /// </summary>
         private static DictionaryClass GetContentArray(string content, out string courseIDs)
         {
-            DictionaryClass dictionary = new DictionaryClass();
+            DictionaryClass contentIDs = new DictionaryClass();
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(content);
             courseIDs = string.Empty;
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.SelectNodes("//COURSE"))
             {
-                XmlNode namedItem = xmlNode.Attributes.GetNamedItem("ID");
-                if (namedItem != null)
+                XmlNode idAttribute = xmlNode.Attributes.GetNamedItem("ID");
+                if (idAttribute != null)
                 {
-                    courseIDs = courseIDs + "," + namedItem.Value;
+                    courseIDs = courseIDs + "," + idAttribute.Value;
                 }
             }
             if (courseIDs.Length > 0)
@@ -771,10 +767,10 @@ namespace Nature.BLL
             XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes("//CONTENT");
             for (int i = 0; i < xmlNodeList.Count; i++)
             {
-                object key = xmlNodeList.Item(i).Attributes.GetNamedItem("ID").Value;
-                dictionary.Add(ref key, ref key);
+                object contentID = xmlNodeList.Item(i).Attributes.GetNamedItem("ID").Value;
+                contentIDs.Add(ref contentID, ref contentID);
             }
-            return dictionary;
+            return contentIDs;
         }
         private static string SaveProblems(DataTable selProblem, DataTable selProblemGroup)
         {
@@ -782,17 +778,17 @@ namespace Nature.BLL
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.AppendChild(xmlDocument.CreateElement("PAPER"));
             XmlElement documentElement = xmlDocument.DocumentElement;
-            XmlElement xmlElement = xmlDocument.CreateElement("PROBLEMS");
-            string text = string.Empty;
+            XmlElement problemsElement = xmlDocument.CreateElement("PROBLEMS");
+            string problemIDs = string.Empty;
             int subjectID = -1;
-            foreach (DataRow dataRow in selProblem.Rows)
+            foreach (DataRow row in selProblem.Rows)
             {
-                text = text + dataRow["ProblemID"].ToString() + ",";
+                problemIDs = problemIDs + row["ProblemID"].ToString() + ",";
             }
             // Assumes at least one problem row; with none, Substring(0, -1) throws.
-            text = text.Substring(0, text.Length - 1);
+            problemIDs = problemIDs.Substring(0, problemIDs.Length - 1);
             // A subject ID of -1 is passed through unchanged to the partition lookup.
-            Dictionary<int, string> extsWithProblemIDs = StudentPaperCreator.getExtsWithProblemIDs(text, subjectID);
+            Dictionary<int, string> extsWithProblemIDs = StudentPaperCreator.getExtsWithProblemIDs(problemIDs, subjectID);
             for (int i = 0; i < selProblem.Rows.Count; i++)
             {
                 string ext = null;
@@ -812,38 +808,38 @@ namespace Nature.BLL
                 {
                     ext = FEATUREPARTITIONManager.GetFeaturePartitons(feaID).ExtProperties;
                 }
-                XmlElement xmlElement2 = StudentPaperCreator.FormDetailsXML(details, problemid, mark, index, problemGoupid, ext, feaID);
-                XmlElement n = (XmlElement)xmlDocument.ImportNode(xmlElement2, true);
-                xmlElement.AppendChild(n);
+                XmlElement detailsElement = StudentPaperCreator.FormDetailsXML(details, problemid, mark, index, problemGoupid, ext, feaID);
+                XmlElement importedDetails = (XmlElement)xmlDocument.ImportNode(detailsElement, true);
+                problemsElement.AppendChild(importedDetails);
             }
-            documentElement.AppendChild(xmlElement);
-            XmlElement xmlElement3 = xmlDocument.CreateElement("GROUPS");
+            documentElement.AppendChild(problemsElement);
+            XmlElement groupsElement = xmlDocument.CreateElement("GROUPS");
             for (int j = 0; j < selProblemGroup.Rows.Count; j++)
             {
-                XmlElement xmlElement4 = StudentPaperCreator.FormXMLForPaper(Convert.ToInt32(selProblemGroup.Rows[j]["ProblemGroupID"]), selProblemGroup.Rows[j]["Preamble"].ToString(), selProblemGroup.Rows[j]["problemHierarchy"].ToString());
-                XmlElement n2 = (XmlElement)xmlDocument.ImportNode(xmlElement4, true);
-                xmlElement3.AppendChild(n2);
+                XmlElement groupElement = StudentPaperCreator.FormXMLForPaper(Convert.ToInt32(selProblemGroup.Rows[j]["ProblemGroupID"]), selProblemGroup.Rows[j]["Preamble"].ToString(), selProblemGroup.Rows[j]["problemHierarchy"].ToString());
+                XmlElement importedGroup = (XmlElement)xmlDocument.ImportNode(groupElement, true);
+                groupsElement.AppendChild(importedGroup);
             }
-            documentElement.AppendChild(xmlElement3);
+            documentElement.AppendChild(groupsElement);
             return xmlDocument.InnerXml;
         }
         private static Dictionary<int, string> getExtsWithProblemIDs(string aProblemIDs, int SubjectID)
         {
-            Dictionary<int, string> dictionary = new Dictionary<int, string>();
+            Dictionary<int, string> extsByProblemID = new Dictionary<int, string>();
             Dictionary<int, string> extByFeaID = FEATUREPARTITIONManager.GetExtByFeaID();
             Dictionary<int, int> feaIDProID = FEATUREPARTITIONManager.GetFeaIDProID(SubjectID, aProblemIDs);
-            foreach (KeyValuePair<int, int> current in feaIDProID)
+            foreach (KeyValuePair<int, int> pair in feaIDProID)
             {
-                if (!dictionary.ContainsKey(current.Key))
+                if (!extsByProblemID.ContainsKey(pair.Key))
                 {
-                    string value = null;
-                    if (extByFeaID.TryGetValue(current.Value, out value))
+                    string ext = null;
+                    if (extByFeaID.TryGetValue(pair.Value, out ext))
                     {
-                        dictionary.Add(current.Key, value);
+                        extsByProblemID.Add(pair.Key, ext);
                     }
                 }
             }
-            return dictionary;
+            return extsByProblemID;
         }
 
         /// <summary>
@@ -853,80 +849,78 @@ namespace Nature.BLL
         /// </summary>
         private static DataTable ResortProblemTable(DataTable problems, DataTable problemGroups)
         {
-            List<int> list = new List<int>();
-            foreach (DataRow dataRow in problems.Rows)
+            List<int> partitionIDs = new List<int>();
+            foreach (DataRow row in problems.Rows)
             {
-                int num = Convert.ToInt32(dataRow["FeaturePartitionID"]);
-                if (!list.Contains(num))
+                int partitionID = Convert.ToInt32(row["FeaturePartitionID"]);
+                if (!partitionIDs.Contains(partitionID))
                 {
-                    list.Add(num);
+                    partitionIDs.Add(partitionID);
                 }
             }
-            List<FEATUREPARTITION> partitionsByPartitionIDs = FEATUREPARTITIONManager.GetPartitionsByPartitionIDs(list);
-            List<int> list2 = new List<int>();
-            int num2 = 1;
-            using (List<FEATUREPARTITION>.Enumerator enumerator2 = partitionsByPartitionIDs.GetEnumerator())
+            List<FEATUREPARTITION> partitions = FEATUREPARTITIONManager.GetPartitionsByPartitionIDs(partitionIDs);
+            List<int> numberedGroupIDs = new List<int>();
+            int nextIndex = 1;
+            using (List<FEATUREPARTITION>.Enumerator enumerator = partitions.GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    FEATUREPARTITION current = enumerator2.Current;
-                    DataRow[] array = problems.Select("FeaturePartitionID=" + current.FeaturepartitionID);
-                    int num3 = Convert.ToInt32(array[0]["ProblemGroupID"]);
-                    if (num3 > 0)
+                    FEATUREPARTITION partition = enumerator.Current;
+                    DataRow[] partitionRows = problems.Select("FeaturePartitionID=" + partition.FeaturepartitionID);
+                    int groupID = Convert.ToInt32(partitionRows[0]["ProblemGroupID"]);
+                    if (groupID > 0)
                     {
-                        DataRow[] array2 = array;
-                        for (int i = 0; i < array2.Length; i++)
+                        for (int i = 0; i < partitionRows.Length; i++)
                         {
-                            DataRow dataRow2 = array2[i];
-                            num3 = Convert.ToInt32(dataRow2["ProblemGroupID"]);
-                            if (!list2.Contains(num3))
+                            DataRow row = partitionRows[i];
+                            groupID = Convert.ToInt32(row["ProblemGroupID"]);
+                            if (!numberedGroupIDs.Contains(groupID))
                             {
-                                DataRow[] array3 = problemGroups.Select("ProblemGroupID=" + num3);
+                                DataRow[] groupRows = problemGroups.Select("ProblemGroupID=" + groupID);
                                 try
                                 {
-                                    if (array3.Length == 0)
+                                    if (groupRows.Length == 0)
                                     {
                                         Logger.Log(Logger.LEVEL.TRACE,
                                             "调试",
-                                            "小题:" + dataRow2["ProblemID"] + ",对应组题:" + num3 + "，没有找到组题！group_row_count:" + problemGroups.Rows.Count);
+                                            "小题:" + row["ProblemID"] + ",对应组题:" + groupID + "，没有找到组题！group_row_count:" + problemGroups.Rows.Count);
                                     }
                                     else
                                     {
-                                        string text = array3[0]["problemHierarchy"].ToString();
+                                        string hierarchyXml = groupRows[0]["problemHierarchy"].ToString();
                                         XmlDocument xmlDocument = new XmlDocument();
-                                        xmlDocument.LoadXml(text);
+                                        xmlDocument.LoadXml(hierarchyXml);
                                         foreach (XmlNode xmlNode in xmlDocument.DocumentElement.SelectNodes("PROBLEM"))
                                         {
-                                            XmlElement xmlElement = (XmlElement)xmlNode;
-                                            DataRow[] array4 = problems.Select("ProblemID=" + xmlElement.GetAttribute("ID"));
+                                            XmlElement problemElement = (XmlElement)xmlNode;
+                                            DataRow[] matchRows = problems.Select("ProblemID=" + problemElement.GetAttribute("ID"));
                                             // Only problems that are actually on this paper are
                                             // numbered; hierarchy entries that were not drawn are
                                             // skipped.
-                                            if (array4.Length == 1)
+                                            if (matchRows.Length == 1)
                                             {
-                                                array4[0]["Index"] = num2;
-                                                num2++;
+                                                matchRows[0]["Index"] = nextIndex;
+                                                nextIndex++;
                                             }
                                         }
                                     }
                                 }
                                 catch (Exception)
                                 {
-                                    Logger.Log(Logger.LEVEL.TRACE, "组题信息读取异常", "组号:" + num3);
+                                    Logger.Log(Logger.LEVEL.TRACE, "组题信息读取异常", "组号:" + groupID);
                                 }
-                                list2.Add(num3);
+                                numberedGroupIDs.Add(groupID);
                             }
                         }
                         // A grouped partition's rows are numbered only through their groups; rows
                         // whose group has no stored hierarchy keep their original Index.
                         continue;
                     }
-                    DataRow[] array5 = array;
-                    for (int j = 0; j < array5.Length; j++)
+                                        for (int j = 0; j < partitionRows.Length; j++)
                     {
-                        DataRow dataRow3 = array5[j];
-                        dataRow3["Index"] = num2;
-                        num2++;
+                        DataRow row = partitionRows[j];
+                        row["Index"] = nextIndex;
+                        nextIndex++;
                     }
                 }
             }
@@ -940,56 +934,56 @@ namespace Nature.BLL
         }
         private static XmlElement FormXMLForPaper(int groupid, string preamble, string problemHierarchy)
         {
-            XmlDocument xmlDocument = new XmlDocument();
-            XmlDocument xmlDocument2 = new XmlDocument();
-            XmlDocument xmlDocument3 = new XmlDocument();
-            XmlElement xmlElement = xmlDocument.CreateElement("GROUP");
-            xmlElement.SetAttribute("ID", groupid.ToString());
-            xmlDocument2.LoadXml(preamble);
-            XmlElement documentElement = xmlDocument2.DocumentElement;
-            XmlNode newChild = xmlDocument.AppendChild(xmlDocument.ImportNode(documentElement, true));
-            xmlElement.AppendChild(newChild);
-            xmlDocument3.LoadXml(problemHierarchy);
-            XmlElement documentElement2 = xmlDocument3.DocumentElement;
-            XmlNode newChild2 = xmlDocument.AppendChild(xmlDocument.ImportNode(documentElement2, true));
-            xmlElement.AppendChild(newChild2);
-            return xmlElement;
+            XmlDocument groupDoc = new XmlDocument();
+            XmlDocument preambleDoc = new XmlDocument();
+            XmlDocument hierarchyDoc = new XmlDocument();
+            XmlElement groupElement = groupDoc.CreateElement("GROUP");
+            groupElement.SetAttribute("ID", groupid.ToString());
+            preambleDoc.LoadXml(preamble);
+            XmlElement preambleRoot = preambleDoc.DocumentElement;
+            XmlNode importedPreamble = groupDoc.AppendChild(groupDoc.ImportNode(preambleRoot, true));
+            groupElement.AppendChild(importedPreamble);
+            hierarchyDoc.LoadXml(problemHierarchy);
+            XmlElement hierarchyRoot = hierarchyDoc.DocumentElement;
+            XmlNode importedHierarchy = groupDoc.AppendChild(groupDoc.ImportNode(hierarchyRoot, true));
+            groupElement.AppendChild(importedHierarchy);
+            return groupElement;
         }
-        private static XmlElement FormDetailsXML(string details, int problemid, double mark, int index, int problemGoupid, string ExtValue, int feaID)
+        private static XmlElement FormDetailsXML(string details, int problemid, double mark, int index, int problemGoupid, string extValue, int feaID)
         {
-            XmlDocument xmlDocument = new XmlDocument();
-            XmlDocument xmlDocument2 = new XmlDocument();
-            xmlDocument.LoadXml(details);
-            XmlElement documentElement = xmlDocument.DocumentElement;
-            documentElement.SetAttribute("ID", problemid.ToString());
-            documentElement.SetAttribute("MARK", mark.ToString());
-            documentElement.SetAttribute("LIMITEDTIME", "0");
-            documentElement.SetAttribute("INDEX", index.ToString());
+            XmlDocument problemDoc = new XmlDocument();
+            XmlDocument extDoc = new XmlDocument();
+            problemDoc.LoadXml(details);
+            XmlElement problemRoot = problemDoc.DocumentElement;
+            problemRoot.SetAttribute("ID", problemid.ToString());
+            problemRoot.SetAttribute("MARK", mark.ToString());
+            problemRoot.SetAttribute("LIMITEDTIME", "0");
+            problemRoot.SetAttribute("INDEX", index.ToString());
             // Ungrouped problems are marked with a GROUPID of -1 rather than 0.
-            documentElement.SetAttribute("GROUPID", ((problemGoupid.ToString() == "0") ? "-1" : problemGoupid.ToString()));
-            if (ExtValue != null && !string.IsNullOrEmpty(ExtValue))
+            problemRoot.SetAttribute("GROUPID", ((problemGoupid.ToString() == "0") ? "-1" : problemGoupid.ToString()));
+            if (extValue != null && !string.IsNullOrEmpty(extValue))
             {
-                xmlDocument2.LoadXml(ExtValue);
+                extDoc.LoadXml(extValue);
                 // The "//EXT" search runs over the whole problem document. When no EXT exists, the
                 // partition's EXT is imported, and missing partition ID and name attributes are
                 // filled in without overwriting existing ones.
-                XmlElement xmlElement = (XmlElement)xmlDocument.DocumentElement.SelectSingleNode("//EXT");
-                if (xmlElement == null)
+                XmlElement extElement = (XmlElement)problemDoc.DocumentElement.SelectSingleNode("//EXT");
+                if (extElement == null)
                 {
-                    xmlDocument.DocumentElement.AppendChild(xmlDocument.ImportNode(xmlDocument2.DocumentElement, true));
-                    xmlElement = (XmlElement)xmlDocument.DocumentElement.SelectSingleNode("//EXT");
+                    problemDoc.DocumentElement.AppendChild(problemDoc.ImportNode(extDoc.DocumentElement, true));
+                    extElement = (XmlElement)problemDoc.DocumentElement.SelectSingleNode("//EXT");
                 }
-                if (xmlElement.GetAttributeNode("FeaturePartitionID") == null)
+                if (extElement.GetAttributeNode("FeaturePartitionID") == null)
                 {
-                    xmlElement.SetAttribute("FeaturePartitionID", feaID.ToString());
+                    extElement.SetAttribute("FeaturePartitionID", feaID.ToString());
                 }
-                if (xmlElement.GetAttributeNode("FeaturePartitionName") == null)
+                if (extElement.GetAttributeNode("FeaturePartitionName") == null)
                 {
-                    FEATUREPARTITION featurePartitons = FEATUREPARTITIONManager.GetFeaturePartitons(feaID);
-                    xmlElement.SetAttribute("FeaturePartitionName", featurePartitons != null ? featurePartitons.Name : "");
+                    FEATUREPARTITION partition = FEATUREPARTITIONManager.GetFeaturePartitons(feaID);
+                    extElement.SetAttribute("FeaturePartitionName", partition != null ? partition.Name : "");
                 }
             }
-            return xmlDocument.DocumentElement;
+            return problemDoc.DocumentElement;
         }
     }
 }
