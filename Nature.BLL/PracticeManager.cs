@@ -51,7 +51,7 @@ namespace Nature.BLL
                 ExtObject extobj = new ExtObject(feature.ExtProperties);
                 // Only basic types 2, 4 and 5 are auto-marked. For any other type, 0 is returned
                 // and problem_result is left unchanged.
-                if (((extobj.BasicType == 2) || (extobj.BasicType == 4)) || (extobj.BasicType == 5))
+                if (((extobj.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN) || (extobj.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC)) || (extobj.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC))
                 {
                     // Marking is all or nothing: an exact string match of the first key gives the
                     // full score. For these types, trueKeys must hold at least one entry.
@@ -298,11 +298,11 @@ namespace Nature.BLL
             // has its own cached course list.
             if (HttpRuntime.Cache.Get("GetCourseIDsByPractice(" + practiceID + ")") == null)
             {
-                List<int> value = PracticeService.GetCourseIDsByPractice(practiceID);
+                List<int> courseIDs = PracticeService.GetCourseIDsByPractice(practiceID);
                 // DateTime.MaxValue means no absolute expiry. The 30-minute sliding window keeps
                 // the list cached as long as it is read at least every 30 minutes.
-                HttpRuntime.Cache.Insert("GetCourseIDsByPractice(" + practiceID + ")", value, null, DateTime.MaxValue, TimeSpan.FromMinutes(30.0));
-                return value;
+                HttpRuntime.Cache.Insert("GetCourseIDsByPractice(" + practiceID + ")", courseIDs, null, DateTime.MaxValue, TimeSpan.FromMinutes(30.0));
+                return courseIDs;
             }
             return (List<int>)HttpRuntime.Cache.Get("GetCourseIDsByPractice(" + practiceID + ")");
         }
@@ -320,14 +320,14 @@ namespace Nature.BLL
             practice = GetPracticeByContentID(studentUserID, contentID);
             if (practice == null)
             {
-                Practice practice2 = new Practice();
-                practice2.UserID = studentUserID;
-                practice2.ContentID = contentID;
-                practice2.PracticeTitle = CONTENTManager.GetContentByID(contentID).Name;
-                practice2.StartTime = DateTime.Now;
-                practice2.PracticeType = 1;
-                practice2.During = 0;
-                practice2.Finished = 0;
+                Practice newPractice = new Practice();
+                newPractice.UserID = studentUserID;
+                newPractice.ContentID = contentID;
+                newPractice.PracticeTitle = CONTENTManager.GetContentByID(contentID).Name;
+                newPractice.StartTime = DateTime.Now;
+                newPractice.PracticeType = 1;
+                newPractice.During = 0;
+                newPractice.Finished = 0;
                 // The setting is looked up by the content's course and the student's branch group.
                 CoursePracticeSetting setting = GetCoursePracticeSetting(CONTENTManager.GetCourseID(contentID), USERManager.GetUserById(studentUserID).BranchGroupID);
                 string practiceArrange = string.Empty;
@@ -340,10 +340,9 @@ namespace Nature.BLL
                 // written and null is returned.
                 if (problemIDs.Count > 0)
                 {
-                    int num = AddPractice(practice2);
-                    InitPracticeProblems(num, problemIDs);
-                    practice = GetPracticeByID(num);
-                    return practice;
+                    int practiceID = AddPractice(newPractice);
+                    InitPracticeProblems(practiceID, problemIDs);
+                    return GetPracticeByID(practiceID);
                 }
                 return null;
             }
@@ -352,7 +351,6 @@ namespace Nature.BLL
 
         public static Practice CreateRandomPractice(string courseIDs, int studentUserID)
         {
-            string operateCourseIDs = courseIDs;
              // The default total score is 100. A Practice_TotalScore row in the system config
              // replaces it, read from the row's second column and cast to short.
              short operateTotalScore = 100;
@@ -378,7 +376,7 @@ namespace Nature.BLL
             // still leaves an empty practice.
             int practiceID = AddPractice(practice);
             // The configured total score becomes the weight target for the random draw.
-            Dictionary<int, double> problemList = CreateRandomPracticeProblemList(studentUserID, operateCourseIDs, operateTotalScore);
+            Dictionary<int, double> problemList = CreateRandomPracticeProblemList(studentUserID, courseIDs, operateTotalScore);
             InitPracticeProblems(practiceID, problemList);
             return GetPracticeByID(practiceID);
         }
@@ -413,34 +411,34 @@ namespace Nature.BLL
             // The searched rows hold every problem under the given contents. The columns used
             // below are problemID, problemGroupID, featurePartitionID and featurevalue2.
             DataTable dataSource = PROBLEMManager.GetProblemInfoBySearch(contentIDs, "", "");
-            Dictionary<int, double> dictionary = new Dictionary<int, double>();
-            double num = 0.0;
+            Dictionary<int, double> problemMarks = new Dictionary<int, double>();
+            double totalScore = 0.0;
             // strPartitionCount is a JSON array of objects with partitionID, selCount and
             // problemScore. For example, [{"partitionID":3,"selCount":2,"problemScore":5}] asks
             // for 2 problems of category 3 at 5 points each, 10 in all.
-            JsonArray array = JsonTextParser.ParseText(strPartitionCount) as JsonArray;
+            JsonArray partitionCounts = JsonTextParser.ParseText(strPartitionCount) as JsonArray;
             // A single Random instance is shared by all categories, so the draws for one paper
             // come from one sequence.
             Random random = new Random();
-            for (int i = 0; i < array.Items.Count; i++)
+            for (int i = 0; i < partitionCounts.Items.Count; i++)
             {
-                JsonObject item = (JsonObject)array.Items[i];
-                int num4 = Convert.ToInt32(item.getAttribute("partitionID"));
-                int result = 0;
-                double num6 = 0.0;
+                JsonObject partitionCount = (JsonObject)partitionCounts.Items[i];
+                int partitionID = Convert.ToInt32(partitionCount.getAttribute("partitionID"));
+                int selCount = 0;
+                double problemScore = 0.0;
                 // If selCount or problemScore does not parse, it stays 0. A selCount of 0 takes
                 // the first branch only when the category has no rows, otherwise the while loop
                 // below never runs, so either way the category adds nothing.
-                int.TryParse(item.getAttribute("selCount").ToString(), out result);
-                double.TryParse(item.getAttribute("problemScore").ToString(), out num6);
-                DataRow[] rowArray = dataSource.Select("featurePartitionID=" + num4);
-                int length = rowArray.Length;
-                int num7 = 0;
+                int.TryParse(partitionCount.getAttribute("selCount").ToString(), out selCount);
+                double.TryParse(partitionCount.getAttribute("problemScore").ToString(), out problemScore);
+                DataRow[] partitionRows = dataSource.Select("featurePartitionID=" + partitionID);
+                int partitionRowCount = partitionRows.Length;
+                int selectedCount = 0;
                 // When the category has no more rows than requested, every row is taken rather
                 // than drawn at random.
-                if (result >= length)
+                if (selCount >= partitionRowCount)
                 {
-                    foreach (DataRow row in rowArray)
+                    foreach (DataRow row in partitionRows)
                     {
                         int problemID = Convert.ToInt32(row["problemID"]);
                         int nGroupID = Convert.ToInt32(DBUtil.DB2Value(row["problemGroupID"], 0));
@@ -450,26 +448,26 @@ namespace Nature.BLL
                         if (nGroupID > 0)
                         {
                             PROBLEMGROUPManager.GetProblemGroup(nGroupID);
-                            XmlDocument document = new XmlDocument();
-                            document.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
-                            foreach (XmlElement element in document.DocumentElement.SelectNodes("PROBLEM"))
+                            XmlDocument hierarchyDoc = new XmlDocument();
+                            hierarchyDoc.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
+                            foreach (XmlElement memberElement in hierarchyDoc.DocumentElement.SelectNodes("PROBLEM"))
                             {
-                                problemID = Convert.ToInt32(element.Attributes["ID"].Value);
-                                DataRow[] rowArray3 = dataSource.Select("problemID=" + problemID);
-                                if (rowArray3.Length == 1)
+                                problemID = Convert.ToInt32(memberElement.Attributes["ID"].Value);
+                                DataRow[] memberRows = dataSource.Select("problemID=" + problemID);
+                                if (memberRows.Length == 1)
                                 {
-                                    Convert.ToInt32(rowArray3[0]["featurevalue2"]);
-                                    if (!dictionary.ContainsKey(problemID))
+                                    Convert.ToInt32(memberRows[0]["featurevalue2"]);
+                                    if (!problemMarks.ContainsKey(problemID))
                                     {
                                         // Every problem in a category gets the configured
                                         // problemScore, not its own stored score. The running
-                                        // total num is kept but not returned.
-                                        num += num6;
-                                        dictionary.Add(problemID, num6);
-                                        num7++;
+                                        // total totalScore is kept but not returned.
+                                        totalScore += problemScore;
+                                        problemMarks.Add(problemID, problemScore);
+                                        selectedCount++;
                                         // Inside a group the count can stop the expansion early,
                                         // so only part of a group may be added.
-                                        if (num7 == result)
+                                        if (selectedCount == selCount)
                                         {
                                             break;
                                         }
@@ -482,11 +480,11 @@ namespace Nature.BLL
                             Convert.ToInt32(row["featurevalue2"]);
                             // The ContainsKey check keeps a problem from being scored twice when
                             // it was already added through a group or another category.
-                            if (!dictionary.ContainsKey(problemID))
+                            if (!problemMarks.ContainsKey(problemID))
                             {
-                                num += num6;
-                                dictionary.Add(problemID, num6);
-                                num7++;
+                                totalScore += problemScore;
+                                problemMarks.Add(problemID, problemScore);
+                                selectedCount++;
                             }
                         }
                     }
@@ -500,31 +498,31 @@ namespace Nature.BLL
                     // are collected or 3 seconds pass. Picks already in the dictionary add nothing
                     // and the loop keeps going.
                     DateTime now = DateTime.Now;
-                    while (num7 < result)
+                    while (selectedCount < selCount)
                     {
                         // random.Next(length) returns an index from 0 to length - 1 into this
                         // category's rows.
-                        int index = random.Next(length);
-                        int problemID = Convert.ToInt32(rowArray[index]["problemID"]);
-                        int nGroupID = Convert.ToInt32(DBUtil.DB2Value(rowArray[index]["problemGroupID"], 0));
+                        int index = random.Next(partitionRowCount);
+                        int problemID = Convert.ToInt32(partitionRows[index]["problemID"]);
+                        int nGroupID = Convert.ToInt32(DBUtil.DB2Value(partitionRows[index]["problemGroupID"], 0));
                         if (nGroupID > 0)
                         {
                             PROBLEMGROUPManager.GetProblemGroup(nGroupID);
-                            XmlDocument document2 = new XmlDocument();
-                            document2.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
-                            foreach (XmlElement element2 in document2.DocumentElement.SelectNodes("PROBLEM"))
+                            XmlDocument hierarchyDoc = new XmlDocument();
+                            hierarchyDoc.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
+                            foreach (XmlElement memberElement in hierarchyDoc.DocumentElement.SelectNodes("PROBLEM"))
                             {
-                                problemID = Convert.ToInt32(element2.Attributes["ID"].Value);
-                                DataRow[] rowArray2 = dataSource.Select("problemID=" + problemID);
-                                if (rowArray2.Length == 1)
+                                problemID = Convert.ToInt32(memberElement.Attributes["ID"].Value);
+                                DataRow[] memberRows = dataSource.Select("problemID=" + problemID);
+                                if (memberRows.Length == 1)
                                 {
-                                    Convert.ToInt32(rowArray2[0]["featurevalue2"]);
-                                    if (!dictionary.ContainsKey(problemID))
+                                    Convert.ToInt32(memberRows[0]["featurevalue2"]);
+                                    if (!problemMarks.ContainsKey(problemID))
                                     {
-                                        num += num6;
-                                        dictionary.Add(problemID, num6);
-                                        num7++;
-                                        if (num7 == result)
+                                        totalScore += problemScore;
+                                        problemMarks.Add(problemID, problemScore);
+                                        selectedCount++;
+                                        if (selectedCount == selCount)
                                         {
                                             break;
                                         }
@@ -535,11 +533,11 @@ namespace Nature.BLL
                         else
                         {
                             Convert.ToInt32(dataSource.Rows[index]["featurevalue2"]);
-                            if (!dictionary.ContainsKey(problemID))
+                            if (!problemMarks.ContainsKey(problemID))
                             {
-                                num += num6;
-                                dictionary.Add(problemID, num6);
-                                num7++;
+                                totalScore += problemScore;
+                                problemMarks.Add(problemID, problemScore);
+                                selectedCount++;
                             }
                         }
                         if ((DateTime.Now - now).TotalMilliseconds > 3000.0)
@@ -550,7 +548,7 @@ namespace Nature.BLL
                     }
                 }
             }
-            return dictionary;
+            return problemMarks;
         }
 
         public static bool SaveCoursePracticeSettings(int courseID, int branchGroupID, string practicerangeXML)
@@ -573,7 +571,7 @@ namespace Nature.BLL
 
         public static Dictionary<int, double> CreateRandomPracticeProblemList(int courseID, double weight, string practiceArrange)
         {
-            List<int> ids = new List<int>();
+            List<int> contentIDs = new List<int>();
             // "NULL" is stored as text to mean no arrangement, so it is treated the same as empty.
             if (!string.IsNullOrEmpty(practiceArrange) && practiceArrange != "NULL")
             {
@@ -583,8 +581,7 @@ namespace Nature.BLL
                 // the first COURSE element.
                 foreach (XmlElement element in document.DocumentElement.SelectSingleNode("//COURSE").ChildNodes)
                 {
-                    int item = Convert.ToInt32(element.GetAttribute("ID"));
-                    ids.Add(item);
+                    contentIDs.Add(Convert.ToInt32(element.GetAttribute("ID")));
                 }
             }
             else
@@ -595,60 +592,60 @@ namespace Nature.BLL
                     // used.
                     if (content.Level == 0)
                     {
-                        ids.Add(content.ContentID);
+                        contentIDs.Add(content.ContentID);
                     }
                 }
             }
-            DataTable dataSource = PROBLEMManager.GetProblemInfoBySearch(BLLUtil.ListToString(ids), "", practiceArrange);
-            Dictionary<int, double> dictionary = new Dictionary<int, double>();
+            DataTable dataSource = PROBLEMManager.GetProblemInfoBySearch(BLLUtil.ListToString(contentIDs), "", practiceArrange);
+            Dictionary<int, double> problemMarks = new Dictionary<int, double>();
             Random random = new Random();
-            double num = 0.0;
+            double totalScore = 0.0;
             // The row count is fixed before the loop. With no rows the loop is skipped and an
             // empty dictionary is returned.
-            int num2 = dataSource.Rows.Count;
+            int rowCount = dataSource.Rows.Count;
             DateTime now = DateTime.Now;
             // Drawing continues until the summed scores reach weight, or 3 seconds pass. Duplicate
             // picks add nothing, so a small pool can need many rounds.
-            while (num2 > 0)
+            while (rowCount > 0)
             {
-                int index = random.Next(num2);
+                int index = random.Next(rowCount);
                 int problemID = Convert.ToInt32(dataSource.Rows[index]["problemID"]);
                 int nGroupID = Convert.ToInt32(DBUtil.DB2Value(dataSource.Rows[index]["problemGroupID"], 0));
                 if (nGroupID > 0)
                 {
                     PROBLEMGROUPManager.GetProblemGroup(nGroupID);
-                    XmlDocument document2 = new XmlDocument();
-                    document2.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
-                    foreach (XmlElement element2 in document2.DocumentElement.SelectNodes("PROBLEM"))
+                    XmlDocument hierarchyDoc = new XmlDocument();
+                    hierarchyDoc.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
+                    foreach (XmlElement memberElement in hierarchyDoc.DocumentElement.SelectNodes("PROBLEM"))
                     {
-                        problemID = Convert.ToInt32(element2.Attributes["ID"].Value);
-                        DataRow[] rowArray = dataSource.Select("problemID=" + problemID);
-                        if (rowArray.Length == 1)
+                        problemID = Convert.ToInt32(memberElement.Attributes["ID"].Value);
+                        DataRow[] memberRows = dataSource.Select("problemID=" + problemID);
+                        if (memberRows.Length == 1)
                         {
                             // featurevalue2 is used as the problem's score and is truncated to an
                             // integer by Convert.ToInt32 before widening to double.
-                            double num4 = Convert.ToInt32(rowArray[0]["featurevalue2"]);
-                            if (!dictionary.ContainsKey(problemID))
+                            double memberScore = Convert.ToInt32(memberRows[0]["featurevalue2"]);
+                            if (!problemMarks.ContainsKey(problemID))
                             {
-                                num += num4;
-                                dictionary.Add(problemID, num4);
+                                totalScore += memberScore;
+                                problemMarks.Add(problemID, memberScore);
                             }
                         }
                     }
                 }
                 else
                 {
-                    double num5 = Convert.ToInt32(dataSource.Rows[index]["featurevalue2"]);
-                    if (!dictionary.ContainsKey(problemID))
+                    double problemScore = Convert.ToInt32(dataSource.Rows[index]["featurevalue2"]);
+                    if (!problemMarks.ContainsKey(problemID))
                     {
-                        num += num5;
-                        dictionary.Add(problemID, num5);
+                        totalScore += problemScore;
+                        problemMarks.Add(problemID, problemScore);
                     }
                 }
                 // The check comes after the whole pick, so the total can pass weight. For example,
                 // with weight 100, picks of 30, 40 and 35 stop at 105. A group also adds all its
                 // members before this check.
-                if (num >= weight)
+                if (totalScore >= weight)
                 {
                     break;
                 }
@@ -660,16 +657,16 @@ namespace Nature.BLL
                     break;
                 }
             }
-            return dictionary;
+            return problemMarks;
         }
 
         [Obsolete]
         public static Dictionary<int, double> CreateRandomPracticeProblemList(int userID, string courseIDs, double weight)
         {
             string xmlPracticeArrange = string.Empty;
-            string[] strArray = courseIDs.Split(new char[] { ',' });
-            List<int> ids = new List<int>();
-            foreach (string str2 in strArray)
+            string[] courseIDArray = courseIDs.Split(new char[] { ',' });
+            List<int> contentIDs = new List<int>();
+            foreach (string courseID in courseIDArray)
             {
                 // This is reset per course so one course's arrangement does not carry into the
                 // next.
@@ -677,7 +674,7 @@ namespace Nature.BLL
                 // The user's branch group comes from the cached user info and selects which course
                 // setting applies.
                 int branchGroupID = CacheManager.GetCache_UserInfo(userID).BranchGroupID;
-                CoursePracticeSetting setting = GetCoursePracticeSetting(Convert.ToInt32(str2), branchGroupID);
+                CoursePracticeSetting setting = GetCoursePracticeSetting(Convert.ToInt32(courseID), branchGroupID);
                 if (setting != null)
                 {
                     xmlPracticeArrange = setting.PracticeArrange;
@@ -691,64 +688,63 @@ namespace Nature.BLL
                     // single search.
                     foreach (XmlElement element in document.DocumentElement.SelectSingleNode("//COURSE").ChildNodes)
                     {
-                        int item = Convert.ToInt32(element.GetAttribute("ID"));
-                        ids.Add(item);
+                        contentIDs.Add(Convert.ToInt32(element.GetAttribute("ID")));
                     }
                 }
                 else
                 {
-                    foreach (CONTENT content in CONTENTManager.GetContentsByCourseID(Convert.ToInt32(str2)).Values)
+                    foreach (CONTENT content in CONTENTManager.GetContentsByCourseID(Convert.ToInt32(courseID)).Values)
                     {
                         if (content.Level == 0)
                         {
-                            ids.Add(content.ContentID);
+                            contentIDs.Add(content.ContentID);
                         }
                     }
                 }
             }
             // Unlike the three-argument overload, the arrangement is not passed to the search
             // here, only the content IDs.
-            DataTable dataSource = PROBLEMManager.GetProblemInfoBySearch(BLLUtil.ListToString(ids), "", "");
-            Dictionary<int, double> dictionary = new Dictionary<int, double>();
+            DataTable dataSource = PROBLEMManager.GetProblemInfoBySearch(BLLUtil.ListToString(contentIDs), "", "");
+            Dictionary<int, double> problemMarks = new Dictionary<int, double>();
             Random random = new Random();
-            double num = 0.0;
-            int num2 = dataSource.Rows.Count;
+            double totalScore = 0.0;
+            int rowCount = dataSource.Rows.Count;
             DateTime now = DateTime.Now;
-            while (num2 > 0)
+            while (rowCount > 0)
             {
-                int index = random.Next(num2);
+                int index = random.Next(rowCount);
                 int problemID = Convert.ToInt32(dataSource.Rows[index]["problemID"]);
                 int nGroupID = Convert.ToInt32(DBUtil.DB2Value(dataSource.Rows[index]["problemGroupID"], 0));
                 if (nGroupID > 0)
                 {
                     PROBLEMGROUPManager.GetProblemGroup(nGroupID);
-                    XmlDocument document2 = new XmlDocument();
-                    document2.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
-                    foreach (XmlElement element2 in document2.DocumentElement.SelectNodes("PROBLEM"))
+                    XmlDocument hierarchyDoc = new XmlDocument();
+                    hierarchyDoc.LoadXml(PROBLEMGROUPManager.GetProblemHierarchy(nGroupID));
+                    foreach (XmlElement memberElement in hierarchyDoc.DocumentElement.SelectNodes("PROBLEM"))
                     {
-                        problemID = Convert.ToInt32(element2.Attributes["ID"].Value);
-                        DataRow[] rowArray = dataSource.Select("problemID=" + problemID);
-                        if (rowArray.Length == 1)
+                        problemID = Convert.ToInt32(memberElement.Attributes["ID"].Value);
+                        DataRow[] memberRows = dataSource.Select("problemID=" + problemID);
+                        if (memberRows.Length == 1)
                         {
-                            double num4 = Convert.ToInt32(rowArray[0]["featurevalue2"]);
-                            if (!dictionary.ContainsKey(problemID))
+                            double memberScore = Convert.ToInt32(memberRows[0]["featurevalue2"]);
+                            if (!problemMarks.ContainsKey(problemID))
                             {
-                                num += num4;
-                                dictionary.Add(problemID, num4);
+                                totalScore += memberScore;
+                                problemMarks.Add(problemID, memberScore);
                             }
                         }
                     }
                 }
                 else
                 {
-                    double num5 = Convert.ToInt32(dataSource.Rows[index]["featurevalue2"]);
-                    if (!dictionary.ContainsKey(problemID))
+                    double problemScore = Convert.ToInt32(dataSource.Rows[index]["featurevalue2"]);
+                    if (!problemMarks.ContainsKey(problemID))
                     {
-                        num += num5;
-                        dictionary.Add(problemID, num5);
+                        totalScore += problemScore;
+                        problemMarks.Add(problemID, problemScore);
                     }
                 }
-                if (num >= weight)
+                if (totalScore >= weight)
                 {
                     break;
                 }
@@ -758,7 +754,7 @@ namespace Nature.BLL
                     break;
                 }
             }
-            return dictionary;
+            return problemMarks;
         }
 
         public static void ModifyPractice(int practiceID, string finished, int during, double score)
