@@ -213,50 +213,50 @@ namespace Nature.BLL.TestGen
 
 
 
-            DataRow[] drs1 = table_Condition.Select("Type='" + sFirstType + "'");
+            DataRow[] firstTypeConditions = table_Condition.Select("Type='" + sFirstType + "'");
 
-            if (drs1.Length > 0)
+            if (firstTypeConditions.Length > 0)
             {
-                foreach (DataRow drp in drs1)
+                foreach (DataRow conditionRow in firstTypeConditions)
                 {
-                    int partitionID = Convert.ToInt32(drp["PartitionID"]);
-                    double weight = Convert.ToDouble(drp["weight"]);
-                    double current = Convert.ToDouble(drp["current"]);
+                    int partitionID = Convert.ToInt32(conditionRow["PartitionID"]);
+                    double weight = Convert.ToDouble(conditionRow["weight"]);
+                    double current = Convert.ToDouble(conditionRow["current"]);
 
-                    DataRow[] drps = null;
+                    DataRow[] candidateRows = null;
                     if ("feature_1".Equals(sFirstType))
                     {
-                        drps = dt_problems.Select("featurePartitionID=" + partitionID);
+                        candidateRows = dt_problems.Select("featurePartitionID=" + partitionID);
                     }
                     else if ("course".Equals(sFirstType))
                     {
-                        drps = dt_problems.Select("courseID=" + partitionID);
+                        candidateRows = dt_problems.Select("courseID=" + partitionID);
                     }
                     else if ("content".Equals(sFirstType))
                     {
                         // The four patterns match the ID as a whole element of the comma list:
                         // alone, in the middle, first, or last. So 12 does not match 112 or 120.
-                        drps = dt_problems.Select("contentIDs like '" + partitionID + "' or contentIDs like '%," + partitionID + ",%' or contentIDs like '" + partitionID + ",%' or contentIDs like '%," + partitionID + "'");
+                        candidateRows = dt_problems.Select("contentIDs like '" + partitionID + "' or contentIDs like '%," + partitionID + ",%' or contentIDs like '" + partitionID + ",%' or contentIDs like '%," + partitionID + "'");
                     }
                     else
                     {
                         int fpid = Convert.ToInt32(sFirstType.Split('_')[1]);
-                        drps = dt_problems.Select("featurevalue" + fpid + "=" + partitionID);
+                        candidateRows = dt_problems.Select("featurevalue" + fpid + "=" + partitionID);
                     }
-                    int tryCount111 = 0;
+                    int tryCount = 0;
                     // Draws at random until this partition's weight is reached. Only draws that
                     // hit an already chosen problem count toward the 500-attempt cap.
-                    while (weight > current && drps.Length > 0)
+                    while (weight > current && candidateRows.Length > 0)
                     {
-                        if (tryCount111 > 500)
+                        if (tryCount > 500)
                         {
                             Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.ERROR, "PaperCreator.CreatePaperByFeatureePecent", "尝试抽取试题超过500次，无法再找到符合条件的试题！");
                             break;
 
                         }
-                        int randomIndex = rand.Next(drps.Length);
-                        int problemID = Convert.ToInt32(drps[randomIndex]["problemID"]);
-                        int problemgroupID = Convert.ToInt32(DBUtil.DB2Value(drps[randomIndex]["problemGroupID"], 0));
+                        int randomIndex = rand.Next(candidateRows.Length);
+                        int problemID = Convert.ToInt32(candidateRows[randomIndex]["problemID"]);
+                        int problemgroupID = Convert.ToInt32(DBUtil.DB2Value(candidateRows[randomIndex]["problemGroupID"], 0));
 
 
                         // A grouped problem brings in every member of its group that is in the
@@ -288,7 +288,7 @@ namespace Nature.BLL.TestGen
                                     }
                                     else
                                     {
-                                        tryCount111++;
+                                        tryCount++;
                                     }
                                 }
 
@@ -298,7 +298,7 @@ namespace Nature.BLL.TestGen
 
 
 
-                        double dblMark = Convert.ToInt32(drps[randomIndex]["featurevalue2"]);
+                        double dblMark = Convert.ToInt32(candidateRows[randomIndex]["featurevalue2"]);
                         double MarkValue = totalScore * dblMark / totalWeight;
                         if (!problemMarks.ContainsKey(problemID))
                         {
@@ -307,7 +307,7 @@ namespace Nature.BLL.TestGen
                         }
                         else
                         {
-                            tryCount111++;
+                            tryCount++;
                         }
                     }
 
@@ -340,34 +340,34 @@ namespace Nature.BLL.TestGen
                 while (true)
                 {
                     table_condition_sort.DefaultView.Sort = "Distance desc";
-                    DataRow drcs = table_condition_sort.Rows[0];
-                    if (Convert.ToInt32(drcs["Distance"]) <= 0)
+                    DataRow firstCondition = table_condition_sort.Rows[0];
+                    if (Convert.ToInt32(firstCondition["Distance"]) <= 0)
                         break;
-                    int minDistance = Convert.ToInt32(drcs["PartitionID"]);
-                    int maxDistance = Convert.ToInt32(table_condition_sort.Rows[table_condition_sort.Rows.Count - 1]["PartitionID"]);
+                    int firstPartitionID = Convert.ToInt32(firstCondition["PartitionID"]);
+                    int lastPartitionID = Convert.ToInt32(table_condition_sort.Rows[table_condition_sort.Rows.Count - 1]["PartitionID"]);
 
-                    string filter1 = "";
+                    string typeFilter = "";
                     if (sFeatureType == "content")
                     {
-                        filter1 = "( contentIDs like '{0}'  or contentIDs like '{0},%' or contentIDs like '%,{0}' or contentIDs like '%,{0},%' )";
+                        typeFilter = "( contentIDs like '{0}'  or contentIDs like '{0},%' or contentIDs like '%,{0}' or contentIDs like '%,{0},%' )";
                     }
                     else if (sFeatureType == "course")
                     {
-                        filter1 = "courseID={0}";
+                        typeFilter = "courseID={0}";
                     }
                     else if (sFeatureType == "feature_1")
                     {
-                        filter1 = "FeaturepartitionID={0}";
+                        typeFilter = "FeaturepartitionID={0}";
                     }
                     else
                     {
-                        filter1 = "featurevalue{0}={1}";
+                        typeFilter = "featurevalue{0}={1}";
                     }
 
-                    DataRow[] selectedrows = temp_dt_problems.Select(filter1);
-                    string filter2 = " and featurePartitionID={...}";
+                    DataRow[] selectedrows = temp_dt_problems.Select(typeFilter);
+                    string partitionFilter = " and featurePartitionID={...}";
 
-                    DataRow[] drs2 = dt_problems.Select(filter2);
+                    DataRow[] partitionRows = dt_problems.Select(partitionFilter);
                 }
 
             }
@@ -498,21 +498,21 @@ namespace Nature.BLL.TestGen
                 isOpenCheck = false;
             }
             JsonTextParser parse = new JsonTextParser();
-            JsonArray array = (JsonArray)JsonTextParser.ParseText(jsonContentPartitionCount);
+            JsonArray contentEntries = (JsonArray)JsonTextParser.ParseText(jsonContentPartitionCount);
 
-            foreach (var item in array.Items)
+            foreach (var contentItem in contentEntries.Items)
             {
-                JsonObject obj = item as JsonObject;
+                JsonObject contentEntry = contentItem as JsonObject;
                 int courseID = 0, contentID = 0;
                 JsonObject conditions = new JsonObject();
-                if (obj.ContainsKey("courseID"))
+                if (contentEntry.ContainsKey("courseID"))
                 {
-                    courseID = Convert.ToInt32(obj.getAttribute("courseID"));
+                    courseID = Convert.ToInt32(contentEntry.getAttribute("courseID"));
                     conditions.setAttribute("courseID", courseID);
                 }
                 else
                 {
-                    contentID = Convert.ToInt32(obj.getAttribute("contentID"));
+                    contentID = Convert.ToInt32(contentEntry.getAttribute("contentID"));
                     conditions.setAttribute("contentID", contentID);
                 }
                 //处理章节指标值
@@ -536,31 +536,31 @@ namespace Nature.BLL.TestGen
                 }
 
                 DataTable dt_problems = PROBLEMManager.GetProblemInfoBySearch(contentIDs, string.Empty, conditions.ToString());
-                JsonArray array1 = obj.getAttribute("partitions") as JsonArray;
-                foreach (var item1 in array1.Items)
+                JsonArray partitionEntries = contentEntry.getAttribute("partitions") as JsonArray;
+                foreach (var partitionItem in partitionEntries.Items)
                 {
-                    JsonObject obj1 = item1 as JsonObject;
+                    JsonObject partitionEntry = partitionItem as JsonObject;
 
-                    int featurePartitionID = Convert.ToInt32(obj1.getAttribute("fpid"));
-                    int count = Convert.ToInt32(obj1.getAttribute("count"));
-                    double mark = Convert.ToDouble(obj1.getAttribute("point"));
+                    int featurePartitionID = Convert.ToInt32(partitionEntry.getAttribute("fpid"));
+                    int count = Convert.ToInt32(partitionEntry.getAttribute("count"));
+                    double mark = Convert.ToDouble(partitionEntry.getAttribute("point"));
 
                     // A count of 0 skips the partition without searching.
                     if (count == 0)
                         continue;
                     int problemCount = 0;
-                    double Pcount = 0;
+                    double markTotal = 0;
                     DataRow[] drProblems = dt_problems.Select(string.Format("featurepartitionID={0}", featurePartitionID));
-                    int pCount = drProblems.Length;
+                    int poolCount = drProblems.Length;
                     // When the pool holds no more problems than requested, all of it is taken
                     // instead of drawing at random. An equal pool also takes this path and logs a
                     // shortage.
-                    if (pCount <= count)
+                    if (poolCount <= count)
                     {
                         Logger.Log(Logger.LEVEL.WARN, "CreatePaperByContentPartition", string.Format("题数不足！！！,章节{0},题型{1}", contentID, featurePartitionID));
-                        foreach (DataRow dr in drProblems)
+                        foreach (DataRow poolRow in drProblems)
                         {
-                            int problemID = Convert.ToInt32(dr["problemID"]);
+                            int problemID = Convert.ToInt32(poolRow["problemID"]);
                             problemMarks.Add(problemID, mark);
                             Logger.Log(Logger.LEVEL.WARN, "CreatePaperByContentPartition", string.Format("抽取第{0}题,章节{1},题型{2}", problemMarks.Count, contentID, featurePartitionID));
                         }
@@ -568,12 +568,12 @@ namespace Nature.BLL.TestGen
                     else
                     {
                         Random rand = new Random();
-                        int tryCount11 = 0;
+                        int tryCount = 0;
 
 
                         while (problemCount < count)
                         {
-                            int randomIndex = rand.Next(pCount);
+                            int randomIndex = rand.Next(poolCount);
                             int problemID = Convert.ToInt32(drProblems[randomIndex]["problemID"]);
                             int problemgroupID = Convert.ToInt32(DBUtil.DB2Value(drProblems[randomIndex]["problemGroupID"], 0));
 
@@ -590,13 +590,13 @@ namespace Nature.BLL.TestGen
                                 foreach (XmlNode xn in xnodelist)
                                 {
                                     problemID = Convert.ToInt32(xn.Attributes["ID"].Value);
-                                    DataRow[] dr = dt_problems.Select("problemID=" + problemID);
-                                    if (dr.Length == 1 && !problemMarks.ContainsKey(problemID))
+                                    DataRow[] memberRows = dt_problems.Select("problemID=" + problemID);
+                                    if (memberRows.Length == 1 && !problemMarks.ContainsKey(problemID))
                                     {
                                         problemMarks.Add(problemID, mark);
                                         Logger.Log(Logger.LEVEL.WARN, "CreatePaperByContentPartition", string.Format("抽取第{0}题,章节{1},题型{2}", problemMarks.Count, contentID, featurePartitionID));
                                         problemCount++;
-                                        Pcount += mark;
+                                        markTotal += mark;
                                         if (problemCount >= count)
                                             break;
                                     }
@@ -611,17 +611,17 @@ namespace Nature.BLL.TestGen
                                 problemMarks.Add(problemID, mark);
                                 Logger.Log(Logger.LEVEL.WARN, "CreatePaperByContentPartition", string.Format("抽取第{0}题,章节{1},题型{2}", problemMarks.Count, contentID, featurePartitionID));
                                 problemCount++;
-                                Pcount += mark;
+                                markTotal += mark;
                                 // The try count resets after each success, so the cap of 500
                                 // applies to consecutive duplicate draws, not the total.
-                                tryCount11 = 0;
+                                tryCount = 0;
                             }
                             else
                             {
-                                tryCount11++;
-                                if (tryCount11 > 500)
+                                tryCount++;
+                                if (tryCount > 500)
                                 {
-                                    Logger.Log(Logger.LEVEL.WARN, "PaperCreator.cs", "题目池:" + pCount + "已经抽取：" + problemCount + ",章节：" + contentID + "，题型：" + featurePartitionID);
+                                    Logger.Log(Logger.LEVEL.WARN, "PaperCreator.cs", "题目池:" + poolCount + "已经抽取：" + problemCount + ",章节：" + contentID + "，题型：" + featurePartitionID);
                                     break;
                                 }
                             }
@@ -706,7 +706,7 @@ namespace Nature.BLL.TestGen
  
                 // Partition ID mapped to the mark target, only for items flagged fid 3.
                 Dictionary<int, double> dic_fp_index2_marks = new Dictionary<int, double>();//每个指标项分值
-                Dictionary<int, double> dic_partitionCount = new Dictionary<int, double>();
+                Dictionary<int, double> dic_problem_value3 = new Dictionary<int, double>();
                 Dictionary<int, double> problemMarks = new Dictionary<int, double>();
                 double totalMarks = 0;
 
@@ -731,19 +731,19 @@ namespace Nature.BLL.TestGen
                     if (drsPF.Length > 0)
                     {
 
-                        int dt_count = drsPF.Length;
+                        int poolCount = drsPF.Length;
                         int problemCount = 0;
                         // Random drawing is used only when the pool is larger than count.
                         // Otherwise every problem in the pool is taken, and groups are still
                         // expanded whole.
-                        if (dt_count > count)
+                        if (poolCount > count)
                         {
                             #region
 
                             while (problemCount < count)
                             {
 
-                                int randomIndex = rand.Next(dt_count);
+                                int randomIndex = rand.Next(poolCount);
                                 int problemID = Convert.ToInt32(drsPF[randomIndex]["problemID"]);
                                 int problemgroupID = Convert.ToInt32(DBUtil.DB2Value(drsPF[randomIndex]["problemGroupID"], 0));
 
@@ -777,7 +777,7 @@ namespace Nature.BLL.TestGen
                                                 temp_table_problems.Rows.Add(problemID, problemgroupID, featurepartitionID, mark, featurevalue3, featurevalue4);
 
 
-                                                dic_partitionCount.Add(problemID, featurevalue3);
+                                                dic_problem_value3.Add(problemID, featurevalue3);
 
                                                 problemCount++;
                                                 if (problemCount == count)
@@ -794,19 +794,19 @@ namespace Nature.BLL.TestGen
                                     continue;
                                 }
 
-                                int featurevalue3001 = Convert.ToInt32(drsPF[randomIndex]["featurevalue2"]);
+                                int value2 = Convert.ToInt32(drsPF[randomIndex]["featurevalue2"]);
 
-                                double featurevalue10031 = Convert.ToDouble(drsPF[randomIndex]["featurevalue3"]);
-                                double featurevalue40032 = Convert.ToDouble(drsPF[randomIndex]["featurevalue4"]);
+                                double value3 = Convert.ToDouble(drsPF[randomIndex]["featurevalue3"]);
+                                double value4 = Convert.ToDouble(drsPF[randomIndex]["featurevalue4"]);
                                 if (!problemMarks.ContainsKey(problemID))
                                 {
                                     totalMarks += mark;
 
                                     problemMarks.Add(problemID, mark);
 
-                                    temp_table_problems.Rows.Add(problemID, problemgroupID, featurepartitionID, mark, featurevalue10031, featurevalue40032);
+                                    temp_table_problems.Rows.Add(problemID, problemgroupID, featurepartitionID, mark, value3, value4);
 
-                                    dic_partitionCount.Add(problemID, featurevalue10031);
+                                    dic_problem_value3.Add(problemID, value3);
 
                                     problemCount++;
                                 }
@@ -859,7 +859,7 @@ namespace Nature.BLL.TestGen
                                                 problemMarks.Add(problemID, mark);
                                                 temp_table_problems.Rows.Add(problemID, problemgroupID, featurepartitionID, mark, featurevalue3, featurevalue4);
 
-                                                dic_partitionCount.Add(problemID, featurevalue3);
+                                                dic_problem_value3.Add(problemID, featurevalue3);
 
                                                 problemCount++;
                                                 if (problemCount == count)
@@ -882,7 +882,7 @@ namespace Nature.BLL.TestGen
 
                                     temp_table_problems.Rows.Add(problemID, problemgroupID, featurepartitionID, mark, value3, value4);
 
-                                    dic_partitionCount.Add(problemID, value3);
+                                    dic_problem_value3.Add(problemID, value3);
 
                                     problemCount++;
                                 }
@@ -956,9 +956,9 @@ namespace Nature.BLL.TestGen
                         // Ascending sort puts the partition most over its target first. A problem
                         // is drawn from that partition's range.
                         dt_Feature3.DefaultView.Sort = "Distance";
-                        DataRowView drv = dt_Feature3.DefaultView[0];
-                        int partitionID = Convert.ToInt32(drv["PartitionID"]);
-                        double distance = Convert.ToDouble(drv["distance"]);
+                        DataRowView mostOverRow = dt_Feature3.DefaultView[0];
+                        int partitionID = Convert.ToInt32(mostOverRow["PartitionID"]);
+                        double distance = Convert.ToDouble(mostOverRow["distance"]);
 
                         FEATUREPARTITION fp = list_fps.Find(delegate(FEATUREPARTITION fp_temp) { if (fp_temp.FeaturepartitionID == partitionID) { return true; } else { return false; } });
 
@@ -967,36 +967,36 @@ namespace Nature.BLL.TestGen
                             break;
                         Random random = new Random();
                         int index = random.Next(0, drProblems.Length);
-                        DataRow drp = drProblems[index];
+                        DataRow pickedRow = drProblems[index];
 
-                        int problemID = Convert.ToInt32(drp["ProblemID"]);
+                        int problemID = Convert.ToInt32(pickedRow["ProblemID"]);
                         // A problem is not moved when its mark is more than 5 above the excess.
                         // For example, mark 10 against Distance -3 gives 10 - 3 = 7, so it is
                         // skipped.
-                        if (Convert.ToDouble(drp["Mark"]) - Math.Abs(distance) > 5)
+                        if (Convert.ToDouble(pickedRow["Mark"]) - Math.Abs(distance) > 5)
                             continue;
                         int newProblemID = 0;
-                        string newfilter1 = string.Empty;
+                        string replaceFilter = string.Empty;
                         // The last row of the sorted view is the partition most under target. The
                         // replacement is searched only within its feature 3 range.
-                        DataRowView tempdrv = dt_Feature3.DefaultView[dt_Feature3.Rows.Count - 1];
-                        int temppartitionID = Convert.ToInt32(tempdrv["PartitionID"]);
-                        FEATUREPARTITION tempfp = list_fps.Find(delegate(FEATUREPARTITION fp_temp) { if (fp_temp.FeaturepartitionID == temppartitionID) { return true; } else { return false; } });
-                        newfilter1 = "[{featureid:3,min:" + tempfp.Minimum + ",max:" + tempfp.Maximum + "}]";
+                        DataRowView mostUnderRow = dt_Feature3.DefaultView[dt_Feature3.Rows.Count - 1];
+                        int underPartitionID = Convert.ToInt32(mostUnderRow["PartitionID"]);
+                        FEATUREPARTITION underPartition = list_fps.Find(delegate(FEATUREPARTITION fp_temp) { if (fp_temp.FeaturepartitionID == underPartitionID) { return true; } else { return false; } });
+                        replaceFilter = "[{featureid:3,min:" + underPartition.Minimum + ",max:" + underPartition.Maximum + "}]";
 
 
 
-                        AutoReplaceProblem(problemMarks, problemID, out newProblemID, listSelected, newfilter1);
+                        AutoReplaceProblem(problemMarks, problemID, out newProblemID, listSelected, replaceFilter);
                         if (newProblemID > 0)
                         {
                             Dictionary<int, double> dicFeature = Pro_FeaManager.GetProblemFeatures(-1, newProblemID);
-                            double f3 = dicFeature[3];
-                            double f4 = dicFeature[4];
+                            double value3 = dicFeature[3];
+                            double value4 = dicFeature[4];
                             // The swapped problem's row is edited in place, keeping its Mark, so
                             // the totals can be recounted from temp_table_problems.
-                            drp["ProblemID"] = newProblemID;
-                            drp["FeatureValue3"] = f3;
-                            drp["FeatureValue4"] = f4;
+                            pickedRow["ProblemID"] = newProblemID;
+                            pickedRow["FeatureValue3"] = value3;
+                            pickedRow["FeatureValue4"] = value4;
 
                             // All partition totals are recounted after a swap, because one move
                             // changes two partitions.
@@ -1010,9 +1010,9 @@ namespace Nature.BLL.TestGen
 
                                 double total = 0;
 
-                                foreach (DataRow dr111 in drs_fp)
+                                foreach (DataRow markedRow in drs_fp)
                                 {
-                                    total += Convert.ToDouble(dr111["Mark"]);
+                                    total += Convert.ToDouble(markedRow["Mark"]);
                                 }
                                 dr["Current"] = total;
                                 dr["Distance"] = weight - total;
@@ -1025,9 +1025,9 @@ namespace Nature.BLL.TestGen
 
 
 
-                JsonArray jsonArrayProblems1 = GetArray_Dic_Problems(problemMarks);
+                JsonArray jsonArrayProblems = GetArray_Dic_Problems(problemMarks);
 
-                Logger.Log(Logger.LEVEL.WARN, "PAPERCreator.CreatePaperByPartitionCount", "题型题量组卷，抽取试题列表,ProblemIDs:" + jsonArrayProblems1.ToString());
+                Logger.Log(Logger.LEVEL.WARN, "PAPERCreator.CreatePaperByPartitionCount", "题型题量组卷，抽取试题列表,ProblemIDs:" + jsonArrayProblems.ToString());
 
                 return problemMarks;
             }
@@ -1240,39 +1240,39 @@ namespace Nature.BLL.TestGen
         public static Dictionary<int, double> CreatePaperByContentAndFeature3(string contentIDs, string jsonContentFeature3)
         {
             Dictionary<int, double> problemMarks = new Dictionary<int, double>();
-            JsonArray array = new JsonArray();
+            JsonArray contentEntries = new JsonArray();
 
             JsonTextParser parse = new JsonTextParser();
-            array = (JsonArray)JsonTextParser.ParseText(jsonContentFeature3);
+            contentEntries = (JsonArray)JsonTextParser.ParseText(jsonContentFeature3);
 
             List<FEATUREPARTITION> list_fps = FEATUREPARTITIONManager.GetFeaturePartitionsByFeatureID(3);
             Dictionary<int, double> dic_total = new Dictionary<int, double>();
 
-            foreach (var item1 in ((array.Items[0] as JsonObject).getAttribute("contents") as JsonArray).Items)
+            foreach (var contentItem in ((contentEntries.Items[0] as JsonObject).getAttribute("contents") as JsonArray).Items)
             {
-                JsonObject obj = item1 as JsonObject;
-                JsonArray array1 = obj.getAttribute("partitions") as JsonArray;
+                JsonObject contentEntry = contentItem as JsonObject;
+                JsonArray partitionEntries = contentEntry.getAttribute("partitions") as JsonArray;
 
-                int contentID = Convert.ToInt32(obj.getAttribute("contentID"));
+                int contentID = Convert.ToInt32(contentEntry.getAttribute("contentID"));
 
-                DataTable dt = null; ;
+                DataTable contentProblems = null; ;
                 if (contentID != 0)
                 {
                     // The content search always uses the fixed feature -1 range of 3 to 3.
                     string conditionJson = "{features:[{featureid:-1,min:3,max:3}]}";
-                    dt = PROBLEMManager.GetProblemInfoBySearch(contentID.ToString(), "", conditionJson);
+                    contentProblems = PROBLEMManager.GetProblemInfoBySearch(contentID.ToString(), "", conditionJson);
                 }
 
 
 
 
-                foreach (var item2 in array1.Items)
+                foreach (var partitionItem in partitionEntries.Items)
                 {
-                    JsonObject obj2 = item2 as JsonObject;
+                    JsonObject partitionEntry = partitionItem as JsonObject;
 
-                    int partitionID = Convert.ToInt32(obj2.getAttribute("partitionID"));
+                    int partitionID = Convert.ToInt32(partitionEntry.getAttribute("partitionID"));
 
-                    double value = Convert.ToDouble(obj2.getAttribute("value"));
+                    double value = Convert.ToDouble(partitionEntry.getAttribute("value"));
 
                     if (contentID == 0)
                     {
@@ -1284,26 +1284,26 @@ namespace Nature.BLL.TestGen
                         // their mark.
                         double weight = dic_total[partitionID];
                         int pCount = Convert.ToInt32(value);
-                        int tryCount = 0;
+                        int addedCount = 0;
                         if (pCount > 0)
                         {
                             FEATUREPARTITION fp = list_fps.Find(delegate(FEATUREPARTITION fp_temp) { return fp_temp.FeaturepartitionID == partitionID; });
                             // Both bounds are inclusive here, unlike the half-open ranges in
                             // CreatePaperByPartitionCount.
-                            DataRow[] drs = dt.Select(string.Format("featurevalue3<={0} and featurevalue3>={1}", fp.Maximum, fp.Minimum));
-                            int count = drs.Length;
-                            Random R = new Random();
+                            DataRow[] rangeRows = contentProblems.Select(string.Format("featurevalue3<={0} and featurevalue3>={1}", fp.Maximum, fp.Minimum));
+                            int rangeCount = rangeRows.Length;
+                            Random random = new Random();
 
-                            // tryCount counts problems added, not attempts, so the loop ends only
+                            // addedCount counts problems added, not attempts, so the loop ends only
                             // after pCount new problems are chosen.
-                            while (tryCount < pCount)
+                            while (addedCount < pCount)
                             {
-                                if (Array.TrueForAll(drs, d => problemMarks.ContainsKey(Convert.ToInt32(d["problemID"]))))
+                                if (Array.TrueForAll(rangeRows, d => problemMarks.ContainsKey(Convert.ToInt32(d["problemID"]))))
                                     break;
-                                int ran = R.Next(count);
-                                int problemID = Convert.ToInt32(drs[ran]["problemID"]);
+                                int randomIndex = random.Next(rangeCount);
+                                int problemID = Convert.ToInt32(rangeRows[randomIndex]["problemID"]);
 
-                                int problemgroupID = Convert.ToInt32(DBUtil.DB2Value(drs[ran]["problemGroupID"], 0));
+                                int problemgroupID = Convert.ToInt32(DBUtil.DB2Value(rangeRows[randomIndex]["problemGroupID"], 0));
                                 if (problemgroupID > 0)
                                 {//判断是否是组合题
                                     PROBLEMGROUP pg = PROBLEMGROUPManager.GetProblemGroup(problemgroupID);
@@ -1314,11 +1314,11 @@ namespace Nature.BLL.TestGen
                                     foreach (XmlNode xn in xnodelist)
                                     {
                                         problemID = Convert.ToInt32(xn.Attributes["ID"].Value);
-                                        if (dt.Select("problemID=" + problemID).Length == 1 && !problemMarks.ContainsKey(problemID))
+                                        if (contentProblems.Select("problemID=" + problemID).Length == 1 && !problemMarks.ContainsKey(problemID))
                                         {
                                             problemMarks.Add(problemID, weight);
-                                            tryCount++;
-                                            if (tryCount == pCount)
+                                            addedCount++;
+                                            if (addedCount == pCount)
                                                 break;
                                         }
                                     }
@@ -1327,7 +1327,7 @@ namespace Nature.BLL.TestGen
                                 if (!problemMarks.ContainsKey(problemID))
                                 {
                                     problemMarks.Add(problemID, weight);
-                                    tryCount++;
+                                    addedCount++;
                                 }
 
 
@@ -1425,29 +1425,29 @@ namespace Nature.BLL.TestGen
 
             List<int> listFullfpAndNotfullfp = new List<int>();
             //对统计分类
-            foreach (KeyValuePair<int, int> forpast in Dic_FP_Count)
+            foreach (KeyValuePair<int, int> valueCount in Dic_FP_Count)
             {
 
                 // Values under maxCount are counted as spare, values at maxCount as full, and
                 // values over it as in need of swaps.
-                if (forpast.Value < maxCount)
+                if (valueCount.Value < maxCount)
                 {
-                    listNotused.Add(forpast.Key);
+                    listNotused.Add(valueCount.Key);
                 }
-                else if (forpast.Value == maxCount)
+                else if (valueCount.Value == maxCount)
                 {
-                    listFullfp.Add(forpast.Key);
+                    listFullfp.Add(valueCount.Key);
                 }
                 else
                 {
-                    listNotfullfp.Add(forpast.Key);
+                    listNotfullfp.Add(valueCount.Key);
                 }
 
                 // Values at or over maxCount are excluded as swap targets, so a swap always moves
                 // a problem into a value that still has room.
-                if (forpast.Value >= maxCount)
+                if (valueCount.Value >= maxCount)
                 {
-                    listFullfpAndNotfullfp.Add(forpast.Key);
+                    listFullfpAndNotfullfp.Add(valueCount.Key);
                 }
 
 
@@ -1477,19 +1477,19 @@ namespace Nature.BLL.TestGen
                 }
 
                 ///替换算法-循环直至，替换后的符合替换数量要求
-                int MaxTryCount = 0;
+                int tryCount = 0;
                 // Each accepted swap lowers currentCount by one. After 500 tries the loop gives up
                 // and logs the count left.
                 while (currentCount > maxCount)
                 {
 
                     ///失败500次，则认为无法找到可以替换的试题
-                    if (MaxTryCount > 500)
+                    if (tryCount > 500)
                     {
                         Logger.Log(Logger.LEVEL.ERROR, "PaperCreator", "对于fp_value:" + fp_value + ",无法找到可以替换的试题，该指标题数：" + currentCount);
                         break;
                     }
-                    MaxTryCount++;
+                    tryCount++;
 
                     ///查找到可以替换的题目
                     DataRow[] drs_p = dtValues.Select("value=" + fp_value );
@@ -1585,30 +1585,30 @@ namespace Nature.BLL.TestGen
             List<int> listNotfullfp = new List<int>();
             List<int> listFullfp = new List<int>();
             List<int> listEagerreplace = new List<int>();
-            List<int> index2_list = new List<int>();
+            List<int> problemIDs = new List<int>();
 
             foreach (KeyValuePair<int, double> kp in problemMarks)
             {
-                index2_list.Add(Convert.ToInt32(kp.Key));
+                problemIDs.Add(Convert.ToInt32(kp.Key));
             }
 
             List<FEATUREPARTITION> list_fps = FEATUREPARTITIONManager.GetFeaturePartitionsByFeatureID(featureID);
 
             //统计指标项次数（数量）
-            DataTable dtValues = Pro_FeaManager.GetFeatureValuesByProblemIDs(featureID, Util.Join(",", index2_list));
+            DataTable dtValues = Pro_FeaManager.GetFeatureValuesByProblemIDs(featureID, Util.Join(",", problemIDs));
             //统计试题指标类型
 
             foreach (FEATUREPARTITION fp in list_fps)
             {
-                DataRow[] drTemp = dtValues.Select("featurepartitionid=" + fp.FeaturepartitionID);
-                if (drTemp.Length < maxCount)
+                DataRow[] partitionRows = dtValues.Select("featurepartitionid=" + fp.FeaturepartitionID);
+                if (partitionRows.Length < maxCount)
                 {
                     listNotused.Add(fp.FeaturepartitionID);
 
                     listEagerreplace.Add(Convert.ToInt32(fp.Minimum));
 
                 }
-                else if (drTemp.Length == maxCount)
+                else if (partitionRows.Length == maxCount)
                 {
                     listFullfp.Add(fp.FeaturepartitionID);
                 }
@@ -1617,7 +1617,7 @@ namespace Nature.BLL.TestGen
                     listNotfullfp.Add(fp.FeaturepartitionID);
                 }
 
-                Dic_FP_Count.Add(fp.FeaturepartitionID, drTemp.Length);
+                Dic_FP_Count.Add(fp.FeaturepartitionID, partitionRows.Length);
             }
             string str_partitionCountLesss = Util.Join(",", listEagerreplace);
             string conditionJson = "{ features:[{ featureid: " + featureID + ",values: \"" + str_partitionCountLesss + "\"}]}";
@@ -1631,7 +1631,7 @@ namespace Nature.BLL.TestGen
 
                 //替换算法-循环直至，替换后的符合替换数量要求
 
-                int MaxTryCount = 0;
+                int tryCount = 0;
                 // Stops after more than 1000 rounds even when currentCount is still above
                 // maxCount.
                 while (currentCount > maxCount)
@@ -1702,12 +1702,12 @@ namespace Nature.BLL.TestGen
                     }
 
                     //失败1000次，则认为无法找到可以替换的试题
-                    if (MaxTryCount > 1000)
+                    if (tryCount > 1000)
                     {
                         Logger.Log(Logger.LEVEL.INFO, "PaperCreator", "对于featureParitionID:" + fpid + ",无法找到可以替换的试题，该指标题数：" + currentCount);
                         break;
                     }
-                    MaxTryCount++;
+                    tryCount++;
 
                 }
             }
@@ -1764,21 +1764,21 @@ namespace Nature.BLL.TestGen
                     string existStr = "select c.*,(select count(*) from " + DBName_TestGen + ".dbo.problemsfeatures pf inner join " + DBName_TestGen + ".dbo.problemscontents pc on pf.problemid=pc.problemid and pf.featureid=1 inner join " + DBName_TestGen + ".dbo.content ct on ct.contentid=pc.contentid where ct.level=0 and ct.courseid=c.courseid) as PFCount from "
                     + DBName_TestGen + ".dbo.course c where c.courseid in (" + courseIDs + ")";
                     IDBHelper ihelper = DBUtil.GetInstance();
-                    DataTable dt = new DataTable();
-                    ihelper.Fill(dt, existStr);
+                    DataTable existingCourses = new DataTable();
+                    ihelper.Fill(existingCourses, existStr);
 
                     string[] strCourseIDs = courseIDs.Split(',');
                     foreach (string id in strCourseIDs)
                     {
 
-                        DataRow[] drs = dt.Select("courseID=" + id);
+                        DataRow[] courseRows = existingCourses.Select("courseID=" + id);
 
                         // A course already in the generation database only gets its
                         // ProblemsFeatures copied, and only when PFCount is zero. A course that is
                         // missing gets the full copy below.
-                        if (drs.Length > 0)
+                        if (courseRows.Length > 0)
                         {
-                            if (Convert.ToInt32(drs[0]["PFCount"]) == 0)
+                            if (Convert.ToInt32(courseRows[0]["PFCount"]) == 0)
                             {
                                 bSuccess = false;
                                 Logger.Log(Logger.LEVEL.ERROR, "PaperCreator.TransferCOURSEToSmall", "为课程" + id + "复制ProblemsFeatures!");
@@ -1791,14 +1791,14 @@ namespace Nature.BLL.TestGen
                         else
                         {
                             bSuccess = false;
-                            DateTime dt1 = DateTime.Now;
+                            DateTime startTime = DateTime.Now;
                             Logger.Log(Logger.LEVEL.ERROR, "PaperCreator.TransferCOURSEToSmall", "课程" + id + "复制开始");
 
                             CopyCourseToTestGenServer(id);
 
 
-                            TimeSpan ts = DateTime.Now - dt1;
-                            Logger.Log(Logger.LEVEL.ERROR, "PaperCreator.TransferCOURSEToSmall", "课程" + id + "复制完成,用时:" + ts.TotalMilliseconds + "毫秒！");
+                            TimeSpan elapsed = DateTime.Now - startTime;
+                            Logger.Log(Logger.LEVEL.ERROR, "PaperCreator.TransferCOURSEToSmall", "课程" + id + "复制完成,用时:" + elapsed.TotalMilliseconds + "毫秒！");
 
 
 
