@@ -2222,13 +2222,13 @@ namespace Nature.BLL
         private static Random random = new Random();
         private static string GetEncryptString(int wordCount)
         {
-            string flag = "";
+            string letters = "";
             for (int i = 0; i < wordCount; i++)
             {
-                char flag1 = Convert.ToChar(random.Next(65, 90));
-                flag = flag + flag1.ToString();
+                char letter = Convert.ToChar(random.Next(65, 90));
+                letters = letters + letter.ToString();
             }
-            return "<span style='color:white'>" + flag + "</span>";
+            return "<span style='color:white'>" + letters + "</span>";
         }
 
 #region  预览学生试卷
@@ -3002,7 +3002,7 @@ namespace Nature.BLL
                 string titleStr = "<tr><td " + tdStyle + ">题型</td>";
                 string totalStr = "<tr><td " + tdStyle + ">各题型总分</td>";
                 string scoreStr = "<tr><td " + tdStyle + ">各题型得分</td>";
-                string str = "<table width=\"90%\" border=\"1\" cellspacing=\"0\" cellpadding=\"0\" style=\"font-family:微软雅黑;border-collapse:collapse;border:none;mso-border-alt:solid windowtext .5pt;mso-yfti-tbllook:480;mso-padding-alt:0cm 5.4pt 0cm 5.4pt;mso-border-insideh:.5pt solid windowtext;mso-border-insidev:.5pt solid windowtext\" align=\"center\">";
+                string tableHtml = "<table width=\"90%\" border=\"1\" cellspacing=\"0\" cellpadding=\"0\" style=\"font-family:微软雅黑;border-collapse:collapse;border:none;mso-border-alt:solid windowtext .5pt;mso-yfti-tbllook:480;mso-padding-alt:0cm 5.4pt 0cm 5.4pt;mso-border-insideh:.5pt solid windowtext;mso-border-insidev:.5pt solid windowtext\" align=\"center\">";
 
                 foreach (var kTotalMark in kvTotalMark)
                 {
@@ -3010,10 +3010,10 @@ namespace Nature.BLL
                     totalStr = totalStr + " <td  " + tdStyle + ">" + kTotalMark.Value + "</td>";
                 }
                 titleStr = titleStr + "<td "+tdStyle+">合计</td></tr>";
-                str += titleStr;
+                tableHtml += titleStr;
 
                 totalStr = totalStr + "<td " + tdStyle + ">" + paperTotalMark.ToString("0.00") + "</td></tr>";
-                str += totalStr;
+                tableHtml += totalStr;
                 foreach (var kv in kvTotal)
                 {
                     scoreStr = scoreStr + " <td  " + tdStyle + ">" + kv.Value + "</td>";
@@ -3030,9 +3030,9 @@ namespace Nature.BLL
                         scoreStr = scoreStr + "<td "+tdStyle+">" + paperTotalScore.ToString("0.00") + "</td></tr>";
                     }
                 }
-                str += scoreStr;
-                str += " </table>";
-                return str.ToString() + sb.ToString();
+                tableHtml += scoreStr;
+                tableHtml += " </table>";
+                return tableHtml + sb.ToString();
 
             }
 
@@ -3044,10 +3044,9 @@ namespace Nature.BLL
         public static string ValidXmlString(string xml)
         {
             StringBuilder sb = new StringBuilder();
-            string s = xml;
-            for (int i = 0; i < s.Length; i++)
+            for (int i = 0; i < xml.Length; i++)
             {
-                char ch = s[i];
+                char ch = xml[i];
                 if (ch < 32)
                 {
                     if (ch == 10 || ch == 13)
@@ -3118,7 +3117,7 @@ namespace Nature.BLL
                 System.Xml.XmlNodeList nodes = nodeMultiScores.SelectNodes("teacher_score");
                 foreach (object item in nodes)
                 {
-                    System.Xml.XmlElement element = (System.Xml.XmlElement)((System.Xml.XmlNode)item);
+                    System.Xml.XmlElement element = (System.Xml.XmlElement)item;
                     dataMultiScore.Rows.Add(new object[] { Convert.ToInt32(element.GetAttribute("teacherid")), Convert.ToDouble(element.GetAttribute("getscore")), Convert.ToDateTime(element.GetAttribute("lastupdated")) });
                 }
             }
@@ -3726,7 +3725,7 @@ namespace Nature.BLL
         {
             foreach (object item in nodes)
             {
-                System.Xml.XmlElement element = (System.Xml.XmlElement)((System.Xml.XmlNode)item);
+                System.Xml.XmlElement element = (System.Xml.XmlElement)item;
                 if (element.Name == "FOLD")
                 {
                     string path = System.IO.Path.Combine(curPath, element.GetAttribute("NAME"));
