@@ -42,17 +42,17 @@ namespace Nature.BLL
             // have failed and initialisation starts again.
             if (BLLUtil.CurrentContext.Application["TestAlreadyInit_" + testArrangeID] != null)
             {
-                bool b1 = Convert.ToBoolean(BLLUtil.CurrentContext.Application["TestAlreadyInit_" + testArrangeID]);
+                bool alreadyInit = Convert.ToBoolean(BLLUtil.CurrentContext.Application["TestAlreadyInit_" + testArrangeID]);
                 DateTime dtStart = Convert.ToDateTime(BLLUtil.CurrentContext.Application["TestAlreadyInitStart_" + testArrangeID]);
                 TimeSpan tsSpend = DateTime.Now - dtStart;
-                if (b1)
+                if (alreadyInit)
                 {
                     return true;
                 }
                 else if (tsSpend.TotalSeconds <= 120)
                 {
                     //尚未初始化完成，且未超过120秒，本次请求直接返回。
-                    return b1;
+                    return alreadyInit;
                 }
                 //考试初始化超过120秒，则可能出异常了没有完成，只能再次重新初始化了。
             }
@@ -96,10 +96,10 @@ namespace Nature.BLL
                     DataTable dtAnswers = AnswerSheetService.GetAnswersByPaperID(paperID);
                     Logger.Log(LEVEL.INFO, "TestController", "4载入学生已有答案");
                     TestArrange arrange = CacheManager.GetCache_TestArrange(testArrangeID);
-                    TimeSpan ts1 = arrange.TestEndTime - arrange.TestBeginTime;
+                    TimeSpan testDuration = arrange.TestEndTime - arrange.TestBeginTime;
                     // Arrangements shorter than 5 hours get every student's order and answer sheet
                     // preloaded, so a mass hand-in does not hit the database student by student.
-                    if (ts1.TotalHours < 5)
+                    if (testDuration.TotalHours < 5)
                     {//提交答卷时，需要批量处理大量学生的数据，因此到这里预先做好相关初始化。
                         foreach (TestStudent k in dictTS.Values)
                         {
@@ -509,7 +509,7 @@ namespace Nature.BLL
                 XmlElement keyElement = node["KEY"];
                 // Type 3 (fill-in) keeps one key per FKEY in blank order. Every other type keeps
                 // the single KEY text.
-                if (cache.Type == 3)
+                if (cache.Type == (int)QuestionType.FillBlank)
                 {
                     foreach (XmlNode n in node.SelectNodes("KEY/FKEY"))
                     {
@@ -609,15 +609,15 @@ namespace Nature.BLL
         /// </summary>
         public static void LoadStudentPaperProblemIDs( int paperID, int studentUserID)
         {
-            string str = TestPaperStudentsService.GetStudentProblemOrder(paperID, studentUserID);
+            string storedOrder = TestPaperStudentsService.GetStudentProblemOrder(paperID, studentUserID);
             List<int> problemOrder = new List<int>();
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(storedOrder))
             {
                 problemOrder = GetRandomStudentProblemOrder(paperID, studentUserID);
             }
             else
             {
-                string[] orders = str.Split(',');
+                string[] orders = storedOrder.Split(',');
                 for (int i = 0; i < orders.Length; i++)
                 {
                     problemOrder.Add(Convert.ToInt32(orders[i]));
@@ -776,7 +776,7 @@ namespace Nature.BLL
                 cache.IsGroup = false;
                 List<string> keys = new List<string>();
                 XmlElement keyElement = node["KEY"];
-                if (cache.Type == 3)
+                if (cache.Type == (int)QuestionType.FillBlank)
                 {
                     foreach (XmlNode n in node.SelectNodes("KEY/FKEY"))
                         keys.Add(n.InnerText);
@@ -918,7 +918,7 @@ namespace Nature.BLL
                 cache.IsGroup = false;
                 List<string> keys = new List<string>();
                 XmlElement keyElement = node["KEY"];
-                if (cache.Type == 3)
+                if (cache.Type == (int)QuestionType.FillBlank)
                 {
                     foreach (XmlNode n in node.SelectNodes("KEY/FKEY"))
                         keys.Add(n.InnerText);
@@ -1111,8 +1111,8 @@ namespace Nature.BLL
             // Cached as NotRemovable with a 50-minute sliding expiry, and removals are logged by
             // onRemoveFromCache.
             HttpRuntime.Cache.Insert("TestStudent_" + arrangeID, dict, null, DateTime.MaxValue, TimeSpan.FromMinutes(50), System.Web.Caching.CacheItemPriority.NotRemovable, new CacheItemRemovedCallback(onRemoveFromCache));
-            TimeSpan ts1 = DateTime.Now - dtBegin;
-            Logger.Log(LEVEL.WARN, "LoadTestStudent", "用时:" + ts1.TotalMilliseconds + "豪秒！");
+            TimeSpan elapsed = DateTime.Now - dtBegin;
+            Logger.Log(LEVEL.WARN, "LoadTestStudent", "用时:" + elapsed.TotalMilliseconds + "豪秒！");
         }
 
         /// <summary>
@@ -1150,9 +1150,9 @@ namespace Nature.BLL
         }
 
 
-        public static void onRemoveFromCache(string key, object obj, CacheItemRemovedReason r)
+        public static void onRemoveFromCache(string key, object value, CacheItemRemovedReason reason)
         {
-            Logger.Log(LEVEL.INFO, "", " 对象" + key + "被移除," + r.ToString());
+            Logger.Log(LEVEL.INFO, "", " 对象" + key + "被移除," + reason.ToString());
         }
         /// <summary>
         /// 根据条件动态搜索考生
@@ -1304,17 +1304,17 @@ namespace Nature.BLL
         /// </summary>
         public static void LoadProblemOrder(int TestArrangeID, int studentUserID)
         {
-            string str = TestPaperStudentsService.GetStudentProblemOrder(CacheManager.GetCache_TestArrange(TestArrangeID).PaperID, studentUserID);
+            string storedOrder = TestPaperStudentsService.GetStudentProblemOrder(CacheManager.GetCache_TestArrange(TestArrangeID).PaperID, studentUserID);
             List<int> problemOrder = new List<int>();
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(storedOrder))
             {
                 problemOrder = GetRandomProblemOrder(TestArrangeID, studentUserID);
-                Logger.Log(LEVEL.WARN, "调试LoadProblemOrder", "GetRandomProblemOrder，arrangeID：" + TestArrangeID + ",studentUserID:" + studentUserID + ",ProblemOrderStr:" + str);
+                Logger.Log(LEVEL.WARN, "调试LoadProblemOrder", "GetRandomProblemOrder，arrangeID：" + TestArrangeID + ",studentUserID:" + studentUserID + ",ProblemOrderStr:" + storedOrder);
             }
             else
             {
-                Logger.Log(LEVEL.DEBUG, "调试LoadProblemOrder", "arrangeID：" + TestArrangeID + ",studentUserID:" + studentUserID + ",ProblemOrderStr:" + str);
-                string[] orders = str.Split(',');
+                Logger.Log(LEVEL.DEBUG, "调试LoadProblemOrder", "arrangeID：" + TestArrangeID + ",studentUserID:" + studentUserID + ",ProblemOrderStr:" + storedOrder);
+                string[] orders = storedOrder.Split(',');
                 for (int i = 0; i < orders.Length; i++)
                 {
                     problemOrder.Add(Convert.ToInt32(orders[i]));
@@ -1455,7 +1455,7 @@ namespace Nature.BLL
                     }
                 }
             }
-            int tm = ts.TestMode;
+            int testMode = ts.TestMode;
             TestPaperStudentsService.UpdateStudentProblemOrder(paperID, studentUserID, BLLUtil.ListToString(problemOrders));
             return problemOrders;
         }
@@ -1574,14 +1574,14 @@ namespace Nature.BLL
                 index[i] = i;
             }
 
-            int temp = 0;
-            int tempa = 0;
+            int swapIndex = 0;
+            int swapValue = 0;
             for (int i = (index.Length - 1); i > 0; i--)
             {
-                temp = random.Next(0, i + 1);
-                tempa = index[i];
-                index[i] = index[temp];
-                index[temp] = tempa;
+                swapIndex = random.Next(0, i + 1);
+                swapValue = index[i];
+                index[i] = index[swapIndex];
+                index[swapIndex] = swapValue;
             }
             return index;
         }
@@ -1692,9 +1692,9 @@ namespace Nature.BLL
             {
                 DelayLimit = Convert.ToInt32(ruleDelayedEnabled.InnerText);
             }
-            TimeSpan ts1 = studentBeginTime - arrange.TestBeginTime;
+            TimeSpan lateness = studentBeginTime - arrange.TestBeginTime;
             // Minutes are truncated, so 14.9 minutes counts as 14.
-            int delayMinutes = (int)ts1.TotalMinutes;
+            int delayMinutes = (int)lateness.TotalMinutes;
             if (DelayLimit > 0 && delayMinutes >= DelayLimit)
             {
                 checkDelayed = true;
@@ -2304,7 +2304,7 @@ namespace Nature.BLL
                 }
                 // Types 4 and 2 need an exact string match with the first key for the full mark,
                 // and anything else scores 0.
-                if (problem.Type == 4 || problem.Type == 2)
+                if (problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.TrueOrFalse)
                 {
                     if (problem.Keys[0] == ac.Value)
                     {
@@ -2320,16 +2320,16 @@ namespace Nature.BLL
                     ac.Scored = 1;
                     objectiveTotalScore += Convert.ToDecimal(ac.Score);
                 }
-                else if (problem.Type == 5)
+                else if (problem.Type == (int)QuestionType.MultipleCorrection)
                 {
                     // The answer Value must not be null for multiple choice, or Split throws.
                     string[] vs = ac.Value.Split(new char[] { ',' });
                     List<string> ks = new List<string>();
-                    foreach (string s in problem.Keys)
+                    foreach (string keyText in problem.Keys)
                     {
-                        foreach (string s1 in s.Split(new char[] { ',' }))
+                        foreach (string keyPart in keyText.Split(new char[] { ',' }))
                         {
-                            ks.Add(s1);
+                            ks.Add(keyPart);
                         }
                     }
                     int mutileScore = 0;
@@ -2360,7 +2360,7 @@ namespace Nature.BLL
                     ac.Scored = 1;
                     objectiveTotalScore += Convert.ToDecimal(ac.Score);
                 }
-                else if (problem.Type == 3)
+                else if (problem.Type == (int)QuestionType.FillBlank)
                 {
                     List<string> studyValues = new List<string>();
                     if (!string.IsNullOrEmpty(ac.ValueText))
@@ -2531,7 +2531,7 @@ namespace Nature.BLL
                 getScore += Convert.ToDecimal(ac.Score);
                 // Partition subtotals are kept as strings and re-parsed on each addition, covering
                 // types 1 to 5 only.
-                if (problem.Type == 1 || problem.Type == 2 || problem.Type == 3 || problem.Type == 4 || problem.Type == 5)
+                if (problem.Type == (int)QuestionType.SpecialProblem || problem.Type == (int)QuestionType.TrueOrFalse || problem.Type == (int)QuestionType.FillBlank || problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)
                 {
                     if (!dictPartition.ContainsKey(problem.PartitionName.Trim()))
                     {
@@ -2698,7 +2698,7 @@ namespace Nature.BLL
                 {
                     ac = answers_revisal[problemID];
                 }
-                if (problem.Type == 4 || problem.Type == 2)
+                if (problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.TrueOrFalse)
                 {
                     if (problem.Keys[0] == ac.Value)
                     {
@@ -2713,15 +2713,15 @@ namespace Nature.BLL
                     ac.Scored = 1;
                     objectiveTotalScore += Convert.ToDecimal(ac.Score);
                 }
-                else if (problem.Type == 5)
+                else if (problem.Type == (int)QuestionType.MultipleCorrection)
                 {
                     string[] vs = ac.Value.Split(new char[] { ',' });
                     List<string> ks = new List<string>();
-                    foreach (string s in problem.Keys)
+                    foreach (string keyText in problem.Keys)
                     {
-                        foreach (string s1 in s.Split(new char[] { ',' }))
+                        foreach (string keyPart in keyText.Split(new char[] { ',' }))
                         {
-                            ks.Add(s1);
+                            ks.Add(keyPart);
                         }
                     }
                     int mutileScore = 0;
@@ -2751,7 +2751,7 @@ namespace Nature.BLL
                     ac.Scored = 1;
                     objectiveTotalScore += Convert.ToDecimal(ac.Score);
                 }
-                else if (problem.Type == 3)
+                else if (problem.Type == (int)QuestionType.FillBlank)
                 {
                     List<string> studyValues = new List<string>();
                     if (!string.IsNullOrEmpty(ac.ValueText))
@@ -2909,7 +2909,7 @@ namespace Nature.BLL
                     answerSheetIsScored = false;
                 }
                 getScore += Convert.ToDecimal(ac.Score);
-                if (problem.Type == 1 || problem.Type == 2 || problem.Type == 3 || problem.Type == 4 || problem.Type == 5)
+                if (problem.Type == (int)QuestionType.SpecialProblem || problem.Type == (int)QuestionType.TrueOrFalse || problem.Type == (int)QuestionType.FillBlank || problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)
                 {
                     if (!dictPartition.ContainsKey(problem.PartitionName.Trim()))
                     {
@@ -2968,24 +2968,23 @@ namespace Nature.BLL
             decimal TotalScore = 0;
             // The sheet is rebuilt with both original and revised answers, then the saved sheet is
             // replaced.
-            string results2 = BuildAnswerSheetFromCache(paperID, studentUserID, out isScored, out TotalScore, out getScoreSave, answers,answers_revisal);
-            asw.Results = results2;
+            asw.Results = BuildAnswerSheetFromCache(paperID, studentUserID, out isScored, out TotalScore, out getScoreSave, answers,answers_revisal);
             AnswerSheetManager.ModifyAnswerSheet(asw.Results, asw.StudentId, paperID, Convert.ToDouble(getScore), isScored);
 
             //将更改后的值重新同步到前台答题区录入的值可以关联起来
-            string sql2 = string.Empty;
+            string revisalSql = string.Empty;
             // Existing revision rows are updated from the cache, missing ones are inserted, and
             // the cache rows are then deleted, all in one batch. This order keeps revisions from
             // being lost before they are copied.
-            sql2 += " update TESTRESULTS_Revisal set value=ac.value,valuetext=ac.valuetext,score=ac.score,scored=ac.scored,fullscore=ac.fullscore from TESTRESULTS_Revisal trr inner join [answersheet_CACHE] ac on trr.paperid=ac.paperid and trr.studentuserid=ac.studentuserid and trr.problemid=ac.problemid\r\n                            where ac.paperid=@paperID and ac.studentuserid=@studentUserID\n";
-            sql2 += @" INSERT INTO [dbo].[TESTRESULTS_Revisal]([STUDENTUSERID],[STUDENTUSERNAME],[PAPERID],[PROBLEMID],[TYPE],[VALUE],[VALUETEXT],[SCORED],[SCORE],[FullScore],[Right],[TimeSpend],[Index],[Marked],[LASTUPDATED],[Revision],[Comments])
+            revisalSql += " update TESTRESULTS_Revisal set value=ac.value,valuetext=ac.valuetext,score=ac.score,scored=ac.scored,fullscore=ac.fullscore from TESTRESULTS_Revisal trr inner join [answersheet_CACHE] ac on trr.paperid=ac.paperid and trr.studentuserid=ac.studentuserid and trr.problemid=ac.problemid\r\n                            where ac.paperid=@paperID and ac.studentuserid=@studentUserID\n";
+            revisalSql += @" INSERT INTO [dbo].[TESTRESULTS_Revisal]([STUDENTUSERID],[STUDENTUSERNAME],[PAPERID],[PROBLEMID],[TYPE],[VALUE],[VALUETEXT],[SCORED],[SCORE],[FullScore],[Right],[TimeSpend],[Index],[Marked],[LASTUPDATED],[Revision],[Comments])
                             SELECT [STUDENTUSERID],[STUDENTUSERNAME],[PAPERID],[PROBLEMID],[TYPE],[VALUE],[VALUETEXT],[SCORED],[SCORE],[FullScore],[Right],[TimeSpend],[Index],[Marked],[LASTUPDATED],[Revision],[Comments]  FROM [dbo].[answersheet_CACHE] ac where PaperID=@paperID 
                             and StudentUserID=@studentUserID and not exists (select 1 from TESTRESULTS_Revisal trr2 where trr2.paperid=ac.paperid and trr2.studentuserid=ac.studentuserid and trr2.problemid=ac.problemid)   
 ";
-            sql2 += " delete answersheet_cache from answersheet_cache ac where ac.paperid=@paperID and ac.studentuserid=@studentUserID";
+            revisalSql += " delete answersheet_cache from answersheet_cache ac where ac.paperid=@paperID and ac.studentuserid=@studentUserID";
 
             IDBHelper dbh2 = DBUtil.GetInstance();
-            dbh2.ExecuteNonQuery(sql2,
+            dbh2.ExecuteNonQuery(revisalSql,
                 dbh2.MakeInParam("paperID", paperID),
                 dbh2.MakeInParam("studentUserID", studentUserID));
 
@@ -3134,10 +3133,10 @@ namespace Nature.BLL
             }
             List<int> problemOrder = new List<int>();   
             // The problem order is read from the database rather than the cache.
-            string str = TestPaperStudentsService.GetStudentProblemOrder(paperID, studentUserID);//这一句相当耗时，因为没有从Cache中读取。
+            string storedOrder = TestPaperStudentsService.GetStudentProblemOrder(paperID, studentUserID);//这一句相当耗时，因为没有从Cache中读取。
             // With no stored order, the problems are taken in dictionary enumeration order, and
             // group entries are skipped.
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(storedOrder))
             {
                 foreach (KeyValuePair<int, ProblemCache> kp in problems)
                 {
@@ -3149,7 +3148,7 @@ namespace Nature.BLL
             }
             else
             {
-                string[] orders = str.Split(',');
+                string[] orders = storedOrder.Split(',');
                 for (int i = 0; i < orders.Length; i++)
                 {
                     problemOrder.Add(Convert.ToInt32(orders[i]));
@@ -3190,7 +3189,7 @@ namespace Nature.BLL
                 {
                     ac_revisal = answers_revisal[problemID];
                 }
-                if (problem.Type == 4 || problem.Type == 2)
+                if (problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.TrueOrFalse)
                 {
                     //选择题和判断题
                     if (problem.SubPoints != null && problem.SubPoints.Count > 0 && problem.SubPoints.Count == problem.Subs.Count)
@@ -3249,18 +3248,18 @@ namespace Nature.BLL
                     }
                     ac.Scored = 1;
                 }
-                else if (problem.Type == 5)
+                else if (problem.Type == (int)QuestionType.MultipleCorrection)
                 {
                     // A multiple-choice answer is all or nothing. Each chosen option must be in
                     // the key, and no key option may be left unchosen. Duplicates count
                     // separately, so "A,A" against key "A" fails.
                     string[] vs = ac.Value.Split(new char[] { ',' });
                     List<string> ks = new List<string>();
-                    foreach (string s in problem.Keys)
+                    foreach (string keyText in problem.Keys)
                     {
-                       foreach (string s1 in s.Split(new char[]{','}))
+                       foreach (string keyPart in keyText.Split(new char[]{','}))
                        {
-                           ks.Add(s1);
+                           ks.Add(keyPart);
                        }
                     }
                     int mutileScore = 0;
@@ -3289,7 +3288,7 @@ namespace Nature.BLL
                     }
                     ac.Scored = 1;
                 }
-                else if (problem.Type == 3)
+                else if (problem.Type == (int)QuestionType.FillBlank)
                 {
                     //检查是否是未判分的。
                     if (ac.Scored > 0 || ac.Score > 0)
@@ -3640,7 +3639,7 @@ namespace Nature.BLL
                     // Choice types (2, 4, 5) add to actualTotalScore here and other types add to
                     // objectiveTotalScore. The caller receives objectiveTotalScore through the out
                     // parameter.
-                    if (problem.Type == 2 || problem.Type == 4 || problem.Type == 5)
+                    if (problem.Type == (int)QuestionType.TrueOrFalse || problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)
                     {
                         actualTotalScore += Convert.ToDecimal(ac.Score);
                     }
@@ -3652,7 +3651,7 @@ namespace Nature.BLL
                 else
                 {
                     getScore += Convert.ToDecimal(ac_revisal.Score);
-                    if (problem.Type == 2 || problem.Type == 4 || problem.Type == 5)
+                    if (problem.Type == (int)QuestionType.TrueOrFalse || problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)
                     {
                         actualTotalScore += Convert.ToDecimal(ac_revisal.Score);
                     }
@@ -3669,7 +3668,7 @@ namespace Nature.BLL
                 XmlElement eleSubs = doc.CreateElement("SUBS");
                 // ValueText beginning with "<SUBS>" is taken as stored XML and imported whole. Any
                 // other text is split on commas, one SUB per piece.
-                if (problem.Type == 3)
+                if (problem.Type == (int)QuestionType.FillBlank)
                 {
                     // For fill-in problems a null ValueText leaves SUBS empty.
                     if (ac.ValueText != null && ac.ValueText.StartsWith("<SUBS>"))
@@ -3708,7 +3707,7 @@ namespace Nature.BLL
                         }
                     }
                 }
-                else if (problem.Type == 2 || problem.Type == 4 || problem.Type == 5)
+                else if (problem.Type == (int)QuestionType.TrueOrFalse || problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)
                 {
                     eleMain.AppendChild(doc.CreateCDataSection(ac.Value));
                     if (!string.IsNullOrEmpty(ac.ValueText))
@@ -3766,7 +3765,7 @@ namespace Nature.BLL
                     XmlElement eleAnswer_Revisal = doc.CreateElement("ANSWER");
                     XmlElement eleMain_Revisal = doc.CreateElement("MAIN");
                     XmlElement eleSubs_Revisal = doc.CreateElement("SUBS");
-                    if (problem.Type == 3)
+                    if (problem.Type == (int)QuestionType.FillBlank)
                     {
                         if (ac_revisal.ValueText.StartsWith("<SUBS>"))
                         {
@@ -3802,7 +3801,7 @@ namespace Nature.BLL
                             }
                         }
                     }
-                    else if (problem.Type == 2 || problem.Type == 4 || problem.Type == 5)
+                    else if (problem.Type == (int)QuestionType.TrueOrFalse || problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)
                     {
                         eleMain_Revisal.AppendChild(doc.CreateCDataSection(ac_revisal.Value));
                         if (!string.IsNullOrEmpty(ac_revisal.ValueText))
@@ -3860,19 +3859,19 @@ namespace Nature.BLL
                 // The stored cache row gets the revised score when one exists, so the database
                 // matches the totals above. This runs one UPDATE per problem.
                 decimal score = Convert.ToDecimal(ac.Score);
-                int sco = ac.Scored;
-                int rit = ac.Right;
+                int scored = ac.Scored;
+                int right = ac.Right;
                 if (ac_revisal != null) {
                     score = Convert.ToDecimal(ac_revisal.Score);
-                    sco = ac_revisal.Scored;
-                    rit = ac_revisal.Right;
+                    scored = ac_revisal.Scored;
+                    right = ac_revisal.Right;
                 }
                 string sql = "update Answersheet_Cache set score=@score,scored=@scored,[right]=@right  where PaperID=@paperID and StudentUserID=@studentUserID and ProblemID=@problemID";
                 IDBHelper dbh = DBUtil.GetInstance();
                 dbh.ExecuteNonQuery(sql,
                     dbh.MakeInParam("score", score),
-                    dbh.MakeInParam("scored", sco),
-                    dbh.MakeInParam("right", rit),
+                    dbh.MakeInParam("scored", scored),
+                    dbh.MakeInParam("right", right),
                     dbh.MakeInParam("paperID", paperID),
                     dbh.MakeInParam("studentUserID", studentUserID),
                     dbh.MakeInParam("problemID", problemID));
@@ -4103,8 +4102,8 @@ namespace Nature.BLL
                 dbh1.ExecuteNonQuery(sqlTrend, dbh1.MakeInParam("paperID", paperID));
                 Logger.Log(LEVEL.WARN, "TestController>BuildAnswerSheet", "刷新最佳成绩，用时：" + (DateTime.Now - dtTrendBegin).TotalMilliseconds + "毫秒！");
 
-                TimeSpan ts2 = DateTime.Now - dtStart;
-                Logger.Log(LEVEL.WARN, "TestController.BuildAnswerSheet", "回收考试成绩完毕！" + paperID+",用时:"+ts2.TotalMilliseconds+"毫秒！");
+                TimeSpan elapsed = DateTime.Now - dtStart;
+                Logger.Log(LEVEL.WARN, "TestController.BuildAnswerSheet", "回收考试成绩完毕！" + paperID+",用时:"+elapsed.TotalMilliseconds+"毫秒！");
             }
             return isAllScored;
         }
