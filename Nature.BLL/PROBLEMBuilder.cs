@@ -207,7 +207,7 @@ namespace Nature.BLL
                 if (json.ContainsKey("keys"))
                 {
                     JsonArray keys = json.getAttribute("keys") as JsonArray;
-                    if (bType == 3)
+                    if (bType == (int)Nature.BLL.PROBLEMBuilder.ENUM_BasicType.BT_FB)
                     {
                         foreach (object o in keys.Items)
                         {
@@ -278,7 +278,7 @@ namespace Nature.BLL
             XmlElement TEl = (XmlElement)problemElement.SelectSingleNode("TYPE");
             TEl.RemoveAll();
             TEl.AppendChild(newXmlDoc.CreateCDataSection(
-                ((int)this.mObjExt.BasicType).ToString()));
+                this.mObjExt.BasicType.ToString()));
 
             TEl = (XmlElement)problemElement.SelectSingleNode("QUESTION/MAIN");
             XmlCDataSection mainCData = newXmlDoc.CreateCDataSection(TrimHtml(Main));
@@ -833,8 +833,7 @@ namespace Nature.BLL
             {
                 // Ext must be set before this runs, either through TypePartitionID or directly,
                 // because ShareGroup is read from it.
-                string str = CheckMedia(Subs[i], mediaDic, equationDic, Ext.ShareGroup);
-                Subs[i] = str;
+                Subs[i] = CheckMedia(Subs[i], mediaDic, equationDic, Ext.ShareGroup);
 
             }
 
@@ -846,8 +845,7 @@ namespace Nature.BLL
             {
                 for (int i = 0; i < Keys.Count; i++)
                 {
-                    string str = CheckMedia(Keys[i], mediaDic, equationDic);
-                    Keys[i] = str;
+                    Keys[i] = CheckMedia(Keys[i], mediaDic, equationDic);
                 }
             }
 
@@ -897,7 +895,7 @@ namespace Nature.BLL
             StringBuilder builder = new StringBuilder();
 
             string md5 = string.Empty;
-            string temp = string.Empty;
+            string mediaTag = string.Empty;
             string src = string.Empty;
             String type = string.Empty;
             string imgTag = string.Empty;
@@ -977,7 +975,7 @@ namespace Nature.BLL
                                 imgBytes = new byte[fs.Length];
 
                                 Byte[] bytes = new Byte[1024];
-                                UTF8Encoding temp1 = new UTF8Encoding(true);
+                                UTF8Encoding encoding = new UTF8Encoding(true);
                                 int readLen = 0;
                                 while (fs.Read(bytes, 0, bytes.Length) > 0)
                                 {
@@ -1064,7 +1062,7 @@ namespace Nature.BLL
                             {
                                 imgBytes = new byte[oldFile.Length];
                                 Byte[] bytes = new Byte[1024];
-                                UTF8Encoding temp1 = new UTF8Encoding(true);
+                                UTF8Encoding encoding = new UTF8Encoding(true);
                                 int readLen = 0;
                                 // Reads in 1024-byte blocks and copies each block at its block
                                 // index. This assumes every Read fills the whole buffer until the
@@ -1122,28 +1120,28 @@ namespace Nature.BLL
                             }
                         }
 
-                        temp = mch.ToString();
+                        mediaTag = mch.ToString();
                         // This pattern has no IgnoreCase, unlike the one in the LATEX branch, so
                         // only a lowercase "name=" is replaced. Any other casing falls through to
                         // the insert branch.
                         Regex reg = new Regex(@"\bname[\s\t\r\n]*=[\s\t\r\n]*[""']?[\s\t\r\n]*(?<sName>[^\s\t\r\n""'<>]*)");
-                        if (reg.Match(temp).ToString() != "" && !isEquation)
+                        if (reg.Match(mediaTag).ToString() != "" && !isEquation)
                         {
-                            temp = reg.Replace(temp, "Name=\"" + md5 + "\"", 1);
+                            mediaTag = reg.Replace(mediaTag, "Name=\"" + md5 + "\"", 1);
                         }
                         else
                         {
-                            bool hasName = reg.Match(temp).ToString() != "";
-                            if (hasName) temp = reg.Replace(temp, "Name=\"" + md5 + "\"", 1);
+                            bool hasName = reg.Match(mediaTag).ToString() != "";
+                            if (hasName) mediaTag = reg.Replace(mediaTag, "Name=\"" + md5 + "\"", 1);
                             Regex endReg = new Regex(@"/?[\s\t\r\n]*>");
-                            Match endMath = endReg.Match(temp);
+                            Match endMath = endReg.Match(mediaTag);
                             // The tag's closing "/>" or ">" is cut off here and appended again
                             // after the extra attributes, so the new Name (and any OFFICE
                             // attributes) always land inside the tag.
-                            temp = temp.Substring(0, endMath.Index) + (hasName ? " " : " Name=\"" + md5 + "\" ");
+                            mediaTag = mediaTag.Substring(0, endMath.Index) + (hasName ? " " : " Name=\"" + md5 + "\" ");
                             if (isEquation)
                             {
-                                temp += " type=\"OFFICE\" alt=\"OFFICE_" + md5 + "\" ";
+                                mediaTag += " type=\"OFFICE\" alt=\"OFFICE_" + md5 + "\" ";
 
                                 //处理公式
                                 Equation img2 = new Equation();
@@ -1178,15 +1176,15 @@ namespace Nature.BLL
                                 }
 
                             }
-                            temp += endMath.ToString();
+                            mediaTag += endMath.ToString();
                             // Drops an empty alt so the tag does not carry two alt attributes once
                             // the OFFICE alt has been added.
-                            temp = temp.Replace("alt=\"\"", "");
+                            mediaTag = mediaTag.Replace("alt=\"\"", "");
                         }
                         int iSrcStart, iSrcEnd;
-                        string imgId = GetHtmlNodeAttributeValue(temp, "id");
-                        string imgName1 = GetHtmlNodeAttributeValue(temp, "name");
-                        GetHtmlNodeAttributeValue(temp, "src", out iSrcStart, out iSrcEnd);
+                        string imgId = GetHtmlNodeAttributeValue(mediaTag, "id");
+                        string imgName1 = GetHtmlNodeAttributeValue(mediaTag, "name");
+                        GetHtmlNodeAttributeValue(mediaTag, "src", out iSrcStart, out iSrcEnd);
                         if (iSrcStart > 0)
                         {
                             // Rewrites src to "<name>.<ext>" using the Name attribute just set, so
@@ -1194,10 +1192,10 @@ namespace Nature.BLL
                             // path. Example: src="/Temp/a.png" with Name="ab12..." becomes
                             // src='ab12....png'. The slice keeps the tag text before the src
                             // attribute and after its closing quote.
-                            temp = temp.Substring(0, iSrcStart) + "src='" + imgName1 + "." + img.Type + "' " + temp.Substring(iSrcEnd + 1);
+                            mediaTag = mediaTag.Substring(0, iSrcStart) + "src='" + imgName1 + "." + img.Type + "' " + mediaTag.Substring(iSrcEnd + 1);
 
                         }
-                        builder.Append(temp);
+                        builder.Append(mediaTag);
                     }
                     else
                     {
