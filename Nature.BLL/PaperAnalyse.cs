@@ -205,8 +205,8 @@ namespace Nature.BLL
                 XmlElement ele_main;
                 XmlElement ele_subs;
                 XmlElement ele_key;
-                string _Result2 = string.Empty;
-                string _Result3 = string.Empty;
+                string _KeyAnswer = string.Empty;
+                string _StudentAnswer = string.Empty;
                 int order = 0;
                 string _FeaturePartitionName = string.Empty;
                 _ProblemID = Convert.ToInt32(_problemTable.Rows[i]["ProblemID"]);
@@ -269,48 +269,48 @@ namespace Nature.BLL
                     string _Answer_Type = mPrEle.GetAttribute("TYPE").Trim();
                     // The raw MAIN answer is HTML-encoded first. The type branches below either
                     // map it to symbols and letters or keep the encoded text.
-                    _Result3 = WebUtility.HtmlEncode(mPrEle["ANSWER"]["MAIN"].InnerText);
+                    _StudentAnswer = WebUtility.HtmlEncode(mPrEle["ANSWER"]["MAIN"].InnerText);
                     // Answer type 2 is true/false. "0" shows ×, any other non-empty value shows √,
                     // and an empty answer shows nothing.
                     if (_Answer_Type == "2")
                     {
-                        if(!string.IsNullOrEmpty(_Result3))
+                        if(!string.IsNullOrEmpty(_StudentAnswer))
                         {
-                            if (_Result3.Trim() == "0")
+                            if (_StudentAnswer.Trim() == "0")
                             {
-                                _Result3 = "×<br/>";
+                                _StudentAnswer = "×<br/>";
                             }
                             else
                             {
-                                _Result3 = "√<br/>";
+                                _StudentAnswer = "√<br/>";
                             }
                         }
                         else{
-                        _Result3 ="";
+                        _StudentAnswer ="";
                         }
                     }
                     else if (_Answer_Type.Trim() == "3")
                     {
                         // Answer type 3 lists each SUBS blank on its own line. The leading break
                         // puts the first blank under the label.
-                        _Result3 = "<br/>";
+                        _StudentAnswer = "<br/>";
                         foreach (XmlElement itemNode in (XmlElement)mPrEle.SelectSingleNode("ANSWER/SUBS"))
                         {
-                            _Result3 = _Result3 + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
+                            _StudentAnswer = _StudentAnswer + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
                         }
                     }
                     else if (_Answer_Type.Trim() == "4")
                     {
-                        if (_Result3.Trim() == "" || _Result3.Trim() == "undefined")
+                        if (_StudentAnswer.Trim() == "" || _StudentAnswer.Trim() == "undefined")
                         {
-                            _Result3 = "";
+                            _StudentAnswer = "";
                         }
                         else
                         {
                             // A single option index becomes a letter by adding it to 65 ('A').
                             // Example: "2" gives "C". "undefined" or an empty answer gives no
                             // letter.
-                            _Result3 = Convert.ToString(Convert.ToChar(65 + int.Parse(_Result3))); ;
+                            _StudentAnswer = Convert.ToString(Convert.ToChar(65 + int.Parse(_StudentAnswer))); ;
                         }
 
                         XmlElement blank = (XmlElement)mPrEle.SelectSingleNode("ANSWER/SUBS");
@@ -318,45 +318,45 @@ namespace Nature.BLL
                         {
                             // Any extra SUBS text is appended after the letter, one entry per
                             // line.
-                            _Result3 += ",<br>";
+                            _StudentAnswer += ",<br>";
                             foreach (XmlElement itemNode in blank)
                             {
-                                _Result3 = _Result3 + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
+                                _StudentAnswer = _StudentAnswer + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
                             }
                         }
                     }
                     else if (_Answer_Type.Trim() == "5")
                     {
-                        if (string.IsNullOrEmpty(_Result3))
+                        if (string.IsNullOrEmpty(_StudentAnswer))
                         {
-                            _Result3 = "";
+                            _StudentAnswer = "";
                         }
                         else
                         {
-                            string _result3 = string.Empty;
+                            string _formattedAnswer = string.Empty;
                             // Answer type 5 sorts the chosen indices before mapping them, so "3,0"
                             // shows as "AD" whatever order they were picked in.
-                            string[] result3 = _Result3.Trim().Split(',');
+                            string[] chosenIndexes = _StudentAnswer.Trim().Split(',');
                             
                             List<int> rg = new List<int>();
-                            for (int j = 0; j < result3.Length; j++)
+                            for (int j = 0; j < chosenIndexes.Length; j++)
                             {
-                                rg.Add(Convert.ToInt32(result3[j].ToString()));
+                                rg.Add(Convert.ToInt32(chosenIndexes[j].ToString()));
                             }
                             rg.Sort();
                             foreach(int rgx in rg)
                             {
-                                _result3 += ((char)(65 + rgx)).ToString();
+                                _formattedAnswer += ((char)(65 + rgx)).ToString();
                             }
-                            _Result3 = _result3;
+                            _StudentAnswer = _formattedAnswer;
                         }
                         XmlElement blank = (XmlElement)mPrEle.SelectSingleNode("ANSWER/SUBS");
                         if (blank != null && blank.ChildNodes.Count > 0)
                         {
-                            _Result3 += ",<br>";
+                            _StudentAnswer += ",<br>";
                             foreach (XmlElement itemNode in blank)
                             {
-                                _Result3 = _Result3 + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
+                                _StudentAnswer = _StudentAnswer + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
                             }
                         }
                     }
@@ -364,70 +364,70 @@ namespace Nature.BLL
                     {
                         // Answer type 6 keeps the indices in the order given, without sorting.
                         // Example: "3,0" shows as "DA", which keeps an ordering answer readable.
-                        string _result3 = string.Empty;
-                        if (_Result3.Contains(","))
+                        string _formattedAnswer = string.Empty;
+                        if (_StudentAnswer.Contains(","))
                         {
-                            string[] result3 = _Result3.Trim().Split(',');
-                            for (int j = 0; j < result3.Length; j++)
+                            string[] chosenIndexes = _StudentAnswer.Trim().Split(',');
+                            for (int j = 0; j < chosenIndexes.Length; j++)
                             {
-                                _result3 += Convert.ToString(Convert.ToChar(65 + int.Parse(result3[j])));
+                                _formattedAnswer += Convert.ToString(Convert.ToChar(65 + int.Parse(chosenIndexes[j])));
                             }
                         }
-                        else if (_Result3.Trim() == "")
+                        else if (_StudentAnswer.Trim() == "")
                         {
-                            _result3 = "";
+                            _formattedAnswer = "";
                         }
                         else
                         {
-                            _result3 = Convert.ToString(Convert.ToChar(65 + int.Parse(_Result3)));
+                            _formattedAnswer = Convert.ToString(Convert.ToChar(65 + int.Parse(_StudentAnswer)));
                         }
-                        _Result3 = _result3;
+                        _StudentAnswer = _formattedAnswer;
                     }
                     else if (_Answer_Type.Trim() == "7")
                     {
                         // For answer type 7, the first comma field is a 0/1 judgement shown as
                         // 错/对, and the rest is kept. Example: "1,xyz" becomes "对,xyz". Without a
                         // comma, only an integer is mapped. Other text is shown as it is.
-                        string _result3 = string.Empty;
-                        if (_Result3.Contains(","))
+                        string _formattedAnswer = string.Empty;
+                        if (_StudentAnswer.Contains(","))
                         {
-                            string result4 = string.Empty;
-                            if (_Result3.Trim().Split(',')[0].Trim() == "0")
+                            string judgement = string.Empty;
+                            if (_StudentAnswer.Trim().Split(',')[0].Trim() == "0")
                             {
-                                result4 = "错";
+                                judgement = "错";
                             }
                             else
                             {
-                                result4 = "对";
+                                judgement = "对";
                             }
-                            _result3 = _Result3.Substring(0, _Result3.IndexOf(',')).Replace(_Result3.Trim().Split(',')[0], result4) + _Result3.Substring(_Result3.IndexOf(','));
+                            _formattedAnswer = _StudentAnswer.Substring(0, _StudentAnswer.IndexOf(',')).Replace(_StudentAnswer.Trim().Split(',')[0], judgement) + _StudentAnswer.Substring(_StudentAnswer.IndexOf(','));
                         }
-                        else if (isInt(_Result3))
+                        else if (isInt(_StudentAnswer))
                         {
-                            if (_Result3.Trim() == "0")
+                            if (_StudentAnswer.Trim() == "0")
                             {
-                                _result3 = "错";
+                                _formattedAnswer = "错";
                             }
                             else
                             {
-                                _result3 = "对";
+                                _formattedAnswer = "对";
                             }
                         }
                         else 
                         {
-                            _result3 = _Result3;
+                            _formattedAnswer = _StudentAnswer;
                         }
-                        _Result3 = _result3;
+                        _StudentAnswer = _formattedAnswer;
                     }
                     else if (_Answer_Type.Trim() == "8" || _Answer_Type.Trim() == "9" || _Answer_Type.Trim() == "10")
                     {
-                        _Result3 = WebUtility.HtmlEncode(mPrEle.SelectSingleNode("ANSWER/MAIN").InnerText);
+                        _StudentAnswer = WebUtility.HtmlEncode(mPrEle.SelectSingleNode("ANSWER/MAIN").InnerText);
                     }
                     // The RESULT element's SCORED attribute must be "1" before SCORE is trusted.
                     // Otherwise the score reads "未批改".
-                    if (((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORED").ToString().Trim() == "1")
+                    if (((XmlElement)mPrEle.SelectSingleNode("./RESULT")).GetAttribute("SCORED").ToString().Trim() == "1")
                     {
-                        myScore = ((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORE").ToString();
+                        myScore = ((XmlElement)mPrEle.SelectSingleNode("./RESULT")).GetAttribute("SCORE").ToString();
                     }
                     else
                     {
@@ -454,11 +454,11 @@ namespace Nature.BLL
                     }
                     if (ele_key.InnerText == "0")
                     {
-                        _Result2 = "×<br/>";
+                        _KeyAnswer = "×<br/>";
                     }
                     else
                     {
-                        _Result2 = "√<br/>";
+                        _KeyAnswer = "√<br/>";
                     }
 
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
@@ -469,15 +469,15 @@ namespace Nature.BLL
                     // otherwise in green.
                     if (convertScore(myScore))
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     else
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     if (showKey)
                     {
-                         _ProblemContent = _ProblemContent + "标准答案：" + _Result2 + "<br/>";
+                         _ProblemContent = _ProblemContent + "标准答案：" + _KeyAnswer + "<br/>";
                     }
                     if (showScore)
                     {
@@ -501,7 +501,7 @@ namespace Nature.BLL
                     // non-breaking spaces.
                     foreach (XmlElement item in ele_key.SelectNodes("FKEY"))
                     {
-                        _Result2 += item.InnerText + "&nbsp;&nbsp;&nbsp;&nbsp;";
+                        _KeyAnswer += item.InnerText + "&nbsp;&nbsp;&nbsp;&nbsp;";
                     }
 
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
@@ -510,15 +510,15 @@ namespace Nature.BLL
 
                     if (convertScore(myScore))
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     else
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     if (showKey)
                     {
-                        _ProblemContent = _ProblemContent + "标准答案：" + _Result2 + "<br/>";
+                        _ProblemContent = _ProblemContent + "标准答案：" + _KeyAnswer + "<br/>";
                     }
                     if (showScore)
                     {
@@ -545,11 +545,11 @@ namespace Nature.BLL
                         string[] _key = ele_key.InnerText.Split(',');
                         for (int j = 0; j < _key.Length; j++)
                         {
-                            _Result2 += ((char)(65 + Convert.ToInt32(_key[j].ToString()))).ToString();
+                            _KeyAnswer += ((char)(65 + Convert.ToInt32(_key[j].ToString()))).ToString();
                         }
                     }
 
-                    string _Answer2 = string.Empty;
+                    string _OptionsHtml = string.Empty;
 
                     // Options come from the section's DEFINECHOICES list when it has text.
                     // Otherwise SHAREGROUP picks between the group's SUBS and the problem's own
@@ -564,7 +564,7 @@ namespace Nature.BLL
                                 {
                                     // Options are lettered from A in the order found. order is
                                     // reset for every problem.
-                                    _Answer2 = _Answer2 + Convert.ToChar(65 + order).ToString() + ":" + item.InnerText + "<br/>";
+                                    _OptionsHtml = _OptionsHtml + Convert.ToChar(65 + order).ToString() + ":" + item.InnerText + "<br/>";
                                     order++;
                                 }
                             }
@@ -573,7 +573,7 @@ namespace Nature.BLL
                         {
                             foreach (XmlElement item in ele_subs.ChildNodes)
                             {
-                                _Answer2 = _Answer2 + Convert.ToChar(65 + order).ToString() + ":" + item.InnerText + "<br/>";
+                                _OptionsHtml = _OptionsHtml + Convert.ToChar(65 + order).ToString() + ":" + item.InnerText + "<br/>";
                                 order++;
                             }
                         }
@@ -584,25 +584,25 @@ namespace Nature.BLL
                         string[] mdsStr = ele_study_node.InnerText.Split(',');
                         for (int j = 0; j < mdsStr.Length; j++)
                         {
-                             _Answer2 = _Answer2 + Convert.ToChar(65 + order).ToString() + ":" + mdsStr[j] + "<br/>";
+                             _OptionsHtml = _OptionsHtml + Convert.ToChar(65 + order).ToString() + ":" + mdsStr[j] + "<br/>";
                              order++;
                         }
                     }
 
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
-                    _ProblemContent += ele_main.InnerText + _Answer2;
+                    _ProblemContent += ele_main.InnerText + _OptionsHtml;
                     _ProblemContent += "<div style='font-weight:500;color:#1F3A87; margin-bottom:14px; font-size:13px;border:1px dashed #5E96C4;background-color:#F9F9F8;'>";
                     if (convertScore(myScore))
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     else
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     if (showKey)
                     {
-                        _ProblemContent = _ProblemContent + "标准答案：" + _Result2 + "<br/>";
+                        _ProblemContent = _ProblemContent + "标准答案：" + _KeyAnswer + "<br/>";
                     }
                     if (showScore){
                         _ProblemContent = _ProblemContent + "满分：" + _Mark + "  得分：" + myScore + " <br/>";
@@ -621,22 +621,22 @@ namespace Nature.BLL
                     }
                     // For ordering-type problems, a key whose first field is "0" shows as 错误 and
                     // any other value as 正确.
-                    _Result2 = ele_key.InnerText.Split(',')[0] == "0" ? "错误" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) :"正确" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length)+ "<br/>";
+                    _KeyAnswer = ele_key.InnerText.Split(',')[0] == "0" ? "错误" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) :"正确" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length)+ "<br/>";
                     _ProblemContent =  _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/>";
                     _ProblemContent += "<div style='font-weight:500;color:#1F3A87; margin-bottom:14px; font-size:13px;border:1px dashed #5E96C4;background-color:#F9F9F8;'>";
                     if (convertScore(myScore))
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     else
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                    
                     if (showKey)
                     {
-                        _ProblemContent = _ProblemContent + "标准答案：" + _Result2 + "<br/>";
+                        _ProblemContent = _ProblemContent + "标准答案：" + _KeyAnswer + "<br/>";
                     }
                     
                     if (showScore)
@@ -655,21 +655,21 @@ namespace Nature.BLL
                         }
                         preGroupId = _GroupID;
                     }
-                    _Result2 = ele_key.InnerText + "<br/>";
+                    _KeyAnswer = ele_key.InnerText + "<br/>";
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/><br/>";
                     _ProblemContent += "<div style='font-weight:500;color:#1F3A87; margin-bottom:18px; font-size:13px;border:1px dashed #5E96C4;background-color:#F9F9F8;'>";
                     if (convertScore(myScore))
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:red'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     else
                     {
-                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _Result3 + "</span>" + "<br/>";
+                        _ProblemContent = _ProblemContent + "考生答案：" + "<span style='color:#008100'; >" + _StudentAnswer + "</span>" + "<br/>";
                     }
                     if (showKey)
                     {
-                        _ProblemContent = _ProblemContent + "标准答案：" + _Result2 + "<br/>";
+                        _ProblemContent = _ProblemContent + "标准答案：" + _KeyAnswer + "<br/>";
                     }
                     if (showScore)
                     {
@@ -792,8 +792,8 @@ namespace Nature.BLL
                 XmlElement ele_subs;
                 XmlElement ele_key;
                 XmlElement ele_description;
-                string _Result2 = string.Empty;
-                string _Result3 = string.Empty;
+                string _KeyAnswer = string.Empty;
+                string _StudentAnswer = string.Empty;
                 int order = 0;
                 string source = "";
                     _ProblemID = Convert.ToInt32(mTable.Rows[i]["ProblemID"]);
@@ -856,31 +856,31 @@ namespace Nature.BLL
                     {
                         _Answer_Type = "1";
                     }
-                    _Result3 = mPrEle == null ? "" : WebUtility.HtmlEncode(mPrEle["ANSWER"]["MAIN"].InnerText);
+                    _StudentAnswer = mPrEle == null ? "" : WebUtility.HtmlEncode(mPrEle["ANSWER"]["MAIN"].InnerText);
                     if (_Answer_Type == "2")
                     {
-                        if (!string.IsNullOrEmpty(_Result3))
+                        if (!string.IsNullOrEmpty(_StudentAnswer))
                         {
-                            if (_Result3.Trim() == "0")
+                            if (_StudentAnswer.Trim() == "0")
                             {
-                                _Result3 = "×<br/>";
+                                _StudentAnswer = "×<br/>";
                             }
                             else
                             {
-                                _Result3 = "√<br/>";
+                                _StudentAnswer = "√<br/>";
                             }
                         }
                         else
                         {
-                            _Result3 = "";
+                            _StudentAnswer = "";
                         }
                     }
                     else if (_Answer_Type.Trim() == "3")
                     {
-                        _Result3 = "<br/>";
+                        _StudentAnswer = "<br/>";
                         foreach (XmlElement itemNode in (XmlElement)mPrEle.SelectSingleNode("ANSWER/SUBS"))
                         {
-                            _Result3 = _Result3 + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
+                            _StudentAnswer = _StudentAnswer + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
                             // Raw, unencoded blank answers go into StudentBlanks. The HTML string
                             // above holds the encoded copies.
                             _studentAnswers.Add(itemNode.InnerText);
@@ -888,120 +888,120 @@ namespace Nature.BLL
                     }
                     else if (_Answer_Type.Trim() == "4")
                     {
-                        if (_Result3.Trim() == "" || _Result3.Trim() == "undefined")
+                        if (_StudentAnswer.Trim() == "" || _StudentAnswer.Trim() == "undefined")
                         {
-                            _Result3 = "";
+                            _StudentAnswer = "";
                         }
                         else
                         {
-                            _Result3 = Convert.ToString(Convert.ToChar(65 + int.Parse(_Result3))); ;
+                            _StudentAnswer = Convert.ToString(Convert.ToChar(65 + int.Parse(_StudentAnswer))); ;
                         }
 
                         XmlElement blank = (XmlElement)mPrEle.SelectSingleNode("ANSWER/SUBS");
                         if (blank != null && blank.ChildNodes.Count > 0)
                         {
-                            _Result3 += ",<br>";
+                            _StudentAnswer += ",<br>";
                             foreach (XmlElement itemNode in blank)
                             {
-                                _Result3 = _Result3 + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
+                                _StudentAnswer = _StudentAnswer + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
                             }
                         }
                     }
                     else if (_Answer_Type.Trim() == "5")
                     {
-                        if (string.IsNullOrEmpty(_Result3))
+                        if (string.IsNullOrEmpty(_StudentAnswer))
                         {
-                            _Result3 = "";
+                            _StudentAnswer = "";
                         }
                         else
                         {
-                            string _result3 = string.Empty;
-                            string[] result3 = _Result3.Trim().Split(',');
+                            string _formattedAnswer = string.Empty;
+                            string[] chosenIndexes = _StudentAnswer.Trim().Split(',');
 
                             List<int> rg = new List<int>();
-                            for (int j = 0; j < result3.Length; j++)
+                            for (int j = 0; j < chosenIndexes.Length; j++)
                             {
-                                rg.Add(Convert.ToInt32(result3[j].ToString()));
+                                rg.Add(Convert.ToInt32(chosenIndexes[j].ToString()));
                             }
                             rg.Sort();
                             foreach (int rgx in rg)
                             {
-                                _result3 += ((char)(65 + rgx)).ToString();
+                                _formattedAnswer += ((char)(65 + rgx)).ToString();
                             }
-                            _Result3 = _result3;
+                            _StudentAnswer = _formattedAnswer;
                         }
                         XmlElement blank = (XmlElement)mPrEle.SelectSingleNode("ANSWER/SUBS");
                         if (blank != null && blank.ChildNodes.Count > 0)
                         {
-                            _Result3 += ",<br>";
+                            _StudentAnswer += ",<br>";
                             foreach (XmlElement itemNode in blank)
                             {
-                                _Result3 = _Result3 + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
+                                _StudentAnswer = _StudentAnswer + WebUtility.HtmlEncode(itemNode.InnerText) + "<br/>";
                             }
                         }
                     }
                     else if (_Answer_Type.Trim() == "6")
                     {
-                        string _result3 = string.Empty;
-                        if (_Result3.Contains(","))
+                        string _formattedAnswer = string.Empty;
+                        if (_StudentAnswer.Contains(","))
                         {
-                            string[] result3 = _Result3.Trim().Split(',');
-                            for (int j = 0; j < result3.Length; j++)
+                            string[] chosenIndexes = _StudentAnswer.Trim().Split(',');
+                            for (int j = 0; j < chosenIndexes.Length; j++)
                             {
-                                _result3 += Convert.ToString(Convert.ToChar(65 + int.Parse(result3[j])));
+                                _formattedAnswer += Convert.ToString(Convert.ToChar(65 + int.Parse(chosenIndexes[j])));
                             }
                         }
-                        else if (_Result3.Trim() == "")
+                        else if (_StudentAnswer.Trim() == "")
                         {
-                            _result3 = "";
+                            _formattedAnswer = "";
                         }
                         else
                         {
-                            _result3 = Convert.ToString(Convert.ToChar(65 + int.Parse(_Result3)));
+                            _formattedAnswer = Convert.ToString(Convert.ToChar(65 + int.Parse(_StudentAnswer)));
                         }
-                        _Result3 = _result3;
+                        _StudentAnswer = _formattedAnswer;
                     }
                     else if (_Answer_Type.Trim() == "7")
                     {
-                        string _result3 = string.Empty;
-                        if (_Result3.Contains(","))
+                        string _formattedAnswer = string.Empty;
+                        if (_StudentAnswer.Contains(","))
                         {
-                            string result4 = string.Empty;
-                            if (_Result3.Trim().Split(',')[0].Trim() == "0")
+                            string judgement = string.Empty;
+                            if (_StudentAnswer.Trim().Split(',')[0].Trim() == "0")
                             {
-                                result4 = "错";
+                                judgement = "错";
                             }
                             else
                             {
-                                result4 = "对";
+                                judgement = "对";
                             }
-                            _result3 = _Result3.Substring(0, _Result3.IndexOf(',')).Replace(_Result3.Trim().Split(',')[0], result4) + _Result3.Substring(_Result3.IndexOf(','));
+                            _formattedAnswer = _StudentAnswer.Substring(0, _StudentAnswer.IndexOf(',')).Replace(_StudentAnswer.Trim().Split(',')[0], judgement) + _StudentAnswer.Substring(_StudentAnswer.IndexOf(','));
                         }
-                        else if (isInt(_Result3))
+                        else if (isInt(_StudentAnswer))
                         {
-                            if (_Result3.Trim() == "0")
+                            if (_StudentAnswer.Trim() == "0")
                             {
-                                _result3 = "错";
+                                _formattedAnswer = "错";
                             }
                             else
                             {
-                                _result3 = "对";
+                                _formattedAnswer = "对";
                             }
                         }
                         else
                         {
-                            _result3 = _Result3;
+                            _formattedAnswer = _StudentAnswer;
                         }
-                        _Result3 = _result3;
+                        _StudentAnswer = _formattedAnswer;
                     }
                     else if (_Answer_Type.Trim() == "8" || _Answer_Type.Trim() == "9" || _Answer_Type.Trim() == "10")
                     {
-                        _Result3 = WebUtility.HtmlEncode(mPrEle.SelectSingleNode("ANSWER/MAIN").InnerText);
+                        _StudentAnswer = WebUtility.HtmlEncode(mPrEle.SelectSingleNode("ANSWER/MAIN").InnerText);
                     }
-                    if (mPrEle != null && ((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORED").ToString().Trim() == "1")
+                    if (mPrEle != null && ((XmlElement)mPrEle.SelectSingleNode("./RESULT")).GetAttribute("SCORED").ToString().Trim() == "1")
                     {
-                        myScore = ((XmlElement)((XmlElement)mPrEle.SelectSingleNode("./RESULT"))).GetAttribute("SCORE").ToString();
-                        Logger.Log(Logger.LEVEL.ERROR, "调试小题得分", "小题号：" + _ProblemID + ",标答:" + ele_key.InnerText + "学生：" + _Result3 + ",得分：" + myScore);
+                        myScore = ((XmlElement)mPrEle.SelectSingleNode("./RESULT")).GetAttribute("SCORE").ToString();
+                        Logger.Log(Logger.LEVEL.ERROR, "调试小题得分", "小题号：" + _ProblemID + ",标答:" + ele_key.InnerText + "学生：" + _StudentAnswer + ",得分：" + myScore);
                     }
                     else
                     {
@@ -1023,12 +1023,12 @@ namespace Nature.BLL
                 // method renders it in its last, generic branch.
                 if (ele_type.InnerText == "1")//问答
                 {
-                    _Result2 = ele_key.InnerText + "<br/>";
+                    _KeyAnswer = ele_key.InnerText + "<br/>";
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent += ele_main.InnerText;
                     source = ele_main.InnerText;
-                    studentAnswer = _Result3;
-                    standardAnswer = PROBLEMLoader.ProcessImageURL(_Result2, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
+                    studentAnswer = _StudentAnswer;
+                    standardAnswer = PROBLEMLoader.ProcessImageURL(_KeyAnswer, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
                     fullScore = _Mark;
                     getScore = myScore;
                 }
@@ -1045,18 +1045,18 @@ namespace Nature.BLL
                     }
                     if (ele_key.InnerText == "0")
                     {
-                        _Result2 = "×<br/>";
+                        _KeyAnswer = "×<br/>";
                     }
                     else
                     {
-                        _Result2 = "√<br/>";
+                        _KeyAnswer = "√<br/>";
                     }
                     
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/>";
                     source = ele_main.InnerText;
-                    studentAnswer = _Result3;
-                    standardAnswer = _Result2;
+                    studentAnswer = _StudentAnswer;
+                    standardAnswer = _KeyAnswer;
                     fullScore = _Mark;
                     getScore = myScore;
                 }
@@ -1072,14 +1072,14 @@ namespace Nature.BLL
                     }
                     foreach (XmlElement item in ele_key.SelectNodes("FKEY"))
                     {
-                        _Result2 = _Result2 + item.InnerText + "&nbsp;&nbsp;&nbsp;&nbsp;";
+                        _KeyAnswer = _KeyAnswer + item.InnerText + "&nbsp;&nbsp;&nbsp;&nbsp;";
                         standardBlanks.Add(item.InnerText);
                     }
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/>";
                     source = ele_main.InnerText;
-                    studentAnswer = PROBLEMLoader.ProcessImageURL(_Result3, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
-                    standardAnswer = PROBLEMLoader.ProcessImageURL(_Result2, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
+                    studentAnswer = PROBLEMLoader.ProcessImageURL(_StudentAnswer, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
+                    standardAnswer = PROBLEMLoader.ProcessImageURL(_KeyAnswer, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
                     fullScore = _Mark;
                     getScore = myScore;
                 }
@@ -1099,11 +1099,11 @@ namespace Nature.BLL
                         
                         for (int j = 0; j < _key.Length; j++)
                         {
-                            _Result2 += ((char)(65 + Convert.ToInt32(_key[j].ToString()))).ToString();
+                            _KeyAnswer += ((char)(65 + Convert.ToInt32(_key[j].ToString()))).ToString();
                         }
                     }
 
-                    string _Answer2 = string.Empty;
+                    string _OptionsHtml = string.Empty;
 
                     if (string.IsNullOrEmpty(ele_study_node.InnerText))
                     {
@@ -1115,7 +1115,7 @@ namespace Nature.BLL
                                 {
                                     // In the JSON output, options are wrapped in paragraphs and
                                     // also listed plainly in ProbelmSubs, in the form "A.text".
-                                    _Answer2 = _Answer2 + " <P class=\"problemMain-color\">" + Convert.ToChar(65 + order).ToString() + '.' + item.InnerText + "</P>";
+                                    _OptionsHtml = _OptionsHtml + " <P class=\"problemMain-color\">" + Convert.ToChar(65 + order).ToString() + '.' + item.InnerText + "</P>";
                                     problemSubs.Add(Convert.ToChar(65 + order).ToString() + '.' + item.InnerText);
                                     order++;
                                 }
@@ -1125,7 +1125,7 @@ namespace Nature.BLL
                         {
                             foreach (XmlElement item in ele_subs.ChildNodes)
                             {
-                                _Answer2 = _Answer2 + " <P class=\"problemMain-color\">" + Convert.ToChar(65 + order).ToString() + '.' + item.InnerText + "</P>";
+                                _OptionsHtml = _OptionsHtml + " <P class=\"problemMain-color\">" + Convert.ToChar(65 + order).ToString() + '.' + item.InnerText + "</P>";
                                 problemSubs.Add(Convert.ToChar(65 + order).ToString() + '.' + item.InnerText);
                                 order++;
                             }
@@ -1137,17 +1137,17 @@ namespace Nature.BLL
                         string[] mdsStr = ele_study_node.InnerText.Split(',');
                         for (int j = 0; j < mdsStr.Length; j++)
                         {
-                            _Answer2 = _Answer2 + " <P class=\"problemMain-color\">" + Convert.ToChar(65 + order).ToString() + "." + mdsStr[j] + "</P>";
+                            _OptionsHtml = _OptionsHtml + " <P class=\"problemMain-color\">" + Convert.ToChar(65 + order).ToString() + "." + mdsStr[j] + "</P>";
                             problemSubs.Add(Convert.ToChar(65 + order).ToString() + "." + mdsStr[j]);
                             order++;
                         }
                     }
 
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
-                    _ProblemContent += ele_main.InnerText + _Answer2;
+                    _ProblemContent += ele_main.InnerText + _OptionsHtml;
                     source = ele_main.InnerText;
-                    studentAnswer = _Result3;
-                    standardAnswer = _Result2;
+                    studentAnswer = _StudentAnswer;
+                    standardAnswer = _KeyAnswer;
                     fullScore = _Mark;
                     getScore = myScore;
                 }
@@ -1161,13 +1161,13 @@ namespace Nature.BLL
                         }
                         preGroupId = _GroupID;
                     }
-                    _Result2 = ele_key.InnerText.Split(',')[0] == "0" ? "错误" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) : "正确" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) + "<br/>";
+                    _KeyAnswer = ele_key.InnerText.Split(',')[0] == "0" ? "错误" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) : "正确" + ele_key.InnerText.Substring(ele_key.InnerText.Split(',')[0].Length) + "<br/>";
                     
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent = _ProblemContent + ele_main.InnerText + "<br/>";
                     source = ele_main.InnerText;
-                    studentAnswer = _Result3;
-                    standardAnswer = PROBLEMLoader.ProcessImageURL(_Result2, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
+                    studentAnswer = _StudentAnswer;
+                    standardAnswer = PROBLEMLoader.ProcessImageURL(_KeyAnswer, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
                     fullScore = _Mark;
                     getScore = myScore;
                 }
@@ -1181,13 +1181,13 @@ namespace Nature.BLL
                         }
                         preGroupId = _GroupID;
                     }
-                    _Result2 = ele_key.InnerText + "<br/>";
+                    _KeyAnswer = ele_key.InnerText + "<br/>";
                    
                     _ProblemContent = _ProblemContent + Convert.ToString(i + 1) + "、 ";
                     _ProblemContent += ele_main.InnerText;
                     source = ele_main.InnerText;
-                    studentAnswer = _Result3;
-                    standardAnswer = PROBLEMLoader.ProcessImageURL(_Result2, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
+                    studentAnswer = _StudentAnswer;
+                    standardAnswer = PROBLEMLoader.ProcessImageURL(_KeyAnswer, mQImgsEle, mEqusEle, groupElement_imgs, groupElement_equs);
                     fullScore = _Mark;
                     getScore = myScore;
                 }
@@ -1271,11 +1271,11 @@ namespace Nature.BLL
             // in section B give A 5 and B 5.
             foreach (KeyValuePair<String, Double> item in paperFullScore)
             {
-                JsonObject subJson1 = new JsonObject();
-                subJson1.setAttribute("partitionName", item.Key);
-                subJson1.setAttribute("fullScore", item.Value);
-                subJson1.setAttribute("getScore", paperScore[item.Key]);
-                gradingSheets.Add(subJson1);
+                JsonObject partitionJson = new JsonObject();
+                partitionJson.setAttribute("partitionName", item.Key);
+                partitionJson.setAttribute("fullScore", item.Value);
+                partitionJson.setAttribute("getScore", paperScore[item.Key]);
+                gradingSheets.Add(partitionJson);
                 pScore += paperScore[item.Key];
             }
 
