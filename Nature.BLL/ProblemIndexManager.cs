@@ -133,9 +133,9 @@ namespace Nature.BLL
 
                     Logger.Log(Logger.LEVEL.NORMAL, "调试BuildCourseIndexes", "sql:" + sql);
                        
-                  DataTable dt1 = new DataTable();
+                  DataTable problemRows = new DataTable();
 
-                  dbh.Fill(dt1, sql, new DbParameter[] { 
+                  dbh.Fill(problemRows, sql, new DbParameter[] { 
                                dbh.MakeInParam("CourseID",courseID),
                                dbh.MakeInParam("lastupdated",lastCreated),
                                dbh.MakeInParam("curProblemID",curProblemID)
@@ -143,28 +143,28 @@ namespace Nature.BLL
 
                   // This is the only normal exit from the loop. The number of rounds is not known
                   // in advance because the lastupdated filter limits the rows.
-                  if (dt1.Rows.Count == 0)
+                  if (problemRows.Rows.Count == 0)
                   {
                       break;
                   }
 
-                  for (int i = 0; i < dt1.Rows.Count; i++)
+                  for (int i = 0; i < problemRows.Rows.Count; i++)
                   {
                     Document doc = new Document();
-                    int problemid = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
-                    int problemgroupid = Convert.ToInt32(DBUtil.DB2Value(dt1.Rows[i]["PROBLEMGROUPID"], 0));
-                    int courseid = System.Convert.ToInt32(dt1.Rows[i]["CourseID"].ToString());
-                    int contentid = System.Convert.ToInt32(dt1.Rows[i]["ContentID"].ToString());
+                    int problemid = System.Convert.ToInt32(problemRows.Rows[i]["ProblemID"].ToString());
+                    int problemgroupid = Convert.ToInt32(DBUtil.DB2Value(problemRows.Rows[i]["PROBLEMGROUPID"], 0));
+                    int courseid = System.Convert.ToInt32(problemRows.Rows[i]["CourseID"].ToString());
+                    int contentid = System.Convert.ToInt32(problemRows.Rows[i]["ContentID"].ToString());
                     string problemContent = string.Empty;
                     // When Data is null, the plain Details text is indexed. Otherwise the binary
                     // Data is turned into text by BanksGrantHandler.Decode.
-                    if (DBNull.Value.Equals(dt1.Rows[i]["Data"]))
+                    if (DBNull.Value.Equals(problemRows.Rows[i]["Data"]))
                     {
-                        problemContent = dt1.Rows[i]["DETAILS"].ToString();
+                        problemContent = problemRows.Rows[i]["DETAILS"].ToString();
                     }
                     else
                     {
-                        problemContent = BanksGrantHandler.Decode(((byte[])dt1.Rows[i]["data"]));
+                        problemContent = BanksGrantHandler.Decode(((byte[])problemRows.Rows[i]["data"]));
                     }
                     string pContent = "";try
                     {
@@ -190,20 +190,20 @@ namespace Nature.BLL
                         }
                     }
 
-                    string hash = System.Convert.ToString(DBUtil.DB2Value(dt1.Rows[i]["ProblemHash"], ""));
+                    string hash = System.Convert.ToString(DBUtil.DB2Value(problemRows.Rows[i]["ProblemHash"], ""));
                     // Only Details is analyzed into words. The ID and hash fields are kept as one
                     // untokenized term each, so TermQuery and Term-based updates can match them
                     // exactly.
                     doc.Add(new Field("Details", pContent, Field.Store.YES, Field.Index.ANALYZED));
                     doc.Add(new Field("COURSEID", courseid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                     doc.Add(new Field("CONTENTID", contentid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
-                    doc.Add(new Field("PROBLEMID", dt1.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
+                    doc.Add(new Field("PROBLEMID", problemRows.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                     doc.Add(new Field("HASH", hash, Field.Store.YES, Field.Index.NOT_ANALYZED));
                     writer.AddDocument(doc);
 
                     // This must be set after every row, because the next batch starts strictly
                     // above this ID.
-                    curProblemID = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
+                    curProblemID = System.Convert.ToInt32(problemRows.Rows[i]["ProblemID"].ToString());
                 }
 
                 Logger.Log(Logger.LEVEL.NORMAL, "ProblemIndexManager.BuildCoursesIndexes", "正在创建索引中.....！CurProblemID:"+curProblemID);
@@ -278,15 +278,15 @@ namespace Nature.BLL
  inner join PROBLEMSCONTENTS pc on pc.PROBLEMID = p.PROBLEMID and pc.CONTENTID not in (select parentcontentID from CONTENT where PARENTCONTENTID > 0) 
  inner join CONTENT ct on ct.CONTENTID = pc.CONTENTID 
  where 1 = 1  and p.problemid >@curProblemID order by p.ProblemID asc";
-                    DataTable dt1 = new DataTable();
+                    DataTable problemRows = new DataTable();
                     
-                    dbh.Fill(dt1, sql, new DbParameter[] { 
+                    dbh.Fill(problemRows, sql, new DbParameter[] { 
                                dbh.MakeInParam("curProblemID",curProblemID)
                     });
 
-                    for (int i = 0; i < dt1.Rows.Count; i++)
+                    for (int i = 0; i < problemRows.Rows.Count; i++)
                     {
-                        int courseid = System.Convert.ToInt32(dt1.Rows[i]["CourseID"].ToString());
+                        int courseid = System.Convert.ToInt32(problemRows.Rows[i]["CourseID"].ToString());
                         string courseIndexPath = Path.Combine(dataPath,"Course_"+courseid);
 
                         bool createNewForCourse = false;
@@ -303,19 +303,19 @@ namespace Nature.BLL
                         IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(courseIndexPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (createNewForCourse) ? OpenMode.CREATE : OpenMode.APPEND });
 
                         Document doc = new Document();
-                        int problemid = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
-                        int problemgroupid = Convert.ToInt32(DBUtil.DB2Value(dt1.Rows[i]["PROBLEMGROUPID"],0));
+                        int problemid = System.Convert.ToInt32(problemRows.Rows[i]["ProblemID"].ToString());
+                        int problemgroupid = Convert.ToInt32(DBUtil.DB2Value(problemRows.Rows[i]["PROBLEMGROUPID"],0));
                         
-                        int contentid = System.Convert.ToInt32(dt1.Rows[i]["ContentID"].ToString());
-                        string hash = System.Convert.ToString(DBUtil.DB2Value(dt1.Rows[i]["ProblemHash"], ""));
+                        int contentid = System.Convert.ToInt32(problemRows.Rows[i]["ContentID"].ToString());
+                        string hash = System.Convert.ToString(DBUtil.DB2Value(problemRows.Rows[i]["ProblemHash"], ""));
                         string problemContent = string.Empty;
-                        if (DBNull.Value.Equals(dt1.Rows[i]["Data"]))
+                        if (DBNull.Value.Equals(problemRows.Rows[i]["Data"]))
                         {
-                            problemContent = dt1.Rows[i]["DETAILS"].ToString();
+                            problemContent = problemRows.Rows[i]["DETAILS"].ToString();
                         }
                         else
                         {
-                            problemContent = BanksGrantHandler.Decode(((byte[])dt1.Rows[i]["data"]));
+                            problemContent = BanksGrantHandler.Decode(((byte[])problemRows.Rows[i]["data"]));
                         }
                         string pContent = "";
                         try
@@ -341,14 +341,14 @@ namespace Nature.BLL
                         doc.Add(new Field("Details", pContent, Field.Store.YES, Field.Index.ANALYZED));
                         doc.Add(new Field("COURSEID", courseid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                         doc.Add(new Field("CONTENTID", contentid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
-                        doc.Add(new Field("PROBLEMID", dt1.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
+                        doc.Add(new Field("PROBLEMID", problemRows.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                         doc.Add(new Field("HASH", hash, Field.Store.YES, Field.Index.NOT_ANALYZED));
                         // A failed add is logged and skipped. curProblemID moves past the row only
                         // when the add succeeded.
                         try
                         {
                             writer.AddDocument(doc);
-                            curProblemID = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
+                            curProblemID = System.Convert.ToInt32(problemRows.Rows[i]["ProblemID"].ToString());
                             Logger.Log(Logger.LEVEL.DEBUG, "创建索引：" + courseid + "|" + problemid + "|", pContent);
 
                             writer.ForceMerge(1);//优化后关掉
@@ -451,21 +451,21 @@ namespace Nature.BLL
  inner join PROBLEMSCONTENTS pc on pc.PROBLEMID = p.PROBLEMID and pc.CONTENTID not in (select parentcontentID from CONTENT where PARENTCONTENTID > 0) 
  inner join CONTENT ct on ct.CONTENTID = pc.CONTENTID 
  where 1 = 1  and p.problemid >@curProblemID order by p.ProblemID asc";
-                    DataTable dt1 = new DataTable();
+                    DataTable problemRows = new DataTable();
                     
-                    dbh.Fill(dt1, sql, new DbParameter[] { 
+                    dbh.Fill(problemRows, sql, new DbParameter[] { 
                                dbh.MakeInParam("curProblemID",curProblemID)
                     });
 
-                    for (int i = 0; i < dt1.Rows.Count; i++)
+                    for (int i = 0; i < problemRows.Rows.Count; i++)
                     {
 
                         Document doc = new Document();
-                        int problemid = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
-                        int problemgroupid = Convert.ToInt32(DBUtil.DB2Value(dt1.Rows[i]["PROBLEMGROUPID"],0));
-                        int courseid = System.Convert.ToInt32(dt1.Rows[i]["CourseID"].ToString());
-                        int contentid = System.Convert.ToInt32(dt1.Rows[i]["ContentID"].ToString());
-                        string problemContent = dt1.Rows[i]["Details"].ToString();
+                        int problemid = System.Convert.ToInt32(problemRows.Rows[i]["ProblemID"].ToString());
+                        int problemgroupid = Convert.ToInt32(DBUtil.DB2Value(problemRows.Rows[i]["PROBLEMGROUPID"],0));
+                        int courseid = System.Convert.ToInt32(problemRows.Rows[i]["CourseID"].ToString());
+                        int contentid = System.Convert.ToInt32(problemRows.Rows[i]["ContentID"].ToString());
+                        string problemContent = problemRows.Rows[i]["Details"].ToString();
                         string pContent = "";
                         try
                         {
@@ -490,9 +490,9 @@ namespace Nature.BLL
                         doc.Add(new Field("Details", pContent, Field.Store.YES, Field.Index.ANALYZED));
                         doc.Add(new Field("COURSEID", courseid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                         doc.Add(new Field("CONTENTID", contentid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
-                        doc.Add(new Field("PROBLEMID", dt1.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
+                        doc.Add(new Field("PROBLEMID", problemRows.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                         writer.AddDocument(doc);
-                        curProblemID = System.Convert.ToInt32(dt1.Rows[i]["ProblemID"].ToString());
+                        curProblemID = System.Convert.ToInt32(problemRows.Rows[i]["ProblemID"].ToString());
                         Logger.Log(Logger.LEVEL.DEBUG, "创建索引：" + courseid + "|" + problemid + "|", pContent);
                     }
 
@@ -791,11 +791,11 @@ namespace Nature.BLL
 
                         //判断是否为英文词语
                         bool isEnglish = true;
-                        string str = searchWords[i];
+                        string word = searchWords[i];
                         // An all-ASCII word is searched as one term exactly as typed. Any other
                         // word becomes an exact phrase of its single characters with slop 0, so
                         // the characters must appear next to each other and in order.
-                        foreach (char c in str)
+                        foreach (char c in word)
                         {
                             isEnglish = isEnglish && (c < 127);
 
@@ -889,8 +889,8 @@ namespace Nature.BLL
             // The query text goes through the same analyzer as the indexed Details, so the tokens
             // compare like the indexed terms.
             StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
-            System.IO.StringReader reader1 = new System.IO.StringReader(text);
-            TokenStream tokenStream = analyzer.GetTokenStream("Details", reader1);
+            System.IO.StringReader textReader = new System.IO.StringReader(text);
+            TokenStream tokenStream = analyzer.GetTokenStream("Details", textReader);
             Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute t = tokenStream.AddAttribute<Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute>(); tokenStream.Reset();
             List<string> searchToken = new List<string>();
             while (tokenStream.IncrementToken())
@@ -935,9 +935,7 @@ namespace Nature.BLL
                 Query query = null;
                 PhraseQuery phraseQuery = new PhraseQuery();
 
-                string str = token;
-
-                foreach (char c in str)
+                foreach (char c in token)
                 {
                     //判断是否为英文词语
                     isEnglish = isEnglish && (c < 127);
@@ -957,7 +955,7 @@ namespace Nature.BLL
                 else
                 {
 
-                    foreach (char c in str)
+                    foreach (char c in token)
                     {
                         booleanquery.Add(new TermQuery(new Term("Details", c.ToString())), Occur.SHOULD);
                     }
@@ -1011,8 +1009,8 @@ namespace Nature.BLL
         {
 
             StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
-            System.IO.StringReader reader1 = new System.IO.StringReader(text);
-            TokenStream tokenStream = analyzer.GetTokenStream("Details", reader1);
+            System.IO.StringReader textReader = new System.IO.StringReader(text);
+            TokenStream tokenStream = analyzer.GetTokenStream("Details", textReader);
             Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute t = tokenStream.AddAttribute<Lucene.Net.Analysis.TokenAttributes.ICharTermAttribute>(); tokenStream.Reset();
             List<string> searchToken = new List<string>();
             while (tokenStream.IncrementToken())
@@ -1056,9 +1054,7 @@ namespace Nature.BLL
                 Query query = null;
                 PhraseQuery phraseQuery = new PhraseQuery();
 
-                string str = token;
-
-                foreach (char c in str)
+                foreach (char c in token)
                 {
                     //判断是否为英文词语
                     isEnglish = isEnglish && (c < 127);
@@ -1078,7 +1074,7 @@ namespace Nature.BLL
                 else
                 {
                     
-                    foreach (char c in str)
+                    foreach (char c in token)
                     {
                         booleanquery.Add(new TermQuery(new Term("Details", c.ToString())), Occur.SHOULD);
                     }
