@@ -310,7 +310,7 @@ namespace Nature.BLL
                 JsonObject problemStyleSetting = (JsonObject)(((JsonObject)JSON_PaperFormat.getAttribute("problemRegionSetting")).getAttribute("styleSetting"));
 
                 string problemNumType = problemShowSetting.getAttribute("orderNum").ToString();
-                int num = 0;
+                int problemNo = 0;
 
                 string appPath = GetApplicationPath();
 
@@ -338,7 +338,7 @@ namespace Nature.BLL
                         {
                             if (problemNumType != "1")
                             {
-                                num = 0;
+                                problemNo = 0;
                             }
                             index_Partition++;
                             string partitionHtml = GetPartitionRegion(problem.PartitionID, index_Partition, table_Partition, JSON_PaperFormat);
@@ -447,9 +447,9 @@ namespace Nature.BLL
                             pre_GroupID = problem.GroupID;
 
                         }
-                        num++;
+                        problemNo++;
                         
-                        string problemhtml = FormatProblemHtml(problem, 0, num, problemStyleSetting, problemShowSetting);
+                        string problemhtml = FormatProblemHtml(problem, 0, problemNo, problemStyleSetting, problemShowSetting);
                         
                         sb.AppendLine(problemhtml);
                     }
@@ -556,22 +556,22 @@ namespace Nature.BLL
                 {
                     System.Console.WriteLine(problem.ProblemID);
                 }
-                if (problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)//选择题
+                if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)//选择题
                 {
                     strAnswerPart.Append("<label style='padding:0;margin:0;'><span>");
-                    string num = "";
+                    string seqText = "";
                     if (problemNumType == "1")
                     {
-                        num = (partitionSeq < 10 ? "&ensp;" : "") + partitionSeq;
+                        seqText = (partitionSeq < 10 ? "&ensp;" : "") + partitionSeq;
                     }
                     else
                     {
-                        num = (problemSeq < 10 ? "&ensp;" : "") + problemSeq;
+                        seqText = (problemSeq < 10 ? "&ensp;" : "") + problemSeq;
                     }
 
-                    strAnswerPart.Append(num);
+                    strAnswerPart.Append(seqText);
                     strAnswerPart.Append("</span><span>" + problemNumSuffix + "</span><span>");
-                    if (problem.Type == 4 || problem.Type == 5)//单选或多选题
+                    if (problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection)//单选或多选题
                     {
                         strAnswerPart.Append(GetImageKeys(problem, Convert.ToDouble(fontSize)) + "</span></label>");
                     }
@@ -579,15 +579,15 @@ namespace Nature.BLL
                     {
                         strAnswerPart.Append(GetDisplayAnswer(problem.Keys[0], problem.Type) + "</span></label>");
                     }
-                    if (problemSeq % 5 == 0 && (problem.PartitionExt.BasicType == 5))
+                    if (problemSeq % 5 == 0 && (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC))
                     {
                         strAnswerPart.Append("<br/>");
                     }
-                    else if (problemSeq % 10 == 0 && (problem.PartitionExt.BasicType == 4))
+                    else if (problemSeq % 10 == 0 && (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC))
                     {
                         strAnswerPart.Append("<br/>");
                     }
-                    else if ((problem.PartitionExt.BasicType == 5))
+                    else if ((problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC))
                     {
                         //多选题
                         for (int i_blank = 0; i_blank < (9 - problem.Keys[0].Length); i_blank++)
@@ -626,7 +626,7 @@ namespace Nature.BLL
                         strAnswerPart.Append(problemSeq.ToString().PadLeft(2));
                     }
                     strAnswerPart.Append("</span><span>" + problemNumSuffix + "</span><span>");
-                    if (problem.PartitionExt.BasicType == 2)//判断题
+                    if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN)//判断题
                     {
                         strAnswerPart.Append(GetDisplayAnswer(problem.Keys[0], problem.Type) + "</span></label>");
                         if (problemSeq % 10 == 0)
@@ -703,7 +703,7 @@ namespace Nature.BLL
             sb.AppendLine(tableHtml);
 
             int index = 1;
-            int num = 1;
+            int problemNo = 1;
 
             int pre_PartitionID = 0;
             int partitionSeq = 0;
@@ -733,7 +733,7 @@ namespace Nature.BLL
 
                 if (problem.PartitionExt.BasicType == (int)PROBLEM.BASIC.choice || problem.PartitionExt.BasicType == (int)PROBLEM.BASIC.blank)//选择题
                 {
-                    sb.Append("<label><span>" + num.ToString().PadLeft(2) + "</span><span>" + problemNumSuffix + "</span><span>");
+                    sb.Append("<label><span>" + problemNo.ToString().PadLeft(2) + "</span><span>" + problemNumSuffix + "</span><span>");
                     int keyCount = 0;
                     if (problem.PartitionExt.ShareGroup)
                     {
@@ -763,7 +763,7 @@ namespace Nature.BLL
                 }
                 else if (problem.PartitionExt.BasicType == (int)PROBLEM.BASIC.boolean)//判断题
                 {
-                    sb.Append("<label><span>" + num.ToString().PadLeft(2) + "</span><span>" + problemNumSuffix + "</span><span>");
+                    sb.Append("<label><span>" + problemNo.ToString().PadLeft(2) + "</span><span>" + problemNumSuffix + "</span><span>");
                     if ((index) % 5 != 0)//没有折行，需要添加空隔 
                     {
                         sb.Append("&ensp;&ensp;&ensp;&ensp;");
@@ -778,7 +778,7 @@ namespace Nature.BLL
                 {
                     sb.Append("<div class=\"testPaperAnswer\" problemID=\"" + problem.ProblemID + "\">");
                     // 顺序号
-                    sb.Append("<div style=\"" + problemHtmlStyle + "\"><span>" + num.ToString().PadLeft(2) + "</span><span>" + problemNumSuffix + "</span></div>");
+                    sb.Append("<div style=\"" + problemHtmlStyle + "\"><span>" + problemNo.ToString().PadLeft(2) + "</span><span>" + problemNumSuffix + "</span></div>");
 
                     string key = problem.Keys[0];
 
@@ -797,7 +797,7 @@ namespace Nature.BLL
                     sb.Append("</div>");
                 }
                 index++;
-                num++;
+                problemNo++;
             }
 
             sb.Append("</div>");
@@ -1266,7 +1266,7 @@ namespace Nature.BLL
 
                 return displayKey;
             }
-            else if (problem.Type == 4 || problem.Type == 5) //单选或多选题
+            else if (problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection) //单选或多选题
             {
                 return GetImageKeys(problem, fontSize);
             }
@@ -2008,7 +2008,7 @@ namespace Nature.BLL
         {
             string format = ".svg";
 
-            string str = "";
+            string optionHtml = "";
             if (fontsize == 0)
             {
                 fontsize = 10;
@@ -2053,18 +2053,18 @@ namespace Nature.BLL
                     {
                         Logger.Log(Logger.LEVEL.ERROR, "PaperPreviewManager.GetOptionImage", e.Message + e.StackTrace);
                     }
-                    str = "<img style='height:" + realSize + "px;' src='" + appPath + "/temp/images/problems/" + fileName + "'>";
+                    optionHtml = "<img style='height:" + realSize + "px;' src='" + appPath + "/temp/images/problems/" + fileName + "'>";
                 }
                 else
                 {
-                    str = Convert.ToChar(65 + i).ToString();
+                    optionHtml = Convert.ToChar(65 + i).ToString();
                 }
             }
             else
             {
-                str = Convert.ToChar(65 + i).ToString();
+                optionHtml = Convert.ToChar(65 + i).ToString();
             }
-            return str;
+            return optionHtml;
         }
 
         private bool GetConfig(string key)
@@ -2091,7 +2091,7 @@ namespace Nature.BLL
         /// <returns></returns>
         private string GetWordImage(char c, double fontsize, bool isEncrypt, string appPath)
         {
-            string str = "";
+            string charHtml = "";
             if (fontsize == 0)
             {
                 fontsize = 10;
@@ -2103,18 +2103,18 @@ namespace Nature.BLL
                 if (Convert.ToInt32(c) == 32)
                 {
                     //空格使用空白的png图片
-                    str = "<img style='height:" + realSize + "px;' src='" + appPath + "/images/characters/blank.png'>";
+                    charHtml = "<img style='height:" + realSize + "px;' src='" + appPath + "/images/characters/blank.png'>";
                 }
                 else
                 {
-                    str = c.ToString();
+                    charHtml = c.ToString();
                 }
             }
             else
             {
-                str = c.ToString();
+                charHtml = c.ToString();
             }
-            return str;
+            return charHtml;
         }
 
         public string GetImageKeys(ProblemCache problem, double fontSize)
@@ -2138,7 +2138,7 @@ namespace Nature.BLL
                 falseIcon = "B";
             }
 
-            if (problem.Type == 2)
+            if (problem.Type == (int)QuestionType.TrueOrFalse)
             {
                 if (displayKey.Trim() == "0")
                 {
@@ -2153,7 +2153,7 @@ namespace Nature.BLL
                     displayKey = "";
                 }
             }
-            else if (problem.Type == 4 || problem.Type == 5) //单选或多选题
+            else if (problem.Type == (int)QuestionType.MultipleChoice || problem.Type == (int)QuestionType.MultipleCorrection) //单选或多选题
             {
                 string sumChoices = string.Empty;
                 List<int> keys = new List<int>();
@@ -2178,7 +2178,7 @@ namespace Nature.BLL
                 }
                 displayKey = sumChoices;
             }
-            else if (problem.Type == 3)
+            else if (problem.Type == (int)QuestionType.FillBlank)
             {
                 foreach (string key in problem.Keys)
                 {
@@ -2500,12 +2500,12 @@ namespace Nature.BLL
             if (match_attr.Success)
             {
                 iStart = match_attr.Index;
-                string tmp = htmlTag.Substring(match_attr.Index + match_attr.Value.Length);
+                string afterAttr = htmlTag.Substring(match_attr.Index + match_attr.Value.Length);
                 bool isStart = true;
                 string qoute = string.Empty;
-                for (int i = 0; i < tmp.Length; i++)
+                for (int i = 0; i < afterAttr.Length; i++)
                 {
-                    if (Char.IsWhiteSpace(tmp, i))
+                    if (Char.IsWhiteSpace(afterAttr, i))
                     {
                         if (isStart)
                         {
@@ -2513,7 +2513,7 @@ namespace Nature.BLL
                         }
                         else if (qoute == "'" || qoute == "\"")
                         {
-                            attr += tmp[i];
+                            attr += afterAttr[i];
                             continue;
                         }
                         else
@@ -2522,7 +2522,7 @@ namespace Nature.BLL
                             break;
                         }
                     }
-                    else if (tmp[i] == '\'')
+                    else if (afterAttr[i] == '\'')
                     {
                         if (isStart)
                         {
@@ -2535,7 +2535,7 @@ namespace Nature.BLL
                             iEnd = i; break;
                         }
                     }
-                    else if (tmp[i] == '"')
+                    else if (afterAttr[i] == '"')
                     {
                         if (isStart)
                         {
@@ -2548,13 +2548,13 @@ namespace Nature.BLL
                             iEnd = i; break;
                         }
                     }
-                    else if (tmp[i] == '>' && qoute == string.Empty)
+                    else if (afterAttr[i] == '>' && qoute == string.Empty)
                     {
                         iEnd = i; break;
                     }
                     else
                     {
-                        attr += tmp[i];
+                        attr += afterAttr[i];
                     }
                     isStart = false;
                 }
