@@ -19,7 +19,7 @@ namespace Nature.BLL
     public class PaperAdjustContentList:IRequiresSessionState
     {
         private Random rdm = new Random();
-        private ArrayList list=new ArrayList();
+        private ArrayList leafPercents=new ArrayList();
         private double PaperValue = 0;
         /// <summary>
         /// dt needs ProblemID and Mark columns and must have at least one row, since an empty table
@@ -27,7 +27,7 @@ namespace Nature.BLL
         /// </summary>
         public string GetPaperContent(DataTable dt, string courseIDs)
         {
-            List<JsonObject> list = new List<JsonObject>();
+            List<JsonObject> contentJsons = new List<JsonObject>();
             JsonObject jo = new JsonObject();
             string xml = null;
             string problemids = null;
@@ -77,47 +77,47 @@ namespace Nature.BLL
                 {
                    
                     string blank = "";
-                    GetPaperJson(xn, convalues, conSums, list,blank);
+                    GetPaperJson(xn, convalues, conSums, contentJsons,blank);
                 }
             }
-            foreach (JsonObject j in list)
+            foreach (JsonObject j in contentJsons)
             {
                 if (Convert.ToBoolean(j.getAttribute("leaf")))
                 {
-                    double num = 0;
+                    double leafPercent = 0;
                     if (j.getAttribute("totalScore").ToString() == "0")
                     {
-                        num = 0;
+                        leafPercent = 0;
                     }
                     else
                     {
                         // Share rounded to 2 decimals and then scaled, e.g. 7/30 gives 0.23 and
                         // then 23. PaperValue is the sum over leaves only.
-                        num = ChinaRound((Convert.ToDouble(j.getAttribute("totalScore")) / PaperValue), 2) * 100;
+                        leafPercent = ChinaRound((Convert.ToDouble(j.getAttribute("totalScore")) / PaperValue), 2) * 100;
                     }
                     
-                    this.list.Add(num);
+                    this.leafPercents.Add(leafPercent);
                 }
             }
             // Forces the leaf percentages to add up to 100.
-            BalanceArray(this.list);
+            BalanceArray(this.leafPercents);
 
             int k = 0;
             // Leaves are visited in the same order as when the numbers were added, so index k
             // pairs each leaf with its own value.
-            foreach (JsonObject j in list)
+            foreach (JsonObject j in contentJsons)
             {
                 if (Convert.ToBoolean(j.getAttribute("leaf")))
                 {
-                    tempcontentvalue = Convert.ToDouble(this.list[k]);
+                    tempcontentvalue = Convert.ToDouble(this.leafPercents[k]);
                     j.setAttribute("contentPercent", tempcontentvalue.ToString());
                     k++;
                 }
             }
             jo.setAttribute("totalCount", (double)xd.DocumentElement.ChildNodes.Count);
-            jo.setAttribute("data", list.ToArray());
+            jo.setAttribute("data", contentJsons.ToArray());
             // Stores the topic list in the session for later requests.
-            HttpContext.Current.Session["contentJson"] = list;
+            HttpContext.Current.Session["contentJson"] = contentJsons;
             return jo.ToString();
         }
         /// <summary>
@@ -269,13 +269,13 @@ namespace Nature.BLL
         /// </summary>
         public static void BalanceArray(ArrayList list)
         {
-            bool flag = false;
-            while (!flag)
+            bool balanced = false;
+            while (!balanced)
             {
-                int count = 0;
+                int total = 0;
                 int max = 0;
                 int maxIndex = 0;
-                int sc;
+                int shortfall;
                 for (int i = 0; i < list.Count; i++)
                 {
                     // Values go through Convert.ToInt32, so any fractional parts are rounded
@@ -285,13 +285,13 @@ namespace Nature.BLL
                         max = Convert.ToInt32(list[i]);
                         maxIndex = i;
                     }
-                    count += Convert.ToInt32(list[i]);
+                    total += Convert.ToInt32(list[i]);
                 }
-                sc = 100 - count;
-                if (Convert.ToInt32(list[maxIndex])+sc >0)
+                shortfall = 100 - total;
+                if (Convert.ToInt32(list[maxIndex])+shortfall >0)
                 {
-                    flag = true;
-                    list[maxIndex] = Convert.ToInt32(list[maxIndex])+sc;
+                    balanced = true;
+                    list[maxIndex] = Convert.ToInt32(list[maxIndex])+shortfall;
                 }
                 else
                 {
