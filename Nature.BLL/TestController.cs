@@ -1341,7 +1341,7 @@ namespace Nature.BLL
             PaperObject paperObj = null;
             // Modes 0, -1, -2, -3 and -100 use the shared paper. Any other mode uses the student's
             // own paper.
-            if (ts.TestMode == 0 || ts.TestMode == -1 || ts.TestMode == -2 ||ts.TestMode== -3 ||ts.TestMode== -100)
+            if (ts.TestMode == 0 || ts.TestMode == TestSetting.MODE_TASK || ts.TestMode == TestSetting.MODE_QUESTIONNAIRE ||ts.TestMode== -3 ||ts.TestMode== -100)
             {
                 problems = CacheManager.GetCache_PaperProblems(paperID);
                 paperObj = CacheManager.GetCache_PaperStructure(paperID);
@@ -1414,7 +1414,7 @@ namespace Nature.BLL
         {
             TestSetting ts = CacheManager.GetCache_TestSetting(paperID);
             PaperObject paperObj = null;
-            if (ts.TestMode == 0 || ts.TestMode == -1 || ts.TestMode == -2)
+            if (ts.TestMode == 0 || ts.TestMode == TestSetting.MODE_TASK || ts.TestMode == TestSetting.MODE_QUESTIONNAIRE)
             {//普通考试和没有开始抽查，统一返回试卷。
                 CacheManager.GetCache_PaperProblems(paperID);
                 paperObj = CacheManager.GetCache_PaperStructure(paperID);
@@ -1474,7 +1474,7 @@ namespace Nature.BLL
             Dictionary<int, ProblemCache> problems = null;
             PaperObject paperObj = null;
             // Modes 0, -1, -2, -3 and -100 use the shared paper, as in GetRandomProblemOrder.
-            if (ts.TestMode == 0 || ts.TestMode == -1 || ts.TestMode == -2 || ts.TestMode == -3 || ts.TestMode == -100)
+            if (ts.TestMode == 0 || ts.TestMode == TestSetting.MODE_TASK || ts.TestMode == TestSetting.MODE_QUESTIONNAIRE || ts.TestMode == -3 || ts.TestMode == -100)
             {
                 problems = CacheManager.GetCache_PaperProblems(paperID);
                 paperObj = CacheManager.GetCache_PaperStructure(paperID);
@@ -2568,7 +2568,7 @@ namespace Nature.BLL
             AnswerSheetManager.SaveAnswerSheetScore(asw);
             // In mode -1 the answers are saved and the sheet is recycled at once, without waiting
             // for the end time.
-            if (CacheManager.GetCache_TestSetting(paperID).TestMode == -1)
+            if (CacheManager.GetCache_TestSetting(paperID).TestMode == TestSetting.MODE_TASK)
             {
                 AnswerSheetService.SaveAnswers(answers);
                 RecyleAnswerSheetCache(tstudents[studentUserID], true);
