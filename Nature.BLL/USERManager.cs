@@ -198,11 +198,11 @@ namespace Nature.BLL
                 if (ux != null)
                 {
                     //用户对了一半，说明密码输入错了，
-                    DataRow[] rows1 = dtUsers.Select(" name='" + EscapeFilterValue(name) + "'" + branchStr);
-                    if (rows1.Length > 0)
+                    DataRow[] userRows = dtUsers.Select(" name='" + EscapeFilterValue(name) + "'" + branchStr);
+                    if (userRows.Length > 0)
                     {
 
-                        string db_password = DBUtil.DB2Value(rows1[0]["password"], "").ToString();
+                        string db_password = DBUtil.DB2Value(userRows[0]["password"], "").ToString();
                         Logger.Log(Logger.LEVEL.WARN, "调试:CheckLoginPassword", "用户名:"+ux.Name);
                         if (CheckDbPassword(RemoveBranchCodePrefix(ux.Name), password, db_password))
                         {
@@ -214,10 +214,10 @@ namespace Nature.BLL
                 if (uMobile != null)
                 {
                     //使用 r["name"].ToString() ，而没有使用loginname 是因为实际的用户名是r["name"]（可能带有前缀），如果使用loginName会导致密码验证失败。
-                    DataRow[] rows1 = dtUsers.Select(" name='" + AddBranchCodePrefix(uMobile.Name) + "'" + branchStr);
-                    if (rows1.Length > 0)
+                    DataRow[] userRows = dtUsers.Select(" name='" + AddBranchCodePrefix(uMobile.Name) + "'" + branchStr);
+                    if (userRows.Length > 0)
                     {
-                        string db_password = DBUtil.DB2Value(rows1[0]["password"], "").ToString();
+                        string db_password = DBUtil.DB2Value(userRows[0]["password"], "").ToString();
                         if (CheckDbPassword(RemoveBranchCodePrefix(uMobile.Name), password, db_password))
                         {
                             if (!uMobile.Locked)
@@ -228,10 +228,10 @@ namespace Nature.BLL
                 if (uCode != null)
                 {
                     //使用 r["name"].ToString() ，而没有使用loginname 是因为实际的用户名是r["name"]（可能带有前缀），如果使用loginName会导致密码验证失败。
-                    DataRow[] rows1 = dtUsers.Select(" name='" + AddBranchCodePrefix(uCode.Name) + "'" + branchStr);
-                    if (rows1.Length > 0)
+                    DataRow[] userRows = dtUsers.Select(" name='" + AddBranchCodePrefix(uCode.Name) + "'" + branchStr);
+                    if (userRows.Length > 0)
                     {
-                        string db_password = DBUtil.DB2Value(rows1[0]["password"], "").ToString();
+                        string db_password = DBUtil.DB2Value(userRows[0]["password"], "").ToString();
                         if (CheckDbPassword(RemoveBranchCodePrefix(uCode.Name), password, db_password))
                         {
                             if (!uCode.Locked)
@@ -791,19 +791,19 @@ namespace Nature.BLL
 
             System.Data.DataTable tb = PaperManager.GetALLCurrentExamList();         //获取缓存中考试列表
             DataTable current_students = PaperManager.GetALLCurrentExamStudentList();//取出有效考生
-            foreach (DataRow row1 in current_students.Select("studentuserid=" + userID))//在有效考生中筛选出目标学生
+            foreach (DataRow studentRow in current_students.Select("studentuserid=" + userID))//在有效考生中筛选出目标学生
             {
-                int paperid = Convert.ToInt32(row1["paperid"]); //获取学生考试试卷ID
-                int arrangeID = Convert.ToInt32(row1["TestArrangeID"]); //获取学生考试ID
+                int paperid = Convert.ToInt32(studentRow["paperid"]); //获取学生考试试卷ID
+                int arrangeID = Convert.ToInt32(studentRow["TestArrangeID"]); //获取学生考试ID
 
                 // 06-28日根据用户反馈进行相关调整
-                DataRow[] rows_arrange = tb.Select("TestArrangeID=" + Convert.ToInt32(row1["TestArrangeID"]));
+                DataRow[] rows_arrange = tb.Select("TestArrangeID=" + Convert.ToInt32(studentRow["TestArrangeID"]));
                 if (rows_arrange.Length == 0)
                 {
                     System.Web.HttpRuntime.Cache.Remove("exam_list");
 
                     tb = PaperManager.GetALLCurrentExamList();
-                    rows_arrange = tb.Select("TestArrangeID=" + Convert.ToInt32(row1["TestArrangeID"]));
+                    rows_arrange = tb.Select("TestArrangeID=" + Convert.ToInt32(studentRow["TestArrangeID"]));
 
                     Logger.Log(Logger.LEVEL.INFO, "index.ashx", "exam_list缓存不同步，清除缓存重新加载！寻找TestArrangeID:" + arrangeID + "，rows_arrange.Length:" + rows_arrange.Length);
                 }
@@ -832,7 +832,7 @@ namespace Nature.BLL
                 }
 
                 //发考试过程中，进入考试空档期，再次登录会导致考试成绩重新算考试规定次数
-                int examTimes = Convert.ToInt32(DBUtil.DB2Value(row1["examTimes"], 0));
+                int examTimes = Convert.ToInt32(DBUtil.DB2Value(studentRow["examTimes"], 0));
                 int testMode = ts.TestMode;
                 if (testMode >= 0) //ExamMode
                 {
@@ -873,7 +873,7 @@ namespace Nature.BLL
                     }
                 }
                 else
-                    if (testMode == -1) //PracticeMode
+                    if (testMode == TestSetting.MODE_TASK) //PracticeMode
                     {
 
                         if (examTimes > 0)
@@ -1052,7 +1052,7 @@ namespace Nature.BLL
         /// <returns></returns>
         public static DataTable GetUserDisplayFieldsByUserIDs(List<int> userIDs)
         {
-            DateTime dt1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             DataTable dtUsers = USERService.GetUserDisplayFieldsByUserIDs(userIDs);
 
@@ -1086,8 +1086,8 @@ namespace Nature.BLL
                 dr["GroupNames"] = GROUPUSERManager.GetGroupNames(groupIDs, true);
             }
 
-            TimeSpan span1=DateTime.Now-dt1;
-            Logger.Log(Logger.LEVEL.DEBUG, "GetUserDisplayFieldsByUserIDs", "用时:"+span1.TotalMilliseconds+"毫秒");
+            TimeSpan elapsed=DateTime.Now-startTime;
+            Logger.Log(Logger.LEVEL.DEBUG, "GetUserDisplayFieldsByUserIDs", "用时:"+elapsed.TotalMilliseconds+"毫秒");
             return dtUsers;
         }
 
