@@ -112,10 +112,10 @@ namespace Nature.BLL
 
         public static bool SyncPAPER(PAPER paper)
         {
-            var r = PAPERService.SyncPAPER(paper);
+            var synced = PAPERService.SyncPAPER(paper);
             // The cached paper is removed after the sync so the next read loads the synced row.
             CacheManager.Remove_Paper(paper.PaperID);
-            return r;
+            return synced;
         }
 
         /// <summary>
@@ -128,20 +128,20 @@ namespace Nature.BLL
             PAPER paper = GetPaper(paperID, true);
             string problems = paper == null ? null : paper.Problems;
             // false selects a logical delete, so the row stays and can still be read.
-            bool flag = DelPaper(paperID, false);
+            bool succeeded = DelPaper(paperID, false);
 
             if (!string.IsNullOrEmpty(problems))
             {
                 // The returned result becomes the archive result, replacing the delete result.
-                flag = ClearPaperProblems(paperID, problems);
+                succeeded = ClearPaperProblems(paperID, problems);
             }
 
-            return flag;
+            return succeeded;
         }
 
         public static bool DelPaper(int paperID, bool physicalDelete)
         {
-            bool b = PAPERService.DelPaper(paperID, physicalDelete);
+            bool deleted = PAPERService.DelPaper(paperID, physicalDelete);
 
             Dictionary<string, string> content = new Dictionary<string, string>();
             content.Add("action", "DeletePaper");
@@ -156,7 +156,7 @@ namespace Nature.BLL
                 System.Web.HttpRuntime.Cache.Remove("exam_student_list");
                 System.Web.HttpRuntime.Cache.Remove("exam_list");
             }
-            return b;
+            return deleted;
         }
 
         /// <summary>
@@ -167,10 +167,10 @@ namespace Nature.BLL
         {
             string path = BLLUtil.GetPaperDataPath(); ;
             string fileName = path + "\\" + paperID + ".gpaper";
-            byte[] bs = Nature.Common.Util.Compress(Problems);
+            byte[] compressed = Nature.Common.Util.Compress(Problems);
             // The problems column is set to null only after the file save succeeds, so the content
             // always stays in one of the two places.
-            if (FileUtil.SaveFile(fileName, bs))
+            if (FileUtil.SaveFile(fileName, compressed))
             {
                 //清理掉PAPER表中全部试题
                 IDBHelper dbHelper = Nature.DAL.Util.DBUtil.GetInstance();
