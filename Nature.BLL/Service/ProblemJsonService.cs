@@ -82,21 +82,21 @@ namespace Nature.BLL.Service
                     }
                     foreach (KeyValuePair<int, double> item in _bubbleRightList)
                     {
-                        int _k = item.Key;
-                        double _v = item.Value; 
+                        int _featureID = item.Key;
+                        double _featureValue = item.Value; 
                         // Subject-sensitive features in a subject-sensitive course are stored once
                         // per course subject with the same value. All other features use subject
                         // -1.
-                        if (bFeaSenSitive && Convert.ToBoolean(FEATUREManager.GetFeature(_k).SubjectSensitive))
+                        if (bFeaSenSitive && Convert.ToBoolean(FEATUREManager.GetFeature(_featureID).SubjectSensitive))
                         {
-                            foreach (int _s in subjectIDList)
+                            foreach (int _subjectID in subjectIDList)
                             {
-                                Pro_FeaManager.SaveProblemFeature(problemID, Convert.ToInt32(_k), _s, _v);
+                                Pro_FeaManager.SaveProblemFeature(problemID, Convert.ToInt32(_featureID), _subjectID, _featureValue);
                             }
                         }
                         else
                         {
-                            Pro_FeaManager.SaveProblemFeature(problemID, Convert.ToInt32(_k), -1, _v); 
+                            Pro_FeaManager.SaveProblemFeature(problemID, Convert.ToInt32(_featureID), -1, _featureValue); 
                         }
                        
                     }
@@ -120,18 +120,18 @@ namespace Nature.BLL.Service
 
                     foreach (KeyValuePair<int, double> item in _bubbleRightList)
                     {
-                        int _k = item.Key;
-                        double _v = item.Value;
+                        int _featureID = item.Key;
+                        double _featureValue = item.Value;
                         // On update only the posted subjectid gets the value, not every course
                         // subject as on create.
-                        int _s = -1;
-                        if (bFeaSenSitive && Convert.ToBoolean(FEATUREManager.GetFeature(_k).SubjectSensitive))
+                        int _subjectID = -1;
+                        if (bFeaSenSitive && Convert.ToBoolean(FEATUREManager.GetFeature(_featureID).SubjectSensitive))
                         {
-                            _s = subjectID;
+                            _subjectID = subjectID;
                         }
                         // A false return aborts the whole save; earlier feature rows and the
                         // problem edit stay written.
-                        if (!Pro_FeaManager.SaveProblemFeature(problemID, Convert.ToInt32(_k), _s, _v))
+                        if (!Pro_FeaManager.SaveProblemFeature(problemID, Convert.ToInt32(_featureID), _subjectID, _featureValue))
                         {
                             throw (new Exception("指标保存失败!"));
                         }
@@ -154,12 +154,12 @@ namespace Nature.BLL.Service
                     {
                         pg.Problemhierarchy = "<PROBLEMS><PROBLEM ID=\"" + problemID + "\" /></PROBLEMS>";
                         pg.Scripts = null;
-                        int _problemgroupid1 = PROBLEMGROUPManager.AddProblemGroup(pg);
+                        int _newProblemGroupID = PROBLEMGROUPManager.AddProblemGroup(pg);
 
                         PROBLEM _pro = PROBLEMManager.GetProblem(problemID);
-                        _pro.Problemgroupid = _problemgroupid1;
+                        _pro.Problemgroupid = _newProblemGroupID;
                         PROBLEMManager.ModifyProblem(_pro);
-                        _problemgroupid = _problemgroupid1;
+                        _problemgroupid = _newProblemGroupID;
                     }
                     else//旧大题
                     {
