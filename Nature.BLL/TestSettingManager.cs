@@ -293,7 +293,7 @@ namespace Nature.BLL
        /// <returns></returns>
        public static Dictionary<int, string> getTestSettingCategory()
        {
-           Dictionary<int, string> dc = new Dictionary<int, string>();
+           Dictionary<int, string> categories = new Dictionary<int, string>();
            string category = ConfigManager.GetConfig("TestCategory");
            if (!string.IsNullOrEmpty(category))
            {
@@ -302,20 +302,20 @@ namespace Nature.BLL
                Nature.Common.Json.JsonArray jsonArray = (Nature.Common.Json.JsonArray)Nature.Common.Json.JsonTextParser.ParseText(category);
                foreach (Nature.Common.Json.JsonObject jObj in jsonArray.Items)
                {
-                   dc.Add(Convert.ToInt32(jObj.getAttribute("id")), jObj.getAttribute("name").ToString());
+                   categories.Add(Convert.ToInt32(jObj.getAttribute("id")), jObj.getAttribute("name").ToString());
                }
            }
            else
            { 
                // With no TestCategory config, these five built-in categories are used; the two
                // score categories in getTestSettingCategory2 are not included.
-               dc.Add(Convert.ToInt32(TestCategory.NormalTest), "平时测验");
-               dc.Add(Convert.ToInt32(TestCategory.MiddleTest), "期中考试");
-               dc.Add(Convert.ToInt32(TestCategory.FinalTest), "期末考试");
-               dc.Add(Convert.ToInt32(TestCategory.AdditionTest), "补考");
-               dc.Add(Convert.ToInt32(TestCategory.GraduationTest), "毕业考试");
+               categories.Add(Convert.ToInt32(TestCategory.NormalTest), "平时测验");
+               categories.Add(Convert.ToInt32(TestCategory.MiddleTest), "期中考试");
+               categories.Add(Convert.ToInt32(TestCategory.FinalTest), "期末考试");
+               categories.Add(Convert.ToInt32(TestCategory.AdditionTest), "补考");
+               categories.Add(Convert.ToInt32(TestCategory.GraduationTest), "毕业考试");
            }
-           return dc;
+           return categories;
        }
        /// <summary>
        /// 返回考试终端字典
@@ -323,13 +323,13 @@ namespace Nature.BLL
        /// <returns></returns>
        public static Dictionary<int, string> getExamTerminal()
        {
-           Dictionary<int, string> dc = new Dictionary<int, string>();
-           dc.Add(Convert.ToInt32(ExamTerminal.NoAstrictTerminal), "不限制");
-           dc.Add(Convert.ToInt32(ExamTerminal.APP), "APP");
-           dc.Add(Convert.ToInt32(ExamTerminal.WEB), "电脑网页");
-           dc.Add(Convert.ToInt32(ExamTerminal.WinClient), "电脑全屏(需下载客户端)");
-           dc.Add(Convert.ToInt32(ExamTerminal.APP_And_Client), "APP和全屏客户端");
-           return dc;
+           Dictionary<int, string> terminals = new Dictionary<int, string>();
+           terminals.Add(Convert.ToInt32(ExamTerminal.NoAstrictTerminal), "不限制");
+           terminals.Add(Convert.ToInt32(ExamTerminal.APP), "APP");
+           terminals.Add(Convert.ToInt32(ExamTerminal.WEB), "电脑网页");
+           terminals.Add(Convert.ToInt32(ExamTerminal.WinClient), "电脑全屏(需下载客户端)");
+           terminals.Add(Convert.ToInt32(ExamTerminal.APP_And_Client), "APP和全屏客户端");
+           return terminals;
        }
        /// <summary>
        /// 返回考试类型的字典，用来给考试类型下拉菜单赋初值,只供查询界面使用
@@ -338,15 +338,15 @@ namespace Nature.BLL
        [Obsolete]
        public static Dictionary<string, int> getTestSettingCategory2()
        {
-           Dictionary<string, int> dc = new Dictionary<string, int>();
-           dc.Add("平时测验", Convert.ToInt32(TestCategory.NormalTest));
-           dc.Add("期中考试", Convert.ToInt32(TestCategory.MiddleTest));
-           dc.Add("期末考试", Convert.ToInt32(TestCategory.FinalTest));
-           dc.Add("补考", Convert.ToInt32(TestCategory.AdditionTest));
-           dc.Add("毕业考试", Convert.ToInt32(TestCategory.GraduationTest));
-           dc.Add("实践成绩", Convert.ToInt32(TestCategory.Calc_OperationScore));
-           dc.Add("卷面成绩", Convert.ToInt32(TestCategory.Calc_PaperScore));
-           return dc;
+           Dictionary<string, int> categories = new Dictionary<string, int>();
+           categories.Add("平时测验", Convert.ToInt32(TestCategory.NormalTest));
+           categories.Add("期中考试", Convert.ToInt32(TestCategory.MiddleTest));
+           categories.Add("期末考试", Convert.ToInt32(TestCategory.FinalTest));
+           categories.Add("补考", Convert.ToInt32(TestCategory.AdditionTest));
+           categories.Add("毕业考试", Convert.ToInt32(TestCategory.GraduationTest));
+           categories.Add("实践成绩", Convert.ToInt32(TestCategory.Calc_OperationScore));
+           categories.Add("卷面成绩", Convert.ToInt32(TestCategory.Calc_PaperScore));
+           return categories;
        }
 
        /// <summary>
@@ -374,9 +374,9 @@ namespace Nature.BLL
        {
            // The cache is cleared after the save whether or not it succeeded, so the next read
            // reflects the database.
-           bool re=  TestSettingService.SaveTestSetting(setting);
+           bool saved=  TestSettingService.SaveTestSetting(setting);
            CacheManager.Remove_TestSetting(setting.PaperID);
-           return re;
+           return saved;
        }
 
     }
