@@ -32,23 +32,18 @@ namespace Nature.BLL
         /// </summary>
         protected override void WriteRows(DataTable dt)
         {
-            DataRow row0 = dt.Rows[0];
-            WriteRow(row0);
+            WriteRow(dt.Rows[0]);
            
-            DataRow row1 = dt.Rows[1];
             // Rows 1 and 2 get 50 as the extra argument, which sets them apart from the other
             // rows.
-            WriteRow(row1, 50);
+            WriteRow(dt.Rows[1], 50);
 
-            DataRow row2 = dt.Rows[2];
-            WriteRow(row2, 50);
+            WriteRow(dt.Rows[2], 50);
            
 
-            DataRow row3 = dt.Rows[3];
-            WriteRow(row3);
+            WriteRow(dt.Rows[3]);
 
-            DataRow row4 = dt.Rows[4];
-            WriteRow(row4);
+            WriteRow(dt.Rows[4]);
 
             // The rest of the rows from index 5 on are written with the default form.
             for(int i = 5; i < dt.Rows.Count; i++)
