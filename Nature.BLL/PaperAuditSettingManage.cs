@@ -22,23 +22,23 @@ namespace Nature.BLL
         {
             // The cache entry is removed only after the insert, so the next list read loads the
             // new row.
-            var r=Nature.DAL.PaperAuditSettingService.InsertPaperAuditSetting(auditID, name);
+            var succeeded=Nature.DAL.PaperAuditSettingService.InsertPaperAuditSetting(auditID, name);
             CacheManager.Remove("list_PaperAuditSetting");
-            return r;
+            return succeeded;
         }
 
         public static bool ModifyPaperAuditSetting(int auditID, string name)
         {
-            var r=Nature.DAL.PaperAuditSettingService.ModifyPaperAuditSetting(auditID, name);
+            var succeeded=Nature.DAL.PaperAuditSettingService.ModifyPaperAuditSetting(auditID, name);
             CacheManager.Remove("list_PaperAuditSetting");
-            return r;
+            return succeeded;
         }
 
         public static bool DeletePaperAuditSetting()
         {
-            var r=Nature.DAL.PaperAuditSettingService.DeletePaperAuditSetting();
+            var succeeded=Nature.DAL.PaperAuditSettingService.DeletePaperAuditSetting();
             CacheManager.Remove("list_PaperAuditSetting");
-            return r;
+            return succeeded;
         }
 
         public static bool InsertpaperAuditRecord(int paperID, int AuditUserID, int beforeauditid, int auditID, string reason)
