@@ -20,7 +20,7 @@ namespace Nature.BLL
         {
             // Roles come from the cache, so a change made through AddRole, ModifyRole or DelRole
             // shows up only when that cache is refreshed.
-            List<ROLEADMIN> list = CacheManager.GetCache_Roles();
+            List<ROLEADMIN> roles = CacheManager.GetCache_Roles();
 
             // With no request context or session, the branch stays 0 and the unfiltered list is
             // returned.
@@ -32,21 +32,21 @@ namespace Nature.BLL
             // Only a positive session branch filters; a value of 0 or less returns every role.
             if (branchGroupID > 0)
             {
-                List<ROLEADMIN> newlist = new List<ROLEADMIN>();
+                List<ROLEADMIN> branchRoles = new List<ROLEADMIN>();
 
-                foreach (ROLEADMIN role in list)
+                foreach (ROLEADMIN role in roles)
                 {
                     // A role with BranchGroupID of 0 or less is shared by all branches and is
                     // always kept.
                     if (role.BranchGroupID <= 0 || role.BranchGroupID == branchGroupID)
-                        newlist.Add(role);
+                        branchRoles.Add(role);
                 }
                 // The filtered result is a new list; the unfiltered path returns the cached list
                 // itself.
-                return newlist;
+                return branchRoles;
             }
 
-            return list;
+            return roles;
         }
 
         /// <summary>
