@@ -41,8 +41,8 @@ namespace Nature.BLL
             List<int> rightIDs = null;
             // The right list is cached in the session on first use, so rights granted or removed
             // later take effect only in a new session.
-            object o1 = HttpContext.Current.Session["RightItems"];
-            if (o1 == null)
+            object sessionRights = HttpContext.Current.Session["RightItems"];
+            if (sessionRights == null)
             {
                 // This call requires a live HttpContext and session; outside a request it cannot
                 // run.
@@ -51,7 +51,7 @@ namespace Nature.BLL
             }
             else
             {
-                rightIDs = o1 as List<int>;
+                rightIDs = sessionRights as List<int>;
             }
             // Any other object stored under "RightItems" turns into null through the as-cast.
             return rightIDs.Contains(rightID);
