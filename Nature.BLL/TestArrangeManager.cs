@@ -155,9 +155,9 @@ namespace Nature.BLL
                 string strModules = ConfigManager.GetConfig("Modules");
                 if (!string.IsNullOrEmpty(strModules))
                 {
-                    Common.Json.JsonObject obj = Common.Json.JsonTextParser.ParseText(strModules) as Common.Json.JsonObject;
-                    if (obj.ContainsKey("MultiServer"))
-                        isMultiServer = Convert.ToBoolean(obj.getAttribute("MultiServer"));
+                    Common.Json.JsonObject modules = Common.Json.JsonTextParser.ParseText(strModules) as Common.Json.JsonObject;
+                    if (modules.ContainsKey("MultiServer"))
+                        isMultiServer = Convert.ToBoolean(modules.getAttribute("MultiServer"));
                 }
                 if (isMultiServer)
                 {
@@ -174,8 +174,8 @@ namespace Nature.BLL
                     serializer.Serialize(sw, model);
                     // Payload chain: model to JSON text, compressed by Common.Util.Compress, then
                     // Base64 so it can travel as a form field value.
-                    var ss = Convert.ToBase64String(Common.Util.Compress(sw.ToString()));
-                    dicPostPara.Add("data", ss);
+                    var packedModel = Convert.ToBase64String(Common.Util.Compress(sw.ToString()));
+                    dicPostPara.Add("data", packedModel);
                     sw.Close();
                     // Other servers receive action "SaveTestArrange", the arrange ID and the
                     // packed model. This push runs whether or not the database update succeeded.
