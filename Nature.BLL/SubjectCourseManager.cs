@@ -140,13 +140,13 @@ namespace Nature.BLL
             int userID = Convert.ToInt32(HttpContext.Current.Session["LoginUserID"]);
             // Right item 30 grants edit rights on every course and turns on all four flags per
             // course.
-            bool isAllCourseEditDel = Right.GetRightItem(userID, 30);
+            bool isAllCourseEditDel = Right.GetRightItem(userID, (int)RIGHTGROUP.AllAdmin);
             // Right item 31 grants edit and delete only on courses whose createID equals this
             // user.
-            bool isEditDel = Right.GetRightItem(userID, 31);
-            bool isAuthen = Right.GetRightItem(userID, 32);
-            bool isAdminContent = Right.GetRightItem(userID, 33);
-            bool isAdminFeature = Right.GetRightItem(userID, 34);
+            bool isEditDel = Right.GetRightItem(userID, (int)RIGHTGROUP.CourseUserEditDelete);
+            bool isAuthen = Right.GetRightItem(userID, (int)RIGHTGROUP.CourseUserAuthen);
+            bool isAdminContent = Right.GetRightItem(userID, (int)RIGHTGROUP.AdminCourseContent);
+            bool isAdminFeature = Right.GetRightItem(userID, (int)RIGHTGROUP.AdminCourseFeature);
             JsonObject jsonResult = GetCourseJsons(COURSEManager.GetCoursesByUserID(userID, subid, true));
             // GetCourseJsons stores data as a JsonObject array, so this cast relies on that
             // method's shape.
