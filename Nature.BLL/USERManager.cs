@@ -425,9 +425,9 @@ namespace Nature.BLL
             else
             {
                 if (ConfigManager.GetBoolean("IsTestMonitorResetPassword", true))
-                    bSuccess = Right.GetRightItem(teacherUserID, 73);
+                    bSuccess = Right.GetRightItem(teacherUserID, (int)RIGHTITEM.TESTMANAGE);
                 else
-                    bSuccess = Right.GetRightItem(teacherUserID, 1);
+                    bSuccess = Right.GetRightItem(teacherUserID, (int)RIGHTITEM.USER_ADMIN);
             }
 
 
