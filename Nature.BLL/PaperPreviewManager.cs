@@ -1178,7 +1178,7 @@ namespace Nature.BLL
                             }
                             sb.Append(problemNo);
                             sb.Append("</span><span>" + problemNumSuffix + "</span><span>");
-                        if (problem.Type == 4 || problem.Type == 5)
+                        if (problem.Type == (int)Nature.Model.QuestionType.MultipleChoice || problem.Type == (int)Nature.Model.QuestionType.MultipleCorrection)
                         {
                             sb.Append(GetImageKeys(problem, Convert.ToDouble(problemFontSize), format) + "</span></label>");
                         }
@@ -1340,7 +1340,7 @@ namespace Nature.BLL
                     currentSubjectMark = -1;
                 }
                 //更新空格分值属性
-                if(problem.Type == 3)
+                if(problem.Type == (int)Nature.Model.QuestionType.FillBlank)
                 {
                     decimal blankMark;
                     blankMark = default(decimal);
@@ -2720,12 +2720,12 @@ namespace Nature.BLL
                 }
 
                 double score = 0;
-                if (problem.Type == 4 || problem.Type == 5 || problem.Type == 2)
+                if (problem.Type == (int)Nature.Model.QuestionType.MultipleChoice || problem.Type == (int)Nature.Model.QuestionType.MultipleCorrection || problem.Type == (int)Nature.Model.QuestionType.TrueOrFalse)
                 {
                     correctAnswer = string.Empty;
                     try
                     {
-                        if (problem.Type == 4 || problem.Type == 5)
+                        if (problem.Type == (int)Nature.Model.QuestionType.MultipleChoice || problem.Type == (int)Nature.Model.QuestionType.MultipleCorrection)
                         {
 
                             foreach (string key in problem.Keys)
@@ -3212,7 +3212,7 @@ namespace Nature.BLL
                 }
                 return problemValue;
             }
-            else if (problem.Type == 4 || problem.Type == 5)
+            else if (problem.Type == (int)Nature.Model.QuestionType.MultipleChoice || problem.Type == (int)Nature.Model.QuestionType.MultipleCorrection)
             {
                 if(encrypt)
                 return GetImageKeys(problem, fontSize, format);
@@ -3407,7 +3407,7 @@ namespace Nature.BLL
                 //数据库为NULL或为0则不加密
                 isEncrypt = !string.IsNullOrEmpty(problem.SID)&&! ("0".Equals(problem.SID));
             }
-            if (problem.Type == 2)
+            if (problem.Type == (int)Nature.Model.QuestionType.TrueOrFalse)
             {
                 string plugin_name = ConfigManager.GetConfig("PluginName");
                 string display_true = "√";
@@ -3430,7 +3430,7 @@ namespace Nature.BLL
                     value = "";
                 }
             }
-            else if (problem.Type == 4 || problem.Type == 5)
+            else if (problem.Type == (int)Nature.Model.QuestionType.MultipleChoice || problem.Type == (int)Nature.Model.QuestionType.MultipleCorrection)
             {
                 string imgs = string.Empty;
                 if(!string.IsNullOrEmpty(value))
@@ -3462,7 +3462,7 @@ namespace Nature.BLL
                 value = imgs;
             
             }
-            else if (problem.Type == 3)
+            else if (problem.Type == (int)Nature.Model.QuestionType.FillBlank)
             {
                 foreach (string bValue in problem.Keys)
                 {
