@@ -484,7 +484,7 @@ namespace Nature.BLL
             }
             //题干
             sb.Append("<div class=\"problemMain\" style=\"" + styles + "margin-left:" + mainDistance + "px;text-indent:" + Convert.ToDouble(indentDirec + textIndent) + "px;\"><span>" + problemNo + "</span><span>" + problemNumSuffix + "</span><span class=\"problemid\" " + problemIDStyle + ">[" + problem.ProblemID + "]</span><span class='problem_score'" + scoreStyle + ">(" + problem.Mark + "分) </span><span class='problem_main'>" + ClearBlankAndNbsp(problem.Main) + "</span>");
-            if (problem.PartitionExt.BasicType == 2 || problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)
+            if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
             {
                 sb.Append("<span  class=\"bracket\"" + (isShowBracket ? "" : " style=\"display:none;\"") + ">(&ensp;&ensp;&ensp;&ensp;&ensp;&ensp;)</span>");
             }
@@ -658,7 +658,7 @@ namespace Nature.BLL
                     sb.Append("</div>");
                 }
             }
-            else if (problem.PartitionExt.BasicType == 2 || problem.PartitionExt.BasicType == 3 || problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)
+            else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_FB || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
             {
                 sb.Append("<div class=\"_answer\" style=\"" + styles + (isShowAnswerProblem ? "" : "display:none;") + "\"> ");
                 string answer = GetDisplayAnswer(problem, Convert.ToDouble(fontSize), format, true);
@@ -835,7 +835,7 @@ namespace Nature.BLL
                 {
                     problemNo = j.ToString();
                 }
-                if (problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)
+                if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                 {
                     sb.Append("<label><span>" + problemNo + "</span><span>" + numSuffix + "</span><span>");
                     int subCount = 0;
@@ -862,7 +862,7 @@ namespace Nature.BLL
                         sb.Append("<br />");
                     }
                 }
-                else if (problem.PartitionExt.BasicType == 2)
+                else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN)
                 {
                     sb.Append("<label><span>" + problemNo + "</span><span>" + numSuffix + "</span><span>");
                     if (problemIndex % 5 != 0)
@@ -875,7 +875,7 @@ namespace Nature.BLL
                         sb.Append("<br />");
                     }
                 }
-                else if (problem.PartitionExt.BasicType == 3)
+                else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_FB)
                 {
                     sb.Append("<div class=\"testPaperAnswer\" problemID=\"" + problem.ProblemID + "\">");
                     sb.Append("<div style=\"" + styles + "\"><span>" + problemNo + "</span><span>" + numSuffix + "</span>");
@@ -999,7 +999,7 @@ namespace Nature.BLL
                 {
                     problemNo = j.ToString();
                 }
-                if (problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)
+                if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                 {
                     sb.Append("<label><span>" + problemNo + "</span><span>" + numSuffix + "</span><span>");
                     int subCount = 0;
@@ -1026,7 +1026,7 @@ namespace Nature.BLL
                     {
                         sb.Append("<br />");
                     }
-                }else if(problem.PartitionExt.BasicType == 2)
+                }else if(problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN)
                 { 
                     sb.Append("<label><span>" + problemNo + "</span><span>" + numSuffix + "</span><span>");
                     if(problemIndex % 5 != 0)
@@ -1038,7 +1038,7 @@ namespace Nature.BLL
                     {
                         sb.Append("<br />");
                     }
-                } else if (problem.PartitionExt.BasicType == 3)
+                } else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_FB)
                 {
                     sb.Append("<div class=\"testPaperAnswer\" problemID=\"" + problem.ProblemID + "\">");
                     sb.Append("<div style=\"" + styles + "\"><span>" + problemNo + "</span><span>" + numSuffix + "</span>");
@@ -1164,7 +1164,7 @@ namespace Nature.BLL
                         {
                             Console.WriteLine(problem.ProblemID);
                         }
-                        if (problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)
+                        if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                         {
                             sb.Append("<label style='padding:0;margin:0;'><span>");
                             string problemNo = "";
@@ -1186,15 +1186,15 @@ namespace Nature.BLL
                         {
                             sb.Append(GetDisplayAnswer(problem.Keys[0], problem.Type) + "</span></label>");
                         }
-                            if (cur_index % 5 == 0 && problem.PartitionExt.BasicType == 5)//可以修改分隔数
+                            if (cur_index % 5 == 0 && problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)//可以修改分隔数
                             {
                                 sb.Append("<br/>");
                             }
-                            else if(cur_index % 10 == 0 && problem.PartitionExt.BasicType == 4)
+                            else if(cur_index % 10 == 0 && problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC)
                             {
                                 sb.Append("<br/>");
                             }
-                        else if (problem.PartitionExt.BasicType == 5)
+                        else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                         {
                             for (int m = 0; m < 9 - problem.Keys[0].Length; m++)
                             {
@@ -1232,7 +1232,7 @@ namespace Nature.BLL
                             sb.Append(cur_index.ToString().PadLeft(2));
                         }
                         sb.Append("</span><span>" +problemNumSuffix + "</span><span>");
-                            if (problem.PartitionExt.BasicType == 2)
+                            if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN)
                             {
                                 sb.Append(GetDisplayAnswer(problem.Keys[0], problem.Type) + "</span></label>");
                                 if (cur_index % 10 == 0)
@@ -3517,7 +3517,7 @@ namespace Nature.BLL
             {
                 value = keys[0];
             }
-            if (type == 2) //判断题
+            if (type == (int)Nature.Model.QuestionType.TrueOrFalse) //判断题
             {
                 string plugin_name = ConfigManager.GetConfig("PluginName");
                 string display_true = "√";
@@ -3540,7 +3540,7 @@ namespace Nature.BLL
                     value = "";
                 }
             }
-            else if (type == 4 || type == 5)
+            else if (type == (int)Nature.Model.QuestionType.MultipleChoice || type == (int)Nature.Model.QuestionType.MultipleCorrection)
             {
                 string chkanswer = string.Empty;
 
@@ -3559,7 +3559,7 @@ namespace Nature.BLL
                 }
                 value = chkanswer;
             }
-            else if (type == 3)
+            else if (type == (int)Nature.Model.QuestionType.FillBlank)
             {
                 value = "";
                 foreach (var s in keys)
@@ -4082,7 +4082,7 @@ namespace Nature.BLL
                     }
                     curPatitionID = problem.PartitionID;
 
-                    if (problem.PartitionExt.BasicType == 4 || problem.PartitionExt.BasicType == 5)
+                    if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                     {
                         lst.Add(problemIndex);
                         int subCount = 0;
@@ -4097,13 +4097,13 @@ namespace Nature.BLL
                         }
                         subMaxCount = subCount > subMaxCount ? subCount : subMaxCount;
                     }
-                    else if (problem.PartitionExt.BasicType == 2)
+                    else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_YN)
                     {
 
                         lst.Add(problemIndex);
 
                     }
-                    else if (problem.PartitionExt.BasicType == 3)
+                    else if (problem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_FB)
                     {
 
                         sb.Append("<div class=\"testPaperAnswer\" problemID=\"" + problem.ProblemID + "\">");
