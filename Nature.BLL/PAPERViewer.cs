@@ -2239,7 +2239,7 @@ namespace Nature.BLL
             }
 
 
-            if (type == 2)//判断题
+            if (type == (int)QuestionType.TrueOrFalse)//判断题
             {
                 string projectFlag = ConfigManager.GetConfig("PluginName");
 
@@ -2264,7 +2264,7 @@ namespace Nature.BLL
                     displayKey = "";
                 }
             }
-            else if (type == 4 || type == 5) //单选或多选题
+            else if (type == (int)QuestionType.MultipleChoice || type == (int)QuestionType.MultipleCorrection) //单选或多选题
             {
                 string sumChoices = string.Empty;
                 string[] singleKey = displayKey.Trim().Split(new char[] { ',' });
@@ -2277,7 +2277,7 @@ namespace Nature.BLL
                 }
                 displayKey = sumChoices;
             }
-            else if (type == 3)
+            else if (type == (int)QuestionType.FillBlank)
             {
                 displayKey = "";
                 foreach (string key in keys)
