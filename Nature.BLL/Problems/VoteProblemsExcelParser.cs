@@ -159,7 +159,7 @@ namespace Nature.BLL.Problems
                     {
                         if (curProblem.PartitionExt == null) { continue; }
                         this.Problems.Add(curProblem);
-                        if (curProblem.PartitionExt.BasicType == 4 || curProblem.PartitionExt.BasicType == 5)
+                        if (curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                         {
                             if (curProblem.Problem.Subs.Count < 2) { AppendError(curProblem.RawID, "题目至少要有两个备选项！"); }
                         }
@@ -189,7 +189,7 @@ namespace Nature.BLL.Problems
                     }
                     curProblem.PartitionExt = new PartitionExt(Dic_DefaultVotePartitionExt[partitionId]);
                     string rawUseNum = DBUtil.DB2Value(rawRow["可选项数量"], "").ToString().Trim();
-                    if (curProblem.PartitionExt.BasicType == 5 && !string.IsNullOrEmpty(rawUseNum))
+                    if (curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC && !string.IsNullOrEmpty(rawUseNum))
                     {
                         curProblem.PartitionExt.Numsel = rawUseNum;
                     }
@@ -199,7 +199,7 @@ namespace Nature.BLL.Problems
                 {
                     if (curProblem != null && curProblem.PartitionExt != null)
                     {
-                        if (curProblem.PartitionExt.BasicType == 4 || curProblem.PartitionExt.BasicType == 5)
+                        if (curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                         {
                             string subMain = TrimHtmlFont(DBUtil.DB2Value(rawRow["题目"], "").ToString());
                             if (!string.IsNullOrEmpty(subMain))
@@ -314,7 +314,7 @@ namespace Nature.BLL.Problems
             if (curProblem != null && curProblem.PartitionExt != null)
             {
                 this.Problems.Add(curProblem);
-                if (curProblem.PartitionExt.BasicType == 4 || curProblem.PartitionExt.BasicType == 5)
+                if (curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || curProblem.PartitionExt.BasicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC)
                 {
                     if (curProblem.Problem.Subs.Count < 2) { AppendError(curProblem.RawID, "题目至少要有两个备选项！"); }
                 }

@@ -118,7 +118,7 @@ namespace Nature.BLL.Problems
                     }
                 }
                 int basicType = pb.Ext.BasicType;
-                if ((basicType == 4 || basicType == 5) && pb.Subs.Count < 2 && string.IsNullOrEmpty(pb.Ext.Definechoices))
+                if ((basicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_SC || basicType == (int)PROBLEMBuilder.ENUM_BasicType.BT_MC) && pb.Subs.Count < 2 && string.IsNullOrEmpty(pb.Ext.Definechoices))
                 {
                     AppendError(rawID, "题目至少要有两个备选项！");
                 }
