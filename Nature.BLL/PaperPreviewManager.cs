@@ -1139,14 +1139,14 @@ namespace Nature.BLL
                 int order_index = 1;
                 sb.Append("<div class=\"_answerChoices\" style=\"" + problemStyles + "\">");
                 int pNumber = 0;
-                foreach (int o in list_orders)
+                foreach (int orderedID in list_orders)
                 {
-                    if (!problems.ContainsKey(o))
+                    if (!problems.ContainsKey(orderedID))
                     {
-                        Logger.Log(Logger.LEVEL.NORMAL, "GetFormatAnswerHtml", "找不到小题" + o);
+                        Logger.Log(Logger.LEVEL.NORMAL, "GetFormatAnswerHtml", "找不到小题" + orderedID);
                         continue;
                     }
-                    Nature.Model.Test.ProblemCache problem = problems[o];
+                    Nature.Model.Test.ProblemCache problem = problems[orderedID];
                     if(problem.IsGroup)
                     {
                         continue;
