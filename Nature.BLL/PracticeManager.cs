@@ -461,7 +461,7 @@ namespace Nature.BLL
                                     {
                                         // Every problem in a category gets the configured
                                         // problemScore, not its own stored score. The running
-                                        // total totalScore is kept but not returned.
+                                        // totalScore is kept but not returned.
                                         totalScore += problemScore;
                                         problemMarks.Add(problemID, problemScore);
                                         selectedCount++;
