@@ -107,7 +107,7 @@ namespace Nature.DAL
 
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, paras);
-            Dictionary<int, AnswerCache> res = new Dictionary<int, AnswerCache>();
+            Dictionary<int, AnswerCache> answers = new Dictionary<int, AnswerCache>();
             foreach (DataRow dr in dt.Rows)
             {
                 AnswerCache answer = new AnswerCache();
@@ -127,9 +127,9 @@ namespace Nature.DAL
                 answer.Comments = Convert.ToString(DBUtil.DB2Value(dr["Comments"],""));
                 answer.LastUpdated = Convert.ToDateTime(DBUtil.DB2Value(dr["LastUpdated"],DateTime.Now));
                 answer.IsSaved = true;
-                res.Add(answer.ProblemID, answer);
+                answers.Add(answer.ProblemID, answer);
             }
-            return res;
+            return answers;
         }
         /// <summary>
         /// Unlike the cache reader, TYPE here is converted without a default, so a null TYPE
@@ -148,7 +148,7 @@ namespace Nature.DAL
 
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, paras);
-            List<AnswerCache> res = new List<AnswerCache>();
+            List<AnswerCache> answers = new List<AnswerCache>();
             foreach (DataRow dr in dt.Rows)
             {
                 AnswerCache answer = new AnswerCache();
@@ -169,9 +169,9 @@ namespace Nature.DAL
                 answer.Comments = Convert.ToString(DBUtil.DB2Value(dr["Comments"],""));
                 answer.FullScore = Convert.ToDouble(DBUtil.DB2Value(dr["fullscore"], 0));
                 answer.IsSaved = true;
-                res.Add(answer);
+                answers.Add(answer);
             }
-            return res;
+            return answers;
         }
         /// <summary>
         /// Same mapping as GetTestResults but from the revisal table; FullScore is not read and
@@ -190,7 +190,7 @@ namespace Nature.DAL
 
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, paras);
-            List<AnswerCache> res = new List<AnswerCache>();
+            List<AnswerCache> answers = new List<AnswerCache>();
             foreach (DataRow dr in dt.Rows)
             {
                 AnswerCache answer = new AnswerCache();
@@ -210,9 +210,9 @@ namespace Nature.DAL
                 answer.LastUpdated = Convert.ToDateTime(DBUtil.DB2Value(dr["LastUpdated"], DateTime.Now));
                 answer.Comments = Convert.ToString(DBUtil.DB2Value(dr["Comments"],""));
                 answer.IsSaved = true;
-                res.Add(answer);
+                answers.Add(answer);
             }
-            return res;
+            return answers;
         }
         /// <summary>
         /// Approves or rejects a pending score adjustment. Approval copies FinalScore into Score;
@@ -651,7 +651,7 @@ namespace Nature.DAL
                 // sheet row.
                 if (Convert.ToInt32( dbHelper.ExecuteScalar(sql, paras)) > 0)
                 {
-                   int iS = Convert.ToInt32(AnswerSheetService.ModifyAnswerSheet(answersheet));
+                   AnswerSheetService.ModifyAnswerSheet(answersheet);
                 }
                 else
                 {
@@ -1116,13 +1116,13 @@ delete from AnswerSheet where PaperID=@paperid ";
                              }; 
             dbHelper.Fill(dt, sql, paras); 
 
-            string ss = string.Empty;
+            string userIDs = string.Empty;
             foreach (DataRow dr in dt.Rows)
             {
-                ss = ss + dr[0].ToString() + ",";
+                userIDs = userIDs + dr[0].ToString() + ",";
             }
-            ss = ss.TrimEnd(new char[] { ',' });
-            return ss;
+            userIDs = userIDs.TrimEnd(new char[] { ',' });
+            return userIDs;
 
            
         }
@@ -1199,7 +1199,7 @@ delete from AnswerSheet where PaperID=@paperid ";
             sql += " inner join groupinfo g on g.groupid=gu.groupid  ";
             sql += " where paperid=@paperid group by gu.groupid,g.name  ";
             IDBHelper dbHelper = DBUtil.GetInstance();
-            List<GROUPINFO> lgi = new List<GROUPINFO>();
+            List<GROUPINFO> groups = new List<GROUPINFO>();
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, dbHelper.MakeParameters("paperid", paperID));
             foreach (DataRow row in dt.Rows)
@@ -1207,9 +1207,9 @@ delete from AnswerSheet where PaperID=@paperid ";
                 GROUPINFO gi = new GROUPINFO();
                 gi.GroupID = Convert.ToInt32(row["groupid"]);
                 gi.Name = Convert.ToString(row["name"]);
-                lgi.Add(gi);
+                groups.Add(gi);
             }
-            return lgi;
+            return groups;
         }
         /// <summary>
         /// Per-group statistics for a paper, built in four passes over separate queries: assigned
@@ -1221,43 +1221,43 @@ delete from AnswerSheet where PaperID=@paperid ";
         {
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DataTable res = new DataTable();
+            DataTable statistics = new DataTable();
 
-            res.Columns.Add("groupID", typeof(int));
-            res.Columns.Add("groupName");
-            res.Columns.Add("totalCount", typeof(int));
-            res.Columns.Add("joinCount", typeof(int));
-            res.Columns.Add("passingCount", typeof(int));
-            res.Columns.Add("maxScore", typeof(double));
-            res.Columns.Add("minScore", typeof(double));
-            res.Columns.Add("avgScore", typeof(double));
+            statistics.Columns.Add("groupID", typeof(int));
+            statistics.Columns.Add("groupName");
+            statistics.Columns.Add("totalCount", typeof(int));
+            statistics.Columns.Add("joinCount", typeof(int));
+            statistics.Columns.Add("passingCount", typeof(int));
+            statistics.Columns.Add("maxScore", typeof(double));
+            statistics.Columns.Add("minScore", typeof(double));
+            statistics.Columns.Add("avgScore", typeof(double));
             string condition=string.Empty;
             if(!string.IsNullOrEmpty(userIDs))
             {
                 condition=" and u.userID in("+ DALUtil.CheckIntArray(userIDs)+") ";
 
             }
-            string sql1 = @"select gu.GroupID ,count(*) from TESTSTUDENT  ts inner join GroupUser gu on ts.StudentUserID =gu.UserID  inner join USERINFO u on u.USERID=gu.UserID where u.Locked=0 " + condition + @" and ts.paperid=@paperID group by gu.GroupID";
-            DataTable dt1 = new DataTable();
-            dbHelper.Fill(dt1, sql1, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
+            string assignedSql = @"select gu.GroupID ,count(*) from TESTSTUDENT  ts inner join GroupUser gu on ts.StudentUserID =gu.UserID  inner join USERINFO u on u.USERID=gu.UserID where u.Locked=0 " + condition + @" and ts.paperid=@paperID group by gu.GroupID";
+            DataTable assignedCounts = new DataTable();
+            dbHelper.Fill(assignedCounts, assignedSql, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
 
-            string sql2 = @"select gu.GroupID ,count(*) from TESTSTUDENT  ts inner join GroupUser gu on ts.StudentUserID =gu.UserID inner join USERINFO u on u.USERID=gu.UserID where u.Locked=0 " + condition + @"and ts.paperid=@paperID and ts.TimeSpell>0 group by gu.GroupID";
-            DataTable dt2 = new DataTable();
-            dbHelper.Fill(dt2, sql2, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
+            string joinedSql = @"select gu.GroupID ,count(*) from TESTSTUDENT  ts inner join GroupUser gu on ts.StudentUserID =gu.UserID inner join USERINFO u on u.USERID=gu.UserID where u.Locked=0 " + condition + @"and ts.paperid=@paperID and ts.TimeSpell>0 group by gu.GroupID";
+            DataTable joinedCounts = new DataTable();
+            dbHelper.Fill(joinedCounts, joinedSql, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
             // Builds one result row per group that has unlocked students assigned to the paper;
             // totalCount is the number of those students and joinCount starts from the count with
             // TimeSpell above zero, or 0 when the group has none.
-            foreach (DataRow row in dt1.Rows)
+            foreach (DataRow row in assignedCounts.Rows)
             {
-                DataRow newrow = res.NewRow();
+                DataRow newrow = statistics.NewRow();
                  newrow["groupID"] =row["groupID"] ;
                 newrow["totalCount"] =row[1] ;
-                DataRow[] drs2 = dt2.Select("groupID=" + row["groupID"].ToString());
+                DataRow[] joinedRows = joinedCounts.Select("groupID=" + row["groupID"].ToString());
 
 
-             if (drs2.Length != 0)
+             if (joinedRows.Length != 0)
                 {
-                    newrow["joinCount"] = drs2[0][1];
+                    newrow["joinCount"] = joinedRows[0][1];
 
                 }
                 else
@@ -1265,17 +1265,17 @@ delete from AnswerSheet where PaperID=@paperid ";
                     newrow["joinCount"] = 0;
                 }
                
-                res.Rows.Add(newrow);
+                statistics.Rows.Add(newrow);
             }
             // View_answersheet_score is joined with a left join on groupuser, so students with no
             // group come back as one row whose GroupID is null; the loop below maps that row to a
             // "groupID is null" filter.
-            string sql3 = @"select gu.GroupID,COUNT(*) as joinCount ,isnull(min(maxscore),0) as minScore,isnull(max(maxscore),0) as maxScore,isnull(avg(maxscore),0) as avgScore from View_answersheet_score an
+            string scoreSql = @"select gu.GroupID,COUNT(*) as joinCount ,isnull(min(maxscore),0) as minScore,isnull(max(maxscore),0) as maxScore,isnull(avg(maxscore),0) as avgScore from View_answersheet_score an
  inner join userinfo u on an.studentid=u.name left join groupuser gu on gu.userid=u.userid
  where paperid=@paperID " + condition + @"group by gu.GroupID ";
-            DataTable dt3 = new DataTable();
-            dbHelper.Fill(dt3, sql3, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
-            foreach (DataRow row in dt3.Rows)
+            DataTable groupScores = new DataTable();
+            dbHelper.Fill(groupScores, scoreSql, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
+            foreach (DataRow row in groupScores.Rows)
             {
                 string selectSql = "";
                 string groupIDStr = row["groupID"].ToString();
@@ -1290,25 +1290,25 @@ delete from AnswerSheet where PaperID=@paperid ";
                    // A group found by the score query overwrites joinCount with the view's row
                    // count, so the final joinCount comes from the view, not from TimeSpell,
                    // whenever the group appears there.
-                   DataRow[]  drs4 = res.Select(selectSql);
-                if (drs4.Length != 0)
+                   DataRow[]  groupRows = statistics.Select(selectSql);
+                if (groupRows.Length != 0)
                 {
-                    drs4[0]["minScore"] =row["minScore"] ;
-                   drs4[0]["maxScore"]=row["maxScore"] ;
-                   drs4[0]["avgScore"]=row["avgScore"] ;
-                   drs4[0]["joinCount"]=row["joinCount"];
+                    groupRows[0]["minScore"] =row["minScore"] ;
+                   groupRows[0]["maxScore"]=row["maxScore"] ;
+                   groupRows[0]["avgScore"]=row["avgScore"] ;
+                   groupRows[0]["joinCount"]=row["joinCount"];
 
                 }
                 else
                 {
-                      DataRow newrow = res.NewRow();
+                      DataRow newrow = statistics.NewRow();
                     newrow["groupID"] =  row["groupID"];
                     newrow["totalCount"] = row["joinCount"];
                     newrow["joinCount"] = row["joinCount"];                
                     newrow["minScore"]=row["minScore"] ;
                    newrow["maxScore"]=row["maxScore"] ;
                    newrow["avgScore"]=row["avgScore"] ;
-                    res.Rows.Add(newrow);
+                    statistics.Rows.Add(newrow);
                 }
                 
                
@@ -1321,25 +1321,25 @@ delete from AnswerSheet where PaperID=@paperid ";
             // The passing score is read from the paper's design; a sheet counts as passing when
             // SCORE is greater than or equal to it. This query uses an inner join on groupuser, so
             // ungrouped students never receive a passingCount.
-            string sql4 = @"select gu.GroupID,COUNT(*)  from answersheet an
+            string passingSql = @"select gu.GroupID,COUNT(*)  from answersheet an
  inner join userinfo u on an.studentid=u.name inner join groupuser gu on gu.userid=u.userid
  where paperid=@paperID " + condition + " and SCORE>=(select passingScore from PAPERDESIGN where PAPERDESIGNID=(select PAPERDESIGNID from PAPER where PAPERID=@paperID)) group by gu.GroupID ";
-            DataTable dt4 = new DataTable();
-            dbHelper.Fill(dt4, sql4, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
+            DataTable passingCounts = new DataTable();
+            dbHelper.Fill(passingCounts, passingSql, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) });
             // Only groups already present in the result table receive passingCount; other rows
             // leave it as DBNull.
-            foreach (DataRow row in dt4.Rows)
+            foreach (DataRow row in passingCounts.Rows)
             {
-                DataRow[] drs4 = res.Select("groupID=" + row["groupID"].ToString());
-                if (drs4.Length != 0)
+                DataRow[] groupRows = statistics.Select("groupID=" + row["groupID"].ToString());
+                if (groupRows.Length != 0)
                 {
-                    drs4[0]["passingCount"] = row[1];
+                    groupRows[0]["passingCount"] = row[1];
 
                 }
             }
 
 
-            return res;
+            return statistics;
 
         }
         public static double MaxScoreByGroup(int paperID, int groupID)
