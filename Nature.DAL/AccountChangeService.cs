@@ -67,7 +67,7 @@ namespace Nature.DAL
             // page come from the same filtered list. The placeholders are bound only once.
             sql += " where (u.[name] like @userName or u.chinesename like @chinesename) and ac.category=1 and ac.EventDate not in(select top " + start + " ac.EventDate from accountchange ac ";
             sql += " inner join userinfo u on ac.userid=u.userid where (u.[name] like @userName or u.chinesename like @chinesename) and ac.category=1 order by ac.eventdate desc ) order by ac.eventdate desc ";
-            string sql2 = " select count(*) from  AccountChange ac inner join userinfo u on ac.userid=u.userid where (u.[name] like @userName or u.chinesename like @chinesename) and ac.category=1 ";
+            string countSql = " select count(*) from  AccountChange ac inner join userinfo u on ac.userid=u.userid where (u.[name] like @userName or u.chinesename like @chinesename) and ac.category=1 ";
 
             IDBHelper helper = DBUtil.GetInstance();
             // Both LIKE parameters get the value wrapped in % so that a partial match works
@@ -79,7 +79,7 @@ namespace Nature.DAL
 
             // The count covers all matching rows, not only the returned page. The caller uses it
             // to compute the number of pages.
-            count = Convert.ToInt32(helper.ExecuteScalar(sql2, arr));
+            count = Convert.ToInt32(helper.ExecuteScalar(countSql, arr));
             List<AccountChange> list = new List<AccountChange>();
             DataTable dt = new DataTable();
             helper.Fill(dt, sql,arr );
