@@ -30,16 +30,16 @@ namespace Nature.DAL
             {
                 if (rs.Read())
                 {
-                    Branch_Modules obj = new Branch_Modules();
-                    obj.BranchGroupID = Convert.ToInt32(rs["BranchGroupID"]);
-                    obj.App = Convert.ToInt32(DBUtil.DB2Value(rs["APP"], 0));
-                    obj.Study = Convert.ToInt32(DBUtil.DB2Value(rs["Study"], 0));
-                    obj.Paper = Convert.ToInt32(DBUtil.DB2Value(rs["Paper"], 0));
-                    obj.Exam = Convert.ToInt32(DBUtil.DB2Value(rs["Exam"], 0));
-                    obj.Problem = Convert.ToInt32(DBUtil.DB2Value(rs["Problem"], 0));
-                    obj.Score = Convert.ToInt32(DBUtil.DB2Value(rs["Score"], 0));
+                    Branch_Modules modules = new Branch_Modules();
+                    modules.BranchGroupID = Convert.ToInt32(rs["BranchGroupID"]);
+                    modules.App = Convert.ToInt32(DBUtil.DB2Value(rs["APP"], 0));
+                    modules.Study = Convert.ToInt32(DBUtil.DB2Value(rs["Study"], 0));
+                    modules.Paper = Convert.ToInt32(DBUtil.DB2Value(rs["Paper"], 0));
+                    modules.Exam = Convert.ToInt32(DBUtil.DB2Value(rs["Exam"], 0));
+                    modules.Problem = Convert.ToInt32(DBUtil.DB2Value(rs["Problem"], 0));
+                    modules.Score = Convert.ToInt32(DBUtil.DB2Value(rs["Score"], 0));
                     rs.Dispose();
-                    return obj;
+                    return modules;
                 }
                 else
                 {
