@@ -205,7 +205,7 @@ and userid not in (select teacheruserid from paperTeacher where paperid = @paper
             string scoreAmin = "ExamAdmin";//阅卷统分员
             string teacher = "MarkPaper";//阅卷员
             string userAdmin = "UserAdmin"; //系统管理员
-            if (RightItemService.GetRightItem(teacherUserID, (int)RightItem.试卷管理员))
+            if (RightItemService.GetRightItem(teacherUserID, RightItem.试卷管理员))
             {
                 return scoreAmin;
             }
@@ -229,7 +229,7 @@ and userid not in (select teacheruserid from paperTeacher where paperid = @paper
                     return userAdmin;
                 }
             }
-            else if (RightItemService.GetRightItem(teacherUserID, (int)RightItem.系统管理员))
+            else if (RightItemService.GetRightItem(teacherUserID, RightItem.系统管理员))
             {
                 return userAdmin;
             }
@@ -947,13 +947,13 @@ and userid not in (select teacheruserid from paperTeacher where paperid = @paper
                          );
             foreach (DataRow row in dt.Rows)
             {
-                USERINFO tmpUser = new USERINFO();
-                tmpUser.UserID = Convert.ToInt32(row["userid"]);
-                tmpUser.Name = Convert.ToString(row["name"]);
+                USERINFO teacher = new USERINFO();
+                teacher.UserID = Convert.ToInt32(row["userid"]);
+                teacher.Name = Convert.ToString(row["name"]);
                 // DB2Value turns a database null into an empty string, so ChineseName is never
                 // null.
-                tmpUser.ChineseName = Convert.ToString(DBUtil.DB2Value(row["chinesename"], ""));
-                list.Add(tmpUser);
+                teacher.ChineseName = Convert.ToString(DBUtil.DB2Value(row["chinesename"], ""));
+                list.Add(teacher);
             }
             return list;
         }
