@@ -207,8 +207,7 @@ namespace Nature.DAL
             {
                 PaperDictionary dic = new PaperDictionary();
                 // SN is read back as raw bytes and turned into a Guid here.
-                Guid g = new Guid((byte[])row["SN"]);
-                dic.SN = g;
+                dic.SN = new Guid((byte[])row["SN"]);
                 dic.Name = row["Name"].ToString();
                 dic.Type = System.Convert.ToInt32(row["Type"]);
                 dic.CourseIDs = row["CourseIDs"].ToString();
@@ -298,12 +297,12 @@ namespace Nature.DAL
         /// <summary>
         /// 返回试卷
         /// </summary>
-        /// <param name="g"></param>
+        /// <param name="sn"></param>
         /// <returns></returns>
-        public static PaperDictionary Get(Guid g)
+        public static PaperDictionary Get(Guid sn)
         {
             // Looks a paper up by its own SN.
-            return Get(g, 0, false);
+            return Get(sn, 0, false);
         }
         public static PaperDictionary Get(int paperid)
         {
@@ -312,16 +311,16 @@ namespace Nature.DAL
             return Get(default(Guid), paperid, true);
         }
         /// <summary>
-        /// falg chooses how the paper is found: true joins through PaperUsed and TESTARRANGE by
+        /// byPaperID chooses how the paper is found: true joins through PaperUsed and TESTARRANGE by
         /// paperid, false matches SN directly. Only the parameter for the chosen path is bound.
         /// Returns null when no row matches.
         /// </summary>
-        public static PaperDictionary Get(System.Guid g, int paperid, bool falg)
+        public static PaperDictionary Get(System.Guid sn, int paperid, bool byPaperID)
         {
             IDBHelper helper = DBUtil.GetInstance();
             string sql = " SELECT pd.[SN],pd.[Name],pd.[Type],pd.[CourseIDs],pd.[TotalProblems],pd.Problems,pd.[SCORE],pd.[PassingScore],pd.[Class],"
                 + "pd.[Credit],pd.[Status],pd.[CreateUserID],pd.[CreatedDate],pd.[UpdateDate],pd.OriginText FROM [dbo].[PaperDictionary] pd ";
-            if (falg)
+            if (byPaperID)
             {
                 sql += " inner join PaperUsed pu on pd.SN=pu.PaperSN ";
                 sql += " inner join TESTARRANGE ta on ta.TestArrangeID=pu.TestArrangeID";
@@ -331,7 +330,7 @@ namespace Nature.DAL
             {
                 sql += " where SN=@sn";
             }
-            DbParameter para = falg ? helper.MakeInParam("paperID", paperid) : helper.MakeInParam("sn", g);
+            DbParameter para = byPaperID ? helper.MakeInParam("paperID", paperid) : helper.MakeInParam("sn", sn);
             using (IDataReader dr = helper.ExecuteReader(sql, para))
             {
                 if (dr.Read())
@@ -395,7 +394,7 @@ namespace Nature.DAL
             {
                 // Users holding role 0 skip the course filter. All other users are limited to the
                 // courses they belong to in View_CourseUser.
-                if (!USERROLEService.GetRoles(userID).Contains(0))
+                if (!USERROLEService.GetRoles(userID).Contains((int)FixedRole.Administrator))
                 {
                     // The list is seeded with "0", so a user with no courses still yields a valid
                     // OR list.
@@ -424,7 +423,7 @@ namespace Nature.DAL
             }
 
             //管理员显示全部试卷,其他显示授权试卷
-            if (!RightItemService.GetRightItem(userID, 60))
+            if (!RightItemService.GetRightItem(userID, RightItem.试卷管理员))
             {
                 whereSQL += " and p.paperid in (select paperid from PaperTeacher where teacheruserID="+userID+")";
             }
