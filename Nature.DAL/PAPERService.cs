@@ -1038,8 +1038,8 @@ set identity_insert PAPER off";
         public static string GetExtProperties(int paperID)
         {
             IDBHelper SQLHelper = DBUtil.GetInstance();
-            object obj = SQLHelper.ExecuteScalar("select ExtProperties from paper where paperid=@paperid", SQLHelper.MakeInParam("paperid", paperID));
-            return DBUtil.DB2Value(obj, "").ToString();
+            object extProperties = SQLHelper.ExecuteScalar("select ExtProperties from paper where paperid=@paperid", SQLHelper.MakeInParam("paperid", paperID));
+            return DBUtil.DB2Value(extProperties, "").ToString();
         }
 
         /// <summary>
@@ -1397,8 +1397,8 @@ set identity_insert PAPER off";
         {
             
             IDBHelper SQLHelper =DBUtil.GetInstance();
-            object obj = SQLHelper.ExecuteScalar("select name from paper where paperid=@paperid",SQLHelper.MakeInParam("paperid",paperID));
-            return obj.ToString();
+            object name = SQLHelper.ExecuteScalar("select name from paper where paperid=@paperid",SQLHelper.MakeInParam("paperid",paperID));
+            return name.ToString();
         }
 		/// <summary>
 		/// 根据试卷ID删除试卷
@@ -1693,10 +1693,10 @@ set identity_insert PAPER off";
             {
                 strWhere += " and (ts.TestMode>=0 and ts.TestMode<10)";
             }
-            else if (category == -1) {
+            else if (category == TestSetting.MODE_TASK) {
                 strWhere += " and (ts.TestMode=-1)";
             }
-            else if (category == -2) {
+            else if (category == TestSetting.MODE_QUESTIONNAIRE) {
                 strWhere += " and (ts.TestMode=-2)";
             }
             else if (category == -100)
@@ -1830,7 +1830,7 @@ set identity_insert PAPER off";
                 strWhere +=" and paperid in (select paperid from PaperCourse where courseID in (" +DALUtil.CheckIntArray(courseIDs) +"))";
             }
             /*教师过滤*/
-            if (!USERROLEService.GetRoles(teacherUserID).Contains(0))
+            if (!USERROLEService.GetRoles(teacherUserID).Contains((int)FixedRole.Administrator))
             {
                 //老师且不是超管，只能看出让他有批阅权限的班级考试的批阅或课程下的批阅或他创建的批阅
                 List<int> rights = RightItemService.GetRights(teacherUserID);
@@ -2316,10 +2316,10 @@ Environment.NewLine +
 				{
 					// GetStudentAnswerStatu returns null for a missing paper. These papers come
 					// from the query above, so a row exists.
-					bool tmpState = GetStudentAnswerStatu(Convert.ToInt32(dr["PAPERID"])).Scored;
+					bool scored = GetStudentAnswerStatu(Convert.ToInt32(dr["PAPERID"])).Scored;
 					// markState must be an integer string. 1 keeps fully scored papers and 0 keeps
 					// papers with unscored answer sheets.
-					if ((Convert.ToInt32(markState)) == Convert.ToInt32(tmpState))
+					if ((Convert.ToInt32(markState)) == Convert.ToInt32(scored))
 					{
 						Nature.Model.PAPER paper = new Nature.Model.PAPER();
 						paper.PaperID = Convert.ToInt32(dr[0]);
@@ -2429,8 +2429,8 @@ Environment.NewLine +
             {
                 if (!string.IsNullOrEmpty(markState))
                 {
-                    bool tmpState = GetStudentAnswerStatu(Convert.ToInt32(dr["PAPERID"])).Scored;
-                    if ((Convert.ToInt32(markState)) == Convert.ToInt32(tmpState))
+                    bool scored = GetStudentAnswerStatu(Convert.ToInt32(dr["PAPERID"])).Scored;
+                    if ((Convert.ToInt32(markState)) == Convert.ToInt32(scored))
                     {
                         Nature.Model.PAPER paper = new Nature.Model.PAPER();
                         paper.PaperID = Convert.ToInt32(dr[0]);
