@@ -339,9 +339,9 @@ namespace Nature.DAL
                 // doubled to stay inside the literal.
                 if ("name".Equals(p.Key, StringComparison.CurrentCultureIgnoreCase) || "SearchStr".Equals(p.Key, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    string tmp = p.Value;
-                    tmp = tmp.Replace("'", "''");
-                    filterSql += " and (c.Name like '%" + tmp + "%' or c.CourseCode like '%" + tmp + "%') ";
+                    string name = p.Value;
+                    name = name.Replace("'", "''");
+                    filterSql += " and (c.Name like '%" + name + "%' or c.CourseCode like '%" + name + "%') ";
                 }
                 else if ("KeySubjectID".Equals(p.Key))
                 {
@@ -693,17 +693,17 @@ namespace Nature.DAL
             sql += " where ((c.Courseid = cg.Courseid or cg.courseid = -1) and (gu.Groupid =cg.Groupid) and (gu.Userid = @userID))";
 
             IDBHelper dbHelper = DBUtil.GetInstance();
-            List<int> cgs = new List<int>();
+            List<int> courseIDs = new List<int>();
 
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, dbHelper.MakeInParam("userID", userID));
 
             foreach (DataRow dr in dt.Rows)
             {
-                cgs.Add(Convert.ToInt32(dr[0]));
+                courseIDs.Add(Convert.ToInt32(dr[0]));
             }
 
-            return cgs;
+            return courseIDs;
         }
 
 
@@ -1338,12 +1338,12 @@ namespace Nature.DAL
                     for (int i = 0; i < contentIDs.Count; i++)
                     {
                         // The stored time is parsed as a float and throws if it is not numeric.
-                        string tempWeight = SYSLLABUSService.GetTime(contentIDs[i]);
-                        float f1 = 0;
+                        string syllabusTime = SYSLLABUSService.GetTime(contentIDs[i]);
+                        float weight = 0;
                         // A content with no syllabus time keeps a default weight of 0.
-                        if (tempWeight != null)
-                            f1 = float.Parse(SYSLLABUSService.GetTime(contentIDs[i]));
-                        conWeight.Add(f1);
+                        if (syllabusTime != null)
+                            weight = float.Parse(SYSLLABUSService.GetTime(contentIDs[i]));
+                        conWeight.Add(weight);
 
                         // Each content's syllabus rows are deleted only after its weight has been
                         // read into conWeight.
@@ -1402,11 +1402,11 @@ namespace Nature.DAL
                     List<int> contentIDs = CONTENTService.GetIDsByCouID(courseid);
                     for (int i = 0; i < contentIDs.Count; i++)
                     {
-                        string tempWeight = SYSLLABUSService.GetTime(contentIDs[i]);
-                        float f1 = 0;
-                        if (tempWeight != null)
-                            f1 = float.Parse(SYSLLABUSService.GetTime(contentIDs[i]));
-                        conWeight.Add(f1);
+                        string syllabusTime = SYSLLABUSService.GetTime(contentIDs[i]);
+                        float weight = 0;
+                        if (syllabusTime != null)
+                            weight = float.Parse(SYSLLABUSService.GetTime(contentIDs[i]));
+                        conWeight.Add(weight);
 
                         //先删除
                         SYSLLABUSService.DelSyllabusByConID(contentIDs[i]);
@@ -1459,11 +1459,11 @@ namespace Nature.DAL
                     List<int> contentIDs = CONTENTService.GetIDsByCouID(courseid);
                     for (int i = 0; i < contentIDs.Count; i++)
                     {
-                        string tempWeight = SYSLLABUSService.GetTime(contentIDs[i]);
-                        float f1 = 0;
-                        if (tempWeight != null)
-                            f1 = float.Parse(SYSLLABUSService.GetTime(contentIDs[i]));
-                        conWeight.Add(f1);
+                        string syllabusTime = SYSLLABUSService.GetTime(contentIDs[i]);
+                        float weight = 0;
+                        if (syllabusTime != null)
+                            weight = float.Parse(SYSLLABUSService.GetTime(contentIDs[i]));
+                        conWeight.Add(weight);
 
                         //先删除
                         SYSLLABUSService.DelSyllabusByConID(contentIDs[i]);
