@@ -241,14 +241,14 @@ namespace Nature.DAL
         {
             string strSql = "select CONTENTID from CONTENT where COURSEID=@COURSEID";
             IDBHelper helper = DBUtil.GetInstance();
-            List<int> li = new List<int>();
+            List<int> contentIDs = new List<int>();
             DataTable dt = new DataTable();
             helper.Fill(dt, strSql, helper.MakeParameters("COURSEID",courseid));
             foreach (DataRow row in dt.Rows)
             {
-                li.Add(Convert.ToInt32(row[0]));
+                contentIDs.Add(Convert.ToInt32(row[0]));
             }
-            return li;
+            return contentIDs;
         }
 
         public static List<int> GetFirstContentIDsByCourseIDs(string courseIDs)
@@ -257,14 +257,14 @@ namespace Nature.DAL
             // whose parent is 0 or null.
             string strSql = "select CONTENTID from CONTENT where courseid  in (" + DALUtil.CheckIntArray(courseIDs) + ") and (parentcontentid = 0 or parentcontentid is null )";
             IDBHelper helper = DBUtil.GetInstance();
-            List<int> li = new List<int>();
+            List<int> contentIDs = new List<int>();
             DataTable dt = new DataTable();
             helper.Fill(dt, strSql);
             foreach (DataRow row in dt.Rows)
             {
-                li.Add(Convert.ToInt32(row["CONTENTID"]));
+                contentIDs.Add(Convert.ToInt32(row["CONTENTID"]));
             }
-            return li;
+            return contentIDs;
         }
 
         public static string GetContentName(int contentid,int courseid)
