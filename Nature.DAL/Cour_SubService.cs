@@ -22,7 +22,7 @@ namespace Nature.DAL
         {
             string strSql = "select LASTUPDATED,COURSEID, SUBJECTID from COURSESSUBJECTS where COURSEID=@COURSEID";
             IDBHelper helper = DBUtil.GetInstance();
-            List<COURSESSUBJECTS> li = new List<COURSESSUBJECTS>();
+            List<COURSESSUBJECTS> courseSubjects = new List<COURSESSUBJECTS>();
             DataTable dt = new DataTable();
             helper.Fill(dt, strSql,
                 new DbParameter[]{helper.MakeInParam("COURSEID",courseid)});
@@ -33,9 +33,9 @@ namespace Nature.DAL
                 courses.Lastupdated = Convert.ToDateTime(dr[0]);
                 courses.CourseID = Convert.ToInt32(dr[1]);
                 courses.SubjectID = Convert.ToInt32(dr[2]);
-                li.Add(courses);
+                courseSubjects.Add(courses);
             }
-            return li;
+            return courseSubjects;
         }
         /// <summary>
         /// 根据学科 获取课程 列表
@@ -46,7 +46,7 @@ namespace Nature.DAL
         {
             string strSql = "select LASTUPDATED,COURSEID,SUBJECTID from COURSESSUBJECTS where SUBJECTID=@SUBJECTID";
             IDBHelper helper = DBUtil.GetInstance();
-            List<COURSESSUBJECTS> li = new List<COURSESSUBJECTS>();
+            List<COURSESSUBJECTS> courseSubjects = new List<COURSESSUBJECTS>();
             DataTable dt = new DataTable();
             helper.Fill(dt, strSql,
                 new DbParameter[] { helper.MakeInParam("SUBJECTID", subjectid) });
@@ -57,23 +57,23 @@ namespace Nature.DAL
                 courses.Lastupdated = Convert.ToDateTime(dr[0]);
                 courses.CourseID = Convert.ToInt32(dr[1]);
                 courses.SubjectID = Convert.ToInt32(dr[2]);
-                li.Add(courses);
+                courseSubjects.Add(courses);
             }
-            return li;
+            return courseSubjects;
         }
 
         public static List<int> GetSubjectIDs(int courseid)
         {
             string strSql = "select SUBJECTID from COURSESSUBJECTS where COURSEID=@courid";
             IDBHelper helper = DBUtil.GetInstance();
-            List<int> li = new List<int>();
+            List<int> subjectIDs = new List<int>();
             DataTable dt = new DataTable();
             helper.Fill(dt, strSql, new DbParameter[] { helper.MakeInParam("courid", courseid) });
             foreach (DataRow row in dt.Rows)
             {
-                li.Add(Convert.ToInt32(row[0]));
+                subjectIDs.Add(Convert.ToInt32(row[0]));
             }
-            return li;
+            return subjectIDs;
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Nature.DAL
                         +" where cs.SUBJECTID>0";
             IDBHelper helper = DBUtil.GetInstance();
             List<string> subName;
-            Dictionary<int, List<string>> li = new Dictionary<int, List<string>>();
+            Dictionary<int, List<string>> subjectNamesByCourse = new Dictionary<int, List<string>>();
             DataTable dt = new DataTable();
             helper.Fill(dt, strSql);
             int id;
@@ -102,20 +102,20 @@ namespace Nature.DAL
                 // A new list is made on every row but is used only for the first row of each
                 // course. Later rows append to the list already stored for that course.
                 subName = new List<string>();
-                if (!li.ContainsKey(id))
+                if (!subjectNamesByCourse.ContainsKey(id))
                 {
                     subName.Add(name);
-                    li.Add(id, subName);
+                    subjectNamesByCourse.Add(id, subName);
                 }
                 else
                 {
-                    subName = li[id];
+                    subName = subjectNamesByCourse[id];
                     subName.Add(name);
-                    li[id] = subName;
+                    subjectNamesByCourse[id] = subName;
                 }
 
             }
-            return li;
+            return subjectNamesByCourse;
         }
         /// <summary>
         /// 在表中为课程添加一个学科的关联
