@@ -135,14 +135,14 @@ namespace Nature.DAL
                 #region Copy IDs To Temp Table
                 //*使用SqlBulkCopy插入临时表
                 IDbConnection conn = db.GetDbConnection();
-                string[] ss = courseIDs.Split(',');
+                string[] courseIDList = courseIDs.Split(',');
                 DataTable dt = new DataTable();
                 dt.Columns.Add("CourseID", typeof(int));
-                foreach (string s in ss)
+                foreach (string courseID in courseIDList)
                 {
                     // Convert.ToInt32 throws on a blank or non-numeric entry, for example "3,,5".
                     // This happens before the try block around the count query.
-                    dt.Rows.Add(new Object[] { Convert.ToInt32(s) });
+                    dt.Rows.Add(new Object[] { Convert.ToInt32(courseID) });
                 }
                 // The transaction has to be passed in, because SqlBulkCopy on a connection with an
                 // open transaction fails without it.
@@ -212,15 +212,15 @@ namespace Nature.DAL
             string sql = "Select DISTINCT count(a.ProblemID),b.CONTENTID from problemscontents a,CONTENT b";
             sql += " Where a.contentID = b.contentID and a.PROBLEMID IN (" + DALUtil.CheckIntArray(problemIDs) + ") Group By b.CONTENTID";
             IDBHelper dbHelper = DBUtil.GetInstance();
-            Dictionary<int,int> list = new Dictionary<int,int>();
+            Dictionary<int,int> problemCounts = new Dictionary<int,int>();
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql);
             foreach (DataRow row in dt.Rows)
             {
                 // The key is CONTENTID and the value is the count.
-                list.Add(Convert.ToInt32(row[1].ToString()), Convert.ToInt32(row[0].ToString()));
+                problemCounts.Add(Convert.ToInt32(row[1].ToString()), Convert.ToInt32(row[0].ToString()));
             }
-            return list;
+            return problemCounts;
         }
         [Obsolete]
         public static SortedList GetTotalproblemValues(string problemIDs)
@@ -316,12 +316,12 @@ namespace Nature.DAL
 
             sql = "select problemid from ProblemsContents where contentid=@contentid and problemID in ( select problemid from #problemids)";
 
-            List<int> li = new List<int>();
+            List<int> problemIDs = new List<int>();
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, dbHelper.MakeInParam("contentid",contentID));
             foreach (DataRow dr in dt.Rows)
             {
-                li.Add(Convert.ToInt32(dr["problemid"]));
+                problemIDs.Add(Convert.ToInt32(dr["problemid"]));
             }
 
             // The table is dropped before commit so the next call on this session starts without
@@ -332,7 +332,7 @@ namespace Nature.DAL
             dbHelper.ExecuteNonQuery(sql);
             dbHelper.CommitTransaction();
 
-            return li;
+            return problemIDs;
         }
 
 
@@ -342,7 +342,7 @@ namespace Nature.DAL
         /// <returns></returns>
         public static List<int> GetNoProblemCourseIDs()
         {
-            List<int> li = new List<int>();
+            List<int> courseIDs = new List<int>();
 
             // Lists courses where no knowledge point has any problem linked.
             string sql = @"select courseid from course where courseid not in
@@ -354,10 +354,10 @@ namespace Nature.DAL
             dbHelper.Fill(dt, sql);
             foreach (DataRow dr in dt.Rows)
             {
-                li.Add(Convert.ToInt32(dr["courseid"]));
+                courseIDs.Add(Convert.ToInt32(dr["courseid"]));
             }
 
-            return li;
+            return courseIDs;
         }
 
 
