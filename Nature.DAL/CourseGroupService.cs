@@ -81,43 +81,43 @@ namespace Nature.DAL
             // The id list goes through DALUtil.CheckIntArray before being spliced into SQL text,
             // because these ids are not passed as parameters.
             CourseIDs = DALUtil.CheckIntArray(CourseIDs);
-            string[] ss = CourseIDs.Split(new char[] { ',' });
+            string[] courseIDList = CourseIDs.Split(new char[] { ',' });
             string strSql = "select gi.groupID from groupinfo gi ";
             //加入inner join
-            for (int i = 0; i < ss.Length; i++)
+            for (int i = 0; i < courseIDList.Length; i++)
             {
                 // Each course id gets its own CoursesGroups alias, such as cg12 for course 12, so
                 // a group is returned only if it has a row for every listed course. A repeated id
                 // produces a repeated alias and the query fails.
-                strSql = strSql + " inner join coursesgroups cg" + ss[i].Trim() + " on gi.groupid=cg" + ss[i].Trim() + ".groupid ";
+                strSql = strSql + " inner join coursesgroups cg" + courseIDList[i].Trim() + " on gi.groupid=cg" + courseIDList[i].Trim() + ".groupid ";
             }
             // The where clause is built from per-course fragments. For ids "3,5" and flag 1 it
             // becomes roughly "cg3.courseID=3 and cg3.AdminFlag = 1 and cg5.courseID=5 and
             // cg5.AdminFlag = 1".
             strSql = strSql + "where ";
-            for (int i = 0; i < ss.Length; i++)
+            for (int i = 0; i < courseIDList.Length; i++)
             {
                 if (i == 0)
                 {
-                    if (ss.Length > 1)
+                    if (courseIDList.Length > 1)
                     {
-                        strSql = strSql + " cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim() + " and ";
+                        strSql = strSql + " cg" + courseIDList[i].Trim() + ".courseID=" + courseIDList[i].Trim() + " and ";
                         strAnd = " and";
                     }
                     else
                     {
-                        strSql = strSql + " cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim();
+                        strSql = strSql + " cg" + courseIDList[i].Trim() + ".courseID=" + courseIDList[i].Trim();
                         strAnd = "";
                     }
                 }
-                else if (i == (ss.Length - 1))
+                else if (i == (courseIDList.Length - 1))
                 {
-                    strSql = strSql + " and cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim();
+                    strSql = strSql + " and cg" + courseIDList[i].Trim() + ".courseID=" + courseIDList[i].Trim();
                     strAnd = "";
                 }
                 else
                 {
-                    strSql = strSql + " and cg" + ss[i].Trim() + ".courseID=" + ss[i].Trim() + " and ";
+                    strSql = strSql + " and cg" + courseIDList[i].Trim() + ".courseID=" + courseIDList[i].Trim() + " and ";
                     strAnd = " and";
                 }
 
@@ -128,11 +128,11 @@ namespace Nature.DAL
                 // links.
                 if (flag > 0)
                 {
-                    strSql = strSql + " cg" + ss[i].Trim() + ".AdminFlag = 1";
+                    strSql = strSql + " cg" + courseIDList[i].Trim() + ".AdminFlag = 1";
                 }
                 else
                 {
-                    strSql = strSql + " cg" + ss[i].Trim() + ".StudyFlag =1 ";
+                    strSql = strSql + " cg" + courseIDList[i].Trim() + ".StudyFlag =1 ";
                 }
 
 
