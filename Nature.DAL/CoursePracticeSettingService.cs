@@ -138,10 +138,10 @@ namespace Nature.DAL
                 }
                 int courseID = Convert.ToInt32(dr["courseID"].ToString());
                 int problemCount = Convert.ToInt32(DBUtil.DB2Value(dbHelper.ExecuteScalar(sqlText, new DbParameter[] { dbHelper.MakeInParam("courseID", courseID) }), 0)) ;
-                DataRow dr1 = dtResult.NewRow();
-                dr1["courseID"] = courseID;
-                dr1["problemCount"] = problemCount;
-                dtResult.Rows.Add(dr1);
+                DataRow resultRow = dtResult.NewRow();
+                resultRow["courseID"] = courseID;
+                resultRow["problemCount"] = problemCount;
+                dtResult.Rows.Add(resultRow);
             }
 
             return dtResult;
