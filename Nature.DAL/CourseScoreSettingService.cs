@@ -117,40 +117,40 @@ namespace Nature.DAL
             if (categoy == 0)
             {
                 strSql = "select  u.*,avg(ash.score) score from ( select  u.userid,u.[name],u.chinesename,u.usercode from userinfo u  ";
-                string str1 = " inner join teststudent ts on ts.studentuserid=u.userid";
-                       str1 += " left join answersheet ash on u.name=ash.studentid and ash.paperid=ts.paperid   ";
-                       str1 += " inner join paper on paper.paperid=ts.paperid    ";
-                       str1 += " inner join testsetting st on st.paperid=paper.paperid   ";
-                       str1 += " inner join testarrange ta on ta.testarrangeid=ts.testarrangeid ";
+                string testJoins = " inner join teststudent ts on ts.studentuserid=u.userid";
+                       testJoins += " left join answersheet ash on u.name=ash.studentid and ash.paperid=ts.paperid   ";
+                       testJoins += " inner join paper on paper.paperid=ts.paperid    ";
+                       testJoins += " inner join testsetting st on st.paperid=paper.paperid   ";
+                       testJoins += " inner join testarrange ta on ta.testarrangeid=ts.testarrangeid ";
                        // Course ids sit in paper.DESCRIPTION as a comma-separated list; the four
                        // patterns match the id alone, in the middle, at the start or at the end.
                        // Example: courseID 5 matches "5", "3,5,7", "5,7" and "3,5", but not "15".
-                       str1 += " where 1=1     and (  paper.DESCRIPTION LIKE '" + courseID + "' or paper.DESCRIPTION LIKE '%," + courseID + ",%'  ";
-                       str1 += " or paper.DESCRIPTION LIKE '" + courseID + ",%' or paper.DESCRIPTION LIKE '%," + courseID + "' )     ";
+                       testJoins += " where 1=1     and (  paper.DESCRIPTION LIKE '" + courseID + "' or paper.DESCRIPTION LIKE '%," + courseID + ",%'  ";
+                       testJoins += " or paper.DESCRIPTION LIKE '" + courseID + ",%' or paper.DESCRIPTION LIKE '%," + courseID + "' )     ";
                        // The dates are parsed and reformatted, so text that is not a date throws
                        // before any SQL runs. between includes both ends.
-                       str1 += " and ta.testbegintime between '" + Convert.ToDateTime(date1).ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + Convert.ToDateTime(date2).ToString("yyyy-MM-dd HH:mm:ss") + "' ";
-                       str1 += " and (st.category=0 or st.category is null) group by u.userid,u.name,u.chinesename,u.usercode ";
-                       strSql += str1 + " ) as u";
-                       // str1 is appended twice: once inside the derived table u and again after
+                       testJoins += " and ta.testbegintime between '" + Convert.ToDateTime(date1).ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + Convert.ToDateTime(date2).ToString("yyyy-MM-dd HH:mm:ss") + "' ";
+                       testJoins += " and (st.category=0 or st.category is null) group by u.userid,u.name,u.chinesename,u.usercode ";
+                       strSql += testJoins + " ) as u";
+                       // testJoins is appended twice: once inside the derived table u and again after
                        // it, so the outer avg joins the same tables and filters a second time.
-                       strSql += str1;
+                       strSql += testJoins;
             }
             else
             {
              strSql = " select  u.userid,u.name,u.chinesename,paper.paperid,ash.score, st.category,ta.testbegintime from userinfo u ";
-             string str2 = " inner join teststudent ts on ts.studentuserid=u.userid ";
-                    str2 += " left join answersheet ash on u.name=ash.studentid and ash.paperid=ts.paperid   ";
-                    str2 += " inner join paper on paper.paperid=ts.paperid    ";
-                    str2 += " inner join testsetting st on st.paperid=paper.paperid   ";
-                    str2 += " inner join testarrange ta on ta.testarrangeid=ts.testarrangeid ";
-                    str2 += " where 1=1     and (  paper.DESCRIPTION LIKE '" + courseID + "' or paper.DESCRIPTION LIKE '%," + courseID + ",%'  ";
-                    str2 += " or paper.DESCRIPTION LIKE '" + courseID + ",%' or paper.DESCRIPTION LIKE '%," + courseID + "' )     ";
-                    str2 += " and ta.testbegintime between '" + Convert.ToDateTime(date1).ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + Convert.ToDateTime(date2).ToString("yyyy-MM-dd HH:mm:ss") + "' ";
-                    str2 += " and st.category=" + categoy;
+             string testJoins = " inner join teststudent ts on ts.studentuserid=u.userid ";
+                    testJoins += " left join answersheet ash on u.name=ash.studentid and ash.paperid=ts.paperid   ";
+                    testJoins += " inner join paper on paper.paperid=ts.paperid    ";
+                    testJoins += " inner join testsetting st on st.paperid=paper.paperid   ";
+                    testJoins += " inner join testarrange ta on ta.testarrangeid=ts.testarrangeid ";
+                    testJoins += " where 1=1     and (  paper.DESCRIPTION LIKE '" + courseID + "' or paper.DESCRIPTION LIKE '%," + courseID + ",%'  ";
+                    testJoins += " or paper.DESCRIPTION LIKE '" + courseID + ",%' or paper.DESCRIPTION LIKE '%," + courseID + "' )     ";
+                    testJoins += " and ta.testbegintime between '" + Convert.ToDateTime(date1).ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + Convert.ToDateTime(date2).ToString("yyyy-MM-dd HH:mm:ss") + "' ";
+                    testJoins += " and st.category=" + categoy;
                     // The same joins run in a subquery that keeps only the paper of the latest
                     // matching test begin time, so the rows come from that one paper.
-                    strSql += str2 + " and paper.paperid in ( select top 1 paper.paperid from userinfo u " + str2 + " order by ta.testbegintime desc)";
+                    strSql += testJoins + " and paper.paperid in ( select top 1 paper.paperid from userinfo u " + testJoins + " order by ta.testbegintime desc)";
             }             
            
             IDBHelper helper = DBUtil.GetInstance();
@@ -233,23 +233,23 @@ namespace Nature.DAL
             {
                 if (twoValue.Key == "trueName")
                 {
-                    string tmpStr = twoValue.Value;
-                    tmpStr = tmpStr.Replace("'", "''");
-                    strBasic += " and u.chinesename like '%" + tmpStr + "%' ";
+                    string escapedValue = twoValue.Value;
+                    escapedValue = escapedValue.Replace("'", "''");
+                    strBasic += " and u.chinesename like '%" + escapedValue + "%' ";
                 }
 
                 else if (twoValue.Key == "userName")
                 {
-                    string tmpStr = twoValue.Value;
-                    tmpStr = tmpStr.Replace("'", "''");
-                    strBasic += " and u.name like '%" + tmpStr + "%' ";
+                    string escapedValue = twoValue.Value;
+                    escapedValue = escapedValue.Replace("'", "''");
+                    strBasic += " and u.name like '%" + escapedValue + "%' ";
                 }
 
                 else if (twoValue.Key == "userCode")
                 {
-                    string tmpStr = twoValue.Value;
-                    tmpStr = tmpStr.Replace("'", "''");
-                    strBasic += " and u.usercode like '%" + tmpStr + "%' ";
+                    string escapedValue = twoValue.Value;
+                    escapedValue = escapedValue.Replace("'", "''");
+                    strBasic += " and u.usercode like '%" + escapedValue + "%' ";
                 }
 
                 else if (twoValue.Key == "beginScore")
@@ -287,9 +287,9 @@ namespace Nature.DAL
                     lstFieldID.Add(fieldID);
                     strJionUserDetailEx += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
 
-                    string tmpStr = twoValue.Value;
-                    tmpStr = tmpStr.Replace("'", "''");
-                    strWhereExtend += " and ud" + fieldID + ".value='" + tmpStr + "' ";
+                    string escapedValue = twoValue.Value;
+                    escapedValue = escapedValue.Replace("'", "''");
+                    strWhereExtend += " and ud" + fieldID + ".value='" + escapedValue + "' ";
                 }
                 else if (twoValue.Key.Length >= "beginfield_".Length && twoValue.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
@@ -304,11 +304,11 @@ namespace Nature.DAL
                         strJionUserDetailEx += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
 
-                    string tmpStr = twoValue.Value;
-                    tmpStr = tmpStr.Replace("'", "''");
+                    string escapedValue = twoValue.Value;
+                    escapedValue = escapedValue.Replace("'", "''");
                     // The comparison is on the stored value text, so ranges follow string order,
                     // not numeric order: "10" sorts before "9".
-                    strWhereExtend += " and ud" + fieldID + ".value>='" + tmpStr + "' ";
+                    strWhereExtend += " and ud" + fieldID + ".value>='" + escapedValue + "' ";
                 }
                 else if (twoValue.Key.Length >= "endfield_".Length && twoValue.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
@@ -319,9 +319,9 @@ namespace Nature.DAL
                         strJionUserDetailEx += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
 
-                    string tmpStr = twoValue.Value;
-                    tmpStr = tmpStr.Replace("'", "''");
-                    strWhereExtend += " and ud" + fieldID + ".value<='" + tmpStr + "' ";
+                    string escapedValue = twoValue.Value;
+                    escapedValue = escapedValue.Replace("'", "''");
+                    strWhereExtend += " and ud" + fieldID + ".value<='" + escapedValue + "' ";
                 }
             }
             #endregion
@@ -393,12 +393,12 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
             helper.Fill(dataTable, strSql);
-            List<int> list = new List<int>();
+            List<int> paperIDs = new List<int>();
             foreach (DataRow row in dataTable.Rows)
             {
-                list.Add(Convert.ToInt32(row[0]));
+                paperIDs.Add(Convert.ToInt32(row[0]));
             }
-            return list;
+            return paperIDs;
         }
          /// <summary>
         /// 得到课程分数统计
