@@ -20,7 +20,7 @@ namespace Nature.DAL
         {
             String sql = "select DEFAULTWEIGHT,LASTUPDATED, COURSEID,FEATUREPARTITIONID from COURSESFEATUREPARTITIONS";
 
-            List<COURSESFEATUREPARTITIONS> cfp = new List<COURSESFEATUREPARTITIONS>();
+            List<COURSESFEATUREPARTITIONS> coursePartitions = new List<COURSESFEATUREPARTITIONS>();
             IDBHelper helper = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
             helper.Fill(dataTable, sql);
@@ -33,9 +33,9 @@ namespace Nature.DAL
                 course.Lastupdated = Convert.ToDateTime(row[1]);
                 course.CourseID = Convert.ToInt32(row[2]);
                 course.FeaturepartitionID = Convert.ToInt32(row[3]);
-                cfp.Add(course);
+                coursePartitions.Add(course);
             }
-            return cfp;
+            return coursePartitions;
         }
         /// <summary>
         /// 根据课程ID获取课程下所有分区
@@ -46,7 +46,7 @@ namespace Nature.DAL
         {
             String sql = "select DEFAULTWEIGHT,LASTUPDATED,COURSEID,FEATUREPARTITIONID from COURSESFEATUREPARTITIONS where COURSEID=@COURSEID";
 
-            List<COURSESFEATUREPARTITIONS> cfp = new List<COURSESFEATUREPARTITIONS>();
+            List<COURSESFEATUREPARTITIONS> coursePartitions = new List<COURSESFEATUREPARTITIONS>();
             IDBHelper helper = DBUtil.GetInstance();
             DataTable dataTable = new DataTable();
             helper.Fill(dataTable, sql, new DbParameter[] { helper.MakeInParam("COURSEID", couid) });
@@ -57,9 +57,9 @@ namespace Nature.DAL
                 course.Lastupdated = Convert.ToDateTime(row[1]);
                 course.CourseID = Convert.ToInt32(row[2]);
                 course.FeaturepartitionID = Convert.ToInt32(row[3]);
-                cfp.Add(course);
+                coursePartitions.Add(course);
             }
-            return cfp;
+            return coursePartitions;
         }
         /// <summary>
         /// 根据课程 获取维度ID
@@ -105,7 +105,7 @@ namespace Nature.DAL
         /// </summary>
         /// <param name="couid"></param>
         /// <returns></returns>
-        public static List<FEATURE> GetFeaturesByCouID(int couid, Boolean falg)
+        public static List<FEATURE> GetFeaturesByCouID(int couid, Boolean onlyPositiveIDs)
         {
             // DISTINCT collapses the repeats that come from a course linking several partitions of
             // the same feature.
@@ -114,7 +114,7 @@ namespace Nature.DAL
             sql += " FROM FEATURE a, FEATUREPARTITION b,COURSESFEATUREPARTITIONS c,FeatureFormat d";
             sql += " WHERE a.FEATUREID=b.FEATUREID AND b.FeaturePartitionID=c.Featurepartitionid And a.FeatureFormatID=d.FeatureFormatID AND c.CourseID=@courseid ";
             // When the flag is true, features with an ID of 0 or below are excluded.
-            if (falg) { sql += " AND a.featureid>0 "; }
+            if (onlyPositiveIDs) { sql += " AND a.featureid>0 "; }
             sql += "order by a.type asc";
             IDBHelper helper = DBUtil.GetInstance();
             List<FEATURE> featureList = new List<FEATURE>();
@@ -262,10 +262,10 @@ namespace Nature.DAL
         /// features of type 1. The list is validated as integers before being inlined. These are
         /// the partitions still linked to the course outside a kept set.
         /// </summary>
-        public static List<int> GetFeaturePartitionIDs(String list, int courseid)
+        public static List<int> GetFeaturePartitionIDs(String keptPartitionIDs, int courseid)
         {
             String sql = "select featurepartitionid from COURSESFEATUREPARTITIONS where featurepartitionid not in ("
-                        + DALUtil.CheckIntArray(list) + ") and courseid = @courseid and featurepartitionid not in (select featurepartitionid from featurepartition";
+                        + DALUtil.CheckIntArray(keptPartitionIDs) + ") and courseid = @courseid and featurepartitionid not in (select featurepartitionid from featurepartition";
             // [system] is bracketed because it is written as a reserved name in SQL Server.
             sql += " where featureid in (select featureid from feature where [system]=1 and type = 1))";
             List<int> featurePartitionIDs = new List<int>();
