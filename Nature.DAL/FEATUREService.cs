@@ -65,7 +65,7 @@ namespace Nature.DAL
         /// </summary>
         private static List<FEATURE> Fill2ListFEATURE(DataTable dt)
         {
-            List<FEATURE> list = new List<FEATURE>();
+            List<FEATURE> features = new List<FEATURE>();
             foreach (DataRow dr in dt.Rows)
             {
                 FEATURE feature = new FEATURE();
@@ -91,10 +91,10 @@ namespace Nature.DAL
                 ff.Description= DBUtil.DB2Value(dr["FORMATDESCRIPTION"], "").ToString();
                 feature.Featureformat = ff;
               
-                list.Add(feature);
+                features.Add(feature);
             }
 
-            return list;
+            return features;
         }
 
         /// <summary>
@@ -118,21 +118,21 @@ namespace Nature.DAL
         /// problem, not only the features set on the problem. Only FeatureID, Type and Name are
         /// filled in.
         /// </summary>
-        public static List<FEATURE> GetFeatureByProblem(int problemID, bool falg)
+        public static List<FEATURE> GetFeatureByProblem(int problemID, bool onlyPositiveIDs)
         {
             string sql = "select featureid,[type],[name] from feature where featureid in ( ";
             sql += " select distinct featureid from featurepartition where featurepartitionid in ( ";
             sql += " select distinct featurepartitionid from coursesfeaturepartitions where courseid in ( ";
             sql += " select distinct COURSEID from content where contentid in (select distinct contentid from problemscontents where problemid = @problemID))))";
 
-            if (falg)
+            if (onlyPositiveIDs)
             {
                 // The filter is appended after the closing parenthesis of the outer in-list, so it
                 // applies to the feature table. It comes before order by, which has to stay last.
                 sql += " and feature.featureid>0 ";
             }
             sql += " order by featureid";
-            List<FEATURE> list = new List<FEATURE>();
+            List<FEATURE> features = new List<FEATURE>();
 
             IDBHelper dbHelper = DBUtil.GetInstance();
             DataTable dt = new DataTable();
@@ -146,9 +146,9 @@ namespace Nature.DAL
                 feature.Type = Convert.ToInt32(dr["Type"]);
                 feature.Name = DBUtil.DB2Value(dr["Name"], "").ToString();
 
-                list.Add(feature);
+                features.Add(feature);
             }
-            return list;
+            return features;
         }
 
         public static List<FEATURE> GetFeatureByProblem(int problemID)
@@ -165,15 +165,15 @@ namespace Nature.DAL
             // "System" attributes here means rows with [system]=1 and type=1. CheckFeatureExist
             // uses the same pair of conditions.
             string sql = "select featureid from feature where [system]=1 and type=1";       
-            List<int> list = new List<int>();
+            List<int> featureIDs = new List<int>();
             IDBHelper dbHelper = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql);
             foreach (DataRow dr in dt.Rows)
             {            
-              list.Add(Convert.ToInt32(dr[0]));
+              featureIDs.Add(Convert.ToInt32(dr[0]));
             }
-            return list;
+            return featureIDs;
         }
 
         /// <summary>
@@ -319,30 +319,30 @@ namespace Nature.DAL
         /// for example ids "3,7" need both 3 and 7.
         /// </summary>
         [Obsolete]
-        public static List<FEATURE> GetFeaturesByCouID(string courseIDs, bool falg)
+        public static List<FEATURE> GetFeaturesByCouID(string courseIDs, bool onlyPositiveIDs)
         {
             string sql = " f.FEATUREID IN (SELECT f.FEATUREID FROM FEATURE f,"
             + " FEATUREPARTITION fp,COURSESFEATUREPARTITIONS cfp WHERE cfp.FEATUREPARTITIONID = fp.FEATUREPARTITIONID AND fp.FEATUREID = f.FEATUREID AND cfp.COURSEID =";
             string courseKnownLedge = "";
             courseIDs = Nature.DAL.DALUtil.CheckIntArray(courseIDs);
-            string[] id = courseIDs.Split(',');
-            for (int i = 0; i < id.Length; i++)
+            string[] courseIDList = courseIDs.Split(',');
+            for (int i = 0; i < courseIDList.Length; i++)
             {
                 if (!string.IsNullOrEmpty(courseKnownLedge))
                 {
                     courseKnownLedge += " and ";
                 }
-                courseKnownLedge = courseKnownLedge + sql + id[i] + ")";
+                courseKnownLedge = courseKnownLedge + sql + courseIDList[i] + ")";
             }
-            string sql2 = SQL_QUERY + " WHERE " + courseKnownLedge;
-            if (falg)
+            string featureQuery = SQL_QUERY + " WHERE " + courseKnownLedge;
+            if (onlyPositiveIDs)
             {
-                sql2 += " and  f.featureid>0 ";
+                featureQuery += " and  f.featureid>0 ";
             }
 
             IDBHelper dbHelper = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            dbHelper.Fill(dt, sql2);
+            dbHelper.Fill(dt, featureQuery);
             return Fill2ListFEATURE(dt);
         }
 
@@ -394,10 +394,10 @@ namespace Nature.DAL
                 // #CourseIDs only under a case-insensitive collation.
                 string courseKnownLedge = "f.FEATUREID IN (SELECT fp.FEATUREID FROM FEATUREPARTITION fp,COURSESFEATUREPARTITIONS cfp WHERE cfp.FEATUREPARTITIONID = fp.FEATUREPARTITIONID AND cfp.COURSEID in (select courseID from #courseids) )";
 
-                string sql2 = SQL_QUERY + " Where " + courseKnownLedge;
+                string featureQuery = SQL_QUERY + " Where " + courseKnownLedge;
 
                 DataTable dt = new DataTable();
-                dbHelper.Fill(dt, sql2);
+                dbHelper.Fill(dt, featureQuery);
                 // The drop and commit come after the fill. On an exception earlier in the method
                 // they are skipped, and the transaction and temp table are left to the helper.
                 dbHelper.ExecuteNonQuery("drop table #CourseIDs");
@@ -416,7 +416,7 @@ namespace Nature.DAL
                 " from FEATURE where FEATUREFORMATID=@FEATUREFORMATID";
 
 
-            List<FEATURE> list = new List<FEATURE>();
+            List<FEATURE> features = new List<FEATURE>();
             int featureformatid = 0;
             IDBHelper dbHelper = DBUtil.GetInstance();
             DataTable dt = new DataTable();
@@ -443,9 +443,9 @@ namespace Nature.DAL
                 feature.Lastupdated = Convert.ToDateTime(dr[13]);
                 featureformatid = Convert.ToInt32(dr[14]);
                 feature.Featureformat = FEATUREFORMATService.GetFeatureformat(featureformatid);
-                list.Add(feature);
+                features.Add(feature);
             }
-            return list;
+            return features;
         }
 
         //新增或修改前验证数据是否已经存在
