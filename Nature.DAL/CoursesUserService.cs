@@ -159,14 +159,14 @@ namespace Nature.DAL
         public static bool AddUserCourseList(int userID, string courseIDs, int flag)
         {
             string strsql = string.Empty;
-            int k = 0;
+            int affectedRows = 0;
             // The SQL text is appended to on every pass and never reset. The n-th execution
-            // therefore runs n copies of the upsert, all against the current CourseID, and k holds
+            // therefore runs n copies of the upsert, all against the current CourseID, and affectedRows holds
             // only the row count of the last execution. A flag below -1 adds nothing and runs an
             // empty batch.
             string[] couserIDList = courseIDs.Split(',');
             #region sql语句
-            foreach (string s in couserIDList)
+            foreach (string courseID in couserIDList)
             {
                 if (flag > 0)
                 {
@@ -191,14 +191,14 @@ namespace Nature.DAL
                 }
                 IDBHelper db = DBUtil.GetInstance();
                 DbParameter[] parmsSearch ={db.MakeInParam("UserID",userID),
-                                          db.MakeInParam("CourseID",s)
+                                          db.MakeInParam("CourseID",courseID)
                                           };
-                k = db.ExecuteNonQuery(strsql, parmsSearch);
+                affectedRows = db.ExecuteNonQuery(strsql, parmsSearch);
             }
             #endregion
             // The result reflects only the last course in the list and is false for an empty or
             // non-matching flag.
-            return Convert.ToBoolean(k);
+            return Convert.ToBoolean(affectedRows);
         }
 
         //获取课程下学员的信息
@@ -499,16 +499,16 @@ namespace Nature.DAL
 
             IDBHelper db = DBUtil.GetInstance();
 
-            object ret = 0;
+            object countResult = 0;
             if (courseID != 0)
             {
-                ret = db.ExecuteScalar(strsqlcount, db.MakeInParam("courseid", courseID));
+                countResult = db.ExecuteScalar(strsqlcount, db.MakeInParam("courseid", courseID));
             }
             else
             {
-                ret = db.ExecuteScalar(strsqlcount);
+                countResult = db.ExecuteScalar(strsqlcount);
             }
-            count = Convert.ToInt32(ret);
+            count = Convert.ToInt32(countResult);
             List<USERINFO> liuserinfo = new List<USERINFO>();
             DataTable table = new DataTable();
             if (courseID != 0)
