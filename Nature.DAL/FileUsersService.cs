@@ -283,7 +283,7 @@ namespace Nature.DAL
             sql += "\n order by u.userid";
 
             IDBHelper db = DBUtil.GetInstance();
-            List<int> ret = new List<int>();
+            List<int> userIDs = new List<int>();
             DataTable dt = new DataTable();
             // The parameter must be supplied exactly when the SQL references @fileID, so the call
             // branches on the same condition as the WHERE clause above.
@@ -297,9 +297,9 @@ namespace Nature.DAL
             }
             foreach (DataRow dr in dt.Rows)
             {
-                ret.Add(Convert.ToInt32(dr["UserID"]));
+                userIDs.Add(Convert.ToInt32(dr["UserID"]));
             }
-            return ret;
+            return userIDs;
         }
 
 
@@ -347,18 +347,18 @@ namespace Nature.DAL
             sqlCount += sqlJoin + " where 1=1 " + sqlWhere;
 
             IDBHelper db = DBUtil.GetInstance();
-            object obj = 0;
+            object countResult = 0;
             if (fileID != 0)
             {
-                obj = db.ExecuteScalar(sqlCount, db.MakeInParam("fileID", fileID));
+                countResult = db.ExecuteScalar(sqlCount, db.MakeInParam("fileID", fileID));
             }
             else
             {
-                obj = db.ExecuteScalar(sqlCount);
+                countResult = db.ExecuteScalar(sqlCount);
             }
-            count = Convert.ToInt32(obj);
+            count = Convert.ToInt32(countResult);
 
-            List<USERINFO> ret = new List<USERINFO>();
+            List<USERINFO> users = new List<USERINFO>();
             DataTable dt = new DataTable();
             if (fileID != 0)
             {
@@ -375,9 +375,9 @@ namespace Nature.DAL
                 ui.Name = dr["Name"].ToString();
                 ui.UserCode = dr["usercode"].ToString();
                 ui.ChineseName = dr["chinesename"].ToString();
-                ret.Add(ui);
+                users.Add(ui);
             }
-            return ret;
+            return users;
         }
 
     }
