@@ -27,13 +27,13 @@ namespace Nature.DAL {
 		/// <param name="value">要处理的数组</param>
 		/// <returns>返回'separator'连接的字符串。</returns>
 		public static string Join(string separator, int[] value) {
-			string s = string.Empty;
+			string joined = string.Empty;
 			for (int i = 0; i < value.Length; i++) {
 				// An empty array returns string.Empty. A one-element array returns that single
 				// number with no separator.
-				s += (i == 0 ? "" : separator) + Convert.ToString(value[i]);
+				joined += (i == 0 ? "" : separator) + Convert.ToString(value[i]);
 			}
-			return s;
+			return joined;
 		}
 
 		/// <summary>
@@ -43,11 +43,11 @@ namespace Nature.DAL {
 		/// <param name="value">要处理的泛型数组。</param>
 		/// <returns>返回'separator'连接的字符串。</returns>
 		public static string Join(string separator, List<int> value) {
-			string s = string.Empty;
+			string joined = string.Empty;
 			for (int i = 0; i < value.Count; i++) {
-				s += (i == 0 ? "" : separator) + Convert.ToString(value[i]);
+				joined += (i == 0 ? "" : separator) + Convert.ToString(value[i]);
 			}
-			return s;
+			return joined;
 		}
 
 		/// <summary>
@@ -97,11 +97,11 @@ namespace Nature.DAL {
 			// they must come from Compress or use that encoding.
 			using (MemoryStream mmInput = new MemoryStream(arr)) {
 				using (GZipStream zip = new GZipStream(mmInput, CompressionMode.Decompress)) {
-					byte[] temp = new byte[512];
+					byte[] buffer = new byte[512];
 					using (MemoryStream mtemp = new MemoryStream()) {
-						int i = 0;
-						while ((i = zip.Read(temp, 0, 512)) != 0) {
-							mtemp.Write(temp, 0, i);
+						int bytesRead = 0;
+						while ((bytesRead = zip.Read(buffer, 0, 512)) != 0) {
+							mtemp.Write(buffer, 0, bytesRead);
 						}
 						zip.Flush();
 						zip.Close();
@@ -115,11 +115,11 @@ namespace Nature.DAL {
 						// Rounds the length up to a multiple of 2, padding with a zero byte. For
 						// example, 11 decoded bytes become a 12-byte buffer. Any padding becomes
 						// part of the last character in the returned string.
-						byte[] b = new byte[((outarr.Length % 2) == 0) ? outlength : outarr.Length + 2 - (outarr.Length % 2)];
-						outarr.CopyTo(b, 0);
+						byte[] paddedBytes = new byte[((outarr.Length % 2) == 0) ? outlength : outarr.Length + 2 - (outarr.Length % 2)];
+						outarr.CopyTo(paddedBytes, 0);
 						outarr = null;
-						str = Encoding.Unicode.GetString(b);
-						b = null;
+						str = Encoding.Unicode.GetString(paddedBytes);
+						paddedBytes = null;
 					}
 				}
 			}
