@@ -41,15 +41,15 @@ namespace Nature.DAL {
 			Console.WriteLine("数据库操作错误！\\n语句：" + sSql + "\\n错误信息：" + ex.Message);
 		}
 
-		public static SqlDataReader GetReader(string sql, params SqlParameter[] value) {
+		public static SqlDataReader GetReader(string sql, params SqlParameter[] parameters) {
 			try {
 				SqlConnection conn = new SqlConnection(connstring);
 				conn.Open();
 				SqlCommand cmd = new SqlCommand(sql, conn);
-				if (value != null) {
-					for (int i = 0; i < value.Length; i++) {
-						if (value[i] != null) {
-							cmd.Parameters.Add(value[i]);
+				if (parameters != null) {
+					for (int i = 0; i < parameters.Length; i++) {
+						if (parameters[i] != null) {
+							cmd.Parameters.Add(parameters[i]);
 						}
 					}
 				}
@@ -67,18 +67,18 @@ namespace Nature.DAL {
 		/// 根据SQL语句返回一个DataSet。
 		/// </summary>
 		/// <param name="sql">要执行的SQL语句</param>
-		/// <param name="value">SQL参数</param>
+		/// <param name="parameters">SQL参数</param>
 		/// <returns></returns>
-		public static DataSet GetDataSet(string sql, params SqlParameter[] value) {
+		public static DataSet GetDataSet(string sql, params SqlParameter[] parameters) {
 			try {
 				SqlConnection conn = new SqlConnection(connstring);
 				conn.Open();
 
 				SqlCommand cmd = new SqlCommand(sql, conn);
-				if (value != null) {
-					for (int i = 0; i < value.Length; i++) {
-						if (value[i] != null) {
-							cmd.Parameters.Add(value[i]);
+				if (parameters != null) {
+					for (int i = 0; i < parameters.Length; i++) {
+						if (parameters[i] != null) {
+							cmd.Parameters.Add(parameters[i]);
 						}
 					}
 				}
@@ -98,24 +98,24 @@ namespace Nature.DAL {
 			}
 		}
 
-		public static int GetScalar(string sql, params SqlParameter[] value) {
+		public static int GetScalar(string sql, params SqlParameter[] parameters) {
 			using (SqlConnection conn = new SqlConnection(connstring)) {
 				try {
 					conn.Open();
 					SqlCommand cmd = new SqlCommand(sql, conn);
-					if (value != null) {
-						foreach (SqlParameter p in value) {
+					if (parameters != null) {
+						foreach (SqlParameter p in parameters) {
 							cmd.Parameters.Add(p);
 						}
 					}
 					// A NULL or empty result converts to 0. A SqlException returns -1, which a
 					// query that really returns -1 would also produce.
-					int ret = Convert.ToInt32(cmd.ExecuteScalar());
+					int scalar = Convert.ToInt32(cmd.ExecuteScalar());
 					cmd.Parameters.Clear();
 					cmd.Dispose();
 					conn.Close();
 					conn.Dispose();
-					return ret;
+					return scalar;
 				} catch (SqlException ex) {
 					// This static field is shared across all callers and threads. Only GetScalar
 					// and GetScalarOfDouble set it, and it is never cleared.
@@ -126,25 +126,25 @@ namespace Nature.DAL {
 			}
 		}
 
-		public static double GetScalarOfDouble(string sql, params SqlParameter[] value) {
+		public static double GetScalarOfDouble(string sql, params SqlParameter[] parameters) {
 			using (SqlConnection conn = new SqlConnection(connstring)) {
 				try {
 					conn.Open();
 					SqlCommand cmd = new SqlCommand(sql, conn);
-					if (value != null) {
-						foreach (SqlParameter p in value) {
+					if (parameters != null) {
+						foreach (SqlParameter p in parameters) {
 							cmd.Parameters.Add(p);
 						}
 					}
 					// A NULL or empty result returns 0. A non-numeric text value throws here, and
 					// only SqlException is caught.
-					object o = cmd.ExecuteScalar();
-					double ret = (o == null || o == DBNull.Value) ? 0 : double.Parse(o.ToString());
+					object scalar = cmd.ExecuteScalar();
+					double result = (scalar == null || scalar == DBNull.Value) ? 0 : double.Parse(scalar.ToString());
 					cmd.Parameters.Clear();
 					cmd.Dispose();
 					conn.Close();
 					conn.Dispose();
-					return ret;
+					return result;
 				} catch (SqlException ex) {
 					error = ex;
 					ErrMsg(sql, ex);
@@ -153,22 +153,22 @@ namespace Nature.DAL {
 			}
 		}
 
-		public static bool GetExeNonQuery(string sql, params SqlParameter[] value) {
-			return GetExeNonQuery(sql, false, value);
+		public static bool GetExeNonQuery(string sql, params SqlParameter[] parameters) {
+			return GetExeNonQuery(sql, false, parameters);
 		}
 
-		public static bool GetExeNonQuery(string sql, bool bProc, params SqlParameter[] value) {
+		public static bool GetExeNonQuery(string sql, bool bProc, params SqlParameter[] parameters) {
 			using (SqlConnection conn = new SqlConnection(connstring)) {
 				try {
 					conn.Open();
 					SqlCommand cmd = new SqlCommand(sql, conn);
 					if (bProc) cmd.CommandType = CommandType.StoredProcedure;
-					if (value != null) {
-						foreach (SqlParameter p in value) {
+					if (parameters != null) {
+						foreach (SqlParameter p in parameters) {
 							cmd.Parameters.Add(p);
 						}
 					}
-					int i = cmd.ExecuteNonQuery();
+					int affectedRows = cmd.ExecuteNonQuery();
 					cmd.Parameters.Clear();
 					cmd.Dispose();
 					conn.Close();
@@ -176,7 +176,7 @@ namespace Nature.DAL {
 					// Returns true only if at least one row was affected. A statement that affects
 					// no rows, or one run with SET NOCOUNT ON (which reports -1), returns false
 					// just like an error does.
-					return i > 0 ? true : false;
+					return affectedRows > 0 ? true : false;
 				} catch (SqlException ex) {
 					ErrMsg(sql, ex);
 					return false;
