@@ -148,8 +148,8 @@ namespace Nature.DAL
                 if (string.IsNullOrEmpty(dbVersion))
                 {
                     // An empty stored version is treated as "1.0.0", so every step whose threshold
-                    // is above 1.0.0 runs. The "1.0" step at 169 does not, because "1.0" ranks
-                    // below "1.0.0".
+                    // is above 1.0.0 runs. The CODE_DB_VERSION_1_0 ("1.0") step does not, because
+                    // "1.0" ranks below "1.0.0".
                     dbVersion = "1.0.0";
                 }
                 //相同版本的，除非强行执行，否则不做更新
@@ -1372,8 +1372,8 @@ namespace Nature.DAL
         {
             IDBHelper instance = DBUtil.GetInstance();
             #region 加密用户名
-            string f = ConfigService.GetConfig("IsUserEncrypted");
-            if (!("1".Equals(f) || "true".Equals(f)))
+            string userEncryptedSetting = ConfigService.GetConfig("IsUserEncrypted");
+            if (!("1".Equals(userEncryptedSetting) || "true".Equals(userEncryptedSetting)))
             {
                 DataTable dt = new DataTable();
                 instance.Fill(dt, "select * from userinfo ");
@@ -1486,13 +1486,13 @@ update user_delete set name=@name where name=@oldname";
             foreach (DataRow dr in dt.Rows)
             {
                 Int32 paperID = Convert.ToInt32(dr["PaperID"]);
-                String tmpDescription = DBUtil.DB2Value(dr["Description"], "").ToString();
-                if (!String.IsNullOrEmpty(tmpDescription.Trim()))
+                String description = DBUtil.DB2Value(dr["Description"], "").ToString();
+                if (!String.IsNullOrEmpty(description.Trim()))
                 {
                     // Description holds a comma-separated list of course IDs. Each ID becomes one
                     // PaperCourse row, and the not-exists check keeps a second run from adding
                     // duplicates.
-                    string[] ids = tmpDescription.Trim().Split(new char[] { ',' });
+                    string[] ids = description.Trim().Split(new char[] { ',' });
                     foreach (string courseID in ids)
                     {
                         String strSQL = @" if not exists (select * from PaperCourse where PaperID = @paperID and CourseID = @courseID )" + Environment.NewLine +
@@ -1644,9 +1644,9 @@ update user_delete set name=@name where name=@oldname";
             DBUtil.GetInstance().ExecuteNonQuery(strsql);
 
             strsql = " select paperdesignid,PaperType,rulesused from PAPERDESIGN";
-            DataTable dt1 = new DataTable();
-            DBUtil.GetInstance().Fill(dt1, strsql);
-            foreach (DataRow dr in dt1.Rows)
+            DataTable paperDesigns = new DataTable();
+            DBUtil.GetInstance().Fill(paperDesigns, strsql);
+            foreach (DataRow dr in paperDesigns.Rows)
             {
                 string strRules = DBUtil.DB2Value(dr["rulesused"], "").ToString();
                 string PaperType = DBUtil.DB2Value(dr["PaperType"], "").ToString();
@@ -1714,13 +1714,13 @@ update user_delete set name=@name where name=@oldname";
                     int courseID = Convert.ToInt32(dr["CourseID"]);
                     int userid = Convert.ToInt32(dr["UserID"]);
                     int finishedCount = 0;
-                    DataRow[] Rows;
-                    Rows = dtCount.Select("userid=" + userid + " and courseid = " + courseID);
-                    foreach (DataRow dr2 in Rows)
+                    DataRow[] countRows;
+                    countRows = dtCount.Select("userid=" + userid + " and courseid = " + courseID);
+                    foreach (DataRow countRow in countRows)
                     {
                         // The grouping gives at most one row per user and course. If there were
                         // more, the last one would win.
-                        finishedCount = Convert.ToInt32(dr2["finishedcount"].ToString());
+                        finishedCount = Convert.ToInt32(countRow["finishedcount"].ToString());
                     }
 
                     if (arrProblemCount.ContainsKey(courseID))
@@ -1834,19 +1834,19 @@ select courseid, keysubjectid from course where not exists(select * from COURSES
             iEnd = 0;
             // The \b stops a search for "src" from matching inside a longer attribute name.
             // Whitespace is allowed before '=', and the match ignores case.
-            Match m = Regex.Match(htmlTag, "\\b" + attrName + "[\\s]*=", RegexOptions.IgnoreCase);
-            if (m.Success)
+            Match nameMatch = Regex.Match(htmlTag, "\\b" + attrName + "[\\s]*=", RegexOptions.IgnoreCase);
+            if (nameMatch.Success)
             {
 
-                iStart = m.Index;
-                string sr = htmlTag.Substring(m.Index + m.Value.Length);
+                iStart = nameMatch.Index;
+                string rest = htmlTag.Substring(nameMatch.Index + nameMatch.Value.Length);
                 bool bFirst = true;
                 string sLimit = string.Empty;
-                for (int i = 0; i < sr.Length; i++)
+                for (int i = 0; i < rest.Length; i++)
                 {
                     // Leading whitespace after '=' is skipped. Once inside quotes, whitespace is
                     // part of the value. In an unquoted value, whitespace ends it.
-                    if (Char.IsWhiteSpace(sr, i))
+                    if (Char.IsWhiteSpace(rest, i))
                     {
                         if (bFirst)
                         {
@@ -1854,7 +1854,7 @@ select courseid, keysubjectid from course where not exists(select * from COURSES
                         }
                         if (sLimit == "'" || sLimit == "\"")
                         {
-                            strResult += sr[i].ToString();
+                            strResult += rest[i].ToString();
                         }
                         else
                         {
@@ -1862,7 +1862,7 @@ select courseid, keysubjectid from course where not exists(select * from COURSES
                             break;
                         }
                     }
-                    else if (sr[i] == '\'')
+                    else if (rest[i] == '\'')
                     {
                         // A quote seen as the first non-space character opens the value. Any later
                         // quote ends it, even one of the other kind.
@@ -1876,7 +1876,7 @@ select courseid, keysubjectid from course where not exists(select * from COURSES
                             break;
                         }
                     }
-                    else if (sr[i] == '\"')
+                    else if (rest[i] == '\"')
                     {
                         if (bFirst)
                         {
@@ -1888,23 +1888,23 @@ select courseid, keysubjectid from course where not exists(select * from COURSES
                             break;
                         }
                     }
-                    else if (sr[i] == '>' && sLimit == string.Empty)
+                    else if (rest[i] == '>' && sLimit == string.Empty)
                     {
                         iEnd = i;
                         break;
                     }
                     else
                     {
-                        strResult += sr[i].ToString();
+                        strResult += rest[i].ToString();
                     }
                     bFirst = false;
                 }
-                // The loop measured iEnd from the start of sr, and sr begins just after the
-                // matched "name=" text. Adding iStart and m.Length turns it into an index into
-                // htmlTag. For "<img src='a.png'>", m matches "src=" at 5 with length 4, and the
-                // closing quote is at 6 in sr, so iEnd becomes 5+4+6=15, the quote's index in the
+                // The loop measured iEnd from the start of rest, and rest begins just after the
+                // matched "name=" text. Adding iStart and nameMatch.Length turns it into an index into
+                // htmlTag. For "<img src='a.png'>", nameMatch matches "src=" at 5 with length 4, and the
+                // closing quote is at 6 in rest, so iEnd becomes 5+4+6=15, the quote's index in the
                 // tag.
-                iEnd = iStart + m.Length + iEnd;
+                iEnd = iStart + nameMatch.Length + iEnd;
             }
             return strResult;
         }
@@ -2323,42 +2323,42 @@ SELECT PROBLEMID AS PROBLEMGROUPID, DETAILS AS PREAMBLE, PROBLEMHIERARCHY, SCRIP
         /// <returns></returns>
         private static bool ExecutingSQL(string tableSQL, IDBHelper db)
         {
-            System.Text.StringBuilder buff = new System.Text.StringBuilder();
+            System.Text.StringBuilder batchSql = new System.Text.StringBuilder();
             try
             {
                 bool hasError = false;
-                StringReader sr = new StringReader(tableSQL);
-                String strSQL;
+                StringReader reader = new StringReader(tableSQL);
+                String line;
                 int iLine = 0;
                 while (true)
                 {
-                    strSQL = sr.ReadLine();
+                    line = reader.ReadLine();
                     iLine++;
-                    if (strSQL == null)
+                    if (line == null)
                     {
-                        // A last batch with no GO after it still runs when the reader reaches the
+                        // A last batchSql with no GO after it still runs when the reader reaches the
                         // end of the script.
-                        if (buff.Length > 0)
+                        if (batchSql.Length > 0)
                         {
-                            db.ExecuteNonQuery(buff.ToString());
+                            db.ExecuteNonQuery(batchSql.ToString());
                             //还原初始化状态
-                            buff = new System.Text.StringBuilder();
+                            batchSql = new System.Text.StringBuilder();
                         }
                         break;
                     }
-                    if (strSQL.ToUpper().Trim().Equals("GO"))
+                    if (line.ToUpper().Trim().Equals("GO"))
                     {
                         //将缓存中内容发送至数据库
-                        if (buff.Length > 0)
+                        if (batchSql.Length > 0)
                         {
-                            db.ExecuteNonQuery(buff.ToString());
+                            db.ExecuteNonQuery(batchSql.ToString());
                             //还原初始化状态
-                            buff = new System.Text.StringBuilder();
+                            batchSql = new System.Text.StringBuilder();
                         }
                     }
                     else
                     {
-                        buff.AppendLine(strSQL);
+                        batchSql.AppendLine(line);
                     }
                 }
                 // hasError is never set, so a normal return is always false. Failures arrive as
@@ -2367,9 +2367,9 @@ SELECT PROBLEMID AS PROBLEMGROUPID, DETAILS AS PREAMBLE, PROBLEMHIERARCHY, SCRIP
             }
             catch (Exception ex)
             {
-                // buff still holds the batch that was running when the error came, so the log
+                // batchSql still holds the batch that was running when the error came, so the log
                 // shows the failing SQL.
-                Logger.Log(Logger.LEVEL.ERROR, "DBUpdater", buff.ToString());
+                Logger.Log(Logger.LEVEL.ERROR, "DBUpdater", batchSql.ToString());
                 Logger.Log(Logger.LEVEL.ERROR, "DBUpdater", ex.Message + ex.StackTrace);
                 throw ex;
             }
