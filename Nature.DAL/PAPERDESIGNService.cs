@@ -347,7 +347,7 @@ set identity_insert PAPERDESIGN off
             Dictionary<int, PAPERDESIGN> paperdesigns = new Dictionary<int, PAPERDESIGN>();
             string CommandText = "select pd.PAPERDESIGNID, pd.PAPERTYPE, pd.WEIGHT, pd.SCORE, pd.TIMEALLOCATED, pd.PASSINGSCORE, pd.LOCKPROBLEMSTODATE";
             // CONTENTSUSED and RULESUSED are selected only when bContentUsed is true. Rows are
-            // then read by column name, so the reads at 347 must check the same flag. Otherwise
+            // then read by column name, so the reads below must check the same flag. Otherwise
             // DataRow throws for a column that is not in the table.
             CommandText += bContentUsed ? ",pd.CONTENTSUSED,pd.RULESUSED" : "";
             CommandText += " ,pd.NAME, pd.DESCRIPTION ,pd.DATEPUBLISH, pd.TEMPLATE, pd.TEMPLATEDESCRIPTION, pd.LASTUPDATED, pd.SUBJECTID ";
