@@ -459,7 +459,7 @@ set identity_insert PAPERDESIGN off
 
         }
 
-        public static bool UpdatePaperDesign(int PaperDesignID, PAPERDESIGN design, bool falg)
+        public static bool UpdatePaperDesign(int PaperDesignID, PAPERDESIGN design, bool useGivenID)
         {
 
 
@@ -467,10 +467,10 @@ set identity_insert PAPERDESIGN off
             // LASTUPDATED is set from the server clock.
             string CommandText = "update PAPERDESIGN set SUBJECTID=@SUBJECTID,PAPERTYPE=@PAPERTYPE,WEIGHT=@WEIGHT,SCORE=@SCORE,TIMEALLOCATED=@TIMEALLOCATED,PASSINGSCORE=@PASSINGSCORE,LOCKPROBLEMSTODATE=@LOCKPROBLEMSTODATE,CONTENTSUSED=@CONTENTSUSED,RULESUSED=@RULESUSED,NAME=@NAME,DATEPUBLISH=@DATEPUBLISH,DESCRIPTION=@DESCRIPTION,TEMPLATE=@TEMPLATE,   LASTUPDATED=getdate() where @PAPERDESIGNID=PAPERDESIGNID";
             IDBHelper helper = DBUtil.GetInstance();
-            // When falg is true, the row to update is the PaperDesignID argument. Otherwise it is
+            // When useGivenID is true, the row to update is the PaperDesignID argument. Otherwise it is
             // design.PaperDesignID. This lets a design's values be written onto a different row.
             int id = PaperDesignID;
-            if (!falg)
+            if (!useGivenID)
             {
                 id = design.PaperDesignID;
             }
