@@ -92,10 +92,10 @@ namespace Nature.DAL
         /// <param name="start"></param>
         /// <param name="limit"></param>
         /// <param name="searchParams"></param>
-        /// <param name="falg"></param>
+        /// <param name="noPaging"></param>
         /// <param name="count"></param>
         /// <returns></returns>
-        public static List<PrePayCard> GetPrePayCardList(int start, int limit, Dictionary<string, string> searchParams, bool falg, out int count)
+        public static List<PrePayCard> GetPrePayCardList(int start, int limit, Dictionary<string, string> searchParams, bool noPaging, out int count)
         {
             // Each recognised search key appends an " and ..." clause; keys not listed below are
             // ignored, and an empty dictionary leaves the filter as just "1=1".
@@ -166,8 +166,8 @@ namespace Nature.DAL
 
             string sql = string.Empty;
             count = 0;
-            // When falg is true, every matching row is returned with no paging and count stays 0.
-            if (falg)
+            // When noPaging is true, every matching row is returned with no paging and count stays 0.
+            if (noPaging)
             {
                 sql = "select cardid,cardpassword,createdate,createid,validdate,price,points,issold,isused from PrePayCard p where 1=1 " + sql_where + " order by createdate desc";
             }
