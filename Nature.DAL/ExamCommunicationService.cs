@@ -409,7 +409,7 @@ namespace Nature.DAL
             // so one student can show up in both parts.
             string sql = "select paperid,studentid,studentname,DateSubmitted,results,valid,score,scored,passed from answersheet where paperID=@paperID";
             IDBHelper db = DBUtil.GetInstance();
-            List<Answersheet> list = new List<Answersheet>();
+            List<Answersheet> answerSheets = new List<Answersheet>();
             DataTable dt = new DataTable();
             db.Fill(dt, sql, new DbParameter[] {
                  db.MakeInParam ("paperID",paperID)
@@ -428,7 +428,7 @@ namespace Nature.DAL
                 an.Score = Convert.ToDouble(dr["score"]);
                 an.Scored = Convert.ToBoolean(dr["scored"]);
                 an.Passed = Convert.ToBoolean(dr["passed"]);
-                list.Add(an);
+                answerSheets.Add(an);
             }
 
             sql = "select paperid,studentid,studentname,DateSubmitted,results,valid,score,scored,passed from answersheet_history where paperID=@paperID";
@@ -450,9 +450,9 @@ namespace Nature.DAL
                 an.Score = Convert.ToDouble(dr["score"]);
                 an.Scored = Convert.ToBoolean(dr["scored"]);
                 an.Passed = Convert.ToBoolean(dr["passed"]);
-                list.Add(an);
+                answerSheets.Add(an);
             }
-            return list;
+            return answerSheets;
         }
 
 
@@ -460,7 +460,7 @@ namespace Nature.DAL
         {
             string sql = "select testarrangeid,studentuserid,paperid,curposition,logintimes,finishedproblems,commitstatus,committime,logintime,begintime,status,lastupdated from teststudent where paperid=@paperID";
             IDBHelper db = DBUtil.GetInstance();
-            List<TestStudent> list = new List<TestStudent>();
+            List<TestStudent> students = new List<TestStudent>();
             DataTable dt = new DataTable();
             db.Fill(dt, sql, new DbParameter[] {
                  db.MakeInParam ("paperID",paperID)
@@ -496,9 +496,9 @@ namespace Nature.DAL
                     stu.LastUpdated = Convert.ToDateTime(dr["lastupdated"]);
                 }
                 stu.Status = dr["status"].ToString();
-                list.Add(stu);
+                students.Add(stu);
             }
-            return list;
+            return students;
         }
 
         public static TestStudent GetTestStudent(int paperID, int userID)
