@@ -362,26 +362,26 @@ namespace Nature.DAL
                     }
                 }
             }
-            string joinSQL2 = string.Empty;
-            string sql2 = "select teststudent.studentuserid,teststudent.TotalProblems,teststudent.FinishedProblems,teststudent.Position,teststudent.CurPosition,teststudent.loginTimes,teststudent.LoginTime"
+            string studentJoinSql = string.Empty;
+            string studentSql = "select teststudent.studentuserid,teststudent.TotalProblems,teststudent.FinishedProblems,teststudent.Position,teststudent.CurPosition,teststudent.loginTimes,teststudent.LoginTime"
                 + ",teststudent.BeginTime,teststudent.CommitTime,teststudent.CommitStatus,teststudent.status,teststudent.LastUpdated ";
-            sql2 += " ,teststudent.UseClient,teststudent.TimeSpell,teststudent.AllowEnter,teststudent.AddTime,t.paperid,t.testarrangename ,u.ChineseName,u.Name,u.UserCode  ";
+            studentSql += " ,teststudent.UseClient,teststudent.TimeSpell,teststudent.AllowEnter,teststudent.AddTime,t.paperid,t.testarrangename ,u.ChineseName,u.Name,u.UserCode  ";
             if (loadPrivatePaper)
             {
-                sql2 += " ,teststudent.HasPrivatePaper,teststudent.PrivatePaperProblems ";
+                studentSql += " ,teststudent.HasPrivatePaper,teststudent.PrivatePaperProblems ";
             }
-            sql2 += " from teststudent ";
-            joinSQL2 += " inner join testarrange t on t.testarrangeid=teststudent.testarrangeid ";
-            joinSQL2 += "inner join userinfo u on teststudent.studentuserid=u.userid ";
-            joinSQL2 += searchJoinSql;
-            joinSQL2 += " " + joinSQL + " ";//连表查询
-            joinSQL2 += " " + searchSql + " ";//连表查询条件
-            sql2 += joinSQL2;
-            sql2 += searchWhereSQL;//查询条件
-            sql2 += " where t.testarrangeid=@testarrangeid ";
+            studentSql += " from teststudent ";
+            studentJoinSql += " inner join testarrange t on t.testarrangeid=teststudent.testarrangeid ";
+            studentJoinSql += "inner join userinfo u on teststudent.studentuserid=u.userid ";
+            studentJoinSql += searchJoinSql;
+            studentJoinSql += " " + joinSQL + " ";//连表查询
+            studentJoinSql += " " + searchSql + " ";//连表查询条件
+            studentSql += studentJoinSql;
+            studentSql += searchWhereSQL;//查询条件
+            studentSql += " where t.testarrangeid=@testarrangeid ";
             DataTable dt = new DataTable();
             IDBHelper helper = DBUtil.GetInstance();
-            helper.Fill(dt, sql2, new DbParameter[] { helper.MakeInParam("testarrangeid", testarrangeID) });
+            helper.Fill(dt, studentSql, new DbParameter[] { helper.MakeInParam("testarrangeid", testarrangeID) });
 
             List<TestStudent> students = new List<TestStudent>();
             foreach (DataRow dr in dt.Rows)
@@ -538,16 +538,16 @@ namespace Nature.DAL
 
             }
 
-            string sql2 = "select v.* from View_Answersheet v where paperid = " +
+            string answerSheetSql = "select v.* from View_Answersheet v where paperid = " +
                 " (select paperid from testarrange where testarrangeid=@arrangeID)";
-            DataTable dt2 = new DataTable();
-            helper.Fill(dt2, sql2, new DbParameter[] { helper.MakeInParam("arrangeID", arrangeid) });
+            DataTable answerSheets = new DataTable();
+            helper.Fill(answerSheets, answerSheetSql, new DbParameter[] { helper.MakeInParam("arrangeID", arrangeid) });
             foreach (TestStudent student in students)
             {
                 try
                 {
                     string filter = "studentid='" + student.UserName.Replace("'", "''") + "'";
-                    DataRow[] rows = dt2.Select(filter);
+                    DataRow[] rows = answerSheets.Select(filter);
                     student.ExamTimes = rows.Length;
                     double score = 0;
                     foreach (DataRow row in rows)
@@ -903,16 +903,16 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
         {
             string sql = "select StudentUserID from TestStudent ts inner join UserInfo u on ts.StudentUserID=u.UserID where paperID=@paperid and u.name=@username and TestPassword=@password";
             IDBHelper helper = DBUtil.GetInstance();
-            object r = helper.ExecuteScalar(sql, new DbParameter[] 
+            object studentUserID = helper.ExecuteScalar(sql, new DbParameter[] 
                                {   
                                    helper.MakeInParam("paperid",paperID),
                                    helper.MakeInParam("username",sUserName),
                                    helper.MakeInParam("password",sPassword)
                                });
             int userID = 0;
-            if (!DBNull.Value.Equals(r))
+            if (!DBNull.Value.Equals(studentUserID))
             {
-                userID = Convert.ToInt32(r);
+                userID = Convert.ToInt32(studentUserID);
             }
             return USERService.GetUser(userID);
         }
@@ -926,16 +926,16 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
         {
             string sql = "select StudentUserID from TestStudent ts inner join UserInfo u on ts.StudentUserID=u.UserID where paperID=@paperid and u.userID=@userID and TestPassword=@password";
             IDBHelper helper = DBUtil.GetInstance();
-            object r = helper.ExecuteScalar(sql, new DbParameter[] 
+            object studentUserID = helper.ExecuteScalar(sql, new DbParameter[] 
                                {   
                                    helper.MakeInParam("paperid",paperID),
                                    helper.MakeInParam("userID",userID),
                                    helper.MakeInParam("password",sPassword)
                                });
 
-            if (!DBNull.Value.Equals(r))
+            if (!DBNull.Value.Equals(studentUserID))
             {
-                userID = Convert.ToInt32(r);
+                userID = Convert.ToInt32(studentUserID);
             }
             return USERService.GetUser(userID);
         }
@@ -965,14 +965,14 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
             string sql = "select min(EventTime) from examlog where TestArrangeID=@arrangeID and StudentuserIDs like '"+studentUserID.ToString()
                 +"' and EventType in ('LoginTest','IllegalPosition')";
             IDBHelper helper = DBUtil.GetInstance();
-            object r = helper.ExecuteScalar(sql, new DbParameter[] 
+            object firstLoginTime = helper.ExecuteScalar(sql, new DbParameter[] 
             {
                 helper.MakeInParam("arrangeID",arrangeID)
             });
             DateTime? result = null;
-            if (!DBNull.Value.Equals(r))
+            if (!DBNull.Value.Equals(firstLoginTime))
             {
-                result = Convert.ToDateTime(r);
+                result = Convert.ToDateTime(firstLoginTime);
             }
             return result;
         }
@@ -994,8 +994,8 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
                 helper.MakeInParam("studentUserID",studentUserID),
                 helper.MakeInParam("allowEnter",allowEnter)
             };
-            int r = helper.ExecuteNonQuery(sql, param);
-            if (r > 0)
+            int affectedRows = helper.ExecuteNonQuery(sql, param);
+            if (affectedRows > 0)
             {
                 return true;
             }
@@ -1020,8 +1020,8 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
                 helper.MakeInParam("studentUserID",studentUserID),
                 helper.MakeInParam("addTime",addTime)
             };
-            int r = helper.ExecuteNonQuery(sql, param);
-            if (r > 0)
+            int affectedRows = helper.ExecuteNonQuery(sql, param);
+            if (affectedRows > 0)
             {
                 return true;
             }
@@ -1071,10 +1071,10 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
                 idb.MakeInParam("arrangeID",arrangeID),
                 idb.MakeInParam("userID",userID)
             };
-            object da = idb.ExecuteScalar(sql, param);
-            if (!DBNull.Value.Equals(da))
+            object examCount = idb.ExecuteScalar(sql, param);
+            if (!DBNull.Value.Equals(examCount))
             {
-                result = Convert.ToInt32(da);
+                result = Convert.ToInt32(examCount);
             }
             sql = "select count(*) from Answersheet an inner join USERINFO u on u.name=an.studentid inner join Teststudent ts on ts.Studentuserid=u.userid and ts.paperid=an.paperid ";
             sql += " where ts.TestArrangeID=@arrangeID and ts.StudentUserID=@userID";
@@ -1083,8 +1083,8 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
                 idb.MakeInParam("arrangeID",arrangeID),
                 idb.MakeInParam("userID",userID)
             };
-            da = idb.ExecuteScalar(sql, param);
-            result += Convert.ToInt32(da);
+            examCount = idb.ExecuteScalar(sql, param);
+            result += Convert.ToInt32(examCount);
             return result;
         }
 
@@ -1187,12 +1187,12 @@ inner join ExamLog as l with(nolock) on m.EventID=l.EventID where m.TestArrangeI
             Dictionary<int, int> result = new Dictionary<int, int>();
             DataTable dt = new DataTable();
             idb.Fill(dt, sql, new DbParameter[] { idb.MakeInParam("arrangeID", arrangeID) });
-            foreach (DataRow da in dt.Rows)
+            foreach (DataRow row in dt.Rows)
             {
-                int userID = Convert.ToInt32(da["userID"]);
+                int userID = Convert.ToInt32(row["userID"]);
                 if (!result.ContainsKey(userID))
                 {
-                    result.Add(userID, Convert.ToInt32(da["Times"]));
+                    result.Add(userID, Convert.ToInt32(row["Times"]));
                 }
             }
             return result;
