@@ -28,18 +28,18 @@ namespace Nature.DAL
             accessor.Fill(dt, strSQL);
             foreach (DataRow row in dt.Rows)
             {
-                GROUPINFO temp = new GROUPINFO();
+                GROUPINFO groupInfo = new GROUPINFO();
                 // GroupID is read without a null guard because it is the row key. The other
                 // columns fall back to 0 or an empty string when the database holds NULL.
-                temp.GroupID = Convert.ToInt32(row[0]);
-                temp.Name = DBUtil.DB2Value(row[1], string.Empty).ToString();
-                temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row[2],0));
-                temp.Sort = Convert.ToInt32(DBUtil.DB2Value(row[3], 0));
-                temp.Description = DBUtil.DB2Value(row["Description"], string.Empty).ToString();
-                temp.Type = DBUtil.DB2Value(row["TYPE"], string.Empty).ToString();
-                temp.CreateID = Convert.ToInt32(DBUtil.DB2Value(row["CreateID"], 0));
-                temp.GroupCode = DBUtil.DB2Value(row["GroupCode"], string.Empty).ToString();
-                GROUPINFOList.Add(temp);
+                groupInfo.GroupID = Convert.ToInt32(row[0]);
+                groupInfo.Name = DBUtil.DB2Value(row[1], string.Empty).ToString();
+                groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row[2],0));
+                groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(row[3], 0));
+                groupInfo.Description = DBUtil.DB2Value(row["Description"], string.Empty).ToString();
+                groupInfo.Type = DBUtil.DB2Value(row["TYPE"], string.Empty).ToString();
+                groupInfo.CreateID = Convert.ToInt32(DBUtil.DB2Value(row["CreateID"], 0));
+                groupInfo.GroupCode = DBUtil.DB2Value(row["GroupCode"], string.Empty).ToString();
+                GROUPINFOList.Add(groupInfo);
             }
             return GROUPINFOList;
         }
@@ -59,15 +59,15 @@ namespace Nature.DAL
             accessor.Fill(dt, strSQL);
             foreach (DataRow row in dt.Rows)
             {
-                GROUPINFO temp = new GROUPINFO();
-                temp.GroupID = Convert.ToInt32(row[0]);
-                temp.Name = DBUtil.DB2Value(row[1], string.Empty).ToString();
-                temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row[2], 0));
-                temp.Sort = Convert.ToInt32(DBUtil.DB2Value(row[3], 0));
+                GROUPINFO groupInfo = new GROUPINFO();
+                groupInfo.GroupID = Convert.ToInt32(row[0]);
+                groupInfo.Name = DBUtil.DB2Value(row[1], string.Empty).ToString();
+                groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row[2], 0));
+                groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(row[3], 0));
                 // Description uses ToString here instead of DB2Value. A NULL column gives the
                 // DBNull text rather than a default.
-                temp.Description = row[4].ToString();
-                GROUPINFOList.Add(temp);
+                groupInfo.Description = row[4].ToString();
+                GROUPINFOList.Add(groupInfo);
             }
             return GROUPINFOList;
         }
@@ -87,15 +87,15 @@ namespace Nature.DAL
             accessor.Fill(dt, strSQL,accessor.MakeParameters("parentID",parentID));
             foreach (DataRow row in dt.Rows)
             {
-                GROUPINFO temp = new GROUPINFO();
-                temp.GroupID = Convert.ToInt32(row[0]);
-                temp.Name = DBUtil.DB2Value(row[1], string.Empty).ToString();
-                temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row[2], 0));
-                temp.Sort = Convert.ToInt32(DBUtil.DB2Value(row[3], 0));
-                temp.Description = row[4].ToString();
-                temp.Type = DBUtil.DB2Value(row["TYPE"], string.Empty).ToString();
-                temp.CreateID = Convert.ToInt32(DBUtil.DB2Value(row["CreateID"], 0));
-                GROUPINFOList.Add(temp);
+                GROUPINFO groupInfo = new GROUPINFO();
+                groupInfo.GroupID = Convert.ToInt32(row[0]);
+                groupInfo.Name = DBUtil.DB2Value(row[1], string.Empty).ToString();
+                groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row[2], 0));
+                groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(row[3], 0));
+                groupInfo.Description = row[4].ToString();
+                groupInfo.Type = DBUtil.DB2Value(row["TYPE"], string.Empty).ToString();
+                groupInfo.CreateID = Convert.ToInt32(DBUtil.DB2Value(row["CreateID"], 0));
+                GROUPINFOList.Add(groupInfo);
             }
             return GROUPINFOList;
         }
@@ -114,17 +114,17 @@ namespace Nature.DAL
                 // Only the first row is read. A missing group gives null rather than an exception.
                 if (dr.Read())
                 {
-                    GROUPINFO temp = new GROUPINFO();
-                    temp.GroupID = Convert.ToInt32(dr[0]);
-                    temp.Name = DBUtil.DB2Value(dr[1], string.Empty).ToString();
-                    temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(dr[2], 0));
-                    temp.Sort = Convert.ToInt32(DBUtil.DB2Value(dr[3], 0));
-                    temp.Description = dr[4].ToString();
-                    temp.Type = DBUtil.DB2Value(dr["TYPE"], string.Empty).ToString();
-                    temp.CreateID =  Convert.ToInt32(DBUtil.DB2Value(dr["CreateID"] ,0));
+                    GROUPINFO groupInfo = new GROUPINFO();
+                    groupInfo.GroupID = Convert.ToInt32(dr[0]);
+                    groupInfo.Name = DBUtil.DB2Value(dr[1], string.Empty).ToString();
+                    groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(dr[2], 0));
+                    groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(dr[3], 0));
+                    groupInfo.Description = dr[4].ToString();
+                    groupInfo.Type = DBUtil.DB2Value(dr["TYPE"], string.Empty).ToString();
+                    groupInfo.CreateID =  Convert.ToInt32(DBUtil.DB2Value(dr["CreateID"] ,0));
                     dr.Close();
                     dr.Dispose();
-                    return temp;
+                    return groupInfo;
                 }
                 dr.Close();
                 dr.Dispose();
@@ -353,13 +353,13 @@ namespace Nature.DAL
             accessor.Fill(dt, strSQL, accessor.MakeParameters("name", groupName));
             foreach (DataRow row in dt.Rows)
             {
-                GROUPINFO temp = new GROUPINFO();
-                temp.GroupID = Convert.ToInt32(row["GroupID"]);
-                temp.Name = DBUtil.DB2Value(row["NAME"], string.Empty).ToString();
-                temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row["ParentGroupID"],0));
-                temp.Sort = Convert.ToInt32(DBUtil.DB2Value(row["Sort"], 0));
-                temp.Description = row["Description"].ToString();
-                groupList.Add(temp);
+                GROUPINFO groupInfo = new GROUPINFO();
+                groupInfo.GroupID = Convert.ToInt32(row["GroupID"]);
+                groupInfo.Name = DBUtil.DB2Value(row["NAME"], string.Empty).ToString();
+                groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row["ParentGroupID"],0));
+                groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(row["Sort"], 0));
+                groupInfo.Description = row["Description"].ToString();
+                groupList.Add(groupInfo);
             }
             return groupList;
         }
@@ -380,15 +380,15 @@ namespace Nature.DAL
             accessor.Fill(dt, sql, accessor.MakeParameters("userID",userID));
             foreach (DataRow row in dt.Rows)
             {
-                GROUPINFO temp = new GROUPINFO();
-                temp.GroupID = Convert.ToInt32(row["GroupID"]);
-                temp.Name = DBUtil.DB2Value(row["NAME"], string.Empty).ToString();
-                temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row["ParentGroupID"], 0));
-                temp.Sort = Convert.ToInt32(DBUtil.DB2Value(row["Sort"], 0));
-                temp.Description = row["Description"].ToString();
-                temp.Type = DBUtil.DB2Value(row["TYPE"], string.Empty).ToString();
-                temp.CreateID = Convert.ToInt32(DBUtil.DB2Value(row["CreateID"], 0));
-                group.Add(temp);
+                GROUPINFO groupInfo = new GROUPINFO();
+                groupInfo.GroupID = Convert.ToInt32(row["GroupID"]);
+                groupInfo.Name = DBUtil.DB2Value(row["NAME"], string.Empty).ToString();
+                groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(row["ParentGroupID"], 0));
+                groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(row["Sort"], 0));
+                groupInfo.Description = row["Description"].ToString();
+                groupInfo.Type = DBUtil.DB2Value(row["TYPE"], string.Empty).ToString();
+                groupInfo.CreateID = Convert.ToInt32(DBUtil.DB2Value(row["CreateID"], 0));
+                group.Add(groupInfo);
             }
             return group;
         }
@@ -408,18 +408,18 @@ namespace Nature.DAL
             {
                 if (dr.Read())
                 {
-                    GROUPINFO temp = new GROUPINFO();
-                    temp.GroupID = Convert.ToInt32(dr["GroupID"]);
-                    temp.Name = DBUtil.DB2Value(dr["NAME"], string.Empty).ToString();
-                    temp.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(dr["ParentGroupID"], 0));
-                    temp.Sort = Convert.ToInt32(DBUtil.DB2Value(dr["Sort"], 0));
-                    temp.Description = dr["Description"].ToString();
-                    temp.Type = DBUtil.DB2Value(dr["TYPE"], string.Empty).ToString();
-                    temp.CreateID = Convert.ToInt32(DBUtil.DB2Value(dr["CreateID"], 0));
-                    temp.GroupCode = DBUtil.DB2Value(dr["GroupCode"], string.Empty).ToString();
+                    GROUPINFO groupInfo = new GROUPINFO();
+                    groupInfo.GroupID = Convert.ToInt32(dr["GroupID"]);
+                    groupInfo.Name = DBUtil.DB2Value(dr["NAME"], string.Empty).ToString();
+                    groupInfo.ParentGroupID = Convert.ToInt32(DBUtil.DB2Value(dr["ParentGroupID"], 0));
+                    groupInfo.Sort = Convert.ToInt32(DBUtil.DB2Value(dr["Sort"], 0));
+                    groupInfo.Description = dr["Description"].ToString();
+                    groupInfo.Type = DBUtil.DB2Value(dr["TYPE"], string.Empty).ToString();
+                    groupInfo.CreateID = Convert.ToInt32(DBUtil.DB2Value(dr["CreateID"], 0));
+                    groupInfo.GroupCode = DBUtil.DB2Value(dr["GroupCode"], string.Empty).ToString();
                     dr.Close();
                     dr.Dispose();
-                    return temp;
+                    return groupInfo;
                 }
                 dr.Close();
                 dr.Dispose();

@@ -25,10 +25,10 @@ namespace Nature.DAL
             accessor.Fill(dt, strSQL);
             foreach (DataRow row in dt.Rows)
             {
-                GROUPROLE temp = new GROUPROLE();
-                temp.GroupID = Convert.ToInt32(row[0]);
-                temp.RoleID = Convert.ToInt32(row[1]);
-                GROUPROLEList.Add(temp);
+                GROUPROLE groupRole = new GROUPROLE();
+                groupRole.GroupID = Convert.ToInt32(row[0]);
+                groupRole.RoleID = Convert.ToInt32(row[1]);
+                GROUPROLEList.Add(groupRole);
             }
             return GROUPROLEList;
         }
@@ -49,12 +49,12 @@ namespace Nature.DAL
             {
                 if (dr.Read())
                 {
-                    GROUPROLE temp = new GROUPROLE();
-                    temp.GroupID = Convert.ToInt32(dr[0]);
-                    temp.RoleID = Convert.ToInt32(dr[1]);
+                    GROUPROLE groupRole = new GROUPROLE();
+                    groupRole.GroupID = Convert.ToInt32(dr[0]);
+                    groupRole.RoleID = Convert.ToInt32(dr[1]);
                     dr.Close();
                     dr.Dispose();
-                    return temp;
+                    return groupRole;
                 }
                 dr.Close();
                 dr.Dispose();

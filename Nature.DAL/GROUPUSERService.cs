@@ -25,10 +25,10 @@ namespace Nature.DAL
             accessor.Fill(dt, strSQL);
             foreach (DataRow row in dt.Rows)
             {
-                GROUPUSER temp = new GROUPUSER();
-                temp.GroupID = Convert.ToInt32(row[0]);
-                temp.UserID = Convert.ToInt32(row[1]);
-                GROUPUSERList.Add(temp);
+                GROUPUSER groupUser = new GROUPUSER();
+                groupUser.GroupID = Convert.ToInt32(row[0]);
+                groupUser.UserID = Convert.ToInt32(row[1]);
+                GROUPUSERList.Add(groupUser);
             }
             return GROUPUSERList;
         }
@@ -75,11 +75,11 @@ namespace Nature.DAL
             accessor.Fill(dt,strSQL, accessor.MakeParameters("userID", userID));
             foreach (DataRow row in dt.Rows)
             {
-                GROUPINFO temp = new GROUPINFO();
+                GROUPINFO groupInfo = new GROUPINFO();
                 // Each group is loaded with one more query. A group id with no GroupInfo row adds
                 // null to the list.
-                temp = GROUPINFOService.GetGroupByID(Convert.ToInt32(row[0]));
-                groupList.Add(temp);
+                groupInfo = GROUPINFOService.GetGroupByID(Convert.ToInt32(row[0]));
+                groupList.Add(groupInfo);
             }
             return groupList;
         }
