@@ -77,25 +77,25 @@ namespace Nature.DAL
             DbParameter[] parms = new DbParameter[] { helper.MakeInParam("userID", userID), helper.MakeInParam("messageID", messgaeID) };
             DataTable table = new DataTable();
             helper.Fill(table, sql, parms);
-            DataTable dd = new DataTable();
-            dd.Columns.Add("fromname");
-            dd.Columns.Add("toname");
-            dd.Columns.Add("title");
-            dd.Columns.Add("message");
-            dd.Columns.Add("sendtime");
-            dd.Columns.Add("messageID");
+            DataTable details = new DataTable();
+            details.Columns.Add("fromname");
+            details.Columns.Add("toname");
+            details.Columns.Add("title");
+            details.Columns.Add("message");
+            details.Columns.Add("sendtime");
+            details.Columns.Add("messageID");
             foreach (DataRow dr in table.Rows)
             {
-                DataRow de = dd.NewRow();
-                de["fromname"] = dr["fromname"];
-                de["toname"] = dr["toname"];
-                de["title"] = dr["Title"];
-                de["message"] = dr["Message"];
-                de["sendtime"] = dr["SendTime"];
-                de["messageID"] = dr["MessageID"];
-                dd.Rows.Add(de);
+                DataRow detailRow = details.NewRow();
+                detailRow["fromname"] = dr["fromname"];
+                detailRow["toname"] = dr["toname"];
+                detailRow["title"] = dr["Title"];
+                detailRow["message"] = dr["Message"];
+                detailRow["sendtime"] = dr["SendTime"];
+                detailRow["messageID"] = dr["MessageID"];
+                details.Rows.Add(detailRow);
             }
-            return dd;
+            return details;
         }
 
         public static void SetRead(string messageid)
@@ -109,11 +109,11 @@ namespace Nature.DAL
         public static void SetSomeRead(string messageid)
         {
             string[] idStr = messageid.Substring(0, messageid.LastIndexOf(',')).Split(',');
-            foreach (string s in idStr)
+            foreach (string id in idStr)
             {
                 string sql = "update Message set Recieved=1 where MessageID=@messageid";
                 IDBHelper helper = DBUtil.GetInstance();
-                DbParameter[] parms = new DbParameter[] { helper.MakeInParam("messageid", s) };
+                DbParameter[] parms = new DbParameter[] { helper.MakeInParam("messageid", id) };
                 helper.ExecuteNonQuery(sql, parms);
             }
         }
@@ -133,25 +133,25 @@ namespace Nature.DAL
             DbParameter[] parms = new DbParameter[] { helper.MakeInParam("userID", userID), helper.MakeInParam("messageID", messageID) };
             DataTable table = new DataTable();
             helper.Fill(table, sql, parms);
-            DataTable dd = new DataTable();
-            dd.Columns.Add("fromname");
-            dd.Columns.Add("toname");
-            dd.Columns.Add("title");
-            dd.Columns.Add("message");
-            dd.Columns.Add("sendtime");
-            dd.Columns.Add("messageID");
+            DataTable details = new DataTable();
+            details.Columns.Add("fromname");
+            details.Columns.Add("toname");
+            details.Columns.Add("title");
+            details.Columns.Add("message");
+            details.Columns.Add("sendtime");
+            details.Columns.Add("messageID");
             foreach (DataRow dr in table.Rows)
             {
-                DataRow de = dd.NewRow();
-                de["fromname"] = dr["fromname"];
-                de["toname"] = dr["toname"];
-                de["title"] = dr["Title"];
-                de["message"] = dr["Message"];
-                de["sendtime"] = dr["SendTime"];
-                de["messageID"] = dr["MessageID"];
-                dd.Rows.Add(de);
+                DataRow detailRow = details.NewRow();
+                detailRow["fromname"] = dr["fromname"];
+                detailRow["toname"] = dr["toname"];
+                detailRow["title"] = dr["Title"];
+                detailRow["message"] = dr["Message"];
+                detailRow["sendtime"] = dr["SendTime"];
+                detailRow["messageID"] = dr["MessageID"];
+                details.Rows.Add(detailRow);
             }
-            return dd;
+            return details;
         }
 
         public static DataTable BackDetail(string userID, string messageID)
@@ -161,25 +161,25 @@ namespace Nature.DAL
             DbParameter[] parms = new DbParameter[] { helper.MakeInParam("userID", userID), helper.MakeInParam("messageID", messageID) };
             DataTable table = new DataTable();
             helper.Fill(table, sql, parms);
-            DataTable dd = new DataTable();
-            dd.Columns.Add("fromname");
-            dd.Columns.Add("toname");
-            dd.Columns.Add("title");
-            dd.Columns.Add("message");
-            dd.Columns.Add("sendtime");
-            dd.Columns.Add("messageID");
+            DataTable details = new DataTable();
+            details.Columns.Add("fromname");
+            details.Columns.Add("toname");
+            details.Columns.Add("title");
+            details.Columns.Add("message");
+            details.Columns.Add("sendtime");
+            details.Columns.Add("messageID");
             foreach (DataRow dr in table.Rows)
             {
-                DataRow de = dd.NewRow();
-                de["fromname"] = dr["fromname"];
-                de["toname"] = dr["toname"];
-                de["title"] = dr["Title"];
-                de["message"] = dr["Message"];
-                de["sendtime"] = dr["SendTime"];
-                de["messageID"] = dr["MessageID"];
-                dd.Rows.Add(de);
+                DataRow detailRow = details.NewRow();
+                detailRow["fromname"] = dr["fromname"];
+                detailRow["toname"] = dr["toname"];
+                detailRow["title"] = dr["Title"];
+                detailRow["message"] = dr["Message"];
+                detailRow["sendtime"] = dr["SendTime"];
+                detailRow["messageID"] = dr["MessageID"];
+                details.Rows.Add(detailRow);
             }
-            return dd;
+            return details;
         }
 
         public static void AddMessage(string from, string to, int type, string Title, string message, int Recieved = 0)
