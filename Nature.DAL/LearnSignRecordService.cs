@@ -297,11 +297,11 @@ namespace Nature.DAL
                 {
                     IDBHelper dbHelper = DBUtil.GetInstance();
                     dbHelper.ExecuteNonQuery(strSqlSR, dbHelper.MakeInParam("ProjectID", projectID));
-                    int ret = dbHelper.ExecuteNonQuery(strSqlSP, dbHelper.MakeInParam("ProjectID", projectID));
+                    int affectedRows = dbHelper.ExecuteNonQuery(strSqlSP, dbHelper.MakeInParam("ProjectID", projectID));
                     // Complete is called even when no project row matched, so the record deletion
                     // is still committed and the method returns false.
                     ts.Complete();
-                    if (ret > 0)
+                    if (affectedRows > 0)
                         return true;
                     return false;
                 }
