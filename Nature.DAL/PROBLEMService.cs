@@ -171,10 +171,10 @@ namespace Nature.DAL
             }
         }
 
-        public static List<PROBLEM> GetAllProblems(bool flag)
+        public static List<PROBLEM> GetAllProblems(bool loadDetails)
         {
-            // flag: 是否读取题目内容
-            return GetProblems("order by p.PROBLEMID", flag);
+            // loadDetails: 是否读取题目内容
+            return GetProblems("order by p.PROBLEMID", loadDetails);
         }
 
         public static PROBLEM GetProblem(int id)
@@ -392,8 +392,8 @@ namespace Nature.DAL
                 foreach (object item in features.Items)
                 {
                     JsonObject feature = (JsonObject)item;
-                    string n = paras.Count.ToString();
-                    paras.Add(helper.MakeInParam("search_feature" + n, Convert.ToInt32(feature.getAttribute("featureid"))));
+                    string paramSuffix = paras.Count.ToString();
+                    paras.Add(helper.MakeInParam("search_feature" + paramSuffix, Convert.ToInt32(feature.getAttribute("featureid"))));
                     string condition;
                     if (feature.ContainsKey("values"))
                     {
@@ -412,17 +412,17 @@ namespace Nature.DAL
                         }
                         else
                         {
-                            string list = string.Join(",", values.ToArray());
-                            condition = "(pf.VALUE in (" + list + ") or exists (select * from FEATUREPARTITION fp where fp.FEATUREID=pf.FEATUREID and fp.FEATUREPARTITIONID in (" + list + ") and pf.VALUE>=fp.MINIMUM and pf.VALUE<=fp.MAXIMUM))";
+                            string valueList = string.Join(",", values.ToArray());
+                            condition = "(pf.VALUE in (" + valueList + ") or exists (select * from FEATUREPARTITION fp where fp.FEATUREID=pf.FEATUREID and fp.FEATUREPARTITIONID in (" + valueList + ") and pf.VALUE>=fp.MINIMUM and pf.VALUE<=fp.MAXIMUM))";
                         }
                     }
                     else
                     {
-                        condition = "pf.VALUE>=@search_min" + n + " and pf.VALUE<=@search_max" + n;
-                        paras.Add(helper.MakeInParam("search_min" + n, Convert.ToDouble(feature.getAttribute("min"), CultureInfo.InvariantCulture)));
-                        paras.Add(helper.MakeInParam("search_max" + n, Convert.ToDouble(feature.getAttribute("max"), CultureInfo.InvariantCulture)));
+                        condition = "pf.VALUE>=@search_min" + paramSuffix + " and pf.VALUE<=@search_max" + paramSuffix;
+                        paras.Add(helper.MakeInParam("search_min" + paramSuffix, Convert.ToDouble(feature.getAttribute("min"), CultureInfo.InvariantCulture)));
+                        paras.Add(helper.MakeInParam("search_max" + paramSuffix, Convert.ToDouble(feature.getAttribute("max"), CultureInfo.InvariantCulture)));
                     }
-                    sqlWhere.Append(" and p.PROBLEMID in (select pf.PROBLEMID from PROBLEMSFEATURES pf where pf.FEATUREID=@search_feature" + n + " and " + condition + ")");
+                    sqlWhere.Append(" and p.PROBLEMID in (select pf.PROBLEMID from PROBLEMSFEATURES pf where pf.FEATUREID=@search_feature" + paramSuffix + " and " + condition + ")");
                 }
             }
             return sqlWhere.ToString();
@@ -532,14 +532,14 @@ namespace Nature.DAL
         }
 
         /// <summary>
-        /// str:题目内容包含的文字;subid:学科;author:创建人的用户名或姓名;startTime、lastTime:修改时间范围;
+        /// contentText:题目内容包含的文字;subid:学科;author:创建人的用户名或姓名;startTime、lastTime:修改时间范围;
         /// reviseState:-1 不限,0 未修订过,其他 修订过;problemkeywords:关键字
         /// </summary>
-        public static List<int> GetSearchedProblemIDs(string str, string contentIDs, string courseid, int subid, string author, DateTime? startTime, DateTime? lastTime, int reviseState, string problemkeywords)
+        public static List<int> GetSearchedProblemIDs(string contentText, string contentIDs, string courseid, int subid, string author, DateTime? startTime, DateTime? lastTime, int reviseState, string problemkeywords)
         {
             IDBHelper helper = DBUtil.GetInstance();
             List<DbParameter> paras = new List<DbParameter>();
-            bool searchText = !string.IsNullOrEmpty(str);
+            bool searchText = !string.IsNullOrEmpty(contentText);
             string sql = "select p.PROBLEMID" + (searchText ? ",p.DETAILS,p.DATA" : "") + " from PROBLEM p" + GetSearchWhere(contentIDs, "", "", null);
             int courseID;
             if (int.TryParse(courseid, out courseID) && courseID > 0)
@@ -586,7 +586,7 @@ namespace Nature.DAL
             foreach (DataRow dr in dt.Rows)
             {
                 // 题目内容多为压缩存储,文字在解出后比较
-                if (!searchText || GetDetails(dr).Contains(str))
+                if (!searchText || GetDetails(dr).Contains(contentText))
                 {
                     list.Add(Convert.ToInt32(dr["PROBLEMID"]));
                 }
@@ -594,23 +594,23 @@ namespace Nature.DAL
             return list;
         }
 
-        public static List<int> GetSearchedProblemIDs(string str, string contentIDs, string courseid, int subid, string author, DateTime? startTime, DateTime? lastTime, int reviseState, string problemkeywords, string PluginName)
+        public static List<int> GetSearchedProblemIDs(string contentText, string contentIDs, string courseid, int subid, string author, DateTime? startTime, DateTime? lastTime, int reviseState, string problemkeywords, string PluginName)
         {
-            return GetSearchedProblemIDs(str, contentIDs, courseid, subid, author, startTime, lastTime, reviseState, problemkeywords);
+            return GetSearchedProblemIDs(contentText, contentIDs, courseid, subid, author, startTime, lastTime, reviseState, problemkeywords);
         }
 
-        public static List<PROBLEM> GetSearchInfo(string str, string contentid, string courseid, int limit, int start, int subid, string author, DateTime? startTime, DateTime? lastTime)
+        public static List<PROBLEM> GetSearchInfo(string contentText, string contentid, string courseid, int limit, int start, int subid, string author, DateTime? startTime, DateTime? lastTime)
         {
-            List<int> ids = GetSearchedProblemIDs(str, contentid, courseid, subid, author, startTime, lastTime, -1, "");
+            List<int> ids = GetSearchedProblemIDs(contentText, contentid, courseid, subid, author, startTime, lastTime, -1, "");
             return GetProblemsByIDs(Page(ids, start, limit), "");
         }
 
         /// <summary>
         /// 符合查找条件的试题数
         /// </summary>
-        public static int GetPageCount(string str, string contentid, string courseid, string problemkeywords)
+        public static int GetPageCount(string contentText, string contentid, string courseid, string problemkeywords)
         {
-            return GetSearchedProblemIDs(str, contentid, courseid, 0, "", null, null, -1, problemkeywords).Count;
+            return GetSearchedProblemIDs(contentText, contentid, courseid, 0, "", null, null, -1, problemkeywords).Count;
         }
 
         #endregion
