@@ -71,18 +71,17 @@ namespace Nature.DAL
                 dbHelper.MakeInParam("papersn",papersn)}));
             foreach (DataRow row in table.Rows)
             {               
-                PaperUsed varPaperUsed = new PaperUsed();           
+                PaperUsed paperUsed = new PaperUsed();           
                 // PaperSN is read back as a byte array and turned into a Guid.
-                Guid paperSN = new Guid((byte[])row["PaperSN"]);
-                varPaperUsed.PaperSN = paperSN;
-                varPaperUsed.Usedid = Convert.ToInt32(row["Usedid"]);
-                varPaperUsed.Timeused = Convert.ToDateTime(row["TimeUsed"]);
-                varPaperUsed.Classname = row["ClassName"].ToString();
-                varPaperUsed.Studyhour = Convert.ToInt32(row["StudyHour"]);
+                paperUsed.PaperSN = new Guid((byte[])row["PaperSN"]);
+                paperUsed.Usedid = Convert.ToInt32(row["Usedid"]);
+                paperUsed.Timeused = Convert.ToDateTime(row["TimeUsed"]);
+                paperUsed.Classname = row["ClassName"].ToString();
+                paperUsed.Studyhour = Convert.ToInt32(row["StudyHour"]);
                 // Convert.ToInt32 throws on DBNull, so a row with a null TestArrangeID makes the
                 // whole read fail, even though AddPaperUsed can store a null there.
-                varPaperUsed.TestArrangeID = Convert.ToInt32(row["TestArrangeID"]);
-                list.Add(varPaperUsed);
+                paperUsed.TestArrangeID = Convert.ToInt32(row["TestArrangeID"]);
+                list.Add(paperUsed);
             }
             return list;
         }
@@ -104,16 +103,15 @@ namespace Nature.DAL
             table_Return.Columns.Add("TimeUsed", typeof(DateTime));
             table_Return.Columns.Add("ClassName");
             table_Return.Columns.Add("StudyHour");
-            foreach (DataRow var in table.Rows)
+            foreach (DataRow usedRow in table.Rows)
             {
                 DataRow row = table_Return.NewRow();
-                Guid guid = new Guid((byte[])var["PaperSN"]);
-                row["paperSN"] = guid.ToString();
-                row["TimeUsed"] = Convert.ToDateTime(var["TimeUsed"]);
-                row["ClassName"] = Convert.ToString(var["ClassName"]);
+                row["paperSN"] = new Guid((byte[])usedRow["PaperSN"]).ToString();
+                row["TimeUsed"] = Convert.ToDateTime(usedRow["TimeUsed"]);
+                row["ClassName"] = Convert.ToString(usedRow["ClassName"]);
                 // StudyHour is converted to int before DB2Value is called, so a DBNull here throws
                 // before any default can apply.
-                row["StudyHour"] = DBUtil.DB2Value(Convert.ToInt32(var["StudyHour"]), 0);
+                row["StudyHour"] = DBUtil.DB2Value(Convert.ToInt32(usedRow["StudyHour"]), 0);
                 table_Return.Rows.Add(row);
             }
             return table_Return;
@@ -172,16 +170,13 @@ namespace Nature.DAL
                 if (reader.Read())
                 {
                     PaperDictionary info = new PaperDictionary();
-                    Guid sn = new Guid((byte[])reader["SN"]);
-                    info.SN = sn;
+                    info.SN = new Guid((byte[])reader["SN"]);
                     info.Name = reader["Name"].ToString();
                     info.Type = Convert.ToInt32(reader["Type"]);
                     info.CourseIDs = reader["CourseIDs"].ToString();
                     info.Totalproblems = Convert.ToInt32(reader["TotalProblems"]);
-                    string problem_zip = string.Empty;
                     // Problems is stored compressed and is unpacked here into a string.
-                    problem_zip = DALUtil.UnCompress((byte[])reader["Problems"]);
-                    info.Problems = problem_zip;
+                    info.Problems = DALUtil.UnCompress((byte[])reader["Problems"]);
                     info.Score = Convert.ToDouble(reader["Score"]);
                     info.PassingScore = Convert.ToDouble(reader["PassingScore"]);
                     info.Class = DBUtil.DB2Value(reader["Class"], "").ToString();
@@ -221,8 +216,7 @@ namespace Nature.DAL
                 if (reader.Read())
                 {
                     PaperUsed info = new PaperUsed();
-                    Guid sn = new Guid((byte[])reader["PaperSN"]);
-                    info.PaperSN = sn;
+                    info.PaperSN = new Guid((byte[])reader["PaperSN"]);
                     info.Timeused = Convert.ToDateTime(reader["TimeUsed"]);
                     info.Classname = reader["ClassName"].ToString();
                     info.Studyhour = Convert.ToInt32(reader["StudyHour"]);
