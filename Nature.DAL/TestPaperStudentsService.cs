@@ -349,22 +349,22 @@ namespace Nature.DAL
             string sqlCount = "select v.* from View_Answersheet v where paperid = @paperID";
             DataTable dt = new DataTable();
             helper.Fill(dt, sqlCount, helper.MakeInParam("paperID", paperID));
-            foreach (var item in retarrs)
+            foreach (var student in retarrs)
             {
                 // Answer sheets are keyed by login name (studentid), not by user id, so the match
                 // is made on UserName.
-                var rows = dt.Select("studentid='" + item.UserName + "'");
-                item.ExamTimes = rows.Length;
+                var rows = dt.Select("studentid='" + student.UserName + "'");
+                student.ExamTimes = rows.Length;
                 // Score is the highest score among the student's sheets, and 0 when there are
                 // none. For example, sheets scored 60 and 75 give Score 75 and ExamTimes 2.
                 double score = 0;
-                foreach (var r in rows)
+                foreach (var sheet in rows)
                 {
-                    double rScore = Convert.ToDouble(r["score"]);
-                    if (rScore> score)
-                        score = rScore;
+                    double sheetScore = Convert.ToDouble(sheet["score"]);
+                    if (sheetScore> score)
+                        score = sheetScore;
                 }
-                item.Score = score;
+                student.Score = score;
             }
             return retarrs;
         }
@@ -420,7 +420,7 @@ namespace Nature.DAL
                         string Paper = string.Empty;
                         if (!DBNull.Value.Equals(reader["PrivatePaper"]))
                         {
-                            Paper = (string)DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
+                            Paper = DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
                         }
                         student.PrivatePaperProblems = Paper;
                     }
@@ -481,7 +481,7 @@ namespace Nature.DAL
                                         ,helper.MakeInParam("RegCheckTime",DBUtil.GetNull(student.RegCheckTime))};
                 // The affected row count is not checked; true is returned whenever no exception is
                 // raised.
-                int flag = Convert.ToInt32(helper.ExecuteNonQuery(sql, parameters));
+                helper.ExecuteNonQuery(sql, parameters);
 
                 return true;
         }
@@ -1067,7 +1067,7 @@ order by userid
                         // are NULL the result is an empty string.
                         if (!DBNull.Value.Equals(reader["PrivatePaper"]))
                         {
-                            Paper = (string)DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
+                            Paper = DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
                         }
                         else
                         {
@@ -1206,8 +1206,7 @@ order by userid
                                        helper.MakeInParam("useclient",DBUtil.GetNull(stu.UseClient)),helper.MakeInParam("totalproblems",DBUtil.GetNull(stu.TotalProblems)),
                                        helper.MakeInParam("servername",DBUtil.GetNull(stu.ServerName)),helper.MakeInParam("timespell",DBUtil.GetNull(stu.TimeSpell))
                                    };
-                int flag = Convert.ToInt32(helper.ExecuteNonQuery(sql, parameter));
-                return flag;
+                return Convert.ToInt32(helper.ExecuteNonQuery(sql, parameter));
            
         }
         /// <summary>
@@ -1343,10 +1342,10 @@ order by userid
                 {
                     if (reader.Read())
                     {
-                        int a = Convert.ToInt32(reader[0]);
+                        int missingSeats = Convert.ToInt32(reader[0]);
                         reader.Close();
                         reader.Dispose();
-                        return a;
+                        return missingSeats;
                     }
                     reader.Close();
                     reader.Dispose();
@@ -1418,10 +1417,10 @@ order by userid
                 {
                     if (reader.Read())
                     {
-                        int a = Convert.ToInt32(reader[0]);
+                        int totalCount = Convert.ToInt32(reader[0]);
                         reader.Close();
                         reader.Dispose();
-                        return a;
+                        return totalCount;
                     }
                     reader.Close();
                     reader.Dispose();
@@ -1719,7 +1718,7 @@ order by userid
                 {
                     if (!DBNull.Value.Equals(reader["PrivatePaper"]))
                     {
-                        Paper = (string)DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
+                        Paper = DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
                     }
                     else
                     {
@@ -1749,7 +1748,7 @@ order by userid
                 {
                     if (!DBNull.Value.Equals(reader["PrivatePaper"]))
                     {
-                        Paper = (string)DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
+                        Paper = DALUtil.UnCompress((byte[])reader["PrivatePaper"]);
                     }
                     else
                     {
