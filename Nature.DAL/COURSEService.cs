@@ -227,9 +227,7 @@ namespace Nature.DAL
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            int rows = Convert.ToInt32(dbHelper.ExecuteScalar(sql, dbHelper.MakeInParam("subID", subID)));
-
-            return rows;
+            return Convert.ToInt32(dbHelper.ExecuteScalar(sql, dbHelper.MakeInParam("subID", subID)));
 
         }
 

@@ -525,8 +525,7 @@ namespace Nature.DAL
                     {
                         student.PrivatePaperProblems = Common.Util.UnCompress((byte[])dr["PrivatePaper"]);
                     }
-                    string problemOrder = DBUtil.DB2Value(dr["ProblemIDs"], string.Empty).ToString();
-                    student.ProblemOrder = problemOrder;
+                    student.ProblemOrder = DBUtil.DB2Value(dr["ProblemIDs"], string.Empty).ToString();
 
                     student.PrivatePaperSN = DBUtil.DB2Value(dr["PrivatePaperSN"], string.Empty).ToString();
                 }
