@@ -111,14 +111,14 @@ namespace Nature.DAL
             {
                 if (dr.Read())
                 {
-                    SYSLLABUS s = new SYSLLABUS();
-                    s.Defaultweight = float.Parse(dr[0].ToString());
-                    s.Requirement = float.Parse(DBUtil.DB2Value(dr[1], 0).ToString());
-                    s.ContentID = int.Parse(dr[2].ToString());
-                    s.SubjectID = int.Parse(dr[3].ToString());
+                    SYSLLABUS syllabus = new SYSLLABUS();
+                    syllabus.Defaultweight = float.Parse(dr[0].ToString());
+                    syllabus.Requirement = float.Parse(DBUtil.DB2Value(dr[1], 0).ToString());
+                    syllabus.ContentID = int.Parse(dr[2].ToString());
+                    syllabus.SubjectID = int.Parse(dr[3].ToString());
                     dr.Close();
                     dr.Dispose();
-                    return s;
+                    return syllabus;
                 }
                 else
                 {
@@ -147,11 +147,11 @@ namespace Nature.DAL
             {
                 if (dr.Read())
                 {
-                    SYSLLABUS s = new SYSLLABUS();
-                    s.Defaultweight = float.Parse(dr[0].ToString());
+                    SYSLLABUS syllabus = new SYSLLABUS();
+                    syllabus.Defaultweight = float.Parse(dr[0].ToString());
                     dr.Close();
                     dr.Dispose();
-                    return s.Defaultweight.ToString();
+                    return syllabus.Defaultweight.ToString();
                 }
                 else
                 {
@@ -178,11 +178,11 @@ namespace Nature.DAL
             {
                 if (dr.Read())
                 {
-                    SYSLLABUS s = new SYSLLABUS();
-                    s.Defaultweight = float.Parse(dr[0].ToString());
+                    SYSLLABUS syllabus = new SYSLLABUS();
+                    syllabus.Defaultweight = float.Parse(dr[0].ToString());
                     dr.Close();
                     dr.Dispose();
-                    return s.Defaultweight.ToString();
+                    return syllabus.Defaultweight.ToString();
                 }
                 else
                 {
@@ -206,11 +206,11 @@ namespace Nature.DAL
             DbParameter[] dbps = { 
                                     db.MakeInParam("CONTENTID",sys.ContentID),
                                     db.MakeInParam("SUBJECTID",sys.SubjectID),
-                                    db.MakeInParam("DEFAULTWEIGHT",DBUtil.GetNull((object)sys.Defaultweight)),
-                                    db.MakeInParam("REQUIREMENT",DBUtil.GetNull((object)sys.Requirement))
+                                    db.MakeInParam("DEFAULTWEIGHT",DBUtil.GetNull(sys.Defaultweight)),
+                                    db.MakeInParam("REQUIREMENT",DBUtil.GetNull(sys.Requirement))
                                  };
-            int i = db.ExecuteNonQuery(sql, dbps);
-            if (i > 0)
+            int affectedRows = db.ExecuteNonQuery(sql, dbps);
+            if (affectedRows > 0)
             {
                 return true;
             }
@@ -232,8 +232,8 @@ namespace Nature.DAL
             // when nothing matched.
             string sql="delete from SYLLABUS where CONTENTID=@CONTENTID";
             IDBHelper db = DBUtil.GetInstance();
-            int i = db.ExecuteNonQuery(sql, db.MakeParameters("CONTENTID", contentid));
-            if (i > 0) return true;
+            int affectedRows = db.ExecuteNonQuery(sql, db.MakeParameters("CONTENTID", contentid));
+            if (affectedRows > 0) return true;
             else return false;
         }
 
@@ -246,8 +246,8 @@ namespace Nature.DAL
         {
             string sql = "delete from SYLLABUS where SUBJECTID=@SUBJECTID";
             IDBHelper db = DBUtil.GetInstance();
-            int i = db.ExecuteNonQuery(sql, db.MakeParameters("SUBJECTID", subjectid));
-            if (i > 0) return true;
+            int affectedRows = db.ExecuteNonQuery(sql, db.MakeParameters("SUBJECTID", subjectid));
+            if (affectedRows > 0) return true;
             else return false;
         }
 
@@ -263,8 +263,8 @@ namespace Nature.DAL
             // through CheckIntArray. Only rows for the given subject are removed.
             string sql = "delete from SYLLABUS where CONTENTID in (" + DALUtil.CheckIntArray(contentids) + ") and (SUBJECTID=@SUBJECTID)";
             IDBHelper db = DBUtil.GetInstance();
-            int i = db.ExecuteNonQuery(sql, db.MakeInParam("SUBJECTID", subjectid));
-            if (i > 0) return true;
+            int affectedRows = db.ExecuteNonQuery(sql, db.MakeInParam("SUBJECTID", subjectid));
+            if (affectedRows > 0) return true;
             else return false;
         }
 
@@ -281,9 +281,9 @@ namespace Nature.DAL
             sql = "update SYLLABUS set SUBJECTID=@NSUBJECTID,LASTUPDATED=getdate() where (CONTENTID=@CONTENTID and SUBJECTID=@SUBJECTID)";
             IDBHelper db = DBUtil.GetInstance();
             DbParameter[] dbps = { db.MakeInParam("CONTENTID", conid), db.MakeInParam("NSUBJECTID", newsubid), db.MakeInParam("SUBJECTID", oldsubid) };
-            int i = db.ExecuteNonQuery(sql, dbps);
+            int affectedRows = db.ExecuteNonQuery(sql, dbps);
 
-            if (i > 0)
+            if (affectedRows > 0)
             {
                 return true;
             }
@@ -303,16 +303,16 @@ namespace Nature.DAL
         /// <returns></returns>
         public static bool UpdateSyllabus(int conid, int subid, string times)
         {
-            double s = 0;
-            // If times does not parse, s stays 0, so the weight is written as 0 and no error is
+            double weight = 0;
+            // If times does not parse, weight stays 0, so the weight is written as 0 and no error is
             // raised. For example, "1.5" stores 1.5, and "abc" stores 0.
-            double.TryParse(times, out s);
+            double.TryParse(times, out weight);
             string sql = "update SYLLABUS set DEFAULTWEIGHT=@DEFAULTWEIGHT,LASTUPDATED=getdate() where (CONTENTID=@CONTENTID and SUBJECTID=@SUBJECTID)";
             IDBHelper db = DBUtil.GetInstance();
-            DbParameter[] dbps = { db.MakeInParam("DEFAULTWEIGHT", s), db.MakeInParam("CONTENTID", conid), db.MakeInParam("SUBJECTID", subid) };
-            int i = db.ExecuteNonQuery(sql, dbps);
+            DbParameter[] dbps = { db.MakeInParam("DEFAULTWEIGHT", weight), db.MakeInParam("CONTENTID", conid), db.MakeInParam("SUBJECTID", subid) };
+            int affectedRows = db.ExecuteNonQuery(sql, dbps);
 
-            if (i > 0)
+            if (affectedRows > 0)
             {
                 return true;
             }
