@@ -117,23 +117,23 @@ namespace Nature.DAL
 			
 			IDBHelper helper = DBUtil.GetInstance();
 			
-			using(IDataReader sr = helper.ExecuteReader(sql,helper.MakeInParam("ItemID",itemID)))
+			using(IDataReader reader = helper.ExecuteReader(sql,helper.MakeInParam("ItemID",itemID)))
 			{
 				// Returns null when no row has this RightID; callers must check before using the
 				// result.
-				if(sr.Read())
+				if(reader.Read())
 				{
 					RightItem rightitem = new RightItem();
-					rightitem.RightID = Convert.ToInt32(sr[0]);
-					rightitem.Name = sr[1].ToString();
-					rightitem.Level = Convert.ToInt32(sr[2]);
-					rightitem.ParentItemID = Convert.ToInt32(DBUtil.DB2Value(sr[3], 0));
-                    rightitem.Type = Convert.ToInt32(sr[4]);
-                    rightitem.Description = DBUtil.DB2Value(sr[5], "").ToString();
-					sr.Close();sr.Dispose();
+					rightitem.RightID = Convert.ToInt32(reader[0]);
+					rightitem.Name = reader[1].ToString();
+					rightitem.Level = Convert.ToInt32(reader[2]);
+					rightitem.ParentItemID = Convert.ToInt32(DBUtil.DB2Value(reader[3], 0));
+                    rightitem.Type = Convert.ToInt32(reader[4]);
+                    rightitem.Description = DBUtil.DB2Value(reader[5], "").ToString();
+					reader.Close();reader.Dispose();
 					return rightitem;
 				}
-				sr.Close();sr.Dispose();
+				reader.Close();reader.Dispose();
 				return null;
 			}			
 		}	
@@ -241,7 +241,7 @@ namespace Nature.DAL
 				helper.MakeInParam("ItemID",permission.RightID),
 				helper.MakeInParam("Name",permission.Name),
 				helper.MakeInParam("Level",permission.Level),
-				helper.MakeInParam("ParentID",DBUtil.Null2DB((object)permission.ParentItemID)),
+				helper.MakeInParam("ParentID",DBUtil.Null2DB(permission.ParentItemID)),
                 helper.MakeInParam("Type",permission.Type), 
                 helper.MakeInParam("Description", DBUtil.Null2DB(permission.Description))
 			};
