@@ -116,14 +116,14 @@ namespace Nature.DAL
             {
                 if (dr.Read())
                 {
-                    SUBJECT s = new SUBJECT();
-                    s.SubjectID = Convert.ToInt32(dr[0]);
-                    s.Name = dr[1].ToString();
-                    s.Description = DBUtil.DB2Value(dr[2], "").ToString();
-                    s.Lastupdated = Convert.ToDateTime(dr[3]);
+                    SUBJECT subject = new SUBJECT();
+                    subject.SubjectID = Convert.ToInt32(dr[0]);
+                    subject.Name = dr[1].ToString();
+                    subject.Description = DBUtil.DB2Value(dr[2], "").ToString();
+                    subject.Lastupdated = Convert.ToDateTime(dr[3]);
                     dr.Close();
                     dr.Dispose();
-                    return s;
+                    return subject;
                 }
                 else
                 {
@@ -154,11 +154,11 @@ namespace Nature.DAL
             db.Fill(dt, sql,db.MakeInParam("userID",userID));
             foreach (DataRow dr in dt.Rows)
             {
-                SUBJECT s = new SUBJECT();
-                s.SubjectID = Convert.ToInt32(dr["SubjectID"]);
-                s.Name = dr["Name"].ToString();
-                s.Description = DBUtil.DB2Value(dr["Description"], "").ToString();
-                subjectList.Add(s);
+                SUBJECT subject = new SUBJECT();
+                subject.SubjectID = Convert.ToInt32(dr["SubjectID"]);
+                subject.Name = dr["Name"].ToString();
+                subject.Description = DBUtil.DB2Value(dr["Description"], "").ToString();
+                subjectList.Add(subject);
             }
 
             //获取
@@ -173,9 +173,9 @@ namespace Nature.DAL
             {
                 int subjectID = Convert.ToInt32(dr["subjectID"]);
                 bool isexist=false;
-                foreach (SUBJECT s in subjectList)
+                foreach (SUBJECT subject in subjectList)
                 {
-                    if (s.SubjectID == subjectID) 
+                    if (subject.SubjectID == subjectID) 
                     {
                         isexist = true;
                         break;
@@ -183,11 +183,11 @@ namespace Nature.DAL
                 }
                 if (!isexist) 
                 {
-                    SUBJECT s = new SUBJECT();
-                    s.SubjectID = Convert.ToInt32(dr["SubjectID"]);
-                    s.Name = dr["Name"].ToString();
-                    s.Description = DBUtil.DB2Value(dr["Description"], "").ToString();
-                    subjectList.Add(s);
+                    SUBJECT subject = new SUBJECT();
+                    subject.SubjectID = Convert.ToInt32(dr["SubjectID"]);
+                    subject.Name = dr["Name"].ToString();
+                    subject.Description = DBUtil.DB2Value(dr["Description"], "").ToString();
+                    subjectList.Add(subject);
                 }
             }
             return subjectList;
