@@ -60,15 +60,15 @@ namespace Nature.DAL {
             {
                 if (drPower.Read())
                 {
-                    ROLEADMIN r = new ROLEADMIN();
+                    ROLEADMIN role = new ROLEADMIN();
                     // Columns are read by position, in the order of the select list above.
-                    r.RoleID = Convert.ToInt32(drPower[0]);
-                    r.RoleName = drPower[1].ToString();
-                    r.Permission= Convert.ToInt32(drPower[2]);
-                    r.Description = DBUtil.DB2Value(drPower[3], "").ToString();
+                    role.RoleID = Convert.ToInt32(drPower[0]);
+                    role.RoleName = drPower[1].ToString();
+                    role.Permission= Convert.ToInt32(drPower[2]);
+                    role.Description = DBUtil.DB2Value(drPower[3], "").ToString();
                     drPower.Close();
                     drPower.Dispose();
-                    return r;
+                    return role;
                 }
                 else
                 {
