@@ -47,7 +47,7 @@ namespace Nature.DAL
             // such as "1,3,7".
             string strSql = "select distinct RightID from RolesRights where RoleID in (" + DALUtil.CheckIntArray(roleIDs) + ")";
 
-            List<int> tmpList = new List<int>();
+            List<int> rightIDs = new List<int>();
 
             IDBHelper db = DBUtil.GetInstance();
 
@@ -57,10 +57,10 @@ namespace Nature.DAL
 
             foreach (DataRow dr in dt.Rows)
             {
-                tmpList.Add(Convert.ToInt32(dr[0]));
+                rightIDs.Add(Convert.ToInt32(dr[0]));
             }
 
-            return tmpList;
+            return rightIDs;
         }
 
         public static RolesRights GetRolePermission(int roleID,int permissionID)
