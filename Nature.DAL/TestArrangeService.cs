@@ -224,12 +224,12 @@ namespace Nature.DAL
         {
             IDBHelper dbHelper = DBUtil.GetInstance();
             string sqlSelectPaper = "select count(*) from paper where paperid=@paperid and deleteflag=0";
-            int n = Convert.ToInt32(dbHelper.ExecuteScalar(sqlSelectPaper, new DbParameter[] {             
+            int paperCount = Convert.ToInt32(dbHelper.ExecuteScalar(sqlSelectPaper, new DbParameter[] {             
              dbHelper.MakeInParam("paperid",arrange.PaperID)           
             }));
             // Nothing is written unless the paper exists and its DeleteFlag is 0. The method
             // returns false in that case without touching TESTARRANGE.
-            if (n == 0)
+            if (paperCount == 0)
                 return false;
             StringBuilder sbSql = new StringBuilder();
             //如果ID存在，则更新，否则添加
@@ -1072,10 +1072,10 @@ from TestArrange ta
             // The paper ID is read from the session. An unknown session gives 0, and the insert
             // still runs with that paper ID.
             int paperID = GetPaperIDByTestArrangeID(testArrangeID);//试卷ID
-            string sqlP = "select IsRegCheck from TestSetting where paperid=@paperID";
+            string regCheckSql = "select IsRegCheck from TestSetting where paperid=@paperID";
             // Registration starts at -1 when the paper's TestSetting.IsRegCheck is true. Otherwise
             // it starts at 0. A missing TestSetting row or a NULL value gives 0.
-            regStatus = Convert.ToBoolean(DBUtil.DB2Value(dbHelper.ExecuteScalar(sqlP, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) }), 0)) ? -1 : 0;
+            regStatus = Convert.ToBoolean(DBUtil.DB2Value(dbHelper.ExecuteScalar(regCheckSql, new DbParameter[] { dbHelper.MakeInParam("paperID", paperID) }), 0)) ? -1 : 0;
 
             DbParameter[] paras = new DbParameter[]{
                 dbHelper.MakeInParam("testArrangeID",testArrangeID),
@@ -1105,7 +1105,7 @@ from TestArrange ta
         {
             IDBHelper dbHelper = DBUtil.GetInstance();
             string sql = " select top " + limit + " u.userid,u.[Name],ts.RegTime,ts.RegStatus,ts.PaperID  from TestStudent ts inner join UserInfo u on u.UserID=ts.StudentUserID where ts.TestArrangeID=@testArrangeID  ";
-            string sql2 = "select top " + start + " studentUserID from TestStudent where TestArrangeID=@testArrangeID ";
+            string skipSql = "select top " + start + " studentUserID from TestStudent where TestArrangeID=@testArrangeID ";
             string sqlcount = " select count(*) as number from TestStudent where testarrangeid=@testArrangeID";
             List<DbParameter> paras = new List<DbParameter>();
             paras.Add(dbHelper.MakeInParam("testArrangeID", testArrangeID));
@@ -1113,14 +1113,14 @@ from TestArrange ta
             if (status == 0)
             {
                 sql += " and RegStatus<=@status";
-                sql2 += " and RegStatus<=@status";
+                skipSql += " and RegStatus<=@status";
                 sqlcount += " and RegStatus<=@status";
                 paras.Add(dbHelper.MakeInParam("status", status));
             }
             else if (status < 3)
             {
                 sql += " and RegStatus=@status";
-                sql2 += " and RegStatus=@status";
+                skipSql += " and RegStatus=@status";
                 sqlcount += " and RegStatus=@status";
                 paras.Add(dbHelper.MakeInParam("status", status));
             }
@@ -1131,14 +1131,14 @@ from TestArrange ta
                 //不是传入0，1，2，3，标明传入的参数有问题，设置为 1 已通过
                 status = 1;
                 sql += " and RegStatus<@status";
-                sql2 += " and RegStatus<@status";
+                skipSql += " and RegStatus<@status";
                 sqlcount += " and RegStatus<@status";
                 paras.Add(dbHelper.MakeInParam("status", status));
             }
 
-            // Paging skips the first `start` studentUserIDs from sql2. Neither query has an ORDER
+            // Paging skips the first `start` studentUserIDs from skipSql. Neither query has an ORDER
             // BY, so page boundaries depend on the order the server returns rows in.
-            sql += " and u.userID not in (" + sql2 + ")";
+            sql += " and u.userID not in (" + skipSql + ")";
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, sql, paras.ToArray());
 
