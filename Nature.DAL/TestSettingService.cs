@@ -19,9 +19,9 @@ namespace Nature.DAL
         {
             // Returns only the raw settings string, or null when the paper has no TestSetting row.
             String sql = "select * from testsetting where paperid=@paperid";
-            IDBHelper d = DBUtil.GetInstance();
-            using (IDataReader dr = d.ExecuteReader(sql,
-                d.MakeInParam("paperid", paperid)))
+            IDBHelper helper = DBUtil.GetInstance();
+            using (IDataReader dr = helper.ExecuteReader(sql,
+                helper.MakeInParam("paperid", paperid)))
             {
                 if (dr.Read())
                 {
@@ -47,15 +47,15 @@ namespace Nature.DAL
         public static bool UpdateTestSettingInfo(int paperid, string settings)
         {
             string sql = "update testsetting set settings=@settings where paperid=@paperid";
-            IDBHelper d = DBUtil.GetInstance();
+            IDBHelper helper = DBUtil.GetInstance();
             DbParameter[] dbp = new DbParameter[]
             {
-                d.MakeInParam("paperid",paperid),
-                d.MakeInParam("settings",settings)
+                helper.MakeInParam("paperid",paperid),
+                helper.MakeInParam("settings",settings)
             };
             // Reports true only if at least one row was updated, so false also covers a paper with
             // no TestSetting row; nothing is inserted.
-            int result = d.ExecuteNonQuery(sql, dbp);
+            int result = helper.ExecuteNonQuery(sql, dbp);
             if (result > 0)
                 return true;
             else
@@ -72,10 +72,10 @@ namespace Nature.DAL
             // The inner join with paper means a TestSetting row whose paper is gone is treated as
             // not found and the method returns null.
             sql += " inner join paper p on p.paperid=ts.paperid where ts.paperid=@paperid ";
-            IDBHelper d = DBUtil.GetInstance();
+            IDBHelper helper = DBUtil.GetInstance();
             TestSetting testset = new TestSetting();
-            using (IDataReader dr = d.ExecuteReader(sql,
-                d.MakeInParam("paperid", paperid)))
+            using (IDataReader dr = helper.ExecuteReader(sql,
+                helper.MakeInParam("paperid", paperid)))
             {
                 if (dr.Read())
                 {
@@ -123,10 +123,10 @@ namespace Nature.DAL
             // The inner join with testarrange means no setting is returned for a paper without an
             // arrangement. If a paper has several arrangements, only the first row read is used.
             sql += " inner join paper p on p.paperid=ts.paperid inner join testarrange ta on ta.paperid=p.paperid where ts.paperid=@paperid";
-            IDBHelper d = DBUtil.GetInstance();
+            IDBHelper helper = DBUtil.GetInstance();
             TestSetting testset = new TestSetting();
-            using (IDataReader dr = d.ExecuteReader(sql,
-                d.MakeInParam("paperid", paperid)))
+            using (IDataReader dr = helper.ExecuteReader(sql,
+                helper.MakeInParam("paperid", paperid)))
             {
                 if (dr.Read())
                 {
@@ -171,21 +171,21 @@ namespace Nature.DAL
         public static int AddTestSetting(TestSetting ts)
         {
             string sql = "insert into testsetting(paperID,Status,IsInRandomGroup,settings,testMode,PaperIDs) values(@paperID,@Status,@IsInRandomGroup,@settings,@testMode,@PaperIDs)";
-            IDBHelper d = DBUtil.GetInstance();
+            IDBHelper helper = DBUtil.GetInstance();
             DbParameter[] dbp = new DbParameter[]
             {
-                d.MakeInParam("paperID",ts.PaperID),
-                d.MakeInParam("Status",ts.Status),
-                d.MakeInParam("IsInRandomGroup",ts.IsInRandomGroup),
-                d.MakeInParam("settings",DBUtil.GetNull(ts.settings)),
-                d.MakeInParam("testMode",ts.TestMode),
-                d.MakeInParam("PaperIDs",DBUtil.GetNull(ts.PaperIDs))
+                helper.MakeInParam("paperID",ts.PaperID),
+                helper.MakeInParam("Status",ts.Status),
+                helper.MakeInParam("IsInRandomGroup",ts.IsInRandomGroup),
+                helper.MakeInParam("settings",DBUtil.GetNull(ts.settings)),
+                helper.MakeInParam("testMode",ts.TestMode),
+                helper.MakeInParam("PaperIDs",DBUtil.GetNull(ts.PaperIDs))
             };
             // The identity of the new row is read back in the same batch and returned. When the
             // statement yields no identity, ExecuteScalar's result is passed straight to
             // Convert.ToInt32.
             sql += " SELECT @@IDENTITY";
-            return Convert.ToInt32( d.ExecuteScalar(sql, dbp));
+            return Convert.ToInt32( helper.ExecuteScalar(sql, dbp));
         }
 
 
@@ -423,9 +423,9 @@ namespace Nature.DAL
         public static bool ReLoadRegSetting(int paperID, TestSetting ts)
         {
             string sql = "select paperid,OPENReg,IsRegCheck,RegStartTime,RegEndTime,RegFee from testsetting  where paperID=@paperID";
-            IDBHelper d = DBUtil.GetInstance();
-            using (IDataReader dr = d.ExecuteReader(sql,
-                d.MakeInParam("paperID", paperID)))
+            IDBHelper helper = DBUtil.GetInstance();
+            using (IDataReader dr = helper.ExecuteReader(sql,
+                helper.MakeInParam("paperID", paperID)))
             {
                 if (dr.Read())
                 {
@@ -636,9 +636,9 @@ namespace Nature.DAL
             // Reads flags from the paper table, not TestSetting. Returns null when the paper does
             // not exist.
             String sql = "select fixedTime,autochange from paper where paperid=@PaperID";
-            IDBHelper d = DBUtil.GetInstance();
-            using (IDataReader dr = d.ExecuteReader(sql,
-                 d.MakeInParam("PaperID", PaperID)))
+            IDBHelper helper = DBUtil.GetInstance();
+            using (IDataReader dr = helper.ExecuteReader(sql,
+                 helper.MakeInParam("PaperID", PaperID)))
             {
                 if (dr.Read())
                 {
@@ -669,9 +669,9 @@ namespace Nature.DAL
         {
             // Returns null when the paper does not exist.
             String sql = "select problems from paper where paperid=@paperid";
-            IDBHelper d = DBUtil.GetInstance();
-            using (IDataReader dr = d.ExecuteReader(sql,
-                d.MakeInParam("paperid", PaperId)))
+            IDBHelper helper = DBUtil.GetInstance();
+            using (IDataReader dr = helper.ExecuteReader(sql,
+                helper.MakeInParam("paperid", PaperId)))
             {
                 if (dr.Read())
                 {
