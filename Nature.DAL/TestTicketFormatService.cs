@@ -282,8 +282,8 @@ where ta.PaperID =@paperID ";
         public static DataTable GetLabelValuesByGroupIDs(int paperID, string groupIDs, int start, int limit, out int count)
         {
             groupIDs = DALUtil.CheckIntArray(groupIDs);
-            string grd = (limit > 0 ? "top " + limit.ToString() : "");
-            string strSql = @"select " + grd + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType ,ts.PaperID,ts.TestArrangeID,ts.Position,ts.TotalProblems 
+            string topClause = (limit > 0 ? "top " + limit.ToString() : "");
+            string strSql = @"select " + topClause + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType ,ts.PaperID,ts.TestArrangeID,ts.Position,ts.TotalProblems 
  from TestStudent ts inner join UserInfo u on u.UserID=ts.StudentUserID where ts.PaperID=@paperID and u.userid in (select UserID from GroupUser where GroupID in (" + groupIDs + "))";
 
             // The inner TOP and the outer query share one ORDER BY on the student id, so the
@@ -329,8 +329,8 @@ where ta.PaperID =@paperID ";
 
             arrangeIDs = DALUtil.CheckIntArray(arrangeIDs);
 
-            string grd = (limit > 0 ? " top " + limit.ToString() : "");
-            string strSql = @"select  " + grd + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType,ts.PaperID,ts.TestArrangeID,ts.Position,ts.TotalProblems  
+            string topClause = (limit > 0 ? " top " + limit.ToString() : "");
+            string strSql = @"select  " + topClause + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType,ts.PaperID,ts.TestArrangeID,ts.Position,ts.TotalProblems  
  from TestStudent ts inner join UserInfo u on u.UserID=ts.StudentUserID where ts.TestArrangeID in (" + arrangeIDs + ")";
 
             strSql += " and u.UserID not in (select top " + start.ToString() + " StudentUserID from TestStudent where TestArrangeID in (" + arrangeIDs + ") order by StudentUserID asc ) ";
@@ -387,8 +387,8 @@ where ta.PaperID =@paperID ";
                 strWhere += " and u.userID in(" + DALUtil.CheckIntArray(searchParams["userIDs"]) + ")";
             }
 
-            string grd = (limit > 0 ? " top " + limit.ToString() : "");
-            string strSql = @"select " + grd + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType,TestStudent.PaperID,TestStudent.TestArrangeID,TestStudent.Position,TestStudent.TotalProblems  
+            string topClause = (limit > 0 ? " top " + limit.ToString() : "");
+            string strSql = @"select " + topClause + @" u.UserID,u.Name,u.ChineseName,u.UserCode,u.Photo,u.PhotoType,TestStudent.PaperID,TestStudent.TestArrangeID,TestStudent.Position,TestStudent.TotalProblems  
 ";
 
             strJoin = @" from TestStudent inner join UserInfo u on u.UserID=TestStudent.StudentUserID ";
