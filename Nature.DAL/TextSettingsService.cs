@@ -66,17 +66,17 @@ namespace Nature.DAL
         public static bool UpdateOrInsertTextSetting(int userid, string xml,int rand)
         {
             string strSql="";
-            string str="";
+            string updateSql="";
             if (rand > 0)
             {
-                str = "update usertextsettings set Settings=@Settings where userid=@userid and [name]=''";
-                IDBHelper dbHelper1 = DBUtil.GetInstance();
+                updateSql = "update usertextsettings set Settings=@Settings where userid=@userid and [name]=''";
+                IDBHelper updateHelper = DBUtil.GetInstance();
                 DbParameter[] parm = new DbParameter[] 
             {
-                dbHelper1.MakeInParam("userid",userid),
-                dbHelper1.MakeInParam("Settings",xml),
+                updateHelper.MakeInParam("userid",userid),
+                updateHelper.MakeInParam("Settings",xml),
             };
-                if (dbHelper1.ExecuteNonQuery(str, parm) > 0)
+                if (updateHelper.ExecuteNonQuery(updateSql, parm) > 0)
                 {
                     return true;
                 }
