@@ -22,7 +22,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            List<USERPROBLEM> alist = new List<USERPROBLEM>();
+            List<USERPROBLEM> userProblems = new List<USERPROBLEM>();
             DataTable dt = new DataTable();
             helper.Fill(dt, sql);
             foreach (DataRow theRow in dt.Rows)
@@ -36,9 +36,9 @@ namespace Nature.DAL
                 model.Point = Convert.ToInt32(DBUtil.DB2Value(theRow["Point"], -1));
                 model.Description = DBUtil.DB2Value(theRow["Description"], "").ToString();
                 model.LastUpdated = Convert.ToDateTime(theRow["LastUpdated"]);
-                alist.Add(model);
+                userProblems.Add(model);
             }
-            return alist;
+            return userProblems;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            List<USERPROBLEM> alist = new List<USERPROBLEM>();
+            List<USERPROBLEM> userProblems = new List<USERPROBLEM>();
             DataTable dt = new DataTable();
            
 
@@ -65,9 +65,9 @@ namespace Nature.DAL
                 model.Point = Convert.ToInt32(DBUtil.DB2Value(theRow["Point"], -1));
                 model.Description = DBUtil.DB2Value(theRow["Description"], "").ToString();
                 model.LastUpdated = Convert.ToDateTime(theRow["LastUpdated"]);
-                alist.Add(model);
+                userProblems.Add(model);
             }
-            return alist;
+            return userProblems;
         }
 
         /// <summary>
@@ -78,23 +78,23 @@ namespace Nature.DAL
         public static List<int> GetUserProblemIDs(int userID, int FavoriteID)
         {
 
-            string flag = string.Empty;
+            string favoriteFilter = string.Empty;
             if (FavoriteID > 0)
             {
-                flag = " and FavoriteID=@FavoriteID";
+                favoriteFilter = " and FavoriteID=@FavoriteID";
             }
-            string sql = "select ProblemID from UserProblem where userid =@userid " + flag;
+            string sql = "select ProblemID from UserProblem where userid =@userid " + favoriteFilter;
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            List<int> alist = new List<int>();
+            List<int> problemIDs = new List<int>();
             DataTable dt = new DataTable();
             helper.Fill(dt, sql, helper.MakeInParam("userid", userID), helper.MakeInParam("FavoriteID", FavoriteID));
             foreach (DataRow theRow in dt.Rows)
             {
-                alist.Add(Convert.ToInt32(theRow["ProblemID"]));
+                problemIDs.Add(Convert.ToInt32(theRow["ProblemID"]));
             }
-            return alist;
+            return problemIDs;
         }
 
 
@@ -195,23 +195,23 @@ namespace Nature.DAL
                             + "else insert into UserProblem (UserID,ProblemID,Point,Description) values (@UserID,@ProblemID,@point,@Description)";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[] { 
+            DbParameter[] upsertParams = new DbParameter[] { 
                 helper.MakeInParam("UserID",userID),
                 helper.MakeInParam("ProblemID",problemID),
                 helper.MakeInParam("Point",point),
                 helper.MakeInParam("Description",DBUtil.GetNull(description)) };
 
-            string sql1 = "insert into ProblemComments (UserID,ProblemID,Point,Comments,CommentDate,Type) values (@UserID,@ProblemID,@point,@Comments,getdate(),@Type)";
-            DbParameter[] p1 = new DbParameter[] { 
+            string commentSql = "insert into ProblemComments (UserID,ProblemID,Point,Comments,CommentDate,Type) values (@UserID,@ProblemID,@point,@Comments,getdate(),@Type)";
+            DbParameter[] commentParams = new DbParameter[] { 
                 helper.MakeInParam("UserID",userID),
                 helper.MakeInParam("ProblemID",problemID),
                 helper.MakeInParam("Point",point),
                 helper.MakeInParam("Comments",DBUtil.GetNull(description)),
                  helper.MakeInParam("Type",0) };
-            helper.ExecuteNonQuery(sql1, p1);
+            helper.ExecuteNonQuery(commentSql, commentParams);
 
             // The result reflects only the UserProblem upsert, not the history insert.
-            if (helper.ExecuteNonQuery(sql, p) > 0)
+            if (helper.ExecuteNonQuery(sql, upsertParams) > 0)
             {
                 return true;
             }
