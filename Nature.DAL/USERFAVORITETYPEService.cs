@@ -24,7 +24,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            List<USERFAVORITETYPE> alist = new List<USERFAVORITETYPE>();
+            List<USERFAVORITETYPE> favoriteTypes = new List<USERFAVORITETYPE>();
             DataTable dt = new DataTable();
             helper.Fill(dt, sql, helper.MakeParameters("userID", userID));
             foreach (DataRow theRow in dt.Rows)
@@ -36,9 +36,9 @@ namespace Nature.DAL
                 type.UserID = Convert.ToInt32(theRow[1]);
                 type.Name = theRow[2].ToString();
                 type.Color = theRow[3].ToString();
-                alist.Add(type);
+                favoriteTypes.Add(type);
             }
-            return alist;
+            return favoriteTypes;
 
         }
         /// <summary>
@@ -85,7 +85,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("UserID",userID),
                 helper.MakeInParam("Name",name),
                 helper.MakeInParam("color",color)
@@ -93,7 +93,7 @@ namespace Nature.DAL
             // Returns the new FavoriteID through @@IDENTITY, which triggers writing to other
             // identity tables would change.
             sql += " SELECT @@IDENTITY";
-            return Convert.ToInt32(helper.ExecuteScalar(sql, p));
+            return Convert.ToInt32(helper.ExecuteScalar(sql, parameters));
         }
         /// <summary>
         /// 修改收藏类型
@@ -107,13 +107,13 @@ namespace Nature.DAL
             string sql = "update UserFavoriteType set Name=@name,color=@color where FavoriteID=@FavoriteID";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[] { 
+            DbParameter[] parameters = new DbParameter[] { 
                 helper.MakeInParam("name",typeName),
                 helper.MakeInParam("color",color) ,
                 helper.MakeInParam("FavoriteID",typeID)
             };
 
-            if (helper.ExecuteNonQuery(sql, p) > 0)
+            if (helper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }
