@@ -177,12 +177,12 @@ namespace Nature.DAL
             // choices. SQL comparison drops NULL values as well as empty strings.
             string sql = "select distinct Value from USERDETAILS where FieldID=@fieldID and value!=''";
 
-            DataTable list = new DataTable();
+            DataTable valueTable = new DataTable();
             IDBHelper helper = DBUtil.GetInstance();
 
-            helper.Fill(list, sql, helper.MakeInParam("fieldID", fieldID));
+            helper.Fill(valueTable, sql, helper.MakeInParam("fieldID", fieldID));
             List<string> enums = new List<string>();
-            foreach (DataRow theRow in list.Rows)
+            foreach (DataRow theRow in valueTable.Rows)
             {
                 enums.Add(theRow[0].ToString());
             }
@@ -220,7 +220,7 @@ namespace Nature.DAL
             // adds no SQL. Only existing rows are updated; missing ones are not inserted.
             string sql = string.Empty;
             IDBHelper helper = DBUtil.GetInstance();
-            List<DbParameter> list = new List<DbParameter> { helper.MakeInParam("userid", userID) };
+            List<DbParameter> parameters = new List<DbParameter> { helper.MakeInParam("userid", userID) };
             int index = 0;
             foreach (KeyValuePair<int, string> item in fieldValues)
             {
@@ -228,11 +228,11 @@ namespace Nature.DAL
                 string value = item.Value;
                 index++;
                 sql += " update userdetails set value=@value" + index + " where userid=@userid and fieldID=" + key + " ";
-                list.Add(helper.MakeInParam("value" + index, value ?? ""));
+                parameters.Add(helper.MakeInParam("value" + index, value ?? ""));
             }
             // An empty dictionary leaves the SQL empty. True means at least one row in the batch
             // was changed.
-            if (helper.ExecuteNonQuery(sql, list.ToArray()) > 0)
+            if (helper.ExecuteNonQuery(sql, parameters.ToArray()) > 0)
             {
                 return true;
             }
@@ -334,11 +334,11 @@ namespace Nature.DAL
             // Rows[0] throws when the field id does not exist. A null group becomes 0, the same
             // value that marks a shared field.
             string sql = "select BranchGroupID from USERDETAILFIELDS where FieldID=" + fieldID;
-            DataTable list = new DataTable();
+            DataTable fieldTable = new DataTable();
             IDBHelper helper = DBUtil.GetInstance();
 
-            helper.Fill(list, sql);
-            return Convert.ToInt32(DBUtil.DB2Value(list.Rows[0]["BranchGroupID"], 0));
+            helper.Fill(fieldTable, sql);
+            return Convert.ToInt32(DBUtil.DB2Value(fieldTable.Rows[0]["BranchGroupID"], 0));
         }
         /// <summary>
         /// 修改用户明细字段
@@ -403,7 +403,7 @@ namespace Nature.DAL
         {
             string sql = string.Empty;
             IDBHelper helper = DBUtil.GetInstance();
-            List<DbParameter> list = new List<DbParameter> { };
+            List<DbParameter> parameters = new List<DbParameter> { };
             int index = 0;
             foreach (KeyValuePair<int, string> item in details)
             {
@@ -412,8 +412,8 @@ namespace Nature.DAL
                 // hold all of them. The shared @userID is added only when there is something to
                 // run.
                 sql += "insert into userdetails(userID,fieldID,value) values(@userID,@fieldID" + index + ",@value" + index + ")\n";
-                list.Add(helper.MakeInParam("fieldID" + index, item.Key));
-                list.Add(helper.MakeInParam("value" + index, DBUtil.GetNull(item.Value)));
+                parameters.Add(helper.MakeInParam("fieldID" + index, item.Key));
+                parameters.Add(helper.MakeInParam("value" + index, DBUtil.GetNull(item.Value)));
             }
             // An empty dictionary runs nothing and returns true, so existing rows are kept rather
             // than cleared.
@@ -422,9 +422,9 @@ namespace Nature.DAL
                 helper.BeginTransaction();
                 try
                 {
-                    list.Add(helper.MakeInParam("userID", userID));
+                    parameters.Add(helper.MakeInParam("userID", userID));
                     sql = "delete from UserDetails where userID=@userID\n" + sql;
-                    helper.ExecuteNonQuery(sql, list.ToArray());
+                    helper.ExecuteNonQuery(sql, parameters.ToArray());
                     helper.CommitTransaction();
                     return true;
                 }
