@@ -831,7 +831,7 @@ namespace Nature.DAL
         public static List<PracticeResult> GetPracticeResultByCondition(int practiceID, bool noAnswer, int markID, int start, int limit, out int count)
         {
             string query = string.Empty;
-            string cquery = string.Empty;
+            string countQuery = string.Empty;
             DbParameter[] param;
              
             IDBHelper dbHelper = DBUtil.GetInstance();
@@ -851,7 +851,7 @@ namespace Nature.DAL
 
                 param = new DbParameter[] { dbHelper.MakeInParam("PracticeID", practiceID) };
 
-                cquery = "select count(*) from PracticeResult"+
+                countQuery = "select count(*) from PracticeResult"+
                 " where (Result like '' or result is null) and PracticeID=@PracticeID";
 
             }
@@ -879,7 +879,7 @@ namespace Nature.DAL
 
                     param = new DbParameter[] { dbHelper.MakeInParam("PracticeID", practiceID) };
 
-                    cquery = "select count(*) from PracticeResult pr" +
+                    countQuery = "select count(*) from PracticeResult pr" +
                         " inner join Practice p on p.PracticeID=pr.PracticeID " +
                         " inner join UserProblem up on up.UserID=p.UserID and pr.ProblemID=up.ProblemID " +
                         " where pr.practiceID=@PracticeID";
@@ -901,7 +901,7 @@ namespace Nature.DAL
                     }
                     query = query + " order by pf.value,pr.ProblemID";
                     
-                    cquery = " select count(*) from PracticeResult pr"+
+                    countQuery = " select count(*) from PracticeResult pr"+
                         " inner join Practice p on p.PracticeID=pr.PracticeID " +
                         " inner join UserProblem up on up.UserID=p.UserID and pr.ProblemID=up.ProblemID "+
                         " where pr.practiceID=@PracticeID and FavoriteID=@FavoriteID ";
@@ -912,7 +912,7 @@ namespace Nature.DAL
 
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, query, param);
-            count = Convert.ToInt32(dbHelper.ExecuteScalar(cquery, param));
+            count = Convert.ToInt32(dbHelper.ExecuteScalar(countQuery, param));
             foreach (DataRow dr in dt.Rows)
             {
                 PracticeResult practiceResult = new PracticeResult();
@@ -942,7 +942,7 @@ namespace Nature.DAL
         public static List<PracticeResult> GetPracticeResultByCondition(int practiceID, bool noAnswer, int markID, int partitionID, int start, int limit, out int count)
         {
             string query = string.Empty;
-            string cquery = string.Empty;
+            string countQuery = string.Empty;
             DbParameter[] param;
             IDBHelper dbHelper = DBUtil.GetInstance();
             List<PracticeResult> list = new List<PracticeResult>();
@@ -964,7 +964,7 @@ namespace Nature.DAL
                 }
                 query = query + " order by pfs.value,pr.ProblemID";
 
-                cquery = "select count(*) from PracticeResult pr "+
+                countQuery = "select count(*) from PracticeResult pr "+
                     " inner join problemsfeatures pfs on pr.problemid=pfs.problemid and pfs.featureid=1"+
                     " inner join featurepartition f on f.minimum=pfs.value and f.featureid=1 "+ 
                     "  where (Result like '' or result is null) and pr.PracticeID=@PracticeID and f.featurepartitionid=@featurepartitionid";
@@ -994,7 +994,7 @@ namespace Nature.DAL
                     }
                     query = query + " order by pfs.value,pr.ProblemID";
 
-                    cquery = "select count(*) from PracticeResult pr "+
+                    countQuery = "select count(*) from PracticeResult pr "+
                         " inner join problemsfeatures pfs on pr.problemid=pfs.problemid and pfs.featureid=1" +
                         " inner join featurepartition f on f.minimum=pfs.value and f.featureid=1 " +
                         "  inner join Practice p on p.PracticeID=pr.PracticeID " +
@@ -1023,7 +1023,7 @@ namespace Nature.DAL
                         query = query + " where pr.PracticeID=@PracticeID and f.featurepartitionid=@featurepartitionid and FavoriteID=@FavoriteID order by pfs.value,pr.ProblemID)";
                     }
                     query = query + " order by pfs.value,pr.ProblemID";
-                    cquery = "select count(*) from PracticeResult pr "+
+                    countQuery = "select count(*) from PracticeResult pr "+
                         " inner join problemsfeatures pfs on pr.problemid=pfs.problemid and pfs.featureid=1" +
                         " inner join featurepartition f on f.minimum=pfs.value and f.featureid=1 "+ 
                         "  inner join Practice p on p.PracticeID=pr.PracticeID " +
@@ -1036,7 +1036,7 @@ namespace Nature.DAL
 
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, query, param);
-            count = Convert.ToInt32(dbHelper.ExecuteScalar(cquery, param));
+            count = Convert.ToInt32(dbHelper.ExecuteScalar(countQuery, param));
             foreach (DataRow dr in dt.Rows)
             {
                 PracticeResult practiceResult = new PracticeResult();
@@ -1064,11 +1064,11 @@ namespace Nature.DAL
         {
             string query = "select ProblemID,Result from PracticeResult where PracticeID=@practiceID ";
             IDBHelper dbHelper = DBUtil.GetInstance();
-            DataTable dt2 = new DataTable();
+            DataTable resultTable = new DataTable();
             DbParameter[] param = { dbHelper.MakeInParam("practiceID", practiceID) };
-            dbHelper.Fill(dt2, query, param );
+            dbHelper.Fill(resultTable, query, param );
             Dictionary<int, string> dic = new Dictionary<int, string>();
-            foreach (DataRow dr in dt2.Rows)
+            foreach (DataRow dr in resultTable.Rows)
             {
                 dic.Add(Convert.ToInt32(dr["ProblemID"]), DBUtil.DB2Value(dr["Result"], string.Empty).ToString());
             }
@@ -1183,7 +1183,7 @@ namespace Nature.DAL
 
             // A result counts as right here when Score equals FullScore, not when the Right flag
             // is set.
-            string query2 = @"SELECT datepart(YEAR, pr.LastUpdated) as [YEAR], datepart(MONTH, pr.LastUpdated) as [MONTH], datepart(dd, pr.LastUpdated) as [DAY]
+            string rightCountQuery = @"SELECT datepart(YEAR, pr.LastUpdated) as [YEAR], datepart(MONTH, pr.LastUpdated) as [MONTH], datepart(dd, pr.LastUpdated) as [DAY]
                 , count(*) as RightCount
                 from PracticeResult pr inner
                 join Practice p on pr.PracticeID = p.PracticeID
@@ -1191,12 +1191,12 @@ namespace Nature.DAL
                 group by  p.userid, datepart(YEAR, pr.LastUpdated), datepart(MONTH, pr.LastUpdated), datepart(dd, pr.LastUpdated)
                 order by datepart(YEAR, pr.LastUpdated), datepart(MONTH, pr.LastUpdated), datepart(dd, pr.LastUpdated)";
 
-            DataTable dt2 = new DataTable();
+            DataTable rightCounts = new DataTable();
             // RightCount starts as null. It is filled only for days that have at least one fully
             // scored result.
             dt.Columns.Add("RightCount", typeof(int));
-            dbHelper.Fill(dt2, query2, new DbParameter[] { dbHelper.MakeInParam("studentUserID", studentUserID) });
-            foreach (DataRow drTrue in dt2.Rows)
+            dbHelper.Fill(rightCounts, rightCountQuery, new DbParameter[] { dbHelper.MakeInParam("studentUserID", studentUserID) });
+            foreach (DataRow drTrue in rightCounts.Rows)
             {
                 // Rows with a NULL LastUpdated form their own group with a null YEAR, so they are
                 // skipped.
@@ -1373,7 +1373,7 @@ namespace Nature.DAL
             query += " inner join content ct on ct.contentid=pc.contentid ";
             
             //拼接条件
-            string wb = string.Empty;
+            string filterWhere = string.Empty;
             string join="";
             // Supplies the extra joins and user conditions from the search parameters. They are
             // applied to the main query only.
@@ -1384,26 +1384,26 @@ namespace Nature.DAL
                 {
                     // The value is passed through DALUtil.CheckIntArray before it is placed into
                     // the SQL text.
-                    wb = wb + " and u.userid= " + DALUtil.CheckIntArray(kv.Value);
+                    filterWhere = filterWhere + " and u.userid= " + DALUtil.CheckIntArray(kv.Value);
                 }
                 else if ("userids".Equals(kv.Key.ToLower()))
                 {
-                    wb = wb + " and u.userid in(" + DALUtil.CheckIntArray(kv.Value)+")";
+                    filterWhere = filterWhere + " and u.userid in(" + DALUtil.CheckIntArray(kv.Value)+")";
                 } 
                 else if ("subjectid".Equals(kv.Key.ToLower()))
                 {
                     // SubjectID -1 rows are included alongside the requested subject.
-                    wb = wb + " and ct.courseid in (Select CourseID From CoursesSubjects where SubjectID ="+DALUtil.CheckIntArray(kv.Value)+" or SubjectID=-1) ";
+                    filterWhere = filterWhere + " and ct.courseid in (Select CourseID From CoursesSubjects where SubjectID ="+DALUtil.CheckIntArray(kv.Value)+" or SubjectID=-1) ";
                 }
                 else if ("courseid".Equals(kv.Key.ToLower()))
                 {
-                    wb = wb + " and ct.courseid=" + DALUtil.CheckIntArray(kv.Value);
+                    filterWhere = filterWhere + " and ct.courseid=" + DALUtil.CheckIntArray(kv.Value);
                 }
 
             }
 
             // "1=1" lets every condition be appended with a leading " and ".
-            query = query + join + " where 1=1 "+wb+orgquery;
+            query = query + join + " where 1=1 "+filterWhere+orgquery;
             query += " group by ct.courseid,p.userid ";
             dbHelper.Fill(dt, query);
 
@@ -1413,7 +1413,7 @@ namespace Nature.DAL
             query += " inner join content ct on ct.contentid=pc.contentid ";
 
             query += " where 1=1 and [right]=1";
-            query += wb;
+            query += filterWhere;
             query += " group by ct.courseid,p.userid ";
             dbHelper.Fill(dtRight, query);
 
@@ -1454,19 +1454,19 @@ namespace Nature.DAL
             query += " inner join Content ct on pc.contentid=ct.contentid inner join practice p on p.practiceid=pr.practiceid ";
             query += " where [right]=1 and p.userid=@userid and ct.courseid=@courseid group by ct.contentid";
 
-            DataTable dt2=new DataTable();
-            dbHelper.Fill(dt2, query, new DbParameter[] { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) });
+            DataTable rightCounts=new DataTable();
+            dbHelper.Fill(rightCounts, query, new DbParameter[] { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) });
 
-            foreach (DataRow dr in dt2.Rows)
+            foreach (DataRow dr in rightCounts.Rows)
             {
                 // The placeholders rightpracticecount and rightproblemcount are overwritten per
                 // content from the [right]=1 query. Column 1 is the number of attempts; column 2
                 // is the number of distinct problems.
-                DataRow[] dr3 = dt.Select("ContentID=" + dr["ContentID"].ToString());
-                if (dr3.Length > 0)
+                DataRow[] statRows = dt.Select("ContentID=" + dr["ContentID"].ToString());
+                if (statRows.Length > 0)
                 {
-                    dr3[0]["rightpracticecount"] = Convert.ToInt32(dr[1]);
-                    dr3[0]["rightproblemcount"] = Convert.ToInt32(dr[2]);
+                    statRows[0]["rightpracticecount"] = Convert.ToInt32(dr[1]);
+                    statRows[0]["rightproblemcount"] = Convert.ToInt32(dr[2]);
                 }
             }
 
@@ -1497,7 +1497,7 @@ namespace Nature.DAL
 
             dbHelper.Fill(dt, sql, param);
 
-            DataTable dt2 = new DataTable();
+            DataTable rightCounts = new DataTable();
             sql = "select f.FeaturepartitionID,count(1),count(distinct pr.problemid) from PracticeResult pr ";
             sql += " inner join problemsfeatures pfs on pr.problemid=pfs.problemid and pfs.featureid=1  ";
             sql += " inner join featurepartition f on f.minimum=pfs.value and f.featureid=1  ";
@@ -1505,16 +1505,16 @@ namespace Nature.DAL
             sql += " inner join content ct on ct.contentid=pc.contentid  and ct.courseid=@courseid";
             sql += " inner join practice p on p.practiceid=pr.practiceid ";
             sql += " where [right]=1 and p.userid=@userid group by  f.FeaturepartitionID,f.name ";
-            dbHelper.Fill(dt2, sql, new DbParameter[] { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) });
+            dbHelper.Fill(rightCounts, sql, new DbParameter[] { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) });
  
-            foreach (DataRow dr in dt2.Rows)
+            foreach (DataRow dr in rightCounts.Rows)
             {
                 // Matched on partition ID only, since both queries group by partition and name.
-                DataRow[] dr3 = dt.Select("FeaturePartitionID=" + dr["FeaturepartitionID"]);
-                if (dr3.Length > 0)
+                DataRow[] statRows = dt.Select("FeaturePartitionID=" + dr["FeaturepartitionID"]);
+                if (statRows.Length > 0)
                 {
-                    dr3[0]["rightpracticecount"] = Convert.ToInt32(dr[1]);
-                    dr3[0]["rightproblemcount"] = Convert.ToInt32(dr[2]);
+                    statRows[0]["rightpracticecount"] = Convert.ToInt32(dr[1]);
+                    statRows[0]["rightproblemcount"] = Convert.ToInt32(dr[2]);
                 }
             }
 
@@ -1548,7 +1548,7 @@ namespace Nature.DAL
             DbParameter[] param = { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) };
             dbHelper.Fill(dt, query, param);
 
-            DataTable dt2 = new DataTable();
+            DataTable rightCounts = new DataTable();
             query = "Select ct.CourseID,fp.FeaturePartitionID ,pc.CONTENTID,count(1) as totalpracticecount, COUNT(DISTINCT pf.PROBLEMID) as totalproblemcount,sum(FullScore) as totalscore,sum(Score) as getscore,0 as rightproblemcount,0 as rightpracticecount From PracticeResult pr  ";
             query += " inner join practice p on  pr.practiceid=p.practiceid ";
             query += " inner join PROBLEMSCONTENTS pc on pc.problemid= pr.problemid ";
@@ -1558,17 +1558,17 @@ namespace Nature.DAL
             query += " inner join Feature f on f.FEATUREID= fp.FEATUREID ";
             query += " Where pf.Value = fp.MINIMUM and f.featureID=1 and ct.courseid =@courseid and p.userid=@userID  and [right]=1 ";
             query += " GROUP BY ct.CourseID,pc.CONTENTID,fp.FEATUREPARTITIONID  order by fp.FEATUREPARTITIONID,ct.courseid   ";
-            dbHelper.Fill(dt2, query, new DbParameter[] { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) });
+            dbHelper.Fill(rightCounts, query, new DbParameter[] { dbHelper.MakeInParam("userid", userID), dbHelper.MakeInParam("courseid", courseID) });
 
-            foreach (DataRow dr in dt2.Rows)
+            foreach (DataRow dr in rightCounts.Rows)
             {
                 // The key is partition plus content, mirroring the GROUP BY. The course is fixed
                 // by the parameter.
-                DataRow[] dr3 = dt.Select("FeaturePartitionID=" + dr["FeaturepartitionID"].ToString() + " and ContentID =" + dr["ContentID"].ToString());
-                if (dr3.Length > 0)
+                DataRow[] statRows = dt.Select("FeaturePartitionID=" + dr["FeaturepartitionID"].ToString() + " and ContentID =" + dr["ContentID"].ToString());
+                if (statRows.Length > 0)
                 {
-                    dr3[0]["rightpracticecount"] = Convert.ToInt32(dr["totalpracticecount"]);
-                    dr3[0]["rightproblemcount"] = Convert.ToInt32(dr["totalproblemcount"]);
+                    statRows[0]["rightpracticecount"] = Convert.ToInt32(dr["totalpracticecount"]);
+                    statRows[0]["rightproblemcount"] = Convert.ToInt32(dr["totalproblemcount"]);
                 }
             }
             return dt;
