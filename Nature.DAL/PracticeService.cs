@@ -1361,20 +1361,20 @@ namespace Nature.DAL
         {
             string sql = string.Empty;
             IDBHelper dbHelper = DBUtil.GetInstance();
-            List<DbParameter> list = new List<DbParameter>();
+            List<DbParameter> parameters = new List<DbParameter>();
             if (type == 1)
             {
                 // Type 1 sums the time of every practice that shares this practice's ContentID.
                 // That covers all users, not only the owner.
                 sql = "select sum(During) from practice where contentid = (select ContentID from practice where practiceid = @practiceID)";
-                list.Add(dbHelper.MakeInParam("practiceID", practiceID));
+                parameters.Add(dbHelper.MakeInParam("practiceID", practiceID));
             }
             else
             {
                 sql = "select sum(During) from practice where 1=1 and practiceType = @practiceType";
-                list.Add(dbHelper.MakeInParam("practiceType", type));
+                parameters.Add(dbHelper.MakeInParam("practiceType", type));
             }
-            return Convert.ToInt32(dbHelper.ExecuteScalar(sql, list.ToArray()));
+            return Convert.ToInt32(dbHelper.ExecuteScalar(sql, parameters.ToArray()));
         }
         /// <summary>
         /// 获得模拟考试总共花费的时间
@@ -1508,23 +1508,23 @@ namespace Nature.DAL
         public static int ModifyPractice(int practiceID, string finished, int during,double score)
         {
             IDBHelper dbHelper = DBUtil.GetInstance();
-            List<DbParameter> list = new List<DbParameter>();
+            List<DbParameter> parameters = new List<DbParameter>();
             string sql = "update Practice set EndTime=getdate()";
             // A during of 0 or less keeps the stored value. score is not written by this method.
             if (during > 0)
             {
                 sql += ",During = @During";
-                list.Add(dbHelper.MakeInParam("During", Convert.ToInt32(during)));
+                parameters.Add(dbHelper.MakeInParam("During", Convert.ToInt32(during)));
             }
             if (!String.IsNullOrEmpty(finished))
             {
                 sql = sql + ",Finished = @Finished";
-                list.Add(dbHelper.MakeInParam("Finished", Convert.ToInt32(finished)));
+                parameters.Add(dbHelper.MakeInParam("Finished", Convert.ToInt32(finished)));
             }
 
             sql = sql + " where PracticeID = @PracticeID";
-            list.Add(dbHelper.MakeInParam("PracticeID", practiceID));
-            return Convert.ToInt32(dbHelper.ExecuteNonQuery(sql, list.ToArray()));
+            parameters.Add(dbHelper.MakeInParam("PracticeID", practiceID));
+            return Convert.ToInt32(dbHelper.ExecuteNonQuery(sql, parameters.ToArray()));
 
         }
 
