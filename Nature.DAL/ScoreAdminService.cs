@@ -72,7 +72,7 @@ namespace Nature.DAL
 
             string strTaskJoinTable = string.Empty;
 
-            int tempFieldID = 0;
+            int fieldID = 0;
             foreach (KeyValuePair<string, string> kvp in searchParams)
             {
                 if (kvp.Key == "trueName")
@@ -97,31 +97,31 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key.Length >= "field_".Length && kvp.Key.Substring(0, "field_".Length).Equals("field_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
-                    TempIDList.Add(tempFieldID);
-                    strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
-                    strJoinDetail += " and ud" + tempFieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
+                    TempIDList.Add(fieldID);
+                    strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
+                    strJoinDetail += " and ud" + fieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "beginfield_".Length && kvp.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
-                    if (!TempIDList.Contains(tempFieldID))
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail += " and ud" + tempFieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail += " and ud" + fieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "endfield_".Length && kvp.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
 
-                    if (!TempIDList.Contains(tempFieldID))
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail += " and ud" + tempFieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail += " and ud" + fieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key == "StudentsTask")
                 {
@@ -321,16 +321,16 @@ namespace Nature.DAL
 
 
             ///获取学生信息、考试信息
-            string tempString = string.Empty;
+            string joinAndWhere = string.Empty;
             string strSql = "select ts.testarrangeid,ts.studentuserid,ts.paperid,ts.CurPosition,ts.CommitStatus,ts.ForceReason,u.usercode,u.name as userName,u.chinesename as truename\n";
             strSql += "  ,an.score,an.scored,ts.TimeSpell,ts.LoginTimes,ts.LoginTime,ts.CommitTime,an.AdjustScore,an.AdjustReason,an.FinalScore,an.ApplyAdjust from teststudent ts";
-            tempString += " inner join userinfo u on ts.studentuserid=u.userid ";
-            tempString += " left join answersheet an on u.name=an.studentid and an.paperid=ts.paperid ";
-            tempString += strJoinDetail;
-            tempString += " where ts.paperid =@paperid ";
-            tempString += " " + condition + " ";
-            tempString += " " + strCondition + " ";
-            strSql += tempString;
+            joinAndWhere += " inner join userinfo u on ts.studentuserid=u.userid ";
+            joinAndWhere += " left join answersheet an on u.name=an.studentid and an.paperid=ts.paperid ";
+            joinAndWhere += strJoinDetail;
+            joinAndWhere += " where ts.paperid =@paperid ";
+            joinAndWhere += " " + condition + " ";
+            joinAndWhere += " " + strCondition + " ";
+            strSql += joinAndWhere;
 
 
             strSql += strJoinTable;
@@ -572,20 +572,20 @@ namespace Nature.DAL
 
 
             ///获取学生信息、考试信息
-            string tempString = string.Empty;
+            string joinAndWhere = string.Empty;
             string dbname = string.Empty;
             dbname = ConfigService.GetConfig("DBName_Filed");
             if (!string.IsNullOrEmpty(dbname))
                 dbname += ".";
             string strSql = "select ts.testarrangeid,ts.studentuserid,ts.paperid,ts.CurPosition,ts.CommitStatus,ts.ForceReason,u.usercode,u.name as userName,u.chinesename as truename\n";
             strSql += "  ,an.score,an.scored,ts.TimeSpell,ts.LoginTimes,ts.LoginTime,ts.CommitTime,an.AdjustScore,an.AdjustReason,an.FinalScore,an.ApplyAdjust from " + dbname + "dbo.teststudent_filed ts";
-            tempString += " inner join userinfo u on ts.studentuserid=u.userid ";
-            tempString += " left join " + dbname + "dbo.answersheet_filed an on u.name=an.studentid and an.paperid=ts.paperid ";
-            tempString += strJoinDetail;
-            tempString += " where ts.paperid =@paperid ";
-            tempString += " " + condition + " ";
-            tempString += " " + strCondition + " ";
-            strSql += tempString;
+            joinAndWhere += " inner join userinfo u on ts.studentuserid=u.userid ";
+            joinAndWhere += " left join " + dbname + "dbo.answersheet_filed an on u.name=an.studentid and an.paperid=ts.paperid ";
+            joinAndWhere += strJoinDetail;
+            joinAndWhere += " where ts.paperid =@paperid ";
+            joinAndWhere += " " + condition + " ";
+            joinAndWhere += " " + strCondition + " ";
+            strSql += joinAndWhere;
 
 
             strSql += strJoinTable;
@@ -809,7 +809,7 @@ namespace Nature.DAL
                 }
             }
 
-            string tempStr = string.Empty;
+            string joinAndWhere = string.Empty;
             string sizestr = string.Empty;
             if (limit > 0)
             {
@@ -819,22 +819,22 @@ namespace Nature.DAL
             ///获取学生信息、考试信息
             string strSql = "select " + sizestr + " teststudent.testarrangeid,teststudent.studentuserid,teststudent.paperid,teststudent.CurPosition,teststudent.CommitStatus,teststudent.ForceReason,ta.TestArrangeName,u.usercode,u.name as userName,u.chinesename as truename\n";
             strSql += "  ,answersheet.score,answersheet.scored,teststudent.TimeSpell,teststudent.LoginTimes,teststudent.LoginTime,teststudent.CommitTime,answersheet.AdjustScore,answersheet.AdjustReason,answersheet.FinalScore,answersheet.ApplyAdjust from teststudent ";
-            tempStr += " inner join userinfo u on teststudent.studentuserid=u.userid ";
-            tempStr += " inner join TestArrange ta on teststudent.TestArrangeID=ta.TestArrangeID ";
-            tempStr += " left join answersheet on u.name=answersheet.studentid and answersheet.paperid=teststudent.paperid ";
-            tempStr += " left join View_answersheet_Score as viewScore on u.name=viewScore.studentid and viewScore.paperid=teststudent.paperid ";
-            tempStr += strJoinDetail;
-            tempStr += " where teststudent.paperid =@paperid ";
+            joinAndWhere += " inner join userinfo u on teststudent.studentuserid=u.userid ";
+            joinAndWhere += " inner join TestArrange ta on teststudent.TestArrangeID=ta.TestArrangeID ";
+            joinAndWhere += " left join answersheet on u.name=answersheet.studentid and answersheet.paperid=teststudent.paperid ";
+            joinAndWhere += " left join View_answersheet_Score as viewScore on u.name=viewScore.studentid and viewScore.paperid=teststudent.paperid ";
+            joinAndWhere += strJoinDetail;
+            joinAndWhere += " where teststudent.paperid =@paperid ";
             if (searchUntested)
             {
-                tempStr += " and u.NAME not in(select STUDENTID from ANSWERSHEET where PaperID=@paperid) ";
+                joinAndWhere += " and u.NAME not in(select STUDENTID from ANSWERSHEET where PaperID=@paperid) ";
             }
-            tempStr += " " + condition + " ";
-            tempStr += " " + strCondition + " ";
-            strSql += tempStr;
+            joinAndWhere += " " + condition + " ";
+            joinAndWhere += " " + strCondition + " ";
+            strSql += joinAndWhere;
 
             strSql += "and teststudent.studentuserid not in(select top " + start + " teststudent.studentuserid from teststudent ";
-            strSql += tempStr;
+            strSql += joinAndWhere;
             strSql += strJoinTable;
             strSql += " " + orderBy + ") ";
 
@@ -965,18 +965,18 @@ namespace Nature.DAL
             #endregion
 
             ///获取学生信息、考试信息
-            string tempString = string.Empty;
+            string joinAndWhere = string.Empty;
             string strSql = "select ts.testarrangeid,ts.studentuserid,ts.paperid,ts.CurPosition,ts.CommitStatus,ts.ForceReason,u.usercode,u.name as userName,u.chinesename as truename\n";
             strSql += "  ,an.datesubmitted,an.score,an.scored,ts.TimeSpell,ts.LoginTimes,ts.LoginTime,ts.CommitTime";
             strSql += ",an.AdjustScore,an.AdjustReason,an.FinalScore,an.ApplyAdjust";
             strSql += " from {0}dbo.teststudent_filed ts";
-            tempString += " inner join view_userinfo u on ts.studentuserid=u.userid ";
-            tempString += " left join {0}dbo.answersheet_filed an on u.name=an.studentid and an.paperid=ts.paperid ";
-            tempString += strJoinDetail;
-            tempString += " where ts.paperid =@paperid ";
-            tempString += " " + condition + " ";
-            tempString += " " + strCondition + " ";
-            strSql += tempString;
+            joinAndWhere += " inner join view_userinfo u on ts.studentuserid=u.userid ";
+            joinAndWhere += " left join {0}dbo.answersheet_filed an on u.name=an.studentid and an.paperid=ts.paperid ";
+            joinAndWhere += strJoinDetail;
+            joinAndWhere += " where ts.paperid =@paperid ";
+            joinAndWhere += " " + condition + " ";
+            joinAndWhere += " " + strCondition + " ";
+            strSql += joinAndWhere;
             strSql += strJoinTable;
             string dbname = string.Empty;
             dbname = ConfigService.GetConfig("DBName_Filed");
@@ -1036,10 +1036,10 @@ namespace Nature.DAL
                 }
                 else
                 {
-                    decimal tempScore = Convert.ToDecimal(DBUtil.DB2Value(drStudentScore["score"], -1));
-                    if (tempScore >= 0)
+                    decimal studentScore = Convert.ToDecimal(DBUtil.DB2Value(drStudentScore["score"], -1));
+                    if (studentScore >= 0)
                     {
-                        maxScore = tempScore;
+                        maxScore = studentScore;
                         drStudentScore["maxScore"] = maxScore;
                         drStudentScore["LastScore"] = maxScore;
                         drStudentScore["FirstScore"] = maxScore;
@@ -1140,11 +1140,11 @@ namespace Nature.DAL
             foreach (DataRow dr in dt.Rows)
             {
                 int arrangeID = Convert.ToInt32(dr["TestArrangeID"]);
-                DataRow[] temps = dtArrange.Select("testarrangeid=" + arrangeID);
+                DataRow[] arrangeRows = dtArrange.Select("testarrangeid=" + arrangeID);
                 string TestArrangeName = string.Empty;
-                if (temps.Length > 0)
+                if (arrangeRows.Length > 0)
                 {
-                    TestArrangeName = temps[0]["testarrangename"].ToString();
+                    TestArrangeName = arrangeRows[0]["testarrangename"].ToString();
                 }
                 dr["TestArrangeName"] = TestArrangeName;
             }
@@ -1191,26 +1191,26 @@ namespace Nature.DAL
 
             List<int> TempIDList = new List<int>();
 
-            int tempFieldID = 0;
+            int fieldID = 0;
             foreach (KeyValuePair<string, string> kvp in searchParams)
             {
                 if (kvp.Key == "trueName")
                 {
-                    string temp_truename = kvp.Value;
-                    temp_truename = temp_truename.Replace("'", "''");
-                    condition += " and u.chinesename like '%" + temp_truename + "%' ";
+                    string trueName = kvp.Value;
+                    trueName = trueName.Replace("'", "''");
+                    condition += " and u.chinesename like '%" + trueName + "%' ";
                 }
                 else if (kvp.Key == "userName")
                 {
-                    string temp_username = kvp.Value;
-                    temp_username = temp_username.Replace("'", "''");
-                    condition += " and u.name like '%" + temp_username + "%' ";
+                    string userName = kvp.Value;
+                    userName = userName.Replace("'", "''");
+                    condition += " and u.name like '%" + userName + "%' ";
                 }
                 else if (kvp.Key == "userCode")
                 {
-                    string temp_usercode = kvp.Value;
-                    temp_usercode = temp_usercode.Replace("'", "''");
-                    condition += " and u.usercode like '%" + temp_usercode + "%' ";
+                    string userCode = kvp.Value;
+                    userCode = userCode.Replace("'", "''");
+                    condition += " and u.usercode like '%" + userCode + "%' ";
                 }
                 else if ("beginScore".Equals(kvp.Key))
                 {
@@ -1246,31 +1246,31 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key.Length >= "field_".Length && kvp.Key.Substring(0, "field_".Length).Equals("field_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
-                    TempIDList.Add(tempFieldID);
-                    strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
-                    strJoinDetail += " and ud" + tempFieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
+                    TempIDList.Add(fieldID);
+                    strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
+                    strJoinDetail += " and ud" + fieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "beginfield_".Length && kvp.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
-                    if (!TempIDList.Contains(tempFieldID))
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail += " and ud" + tempFieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail += " and ud" + fieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "endfield_".Length && kvp.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
 
-                    if (!TempIDList.Contains(tempFieldID))
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail += " and ud" + tempFieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail += " and ud" + fieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key == "TeacherRole")
                 {
@@ -1353,32 +1353,32 @@ namespace Nature.DAL
             string strJoinTable = string.Empty;
             List<int> TempIDList = new List<int>();
 
-            int tempFieldID = 0;
+            int fieldID = 0;
             foreach (KeyValuePair<string, string> kvp in searchParams)
             {
                 if (kvp.Key == "trueName")
                 {
-                    string temp_truename = kvp.Value;
-                    temp_truename = temp_truename.Replace("'", "''");
-                    condition += " and u.chinesename='" + temp_truename + "' ";
+                    string trueName = kvp.Value;
+                    trueName = trueName.Replace("'", "''");
+                    condition += " and u.chinesename='" + trueName + "' ";
                 }
                 else if (kvp.Key == "userName")
                 {
-                    string temp_username = kvp.Value;
-                    temp_username = temp_username.Replace("'", "''");
-                    condition += " and u.name='" + temp_username + "' ";
+                    string userName = kvp.Value;
+                    userName = userName.Replace("'", "''");
+                    condition += " and u.name='" + userName + "' ";
                 }
                 else if (kvp.Key == "userCode")
                 {
-                    string temp_usercode = kvp.Value;
-                    temp_usercode = temp_usercode.Replace("'", "''");
-                    condition += " and u.usercode='" + temp_usercode + "' ";
+                    string userCode = kvp.Value;
+                    userCode = userCode.Replace("'", "''");
+                    condition += " and u.usercode='" + userCode + "' ";
                 }
                 else if (kvp.Key == "paperName")
                 {
-                    string temp_paperName = kvp.Value;
-                    temp_paperName = temp_paperName.Replace("'", "''");
-                    condition += " and paper.name like '%" + temp_paperName + "%' ";
+                    string paperName = kvp.Value;
+                    paperName = paperName.Replace("'", "''");
+                    condition += " and paper.name like '%" + paperName + "%' ";
                 }
                 else if (kvp.Key == "authorname")
                 {
@@ -1386,18 +1386,18 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key == "subIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string subjectID = kvp.Value;
+                    if (!string.IsNullOrEmpty(subjectID) && (subjectID != "0"))
                     {
-                        condition += " and pd.subjectid=" + Convert.ToInt32(strTemp);
+                        condition += " and pd.subjectid=" + Convert.ToInt32(subjectID);
                     }
                 }
                 else if (kvp.Key == "courseIDOfPaper")
                 {
-                    string strTemp = DALUtil.CheckIntArray(kvp.Value);
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string courseIDs = DALUtil.CheckIntArray(kvp.Value);
+                    if (!string.IsNullOrEmpty(courseIDs) && (courseIDs != "0"))
                     {
-                        condition += " and exists (select pc.PAPERID from PaperCourse pc where pc.PAPERID = paper.paperid and CourseID in (" + strTemp + ") ) ";
+                        condition += " and exists (select pc.PAPERID from PaperCourse pc where pc.PAPERID = paper.paperid and CourseID in (" + courseIDs + ") ) ";
                     }
                 }
                 else if (kvp.Key == "fromTime")
@@ -1418,37 +1418,37 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key.Length >= "field_".Length && kvp.Key.Substring(0, "field_".Length).Equals("field_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
-                    TempIDList.Add(tempFieldID);
-                    strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
+                    TempIDList.Add(fieldID);
+                    strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "beginfield_".Length && kvp.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
-                    if (!TempIDList.Contains(tempFieldID))
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "endfield_".Length && kvp.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
 
-                    if (!TempIDList.Contains(tempFieldID))
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
                 }
             }
 
             string strSql = string.Empty;
-            string strSql2 = "select top " + limit + " (cast(teststudent.studentuserid as varchar)+ '-'+cast(paper.paperid as varchar)) as iid,teststudent.testarrangeid,teststudent.studentuserid,teststudent.paperid,answersheet.studentid,answersheet.score,answersheet.studentname,answersheet.paperid,u.usercode,u.name,u.chinesename as truename, ";
-            strSql2 += "  paper.paperdesignid,paper.name as papername,paper.description,ta.testarrangename,ta.testbegintime,ta.testendtime,pd.score as totalscore,pd.passingscore from teststudent ";
+            string pageSql = "select top " + limit + " (cast(teststudent.studentuserid as varchar)+ '-'+cast(paper.paperid as varchar)) as iid,teststudent.testarrangeid,teststudent.studentuserid,teststudent.paperid,answersheet.studentid,answersheet.score,answersheet.studentname,answersheet.paperid,u.usercode,u.name,u.chinesename as truename, ";
+            pageSql += "  paper.paperdesignid,paper.name as papername,paper.description,ta.testarrangename,ta.testbegintime,ta.testendtime,pd.score as totalscore,pd.passingscore from teststudent ";
             strSql += "inner join userinfo u on teststudent.studentuserid=u.userid ";
             strSql += "left join answersheet on u.name=answersheet.studentid and answersheet.paperid=teststudent.paperid ";
             strSql += strJoinTable;
@@ -1463,31 +1463,31 @@ namespace Nature.DAL
             strSql += " " + strJoinDetail + " ";
             strSql += " " + condition + " ";
 
-            strSql2 += strSql;
-            strSql2 += "and (cast(teststudent.studentuserid as varchar)+ '-'+cast(paper.paperid as varchar)) not in"
+            pageSql += strSql;
+            pageSql += "and (cast(teststudent.studentuserid as varchar)+ '-'+cast(paper.paperid as varchar)) not in"
                 + "(select top " + start + " (cast(teststudent.studentuserid as varchar)+ '-'+cast(paper.paperid as varchar)) as iID from teststudent "
                 + strSql + strJoinDetail2 + " order by paper.paperid, teststudent.studentuserid ) ";
-            strSql2 += strJoinDetail2;
-            strSql2 += " order by paper.paperid, teststudent.studentuserid ";
+            pageSql += strJoinDetail2;
+            pageSql += " order by paper.paperid, teststudent.studentuserid ";
 
-            string strSql3 = "select count(*) from teststudent ";
-            strSql3 += "inner join userinfo u on teststudent.studentuserid=u.userid ";
-            strSql3 += " inner join paper on paper.paperid=teststudent.paperid  ";
+            string countSql = "select count(*) from teststudent ";
+            countSql += "inner join userinfo u on teststudent.studentuserid=u.userid ";
+            countSql += " inner join paper on paper.paperid=teststudent.paperid  ";
             if (type == "task")
             {
-                strSql3 += " inner join testsetting ts on ts.paperid=paper.paperid and ts.testmode=-1 ";
+                countSql += " inner join testsetting ts on ts.paperid=paper.paperid and ts.testmode=-1 ";
             }
-            strSql3 += " inner join testarrange ta on ta.testarrangeid=teststudent.testarrangeid ";
-            strSql3 += " inner join paperdesign pd on pd.paperdesignid=paper.paperdesignid ";
-            strSql3 += "left join answersheet on u.name=answersheet.studentid and answersheet.paperid=teststudent.paperid " + strJoinTable + " where 1=1 ";
-            strSql3 += strJoinDetail;
-            strSql3 += condition;
-            strSql3 += strJoinDetail2;
+            countSql += " inner join testarrange ta on ta.testarrangeid=teststudent.testarrangeid ";
+            countSql += " inner join paperdesign pd on pd.paperdesignid=paper.paperdesignid ";
+            countSql += "left join answersheet on u.name=answersheet.studentid and answersheet.paperid=teststudent.paperid " + strJoinTable + " where 1=1 ";
+            countSql += strJoinDetail;
+            countSql += condition;
+            countSql += strJoinDetail2;
 
             IDBHelper myDB = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            count = Convert.ToInt32(myDB.ExecuteScalar(strSql3));
-            myDB.Fill(dt, strSql2);
+            count = Convert.ToInt32(myDB.ExecuteScalar(countSql));
+            myDB.Fill(dt, pageSql);
 
             return dt;
         }
@@ -1516,10 +1516,10 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key == "subIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string subjectID = kvp.Value;
+                    if (!string.IsNullOrEmpty(subjectID) && (subjectID != "0"))
                     {
-                        condition += " and pd.subjectid=" + Convert.ToInt32(strTemp);
+                        condition += " and pd.subjectid=" + Convert.ToInt32(subjectID);
                     }
                 }
                 else if (kvp.Key == "courseIDOfPaper" || kvp.Key == "CourseID")
@@ -1568,8 +1568,8 @@ namespace Nature.DAL
             }
 
             string strSql = string.Empty;
-            string strSql2 = "select teststudent.testarrangeid,teststudent.TimeSpell,teststudent.CommitTime,teststudent.LoginTime,teststudent.studentuserid,teststudent.paperid,v.studentid,v.maxScore as score,u.chinesename,v.paperid,u.usercode,u.name,u.chinesename as truename, ";
-            strSql2 += "  paper.paperdesignid,paper.name as papername,paper.description,ta.testarrangename,ta.testbegintime,ta.testendtime,pd.score as totalscore,pd.passingscore from teststudent ";
+            string exportSql = "select teststudent.testarrangeid,teststudent.TimeSpell,teststudent.CommitTime,teststudent.LoginTime,teststudent.studentuserid,teststudent.paperid,v.studentid,v.maxScore as score,u.chinesename,v.paperid,u.usercode,u.name,u.chinesename as truename, ";
+            exportSql += "  paper.paperdesignid,paper.name as papername,paper.description,ta.testarrangename,ta.testbegintime,ta.testendtime,pd.score as totalscore,pd.passingscore from teststudent ";
 
             strSql += "inner join userinfo u on teststudent.studentuserid=u.userid ";
             strSql += " left join view_answersheet_score v on u.name=v.studentid and v.paperid=teststudent.paperid";
@@ -1603,13 +1603,13 @@ namespace Nature.DAL
             strSql += " " + strJoinDetail + " ";
             strSql += " " + condition + " ";
 
-            strSql2 += strSql;
-            strSql2 += userCondition;
-            strSql2 += " order by paper.paperid, teststudent.studentuserid ";
+            exportSql += strSql;
+            exportSql += userCondition;
+            exportSql += " order by paper.paperid, teststudent.studentuserid ";
 
             IDBHelper myDB = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            myDB.Fill(dt, strSql2);
+            myDB.Fill(dt, exportSql);
 
             foreach (DataRow dr in dt.Rows)
             {
@@ -1623,7 +1623,7 @@ namespace Nature.DAL
         /// </summary>
         /// <param name="studentid"></param>
         /// <param name="subID"></param>
-        /// <param name="star"></param>
+        /// <param name="start"></param>
         /// <param name="limit"></param>
         /// <param name="courseID"></param>
         /// <param name="beginScore"></param>
@@ -1633,7 +1633,7 @@ namespace Nature.DAL
         /// <param name="testToTime"></param>
         /// <param name="count"></param>
         /// <returns></returns>
-        public static DataTable GetAllPaperbyStudentTable(int studentid, string subID, int star, int limit, string courseID, string beginScore,
+        public static DataTable GetAllPaperbyStudentTable(int studentid, string subID, int start, int limit, string courseID, string beginScore,
                                                         string endScore, string paperName, string testFromTime, string testToTime, string type, out int count)
         {
             string subCondition = string.Empty;
@@ -1678,65 +1678,65 @@ namespace Nature.DAL
             string strSql = " select top " + limit
                 + " ts.studentuserid,ts.paperid,ts.CommitTime,ts.LoginTime,ts.TimeSpell,tt.testarrangeid,tt.testarrangeName,tt.testbegintime,tt.testendtime,"
                 + " p.name as pname,p.description, pd.score,pd.passingscore,pd.contentsused, viewScore.FirstScore,viewScore.LastScore,viewScore.maxScore as asscore,viewScore.examTimes, ts.status from teststudent as ts ";
-            string tempStr = " inner join userinfo on ts.studentuserid=userinfo.userid";
-            tempStr += " left join answersheet ash on ash.paperid=ts.paperid and userinfo.name=ash.studentid";
-            tempStr += " left join View_Answersheet_score as viewScore on userinfo.name=viewScore.studentid and viewScore.paperid=ts.paperid ";
-            tempStr += " inner join testarrange tt on ts.testarrangeid=tt.testarrangeid";
-            tempStr += " inner join paper p on tt.paperid=p.paperid";
+            string joinAndWhere = " inner join userinfo on ts.studentuserid=userinfo.userid";
+            joinAndWhere += " left join answersheet ash on ash.paperid=ts.paperid and userinfo.name=ash.studentid";
+            joinAndWhere += " left join View_Answersheet_score as viewScore on userinfo.name=viewScore.studentid and viewScore.paperid=ts.paperid ";
+            joinAndWhere += " inner join testarrange tt on ts.testarrangeid=tt.testarrangeid";
+            joinAndWhere += " inner join paper p on tt.paperid=p.paperid";
             if (type == "task")
             {
-                tempStr += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode=-1 ";
+                joinAndWhere += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode=-1 ";
             }
             else
             {
-                tempStr += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode between 0 and 10 ";
+                joinAndWhere += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode between 0 and 10 ";
             }
-            tempStr += " inner join paperdesign pd on pd.paperdesignid=p.paperdesignid";
+            joinAndWhere += " inner join paperdesign pd on pd.paperdesignid=p.paperdesignid";
 
-            tempStr += " where ts.studentuserid=@studentid and p.DeleteFlag=0 ";
-            tempStr += paperNameCondtion;
-            tempStr += testFromTimeCondtion;
-            tempStr += testToTimeCondtion;
-            tempStr += beginScoreCondtion;
-            tempStr += endScoreCondtion;
-            tempStr += subCondition;
-            tempStr += courseCondition;
+            joinAndWhere += " where ts.studentuserid=@studentid and p.DeleteFlag=0 ";
+            joinAndWhere += paperNameCondtion;
+            joinAndWhere += testFromTimeCondtion;
+            joinAndWhere += testToTimeCondtion;
+            joinAndWhere += beginScoreCondtion;
+            joinAndWhere += endScoreCondtion;
+            joinAndWhere += subCondition;
+            joinAndWhere += courseCondition;
 
-            strSql += tempStr;
-            strSql += " and ts.testarrangeid not in (select top " + star + " ts.testarrangeid from teststudent ts " + tempStr + " order by tt.testbegintime desc)";
+            strSql += joinAndWhere;
+            strSql += " and ts.testarrangeid not in (select top " + start + " ts.testarrangeid from teststudent ts " + joinAndWhere + " order by tt.testbegintime desc)";
             strSql += " order by tt.testbegintime desc";
 
             ///统计
-            string strSql2 = "select count(*) as number from teststudent as ts ";
-            strSql2 += " inner join userinfo on ts.studentuserid=userinfo.userid";
-            strSql2 += " left join answersheet ash on ash.paperid=ts.paperid and userinfo.name=ash.studentid";
-            strSql2 += " left join View_Answersheet_score as viewScore on userinfo.name=viewScore.studentid and viewScore.paperid=ts.paperid ";
-            strSql2 += " inner join testarrange tt on ts.testarrangeid=tt.testarrangeid";
-            strSql2 += " inner join paper p on tt.paperid=p.paperid";
+            string countSql = "select count(*) as number from teststudent as ts ";
+            countSql += " inner join userinfo on ts.studentuserid=userinfo.userid";
+            countSql += " left join answersheet ash on ash.paperid=ts.paperid and userinfo.name=ash.studentid";
+            countSql += " left join View_Answersheet_score as viewScore on userinfo.name=viewScore.studentid and viewScore.paperid=ts.paperid ";
+            countSql += " inner join testarrange tt on ts.testarrangeid=tt.testarrangeid";
+            countSql += " inner join paper p on tt.paperid=p.paperid";
             if (type == "task")
             {
-                strSql2 += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode=-1 ";
+                countSql += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode=-1 ";
             }
             else
             {
-                strSql2 += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode between 0 and 10 ";
+                countSql += " inner join testsetting on testsetting.paperid=p.paperid and testsetting.testmode between 0 and 10 ";
             }
-            strSql2 += " inner join paperdesign pd on pd.paperdesignid=p.paperdesignid";
-            strSql2 += " where ts.studentuserid=@studentid  and p.DeleteFlag=0 ";
-            strSql2 += paperNameCondtion;
-            strSql2 += testFromTimeCondtion;
-            strSql2 += testToTimeCondtion;
-            strSql2 += beginScoreCondtion;
-            strSql2 += endScoreCondtion;
-            strSql2 += subCondition;
-            strSql2 += courseCondition;
+            countSql += " inner join paperdesign pd on pd.paperdesignid=p.paperdesignid";
+            countSql += " where ts.studentuserid=@studentid  and p.DeleteFlag=0 ";
+            countSql += paperNameCondtion;
+            countSql += testFromTimeCondtion;
+            countSql += testToTimeCondtion;
+            countSql += beginScoreCondtion;
+            countSql += endScoreCondtion;
+            countSql += subCondition;
+            countSql += courseCondition;
 
             IDBHelper myDB = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             myDB.Fill(dt, strSql, new DbParameter[]{
                                     myDB.MakeInParam("studentid",studentid)
                             });
-            count = Convert.ToInt32(myDB.ExecuteScalar(strSql2, new DbParameter[]{
+            count = Convert.ToInt32(myDB.ExecuteScalar(countSql, new DbParameter[]{
                                     myDB.MakeInParam("studentid",studentid)
                             }));
             return dt;
@@ -1881,26 +1881,26 @@ namespace Nature.DAL
 
             List<int> TempIDList = new List<int>();
 
-            int tempFieldID = 0;
+            int fieldID = 0;
             foreach (KeyValuePair<string, string> kvp in searchParams)
             {
                 if (kvp.Key == "trueName")
                 {
-                    string temp_truename = kvp.Value;
-                    temp_truename = temp_truename.Replace("'", "''");
-                    condition += " and u.chinesename like '%" + temp_truename + "%' ";
+                    string trueName = kvp.Value;
+                    trueName = trueName.Replace("'", "''");
+                    condition += " and u.chinesename like '%" + trueName + "%' ";
                 }
                 else if (kvp.Key == "userName")
                 {
-                    string temp_username = kvp.Value;
-                    temp_username = temp_username.Replace("'", "''");
-                    condition += " and u.name like '%" + temp_username + "%' ";
+                    string userName = kvp.Value;
+                    userName = userName.Replace("'", "''");
+                    condition += " and u.name like '%" + userName + "%' ";
                 }
                 else if (kvp.Key == "userCode")
                 {
-                    string temp_usercode = kvp.Value;
-                    temp_usercode = temp_usercode.Replace("'", "''");
-                    condition += " and u.usercode like '%" + temp_usercode + "%' ";
+                    string userCode = kvp.Value;
+                    userCode = userCode.Replace("'", "''");
+                    condition += " and u.usercode like '%" + userCode + "%' ";
                 }
                 else if (kvp.Key == "authorname")
                 {
@@ -1912,18 +1912,18 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key == "subIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string subjectID = kvp.Value;
+                    if (!string.IsNullOrEmpty(subjectID) && (subjectID != "0"))
                     {
-                        condition += " and pd.subjectid=" + Convert.ToInt32(strTemp);
+                        condition += " and pd.subjectid=" + Convert.ToInt32(subjectID);
                     }
                 }
                 else if (kvp.Key == "courseIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string courseID = kvp.Value;
+                    if (!string.IsNullOrEmpty(courseID) && (courseID != "0"))
                     {
-                        condition += " and paper.paperID in (select paperid from PaperCourse where courseID =" + Convert.ToInt32(strTemp) + ") ";
+                        condition += " and paper.paperID in (select paperid from PaperCourse where courseID =" + Convert.ToInt32(courseID) + ") ";
                     }
                 }
                 else if (kvp.Key == "ScoreStatu")
@@ -1971,39 +1971,39 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key.Length >= "field_".Length && kvp.Key.Substring(0, "field_".Length).Equals("field_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
-                    TempIDList.Add(tempFieldID);
-                    strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
+                    TempIDList.Add(fieldID);
+                    strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "beginfield_".Length && kvp.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
-                    if (!TempIDList.Contains(tempFieldID))
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "endfield_".Length && kvp.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
 
-                    if (!TempIDList.Contains(tempFieldID))
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
                 }
             }
 
             string strSql = string.Empty;
-            string strSql2 = " select " + (limit == 0 ? "" : (" top " + limit + " ")) + " u.userid,u.name,u.chinesename,u.usercode "
+            string pageSql = " select " + (limit == 0 ? "" : (" top " + limit + " ")) + " u.userid,u.name,u.chinesename,u.usercode "
                 + " ,count(a.MaxScore) as ECount,round(avg(a.MaxScore),2) as AVGSCORE "
                 + " ,(select cast(GroupID as nvarchar(20))+',' from GroupInfo where GroupID in(select GroupID from GroupUser where UserID =u.USERID ) for XML PATH('')  ) as groupIDs ";
-            strSql2 += " from View_answersheet_score a ";
+            pageSql += " from View_answersheet_score a ";
             strSql += " inner join userinfo u on a.studentid=u.name ";
             strSql += " inner join teststudent ts on ts.StudentUserid=u.userid ";
             strSql += " inner join testarrange ta on ts.testarrangeid=ta.testarrangeid and a.paperid=ta.paperid ";
@@ -2030,38 +2030,38 @@ namespace Nature.DAL
             strSql += " " + condition + " ";
             strSql += strJoinDetail2;
 
-            strSql2 += strSql;
-            strSql2 += " and userid not in (select top " + start + " u.userid from View_answersheet_score a " + strSql + "group by u.userid,u.name,u.chinesename order by u.userid  )";
-            strSql2 += " group by u.userid,u.name,u.chinesename,u.usercode ";
-            strSql2 += " order by u.userid ";
+            pageSql += strSql;
+            pageSql += " and userid not in (select top " + start + " u.userid from View_answersheet_score a " + strSql + "group by u.userid,u.name,u.chinesename order by u.userid  )";
+            pageSql += " group by u.userid,u.name,u.chinesename,u.usercode ";
+            pageSql += " order by u.userid ";
 
-            string strSql3 = "select count(*) from (";
-            strSql3 += "select u.userid from View_answersheet_score a ";
-            strSql3 += " inner join userinfo u on a.studentid=u.name";
-            strSql3 += " inner join teststudent ts on ts.StudentUserid=u.userid";
-            strSql3 += " inner join testarrange ta on ts.testarrangeid=ta.testarrangeid and a.paperid=ta.paperid ";
-            strSql3 += " inner join paper on paper.paperid=ts.paperid ";
-            strSql3 += " inner join testsetting tss on tss.paperid=paper.paperid";
-            strSql3 += " inner join paperdesign pd on pd.paperdesignid=paper.paperdesignid ";
+            string countSql = "select count(*) from (";
+            countSql += "select u.userid from View_answersheet_score a ";
+            countSql += " inner join userinfo u on a.studentid=u.name";
+            countSql += " inner join teststudent ts on ts.StudentUserid=u.userid";
+            countSql += " inner join testarrange ta on ts.testarrangeid=ta.testarrangeid and a.paperid=ta.paperid ";
+            countSql += " inner join paper on paper.paperid=ts.paperid ";
+            countSql += " inner join testsetting tss on tss.paperid=paper.paperid";
+            countSql += " inner join paperdesign pd on pd.paperdesignid=paper.paperdesignid ";
 
             if (historyScore)
             {
-                strSql3 += " inner join TESTSTUDENT_HISTORY th on th.paperid = ts.paperid and ts.studentuserid=th.studentuserid";
+                countSql += " inner join TESTSTUDENT_HISTORY th on th.paperid = ts.paperid and ts.studentuserid=th.studentuserid";
             }
 
-            strSql3 += strJoinTable;
-            strSql3 += " where 1=1 ";
-            strSql3 += " " + strJoinDetail + " ";
-            strSql3 += " " + condition + " ";
-            strSql3 += strJoinDetail2;
-            strSql3 += " group by u.userid,u.name,u.chinesename ) as T";
+            countSql += strJoinTable;
+            countSql += " where 1=1 ";
+            countSql += " " + strJoinDetail + " ";
+            countSql += " " + condition + " ";
+            countSql += strJoinDetail2;
+            countSql += " group by u.userid,u.name,u.chinesename ) as T";
 
 
 
             IDBHelper myDB = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            count = Convert.ToInt32(myDB.ExecuteScalar(strSql3));
-            myDB.Fill(dt, strSql2);
+            count = Convert.ToInt32(myDB.ExecuteScalar(countSql));
+            myDB.Fill(dt, pageSql);
 
             return dt;
         }
@@ -2082,47 +2082,47 @@ namespace Nature.DAL
             string strJoinTable = string.Empty;
             List<int> TempIDList = new List<int>();
 
-            int tempFieldID = 0;
+            int fieldID = 0;
             foreach (KeyValuePair<string, string> kvp in searchParams)
             {
                 if (kvp.Key == "trueName")
                 {
-                    string temp_truename = kvp.Value;
-                    temp_truename = temp_truename.Replace("'", "''");
-                    condition += " and u.chinesename like '%" + temp_truename + "%' ";
+                    string trueName = kvp.Value;
+                    trueName = trueName.Replace("'", "''");
+                    condition += " and u.chinesename like '%" + trueName + "%' ";
                 }
                 else if (kvp.Key == "userName")
                 {
-                    string temp_username = kvp.Value;
-                    temp_username = temp_username.Replace("'", "''");
-                    condition += " and u.name like '%" + temp_username + "%' ";
+                    string userName = kvp.Value;
+                    userName = userName.Replace("'", "''");
+                    condition += " and u.name like '%" + userName + "%' ";
                 }
                 else if (kvp.Key == "userCode")
                 {
-                    string temp_usercode = kvp.Value;
-                    temp_usercode = temp_usercode.Replace("'", "''");
-                    condition += " and u.usercode like '" + temp_usercode + "' ";
+                    string userCode = kvp.Value;
+                    userCode = userCode.Replace("'", "''");
+                    condition += " and u.usercode like '" + userCode + "' ";
                 }
                 else if (kvp.Key == "paperName")
                 {
-                    string temp_paperName = kvp.Value;
-                    temp_paperName = temp_paperName.Replace("'", "''");
-                    condition += " and paper.name like '%" + temp_paperName + "%' ";
+                    string paperName = kvp.Value;
+                    paperName = paperName.Replace("'", "''");
+                    condition += " and paper.name like '%" + paperName + "%' ";
                 }
                 else if (kvp.Key == "subIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string subjectID = kvp.Value;
+                    if (!string.IsNullOrEmpty(subjectID) && (subjectID != "0"))
                     {
-                        condition += " and pd.subjectid=" + Convert.ToInt32(strTemp);
+                        condition += " and pd.subjectid=" + Convert.ToInt32(subjectID);
                     }
                 }
                 else if (kvp.Key == "courseIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string courseID = kvp.Value;
+                    if (!string.IsNullOrEmpty(courseID) && (courseID != "0"))
                     {
-                        condition += " and paper.paperID in (select paperid from PaperCourse where courseID =" + Convert.ToInt32(strTemp) + ")";
+                        condition += " and paper.paperID in (select paperid from PaperCourse where courseID =" + Convert.ToInt32(courseID) + ")";
                     }
                 }
                 else if (kvp.Key == "fromTime")
@@ -2143,38 +2143,38 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key.Length >= "field_".Length && kvp.Key.Substring(0, "field_".Length).Equals("field_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
-                    TempIDList.Add(tempFieldID);
-                    strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("field_".Length));
+                    TempIDList.Add(fieldID);
+                    strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "beginfield_".Length && kvp.Key.Substring(0, "beginfield_".Length).Equals("beginfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
-                    if (!TempIDList.Contains(tempFieldID))
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("beginfield_".Length));
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value>='" + EscapeSql(kvp.Value) + "' ";
                 }
                 else if (kvp.Key.Length >= "endfield_".Length && kvp.Key.Substring(0, "endfield_".Length).Equals("endfield_"))
                 {
-                    tempFieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
+                    fieldID = Convert.ToInt32(kvp.Key.Substring("endfield_".Length));
 
-                    if (!TempIDList.Contains(tempFieldID))
+                    if (!TempIDList.Contains(fieldID))
                     {
-                        TempIDList.Add(tempFieldID);
-                        strJoinTable += " inner join userDetails ud" + tempFieldID + " on u.userid=ud" + tempFieldID + ".userid and ud" + tempFieldID + ".FieldID=" + tempFieldID + " ";
+                        TempIDList.Add(fieldID);
+                        strJoinTable += " inner join userDetails ud" + fieldID + " on u.userid=ud" + fieldID + ".userid and ud" + fieldID + ".FieldID=" + fieldID + " ";
                     }
-                    strJoinDetail2 += " and ud" + tempFieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
+                    strJoinDetail2 += " and ud" + fieldID + ".value<='" + EscapeSql(kvp.Value) + "' ";
                 }
             }
 
             string strSql = string.Empty;
-            string strSql2 = " select u.userid,u.name,u.chinesename,u.usercode "
+            string exportSql = " select u.userid,u.name,u.chinesename,u.usercode "
                 + " ,count(a.score) as ECount,round(avg(a.score),2) as AVGSCORE ";
-            strSql2 += " from answersheet a ";
+            exportSql += " from answersheet a ";
             strSql += " inner join userinfo u on a.studentid=u.name";
             strSql += " inner join teststudent ts on ts.StudentUserid=u.userid";
             strSql += " inner join testarrange ta on ts.testarrangeid=ta.testarrangeid and a.paperid=ta.paperid ";
@@ -2185,13 +2185,13 @@ namespace Nature.DAL
             strSql += " " + strJoinDetail + " ";
             strSql += " " + condition + " ";
             strSql += strJoinDetail2;
-            strSql2 += strSql;
-            strSql2 += " group by u.userid,u.name,u.chinesename,u.usercode ";
-            strSql2 += " order by u.userid ";
+            exportSql += strSql;
+            exportSql += " group by u.userid,u.name,u.chinesename,u.usercode ";
+            exportSql += " order by u.userid ";
 
             IDBHelper myDB = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            myDB.Fill(dt, strSql2);
+            myDB.Fill(dt, exportSql);
 
             return dt;
         }
@@ -2220,18 +2220,18 @@ namespace Nature.DAL
                 }
                 else if (kvp.Key == "subIDOfPaper")
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string subjectID = kvp.Value;
+                    if (!string.IsNullOrEmpty(subjectID) && (subjectID != "0"))
                     {
-                        strWhere = strWhere + " and pd.subjectid=" + Convert.ToInt32(strTemp);
+                        strWhere = strWhere + " and pd.subjectid=" + Convert.ToInt32(subjectID);
                     }
                 }
                 else if (kvp.Key == "courseIDOfPaper" || kvp.Key.Equals("courseID", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    string strTemp = kvp.Value;
-                    if (!string.IsNullOrEmpty(strTemp) && (strTemp != "0"))
+                    string courseID = kvp.Value;
+                    if (!string.IsNullOrEmpty(courseID) && (courseID != "0"))
                     {
-                        strWhere = strWhere + " and pa.paperID in (select paperid from PaperCourse where courseID =" + Convert.ToInt32(strTemp) + ")";
+                        strWhere = strWhere + " and pa.paperID in (select paperid from PaperCourse where courseID =" + Convert.ToInt32(courseID) + ")";
                     }
                 }
                 else if (kvp.Key == "ScoreStatu")
@@ -2268,8 +2268,8 @@ namespace Nature.DAL
             }
 
             string strSql = string.Empty;
-            string strSql2 = "select u.userid,pa.paperid  ,an.score,an.studentname ,u.usercode,u.name,u.chinesename as truename, ";
-            strSql2 += "  pa.paperdesignid,pa.name as papername,pa.description,pa.DateUsed,pd.score as totalscore,pd.passingscore from userinfo u ";
+            string scoreSql = "select u.userid,pa.paperid  ,an.score,an.studentname ,u.usercode,u.name,u.chinesename as truename, ";
+            scoreSql += "  pa.paperdesignid,pa.name as papername,pa.description,pa.DateUsed,pd.score as totalscore,pd.passingscore from userinfo u ";
 
             strSql += "inner join answersheet an  on u.name=an.studentid  ";
             strSql += " inner join paper pa on pa.paperid=an.paperid ";
@@ -2283,14 +2283,14 @@ namespace Nature.DAL
                 strSql += " inner join TESTSTUDENT_HISTORY th on th.paperid = teststudent.paperid and teststudent.studentuserid=th.studentuserid";
             }
             strSql += " where 1=1 ";
-            strSql2 += strSql;
-            strSql2 += strWhere;
-            strSql2 += condition;
-            strSql2 += " order by pa.paperid, u.userid ";
+            scoreSql += strSql;
+            scoreSql += strWhere;
+            scoreSql += condition;
+            scoreSql += " order by pa.paperid, u.userid ";
 
             IDBHelper myDB = DBUtil.GetInstance();
             DataTable dt = new DataTable();
-            myDB.Fill(dt, strSql2);
+            myDB.Fill(dt, scoreSql);
             return dt;
         }
     }
