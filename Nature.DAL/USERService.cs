@@ -304,10 +304,10 @@ namespace Nature.DAL {
 				db.ExecuteNonQuery("create table #UserIDs(UserID int not null)");
 				IDbConnection conn= db.GetDbConnection();
 
-				DataTable tmp=new DataTable();
-				tmp.Columns.Add("UserID",typeof(Int32));
+				DataTable userIDTable=new DataTable();
+				userIDTable.Columns.Add("UserID",typeof(Int32));
 				foreach(int id in userIDs) { 
-					tmp.Rows.Add(id);
+					userIDTable.Rows.Add(id);
 				}
 				SqlBulkCopy copy = new SqlBulkCopy(conn as SqlConnection,SqlBulkCopyOptions.Default,tran as SqlTransaction);
 				copy.DestinationTableName="#UserIDs";
@@ -315,7 +315,7 @@ namespace Nature.DAL {
 
 				SqlBulkCopyColumnMapping map=new SqlBulkCopyColumnMapping("UserID","UserID");
 				copy.ColumnMappings.Add(map);
-				copy.WriteToServer(tmp);
+				copy.WriteToServer(userIDTable);
 
 				String sql="select " + COLUMNS_ALL+ "  from UserInfo where UserID in (select userid from #UserIDs)";
 				db.Fill(tb,sql);
@@ -362,8 +362,8 @@ namespace Nature.DAL {
 					}
 					roleIDs=roleIDs.TrimEnd(',');
 					row["roleIDs"]=roleIDs;
-					foreach(DataRow fv in dtFieldValues.Select("UserID="+row["UserID"].ToString())) { 
-						row["Field_"+fv["FieldID"].ToString()]=DBUtil.DB2Value(fv["Value"],"").ToString();
+					foreach(DataRow fieldValue in dtFieldValues.Select("UserID="+row["UserID"].ToString())) { 
+						row["Field_"+fieldValue["FieldID"].ToString()]=DBUtil.DB2Value(fieldValue["Value"],"").ToString();
 					}
 				}
 
@@ -1566,7 +1566,6 @@ namespace Nature.DAL {
 		/// <returns></returns>
 		public static string GetSQLSearchUserWhere(Dictionary<string,string> searchParams, out string sqlMain)
 		{
-			string strWhere="";
 			string sqlWhere = string.Empty;
 			sqlMain = string.Empty;
 			List<int> fields = new List<int>();
@@ -1671,8 +1670,7 @@ namespace Nature.DAL {
 				}
 			}
 			
-			strWhere = sqlWhere;
-			return strWhere;
+			return sqlWhere;
 		}
 
 		public static List<USERINFO> GetAccreditUser(int start,int limit,string courseIDs,Dictionary<string,string> searchParams,string type, 
@@ -1690,20 +1688,18 @@ namespace Nature.DAL {
 			courseIDs = DALUtil.CheckIntArray(courseIDs);
 			
 			sqlWhere = GetSQLSearchUserWhere(searchParams, out sqlMain);
-			string whereStr1 = string.Empty;
-			string whereStr2 = string.Empty;
-			string whereStr3 = string.Empty;
-			string whereStr4 = string.Empty;
+			string courseFlagFilter = string.Empty;
+			string flagOffFilter = string.Empty;
 
 			if(flag>0)
 			{	
-				whereStr3 = " and AdminFlag=1 ";
-				whereStr4 = " or AdminFlag=0 ";
+				courseFlagFilter = " and AdminFlag=1 ";
+				flagOffFilter = " or AdminFlag=0 ";
 			}
 			else
 			{//学员
-				whereStr3 = " and StudyFlag=1 ";
-				whereStr4 = " or StudyFlag=0 ";
+				courseFlagFilter = " and StudyFlag=1 ";
+				flagOffFilter = " or StudyFlag=0 ";
 			}
 		
 			
@@ -1715,10 +1711,10 @@ namespace Nature.DAL {
 				for (int i = 0; i < courseIDArray.Length; i++)
 				{ 
 					if(i<1) { 
-						courseIDStr +=" u.UserID in (select UserID from CoursesUsers where CourseID in ("+ Convert.ToInt32(courseIDArray[i]) +") "+whereStr3+" ) ";
+						courseIDStr +=" u.UserID in (select UserID from CoursesUsers where CourseID in ("+ Convert.ToInt32(courseIDArray[i]) +") "+courseFlagFilter+" ) ";
 						
 					} else { 
-						courseIDStr += " and u.UserID in (select UserID from CoursesUsers where CourseID in (" + Convert.ToInt32(courseIDArray[i]) + ") " + whereStr3 + ") ";
+						courseIDStr += " and u.UserID in (select UserID from CoursesUsers where CourseID in (" + Convert.ToInt32(courseIDArray[i]) + ") " + courseFlagFilter + ") ";
 					}
 				}
 	
@@ -1736,17 +1732,17 @@ namespace Nature.DAL {
 			//批量授权
 			else
 			{
-				sqlPaging = "select top "+limit+" u.userid,u.[name],u.usercode,u.chinesename from UserInfo u "+sqlMain+" where (u.UserID  not in (select UserID from CoursesUsers where CourseID =-1)  " + whereStr4 + ") and u.UserID  not in (" + userIDs +") ";
+				sqlPaging = "select top "+limit+" u.userid,u.[name],u.usercode,u.chinesename from UserInfo u "+sqlMain+" where (u.UserID  not in (select UserID from CoursesUsers where CourseID =-1)  " + flagOffFilter + ") and u.UserID  not in (" + userIDs +") ";
 				sqlPaging += sqlWhere;
 
 				sqlLimitUsers = " and u.userid not in (select top " + start + " u.userid from UserInfo u " 
 					+ sqlMain 
-					+" where (u.UserID not in (select UserID from CoursesUsers where CourseID =-1) " + whereStr4 + ") and u.UserID  not in (" + userIDs + ")"+ sqlWhere;
+					+" where (u.UserID not in (select UserID from CoursesUsers where CourseID =-1) " + flagOffFilter + ") and u.UserID  not in (" + userIDs + ")"+ sqlWhere;
 				
 				sqlLimitUsers+=" order by u.userid )";
 
 				sqlPaging =sqlPaging+ sqlLimitUsers + " order by u.userid";
-				sqlCount = "select count(*) number from UserInfo u "+sqlMain+" where (u.UserID not in (select UserID from CoursesUsers where  CourseID =-1) " + whereStr4 + ") and u.UserID  not in (" + userIDs + ") ";
+				sqlCount = "select count(*) number from UserInfo u "+sqlMain+" where (u.UserID not in (select UserID from CoursesUsers where  CourseID =-1) " + flagOffFilter + ") and u.UserID  not in (" + userIDs + ") ";
 				sqlCount += sqlWhere;
 			}
 		
@@ -2156,11 +2152,11 @@ namespace Nature.DAL {
                 dbHelper.ExecuteNonQuery("create table #UserIDs(UserID int not null)");
                 IDbConnection conn = dbHelper.GetDbConnection();
 
-                DataTable tmp = new DataTable();
-                tmp.Columns.Add("UserID", typeof(Int32));
+                DataTable userIDTable = new DataTable();
+                userIDTable.Columns.Add("UserID", typeof(Int32));
                 foreach (int id in userIDs)
                 {
-                    tmp.Rows.Add(id);
+                    userIDTable.Rows.Add(id);
                 }
                 SqlBulkCopy copy = new SqlBulkCopy(conn as SqlConnection, SqlBulkCopyOptions.Default, tran as SqlTransaction);
                 copy.DestinationTableName = "#UserIDs";
@@ -2168,7 +2164,7 @@ namespace Nature.DAL {
 
                 SqlBulkCopyColumnMapping map = new SqlBulkCopyColumnMapping("UserID", "UserID");
                 copy.ColumnMappings.Add(map);
-                copy.WriteToServer(tmp);
+                copy.WriteToServer(userIDTable);
 
                 //开始取之前用户信息表(实体)内容
                 string selectUserInfoStr = "select u.userid,u.name,u.chinesename,u.usercode" +
@@ -2226,10 +2222,10 @@ namespace Nature.DAL {
                     }
                     roleIDs = roleIDs.TrimEnd(',');
                     row["roleIDs"] = roleIDs;
-                    foreach (DataRow fv in dtFieldValues.Select("UserID=" + row["UserID"].ToString()))
+                    foreach (DataRow fieldValue in dtFieldValues.Select("UserID=" + row["UserID"].ToString()))
                     {
                         //fieldid就是可以区分字段的唯一id
-                        row["Field_" + fv["FieldID"].ToString()] = DBUtil.DB2Value(fv["Value"], "").ToString();
+                        row["Field_" + fieldValue["FieldID"].ToString()] = DBUtil.DB2Value(fieldValue["Value"], "").ToString();
                     }
                 }
 
@@ -2256,10 +2252,10 @@ namespace Nature.DAL {
                     dbHelper.ExecuteNonQuery("create table #UserIDs(UserID int not null)");
                     IDbConnection conn = dbHelper.GetDbConnection();
 
-                    DataTable tmp = new DataTable();
-                    tmp.Columns.Add("UserID", typeof(Int32));
+                    DataTable userIDTable = new DataTable();
+                    userIDTable.Columns.Add("UserID", typeof(Int32));
                     foreach (int id in userIDs) {
-                        tmp.Rows.Add(id);
+                        userIDTable.Rows.Add(id);
                     }
                     SqlBulkCopy copy = new SqlBulkCopy(conn as SqlConnection, SqlBulkCopyOptions.Default, tran as SqlTransaction);
                     copy.DestinationTableName = "#UserIDs";
@@ -2267,7 +2263,7 @@ namespace Nature.DAL {
 
                     SqlBulkCopyColumnMapping map = new SqlBulkCopyColumnMapping("UserID", "UserID");
                     copy.ColumnMappings.Add(map);
-                    copy.WriteToServer(tmp);
+                    copy.WriteToServer(userIDTable);
 
                     //开始取之前用户信息表(实体)内容
                     string selectUserInfoStr = "select u.userid,u.name,u.chinesename,u.usercode"+
