@@ -100,15 +100,15 @@ namespace Nature.DAL.Util
         /// <returns></returns>
         public string GetDBDateTime()
         {
-            string result = " SELECT " + GetDBNow();
+            string sql = " SELECT " + GetDBNow();
             if (dataBaseType.Equals(DataBaseType.Oracle))
             {
-                result += " FROM DUAL ";
+                sql += " FROM DUAL ";
             }
 
             bool wasOpen = dbConnection.State != ConnectionState.Closed;
             this.Open();
-            string time = this.ExecuteScalar(CommandType.Text, result, null).ToString();
+            string time = this.ExecuteScalar(CommandType.Text, sql, null).ToString();
             // The connection stays open while a transaction is running so that the transaction
             // survives, and also when the caller had already opened it.
             if (!inTransaction && !wasOpen)
@@ -206,8 +206,7 @@ namespace Nature.DAL.Util
         /// </summary>
         public string SqlSafe(string value)
         {
-            value = value.Replace("'", "''");
-            return value;
+            return value.Replace("'", "''");
         }
 
 
@@ -438,9 +437,7 @@ namespace Nature.DAL.Util
         /// </summary>
         public string PlusSign()
         {
-            string ps = " + ";
-
-            return ps;
+            return " + ";
         }
         #endregion
 
@@ -537,9 +534,9 @@ namespace Nature.DAL.Util
                 command.Transaction = transaction;
             }
 
-            int retInt = command.ExecuteNonQuery();
+            int affectedRows = command.ExecuteNonQuery();
             WriteLog(sqlQuery);
-            return retInt;
+            return affectedRows;
         }
 
         /// <summary>
@@ -603,7 +600,7 @@ namespace Nature.DAL.Util
                 }
             }
 
-            int noq = command.ExecuteNonQuery();
+            int affectedRows = command.ExecuteNonQuery();
             // Clearing detaches the caller's parameters, which lets them be reused. Output values
             // stay readable on the parameter objects.
             if (command.Parameters != null)
@@ -611,7 +608,7 @@ namespace Nature.DAL.Util
                 command.Parameters.Clear();
             }
             WriteLog(sqlQuery);
-            return noq;
+            return affectedRows;
         }
         #endregion
 
@@ -687,10 +684,10 @@ namespace Nature.DAL.Util
 
             // Returns null when there are no rows and DBNull when the first column is NULL.
             // GetDBDateTime calls ToString on this result.
-            object obj = command.ExecuteScalar();
+            object scalar = command.ExecuteScalar();
             command.Parameters.Clear();
             WriteLog(sqlQuery);
-            return obj;
+            return scalar;
         }
 
         #endregion
