@@ -39,16 +39,16 @@ namespace Nature.DAL.Util
         {
             // Removes spaces, commas, dots, colons, hyphens and underscores. Example: "12-34.5_6"
             // gives "123456". A null argument throws.
-            string[] SB = str.Split(new char[] { ' ', ',', '.', ':', '-', '_' });
+            string[] parts = str.Split(new char[] { ' ', ',', '.', ':', '-', '_' });
 
-            string item = string.Empty;
+            string joined = string.Empty;
 
-            for (int i = 0; i < SB.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                item += SB[i].ToString();
+                joined += parts[i].ToString();
             }
 
-            return item;
+            return joined;
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace Nature.DAL.Util
                     command.Parameters.Clear();
                     command.CommandText = BindParameters(sqlQuery, dbParameters, command.Parameters);
                 }
-                int noq = command.ExecuteNonQuery();
+                int affectedRows = command.ExecuteNonQuery();
                 command.Parameters.Clear();
                 command.Dispose();
                 // Inside a transaction the connection must stay open, or the pending work would be
@@ -121,7 +121,7 @@ namespace Nature.DAL.Util
                 {
                     connection.Close();
                 }
-                return noq;
+                return affectedRows;
             }
         }
 
