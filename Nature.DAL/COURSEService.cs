@@ -437,9 +437,9 @@ namespace Nature.DAL
             }
             sql += " and c.courseid in (select courseid from " + viewName + " where userid=@userID)";
 
-            DbParameter[] p = new DbParameter[] { dbHelper.MakeInParam("subID", subID), dbHelper.MakeInParam("userID", userID) };
+            DbParameter[] parameters = new DbParameter[] { dbHelper.MakeInParam("subID", subID), dbHelper.MakeInParam("userID", userID) };
 
-            dbHelper.Fill(dt, sql, p);
+            dbHelper.Fill(dt, sql, parameters);
 
             // The name filter runs in memory through DataTable.Select, so quotes are doubled for
             // the expression syntax, not for SQL.
@@ -592,9 +592,9 @@ namespace Nature.DAL
                 string viewName = "View_CourseUser";
                 sql += " and courseid in (select courseid from " + viewName + " where userid=@userID)";
 
-                DbParameter[] p = new DbParameter[] { dbHelper.MakeInParam("subID", subID), dbHelper.MakeInParam("userID", userID) };
+                DbParameter[] parameters = new DbParameter[] { dbHelper.MakeInParam("subID", subID), dbHelper.MakeInParam("userID", userID) };
 
-                dbHelper.Fill(dt, sql, p);
+                dbHelper.Fill(dt, sql, parameters);
             }
 
             foreach (DataRow dr in dt.Rows)
@@ -659,9 +659,9 @@ namespace Nature.DAL
             string viewName = "View_StudyCourseUser";
             sql += " and c.courseid in (select courseid from " + viewName + " where userid=@userID)";
 
-            DbParameter[] p = new DbParameter[] { dbHelper.MakeInParam("userID", userID), dbHelper.MakeInParam("status", status) };
+            DbParameter[] parameters = new DbParameter[] { dbHelper.MakeInParam("userID", userID), dbHelper.MakeInParam("status", status) };
 
-            dbHelper.Fill(dt, sql, p);
+            dbHelper.Fill(dt, sql, parameters);
 
             return dt;
         }
@@ -811,9 +811,9 @@ namespace Nature.DAL
                 sql = "Select COURSEID,SUBJECTSENSITIVE,NAME,DESCRIPTION,KEYSUBJECTID from Course where CourseID IN (Select CourseID From CoursesSubjects where SubjectID =@subid or SubjectID=-1)";
                 sql += " and CourseID not in (select CourseID from CoursesGroups where GroupID = @groupID)";
 
-                DbParameter[] p = new DbParameter[] { dbHelper.MakeInParam("subid", subID), dbHelper.MakeInParam("groupID", groupID) };
+                DbParameter[] parameters = new DbParameter[] { dbHelper.MakeInParam("subid", subID), dbHelper.MakeInParam("groupID", groupID) };
 
-                dbHelper.Fill(dt, sql, p);
+                dbHelper.Fill(dt, sql, parameters);
             }
 
             List<COURSE> courses = new List<COURSE>();
@@ -1137,7 +1137,7 @@ namespace Nature.DAL
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DbParameter[] p ={
+            DbParameter[] parameters ={
                                                 dbHelper.MakeInParam("KEYSUBJECTID",course.KeySubjectID),
                                                 dbHelper.MakeInParam("SUBJECTSENSITIVE",course.Subjectsensitive),
                                                 dbHelper.MakeInParam("MULTISUBJECT",course.Multisubject),
@@ -1153,7 +1153,7 @@ namespace Nature.DAL
             // becomes the new CourseID.
             sql += " SELECT @@IDENTITY";
 
-            int cid = Convert.ToInt32(dbHelper.ExecuteScalar(sql, p));
+            int cid = Convert.ToInt32(dbHelper.ExecuteScalar(sql, parameters));
 
             // The new ID is also written back onto the passed-in object.
             course.CourseID = cid;
@@ -1189,7 +1189,7 @@ namespace Nature.DAL
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DbParameter[] p ={
+            DbParameter[] parameters ={
                                                         dbHelper.MakeInParam("COURSEID",course.CourseID),
                                                         dbHelper.MakeInParam("KEYSUBJECTID",course.KeySubjectID),
                                                         dbHelper.MakeInParam("SUBJECTSENSITIVE",course.Subjectsensitive),
@@ -1203,7 +1203,7 @@ namespace Nature.DAL
 
             // false means no course had this ID. CONTENTHIERARCHY, CreateID and BranchGroupID are
             // not changed here.
-            if (dbHelper.ExecuteNonQuery(sql, p) > 0)
+            if (dbHelper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }
@@ -1225,13 +1225,13 @@ namespace Nature.DAL
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DbParameter[] p ={
+            DbParameter[] parameters ={
                                                         dbHelper.MakeInParam("CONTENTHIERARCHY",newXml),
                                                         dbHelper.MakeInParam("COURSEID",courseid)
                                              };
 
             // The tree walk runs only when the COURSE row was actually updated.
-            bool bRtn = dbHelper.ExecuteNonQuery(sql, p) > 0;
+            bool bRtn = dbHelper.ExecuteNonQuery(sql, parameters) > 0;
 
             if (bRtn)
             {
@@ -1277,14 +1277,14 @@ namespace Nature.DAL
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DbParameter[] p ={
+            DbParameter[] parameters ={
                                                         dbHelper.MakeInParam("PARENTCONTENTID",parentid),
                                                         dbHelper.MakeInParam("LEVEL",iLevel),
                                                         dbHelper.MakeInParam("CONTENTID",iContentID),
                                                         dbHelper.MakeInParam("sort",sort)
                                              };
 
-            bRtn = dbHelper.ExecuteNonQuery(sql, p) > 0;
+            bRtn = dbHelper.ExecuteNonQuery(sql, parameters) > 0;
 
             int index = 0;
             foreach (XmlNode childNode in node.ChildNodes)
@@ -1582,13 +1582,13 @@ and cs.courseid=co.courseid and co.courseid=@courseid";
 
                 IDBHelper dbHelper = DBUtil.GetInstance();
 
-                DbParameter[] p ={
+                DbParameter[] parameters ={
                                                             dbHelper.MakeInParam("courseid",courseid),
                                                             dbHelper.MakeInParam("featureid",featureid),
                                                             dbHelper.MakeInParam("defaultvalue",defaultValue)       
                     
                                  };
-                dbHelper.ExecuteNonQuery(sql, p);
+                dbHelper.ExecuteNonQuery(sql, parameters);
 
                 return true;
             }
@@ -1610,12 +1610,12 @@ and cs.courseid=co.courseid and co.courseid=@courseid";
 
                 IDBHelper dbHelper = DBUtil.GetInstance();
 
-                DbParameter[] p ={
+                DbParameter[] parameters ={
                                                             dbHelper.MakeInParam("courseid",courseid),
                                                             dbHelper.MakeInParam("featureid",featureid)                  
                     
                                  };
-                dbHelper.ExecuteNonQuery(sql, p);
+                dbHelper.ExecuteNonQuery(sql, parameters);
 
                 return true;
             }
@@ -1712,11 +1712,11 @@ and cs.courseid=co.courseid and co.courseid=@courseid";
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DbParameter[] p ={ dbHelper.MakeInParam("userID",userID)
+            DbParameter[] parameters ={ dbHelper.MakeInParam("userID",userID)
                                             ,dbHelper.MakeInParam("Second",Second)  };
 
             // This is true when either statement affected at least one row.
-            if (dbHelper.ExecuteNonQuery(sql, p) > 0)
+            if (dbHelper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }

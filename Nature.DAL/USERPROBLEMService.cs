@@ -107,11 +107,11 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("UserID",userid),
                 helper.MakeInParam("ProblemID",problemid)};
 
-            using (IDataReader reader = helper.ExecuteReader(sql, p))
+            using (IDataReader reader = helper.ExecuteReader(sql, parameters))
             {
                 if (reader.Read())
                 {
@@ -146,13 +146,13 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("favoriteID",favoriteID),
                 helper.MakeInParam("userID",userID)
                 };
             // Rows whose FavoriteID is null never match, so uncategorised problems are not
             // counted.
-            return Convert.ToInt32(helper.ExecuteScalar(sql, p));
+            return Convert.ToInt32(helper.ExecuteScalar(sql, parameters));
         }
       
 
@@ -170,11 +170,11 @@ namespace Nature.DAL
                 + " values (@UserID,@ProblemID,@FavoriteID)";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[] { 
+            DbParameter[] parameters = new DbParameter[] { 
                 helper.MakeInParam("UserID",userID),
                 helper.MakeInParam("ProblemID",problemID), 
                 helper.MakeInParam("FavoriteID",DBUtil.GetNull(favoriteID)) };
-            if (helper.ExecuteNonQuery(sql, p) > 0)
+            if (helper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }
@@ -230,11 +230,11 @@ namespace Nature.DAL
                 string sql = "update UserProblem set FavoriteID =@FavoriteID "
                                 + " where UserID = @UserID and ProblemID in (" + problems + ")";
                 IDBHelper helper = DBUtil.GetInstance();
-                DbParameter[] p = new DbParameter[]{
+                DbParameter[] parameters = new DbParameter[]{
                          helper.MakeInParam("UserID",userID),
                         helper.MakeInParam("FavoriteID",DBUtil.GetNull(favoriteID))
                     };
-                if (helper.ExecuteNonQuery(sql, p) > 0)
+                if (helper.ExecuteNonQuery(sql, parameters) > 0)
                 {
                     return true;
                 }
@@ -261,11 +261,11 @@ namespace Nature.DAL
                             + " where FavoriteID=@OldFavoriteID";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("OldFavoriteID",oldFavoriteID),
                 helper.MakeInParam("NewFavoriteID",DBUtil.GetNull(newFavoriteID))
             };
-            if (helper.ExecuteNonQuery(sql, p) > 0)
+            if (helper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }
@@ -279,9 +279,9 @@ namespace Nature.DAL
             string sql = "select FavoriteID from UserProblem where problemID = @problemid and UserID = @userid";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[]{helper.MakeInParam("problemid",problemid),helper.MakeInParam("userid",userid)};
+            DbParameter[] parameters = new DbParameter[]{helper.MakeInParam("problemid",problemid),helper.MakeInParam("userid",userid)};
 
-            using (IDataReader reader = helper.ExecuteReader(sql, p))
+            using (IDataReader reader = helper.ExecuteReader(sql, parameters))
             {
                 if (reader.Read())
                 {
@@ -307,10 +307,10 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            DbParameter[] p = new DbParameter[] { 
+            DbParameter[] parameters = new DbParameter[] { 
                 helper.MakeInParam("userID",userID),
                 helper.MakeInParam("problemID",problemid) };
-            if (helper.ExecuteNonQuery(sql, p) > 0)
+            if (helper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }

@@ -106,12 +106,12 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            DbParameter[] p = new DbParameter[] {
+            DbParameter[] parameters = new DbParameter[] {
             helper.MakeInParam("Name", Name),
                  helper.MakeInParam("Value", value)
             };
 
-            using (IDataReader reader = helper.ExecuteReader(sql, p))
+            using (IDataReader reader = helper.ExecuteReader(sql, parameters))
             {
                 if (reader.Read())
                 {
@@ -144,12 +144,12 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
 
 
-            DbParameter[] p = new DbParameter[] {
+            DbParameter[] parameters = new DbParameter[] {
             helper.MakeInParam("Name", fieldName),
                  helper.MakeInParam("userid", userID)
             };
 
-            using (IDataReader reader = helper.ExecuteReader(sql, p))
+            using (IDataReader reader = helper.ExecuteReader(sql, parameters))
             {
                 if (reader.Read())
                 {
@@ -286,7 +286,7 @@ namespace Nature.DAL
                 + " ([Name],[Type],[Enums],[Sort],[Enabled],[BranchGroupID],[CreateID]) values (@name,@type,@enums,@sort,1,@branchgroupid,@createid)";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("name",field.Name),
                 helper.MakeInParam("type",field.Type),
                 helper.MakeInParam("enums",DBUtil.Null2DB(field.Enums)),
@@ -298,7 +298,7 @@ namespace Nature.DAL
             // SELECT @@IDENTITY returns the last identity value made in the session, so an insert
             // made by a trigger would change the id returned.
             sql += "SELECT @@IDENTITY";
-            return Convert.ToInt32(helper.ExecuteScalar(sql, p));
+            return Convert.ToInt32(helper.ExecuteScalar(sql, parameters));
         }
         /// <summary>
         /// 删除用户明细字段
@@ -353,7 +353,7 @@ namespace Nature.DAL
                 + "[Sort]=@sort,Visible=@visible,IsRequired=@required where FieldID=@fieldID";
             IDBHelper helper = DBUtil.GetInstance();
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("fieldID",field.FieldID),
                 helper.MakeInParam("name",field.Name),
                 helper.MakeInParam("type",field.Type),
@@ -362,7 +362,7 @@ namespace Nature.DAL
                 helper.MakeInParam("visible",field.Visible),
                 helper.MakeInParam("required",field.IsRequired)
             };
-            if (helper.ExecuteNonQuery(sql, p) > 0)
+            if (helper.ExecuteNonQuery(sql, parameters) > 0)
             {
                 return true;
             }
@@ -469,12 +469,12 @@ namespace Nature.DAL
             sql += "else\n";
             sql += "    insert into userdetails(userID,fieldID,value) values(@userID,@fieldID,@value)";
 
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("fieldID",fieldID),
                 helper.MakeInParam("userID",userID),
                 helper.MakeInParam("value",value)
             };
-            helper.ExecuteNonQuery(sql, p);
+            helper.ExecuteNonQuery(sql, parameters);
             // Always returns true; failures come out as exceptions from the helper.
             return true;
         }
@@ -495,12 +495,12 @@ namespace Nature.DAL
             sql += "     update UserDetails set value=@value where fieldID=@fieldID and UserID=@userID\n";
             sql += "else\n";
             sql += "    insert into userdetails(userID,fieldID,value) values(@userID,@fieldID,@value)";
-            DbParameter[] p = new DbParameter[]{
+            DbParameter[] parameters = new DbParameter[]{
                 helper.MakeInParam("fieldID",fieldID),
                 helper.MakeInParam("userID",userID),
                 helper.MakeInParam("value",value)
             };
-            helper.ExecuteNonQuery(sql, p);
+            helper.ExecuteNonQuery(sql, parameters);
             return true;
         }
         #endregion
