@@ -1712,11 +1712,11 @@ and cs.courseid=co.courseid and co.courseid=@courseid";
 
             IDBHelper dbHelper = DBUtil.GetInstance();
 
-            DbParameter[] parameters ={ dbHelper.MakeInParam("userID",userID)
+            DbParameter[] p ={ dbHelper.MakeInParam("userID",userID)
                                             ,dbHelper.MakeInParam("Second",Second)  };
 
             // This is true when either statement affected at least one row.
-            if (dbHelper.ExecuteNonQuery(sql, parameters) > 0)
+            if (dbHelper.ExecuteNonQuery(sql, p) > 0)
             {
                 return true;
             }
