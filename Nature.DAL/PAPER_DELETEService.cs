@@ -60,11 +60,11 @@ namespace Nature.DAL
 
             List<PAPER_DELETE> list = new List<PAPER_DELETE>();
             IDBHelper dbHelper = DBUtil.GetInstance();
-            string sqlc = "select count(*) totalcount from PAPER P where P.HideFlag=0 and P.DeleteFlag=1" + conditions;
+            string countSql = "select count(*) totalcount from PAPER P where P.HideFlag=0 and P.DeleteFlag=1" + conditions;
 
             // Each query gets a fresh parameter array, because one DbParameter cannot be attached
             // to two commands.
-            count = Convert.ToInt32(dbHelper.ExecuteScalar(sqlc, MakeNameParams(dbHelper, paperName)));
+            count = Convert.ToInt32(dbHelper.ExecuteScalar(countSql, MakeNameParams(dbHelper, paperName)));
             DataTable table = new DataTable();
             dbHelper.Fill(table, sql, MakeNameParams(dbHelper, paperName));
             foreach (DataRow row in table.Rows)
