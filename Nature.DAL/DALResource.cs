@@ -4,7 +4,7 @@ using System.Text;
 namespace Nature.DAL
 {
     /// <summary>
-    /// 数据库脚本资源：src/Resources 下的 T-SQL 脚本，按 GO 分批，由 DBUpdater 执行
+    /// 数据库脚本资源：Resources 下的 T-SQL 脚本，按 GO 分批，由 DBUpdater 执行
     /// </summary>
     internal static class DALResource
     {
