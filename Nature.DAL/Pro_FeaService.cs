@@ -683,14 +683,14 @@ namespace Nature.DAL
             // In a NameValueCollection, several problem ids added under the same partition id stay
             // under that one key. GetValues returns them all, and the indexer joins them with
             // commas.
-            System.Collections.Specialized.NameValueCollection ht = new System.Collections.Specialized.NameValueCollection();
+            System.Collections.Specialized.NameValueCollection problemsByPartition = new System.Collections.Specialized.NameValueCollection();
             DataTable problists = new DataTable();
             helper.Fill(problists, sqlstr, helper.MakeInParam("subID", subID), helper.MakeInParam("feaID", feaID));
             foreach (DataRow row in problists.Rows)
             {
-                ht.Add(row[0].ToString(), row[1].ToString());
+                problemsByPartition.Add(row[0].ToString(), row[1].ToString());
             }
-            return ht;
+            return problemsByPartition;
         }
 
         /// <summary>
@@ -723,7 +723,7 @@ namespace Nature.DAL
             sqlstr += " AND pc.ProblemID In (" + DALUtil.CheckIntArray(problemIDs) + ")";
             sqlstr += " and pc.ContentID = @contentID GROUP BY fp.FEATUREPARTITIONID,pc.ContentID,pf.ProblemID";
             IDBHelper helper = DBUtil.GetInstance();
-            System.Collections.Specialized.NameValueCollection ht = new System.Collections.Specialized.NameValueCollection();
+            System.Collections.Specialized.NameValueCollection problemsByPartition = new System.Collections.Specialized.NameValueCollection();
             DbParameter[] pams = new DbParameter[]
             {
                 helper.MakeInParam("featureID",featureID),
@@ -736,9 +736,9 @@ namespace Nature.DAL
             foreach (DataRow row in counts.Rows)
             {
                 //每个单元+每个部分+不同难度属性分区的试题集
-                ht.Add(row[2].ToString(), row[0].ToString());
+                problemsByPartition.Add(row[2].ToString(), row[0].ToString());
             }
-            return ht;
+            return problemsByPartition;
         }
 
 
@@ -807,7 +807,7 @@ namespace Nature.DAL
         public static Dictionary<int, int> HasProblemByCourseid(int courseid)
         {
             IDBHelper helper = DBUtil.GetInstance();
-            Dictionary<int, int> ht = new Dictionary<int, int>();
+            Dictionary<int, int> problemCounts = new Dictionary<int, int>();
             // This counts only exact-value partitions and level-0 contents. Partitions with no
             // problems are absent from the dictionary rather than present with 0.
             string sqlstr = "select fp.featurepartitionid,count(pfs.problemid) as proCount from problemsfeatures as pfs ,problemscontents as pc,featurepartition as fp,content as c ";
@@ -820,9 +820,9 @@ namespace Nature.DAL
             {
                 int featurepartitionid = Convert.ToInt32(dr["featurepartitionid"]);
                 int proCount = Convert.ToInt32(dr["proCount"]);
-                ht.Add(featurepartitionid, proCount);
+                problemCounts.Add(featurepartitionid, proCount);
             }
-            return ht;
+            return problemCounts;
         }
 
         #region 获取难度分支值以及试题数
@@ -960,7 +960,7 @@ namespace Nature.DAL
             IDBHelper helper = DBUtil.GetInstance();
             List<DbParameter> dbParameters = new List<DbParameter>();
             string sqlstr = string.Empty;
-            string sqlstr2 = string.Empty;
+            string filterSql = string.Empty;
             sqlstr =
                 @"Select c.CourseID,f.FeatureID,fp.FeaturePartitionID , COUNT(pf.PROBLEMID) as [Count] From COURSE c " +
                 " inner join CONTENT ct on c.courseid=ct.courseid and ct.level=0 " +
@@ -979,18 +979,18 @@ namespace Nature.DAL
             // used. The subject-independent -1 rows are always included.
             if (subID > 0)
             {
-                sqlstr2 += " and (pf.SUBJECTID= @subID OR pf.SUBJECTID=-1) ";
+                filterSql += " and (pf.SUBJECTID= @subID OR pf.SUBJECTID=-1) ";
             }
             else
             {
-                sqlstr2 += " and (pf.SUBJECTID=c.keysubjectid OR pf.SUBJECTID=-1) ";
+                filterSql += " and (pf.SUBJECTID=c.keysubjectid OR pf.SUBJECTID=-1) ";
             }
             if (!string.IsNullOrEmpty(filter_ContentIDs))
             {
-                sqlstr2 += " and pc.problemid in (select problemid from problemscontents where contentid  in (" +
+                filterSql += " and pc.problemid in (select problemid from problemscontents where contentid  in (" +
                         DALUtil.CheckIntArray(filter_ContentIDs) + ")) ";
             }
-            sqlstr += sqlstr2 + "\n GROUP BY c.CourseID,f.featureid,fp.FEATUREPARTITIONID " +
+            sqlstr += filterSql + "\n GROUP BY c.CourseID,f.featureid,fp.FEATUREPARTITIONID " +
                       "\n order by f.featureid,fp.FEATUREPARTITIONID,c.courseid";
             DataTable dt = new DataTable();
             // @subID is always passed, even when the query text does not use it.
