@@ -66,17 +66,17 @@ namespace Nature.DAL
             // digits can enter the SQL text.
             if (isSystem >= 0) where = " where [system]=" + isSystem;
             string sql = "select featurepartitionid from featurepartition where featureid in (select featureid from feature " + where + ")";
-            List<int> rs = new List<int>();
+            List<int> partitionIDs = new List<int>();
             IDBHelper helper = DBUtil.GetInstance();
 
             DataTable dt = new DataTable();
             helper.Fill(dt, sql);
             foreach (DataRow r in dt.Rows)
             {
-                rs.Add(Convert.ToInt32(r[0]));
+                partitionIDs.Add(Convert.ToInt32(r[0]));
             }
 
-            return rs;
+            return partitionIDs;
         }
 
 
@@ -491,8 +491,8 @@ namespace Nature.DAL
             object maxNumber = helper.ExecuteScalar(sqlCode,helper.MakeInParam("featureid",featureID));
 
 
-            string sqlCode2 = "select max(FeaturePartitionNumber) from FEATUREPARTITION";
-            object maxCommon =helper.ExecuteScalar(sqlCode2);
+            string maxNumberSql = "select max(FeaturePartitionNumber) from FEATUREPARTITION";
+            object maxCommon =helper.ExecuteScalar(maxNumberSql);
             int max = 0;
             // Worked example: if the feature's max minimum is 7 and the global max
             // FeaturePartitionNumber is 12, the result is 13. If the minimum were 20, the result
