@@ -161,7 +161,7 @@ namespace Nature.BLL
         {
             List<int> liRoleIDs = USERROLEManager.GetRoles(userID);
             USERINFO userinfo = CacheManager.GetCache_UserInfo(userID);
-            if (liRoleIDs.Contains((int)FixedRole.Administrator))
+            if (liRoleIDs.Contains((int)ROLEINFO.ROLE.Admin))
             {
 
                 List<COURSE> courses = Nature.DAL.COURSEService.GetAllCourses();

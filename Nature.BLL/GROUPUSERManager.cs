@@ -174,7 +174,7 @@ namespace Nature.BLL
             // GetRightItem(userID, 1) holds, all their descendants are added too.
             List<int> myRoles = USERROLEManager.GetRoles(teacherUserID);
             List<GROUPINFO> groups = CacheManager.GetCache_Groups();
-            if (myRoles.Contains((int)FixedRole.Administrator))
+            if (myRoles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 List <int > groupIDs=new List<int>();
                 foreach (GROUPINFO g in groups)

@@ -627,7 +627,7 @@ namespace Nature.DAL
             string leftJoin = string.Empty;
             // A left join is used only for a role-0 user asking for status 1. Courses the user has
             // no CoursesUsers row for still appear, with null enrollment columns.
-            if (roles.Contains((int)FixedRole.Administrator) && status == 1)
+            if (roles.Contains((int)ROLEINFO.ROLE.Admin) && status == 1)
             {
                 leftJoin = "left";
             }

@@ -199,7 +199,7 @@ namespace Nature.DAL
                 for (int i = 0; i < users.Count; i++)//删除指定用户组下所有用户
                 {
                     //需要判断删除的是不是下属创建的用户组，如果删除的是下属创建的则创建者不用删除掉
-                    if (!USERROLEService.GetRoles(Convert.ToInt32(users[i])).Contains((int)FixedRole.Administrator) && userid != Convert.ToInt32(users[i]))
+                    if (!USERROLEService.GetRoles(Convert.ToInt32(users[i])).Contains((int)ROLEINFO.ROLE.Admin) && userid != Convert.ToInt32(users[i]))
                     {
                         USERService.DelUser(Convert.ToInt32(users[i]));
                     }

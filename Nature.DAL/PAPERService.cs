@@ -1830,7 +1830,7 @@ set identity_insert PAPER off";
                 strWhere +=" and paperid in (select paperid from PaperCourse where courseID in (" +DALUtil.CheckIntArray(courseIDs) +"))";
             }
             /*教师过滤*/
-            if (!USERROLEService.GetRoles(teacherUserID).Contains((int)FixedRole.Administrator))
+            if (!USERROLEService.GetRoles(teacherUserID).Contains((int)ROLEINFO.ROLE.Admin))
             {
                 //老师且不是超管，只能看出让他有批阅权限的班级考试的批阅或课程下的批阅或他创建的批阅
                 List<int> rights = RightItemService.GetRights(teacherUserID);

@@ -394,7 +394,7 @@ namespace Nature.DAL
             {
                 // Users holding role 0 skip the course filter. All other users are limited to the
                 // courses they belong to in View_CourseUser.
-                if (!USERROLEService.GetRoles(userID).Contains((int)FixedRole.Administrator))
+                if (!USERROLEService.GetRoles(userID).Contains((int)ROLEINFO.ROLE.Admin))
                 {
                     // The list is seeded with "0", so a user with no courses still yields a valid
                     // OR list.

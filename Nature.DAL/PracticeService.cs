@@ -306,7 +306,7 @@ namespace Nature.DAL
 
                 // Role 0 with no branch group sees every course. Anyone else is limited to the
                 // courses linked to them in the view.
-                if (!( roleids.Contains((int)FixedRole.Administrator)  && branchGroupID==0))
+                if (!( roleids.Contains((int)ROLEINFO.ROLE.Admin)  && branchGroupID==0))
                 {
                     string courseClass = "View_CourseUser";
                     // A positive flag switches to the admin course view, as the _Admin wrapper

@@ -147,7 +147,7 @@ namespace Nature.DAL {
 
             // Roles 0 and -1 only get their Permission changed, and their name and description are
             // kept. Every other role also gets its name and description overwritten.
-            if (role.RoleID == (int)FixedRole.Administrator||role.RoleID == -1) {
+            if (role.RoleID == (int)ROLEINFO.ROLE.Admin||role.RoleID == -1) {
 
                 sql = "update ROLEADMIN set Permission = @Permission where RoleID = @RoleID";
                 dbps = new DbParameter[] { 	db.MakeInParam("RoleID", role.RoleID),

@@ -115,7 +115,7 @@ namespace Nature.Plugin
 
                 parameters.Add(db.MakeInParam("userid", userID));
             }
-            else if(roles.Contains((int)FixedRole.Administrator) == false)
+            else if(roles.Contains((int)ROLEINFO.ROLE.Admin) == false)
             {
 
                 //处理一般的角色权限的情况

@@ -74,7 +74,7 @@ public class AccessController
     private static bool CheckCourseAdminAccess(int userID, int courseID)
     {
         List<int> roleIDs = Nature.BLL.USERROLEManager.GetRoles(userID);
-        if (roleIDs.Contains((int)Nature.Model.FixedRole.Administrator))
+        if (roleIDs.Contains((int)Nature.Model.ROLEINFO.ROLE.Admin))
         {
             return true;
         }

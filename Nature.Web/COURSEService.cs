@@ -86,7 +86,7 @@ public class CourseService : System.Web.Services.WebService {
         {
             var searchArgs = new Dictionary<string, string>();
             List<int> roles = BLL.USERROLEManager.GetRoles(userID);
-            if (roles.Contains((int)Model.FixedRole.Administrator))
+            if (roles.Contains((int)Model.ROLEINFO.ROLE.Admin))
             {
                 userID = 0;
             }

@@ -217,7 +217,7 @@ public class ExamClientService : System.Web.Services.WebService {
             if (null != user)
             {
                 List<int> roles = USERROLEManager.GetRoles(user.UserID);
-                if (roles.Contains((int)FixedRole.Administrator) || arrange.AdminUserID == user.UserID)
+                if (roles.Contains((int)ROLEINFO.ROLE.Admin) || arrange.AdminUserID == user.UserID)
                 {
                     return "{\"success\":true}";
                 }
@@ -256,7 +256,7 @@ public class ExamClientService : System.Web.Services.WebService {
                 else
                 {
                     List<int> roles = USERROLEManager.GetRoles(user.UserID);
-                    if (roles.Contains((int)FixedRole.Administrator))
+                    if (roles.Contains((int)ROLEINFO.ROLE.Admin))
                     {
                         return "{\"isValid\":true}";
                     }

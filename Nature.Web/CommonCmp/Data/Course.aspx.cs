@@ -314,7 +314,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         USERINFO login = USERManager.GetUserById(userID);
 
         List<int> roles = USERROLEManager.GetRoles(userID);
-        if (!roles.Contains((int)FixedRole.Administrator))
+        if (!roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             DataTable user_course = CacheManager.GetCache_TeacherAuthorCourses();
             DataRow[] drs = user_course.Select("UserID=" + userID + " and courseID=" + Convert.ToInt32(courseIDs));
@@ -440,7 +440,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         List<COURSE> list = new List<COURSE>();
 
         #region 管理员可以显示所有课程，教师只显示本人相关课程
-        if (roles.Contains((int)FixedRole.Administrator))
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             list = GetCoursesFromCache(dictionary);
         }
@@ -760,7 +760,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
 
         List<int> roles = USERROLEManager.GetRoles(userID);
         //admin可以看到所有课程
-        if (roles.Contains((int)FixedRole.Administrator) && branchGroupID == 0)
+        if (roles.Contains((int)ROLEINFO.ROLE.Admin) && branchGroupID == 0)
         {
             userID = 0;
             CacheManager.Remove("all_course_list");
@@ -936,7 +936,7 @@ public partial class CommonCmp_Data_Course : System.Web.UI.Page
         string[] courseID = courseIDs.Split(',');
         #region 权限检验
         List<int> roles = USERROLEManager.GetRoles(userID);
-        if (!roles.Contains((int)FixedRole.Administrator))//非管理员
+        if (!roles.Contains((int)ROLEINFO.ROLE.Admin))//非管理员
         {
             if (!Right.GetRightItem(userID, (int)RIGHTGROUP.AllAdmin))
             {

@@ -266,7 +266,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         // Role 0 is the super administrator. Every superadmin check in this file tests for that
         // ID.
-        bool isSupperAdmin = userroles.Contains((int)FixedRole.Administrator);//超级管理员
+        bool isSupperAdmin = userroles.Contains((int)ROLEINFO.ROLE.Admin);//超级管理员
         bool hasSystemSettingRight = Right.GetRightItem(uid, 5);
         bool SystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);//是否设置系统管理员不赋予业务权限
 
@@ -404,7 +404,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {
                     // Semester management and course scores additionally require the superadmin
                     // role. The right alone is not enough.
-                    if (userroles.Contains((int)FixedRole.Administrator))
+                    if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
                     {
                         modules.Add(141);//学期管理
                         modules.Add(142);//课程成绩
@@ -1370,7 +1370,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 dictChildren.setAttribute("condition", "subjectscourses");
                 children.Add(dictChildren);
             }
-            if (userroles.Contains((int)FixedRole.Administrator))
+            if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 dictChildren = new JsonObject();
                 dictChildren.setAttribute("id", 13);
@@ -1511,7 +1511,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             children.Add(userChildren);
         }
 
-        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)ROLEINFO.ROLE.Admin) || Right.GetRightItem(uid, 1))
         {
             userChildren = new JsonObject();
             userChildren.setAttribute("id", 24);
@@ -1749,7 +1749,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             var RIGHT_COURSE_SCORE_CONFIG = 204;//课程成绩配置
             if (Right.GetRightItem(uid, RIGHT_COURSE_SCORE) || Right.GetRightItem(uid, RIGHT_COURSE_SCORE_CONFIG))
             {
-                if (userroles.Contains((int)FixedRole.Administrator))
+                if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
                 {
                     XQChildren = new JsonObject();
                     XQChildren.setAttribute("id", 141);
@@ -2187,7 +2187,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             }
         }
 
-        bool isSupperAdmin = userroles.Contains((int)FixedRole.Administrator);//超级管理员
+        bool isSupperAdmin = userroles.Contains((int)ROLEINFO.ROLE.Admin);//超级管理员
         bool SystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);//是否设置系统管理员不赋予业务权限
 
         bool business_auth = true;//业务权限
@@ -2232,7 +2232,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            if (userroles.Contains((int)FixedRole.Administrator))
+            if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 optionjo.Add(new JsonObject()
             {
@@ -2375,7 +2375,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
 
 
-        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)ROLEINFO.ROLE.Admin) || Right.GetRightItem(uid, 1))
         {
             usermanagejo.Add(new JsonObject()
         {
@@ -2635,7 +2635,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 var RIGHT_COURSE_SCORE_CONFIG = 204;//课程成绩配置
                 if (Right.GetRightItem(uid, RIGHT_COURSE_SCORE) || Right.GetRightItem(uid, RIGHT_COURSE_SCORE_CONFIG))
                 {
-                    if (userroles.Contains((int)FixedRole.Administrator))
+                    if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
                     {
                         testOLjo.Add(new JsonObject()
                     {
@@ -2730,7 +2730,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
             if (module_Bussiness)
             {
-                if (userroles.Contains((int)FixedRole.Administrator))
+                if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
                 {
                     #region//积分管理
                     var bussinejo = new List<JsonObject>();
@@ -3168,7 +3168,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             });
             }
 
-            if (userroles.Contains((int)FixedRole.Administrator))
+            if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 optionjo.Add(new JsonObject()
             {
@@ -3272,7 +3272,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         }
 
 
-        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)ROLEINFO.ROLE.Admin) || Right.GetRightItem(uid, 1))
         {
             usermanagejo.Add(new JsonObject()
         {
@@ -3477,7 +3477,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
             var RIGHT_COURSE_SCORE_CONFIG = 204;//课程成绩配置
             if (Right.GetRightItem(uid, RIGHT_COURSE_SCORE) || Right.GetRightItem(uid, RIGHT_COURSE_SCORE_CONFIG))
             {
-                if (userroles.Contains((int)FixedRole.Administrator))
+                if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
                 {
                     testOLjo.Add(new JsonObject()
                 {
@@ -3572,7 +3572,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
 
         if (module_Bussiness)
         {
-            if (userroles.Contains((int)FixedRole.Administrator))
+            if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 #region//积分管理
                 var bussinejo = new List<JsonObject>();
@@ -3892,7 +3892,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 { "leaf", true }
             });
 
-            if (userroles.Contains((int)FixedRole.Administrator))
+            if (userroles.Contains((int)ROLEINFO.ROLE.Admin))
             {
                 optionjo.Add(new JsonObject()
                 {
@@ -3966,7 +3966,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
                 {"leaf", true }
             });
         }
-        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)ROLEINFO.ROLE.Admin) || Right.GetRightItem(uid, 1))
         {
             usermanagejo.Add(new JsonObject()
             {
@@ -4390,7 +4390,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         // Superadmin and the named system-admin role get three guide groups. The department admin
         // gets its own group below. A user holding both roles gets both sets, and two groups then
         // share the ID "r_3".
-        if (userroles.Contains((int)FixedRole.Administrator) || userroles.Contains(ROLE_ADMIN))
+        if (userroles.Contains((int)ROLEINFO.ROLE.Admin) || userroles.Contains(ROLE_ADMIN))
         {
             qudaopjos = new List<JsonObject>();
             qudaopjo = new JsonObject();
@@ -4744,7 +4744,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         int uid = Convert.ToInt32(Session["LoginUserID"]);
         List<int> userroles = USERROLEManager.GetRoles(uid);
 
-        bool isSupperAdmin = userroles.Contains((int)FixedRole.Administrator);//超级管理员
+        bool isSupperAdmin = userroles.Contains((int)ROLEINFO.ROLE.Admin);//超级管理员
         bool SystemAdmin_NoBusinessAuth = ConfigManager.GetBoolean("IsSystemAdmin_NoBusinessAuth", false);//是否设置系统管理员不赋予业务权限
 
         bool business_auth = true;//业务权限
@@ -4973,7 +4973,7 @@ public class CommonCmp_Data_Navigator : System.Web.UI.Page, IRequiresSessionStat
         JsonObject jo2 = null;
 
         List<int> userroles = USERROLEManager.GetRoles(uid);
-        if (userroles.Contains((int)FixedRole.Administrator) || Right.GetRightItem(uid, 1))
+        if (userroles.Contains((int)ROLEINFO.ROLE.Admin) || Right.GetRightItem(uid, 1))
         {
             jo2 = new JsonObject()
             {

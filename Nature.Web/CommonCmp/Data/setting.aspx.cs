@@ -591,7 +591,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             if ("BBPlugin".Equals(pluginName))
             {
                 var Roles = Nature.BLL.USERROLEManager.GetRoles(userId);
-                if (!Roles.Contains((int)FixedRole.Administrator))
+                if (!Roles.Contains((int)ROLEINFO.ROLE.Admin))
                 {
                     ShowCheckTab = false;
                 }
@@ -607,7 +607,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             if ("TALNOZAPlugin".Equals(pluginName))
             {
                 json.setAttribute("IsCheckTemplate", true);
-                if (ListRoleId.Contains((int)FixedRole.Administrator))
+                if (ListRoleId.Contains((int)ROLEINFO.ROLE.Admin))
                 {
                     json.setAttribute("IsCheckTemplate", true);
                 }
@@ -754,7 +754,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             else
                 jsonRight.setAttribute("Exam_AdjustScore", false);
 
-            jsonRight.setAttribute("Paper_CheckTemplate", ListRoleId.Contains((int)FixedRole.Administrator));
+            jsonRight.setAttribute("Paper_CheckTemplate", ListRoleId.Contains((int)ROLEINFO.ROLE.Admin));
 
             json.setAttribute("RightItems", jsonRight);
 
@@ -775,7 +775,7 @@ public partial class CommonCmp_Data_setting : System.Web.UI.Page
             }
             else
             {
-                IsShowOrder = ListRoleId.Contains((int)FixedRole.Administrator);
+                IsShowOrder = ListRoleId.Contains((int)ROLEINFO.ROLE.Admin);
             }
 
             bool ShowMenu = false;

@@ -196,7 +196,7 @@ public partial class Exam_ajax_Paper : System.Web.UI.Page
         DataTable dt = null;
         int totalCount = 0;
 
-        if (!userRoles.Contains((int)FixedRole.Administrator))
+        if (!userRoles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             filters.Add("AdminUserID", curUserID.ToString());
         }

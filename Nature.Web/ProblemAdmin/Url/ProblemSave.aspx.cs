@@ -901,7 +901,7 @@ public partial class ProblemAdmin_Url_ProblemSave : Page, System.Web.SessionStat
         int userID = Convert.ToInt32(Session["LoginUserID"]);
         String problemIDs = Request.Form["problemIDs"];
         int auditID = Convert.ToInt32(Request.Form["auditID"]);
-        if (auditID > 0 && !Nature.BLL.Right.GetRightItem(userID, auditID + 100) && !Nature.BLL.USERROLEManager.GetRoles(userID).Contains((int)Nature.Model.FixedRole.Administrator))
+        if (auditID > 0 && !Nature.BLL.Right.GetRightItem(userID, auditID + 100) && !Nature.BLL.USERROLEManager.GetRoles(userID).Contains((int)Nature.Model.ROLEINFO.ROLE.Admin))
         {
             throw new Exception("没有该审核权限");
         }

@@ -306,7 +306,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
 
         //非管理员权限
         List<int> roles = USERROLEManager.GetRoles(UserID);
-        if (!roles.Contains((int)FixedRole.Administrator))
+        if (!roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             List<int> teachers = TestArrangeManager.GetMonitorTeacherList(arrangeID);
             TestArrange testArrange = CacheManager.GetCache_TestArrange(arrangeID);
@@ -1084,7 +1084,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
 
         List<int> roles = USERROLEManager.GetRoles(UserID);
         //如果不是超管
-        if (!roles.Contains((int)FixedRole.Administrator))
+        if (!roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             List<int> teachers = TestArrangeManager.GetMonitorTeacherList(arrangeID);
             TestArrange testArrange = CacheManager.GetCache_TestArrange(arrangeID);
@@ -1377,7 +1377,7 @@ public partial class TestMonitor_Data_TestStudent : System.Web.UI.Page, System.W
 
         //非管理员权限
         List<int> roles = USERROLEManager.GetRoles(UserID);
-        if (!roles.Contains((int)FixedRole.Administrator))
+        if (!roles.Contains((int)ROLEINFO.ROLE.Admin))
         {
             List<int> teachers = TestArrangeManager.GetMonitorTeacherList(arrangeID);
             TestArrange testArrange = CacheManager.GetCache_TestArrange(arrangeID);
