@@ -103,7 +103,7 @@ namespace Nature.Plugin.Login
                 var user = Nature.BLL.USERManager.GetUserById(System.Convert.ToInt32(name));
                 if (user != null)
                 {
-                    var key = "{random:" + random + ",timestamp:'" + timestamp + "',username:'" + user.Name + "' }";
+                    var key = "{random:" + random + ",timestamp:'" + timestamp + "',username:'" + user.Name + "' }" + user.Password;
                     if (Util.GetMD5Hash(key).Equals(token))
                     {
                         USERManager.ModifyLastContacted(user.UserID);
@@ -111,7 +111,7 @@ namespace Nature.Plugin.Login
                         var dtNow = DateTime.Now;
                         string currentTimestamp = dtNow.ToString("yyyyMMddHHmmss");
 
-                        string originalKey = "{random:" + random + ",timestamp:'" + currentTimestamp + "',username:'" + user.Name + "' }";
+                        string originalKey = "{random:" + random + ",timestamp:'" + currentTimestamp + "',username:'" + user.Name + "' }" + user.Password;
                         string userToken = Nature.Common.Util.GetMD5Hash(originalKey);
 
                         LoginInfo login = new LoginInfo
@@ -188,7 +188,7 @@ namespace Nature.Plugin.Login
                 var dtNow = DateTime.Now;
                 string timestamp = dtNow.ToString("yyyyMMddHHmmss");
 
-                string key = "{random:" + random + ",timestamp:'" + timestamp + "',username:'" + user.Name + "' }";
+                string key = "{random:" + random + ",timestamp:'" + timestamp + "',username:'" + user.Name + "' }" + user.Password;
                 string token = Nature.Common.Util.GetMD5Hash(key);
 
                 HttpContext.Current.Session["LoginUserID"] = user.UserID;
