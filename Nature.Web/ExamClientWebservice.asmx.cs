@@ -1707,6 +1707,11 @@ public class ExamClientService : System.Web.Services.WebService {
     {
         try
         {
+            USERINFO user = LoginChecker.GetInstance().CheckLogin(userName, Password);
+            if (user == null || !AccessController.CheckAccess(user.UserID, "practice", practiceID))
+            {
+                return "{success:false}";
+            }
             JsonObject json = JsonTextParser.ParseText(answers) as JsonObject;
             JsonArray answerItems = json.getAttribute("data") as JsonArray;
             foreach (Object item in answerItems.Items)

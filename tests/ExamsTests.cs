@@ -196,6 +196,9 @@ public class ExamsTests(Site site)
             login + $"<practiceID>{practiceID}</practiceID><problemIDs><int>{course.Choice}</int></problemIDs>", student, "Pass1234"));
         Assert.Equal("{success:true}", await Soap(client, "SavePracticeAnswer", login + $"<practiceID>{practiceID}</practiceID>"
             + $"<answers>{{\"data\":[{{\"problemid\":{course.Choice},\"score\":3,\"scored\":true,\"answer\":\"1\",\"timespend\":5}}],\"during\":30}}</answers>", student, "Pass1234"));
+        // a wrong password, or another user, saves nothing in the practice
+        foreach (var other in new[] { $"<userName>{student}</userName><Password>wrong</Password>", "<userName>vendoradmin</userName><Password>admin123</Password>" })
+            Assert.Equal("{success:false}", await Soap(client, "SavePracticeAnswer", other + $"<practiceID>{practiceID}</practiceID><answers>{{\"data\":[],\"during\":9}}</answers>"));
         Assert.Equal("{success:true} ", await Soap(client, "CommitPractice", login + $"<practiceID>{practiceID}</practiceID>"
             + $"<scoreList>{{\"totalGetScore\":5,\"scorelist\":[{{\"pid\":{course.Judge},\"time\":3,\"score\":2}}]}}</scoreList>", student, "Pass1234"));
         Assert.Equal("{success:true} ", await Soap(client, "CommitPractice", login + $"<practiceID>{practiceID}</practiceID>"
