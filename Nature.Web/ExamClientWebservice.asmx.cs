@@ -1132,7 +1132,7 @@ public class ExamClientService : System.Web.Services.WebService {
     public string CommitPractice(string userName,string Password,int practiceID, string scoreList)
     {
         USERINFO user = LoginChecker.GetInstance().CheckLogin(userName, Password);
-        if (user != null)
+        if (user != null && AccessController.CheckAccess(user.UserID, "practice", practiceID))
         {
             int  practiceUserID = user.UserID;
 

@@ -199,6 +199,7 @@ public class ExamsTests(Site site)
         // a wrong password, or another user, saves nothing in the practice
         foreach (var other in new[] { $"<userName>{student}</userName><Password>wrong</Password>", "<userName>vendoradmin</userName><Password>admin123</Password>" })
             Assert.Equal("{success:false}", await Soap(client, "SavePracticeAnswer", other + $"<practiceID>{practiceID}</practiceID><answers>{{\"data\":[],\"during\":9}}</answers>"));
+        Assert.DoesNotContain("success:true", await Soap(client, "CommitPractice", $"<userName>vendoradmin</userName><Password>admin123</Password><practiceID>{practiceID}</practiceID><scoreList>{{\"totalGetScore\":0,\"scorelist\":[]}}</scoreList>"));
         Assert.Equal("{success:true} ", await Soap(client, "CommitPractice", login + $"<practiceID>{practiceID}</practiceID>"
             + $"<scoreList>{{\"totalGetScore\":5,\"scorelist\":[{{\"pid\":{course.Judge},\"time\":3,\"score\":2}}]}}</scoreList>", student, "Pass1234"));
         Assert.Equal("{success:true} ", await Soap(client, "CommitPractice", login + $"<practiceID>{practiceID}</practiceID>"
