@@ -194,7 +194,8 @@ public class ScoreExport : IHttpHandler, IRequiresSessionState
 
     public bool CheckPermission(HttpContext context)
     {
-        return true;
+        int userID = LoginChecker.GetUserID();
+        return userID > 0 && (Right.GetRightItem(userID, (int)Rights.Exam_Score) || Right.GetRightItem(userID, (int)Rights.Exam_QueryScore));
     }
 
     #region export excel

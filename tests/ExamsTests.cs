@@ -372,6 +372,11 @@ public class ExamsTests(Site site)
         Assert.Contains("<ss:Worksheet ss:Name=\"离线成绩\">", sheet);
         Assert.Contains($"<ss:Data ss:Type=\"String\">{exam.Student}</ss:Data></ss:Cell><ss:Cell ss:StyleID=\"headercell\"><ss:Data ss:Type=\"String\">{exam.Student}T</ss:Data>", sheet);
         Assert.Contains("<ss:Data ss:Type=\"String\">mass attracts mass</ss:Data>", sheet);
+        // nobody signed in, or a student, gets no sheet
+        var student = site.NewClient();
+        await student.CheckLogin(("type", "student"), ("userName", exam.Student), ("passWord", "Pass1234"));
+        foreach (var other in new[] { site.NewClient(), student })
+            Assert.Null((await other.PostAsync("ScoreExport.ashx", new FormUrlEncodedContent([new("pid", exam.PaperID.ToString())]))).Content.Headers.ContentDisposition);
     }
 
     [Fact]
