@@ -76,6 +76,12 @@ public class UsersHandler : System.Web.IHttpHandler, System.Web.SessionState.IRe
             {
                 int viewUserID = Convert.ToInt32(Request.Form["userid"]);
                 int loginUserID = Convert.ToInt32(LoginChecker.GetUserID());
+                if (viewUserID != loginUserID && !Right.GetRightItem(loginUserID, RightItem.AssistManagerUser)
+                    && !Right.GetRightItem(loginUserID, RightItem.EditUser) && !Right.GetRightItem(loginUserID, RightItem.CoursesUserArea))
+                {
+                    Response.Write("{\"success\":false,\"msg\":\"非法请求\"}");
+                    return;
+                }
                 var result = this.LoadUserData(viewUserID);
                 Nature.Common.Logger.Log(Nature.Common.Logger.LEVEL.INFO, "user.ashx>GetUserData", "查看用户[" + viewUserID + "]的信息");
                 //用户日志记录

@@ -243,6 +243,8 @@ public class UsersTests(Site site)
         Assert.Contains("\"trueName\":\"自己\"", await user.Post(UserPage, ("action", "loadLoginUserInfo")));
         Assert.Contains("修改成功！", await user.Post("users.ashx", ("action", "modify"), ("data", "{\"realname\":\"再改\",\"mail\":\"\",\"mobile\":\"13700000000\"}")));
         Assert.Contains("\"realname\":\"再改\",\"phone\":\"13700000000\"", await user.Post("users.ashx", ("action", "get")));
+        var other = await NewUser(admin, NewName(), "Pass1234");
+        Assert.Equal("{\"success\":false,\"msg\":\"非法请求\"}", await user.Post("users.ashx", ("action", "GetUserData"), ("userid", other.ToString())));
 
         Assert.Contains("旧密码错误！", await user.Post(UserPage, ("action", "saveLoginUserEidtPwd"), ("oldPwd", "wrong"), ("newPwd", "New12345")));
         Assert.Contains("修改成功！", await user.Post(UserPage, ("action", "saveLoginUserEidtPwd"), ("oldPwd", "Pass1234"), ("newPwd", "New12345")));
