@@ -328,6 +328,10 @@ public class CourseService : System.Web.Services.WebService {
     [WebMethod(EnableSession = true)]
     public bool updateStudyRecord(int contentID, int userID, int sec, int type)
     {
+        if (userID == 0 || (userID != LoginChecker.GetUserID() && userID != Convert.ToInt32(Context.Session["UserID"])))
+        {
+            return false;
+        }
         if (type==0)//文库
         {
             if (librarydt==null)

@@ -209,5 +209,11 @@ public class ExportTests(Site site)
         // A picture whose file is missing stays as it was, and the text after it is kept.
         Site.Sql($"update library set Content='<p>一<img src=\"none.png\"/>二</p>' where LibraryID={library}");
         Assert.Contains("<p>一<img src=\"none.png\"/>二</p><", WebUtility.HtmlDecode(await client.Post("COURSEService.asmx/GetLibraryByContentID", ("contentID", paper.ContentID.ToString()))));
+        // study time is recorded for the signed-in user only
+        var me = Site.Sql("select UserID from userinfo where Name='vendoradmin'");
+        (string, string)[] record = [("contentID", paper.ContentID.ToString()), ("userID", me), ("sec", "5"), ("type", "0")];
+        Assert.Contains(">false<", await client.Post("COURSEService.asmx/updateStudyRecord", record));
+        Assert.Contains(">true<", await admin.Post("COURSEService.asmx/updateStudyRecord", record));
+        Assert.Equal("5", Site.Sql($"select During from LibraryBrowseRecord where LibraryID={library} and UserID={me}"));
     }
 }
