@@ -623,6 +623,17 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
         string loginUserID = Session["LoginUserID"].ToString();
         string paperIDs = Request.Form["delIDs"];
         string[] paperIDArray = paperIDs.Split(',');
+        foreach (string paperID in paperIDArray)
+        {
+            if (!AccessController.CheckAccess(Convert.ToInt32(loginUserID), "paper", Convert.ToInt32(paperID)))
+            {
+                JsonObject failResult = new JsonObject();
+                failResult["success"] = false;
+                failResult["msg"] = "对试卷没有操作权限！";
+                Response.Write(failResult.ToString());
+                return;
+            }
+        }
 
         bool res = false;
         for (int i = 0; i < paperIDArray.Length; i++)

@@ -267,14 +267,17 @@ public class PapersTests(Site site)
     }
 
     [Fact]
-    public async Task StudentMayNeitherListNorOpenPapers()
+    public async Task StudentMayNeitherListOpenNorDeletePapers()
     {
         var admin = await site.Admin();
-        var paperID = (await NewPaper(admin, NewName())).ToString();
+        var name = NewName();
+        var paperID = (await NewPaper(admin, name)).ToString();
         var (_, browser) = await NewStudent(admin);
         Assert.Equal("", await browser.Post(Papers, ("action", "GetPaperList")));
         Assert.Contains("\"success\":false,\"msg\":\"对试卷没有操作权限！\"", await browser.Post(Papers, ("action", "LoadPaperAttributes"),
             ("paperID", paperID)));
+        Assert.Contains("\"success\":false,\"msg\":\"对试卷没有操作权限！\"", await browser.Post(Papers, ("action", "DelPapers"), ("delIDs", paperID)));
+        Assert.Equal(int.Parse(paperID), await RecentPaperId(admin, name));
     }
 
     /// <summary>A new user (no role) signed in as a student.</summary>
