@@ -364,7 +364,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
 
         }
         re.setAttribute("author", authorName);
-        re.setAttribute("sharepassword", sharepassword);
+        re.setAttribute("sharepassword", AccessController.CheckAccess(LoginChecker.GetUserID(), "paper", paperID) ? sharepassword : string.Empty);
         Response.Write(re.ToString());
     }
 
