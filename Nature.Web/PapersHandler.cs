@@ -1021,7 +1021,7 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
                 {
                     rateStr = Convert.ToDouble(jop.getAttribute("rate")).ToString("P1");
                 }
-                sb.Append("<tr><td>" + paper_name + "</td><td>" + paper_created + "</td><td>" + rateStr + "</td></tr>");
+                sb.Append("<tr><td>" + HttpUtility.HtmlEncode(paper_name) + "</td><td>" + paper_created + "</td><td>" + rateStr + "</td></tr>");
             }
             sb.Append("</table>");
         }

@@ -257,6 +257,16 @@ public class PapersTests(Site site)
     }
 
     [Fact]
+    public async Task CompareResultsShowPaperNamesAsText()
+    {
+        var admin = await site.Admin();
+        var name = NewName() + "&co";
+        int paperID = await NewPaper(admin, NewName()), other = await NewPaper(admin, name);
+        Site.Sql($"insert into PaperCompareRecord(PaperID,CompareDate,Results,TeacherUserID) values({paperID},now(),'{{\"data\":[{{\"paperID\":{other},\"rate\":0.05}}]}}',1)");
+        Assert.Contains($"<tr><td>{name.Replace("&", "&amp;")}</td>", await admin.Post(Papers, ("action", "GetCompareResults"), ("paperID", paperID.ToString())));
+    }
+
+    [Fact]
     public async Task PaperListFindsANewPaperByName()
     {
         var admin = await site.Admin();
