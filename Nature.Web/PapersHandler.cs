@@ -372,6 +372,11 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
     {
         int paperID = Convert.ToInt32(Request["paperid"]);
         String sharepwd = Request["sharepwd"].ToString();
+        if (!AccessController.CheckAccess(LoginChecker.GetUserID(), "paper", paperID))
+        {
+            Response.Write(JsonUtil.JSONFALSE);
+            return;
+        }
 
         PAPER paper = PaperManager.GetPaper(paperID);
         String extProperties = paper.ExtProperties;

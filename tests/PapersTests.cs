@@ -143,7 +143,9 @@ public class PapersTests(Site site)
         var paperID = (await NewPaper(admin, name)).ToString();
         Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "SaveSharePassword"), ("paperid", paperID), ("sharepwd", "s3cret")));
         Assert.Contains("\"sharepassword\":\"s3cret\"", await admin.Post(Papers, ("action", "GetPaperinfo"), ("paperid", paperID)));
-        Assert.DoesNotContain("s3cret", await (await NewStudent(admin)).Item2.Post(Papers, ("action", "GetPaperinfo"), ("paperid", paperID)));
+        var (_, student) = await NewStudent(admin);
+        Assert.DoesNotContain("s3cret", await student.Post(Papers, ("action", "GetPaperinfo"), ("paperid", paperID)));
+        Assert.Equal("{success:false}", await student.Post(Papers, ("action", "SaveSharePassword"), ("paperid", paperID), ("sharepwd", "mine")));
 
         var code = Regex.Match(await admin.Post(Papers, ("action", "GetSharePaperCode"), ("paperID", paperID)), "\"code\":\"([^\"]+)\"").Groups[1].Value;
         Assert.NotEmpty(code);
