@@ -778,11 +778,12 @@ namespace ASP
         private void MergePaper()
         {
             Nature.DAL.Util.IDBHelper dbhelper = Nature.DAL.Util.DBUtil.GetInstance();
-            string sqlGetAllPapers = @" select coursecode,count(*) from EXAMDATA_PAPERS p
-                    where FromCustomer in ('0000000001','0000000002','9999999999')
-                    and papersn in (select papersn from EXAMDATA_STUDENTS s group by papersn having count(*)<=5)
-                    group by coursecode
-                    order by coursecode
+            //试卷表没有课程代码，取其答卷项的课程代码；合并成的试卷没有OriginPaperID，不再参与合并
+            string sqlGetAllPapers = @" select r.coursecode,p.OriginPaperID from EXAMDATA_PAPERS p inner join EXAMDATA_RESULTS r on r.papersn=p.papersn
+                    where FromCustomer in ('0000000001','0000000002','9999999999') and p.OriginPaperID is not null
+                    and p.papersn in (select papersn from EXAMDATA_STUDENTS s group by papersn having count(*)<=5)
+                    group by r.coursecode,p.OriginPaperID
+                    order by r.coursecode
                     ";
             DataTable dtPaper = new DataTable();
             dbhelper.Fill(dtPaper, sqlGetAllPapers);
@@ -809,7 +810,7 @@ namespace ASP
                 else
                 {
                     //批量重新生成数据
-                    string sql_temp = @"select OriginPaperID from examdata_papers where coursecode=@coursecode and fromcustomer in ('0000000001','0000000002','9999999999')";
+                    string sql_temp = @"select distinct p.OriginPaperID from examdata_papers p inner join examdata_results r on r.papersn=p.papersn where r.coursecode=@coursecode and fromcustomer in ('0000000001','0000000002','9999999999') and p.OriginPaperID is not null";
                     DataTable dtorigin = new DataTable();
                     dbhelper.Fill(dtorigin, sql_temp, dbhelper.MakeInParam("coursecode", cur_courseCode));
                     foreach (DataRow row2 in dtorigin.Rows)
