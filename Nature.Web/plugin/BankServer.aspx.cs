@@ -787,6 +787,7 @@ namespace ASP
                     ";
             DataTable dtPaper = new DataTable();
             dbhelper.Fill(dtPaper, sqlGetAllPapers);
+            dtPaper.Rows.Add(DBNull.Value, 0);//末尾加一行空课程，使最后一门课程的试卷也在循环中合并
             string cur_courseCode = string.Empty;
             string cur_serverUserNumber = string.Empty;
             List<int> paperidList = new List<int>();
