@@ -27,6 +27,11 @@ namespace ASP
             }
         }
 
+        /// <summary>
+        /// 回收考试数据的服务器
+        /// </summary>
+        private static readonly List<string> RecycleServers = new List<string>() { "http://site01.exam.example", "http://site02.exam.example", "http://site03.exam.example", "http://site04.exam.example", "http://site05.exam.example", "http://site06.exam.example", "http://public.partner.example:18066", "http://203.0.113.10:8082", "http://203.0.113.11:7777", "http://203.0.113.12:8082/n5", "http://203.0.113.13:8306", "http://203.0.113.14:8090", "http://203.0.113.15:8801", "http://203.0.113.16:16902", "http://203.0.113.17:8090/n5", "http://203.0.113.18:8081", "http://203.0.113.19:1065", "http://203.0.113.20:81", "http://203.0.113.21:8889/n5", "http://203.0.113.22:84/n5", "http://203.0.113.23:9090/n5", "http://203.0.113.24:55680/n5", "http://203.0.113.25:9030", "http://203.0.113.26:81", "http://203.0.113.27:8087", "http://203.0.113.28:800/n5", "http://203.0.113.29:3999/n5", "http://203.0.113.30:8899", "http://203.0.113.14:8090", "http://203.0.113.31:8448/N5", "http://203.0.113.32:8089/n5", "http://203.0.113.33:7798", "http://site07.exam.example", "http://site08.exam.example", "http://site09.exam.example" };
+
         protected void Page_Load(object sender, System.EventArgs e)
         {
             //返回值1：修改
@@ -267,11 +272,18 @@ namespace ASP
                 else if ("RecycleExamData".Equals(action))
                 {
                     string serverURl = Request["url"];
-                    RecycleExamDataFromInstance(serverURl);
+                    if (RecycleServers.Contains(serverURl))
+                    {
+                        RecycleExamDataFromInstance(serverURl);
+                    }
+                    else
+                    {
+                        Response.Write("该服务器不在回收列表中！");
+                    }
                 }
                 else if ("recycle".Equals(action))
                 {
-                    List<string> courseList = new List<string>() { "http://site01.exam.example", "http://site02.exam.example", "http://site03.exam.example", "http://site04.exam.example", "http://site05.exam.example", "http://site06.exam.example", "http://public.partner.example:18066", "http://203.0.113.10:8082", "http://203.0.113.11:7777", "http://203.0.113.12:8082/n5", "http://203.0.113.13:8306", "http://203.0.113.14:8090", "http://203.0.113.15:8801", "http://203.0.113.16:16902", "http://203.0.113.17:8090/n5", "http://203.0.113.18:8081", "http://203.0.113.19:1065", "http://203.0.113.20:81", "http://203.0.113.21:8889/n5", "http://203.0.113.22:84/n5", "http://203.0.113.23:9090/n5", "http://203.0.113.24:55680/n5", "http://203.0.113.25:9030", "http://203.0.113.26:81", "http://203.0.113.27:8087", "http://203.0.113.28:800/n5", "http://203.0.113.29:3999/n5", "http://203.0.113.30:8899", "http://203.0.113.14:8090", "http://203.0.113.31:8448/N5", "http://203.0.113.32:8089/n5", "http://203.0.113.33:7798", "http://site07.exam.example", "http://site08.exam.example", "http://site09.exam.example" };
+                    List<string> courseList = RecycleServers;
                     foreach (string serverURl in courseList)
                     {                      
                         try
