@@ -573,10 +573,10 @@ insert into bralelor_nq_lesson_history(XQ,KCXH,KCDM,KCMC,KKXY,KKJYS,KHFS,JXBDM,J
         StringBuilder sb = new StringBuilder();
         int times = 0;
         bool devmode = ConfigManager.GetBoolean("DevMode", false);
-        string strcon = @"Driver={MySQL ODBC 8.0 Unicode Driver};Server=10.1.104.75;Database=data_shuwei;User=user_sw;Password=PASSWORD_PLACEHOLDER;Option=3;";
+        string strcon = System.Configuration.ConfigurationManager.ConnectionStrings["BralelorExamBatch"].ConnectionString;
         if (devmode)
         {
-            strcon = @"Driver={MySQL ODBC 8.0 Unicode Driver};Server=localhost;Database=data_nq;User=nature;Password=PASSWORD_PLACEHOLDER;Option=3;";
+            strcon = System.Configuration.ConfigurationManager.ConnectionStrings["BralelorDev"].ConnectionString;
         }
         IDBHelper icrm = DBUtil.CreateInstance("System.Data.Odbc", strcon);
         //首先同步学期
