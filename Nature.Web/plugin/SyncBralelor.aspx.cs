@@ -658,10 +658,10 @@ insert into bralelor_nq_exambatch_history(ID,EXAM_CODE,SEMESTER_ID,COURSE_ID,COU
             StringBuilder error = new StringBuilder();
 
             bool devmode = ConfigManager.GetBoolean("DevMode", false);
-            string strcon = @"Driver={MySQL ODBC 8.0 Unicode Driver};Server=10.1.104.75;Database=data_nq;User=user_nq;Password=PASSWORD_PLACEHOLDER;Option=3;";
+            string strcon = System.Configuration.ConfigurationManager.ConnectionStrings["BralelorScores"].ConnectionString;
             if (devmode)
             {
-                strcon = @"Driver={MySQL ODBC 8.0 Unicode Driver};Server=localhost;Database=data_nq;User=nature;Password=PASSWORD_PLACEHOLDER;Option=3;";
+                strcon = System.Configuration.ConfigurationManager.ConnectionStrings["BralelorDev"].ConnectionString;
             }
             IDBHelper icrm = DBUtil.CreateInstance("System.Data.Odbc", strcon);
             //先删除，再插入
