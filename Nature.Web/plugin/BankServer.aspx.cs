@@ -445,7 +445,7 @@ namespace ASP
 
 
                 int testmode = Convert.ToInt32(jsonResultObj.getAttribute("testmode"));
-                double fullscore = Convert.ToInt32(jsonResultObj.getAttribute("fullscore"));
+                double fullscore = Convert.ToDouble(jsonResultObj.getAttribute("fullscore"));
                 Nature.DAL.Util.IDBHelper dbhelper = Nature.DAL.Util.DBUtil.GetInstance();
                 string sql = "select count(*) from examdata_results where papersn=@papersn";
                 string sql2 = "select count(*) from examdata_students where papersn=@papersn";
