@@ -80,6 +80,26 @@ public class PaperWizardTests(Site site)
     }
 
     [Fact]
+    public async Task TemplateByPercentEvensOutItsCoursesBySwapping()
+    {
+        var admin = await site.Admin();
+        var name = NewName();
+        var (courseA, contentA, problemsA) = await NewCourse(admin, name);
+        var (courseB, contentB, _) = await NewCourse(admin, name + "b");
+        Assert.Equal("{success:true}", await admin.Post(TestGen, ("action", "SaveTestGenContents"), ("courseXML", $"<COURSES><COURSE ID=\"{courseA}\"><CONTENT ID=\"{contentA}\" /></COURSE>"
+            + $"<COURSE ID=\"{courseB}\"><CONTENT ID=\"{contentB}\" /></COURSE></COURSES>"), ("contentIDs", $"{contentA},{contentB}"),
+            ("weightLevelXML", ""), ("paperType", "5"), ("contentLevel", "0"), ("courseIDs", $"{courseA},{courseB}"), ("subID", "1")));
+        await Attributes(admin, name, 100, 60);
+        // Single choice to 5 of the weight 100 takes two problems (level 3 each), one from each course as their weights 4 ask.
+        var rules = $"{{\"contents\":[{{\"courseID\":{courseA},\"percent\":0.04}},{{\"courseID\":{courseB},\"percent\":0.04}}],\"features\":[{{\"featureid\":1,\"partitions\":[{{\"fpid\":1,\"percent\":0.05}}]}}]}}";
+        Assert.StartsWith("{\"success\":true}", await admin.Post(TestGen, ("action", "SavePaperDesignSettings"), ("mode", "template"), ("type", "5"),
+            ("rules", Convert.ToBase64String(Encoding.UTF8.GetBytes(rules)))));
+        var marks = Problems(int.Parse(Site.Sql($"select max(paperid) from paper where name='{name}' and hideflag=2"))).Split(',');
+        Assert.Equal(2, marks.Count(p => p.EndsWith(":3")));
+        Assert.Single(marks, p => problemsA.Any(a => p == a + ":3"));
+    }
+
+    [Fact]
     public async Task PaperIsAdjustedThroughItsSteps()
     {
         var admin = await site.Admin();

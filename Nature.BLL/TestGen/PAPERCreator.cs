@@ -190,7 +190,7 @@ namespace Nature.BLL.TestGen
 
             // The first pass fills one target type only, chosen in the order feature_1, then
             // content, then course, otherwise the first type listed. The other types are only
-            // measured afterwards.
+            // measured afterwards, and then evened out by swapping chosen problems.
             string sFirstType = "feature_1";
 
             if (list_feature_types.Contains("feature_1"))
@@ -284,6 +284,7 @@ namespace Nature.BLL.TestGen
                                     {
                                         current += mark;
                                         problemMarks.Add(problemID, PartitionMark);
+                                        temp_dt_problems.ImportRow(drProblems[0]);
 
                                     }
                                     else
@@ -304,6 +305,7 @@ namespace Nature.BLL.TestGen
                         {
                             current += dblMark;
                             problemMarks.Add(problemID, MarkValue);
+                            temp_dt_problems.ImportRow(candidateRows[randomIndex]);
                         }
                         else
                         {
@@ -340,11 +342,12 @@ namespace Nature.BLL.TestGen
                 while (true)
                 {
                     table_condition_sort.DefaultView.Sort = "Distance desc";
-                    DataRow firstCondition = table_condition_sort.Rows[0];
-                    if (Convert.ToInt32(firstCondition["Distance"]) <= 0)
+                    DataRow firstCondition = table_condition_sort.DefaultView[0].Row;
+                    DataRow lastCondition = table_condition_sort.DefaultView[table_condition_sort.Rows.Count - 1].Row;
+                    if (Convert.ToInt32(firstCondition["Distance"]) <= 0 || Convert.ToDouble(lastCondition["Distance"]) >= 0)
                         break;
                     int firstPartitionID = Convert.ToInt32(firstCondition["PartitionID"]);
-                    int lastPartitionID = Convert.ToInt32(table_condition_sort.Rows[table_condition_sort.Rows.Count - 1]["PartitionID"]);
+                    int lastPartitionID = Convert.ToInt32(lastCondition["PartitionID"]);
 
                     string typeFilter = "";
                     if (sFeatureType == "content")
@@ -361,13 +364,44 @@ namespace Nature.BLL.TestGen
                     }
                     else
                     {
-                        typeFilter = "featurevalue{0}={1}";
+                        typeFilter = "featurevalue" + sFeatureType.Substring(8) + "={0}";
                     }
 
-                    DataRow[] selectedrows = temp_dt_problems.Select(typeFilter);
-                    string partitionFilter = " and featurePartitionID={...}";
+                    // A chosen problem of the partition most over its weight is swapped for an
+                    // unchosen one of the same question type from the partition most under it, when
+                    // that brings the two nearer their weights. Grouped problems are not swapped, so
+                    // a group is never split.
+                    double firstDistance = Convert.ToDouble(firstCondition["Distance"]);
+                    double lastDistance = Convert.ToDouble(lastCondition["Distance"]);
+                    DataRow[] selectedrows = temp_dt_problems.Select(string.Format(typeFilter, firstPartitionID) + " and problemGroupID=0");
+                    DataRow swapOut = null, swapIn = null;
+                    foreach (DataRow selectedrow in selectedrows)
+                    {
+                        string partitionFilter = " and problemGroupID=0 and featurePartitionID=" + DBUtil.DB2Value(selectedrow["featurePartitionID"], 0);
+                        DataRow[] partitionRows = dt_problems.Select(string.Format(typeFilter, lastPartitionID) + partitionFilter);
+                        double outMark = problemMarks[Convert.ToInt32(selectedrow["problemID"])];
+                        swapIn = Array.Find(partitionRows, delegate(DataRow dr) { return !problemMarks.ContainsKey(Convert.ToInt32(dr["problemID"])) && Math.Abs(firstDistance - outMark) + Math.Abs(lastDistance + totalScore * Convert.ToInt32(dr["featurevalue2"]) / totalWeight) < firstDistance - lastDistance; });
+                        if (swapIn != null)
+                        {
+                            swapOut = selectedrow;
+                            break;
+                        }
+                    }
+                    if (swapIn == null)
+                        break;
+                    int outProblemID = Convert.ToInt32(swapOut["problemID"]);
+                    problemMarks.Remove(outProblemID);
+                    temp_dt_problems.Rows.Remove(swapOut);
+                    // The swapped-out problem leaves the search result, so it is not drawn back.
+                    dt_problems.Rows.Remove(dt_problems.Select("problemID=" + outProblemID)[0]);
+                    problemMarks.Add(Convert.ToInt32(swapIn["problemID"]), totalScore * Convert.ToInt32(swapIn["featurevalue2"]) / totalWeight);
+                    temp_dt_problems.ImportRow(swapIn);
 
-                    DataRow[] partitionRows = dt_problems.Select(partitionFilter);
+                    StatPaperProblemConditions(dt_problems, problemMarks, list_feature_types, table_Condition);
+                    foreach (DataRow dr in table_condition_sort.Rows)
+                    {
+                        dr["Distance"] = table_Condition.Select("Type='" + sFeatureType + "' and PartitionID=" + dr["PartitionID"])[0]["Distance"];
+                    }
                 }
 
             }
