@@ -156,9 +156,10 @@ namespace Nature.DAL
         /// <returns></returns>
         public static bool DelFileGroupByCategoryID(int categoryID)
         {
-            // Matches on the stored CategoryID value, the permission category passed to
-            // AddFileGroup, so every link of that category across all files is removed.
-            string sql = "delete from FileGroups  where CategoryID = @CategoryID";
+            // Removes the group links of every file filed in the directory categoryID
+            // (ResourcesRecord.CategoryID). FileGroups.CategoryID is the permission category, not a
+            // directory.
+            string sql = "delete from FileGroups  where FileID in (select FileID from ResourcesRecord where CategoryID = @CategoryID)";
             IDBHelper dBHelper = DBUtil.GetInstance();
             if (dBHelper.ExecuteNonQuery(sql, dBHelper.MakeParameters("CategoryID", categoryID)) > 0)
                 return true;
