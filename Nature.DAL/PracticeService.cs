@@ -1174,11 +1174,10 @@ namespace Nature.DAL
                 + " inner join practice p on p.userid=u.userid " + joinSql + " where 1=1 ";
             searchSql += whereSQL;
             searchSql += userWhereSQL;
-            // Paging skips the first start rows by excluding their UserIDs. One user usually has
-            // several practices, so this excludes every practice of each skipped user, not exactly
-            // start rows. With start 0 the subquery is left out entirely.
+            // Paging skips the first start rows by excluding their PracticeIDs in the same order.
+            // With start 0 the subquery is left out entirely.
             if (start > 0)
-                searchSql = searchSql + " and u.UserID not in( select top " + start.ToString() + " u.userid from UserInfo u inner join practice p on p.userid=u.userid " + joinSql + " where 1=1 " + whereSQL + userWhereSQL + " order by p.StartTime desc )";
+                searchSql = searchSql + " and p.PracticeID not in( select top " + start.ToString() + " p.PracticeID from UserInfo u inner join practice p on p.userid=u.userid " + joinSql + " where 1=1 " + whereSQL + userWhereSQL + " order by p.StartTime desc )";
             searchSql = searchSql + " order by p.StartTime desc";
 
             //总数查询
