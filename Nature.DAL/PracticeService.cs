@@ -240,9 +240,9 @@ namespace Nature.DAL
             sql += innerKeyTable;
             sql += " inner join userinfo u on u.userid=prac.userid ";
             sql += join;
-            // This is NOT IN paging over user IDs. The skip subquery has no ORDER BY, so which
-            // users it skips is not tied to orderKey, and pages can overlap or miss rows.
-            sql += " where prac.userid not in( select top " + start + " u.userid from " + innerKeyTable + " inner join userinfo u on u.userid=prac.userid " + join + " where 1=1 " + whereSQL + userWhereSQL + ") ";
+            // This is NOT IN paging over user IDs. The skip subquery takes the same orderKey, so it
+            // skips the users of the earlier pages.
+            sql += " where prac.userid not in( select top " + start + " u.userid from " + innerKeyTable + " inner join userinfo u on u.userid=prac.userid " + join + " where 1=1 " + whereSQL + userWhereSQL + orderKey + ") ";
             sql += whereSQL;
             sql += userWhereSQL;
             sql += orderKey;
