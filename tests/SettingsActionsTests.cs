@@ -118,7 +118,7 @@ public class SettingsActionsTests(Site site)
     public async Task ExamBatchSyncReachesForItsHost()
     {
         var admin = await site.Admin();
-        // DevMode: the sync's host is localhost, not the customer's address in the code
+        // DevMode: the sync's host is localhost (BralelorDev), not the customer's address in web.config
         Site.Sql("delete from systemconfig where ItemName='DevMode'; insert into systemconfig(ItemName,Value) values('DevMode','true')");
         await admin.Post("ServerConfigService.asmx/GetServerConnection", ("serveraddr", ""));
         try
