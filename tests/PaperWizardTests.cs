@@ -76,7 +76,7 @@ public class PaperWizardTests(Site site)
         Assert.Equal($"1\t5\t100\t100\t60\t<COURSES><COURSE ID=\"{course}\"><CONTENT ID=\"{content}\" /></COURSE></COURSES>\t[{{\"fpid\":1,\"count\":2,\"mark\":50}}]\t1",
             Site.Sql($"select SubjectID,PaperType,Weight,Score,PassingScore,ContentsUsed,RulesUsed,Template from paperdesign where paperdesignid={design}"));
         var paper = int.Parse(Site.Sql($"select paperid from paper where paperdesignid={design} and hideflag=2 and description='{course}'"));
-        Assert.Equal(string.Join(",", problems.Order().Select(p => p + ":50")), string.Join(",", Problems(paper).Split(',').Order()));
+        Assert.Equal(string.Join(",", problems.Select(p => p + ":50").Order()), string.Join(",", Problems(paper).Split(',').Order()));
     }
 
     [Fact]
