@@ -236,9 +236,10 @@ namespace Nature.DAL
         /// <returns></returns>
         public static bool DelFileUserByCategoyID(int categoryID) 
         {
-            // Deletes by the stored CategoryID, the permission type passed to AddFileUser, across
-            // all files.
-            string sql = "delete from FileUsers where CategoryID = @CategoryID";
+            // Removes the user links of every file filed in the directory categoryID
+            // (ResourcesRecord.CategoryID). FileUsers.CategoryID is the permission type, not a
+            // directory.
+            string sql = "delete from FileUsers where FileID in (select FileID from ResourcesRecord where CategoryID = @CategoryID)";
             IDBHelper dBHelper = DBUtil.GetInstance();
             if (dBHelper.ExecuteNonQuery(sql, dBHelper.MakeInParam("CategoryID", categoryID)) > 0)
                 return true;
