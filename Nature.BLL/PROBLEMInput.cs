@@ -249,15 +249,15 @@ namespace Nature.BLL
 
             string strSql = "";
 
-            //从MS ACCESS数据库里查询学科信息ID
-            strSql = "select SubjectID,[Name] from Subject";
+            //从MS ACCESS数据库里查询课程信息ID
+            strSql = "select CourseID,[Name] from Course";
             DataTable dtSubject_Src = new DataTable();
             dbSrc.Fill(dtSubject_Src, strSql);
             
             foreach (DataRow row in dtSubject_Src.Rows)
             {
-                //取到数据库记录里学科ID和学科名称字段
-                int subjectID = Convert.ToInt32(row["SubjectID"].ToString());
+                //取到数据库记录里课程ID和课程名称字段
+                int subjectID = Convert.ToInt32(row["CourseID"].ToString());
                 string subjectName = row["Name"].ToString();
                 strSql = "select CourseID from Course where [Name]=@name";
                 IDBHelper helper = DBUtil.GetInstance();
