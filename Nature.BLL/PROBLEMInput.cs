@@ -368,7 +368,7 @@ namespace Nature.BLL
                 if (myFeature.Value <= 0)
                 {
                     FEATURE feature = new FEATURE();
-                    string strSql = "select featurenumber,type,subjectsensitive,usepartitions,minimum,maximum,valueincrement,defaultvalue,[system],significance,extpropertiesmeta,[name],[description],scripts from feature where feature=@featureid";
+                    string strSql = "select featurenumber,type,subjectsensitive,usepartitions,minimum,maximum,valueincrement,defaultvalue,[system],significance,extpropertiesmeta,[name],[description],scripts from feature where featureid=@featureid";
 
                     IDataReader mdbReader = dbSrc.ExecuteReader(strSql, dbSrc.MakeInParam("featureid", msFeatureId));
                     if (mdbReader.Read())
