@@ -557,16 +557,14 @@ namespace Nature.BLL
             #region 特殊试题数据导入
             strSql = "select KeySubjectID from course where CourseID=@CourseID";
             int keySubjectID = Convert.ToInt32(dbSrc.ExecuteScalar(strSql, dbSrc.MakeInParam("CourseID", courseId)));
-            strSql = "select ProblemID,subjectid,featureid,value from ProblemsContents where subjectid=-1 or subjectid=@keysubjectid";
+            strSql = "select ProblemID,subjectid,featureid,value from ProblemsFeatures where subjectid=-1 or subjectid=@keysubjectid";
             dt = new DataTable();
             dbSrc.Fill(dt, strSql, dbSrc.MakeInParam("keysubjectid", keySubjectID));
             foreach (DataRow dr in dt.Rows)
             {
                 int proId = Convert.ToInt32(dr["ProblemID"]);
-                // The query does not select ContentID, so reading dr["ContentID"] throws
-                // ArgumentException when there are any rows.
-                int conId = Convert.ToInt32(dr["ContentID"]);
-                Pro_ConManager.AddProblemContents(problemMap[proId], ContentMap[conId]);
+                int subId = Convert.ToInt32(dr["subjectid"]);
+                Pro_FeaManager.SaveProblemFeature(problemMap[proId], FeatureMap[Convert.ToInt32(dr["featureid"])], subId == -1 ? -1 : SubjectMap[subId], Convert.ToDouble(dr["value"]));
             }
             #endregion
         }
