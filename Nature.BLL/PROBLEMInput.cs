@@ -434,11 +434,10 @@ namespace Nature.BLL
                         IDataReader mdbReader = dbSrc.ExecuteReader(strSql, dbSrc.MakeInParam("featurepartitionid", msPartitionId));
                         if (mdbReader.Read())
                         {
+                            partition.Feature = new FEATURE() { FeatureID = this.featureMap[msFeatureId] };
                             partition.FeaturepartitionNumber = Convert.ToInt32(mdbReader["featurepartitionnumber"]);
-                            // Going through float first loses precision. For example, 0.1 comes
-                            // back as 0.100000001490116.
-                            partition.Minimum = (double)Convert.ToSingle(mdbReader["minimum"]);
-                            partition.Maximum = (double)Convert.ToSingle(mdbReader["maximum"]);
+                            partition.Minimum = Convert.ToDouble(mdbReader["minimum"]);
+                            partition.Maximum = Convert.ToDouble(mdbReader["maximum"]);
                             partition.ExtProperties = mdbReader["extproperties"].ToString();
                             partition.Name = mdbReader["name"].ToString();
                             partition.Description = mdbReader["description"].ToString();
