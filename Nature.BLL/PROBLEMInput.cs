@@ -373,6 +373,7 @@ namespace Nature.BLL
                     IDataReader mdbReader = dbSrc.ExecuteReader(strSql, dbSrc.MakeInParam("featureid", msFeatureId));
                     if (mdbReader.Read())
                     {
+                        feature.FeatureNumber = Convert.ToInt32(mdbReader["featurenumber"]);
                         feature.Type = Convert.ToInt32(mdbReader["type"]);
                         feature.SubjectSensitive = Convert.ToInt32(mdbReader["subjectsensitive"]);
                         feature.UsePartitions = Convert.ToInt32(mdbReader["usepartitions"]);
@@ -381,12 +382,11 @@ namespace Nature.BLL
                         feature.ValueIncrement = Convert.ToDouble(mdbReader["valueincrement"]);
                         feature.DefaultValue = Convert.ToDouble(mdbReader["defaultvalue"]);
                         feature.System = Convert.ToInt32(mdbReader["system"]);
-                        // Significance goes through Convert.ToInt32, so 2.5 is rounded to 2 before
-                        // it is stored as a double.
-                        feature.Significance = (double)Convert.ToInt32(mdbReader["significance"]);
+                        feature.Significance = Convert.ToDouble(mdbReader["significance"]);
                         feature.ExtPropertiesmeta = mdbReader["extpropertiesmeta"].ToString();
                         feature.Name = mdbReader["name"].ToString();
                         feature.Description = mdbReader["description"].ToString();
+                        feature.Scripts = mdbReader["scripts"].ToString();
                         mdbReader.Close();
                         mdbReader.Dispose();
                         int sql_FeatureId = FEATUREManager.AddFeature(feature);
