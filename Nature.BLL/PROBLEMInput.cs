@@ -343,7 +343,7 @@ namespace Nature.BLL
             }
 
             IDBHelper helper = DBUtil.GetInstance();
-            strSql = "update Course set ContentHieyarchy=@value where CourseID = " + CourseMap[orgCourseId].ToString();
+            strSql = "update Course set ContentHierarchy=@value where CourseID = " + CourseMap[orgCourseId].ToString();
             helper.ExecuteNonQuery(strSql, helper.MakeInParam("value", docXml.OuterXml));
             #endregion
         }
