@@ -35,6 +35,8 @@ namespace Nature.Plugin
                 dic.Add("secretKey", secretKey);
                 string msg = HttpUtil.Post(sendMailUrl, dic);
                 JsonObject jresult = new JsonObject(msg);
+                if (!Convert.ToBoolean(jresult.getAttribute("success")))
+                    throw new Exception(msg);
                 Logger.Log(Logger.LEVEL.ERROR, "SendMessage", "成功发送邮件！收件人："+reciever+",标题："+title);
                 return true;
             }
