@@ -247,6 +247,7 @@ namespace Nature.BLL
             }
 
             problemShowSetting.setAttribute("answerShowProblem", showKey);
+            CONFIG["ShowkeyAfterProblem"] = showKey;
 
             List<int> list_Orders = new List<int>();
             if (paperID > 0)
