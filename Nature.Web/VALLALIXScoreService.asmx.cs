@@ -101,10 +101,10 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
             student.setAttribute("Name", dr["CHINESENAME"].ToString());
             student.setAttribute("DegreeType", "本科");
             student.setAttribute("EnrollmentDate", dr["NAME"].ToString().Substring(0, 4) + "0901");
-            student.setAttribute("GraduationDate", "0210602");
+            student.setAttribute("GraduationDate", dr["graduateDate"].ToString());
             student.setAttribute("BuildDate", DateTime.Now.ToString("yyyyMMdd"));
             student.setAttribute("ArchivesYear", DateTime.Now.Year.ToString());
-            student.setAttribute("SchoolReportLink", "http:203.0.113.2/n5/temp/score.pdf");
+            student.setAttribute("SchoolReportLink", HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + VirtualPathUtility.ToAbsolute("~/Temp/score.pdf"));
             students.Add(student);
 
             archivedUserIDs.Append(dr["userID"].ToString() + ",");
@@ -133,8 +133,8 @@ public  class VALLALIXScoreService : System.Web.Services.WebService
             builder.InsertHtml(GetFooterData());
           
 
-            string filePath = @"D:\WORK\code\git\EXAM6\Nature.UI\Export\test";
-            string pdfFileName = Nature.Common.Export.ExportUtil.FilterFileName("试卷220");
+            string filePath = HttpContext.Current.Server.MapPath("~/Temp");
+            string pdfFileName = Nature.Common.Export.ExportUtil.FilterFileName("score");
 
             string saveFileName = Path.Combine(filePath, pdfFileName + ".pdf");
             doc.Save(saveFileName);
