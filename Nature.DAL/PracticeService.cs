@@ -389,10 +389,9 @@ namespace Nature.DAL
             IDBHelper dbHelper = DBUtil.GetInstance();
             DataTable dt = new DataTable();
             dbHelper.Fill(dt, csql, dbHelper.MakeParameters("CourseID", CourseID));
-            // With this query ExecuteScalar returns the practicearrange value, not a row count, so
-            // Convert.ToInt32 only works on numeric content. A NULL value converts to 0 and the
-            // method returns false.
-            Int32 count = Convert.ToInt32(dbHelper.ExecuteScalar(csql, dbHelper.MakeParameters("CourseID", CourseID)));
+            // count is the number of settings rows read into dt; a row whose practicearrange is
+            // NULL returns false.
+            Int32 count = dt.Rows.Count;
             if (count <= 0)
                 return false;
             if (dt.Rows[0][0] != System.DBNull.Value && Convert.ToBoolean(count))
