@@ -1539,10 +1539,11 @@ namespace Nature.DAL
 
             searchparam = USERService.GetSQLSearchUserWhere(dicParam, out joinSql);
 
-            // Only Practice rows are deleted; their PracticeResult rows are left in place. The
-            // filter comes entirely from the user search, so with no user condition every practice
-            // is deleted.
-            string sql = "delete Practice from Practice p  inner join UserInfo u on p.userid=u.userid " + joinSql + " where 1=1 ";
+            // The practices' PracticeResult rows are deleted first, in the same batch, as DelPractice
+            // does. The filter comes entirely from the user search, so with no user condition every
+            // practice is deleted.
+            string sql = "delete PracticeResult from PracticeResult pr inner join Practice p on pr.PracticeID=p.PracticeID inner join UserInfo u on p.userid=u.userid " + joinSql + " where 1=1 " + searchSql + searchparam + "\n";
+            sql = sql + "delete Practice from Practice p  inner join UserInfo u on p.userid=u.userid " + joinSql + " where 1=1 ";
             sql = sql + searchSql + searchparam;
             if (DBUtil.GetInstance().ExecuteNonQuery(sql)>0)
                 return true;
