@@ -78,9 +78,8 @@ namespace Nature.DAL
                 paperUsed.Timeused = Convert.ToDateTime(row["TimeUsed"]);
                 paperUsed.Classname = row["ClassName"].ToString();
                 paperUsed.Studyhour = Convert.ToInt32(row["StudyHour"]);
-                // Convert.ToInt32 throws on DBNull, so a row with a null TestArrangeID makes the
-                // whole read fail, even though AddPaperUsed can store a null there.
-                paperUsed.TestArrangeID = Convert.ToInt32(row["TestArrangeID"]);
+                // AddPaperUsed stores a TestArrangeID of 0 as NULL, which reads back as 0.
+                paperUsed.TestArrangeID = Convert.ToInt32(DBUtil.DB2Value(row["TestArrangeID"], 0));
                 list.Add(paperUsed);
             }
             return list;
@@ -238,13 +237,13 @@ namespace Nature.DAL
         /// <returns></returns>
         public static bool ModifyPaperused(PaperUsed pused)
         {
-            // Matches on PaperSN rather than UsedID, so every usage row of that paper gets the
-            // same TimeUsed and StudyHour.
+            // Matches on UsedID, so only this usage row of the paper gets the new TimeUsed and
+            // StudyHour.
             string sql = "update PaperUsed set TimeUsed=@TimeUsed,StudyHour=@StudyHour " +
-                " where PaperSN=@papersn";
+                " where UsedID=@UsedID";
             IDBHelper dbHelper = DBUtil.GetInstance();
             DbParameter[] parms = new DbParameter[]{
-                dbHelper.MakeInParam("papersn",pused.PaperSN),
+                dbHelper.MakeInParam("UsedID",pused.Usedid),
                 dbHelper.MakeInParam("TimeUsed",pused.Timeused),
                 dbHelper.MakeInParam("StudyHour",pused.Studyhour)
             };
