@@ -124,10 +124,11 @@ namespace Nature.DAL
         /// </summary>
         /// <param name="typeName"></param>
         /// <param name="ID"></param>
+        /// <param name="userID">用户ID</param>
         /// <returns></returns>
-        public static bool CheckMarkName(string typeName, string ID)
+        public static bool CheckMarkName(string typeName, string ID, int userID = 0)
         {
-            string sql = "select * from UserFavoriteType where Name=@name";
+            string sql = "select * from UserFavoriteType where Name=@name and UserID=@userID";
             IDBHelper helper = DBUtil.GetInstance();
 
 
@@ -135,11 +136,11 @@ namespace Nature.DAL
             if (!string.IsNullOrEmpty(ID))
             {
                 sql += " and FavoriteID <>@ID";
-                helper.Fill(dt, sql, helper.MakeInParam("name", typeName), helper.MakeInParam("ID", Convert.ToInt32(ID)));
+                helper.Fill(dt, sql, helper.MakeInParam("name", typeName), helper.MakeInParam("userID", userID), helper.MakeInParam("ID", Convert.ToInt32(ID)));
             }
             else
             {
-                helper.Fill(dt, sql, helper.MakeInParam("name", typeName));
+                helper.Fill(dt, sql, helper.MakeInParam("name", typeName), helper.MakeInParam("userID", userID));
             }
             if (dt.Rows.Count > 0)
             {
