@@ -67,9 +67,9 @@ namespace Nature.DAL
         /// <returns></returns>
         public static List<ResourcesRecord> GetFileParents(int categoryid)
         {
-            // Root entries are fileType 0 with parentid NULL or 0. This query does not filter on
-            // DeleteFlag, so soft-deleted roots are included. Newest ids come first.
-            string sql = "select fileid,categoryid,parentid,filename,downloads,author,sn,hash,extension,filetype,fspath,data,size,description,modifydatetime,outerLink,[Length] from resourcesrecord where categoryid=@categoryid and fileType=0 and (parentid is null or parentid = 0) order by fileid desc";
+            // Root entries are fileType 0 with parentid NULL or 0. Soft-deleted roots are left out,
+            // as their children are. Newest ids come first.
+            string sql = "select fileid,categoryid,parentid,filename,downloads,author,sn,hash,extension,filetype,fspath,data,size,description,modifydatetime,outerLink,[Length] from resourcesrecord where DeleteFlag=0 and categoryid=@categoryid and fileType=0 and (parentid is null or parentid = 0) order by fileid desc";
             IDBHelper helper = DBUtil.GetInstance();
             List<ResourcesRecord> list = new List<ResourcesRecord>();
             DataTable dt = new DataTable();
@@ -512,9 +512,8 @@ namespace Nature.DAL
 
         public static int GetFileChildrenCount(int categoryid, int parentid)
         {
-            // Only fileType 1 children are counted, and soft-deleted ones are included. parentid
-            // is inlined as an int.
-            string sql = "select count(*) n from resourcesrecord where categoryid=@categoryid and fileType=1 and parentid = " + parentid;                
+            // Only undeleted fileType 1 children are counted. parentid is inlined as an int.
+            string sql = "select count(*) n from resourcesrecord where DeleteFlag=0 and categoryid=@categoryid and fileType=1 and parentid = " + parentid;                
             IDBHelper helper = DBUtil.GetInstance();
                   
             return Convert.ToInt32(helper.ExecuteScalar(sql, helper.MakeParameters("categoryid", categoryid)));
@@ -1175,8 +1174,8 @@ namespace Nature.DAL
         {
             //伪删除，不是真正的删除
             string sql = "update resourcesrecord set deleteflag=1 where fileid=@fileid";
-            // Readers that filter DeleteFlag=0 hide the file afterwards. GetResourcesRecord and
-            // GetFileParents still return it. This returns false only when no row has the id.
+            // Readers that filter DeleteFlag=0 hide the file afterwards. GetResourcesRecord still
+            // returns it. This returns false only when no row has the id.
             IDBHelper helper = DBUtil.GetInstance();
             DbParameter[] para = { helper.MakeInParam("fileid", fileID) };
             if (helper.ExecuteNonQuery(sql, para) > 0)
