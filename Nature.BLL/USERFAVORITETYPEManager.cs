@@ -35,9 +35,9 @@ namespace Nature.BLL
         /// <summary>
         /// The id is passed as a string, unlike the int ids used elsewhere in this class.
         /// </summary>
-        public static bool CheckMarkName(string typeName, string ID)
+        public static bool CheckMarkName(string typeName, string ID, int userID)
         {
-            return USERFAVORITETYPEService.CheckMarkName(typeName, ID);
+            return USERFAVORITETYPEService.CheckMarkName(typeName, ID, userID);
         }
 
         public static bool DelType(int favoriteID)

@@ -126,7 +126,7 @@ namespace Nature.DAL
         /// <param name="ID"></param>
         /// <param name="userID">用户ID</param>
         /// <returns></returns>
-        public static bool CheckMarkName(string typeName, string ID, int userID = 0)
+        public static bool CheckMarkName(string typeName, string ID, int userID)
         {
             string sql = "select * from UserFavoriteType where Name=@name and UserID=@userID";
             IDBHelper helper = DBUtil.GetInstance();
