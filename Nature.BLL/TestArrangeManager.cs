@@ -128,7 +128,9 @@ namespace Nature.BLL
         /// <returns>更新状态</returns>
         public static bool UpdateArrange(int testarrangeid, string arrangenname, DateTime startime, DateTime endtime, int IsFreeTimeStart, int adminUserID, int paperid)
         {
-            return TestArrangeService.UpdateArrange(testarrangeid, arrangenname, startime, endtime, IsFreeTimeStart, adminUserID, paperid);
+            bool isSuccess = TestArrangeService.UpdateArrange(testarrangeid, arrangenname, startime, endtime, IsFreeTimeStart, adminUserID, paperid);
+            CacheManager.Remove_TestArrange(testarrangeid);
+            return isSuccess;
         }
         /// <summary>
         /// 更新考试安排
@@ -147,6 +149,7 @@ namespace Nature.BLL
             try
             {
                 bool isSuccess = TestArrangeService.UpdateArrange(testArrangeID, arrangenname, startime, endtime, IsFreeTimeStart, adminUserID, timeAllocated, paperid);
+                CacheManager.Remove_TestArrange(testArrangeID);
 
                 #region MultiServer
                 bool isMultiServer = false;
@@ -161,7 +164,6 @@ namespace Nature.BLL
                 }
                 if (isMultiServer)
                 {
-                    CacheManager.Remove_TestArrange(testArrangeID);
                     // The cached entry is dropped and then read back, so the model serialized for
                     // other servers is freshly loaded rather than the stale copy held before the
                     // update.
