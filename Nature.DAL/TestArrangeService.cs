@@ -1124,15 +1124,15 @@ from TestArrange ta
                 sqlcount += " and RegStatus=@status";
                 paras.Add(dbHelper.MakeInParam("status", status));
             }
-            else if (status == 999) { 
-                // 999 为所有学生，包括已通过 未通过 未审核
+            else if (status == 3 || status == 999) { 
+                // 3 与 999 为所有学生，包括已通过 未通过 未审核
 
             } else {
                 //不是传入0，1，2，3，标明传入的参数有问题，设置为 1 已通过
                 status = 1;
-                sql += " and RegStatus<@status";
-                skipSql += " and RegStatus<@status";
-                sqlcount += " and RegStatus<@status";
+                sql += " and RegStatus=@status";
+                skipSql += " and RegStatus=@status";
+                sqlcount += " and RegStatus=@status";
                 paras.Add(dbHelper.MakeInParam("status", status));
             }
 
