@@ -485,12 +485,12 @@ namespace Nature.DAL.Util
         /// <returns></returns>
         public IDataReader ExecuteReader(CommandType myCommandType, string sqlQuery, params DbParameter[] dbParameters)
         {
-            // A new command replaces the shared one. The transaction is attached whenever one
-            // exists, without checking InTransaction.
+            // A new command replaces the shared one. The transaction is attached only while
+            // InTransaction is set, so a committed or rolled-back transaction is never reused.
             command = new OleDbCommand(sqlQuery, dbConnection);
             command.CommandType = myCommandType;
 
-            if (transaction != null)
+            if (InTransaction)
             {
                 command.Transaction = transaction;
             }
