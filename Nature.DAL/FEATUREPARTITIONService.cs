@@ -871,7 +871,7 @@ namespace Nature.DAL
             // given subject or the shared subject -1.
             string sqlCode = "Select a.FeaturePartitionID, b.ProblemID from FeaturePartition a, PROBLEMSFEATURES b where";
             sqlCode = sqlCode + " (b.SubjectID= @subID OR b.SUBJECTID=-1) AND b.value >= a.MINIMUM AND b.value <= a.MAXIMUM AND ";
-            sqlCode = sqlCode + " a.FeatureID = b.FeatureID AND b.FeatureID in ( Select FeatureID From Feature Where FeatureID=1 AND b.PROBLEMID IN (" + DALUtil.CheckIntArray(problemIDs) + "))";
+            sqlCode = sqlCode + " a.FeatureID = b.FeatureID AND b.FeatureID in ( Select FeatureID From Feature Where FeatureID=1 AND b.PROBLEMID IN (" + DALUtil.CheckIntArray(problemIDs) + ")) order by b.SubjectID";
             #endregion
 
             IDBHelper helper = DBUtil.GetInstance();
@@ -880,9 +880,9 @@ namespace Nature.DAL
             helper.Fill(table, sqlCode, helper.MakeInParam("subID", subID));
             foreach (DataRow row in table.Rows)
             {
-                // The key is the problem ID. If one item matches two partitions, for example a
-                // subject value and a -1 value in different ranges, Add throws ArgumentException.
-                rsDic.Add(Convert.ToInt32(row[1]), Convert.ToInt32(row[0]));
+                // The key is the problem ID. Rows come in SubjectID order, so a subject value
+                // overrides a -1 value that falls in another partition.
+                rsDic[Convert.ToInt32(row[1])] = Convert.ToInt32(row[0]);
             }
             return rsDic;
         }
