@@ -689,7 +689,19 @@ public class ExamsTests(Site site)
             ("answerPublishType", "1"), ("scorePublishType", "1"), ("paperShowType", "0")];
         var questionnaire = Id(await admin.Post(Page, Form(name + "A")), "paperID").ToString();
         Assert.Equal("{success:true,single:false}", await admin.Post(StudentsPage, ("action", "checkSinglePaper"), ("paperID", questionnaire)));
+        // a student answering it now (SQL: opened an hour ago, the student enrolled) sees its arrangement's name
+        var student = NewName();
+        var studentID = await NewUser(admin, student);
+        var arrange = Site.Sql($"update testarrange set TestBeginTime=now()-interval 1 hour where PaperID={questionnaire}; select TestArrangeID from testarrange where PaperID={questionnaire}");
+        Site.Sql($"insert into teststudent(TestArrangeID,StudentUserID,PaperID,TotalProblems,ServerName) values({arrange},{studentID},{questionnaire},3,'localhost')");
+        var browser = site.NewClient();
+        Assert.Contains("\"success\":true", await browser.CheckLogin(("type", "student"), ("userName", student), ("passWord", "Pass1234")));
+        var uuid = ("exam_uuid", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"{{\"userid\":{studentID},\"paperid\":{questionnaire},\"arrangeid\":{arrange},\"deviceid\":\"\"}}")));
+        Assert.Contains("\"success\":true", await browser.Post("Exam/ajax/Paper.aspx", ("action", "load"), uuid));
+        Assert.Contains($"\"arrangeName\":\"{name}A\"", await browser.Post("Exam/ajax/Paper.aspx", ("action", "LoadExamInfo")));
         Assert.Equal($"{{success:true,paperID:{questionnaire}}}", await admin.Post(Page, [.. Form(name + "B"), ("paperID", questionnaire)]));
+        // ... and the new one once it is renamed
+        Assert.Contains($"\"arrangeName\":\"{name}B\"", await browser.Post("Exam/ajax/Paper.aspx", ("action", "LoadExamInfo")));
         Assert.Equal("{success:true}", await admin.Post(Page, ("action", "QuestionnairePointSettings"), ("qPaperIDs", questionnaire), ("QuestionnairePoint", "3")));
         Assert.Equal("{success:true}", await admin.Post(Page, ("action", "delWork"), ("ids", questionnaire)));
         Assert.Equal("{success:true,single:true}", await admin.Post(StudentsPage, ("action", "checkSinglePaper"), ("paperID", questionnaire)));
