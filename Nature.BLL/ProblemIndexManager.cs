@@ -112,7 +112,7 @@ namespace Nature.BLL
             StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
             // Passing createnew as true makes Lucene start an empty index in CoursePath. Passing
             // false appends to the existing one, so only problems changed since lastCreated get
-            // added on top of what is already indexed.
+            // indexed again, in place of their earlier documents.
             IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(CoursePath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = (createnew) ? OpenMode.CREATE : OpenMode.APPEND });
 
             IDBHelper dbh = DBUtil.GetInstance();
@@ -199,6 +199,12 @@ namespace Nature.BLL
                     doc.Add(new Field("CONTENTID", contentid.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                     doc.Add(new Field("PROBLEMID", problemRows.Rows[i]["ProblemID"].ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                     doc.Add(new Field("HASH", hash, Field.Store.YES, Field.Index.NOT_ANALYZED));
+                    // On the problem's first row, drop the documents an earlier build indexed for it
+                    // (an edited problem comes again), keeping its other contents' rows of this build.
+                    if (problemid != curProblemID)
+                    {
+                        writer.DeleteDocuments(new Term("PROBLEMID", problemid.ToString()));
+                    }
                     writer.AddDocument(doc);
 
                     // This must be set after every row, because the next batch starts strictly
