@@ -797,8 +797,9 @@ namespace Nature.BLL
 
                         //判断是否为英文词语
                         bool isEnglish = true;
-                        string word = searchWords[i];
-                        // An all-ASCII word is searched as one term exactly as typed. Any other
+                        // Lowercased as StandardAnalyzer lowercased the indexed Details.
+                        string word = searchWords[i].ToLowerInvariant();
+                        // An all-ASCII word is searched as one term. Any other
                         // word becomes an exact phrase of its single characters with slop 0, so
                         // the characters must appear next to each other and in order.
                         foreach (char c in word)
@@ -812,7 +813,7 @@ namespace Nature.BLL
 
                         if (isEnglish)
                         {
-                            query = new TermQuery(new Term("Details", searchWords[i]));
+                            query = new TermQuery(new Term("Details", word));
                         }
                         else
                         {
