@@ -612,9 +612,9 @@ namespace Nature.BLL
             return smallPaperDoc.OuterXml;
         }
         /// <summary>
-        /// Builds paper XML from problem ID to mark pairs. Problems not found in the bank are
-        /// skipped. Rows are reordered by partition, with grouped problems kept in hierarchy order,
-        /// before serialisation.
+        /// Builds paper XML from problem ID to mark pairs. Problems not found in the bank, or with
+        /// no partition to file them under, are skipped. Rows are reordered by partition, with
+        /// grouped problems kept in hierarchy order, before serialisation.
         /// </summary>
         public static string BuildPaperFromProblemDic(Dictionary<int, double> dic_problems)
         {
@@ -653,8 +653,8 @@ namespace Nature.BLL
                     row["Details"] = problemXML;
                     Nature.Model.FEATUREPARTITION featurepartition = FEATUREPARTITIONManager.GetFeaturepartitionByProID(keyValuePair.Key);
                     // Problems with no stored partition get a default one by TYPE, and type 4
-                    // splits on whether the problem belongs to a group. An unknown type leaves the
-                    // partition null.
+                    // splits on whether the problem belongs to a group. A problem of any other
+                    // type is skipped.
                     if (featurepartition == null)
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -689,6 +689,7 @@ namespace Nature.BLL
                         else
                         {
                             Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "无法确定题型type:" + problemType + ",problem:" + problemXML);
+                            continue;
                         }
                     }
                     row["FeaturePartitionID"] = featurepartition.FeaturepartitionID;
