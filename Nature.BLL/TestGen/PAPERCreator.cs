@@ -1704,7 +1704,9 @@ namespace Nature.BLL.TestGen
                         int targetFP = FEATUREPARTITIONManager.GetFeaturePartitonByValue(featureID, targetfpValue).FeaturepartitionID;
 
                         //更新是否已经满的列表,目标和指标项都是满的，那么这两个指标项互换应该可能性小。
-                        if (!listFullfp.Contains(targetFP))
+                        // dtValues keeps the rows of problems already swapped out, so the original
+                        // must still be on the paper and the replacement not yet on it.
+                        if (!listFullfp.Contains(targetFP) && problemMarks.ContainsKey(problemid) && !problemMarks.ContainsKey(replacePID))
                         {
                             double mark = problemMarks[problemid];
                             problemMarks.Remove(problemid);
