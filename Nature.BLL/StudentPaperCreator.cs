@@ -654,7 +654,7 @@ namespace Nature.BLL
                     Nature.Model.FEATUREPARTITION featurepartition = FEATUREPARTITIONManager.GetFeaturepartitionByProID(keyValuePair.Key);
                     // Problems with no stored partition get a default one by TYPE, and type 4
                     // splits on whether the problem belongs to a group. A problem of any other
-                    // type is skipped.
+                    // type, or whose default partition is not in the database, is skipped.
                     if (featurepartition == null)
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -689,6 +689,9 @@ namespace Nature.BLL
                         else
                         {
                             Logger.Log(Logger.LEVEL.TRACE, "BuildPaperFromProblemDic", "无法确定题型type:" + problemType + ",problem:" + problemXML);
+                        }
+                        if (featurepartition == null)
+                        {
                             continue;
                         }
                     }
