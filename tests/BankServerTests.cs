@@ -79,11 +79,12 @@ public class BankServerTests(Site site)
     public async Task SmallPapersOfOneCourseAreMerged()
     {
         var (code, id) = (Guid.NewGuid().ToString("N")[..6], Random.Shared.Next(1000000, 2000000));
-        Site.Sql($"insert into examdata_papers(papersn,originpaperid,fromcustomer) values('{code}a',{id},'0000000001'),('{code}b',{id + 1},'0000000001');"
+        Site.Sql($"insert into examdata_papers(papersn,originpaperid,fromcustomer) values('{code}a',{id},'0000000001'),('{code}b',{id + 1},'0000000002');"
             + $"insert into examdata_students(papersn,username) values('{code}a','u1'),('{code}b','u2');"
             + $"insert into examdata_results(papersn,username,problemhash,coursecode) values('{code}a','u1','h','{code}'),('{code}b','u2','h','{code}')");
         Assert.Contains($"合并merge-0000000001-{code[..4]},", await site.NewClient().Post(Server, ("action", "mergePaper")));
         Assert.Equal("2", Site.Sql($"select count(*) from examdata_students where papersn='merge-0000000001-{code[..4]}'"));
+        Assert.Equal("2", Site.Sql($"select count(*) from examdata_papers_merged where mergepapersn='merge-0000000001-{code[..4]}'"));
     }
 
     /// <summary>Sets (or with null drops) the IsBankServer setting and has the program read its settings again.</summary>
