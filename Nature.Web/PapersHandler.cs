@@ -568,8 +568,11 @@ public class PapersHandler : IHttpHandler, IRequiresSessionState
             int loginUserID = LoginChecker.GetUserID();
 
             IDBHelper helper = DBUtil.GetInstance();
-            string sql = "delete from talnoza_uploadpaper_record where paperid=@paperid";
-            helper.ExecuteNonQuery(sql, helper.MakeInParam("paperid", (paperIDs)));
+            string sql = "delete from talnoza_uploadpaper_record where EXAMPLANDETAILID=@EXAMPLANDETAILID and paperid=@paperid";
+            foreach (string paperID in paperIDs.Split(','))
+            {
+                helper.ExecuteNonQuery(sql, helper.MakeInParam("EXAMPLANDETAILID", planID), helper.MakeInParam("paperid", paperID));
+            }
 
 
             Response.Write(Nature.Common.Json.JsonUtil.JSONTRUE);

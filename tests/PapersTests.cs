@@ -244,6 +244,18 @@ public class PapersTests(Site site)
     }
 
     [Fact]
+    public async Task UploadedPapersAreCancelledForTheirPlanOnly()
+    {
+        var admin = await site.Admin();
+        var (paper, plan) = (Random.Shared.Next(1000000, 2000000), Random.Shared.Next(1000000, 2000000));
+        var papers = $"{paper},{paper + 1}";
+        foreach (var p in new[] { plan, plan + 1 })
+            Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "TALNOZA_UploadPaper"), ("paperIDs", papers), ("planID", p.ToString())));
+        Assert.Equal("{success:true}", await admin.Post(Papers, ("action", "CancelUploadPaper"), ("paperIDs", papers), ("planID", plan.ToString())));
+        Assert.Equal("2 2", Site.Sql($"select concat(count(*),' ',sum(EXAMPLANDETAILID={plan + 1})) from talnoza_uploadpaper_record where paperid in ({papers})"));
+    }
+
+    [Fact]
     public async Task UnsignedRequestsChangeNothing()
     {
         var admin = await site.Admin();

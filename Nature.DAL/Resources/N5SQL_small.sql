@@ -350,6 +350,7 @@ CREATE TABLE [dbo].[COURSE] (
     [LastUpdated] datetime NULL DEFAULT (getdate()),
     [Created] datetime NULL DEFAULT (getdate()),
     [CreateID] int NULL,
+    [CourseSN] int NULL,
     CONSTRAINT [PK_COURSE] PRIMARY KEY ([CourseID])
 )
 GO
