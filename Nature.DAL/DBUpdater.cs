@@ -2242,15 +2242,15 @@ SELECT PROBLEMID AS PROBLEMGROUPID, DETAILS AS PREAMBLE, PROBLEMHIERARCHY, SCRIP
             //--同一指标中的指标值上下限不得重复;      
             StringBuilder sbSQL = new StringBuilder();
             IDBHelper instance = DBUtil.GetInstance();
-            // Each numeric feature value whose minimum lies above another value's maximum gets
-            // that minimum moved to just past the largest such maximum. For example, with ranges 0
-            // to 10 and 5 to 20, the second minimum becomes 10.000000000000001. The 1e-15 step
-            // keeps the bounds strictly apart.
+            // Each numeric feature value whose minimum lies inside or at the top of a range of the
+            // same feature that starts lower gets that minimum moved to just past the largest such
+            // maximum. For example, with ranges 0 to 10 and 5 to 20, the second minimum becomes
+            // 10.000000000000001. The 1e-15 step keeps the bounds strictly apart.
             sbSQL.AppendLine("update featurepartition set minimum =fp2.maximum+0.000000000000001");
             sbSQL.AppendLine("from featurepartition fp1,");
             sbSQL.AppendLine("(select fp1.featurepartitionid,max(fp2.maximum) as maximum from featurepartition fp1,featurepartition fp2,feature f");
             // Only features of type 1 are adjusted.
-            sbSQL.AppendLine(" where fp1.featureid=fp2.featureid and fp1.featureid=f.featureid and f.type=1 and fp1.minimum-fp2.maximum>0 ");
+            sbSQL.AppendLine(" where fp1.featureid=fp2.featureid and fp1.featureid=f.featureid and f.type=1 and fp1.minimum<=fp2.maximum and fp2.minimum<fp1.minimum ");
             sbSQL.AppendLine("group by fp1.featureid,fp1.featurepartitionid) as FP2");
             sbSQL.AppendLine("where fp1.featurepartitionid=fp2.featurepartitionid");
             int r_rows = instance.ExecuteNonQuery(sbSQL.ToString());
