@@ -133,11 +133,12 @@ namespace Nature.BLL
                     SUBJECT subject = new SUBJECT();
                     string sqlStr = "select Name,Description from SUBJECT where SUBJECTID=@subjectid";
                     IDataReader mdbReader = dbSrc.ExecuteReader(sqlStr, dbSrc.MakeInParam("subjectid", msSubjectID));
-                    // The result of Read is not checked. If the subject row is missing, GetString
-                    // throws, and so does a NULL Name or Description.
-                    mdbReader.Read();
-                    subject.Name = mdbReader.GetString(0);
-                    subject.Description = mdbReader.GetString(1);
+                    // A subject missing from the source is skipped and stays unmapped. A NULL Name
+                    // or Description is read as an empty string.
+                    if (!mdbReader.Read())
+                        continue;
+                    subject.Name = mdbReader["Name"].ToString();
+                    subject.Description = mdbReader["Description"].ToString();
                     int sql_SubjectID = SUBJECTManager.AddSubject(subject); //在mysql库里插入学科
                     // Once written, this entry holds the new ID, so a second pass skips the
                     // subject.
@@ -308,12 +309,13 @@ namespace Nature.BLL
                     CONTENT content = new CONTENT();
                     strSql = "select CourseID,Name,Description from Content where ContentID=@contentid";
                     IDataReader mdbReader = dbSrc.ExecuteReader(strSql, dbSrc.MakeInParam("contentid", msContentId));
-                    // The result of Read is not checked, so a content ID missing from the source
-                    // throws on the GetString calls below.
-                    mdbReader.Read();
+                    // A content ID missing from the source is skipped and stays unmapped, as in
+                    // SyncSubject. A NULL Name or Description is read as an empty string.
+                    if (!mdbReader.Read())
+                        continue;
 
-                    content.Name = mdbReader.GetString(1);
-                    content.Description = mdbReader.GetString(2);
+                    content.Name = mdbReader["Name"].ToString();
+                    content.Description = mdbReader["Description"].ToString();
                     // The source course must already be in courseMap, so SyncCourse has to run
                     // first.
                     content.CourseID = courseMap[Convert.ToInt32(mdbReader["CourseID"].ToString())];
